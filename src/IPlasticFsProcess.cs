@@ -1,0 +1,10 @@
+namespace PlasticAvalonia
+{
+    public interface IPlasticFsProcess
+    {
+        /// <summary>
+        /// Reports whether the process is still alive.
+        /// </summary>
+        bool IsRunning();
+    }
+}

@@ -1,0 +1,10 @@
+namespace SemanticMergeAvalonia.Merge
+{
+    interface IMergeInfoPresenter
+    {
+        /// <summary>
+        /// Shows or hides the merge information.
+        /// </summary>
+        void SetMergeInfoVisibility(bool isVisible);
+    }
+}

@@ -1,0 +1,10 @@
+namespace PlasticAvalonia.WorkspaceWindow.IssueTrackers
+{
+    interface ITaskSelectionChangesListener
+    {
+        /// <summary>
+        /// Raised after the selected tasks change.
+        /// </summary>
+        void TasksSelectionDidChange();
+    }
+}

@@ -1,0 +1,14 @@
+using ImagesGui.ItemPreview.Descriptors;
+
+using PlasticGui;
+
+namespace PlasticAvalonia.WorkspaceWindow.Views.Details.Preview
+{
+    public interface IPreviewDescriptorBuilder
+    {
+        /// <summary>
+        /// Builds the preview descriptor for the given tree node.
+        /// </summary>
+        PreviewDescriptor GetPreviewDescriptor(IPlasticTreeNode node);
+    }
+}

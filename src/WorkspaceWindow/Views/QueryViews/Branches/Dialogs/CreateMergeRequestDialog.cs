@@ -1,0 +1,770 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+
+using AppUiFramework;
+using AppUiFramework.ControlBuilder;
+using AppUiFramework.Exceptions;
+using AppUiFramework.Menu;
+
+using Codice.CM.Common;
+using Codice.Client.Common;
+using Codice.Client.Common.Threading;
+using Codice.LogWrapper;
+
+using PlasticGui;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.MergeRequest;
+using PlasticGui.WorkspaceWindow.QueryViews;
+using PlasticGui.WorkspaceWindow.QueryViews.Branches;
+
+using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs.Reviewers;
+
+namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs
+{
+    internal class CreateMergeRequestDialog :
+        PlasticDialog,
+        IDisposable,
+        ExistingMergeRequestPanel.IActions
+    {
+        internal BranchDropDown DestinationBranchDropDown { get { return mDestinationBranchDropDown; } }
+        internal ExistingMergeRequestPanel ExistingMergeRequestPanel { get { return mExistingMergeRequestPanel; } }
+
+        internal static async Task<MergeRequestCreationData> CreateMergeRequestAsync(
+            Window parent,
+            WorkspaceInfo wkInfo,
+            RepositorySpec repSpec,
+            BranchInfo sourceBranch,
+            IWorkspaceWindow workspaceWindow,
+            GuiHelpEvents guiHelpEvents,
+            ILaunchCodeReviewWindow mergeRequestWindowLauncher)
+        {
+            try
+            {
+                using (CreateMergeRequestDialog dialog = new CreateMergeRequestDialog(
+                           wkInfo,
+                           repSpec,
+                           sourceBranch,
+                           workspaceWindow,
+                           guiHelpEvents,
+                           mergeRequestWindowLauncher))
+                {
+                    DialogResult result = await dialog.ShowDialog<DialogResult>(parent);
+
+                    // Anything other than Ok, including closing the window or viewing an existing
+                    // merge request, returns null to the caller.
+                    if (result != DialogResult.Ok)
+                        return null;
+
+                    return dialog.BuildCreationData();
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionsHandler.HandleException(ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Handlers are removed and child controls disposed here; the using block in
+        /// CreateMergeRequestAsync calls this after the creation data has been read.
+        /// </summary>
+        void IDisposable.Dispose()
+        {
+            mEventExceptionsCatcher.UnsetClickEvent(mCreateButton, CreateButton_Clicked);
+            mEventExceptionsCatcher.UnsetClickEvent(mCancelButton, CancelButton_Clicked);
+            mEventExceptionsCatcher.UnsetClickEvent(mCreateAsOpenMenuItem.MenuItem, CreateAsOpenMenuItem_Click);
+            mEventExceptionsCatcher.UnsetClickEvent(mCreateAsDraftMenuItem.MenuItem, CreateAsDraftMenuItem_Click);
+
+            mSourceBranchDropDown.Dispose();
+            mDestinationBranchDropDown.Dispose();
+            mReviewersPanel.Dispose();
+            mExistingMergeRequestPanel.Dispose();
+        }
+
+        private CreateMergeRequestDialog(
+            WorkspaceInfo wkInfo,
+            RepositorySpec repSpec,
+            BranchInfo sourceBranch,
+            IWorkspaceWindow workspaceWindow,
+            GuiHelpEvents guiHelpEvents,
+            ILaunchCodeReviewWindow codeReviewWindowLauncher)
+        {
+            mWkInfo = wkInfo;
+            mRepSpec = repSpec;
+            mSourceBranch = sourceBranch;
+            mWorkspaceWindow = workspaceWindow;
+            mGuiHelpEvents = guiHelpEvents;
+            mCodeReviewWindowLauncher = codeReviewWindowLauncher;
+
+            Title = PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestTitle);
+            Width = 720;
+
+            BuildComponents(
+                out mSourceBranchDropDown,
+                out mDestinationBranchDropDown,
+                out mExistingMergeRequestPanel,
+                out mTitleTextBox,
+                out mDescriptionTextBox,
+                out mReviewersPanel,
+                out mCreateButton,
+                out mCreateAsOpenMenuItem,
+                out mCreateAsDraftMenuItem,
+                out mCancelButton,
+                out mProgressControls);
+
+            mSourceBranchDropDown.SetForSource(mWkInfo, mSourceBranch);
+            // Recorded before any branch change so SourceBranchSelected can tell whether the user
+            // has edited the title; null is treated as empty to match later comparisons.
+            mLastAutoGeneratedTitle = (mTitleTextBox.Text ?? string.Empty);
+
+            AddCurrentUserAsReviewerIfNotOwner();
+            mTitleTextBox.FocusAsync();
+            LoadAncestorBranches();
+        }
+
+        /// <summary>
+        /// The current user is added as a reviewer only when not the owner of the source branch, so
+        /// an owner never reviews their own merge request.
+        /// </summary>
+        private void AddCurrentUserAsReviewerIfNotOwner()
+        {
+            SEID currentUserSeid = CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server);
+
+            if (currentUserSeid.Equals(mSourceBranch.Owner))
+                return;
+
+            mReviewersPanel.AddReviewer(currentUserSeid);
+        }
+
+        private void SourceBranchSelected(BranchInfo newSourceBranch)
+        {
+            // Choosing the branch that is already selected does nothing, so the title and the
+            // destination list are not reloaded.
+            if (newSourceBranch.Id == mSourceBranch.Id)
+                return;
+
+            mSourceBranch = newSourceBranch;
+
+            // Only replace the title when it hasn't been manually edited by the user.
+            if (mTitleTextBox.Text == mLastAutoGeneratedTitle)
+            {
+                string autoTitle = PlasticGui.WorkspaceWindow.MergeRequest.BuildReviewInfo.GetTitle.FromBranch(
+                    newSourceBranch,
+                    addPrefix: true);
+                mTitleTextBox.Text = autoTitle;
+                mLastAutoGeneratedTitle = autoTitle;
+            }
+
+            LoadAncestorBranches();
+        }
+
+        /// <summary>
+        /// Checks run in order and stop at the first failure, which is shown in the validation
+        /// area; the dialog closes with Ok only when all pass.
+        /// </summary>
+        private void CreateButton_Clicked(object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrWhiteSpace(mTitleTextBox.Text))
+            {
+                mProgressControls.ShowError(PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestErrorTitleIsNeeded));
+                return;
+            }
+
+            if (mSourceBranch.IsMainBranch())
+            {
+                mProgressControls.ShowError(PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestErrorCannotCreateMergeRequestFromMain));
+                return;
+            }
+
+            BranchInfo destinationBranch = mDestinationBranchDropDown.SelectedBranch;
+
+            if (destinationBranch == null)
+            {
+                mProgressControls.ShowError(PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestErrorParentIsNeeded));
+                return;
+            }
+
+            if (mSourceBranch.Id == destinationBranch.Id)
+            {
+                mProgressControls.ShowError(PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestErrorParentCannotBeSameBranch));
+                return;
+            }
+
+            Close(DialogResult.Ok);
+        }
+
+        private void CancelButton_Clicked(object sender, RoutedEventArgs e)
+        {
+            Close(DialogResult.Cancel);
+        }
+
+        void ExistingMergeRequestPanel.IActions.OnViewMergeRequestClicked()
+        {
+            if (mExistingMergeRequest == null)
+                return;
+
+            // The dialog is closed before the merge request window opens, and its result is Cancel
+            // so the caller creates nothing.
+            Close(DialogResult.Cancel);
+
+            mCodeReviewWindowLauncher.Show(
+                mWkInfo,
+                mRepSpec,
+                mExistingMergeRequest,
+                mSourceBranch,
+                isReadOnly: false);
+        }
+
+        void ExistingMergeRequestPanel.IActions.OnCloseMergeRequestClicked()
+        {
+            // Copied into a local so the same merge request is asked about and closed even if a
+            // check for another branch pair replaces the field meanwhile.
+            ReviewInfo mergeRequest = mExistingMergeRequest;
+
+            if (mergeRequest == null)
+                return;
+
+            GuiMessage.GuiMessageResponseButton choice = GuiMessage.ShowQuestion(
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CloseMergeRequestDialogTitle),
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CloseMergeRequestDialogMessage,
+                    mergeRequest.Title),
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CloseMergeRequestButton),
+                null,
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CancelButton),
+                GuiMessage.GuiMessageType.Question);
+
+            if (choice != GuiMessage.GuiMessageResponseButton.Positive)
+                return;
+
+            CloseExistingMergeRequest(mergeRequest);
+        }
+
+        private void CloseExistingMergeRequest(ReviewInfo mergeRequest)
+        {
+            mProgressControls.ShowProgress(PlasticLocalization.GetString(
+                PlasticLocalization.Name.CloseMergeRequestProgress));
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter(10);
+            waiter.Execute(() =>
+            {
+                PlasticGui.Plastic.API.EditMergeRequestStatus(
+                    mRepSpec,
+                    mergeRequest.Id,
+                    MergeRequestStatus.Closed,
+                    -1);
+            },
+            () =>
+            {
+                // On success the stored merge request is cleared and Create is enabled again,
+                // since a closed one no longer blocks a new one; the other views are refreshed to
+                // show the new status.
+                mProgressControls.HideProgress();
+
+                if (waiter.Exception != null)
+                {
+                    mLog.ErrorFormat(
+                        "Error closing existing merge request: {0}",
+                        waiter.Exception.Message);
+                    mLog.DebugFormat("Stack trace: {0}", waiter.Exception.StackTrace);
+
+                    mProgressControls.ShowError(PlasticLocalization.GetString(
+                        PlasticLocalization.Name.CloseMergeRequestError));
+                    return;
+                }
+
+                // Remove the closed MR from state so the new MR can be created.
+                mExistingMergeRequest = null;
+                SetCreateButtonEnabled(true);
+                mExistingMergeRequestPanel.ShowMergeRequestClosedSuccess(mergeRequest);
+
+                mWorkspaceWindow.RefreshView(ViewType.BranchesView);
+                mWorkspaceWindow.RefreshView(ViewType.MergeRequestsView);
+                mWorkspaceWindow.RefreshView(ViewType.PendingMergesView);
+            });
+        }
+
+        private void LoadAncestorBranches()
+        {
+            // The id is captured before the background query so the completion callback can tell
+            // whether the source branch changed in the meantime.
+            long sourceBranchId = mSourceBranch.Id;
+
+            mProgressControls.ShowProgress(
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestLoadingParents));
+
+            List<BranchInfo> ancestors = new List<BranchInfo>();
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter(10);
+            waiter.Execute(() =>
+            {
+                ancestors = BranchOperations.GetAncestorBranches(
+                    mRepSpec, mSourceBranch);
+            },
+            () =>
+            {
+                mProgressControls.HideProgress();
+
+                if (waiter.Exception != null)
+                {
+                    mProgressControls.ShowError(waiter.Exception.Message);
+                    return;
+                }
+
+                // If the user changed branch while the query was running,
+                // skip applying the stale result — SourceBranchSelected
+                // already triggered a new query.
+                if (sourceBranchId != mSourceBranch.Id)
+                    return;
+
+                // The last ancestor in the list is preselected as destination; with no ancestors,
+                // -1 is passed so that nothing is preselected and Create later reports that a
+                // parent is needed.
+                long defaultSelectedId = ancestors.Count == 0
+                    ? -1
+                    : ancestors[ancestors.Count - 1].Id;
+
+                mDestinationBranchDropDown.SetForDestination(
+                    mSourceBranch.Id,
+                    ancestors,
+                    defaultSelectedId);
+
+                CheckExistingMergeRequestForBranches();
+            });
+        }
+
+        private void CheckExistingMergeRequestForBranches()
+        {
+            long sourceBranchId = mSourceBranch.Id;
+            BranchInfo destinationBranch = mDestinationBranchDropDown.SelectedBranch;
+
+            // Reset to clean state before checking.
+            mExistingMergeRequestPanel.Hide();
+            mExistingMergeRequest = null;
+            SetCreateButtonEnabled(false);
+
+            if (destinationBranch == null)
+                return;
+
+            long destinationBranchId = destinationBranch.Id;
+
+            mProgressControls.ShowProgress(
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestCheckingExisting));
+
+            ReviewInfo foundActiveMergeRequest = null;
+            ReviewInfo foundInactiveMergeRequest = null;
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter(10);
+            waiter.Execute(() =>
+            {
+                QueryResult queryResult = PlasticGui.Plastic.API.FindQuery(
+                    mRepSpec,
+                    $"find reviews where targetid='{sourceBranchId}'");
+
+                List<object> reviews = ViewQueryResult.BuildRepObjectInfos(queryResult);
+
+                // An active merge request wins and ends the search at once; otherwise the first
+                // inactive one found is kept for information. Items that are not merge requests or
+                // that point at another destination are skipped.
+                foreach (object review in reviews)
+                {
+                    if (review is not ReviewInfo reviewInfo)
+                        continue;
+
+                    if (!reviewInfo.IsMergeRequest)
+                        continue;
+
+                    if (reviewInfo.MergeDestinationBranchId != destinationBranchId)
+                        continue;
+
+                    if (IsActiveMergeRequest(
+                            reviewInfo.MergeRequestStatus))
+                    {
+                        foundActiveMergeRequest = reviewInfo;
+                        break;
+                    }
+
+                    if (foundInactiveMergeRequest == null)
+                        foundInactiveMergeRequest = reviewInfo;
+                }
+            },
+            () =>
+            {
+                mProgressControls.HideProgress();
+
+                if (waiter.Exception != null)
+                {
+                    mLog.ErrorFormat(
+                        "Error checking for existing merge request: {0}",
+                        waiter.Exception.Message);
+                    mLog.DebugFormat("Stack trace: {0}", waiter.Exception.StackTrace);
+
+                    mProgressControls.ShowError(PlasticLocalization.GetString(
+                        PlasticLocalization.Name.CreateMergeRequestErrorCheckingExisting));
+                    return;
+                }
+
+                // Both checks discard a stale result: if the user changed the source or
+                // destination while the query ran, another check has already been started for the
+                // new pair and will set the state.
+                if (sourceBranchId != mSourceBranch.Id)
+                    return;
+
+                if (destinationBranchId != mDestinationBranchDropDown.SelectedBranch?.Id)
+                    return;
+
+                ReviewInfo existingMergeRequest =
+                    foundActiveMergeRequest ?? foundInactiveMergeRequest;
+
+                mExistingMergeRequest = existingMergeRequest;
+
+                // Only an active merge request blocks creation; an inactive one is shown but still
+                // allows a new one to be created.
+                SetCreateButtonEnabled(
+                    foundActiveMergeRequest == null,
+                    PlasticLocalization.GetString(
+                        PlasticLocalization.Name.CreateMergeRequestExistingActiveBlocksCreation));
+
+                if (existingMergeRequest == null)
+                {
+                    mExistingMergeRequestPanel.Hide();
+                    return;
+                }
+
+                if (foundActiveMergeRequest != null)
+                {
+                    mExistingMergeRequestPanel.ShowActiveMergeRequestWarning(
+                        existingMergeRequest);
+                }
+                else
+                {
+                    mExistingMergeRequestPanel.ShowInactiveMergeRequestInfo(
+                        existingMergeRequest);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Open and waiting for response count as active; any other status is treated as inactive.
+        /// </summary>
+        private static bool IsActiveMergeRequest(MergeRequestStatus status)
+        {
+            return status == MergeRequestStatus.Open
+                || status == MergeRequestStatus.WaitingResponse;
+        }
+
+        /// <summary>
+        /// The tooltip is shown only while the button is disabled, to explain why; it is cleared
+        /// when the button is enabled again.
+        /// </summary>
+        private void SetCreateButtonEnabled(
+            bool enabled,
+            string disabledTooltip = null)
+        {
+            mCreateButton.IsEnabled = enabled;
+            ToolTip.SetTip(mCreateButton, enabled ? null : disabledTooltip);
+        }
+
+        private void CreateAsOpenMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            SetCreateAsDraft(false);
+        }
+
+        private void CreateAsDraftMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            SetCreateAsDraft(true);
+        }
+
+        /// <summary>
+        /// Keeps the two menu checks mutually exclusive and the button caption in line with the
+        /// chosen mode.
+        /// </summary>
+        private void SetCreateAsDraft(bool asDraft)
+        {
+            mCreateAsDraft = asDraft;
+            mCreateAsOpenMenuItem.IsChecked = !asDraft;
+            mCreateAsDraftMenuItem.IsChecked = asDraft;
+
+            mCreateButton.Content = asDraft
+                ? PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestActionDraft)
+                : PlasticLocalization.GetString(
+                    PlasticLocalization.Name.CreateMergeRequestActionOpen);
+        }
+
+        /// <summary>
+        /// The title is trimmed while the description is kept as typed; null text becomes an empty
+        /// string in both.
+        /// </summary>
+        private MergeRequestCreationData BuildCreationData()
+        {
+            return new MergeRequestCreationData()
+            {
+                SourceBranch = mSourceBranch,
+                DestinationBranch = mDestinationBranchDropDown.SelectedBranch,
+                Title = mTitleTextBox.Text?.Trim() ?? string.Empty,
+                Description = mDescriptionTextBox.Text ?? string.Empty,
+                Reviewers = mReviewersPanel.Reviewers,
+                IsDraft = mCreateAsDraft
+            };
+        }
+
+        private void BuildComponents(
+            out BranchDropDown sourceBranchDropDown,
+            out BranchDropDown destinationBranchDropDown,
+            out ExistingMergeRequestPanel existingMergeRequestPanel,
+            out TextBox titleTextBox,
+            out TextBox descriptionTextBox,
+            out ReviewersPanel reviewersPanel,
+            out SplitButton createButton,
+            out AppUiFramework.Menu.CheckMenuItem createAsOpenMenuItem,
+            out AppUiFramework.Menu.CheckMenuItem createAsDraftMenuItem,
+            out Button cancelButton,
+            out IProgressControls progressControls)
+        {
+            SetTitle(PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestTitle));
+
+            AddComponents(new Control[]
+            {
+                CreateBranchesArea(
+                    mRepSpec,
+                    out sourceBranchDropDown,
+                    out destinationBranchDropDown),
+                CreateExistingMergeRequestPanel(out existingMergeRequestPanel),
+                CreateTitleRow(mSourceBranch, out titleTextBox),
+                CreateDescriptionRow(out descriptionTextBox),
+                CreateReviewersRow(mRepSpec.Server, out reviewersPanel)
+            });
+
+            createAsOpenMenuItem = MenuBuilder.BuildCheckMenuItem(string.Empty);
+            createAsOpenMenuItem.MenuItem.Header = BuildTitleWithSubtitleHeader(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestActionOpen),
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestActionOpenSubtitle));
+            createAsOpenMenuItem.IsChecked = true;
+
+            mEventExceptionsCatcher.SetClickEvent(createAsOpenMenuItem.MenuItem, CreateAsOpenMenuItem_Click);
+
+            createAsDraftMenuItem = MenuBuilder.BuildCheckMenuItem(string.Empty);
+            createAsDraftMenuItem.MenuItem.Header = BuildTitleWithSubtitleHeader(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestActionDraft),
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestActionDraftSubtitle));
+            createAsDraftMenuItem.IsChecked = false;
+
+            mEventExceptionsCatcher.SetClickEvent(createAsDraftMenuItem.MenuItem, CreateAsDraftMenuItem_Click);
+
+            createButton = Buttons.CreatePrimarySplitButton(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestActionOpen));
+
+            createButton.Flyout = MenuBuilder.BuildMenuFlyout(new Control[]
+            {
+                createAsOpenMenuItem.MenuItem,
+                createAsDraftMenuItem.MenuItem
+            });
+
+            createButton.VerticalAlignment = VerticalAlignment.Center;
+            // Without this the tooltip explaining why Create is disabled would never appear,
+            // because disabled controls hide tooltips by default.
+            ToolTip.SetShowOnDisabled(createButton, true);
+
+            mEventExceptionsCatcher.SetClickEvent(createButton, CreateButton_Clicked);
+
+            cancelButton = Buttons.CreateButton(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CancelButton));
+            cancelButton.IsCancel = true;
+
+            mEventExceptionsCatcher.SetClickEvent(cancelButton, CancelButton_Clicked);
+
+            AddButtons(createButton, cancelButton, null);
+
+            ValidationArea validationArea = new ValidationArea();
+            AddFillPanelInButtonsArea(validationArea);
+
+            // The branch drop-downs and Create button are handed over so they can be disabled
+            // while an operation is in progress.
+            progressControls = new ProgressControlsForDialogs(
+                validationArea.Progress,
+                validationArea.Label,
+                createButton,
+                sourceBranchDropDown,
+                destinationBranchDropDown);
+        }
+
+        private Panel CreateBranchesArea(
+            RepositorySpec repSpec,
+            out BranchDropDown sourceBranchDropDown,
+            out BranchDropDown destinationBranchDropDown)
+        {
+            Grid result = new Grid();
+            result.ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star));
+            result.ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star));
+
+            Panel sourceSide = CreateSourceBranchArea(repSpec, out sourceBranchDropDown);
+            Panel destinationSide = CreateDestinationBranchArea(repSpec, out destinationBranchDropDown);
+
+            Grid.SetColumn(sourceSide, 0);
+            Grid.SetColumn(destinationSide, 1);
+
+            result.Children.Add(sourceSide);
+            result.Children.Add(destinationSide);
+
+            return result;
+        }
+
+        private Panel CreateSourceBranchArea(
+            RepositorySpec repSpec,
+            out BranchDropDown sourceBranchDropDown)
+        {
+            DockPanel sourcePanel = new DockPanel();
+
+            TextBlock sourceLabel = TextBlocks.CreateTextBlock(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestSourceLabel));
+            sourceLabel.Margin = new Thickness(5, 0, 0, 7);
+            DockPanel.SetDock(sourceLabel, Dock.Top);
+
+            sourceBranchDropDown = new BranchDropDown(
+                repSpec,
+                SourceBranchSelected);
+            sourceBranchDropDown.HorizontalAlignment = HorizontalAlignment.Stretch;
+
+            TextBlock leftArrow = TextBlocks.CreateTextBlock("→");
+            leftArrow.HorizontalAlignment = HorizontalAlignment.Center;
+            leftArrow.VerticalAlignment = VerticalAlignment.Center;
+            leftArrow.Margin = new Thickness(5);
+            DockPanel.SetDock(leftArrow, Dock.Right);
+
+            sourcePanel.Children.Add(sourceLabel);
+            sourcePanel.Children.Add(leftArrow);
+            sourcePanel.Children.Add(sourceBranchDropDown);
+
+            return sourcePanel;
+        }
+
+        private Panel CreateDestinationBranchArea(
+            RepositorySpec repSpec,
+            out BranchDropDown destinationBranchDropDown)
+        {
+            DockPanel destinationPanel = new DockPanel();
+
+            TextBlock destinationParentLabel = TextBlocks.CreateTextBlock(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestDestinationLabel));
+            destinationParentLabel.Margin = new Thickness(5, 0, 0, 7);
+            DockPanel.SetDock(destinationParentLabel, Dock.Top);
+
+            // Any change of destination starts a new lookup for existing merge requests for the
+            // new pair.
+            destinationBranchDropDown = new BranchDropDown(
+                repSpec,
+                _ => CheckExistingMergeRequestForBranches());
+            destinationBranchDropDown.HorizontalAlignment = HorizontalAlignment.Stretch;
+
+            destinationPanel.Children.Add(destinationParentLabel);
+            destinationPanel.Children.Add(destinationBranchDropDown);
+
+            return destinationPanel;
+        }
+
+        private Control CreateExistingMergeRequestPanel(
+            out ExistingMergeRequestPanel existingMergeRequestPanel)
+        {
+            existingMergeRequestPanel = new ExistingMergeRequestPanel(this);
+            return existingMergeRequestPanel;
+        }
+
+        private static Panel CreateTitleRow(
+            BranchInfo sourceBranch,
+            out TextBox titleTextBox)
+        {
+            TextBlock titleLabel = TextBlocks.CreateTextBlock(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestTitleLabel));
+            titleLabel.Margin = new Thickness(5, 5, 0, 2);
+
+            titleTextBox = TextBoxes.CreateTextBox();
+            titleTextBox.Text = PlasticGui.WorkspaceWindow.MergeRequest.BuildReviewInfo.GetTitle.FromBranch(
+                sourceBranch,
+                addPrefix: true);
+            titleTextBox.SelectAll();
+
+            return EntriesPacker.CreateVPanel(titleLabel, titleTextBox);
+        }
+
+        private static Panel CreateDescriptionRow(out TextBox descriptionTextBox)
+        {
+            TextBlock descriptionLabel = TextBlocks.CreateTextBlock(
+                PlasticLocalization.GetString(PlasticLocalization.Name.CreateMergeRequestDescriptionLabel));
+            descriptionLabel.Margin = new Thickness(5, 5, 0, 2);
+
+            descriptionTextBox = TextBoxes.CreateTextBoxMultiline(string.Empty);
+            descriptionTextBox.Height = 100;
+
+            descriptionTextBox.Watermark = PlasticLocalization.GetString(
+                PlasticLocalization.Name.CreateMergeRequestDescriptionDsc);
+
+            return EntriesPacker.CreateVPanel(descriptionLabel, descriptionTextBox);
+        }
+
+        private static Panel CreateReviewersRow(
+            string server,
+            out ReviewersPanel reviewersPanel)
+        {
+            reviewersPanel = new ReviewersPanel(server);
+            return reviewersPanel;
+        }
+
+        private static StackPanel BuildTitleWithSubtitleHeader(string title, string subtitle)
+        {
+            TextBlock titleControl = TextBlocks.CreateTextBlock(title);
+
+            TextBlock subtitleControl = TextBlocks.CreateTextBlock(subtitle);
+            subtitleControl.Opacity = 0.65;
+            subtitleControl.FontSize = 11;
+
+            StackPanel result = new StackPanel();
+            result.Children.Add(titleControl);
+            result.Children.Add(subtitleControl);
+            return result;
+        }
+
+        static readonly ILog mLog = LogManager.GetLogger("CreateMergeRequestDialog");
+
+        string mLastAutoGeneratedTitle = string.Empty;
+        BranchInfo mSourceBranch;
+        ReviewInfo mExistingMergeRequest;
+        bool mCreateAsDraft;
+
+        readonly BranchDropDown mSourceBranchDropDown;
+        readonly BranchDropDown mDestinationBranchDropDown;
+        readonly ExistingMergeRequestPanel mExistingMergeRequestPanel;
+        readonly TextBox mTitleTextBox;
+        readonly TextBox mDescriptionTextBox;
+        readonly ReviewersPanel mReviewersPanel;
+        readonly SplitButton mCreateButton;
+        readonly AppUiFramework.Menu.CheckMenuItem mCreateAsOpenMenuItem;
+        readonly AppUiFramework.Menu.CheckMenuItem mCreateAsDraftMenuItem;
+        readonly Button mCancelButton;
+        readonly IProgressControls mProgressControls;
+        readonly WorkspaceInfo mWkInfo;
+        readonly RepositorySpec mRepSpec;
+        readonly IWorkspaceWindow mWorkspaceWindow;
+        readonly GuiHelpEvents mGuiHelpEvents;
+        readonly ILaunchCodeReviewWindow mCodeReviewWindowLauncher;
+        readonly EventExceptionsCatcher mEventExceptionsCatcher = new();
+    }
+}

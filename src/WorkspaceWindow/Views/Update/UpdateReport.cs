@@ -1,0 +1,37 @@
+using System;
+using System.Collections;
+
+using Avalonia.Controls;
+
+using Codice.Client.Common.Threading;
+using Codice.CM.Common;
+using PlasticGui.WorkspaceWindow.Update;
+
+namespace PlasticAvalonia.WorkspaceWindow.Views.Update
+{
+    internal class UpdateReport : IUpdateReport
+    {
+        internal UpdateReport(Window window)
+        {
+            mWindow = window;
+        }
+
+        /// <summary>
+        /// With async void the caller has nothing to await or catch, so any failure from the dialog
+        /// is passed to the exception handler here.
+        /// </summary>
+        async void IUpdateReport.Show(WorkspaceInfo wkInfo, IList reportLines)
+        {
+            try
+            {
+                await UpdateReportDialog.ShowAsync(mWindow, wkInfo, reportLines);
+            }
+            catch (Exception ex)
+            {
+                ExceptionsHandler.HandleException(ex);
+            }
+        }
+
+        readonly Window mWindow;
+    }
+}
