@@ -1,0 +1,28 @@
+// Stand-in for the merge tools' localization (texts in MergetoolLocalization.txt).
+using PlasticGui;
+
+namespace MergetoolGui
+{
+    public static class MergetoolLocalization
+    {
+        public enum Name
+        {
+            AddSelectedTextToDiffSelection,
+            BinaryMergeHelp,
+            BinaryMergeLong,
+            BinaryMergeShort,
+            CantLaunchImageMerge,
+            DiffSelectedTextWithPreviousSelection,
+            UsageDescription,
+            UsageDialogTitle,
+            UsageTitle
+        }
+
+        public static string GetString(Name name, params object[] args)
+        {
+            return mStrings.GetString(name.ToString(), args);
+        }
+
+        static readonly LocalizedStrings mStrings = new LocalizedStrings("MergetoolLocalization.txt");
+    }
+}
