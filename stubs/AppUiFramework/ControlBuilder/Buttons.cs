@@ -1,0 +1,167 @@
+// Stands in for the UI framework's button factory: plain, primary, danger, flat, toggle, radio,
+// split and link-style buttons with the framework's look.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Layout;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class Buttons
+    {
+        public static Button CreateButton(string text)
+        {
+            Button result = new Button();
+            result.Content = text;
+            result.MinWidth = MIN_BUTTON_WIDTH;
+            result.HorizontalContentAlignment = HorizontalAlignment.Center;
+            return result;
+        }
+
+        public static Button CreateButton(IImage image, string tooltip)
+        {
+            return CreateButton(image, tooltip, DEFAULT_ICON_SIZE);
+        }
+
+        public static Button CreateButton(IImage image, string tooltip, int imageSize)
+        {
+            Button result = new Button();
+            result.Content = Images.CreateImage(image, imageSize);
+            ToolTip.SetTip(result, tooltip);
+            return result;
+        }
+
+        public static Button CreatePrimaryButton(string text)
+        {
+            Button result = CreateButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Button CreatePrimaryButton(string text, IImage image)
+        {
+            Button result = CreatePrimaryButton(text);
+            result.Content = CreateButtonContent(image, text);
+            return result;
+        }
+
+        public static Button CreateDangerButton(string text)
+        {
+            Button result = CreateButton(text);
+            result.Classes.Add("danger");
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.Error);
+            result.Foreground = Brushes.White;
+            return result;
+        }
+
+        public static Button CreateFlatButton()
+        {
+            return CreateFlatButton(string.Empty);
+        }
+
+        public static Button CreateFlatButton(string text)
+        {
+            Button result = new Button();
+            result.Content = text;
+            SetFlatStyle(result);
+            return result;
+        }
+
+        public static Button CreateFlatButton(IImage image)
+        {
+            return CreateFlatButton(image, null);
+        }
+
+        public static Button CreateFlatButton(IImage image, string tooltip)
+        {
+            Button result = CreateButton(image, tooltip);
+            SetFlatStyle(result);
+            return result;
+        }
+
+        public static Button CreateSmallFlatButton(IImage image, string tooltip)
+        {
+            Button result = CreateButton(image, tooltip, SMALL_ICON_SIZE);
+            SetFlatStyle(result);
+            result.Padding = new Thickness(2);
+            return result;
+        }
+
+        public static ToggleButton CreateToggleButton(string text)
+        {
+            ToggleButton result = new ToggleButton();
+            result.Content = text;
+            return result;
+        }
+
+        public static RadioButton CreateRadioButton(string text)
+        {
+            RadioButton result = new RadioButton();
+            result.Content = text;
+            return result;
+        }
+
+        public static SplitButton CreateSplitButton(string text)
+        {
+            SplitButton result = new SplitButton();
+            result.Content = text;
+            return result;
+        }
+
+        public static Button CreateButtonImage(IImage image, int imageSize)
+        {
+            Button result = CreateButton(image, null, imageSize);
+            SetFlatStyle(result);
+            return result;
+        }
+
+        public static Control CreateButtonContent(IImage image, string text)
+        {
+            StackPanel result = new StackPanel();
+            result.Orientation = Orientation.Horizontal;
+            result.Spacing = 5;
+            result.Children.Add(Images.CreateImage(image, DEFAULT_ICON_SIZE));
+            result.Children.Add(TextBlocks.CreateTextBlock(text));
+            return result;
+        }
+
+        public static Button CreateLinkLabel(string text)
+        {
+            Button result = new Button();
+            result.Content = text;
+            SetLinkLabelStyle(result);
+            return result;
+        }
+
+        public static Button CreateUnderlineLinkLabel(string text)
+        {
+            Button result = new Button();
+            TextBlock content = TextBlocks.CreateTextBlock(text);
+            content.TextDecorations = TextDecorations.Underline;
+            result.Content = content;
+            SetLinkLabelStyle(result);
+            return result;
+        }
+
+        public static void SetLinkLabelStyle(Button button)
+        {
+            SetFlatStyle(button);
+            button.Padding = new Thickness(0);
+            button.Foreground = ThemeBrushes.GetBrush(ThemeBrushes.Name.Link);
+            button.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
+        }
+
+        static void SetFlatStyle(Button button)
+        {
+            button.Background = Brushes.Transparent;
+            button.BorderThickness = new Thickness(0);
+        }
+
+        const int MIN_BUTTON_WIDTH = 80;
+        const int DEFAULT_ICON_SIZE = 16;
+        const int SMALL_ICON_SIZE = 12;
+    }
+}

@@ -1,0 +1,30 @@
+// Stands in for the UI framework's separator lines.
+using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Layout;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class Separators
+    {
+        public static Control CreateHorizontalSeparator()
+        {
+            Rectangle result = new Rectangle();
+            result.Height = 1;
+            result.HorizontalAlignment = HorizontalAlignment.Stretch;
+            result.Fill = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
+            return result;
+        }
+
+        public static Control CreateVerticalSeparator()
+        {
+            Rectangle result = new Rectangle();
+            result.Width = 1;
+            result.VerticalAlignment = VerticalAlignment.Stretch;
+            result.Fill = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,65 @@
+// Stands in for the UI framework's text box factory, including read-only selectable labels.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Media;
+
+namespace AppUiFramework.ControlBuilder
+{
+    public static class TextBoxes
+    {
+        public static TextBox CreateTextBox()
+        {
+            return CreateTextBox(string.Empty);
+        }
+
+        public static TextBox CreateTextBox(string text)
+        {
+            TextBox result = new TextBox();
+            result.Text = text;
+            return result;
+        }
+
+        public static TextBox CreateTextBoxMultiline(string text)
+        {
+            TextBox result = CreateTextBox(text);
+            result.AcceptsReturn = true;
+            result.TextWrapping = TextWrapping.Wrap;
+            return result;
+        }
+
+        public static TextBox CreatePasswordTextBox()
+        {
+            TextBox result = CreateTextBox();
+            result.PasswordChar = '*';
+            return result;
+        }
+
+        public static TextBox CreateSelectableLabel()
+        {
+            return CreateSelectableLabel(string.Empty);
+        }
+
+        /// <summary>
+        /// A read-only, borderless text box: it reads as a label but its text can be selected and
+        /// copied.
+        /// </summary>
+        public static TextBox CreateSelectableLabel(string text)
+        {
+            TextBox result = CreateTextBox(text);
+            result.IsReadOnly = true;
+            result.BorderThickness = new Thickness(0);
+            result.Background = Brushes.Transparent;
+            result.Padding = new Thickness(0);
+            result.MinHeight = 0;
+            result.TextWrapping = TextWrapping.Wrap;
+            return result;
+        }
+
+        public static TextBox CreateSelectableMultilineLabel(string text)
+        {
+            TextBox result = CreateSelectableLabel(text);
+            result.AcceptsReturn = true;
+            return result;
+        }
+    }
+}

@@ -1,0 +1,257 @@
+// Stands in for the UI framework's image catalogue; there is no art, so each image is a blank
+// placeholder of the requested size drawn in code.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework
+{
+    public static class PlasticImages
+    {
+        public enum Name
+        {
+            ActionClose,
+            ActionRefresh,
+            ActionRefreshBlue,
+            ArrowLeft,
+            ArrowRight,
+            BoldCheck,
+            BrExHome,
+            BrExSettings,
+            BrExZoomIn,
+            BrExZoomOut,
+            Branch,
+            BranchIcon,
+            BranchesExcluded,
+            BtnCopyToClipboard,
+            Bubble,
+            ButtonCancel,
+            ButtonClose,
+            ButtonFind,
+            ButtonHelpQuestion,
+            ButtonRefresh,
+            CancelSearch,
+            Changeset,
+            CheckTag,
+            Clock,
+            CodeReview,
+            CodeReviewChanges,
+            CodeReviewConversation,
+            CodeReviewRejected,
+            CodeReviewReload,
+            CodeReviewReview,
+            CodeReviewStatus,
+            Collapse,
+            CollapseLeft,
+            CollapseRight,
+            ComboboxDropdown,
+            ComboboxDropup,
+            Commands,
+            Comment,
+            CommentsEmptyStateView,
+            CommentsForSelectedFileEmptyStateView,
+            CommentsOutline,
+            CommentsToShowEmptyStateView,
+            Confirm,
+            Conversation,
+            ConversationStatusApproved,
+            ConversationStatusChangesRequested,
+            ConversationStatusRejected,
+            CopyToClipboard,
+            Csets16,
+            DeleteRectangular,
+            Destination,
+            Edit,
+            EmptyChangelist,
+            EmptyStateQuestion,
+            EmptyStateReviewers,
+            ErrorMessage,
+            ErrorSmall,
+            Expand,
+            Eye,
+            FilledCircle24,
+            FilterBuiltIn,
+            FullCheck,
+            GridRowDelete,
+            HealthIcon,
+            HealthIconWarn,
+            Help,
+            HelpContents,
+            HideBranchIcon,
+            IcoNotificationError,
+            IcoTooltipCopy,
+            IconCategoryConflictsDiffTree,
+            IconCategoryDeletedItemsDiffTree,
+            IconCategoryModifiedItemsDiffTree,
+            IconCategoryMovedItemsDiffTree,
+            IconCategoryNewItemsDiffTree,
+            IconCategoryOtherDiffTree,
+            IconCategoryXlinkDiffTree,
+            IconCopy,
+            IconDelete,
+            IconEditEnabled,
+            IconGroup,
+            IconHelp,
+            IconHomeActive,
+            IconManageAccounts,
+            IconMenuTriggerVertical,
+            IconMergeRequestConversation,
+            IconReRequestReview,
+            IconRefresh,
+            IconReviewApproved,
+            IconReviewRejected,
+            IconReviewUndecided,
+            IconToolbarReload,
+            IconUpload32,
+            IconWarning,
+            IconWorkspace,
+            ImageHelpModeOn,
+            ImageNewMergeRequest,
+            ImageRefreshGitRepository,
+            ImportantNotification,
+            Incoming,
+            IncomingChangesAlert,
+            IncomingChangesInfo,
+            InformationCircleSmall,
+            ItemCommentEmpty,
+            ItemCommentsByChangeStatus,
+            ItemCommentsForSelectedFileEmpty,
+            Label,
+            Label16,
+            LeftArrow,
+            Link,
+            LinkExternal,
+            LupaButtonNormal,
+            MergeHasConflicts,
+            MergeLinkDelete,
+            MergeOutdated,
+            MergeRequestClosedIcon,
+            MergeRequestIcon,
+            MergeRequestMergedIcon,
+            MergeRequestNeedsRework,
+            MergeRequestNewCommentIcon,
+            MergeRequestOpenIcon,
+            MergeRequestReviewed,
+            MergeRequestUnderReview,
+            MergeStatusApproved,
+            MergeStatusPendingReanalysis,
+            NewVersionIcon,
+            NoChanges,
+            NoReviewersYet,
+            NotificationBell,
+            NotificationsIcon,
+            OfflineFile,
+            OnboardingCloud,
+            OpenInBrowser,
+            OpenLink,
+            Origin,
+            Outgoing,
+            Pencil16,
+            PendingChanges,
+            PendingChangesEmptyState,
+            PlaceholderOffline,
+            PlaceholderOnline,
+            Preferences,
+            PreferencesDisabled,
+            ProcessInfo,
+            ProjectBlankSlate,
+            QuestionIcon,
+            QuestionOutline,
+            Refresh,
+            ReloadEnabled,
+            ReloadWkTree,
+            ReplicationLarge,
+            Repository,
+            ReviewAcceptedIcon,
+            ReviewApproved,
+            ReviewBranch,
+            ReviewChanges,
+            ReviewNeedsChanges,
+            ReviewPending,
+            ReviewRejectedIcon,
+            ReviewRequestedIcon,
+            RightArrow,
+            SelectMemberChecked,
+            ServerTable,
+            ShelveBannerIcon,
+            ShelvedChangesDialog,
+            ShowBranchIcon,
+            ShowHiddenBranchesOff,
+            ShowHiddenBranchesOn,
+            StatusClosed,
+            StatusDanger,
+            StatusDraft,
+            StatusHelp,
+            StatusInfoMedium,
+            StatusOk,
+            StatusOpen,
+            StatusRefresh,
+            StatusSuccessMedium,
+            StatusWarning,
+            TableElemStatusUnknown,
+            ToolbarHelp,
+            TopbarOptions,
+            Trash,
+            UserGroup,
+            VfsFile,
+            ViewModeList,
+            ViewModeTree,
+            Warn,
+            WarnMessage,
+            WarningIconEmbedded,
+            WarningXL,
+            WizardSuccess,
+            WkHelpIcon,
+        }
+
+        public static IImage GetImage(Name name)
+        {
+            return CreateBlankImage(null);
+        }
+
+        public static IImage GetImage(Name name, ThemeBrushes.Name tint)
+        {
+            return CreateBlankImage(ThemeBrushes.GetBrush(tint));
+        }
+
+        public static IImage GetFileIcon(string path)
+        {
+            return CreateBlankImage(null);
+        }
+
+        public static IImage GetDirectoryIcon()
+        {
+            return CreateBlankImage(null);
+        }
+
+        public static IImage GetDirectoryIcon(ThemeBrushes.Name tint)
+        {
+            return CreateBlankImage(ThemeBrushes.GetBrush(tint));
+        }
+
+        public static WindowIcon GetApplicationWindowIcon()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// An empty square with a faint outline in the tint colour, so that a placeholder keeps the
+        /// layout of the icon it stands for.
+        /// </summary>
+        static IImage CreateBlankImage(IBrush tint)
+        {
+            GeometryDrawing drawing = new GeometryDrawing();
+            drawing.Geometry = new RectangleGeometry(new Rect(0, 0, ICON_SIZE, ICON_SIZE));
+            drawing.Brush = Brushes.Transparent;
+
+            if (tint != null)
+                drawing.Pen = new Pen(tint, 0.5);
+
+            return new DrawingImage(drawing);
+        }
+
+        const double ICON_SIZE = 16;
+    }
+}
