@@ -62,6 +62,8 @@ namespace AppUiFramework
 
         public DialogResult DialogResult { get { return mDialogResult; } }
 
+        protected Panel ButtonsPanel { get { return mButtonsPanel; } }
+
         public void SetTitle(string title)
         {
             mTitleTextBlock.Text = title;

@@ -1,0 +1,79 @@
+// Stands in for the UI framework's message box: a title, a selectable message and a row of
+// caption buttons; it remembers which button closed it.
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+
+using AppUiFramework.ControlBuilder;
+using AppUiFramework.Exceptions;
+
+namespace AppUiFramework.Controls
+{
+    public class MessageBox : PlasticDialog, System.IDisposable
+    {
+        public string Text { get { return mText; } }
+
+        public new Panel ButtonsPanel { get { return base.ButtonsPanel; } }
+
+        /// <summary>
+        /// Index in the captions given of the button that closed the box, or -1.
+        /// </summary>
+        public int ClickedButtonIndex { get { return mClickedButtonIndex; } }
+
+        /// <summary>
+        /// Null captions are skipped. The first button is the default one (Enter) and the last one
+        /// answers Escape.
+        /// </summary>
+        public MessageBox(string title, string text, params string[] buttonCaptions)
+        {
+            mText = text;
+            mCaptions = buttonCaptions;
+
+            Title = title ?? string.Empty;
+            Width = DIALOG_WIDTH;
+
+            SetTitle(title);
+            AddComponents(TextBoxes.CreateSelectableMultilineLabel(text));
+
+            Button lastButton = null;
+
+            foreach (string caption in buttonCaptions)
+            {
+                if (caption == null)
+                    continue;
+
+                Button button = lastButton == null ?
+                    Buttons.CreatePrimaryButton(string.Empty) :
+                    Buttons.CreateButton(string.Empty);
+                button.Content = TextBlocks.CreateTextBlock(caption);
+                button.IsDefault = lastButton == null;
+                button.Tag = caption;
+                mEventExceptionsCatcher.SetClickEvent(button, Button_Click);
+                AddButtons(button);
+                lastButton = button;
+            }
+
+            if (lastButton != null)
+                lastButton.IsCancel = true;
+        }
+
+        void System.IDisposable.Dispose()
+        {
+            foreach (Control control in ButtonsPanel.Children)
+                mEventExceptionsCatcher.UnsetClickEvent((Button)control, Button_Click);
+        }
+
+        void Button_Click(object sender, RoutedEventArgs e)
+        {
+            mClickedButtonIndex = System.Array.IndexOf(mCaptions, ((Button)sender).Tag);
+            Close(mClickedButtonIndex == 0 ? DialogResult.Ok : DialogResult.Cancel);
+        }
+
+        readonly string mText;
+        readonly string[] mCaptions;
+        int mClickedButtonIndex = -1;
+
+        readonly EventExceptionsCatcher mEventExceptionsCatcher = new EventExceptionsCatcher();
+
+        const int DIALOG_WIDTH = 500;
+    }
+}
