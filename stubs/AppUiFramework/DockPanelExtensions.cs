@@ -20,7 +20,7 @@ namespace AppUiFramework
 
     public static class DockPanelExtensions
     {
-        public static void AddChildren(
+        public static DockPanel AddChildren(
             this DockPanel panel,
             object top = null,
             object left = null,
@@ -65,6 +65,8 @@ namespace AppUiFramework
 
             foreach (Control control in ToControls(fill, false))
                 panel.Children.Add(control);
+
+            return panel;
         }
 
         static void AddDocked(DockPanel panel, object slot, Dock dock)

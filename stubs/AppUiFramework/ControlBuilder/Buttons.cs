@@ -1,5 +1,7 @@
 // Stands in for the UI framework's button factory: plain, primary, danger, flat, toggle, radio,
 // split and link-style buttons with the framework's look.
+using System.Collections.Generic;
+
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
@@ -102,6 +104,18 @@ namespace AppUiFramework.ControlBuilder
             RadioButton result = new RadioButton();
             result.Content = text;
             return result;
+        }
+
+        public static Controls.RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, IList<string> captions)
+        {
+            return new Controls.RadioButtonGroup(groupName, captions, null);
+        }
+
+        public static Controls.RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, IList<string> captions, IList<IImage> images)
+        {
+            return new Controls.RadioButtonGroup(groupName, captions, images);
         }
 
         public static SplitButton CreateSplitButton(string text)

@@ -147,6 +147,28 @@ namespace AppUiFramework.Exceptions
             button.IsCheckedChanged -= Unwrap(button, handler);
         }
 
+        public void SetSelectedSegmentChangedEvent(Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler)
+        {
+            buttonGroup.SelectedSegmentChanged += ToEventHandler(Wrap(buttonGroup, handler));
+        }
+
+        public void UnsetSelectedSegmentChangedEvent(Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler)
+        {
+            buttonGroup.SelectedSegmentChanged -= ToEventHandler(Unwrap(buttonGroup, handler));
+        }
+
+        public static void SetSelectedSegmentChangedEvent(
+            Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            translator.Catcher.SetSelectedSegmentChangedEvent(buttonGroup, handler);
+        }
+
+        public static void UnsetSelectedSegmentChangedEvent(
+            Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
+        {
+            translator.Catcher.UnsetSelectedSegmentChangedEvent(buttonGroup, handler);
+        }
+
         public void SetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
         {
             textBox.TextChanged += Wrap(textBox, handler);

@@ -1,0 +1,58 @@
+// Stands in for the UI framework's group of radio buttons sharing one group name.
+using System;
+using System.Collections.Generic;
+
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+
+using AppUiFramework.ControlBuilder;
+
+namespace AppUiFramework.Controls
+{
+    public class RadioButtonGroup : StackPanel
+    {
+        public List<RadioButton> RadioButtons { get { return mRadioButtons; } }
+
+        public RadioButtonGroup(string groupName, IList<string> captions, IList<IImage> images)
+        {
+            Spacing = 5;
+
+            for (int i = 0; i < captions.Count; i++)
+            {
+                RadioButton radioButton = new RadioButton();
+                radioButton.GroupName = string.IsNullOrEmpty(groupName) ? GetHashCode().ToString() : groupName;
+                radioButton.Content = images != null && i < images.Count ?
+                    Buttons.CreateButtonContent(images[i], captions[i]) : (object)captions[i];
+                radioButton.Tag = captions[i];
+                mRadioButtons.Add(radioButton);
+                Children.Add(radioButton);
+            }
+        }
+
+        public void CheckRadioButton(int index)
+        {
+            if (index >= 0 && index < mRadioButtons.Count)
+                mRadioButtons[index].IsChecked = true;
+        }
+
+        public int GetCheckedRadioButtonIndex()
+        {
+            return mRadioButtons.FindIndex(radioButton => radioButton.IsChecked == true);
+        }
+
+        public string GetCheckedRadioButtonText()
+        {
+            int index = GetCheckedRadioButtonIndex();
+            return index < 0 ? null : (string)mRadioButtons[index].Tag;
+        }
+
+        public void AddIsCheckedChangedEvent(EventHandler<RoutedEventArgs> handler)
+        {
+            foreach (RadioButton radioButton in mRadioButtons)
+                radioButton.IsCheckedChanged += handler;
+        }
+
+        readonly List<RadioButton> mRadioButtons = new List<RadioButton>();
+    }
+}
