@@ -1,0 +1,114 @@
+// Stand-in for the client library's repository objects: branches, changesets, labels,
+// attribute types and reviews, as the store keeps and returns them.
+using System;
+using System.Collections.Generic;
+
+namespace Codice.CM.Common
+{
+    public class RepObjectInfo
+    {
+        public long Id { get; set; }
+        public Guid GUID { get; set; }
+        public string Comment { get; set; }
+        public SEID Owner { get; set; }
+        public long FIdOwner { get; set; }
+        public long FIdAcl { get; set; }
+        public DateTime UtcTimeStamp { get; set; }
+        public long RepId { get; set; }
+
+        public DateTime LocalTimeStamp
+        {
+            get { return UtcTimeStamp.ToLocalTime(); }
+        }
+    }
+
+    public class BranchInfo : RepObjectInfo
+    {
+        // Full hierarchical name, such as /main/task.
+        public string Name { get; set; }
+        public long ParentId { get; set; }
+        // Head changeset of the branch.
+        public long Changeset { get; set; }
+        public bool IsHidden { get; set; }
+
+        public string BranchName
+        {
+            get { return Name; }
+        }
+
+        public bool IsMainBranch()
+        {
+            return Name == "/main";
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    public class ChangesetInfo : RepObjectInfo
+    {
+        public long ChangesetId { get; set; }
+        public long BranchId { get; set; }
+        public long ParentId { get; set; }
+        public string BranchName { get; set; }
+
+        public override string ToString()
+        {
+            return ChangesetId.ToString();
+        }
+    }
+
+    public class MarkerInfo : RepObjectInfo
+    {
+        public string Name { get; set; }
+        // Id of the labelled changeset.
+        public long Changeset { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    public class MarkerExtendedInfo : MarkerInfo
+    {
+        public long BranchId { get; set; }
+        public string BranchName { get; set; }
+    }
+
+    public class AttributeInfo : RepObjectInfo
+    {
+        public string Name { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    public class AttributeRealizationInfo
+    {
+        public long Id { get; set; }
+        public long AttributeId { get; set; }
+        public long ObjectId { get; set; }
+        public string Value { get; set; }
+    }
+
+    public class ReviewerInfo
+    {
+        public SEID Reviewer { get; set; }
+        public int Status { get; set; }
+    }
+
+    public class ReviewInfo : RepObjectInfo
+    {
+        public string Title { get; set; }
+        public int Status { get; set; }
+        public SEID Assignee { get; set; }
+        public long TargetId { get; set; }
+        public int TargetType { get; set; }
+        public List<ReviewerInfo> Reviewers { get; set; }
+    }
+}

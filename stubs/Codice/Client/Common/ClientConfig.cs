@@ -1,0 +1,22 @@
+// Stand-in for the client library's configuration: client.conf in the user config folder,
+// kept by the stand-in server's ClientConfiguration.
+namespace Codice.Client.Common
+{
+    public class ClientConfig
+    {
+        public static ClientConfig Get()
+        {
+            return new ClientConfig();
+        }
+
+        public static bool IsConfigured()
+        {
+            return StandInServer.ClientConfiguration.IsConfigured();
+        }
+
+        public string GetDefaultServer()
+        {
+            return StandInServer.ClientConfiguration.GetServer();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the client library's exception handler: logs the error through Codice.LogWrapper.
+using System;
+
+using Codice.LogWrapper;
+
+namespace Codice.Client.Common.Threading
+{
+    public static class ExceptionsHandler
+    {
+        public static void HandleException(Exception ex)
+        {
+            HandleException("Client", ex);
+        }
+
+        public static void HandleException(string origin, Exception ex)
+        {
+            LogException(origin, ex);
+            DisplayException(ex);
+        }
+
+        public static void LogException(string origin, Exception ex)
+        {
+            mLog.ErrorFormat("{0}: {1}", origin, ex.Message);
+            mLog.Debug(ex.StackTrace);
+        }
+
+        public static void DisplayException(Exception ex)
+        {
+            mLog.ErrorFormat("Displayed error: {0}", ex.Message);
+        }
+
+        static readonly ILog mLog = LogManager.GetLogger("ExceptionsHandler");
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the client library's path helpers between local paths and workspace ("cm") paths.
+using System.IO;
+
+namespace Codice.Client.Common
+{
+    public static class WorkspacePath
+    {
+        public static string GetWorkspacePathFromCmPath(string wkPath, string cmPath, char separator)
+        {
+            string relative = cmPath.TrimStart('/').Replace('/', separator);
+            return string.IsNullOrEmpty(relative)
+                ? wkPath
+                : wkPath.TrimEnd(separator) + separator + relative;
+        }
+
+        public static string ClientToCM(string path, string wkPath)
+        {
+            return StandInServer.Workspaces.ToWorkspacePath(wkPath, path);
+        }
+
+        public static string GetWorkspaceRelativePath(string wkPath, string path)
+        {
+            return Path.GetRelativePath(wkPath, path);
+        }
+    }
+}

@@ -1,0 +1,39 @@
+// Stand-in for the GUI library's client API: the calls the program makes to the server and
+// to its workspaces.
+using System;
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+using Codice.Client.Common;
+
+namespace PlasticGui
+{
+    public interface IPlasticAPI
+    {
+        List<WorkspaceInfo> GetAllWorkspaces();
+        WorkspaceInfo[] GetAllWorkspacesArray();
+        WorkspaceInfo GetWorkspaceFromPath(string path);
+        RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo);
+        RepositoryInfo GetRootRepositoryInfo(WorkspaceInfo wkInfo);
+        RepositoryInfo GetRootRepositoryInfo(string path);
+        RepositoryInfo GetRepositoryInfo(RepositorySpec repSpec);
+        BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo);
+        long GetWorkingChangeset(RepositorySpec repSpec, WorkspaceInfo wkInfo);
+        long GetCurrentChangesetOnWorkspace(WorkspaceInfo wkInfo);
+        BranchInfo GetMainBranch(RepositorySpec repSpec);
+        BranchInfo GetBranchInfo(RepositorySpec repSpec, Guid branchGuid);
+        BranchInfo GetBranchInfo(RepositorySpec repSpec, string branchName);
+        BranchInfo GetBranchInfo(RepositoryInfo repInfo, long branchId);
+        ChangesetInfo GetChangesetInfo(RepositorySpec repSpec, Guid changesetGuid);
+        ChangesetInfo GetChangesetInfoFromId(RepositorySpec repSpec, long changesetId);
+        MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
+        Guid GetProjectGuid(RepositorySpec repSpec);
+        QueryResult FindQuery(WorkspaceInfo wkInfo, string query);
+        QueryResult FindQuery(RepositorySpec repSpec, string query);
+        void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
+        string ResolveServerFromUserInput(string server);
+        ResolvedUser GetCurrentUser(string server);
+        string GetUserName(string server, SEID seid);
+        List<ResolvedUser> GetUserNames(string server, List<SEID> seids);
+    }
+}

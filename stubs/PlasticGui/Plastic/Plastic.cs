@@ -1,0 +1,8 @@
+// Stand-in for the GUI library's entry to the client API: Plastic.API.
+namespace PlasticGui
+{
+    public static class Plastic
+    {
+        public static IPlasticAPI API { get; } = new PlasticAPI();
+    }
+}

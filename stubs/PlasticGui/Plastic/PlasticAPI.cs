@@ -1,0 +1,168 @@
+// Stand-in for the GUI library's client API implementation, answered by the stand-in server.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.Client.Common;
+using StandInServer;
+
+namespace PlasticGui
+{
+    public class PlasticAPI : IPlasticAPI
+    {
+        public List<WorkspaceInfo> GetAllWorkspaces()
+        {
+            return Workspaces.GetAll();
+        }
+
+        public WorkspaceInfo[] GetAllWorkspacesArray()
+        {
+            return Workspaces.GetAll().ToArray();
+        }
+
+        public WorkspaceInfo GetWorkspaceFromPath(string path)
+        {
+            return Workspaces.FindFromPath(path);
+        }
+
+        public RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo)
+        {
+            return Workspaces.GetRepositorySpec(wkInfo);
+        }
+
+        public RepositoryInfo GetRootRepositoryInfo(WorkspaceInfo wkInfo)
+        {
+            return GetRepositoryInfo(Workspaces.GetRepositorySpec(wkInfo));
+        }
+
+        public RepositoryInfo GetRootRepositoryInfo(string path)
+        {
+            WorkspaceInfo wkInfo = Workspaces.FindFromPath(path);
+
+            if (wkInfo == null)
+                throw new CmClientException("'{0}' is not in a workspace.", path);
+
+            return GetRootRepositoryInfo(wkInfo);
+        }
+
+        public RepositoryInfo GetRepositoryInfo(RepositorySpec repSpec)
+        {
+            return Store.Load(repSpec).Info;
+        }
+
+        public BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo)
+        {
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+            return StandInServer.Repository.GetBranch(
+                Store.Load(Workspaces.GetRepositorySpec(wkInfo)), metadata.BranchName);
+        }
+
+        public long GetWorkingChangeset(RepositorySpec repSpec, WorkspaceInfo wkInfo)
+        {
+            return Workspaces.GetMetadata(wkInfo).ChangesetId;
+        }
+
+        public long GetCurrentChangesetOnWorkspace(WorkspaceInfo wkInfo)
+        {
+            return Workspaces.GetMetadata(wkInfo).ChangesetId;
+        }
+
+        public BranchInfo GetMainBranch(RepositorySpec repSpec)
+        {
+            return StandInServer.Repository.GetBranch(Store.Load(repSpec), "/main");
+        }
+
+        public BranchInfo GetBranchInfo(RepositorySpec repSpec, Guid branchGuid)
+        {
+            return Store.Load(repSpec).Branches.FirstOrDefault(b => b.GUID == branchGuid);
+        }
+
+        public BranchInfo GetBranchInfo(RepositorySpec repSpec, string branchName)
+        {
+            return StandInServer.Repository.FindBranch(Store.Load(repSpec), branchName);
+        }
+
+        public BranchInfo GetBranchInfo(RepositoryInfo repInfo, long branchId)
+        {
+            return Store.Load(repInfo.GetRepSpec()).Branches.FirstOrDefault(b => b.Id == branchId);
+        }
+
+        public ChangesetInfo GetChangesetInfo(RepositorySpec repSpec, Guid changesetGuid)
+        {
+            return Store.Load(repSpec).Changesets.FirstOrDefault(c => c.GUID == changesetGuid);
+        }
+
+        public ChangesetInfo GetChangesetInfoFromId(RepositorySpec repSpec, long changesetId)
+        {
+            return Store.Load(repSpec).Changesets.FirstOrDefault(c => c.ChangesetId == changesetId);
+        }
+
+        public MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId)
+        {
+            return Store.Load(repSpec).Labels.FirstOrDefault(l => l.Id == labelId);
+        }
+
+        public Guid GetProjectGuid(RepositorySpec repSpec)
+        {
+            return Store.Load(repSpec).Info.GUID;
+        }
+
+        public QueryResult FindQuery(WorkspaceInfo wkInfo, string query)
+        {
+            return Find(Workspaces.GetRepositorySpec(wkInfo), query);
+        }
+
+        public QueryResult FindQuery(RepositorySpec repSpec, string query)
+        {
+            return Find(repSpec, query);
+        }
+
+        public void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment)
+        {
+            StandInServer.Repository.UpdateComment(repSpec, repObject.Id, comment);
+            repObject.Comment = comment;
+        }
+
+        public string ResolveServerFromUserInput(string server)
+        {
+            if (string.IsNullOrWhiteSpace(server))
+                return ClientConfiguration.GetServer();
+
+            return server.Trim();
+        }
+
+        public ResolvedUser GetCurrentUser(string server)
+        {
+            string user = ClientConfiguration.GetUser();
+            return new ResolvedUser(new SEID(user), user);
+        }
+
+        public string GetUserName(string server, SEID seid)
+        {
+            return seid == null ? null : seid.Data;
+        }
+
+        public List<ResolvedUser> GetUserNames(string server, List<SEID> seids)
+        {
+            return seids.Distinct().Select(s => new ResolvedUser(s, GetUserName(server, s))).ToList();
+        }
+
+        static QueryResult Find(RepositorySpec defaultRepSpec, string text)
+        {
+            Query query = Query.Parse(text);
+
+            RepositorySpec repSpec = query.Repository == null
+                ? defaultRepSpec
+                : Store.ParseRepSpec(query.Repository, defaultRepSpec.Server);
+
+            RepositoryData data = Store.Load(repSpec);
+
+            return new QueryResult
+            {
+                RepInfos = new[] { data.Info },
+                Result = new[] { query.Run(data, ClientConfiguration.GetUser()) }
+            };
+        }
+    }
+}

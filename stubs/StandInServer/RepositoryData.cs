@@ -1,0 +1,85 @@
+// Stand-in server: what one repository keeps, saved as one JSON file in its folder.
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
+namespace StandInServer
+{
+    public class RepositoryData
+    {
+        public RepositoryInfo Info { get; set; }
+        public long NextObjectId { get; set; } = 1;
+        public long NextChangesetId { get; set; } = 0;
+        public long NextShelveId { get; set; } = 1;
+
+        public List<BranchInfo> Branches { get; set; } = new List<BranchInfo>();
+        public List<ChangesetInfo> Changesets { get; set; } = new List<ChangesetInfo>();
+        // changeset id -> workspace-relative path ("/dir/file") -> blob hash; "" for a directory
+        public Dictionary<long, SortedDictionary<string, string>> Trees { get; set; } =
+            new Dictionary<long, SortedDictionary<string, string>>();
+        public List<MarkerInfo> Labels { get; set; } = new List<MarkerInfo>();
+        public List<AttributeInfo> AttributeTypes { get; set; } = new List<AttributeInfo>();
+        public List<AttributeRealizationInfo> AttributeValues { get; set; } =
+            new List<AttributeRealizationInfo>();
+        // shelves are changesets kept off-branch; ChangesetId is the shelve number
+        public List<ChangesetInfo> Shelves { get; set; } = new List<ChangesetInfo>();
+        public Dictionary<long, SortedDictionary<string, string>> ShelveTrees { get; set; } =
+            new Dictionary<long, SortedDictionary<string, string>>();
+        public List<MergeLinkData> MergeLinks { get; set; } = new List<MergeLinkData>();
+        public List<LockData> Locks { get; set; } = new List<LockData>();
+        public List<ReviewInfo> Reviews { get; set; } = new List<ReviewInfo>();
+        public List<ReviewCommentData> ReviewComments { get; set; } = new List<ReviewCommentData>();
+        public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
+
+        public long NewObjectId()
+        {
+            return NextObjectId++;
+        }
+    }
+
+    public class MergeLinkData
+    {
+        public long SourceChangesetId { get; set; }
+        public long DestinationChangesetId { get; set; }
+        public string Type { get; set; }
+    }
+
+    public class LockData
+    {
+        public string Path { get; set; }
+        public string Owner { get; set; }
+        public string BranchName { get; set; }
+        public string WorkspaceName { get; set; }
+        public System.DateTime Date { get; set; }
+    }
+
+    public class ReviewCommentData
+    {
+        public long Id { get; set; }
+        public long ReviewId { get; set; }
+        public long RevisionId { get; set; }
+        public long ChangesetId { get; set; }
+        public string Owner { get; set; }
+        public string Text { get; set; }
+        public System.DateTime Date { get; set; }
+    }
+
+    public class PermissionData
+    {
+        // object spec the entry applies to: "repserver", "rep:<name>", "br:<name>", ...
+        public string Object { get; set; }
+        public string User { get; set; }
+        public bool IsGroup { get; set; }
+        public List<string> Allowed { get; set; } = new List<string>();
+        public List<string> Denied { get; set; } = new List<string>();
+    }
+
+    public class ServerData
+    {
+        public List<string> Users { get; set; } = new List<string>();
+        public Dictionary<string, List<string>> Groups { get; set; } =
+            new Dictionary<string, List<string>>();
+        public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
+        public long NextRepositoryId { get; set; } = 1;
+    }
+}

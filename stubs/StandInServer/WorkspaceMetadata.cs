@@ -1,0 +1,61 @@
+// Stand-in server: the hidden metadata folder of a workspace (repository, branch, changeset,
+// each loaded file's base content, checkouts, additions, moves and pending merge links).
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace StandInServer
+{
+    public class WorkspaceMetadata
+    {
+        public string Server { get; set; }
+        public string Repository { get; set; }
+        public string BranchName { get; set; }
+        public long ChangesetId { get; set; }
+        // workspace path ("/dir/file") -> blob hash of the loaded revision
+        public SortedDictionary<string, string> Files { get; set; } =
+            new SortedDictionary<string, string>(System.StringComparer.Ordinal);
+        public List<string> CheckedOut { get; set; } = new List<string>();
+        public List<string> Added { get; set; } = new List<string>();
+        public List<MoveData> Moves { get; set; } = new List<MoveData>();
+        public List<MergeLinkData> PendingMergeLinks { get; set; } = new List<MergeLinkData>();
+
+        public static bool Exists(string wkPath)
+        {
+            return File.Exists(GetFile(wkPath));
+        }
+
+        public static WorkspaceMetadata Load(string wkPath)
+        {
+            return JsonSerializer.Deserialize<WorkspaceMetadata>(File.ReadAllText(GetFile(wkPath)));
+        }
+
+        public void Save(string wkPath)
+        {
+            Directory.CreateDirectory(Path.Combine(wkPath, DIRECTORY));
+            File.WriteAllText(GetFile(wkPath),
+                JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true }));
+        }
+
+        public static void Delete(string wkPath)
+        {
+            string dir = Path.Combine(wkPath, DIRECTORY);
+
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+        }
+
+        static string GetFile(string wkPath)
+        {
+            return Path.Combine(wkPath, DIRECTORY, "workspace.json");
+        }
+
+        public const string DIRECTORY = ".plastic";
+    }
+
+    public class MoveData
+    {
+        public string Source { get; set; }
+        public string Destination { get; set; }
+    }
+}
