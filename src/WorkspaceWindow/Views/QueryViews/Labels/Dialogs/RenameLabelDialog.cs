@@ -8,15 +8,12 @@ using AppUiFramework.Exceptions;
 
 using Codice.CM.Common;
 using Codice.Client.Commands;
-using Codice.Client.Commands.WkTree;
-using Codice.Client.Common.Icons;
 using Codice.Client.Common.Threading;
 using Codice.LogWrapper;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.QueryViews.Labels;
 
-using PlasticAvalonia.Actions;
 using PlasticAvalonia.Ui;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs

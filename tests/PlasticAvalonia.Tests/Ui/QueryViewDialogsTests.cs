@@ -1,0 +1,88 @@
+using System.Threading.Tasks;
+
+using Avalonia.Headless.XUnit;
+using Xunit;
+
+using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.QueryViews.Branches;
+using PlasticGui.WorkspaceWindow.QueryViews.Labels;
+
+using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs;
+
+namespace PlasticAvalonia.Tests.Ui
+{
+    public class QueryViewDialogsTests
+    {
+        [AvaloniaFact]
+        public void RenameBranchKeepsAnEmptyOrTakenNameAndReturnsAFreeOne()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                BranchInfo main = Plastic.API.GetMainBranch(repSpec);
+                StandInServer.Repository.CreateBranch(repSpec, "/main/task", main.Changeset, null);
+                BranchInfo task = Plastic.API.GetBranchInfo(repSpec, "/main/task");
+
+                Task<BranchRenameData> rename = RenameBranchDialog.RenameBranchAsync(
+                    driver.Owner, repSpec, task);
+                InputTextDialog dialog = driver.GetDialog<InputTextDialog>();
+
+                Assert.Equal("task", dialog.NameEntry.Text);
+
+                dialog.NameEntry.Text = " ";
+                DialogDriver.Click(dialog.OkButton);
+                Assert.False(rename.IsCompleted);
+                Assert.Equal(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.EmptyNameError),
+                    dialog.NotificationLabel.Text);
+
+                StandInServer.Repository.CreateBranch(repSpec, "/main/taken", main.Changeset, null);
+                dialog.NameEntry.Text = "taken";
+                DialogDriver.Click(dialog.OkButton);
+                Assert.False(rename.IsCompleted);
+                Assert.Contains("/main/taken", dialog.NotificationLabel.Text);
+
+                dialog.NameEntry.Text = "feature";
+                DialogDriver.Click(dialog.OkButton);
+                BranchRenameData result = DialogDriver.WaitResult(rename);
+
+                Assert.True(result.Result);
+                Assert.Equal("feature", result.NewName);
+                Assert.Same(task, result.BranchInfo);
+            }
+        }
+
+        [AvaloniaFact]
+        public void RenameLabelKeepsAnotherLabelsNameAndReturnsAFreeOne()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                BranchInfo main = Plastic.API.GetMainBranch(repSpec);
+                MarkerInfo first = StandInServer.Repository.CreateLabel(repSpec, "BL001", main.Changeset, null);
+                StandInServer.Repository.CreateLabel(repSpec, "BL002", main.Changeset, null);
+
+                Task<LabelRenameData> rename = RenameLabelDialog.RenameLabelAsync(
+                    repSpec, first, driver.Owner);
+                InputTextDialog dialog = driver.GetDialog<InputTextDialog>();
+
+                dialog.NameEntry.Text = "BL002";
+                DialogDriver.Click(dialog.OkButton);
+                Assert.False(rename.IsCompleted);
+                Assert.Equal(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.LabelAlreadyExistsError, "BL002"),
+                    dialog.NotificationLabel.Text);
+
+                dialog.NameEntry.Text = "RELEASE_1";
+                DialogDriver.Click(dialog.OkButton);
+                LabelRenameData result = DialogDriver.WaitResult(rename);
+
+                Assert.True(result.Result);
+                Assert.Equal("RELEASE_1", result.NewName);
+            }
+        }
+    }
+}
