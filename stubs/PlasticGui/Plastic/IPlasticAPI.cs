@@ -35,5 +35,6 @@ namespace PlasticGui
         ResolvedUser GetCurrentUser(string server);
         string GetUserName(string server, SEID seid);
         List<ResolvedUser> GetUserNames(string server, List<SEID> seids);
+        void SendLicense(string server, byte[] license);
     }
 }

@@ -148,6 +148,11 @@ namespace PlasticGui
             return seids.Distinct().Select(s => new ResolvedUser(s, GetUserName(server, s))).ToList();
         }
 
+        public void SendLicense(string server, byte[] license)
+        {
+            License.Install(server, license);
+        }
+
         static QueryResult Find(RepositorySpec defaultRepSpec, string text)
         {
             Query query = Query.Parse(text);

@@ -4,7 +4,7 @@ using Avalonia.Layout;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Theme;
 using PlasticGui;
-using WorkspaceLicenseNotification;
+using static PlasticAvalonia.WorkspaceWindow.WorkspaceLicenseNotification;
 
 namespace PlasticAvalonia.WorkspaceWindow.License.Notification
 {

@@ -20,7 +20,7 @@ using AppUiFramework.Theme;
 using PlasticGui;
 using PlasticGui.Configuration;
 
-using WorkspaceLicenseNotification;
+using static PlasticAvalonia.WorkspaceWindow.WorkspaceLicenseNotification;
 
 namespace PlasticAvalonia.WorkspaceWindow.License.Notification
 {

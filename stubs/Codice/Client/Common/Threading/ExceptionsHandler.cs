@@ -1,4 +1,5 @@
-// Stand-in for the client library's exception handler: logs the error through Codice.LogWrapper.
+// Stand-in for the client library's exception handler: logs the error through Codice.LogWrapper
+// and shows it through GuiMessage.
 using System;
 
 using Codice.LogWrapper;
@@ -26,7 +27,7 @@ namespace Codice.Client.Common.Threading
 
         public static void DisplayException(Exception ex)
         {
-            mLog.ErrorFormat("Displayed error: {0}", ex.Message);
+            GuiMessage.ShowError(ex.Message);
         }
 
         static readonly ILog mLog = LogManager.GetLogger("ExceptionsHandler");

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+
+using Xunit;
+
+namespace PlasticAvalonia.Tests.Core
+{
+    [CollectionDefinition("Home", DisableParallelization = true)]
+    public class HomeCollection
+    {
+    }
+
+    /// <summary>
+    /// Points HOME (and so the user config folder and the stand-in server) at a fresh folder,
+    /// with the client configured on a server named "local".
+    /// </summary>
+    internal class TempHome : IDisposable
+    {
+        internal const string SERVER = "local";
+
+        internal string Path { get { return mHome; } }
+
+        internal TempHome()
+        {
+            mOldHome = Environment.GetEnvironmentVariable("HOME");
+            mHome = System.IO.Path.Combine(
+                System.IO.Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(mHome);
+            Environment.SetEnvironmentVariable("HOME", mHome);
+
+            StandInServer.ClientConfiguration.Configure(SERVER, "alice");
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("HOME", mOldHome);
+            Directory.Delete(mHome, true);
+        }
+
+        readonly string mOldHome;
+        readonly string mHome;
+    }
+}
