@@ -407,6 +407,8 @@ namespace PlasticGui
             Delete,
             DeleteAttributeMenuItem,
             DeleteBranch,
+            DeleteBranchConfirmation,
+            DeleteBranchesConfirmation,
             DeleteBranchTitle,
             DeleteButton,
             DeleteChangelist,

@@ -44,9 +44,13 @@ namespace PlasticAvalonia.Tests.Ui
             return mOwner.OwnedWindows.OfType<T>().Single();
         }
 
+        /// <summary>
+        /// Like a user, a click on a disabled button does nothing.
+        /// </summary>
         internal static void Click(Button button)
         {
-            button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            if (button.IsEffectivelyEnabled)
+                button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             RunPendingWork();
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Avalonia.Headless.XUnit;
@@ -82,6 +83,29 @@ namespace PlasticAvalonia.Tests.Ui
 
                 Assert.True(result.Result);
                 Assert.Equal("RELEASE_1", result.NewName);
+            }
+        }
+    
+        [AvaloniaFact]
+        public void DeleteBranchConfirmsOnlyOnceTheBoxIsTicked()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                BranchInfo main = Plastic.API.GetMainBranch(repSpec);
+                BranchInfo task = StandInServer.Repository.CreateBranch(repSpec, "/main/task", main.Changeset, null);
+
+                Task<bool> confirm = DeleteBranchDialog.UserConfirmsDelete(
+                    driver.Owner, new List<BranchInfo> { task });
+                DeleteBranchDialog dialog = driver.GetDialog<DeleteBranchDialog>();
+
+                DialogDriver.Click(dialog.DeleteButton);
+                Assert.False(confirm.IsCompleted);
+
+                dialog.ConfirmationCheckBox.IsChecked = true;
+                DialogDriver.Click(dialog.DeleteButton);
+
+                Assert.True(DialogDriver.WaitResult(confirm));
             }
         }
     }

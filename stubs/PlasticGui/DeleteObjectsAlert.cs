@@ -1,0 +1,25 @@
+// Stands in for the GUI library's texts that ask to confirm a deletion.
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+
+namespace PlasticGui
+{
+    public static class DeleteObjectsAlert
+    {
+        public static string BuildDeleteBranchConfirmationMessage(IList<BranchInfo> branches)
+        {
+            if (branches.Count == 1)
+            {
+                return PlasticLocalization.GetString(
+                    PlasticLocalization.Name.DeleteBranchConfirmation, branches[0].Name);
+            }
+
+            return PlasticLocalization.GetString(
+                PlasticLocalization.Name.DeleteBranchesConfirmation,
+                branches.Count,
+                string.Join("\n", branches.Select(branch => branch.Name)));
+        }
+    }
+}
