@@ -6,10 +6,12 @@ using Xunit;
 
 using Codice.CM.Common;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.QueryViews.Attributes;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using PlasticGui.WorkspaceWindow.QueryViews.Labels;
 
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs;
 
@@ -106,6 +108,37 @@ namespace PlasticAvalonia.Tests.Ui
                 DialogDriver.Click(dialog.DeleteButton);
 
                 Assert.True(DialogDriver.WaitResult(confirm));
+            }
+        }
+    
+        [AvaloniaFact]
+        public void CreateAttributeKeepsATakenNameAndReturnsANewOneWithItsComment()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                StandInServer.Repository.CreateAttributeType(repSpec, "status", null);
+
+                Task<AttributeData> create = AttributeDataDialog.CreateAttributeInRepoAsync(
+                    repSpec, driver.Owner);
+                AttributeDataDialog dialog = driver.GetDialog<AttributeDataDialog>();
+
+                dialog.NameTextField.Text = "status";
+                DialogDriver.Click(dialog.OkButton);
+                Assert.False(create.IsCompleted);
+                Assert.Equal(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.AttributeAlreadyExistsError, "status"),
+                    dialog.NotificationLabel.Text);
+
+                dialog.NameTextField.Text = "priority";
+                dialog.CommentTextView.Text = "high, medium or low";
+                DialogDriver.Click(dialog.OkButton);
+                AttributeData result = DialogDriver.WaitResult(create);
+
+                Assert.True(result.Result);
+                Assert.Equal("priority", result.Name);
+                Assert.Equal("high, medium or low", result.Comment);
+                Assert.Null(result.AttributeInfo);
             }
         }
     }
