@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Avalonia.Headless.XUnit;
@@ -5,10 +6,12 @@ using Xunit;
 
 using Codice.CM.Common;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.QueryViews.Attributes;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using PlasticGui.WorkspaceWindow.QueryViews.Labels;
 
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs;
 
@@ -82,6 +85,60 @@ namespace PlasticAvalonia.Tests.Ui
 
                 Assert.True(result.Result);
                 Assert.Equal("RELEASE_1", result.NewName);
+            }
+        }
+    
+        [AvaloniaFact]
+        public void DeleteBranchConfirmsOnlyOnceTheBoxIsTicked()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                BranchInfo main = Plastic.API.GetMainBranch(repSpec);
+                BranchInfo task = StandInServer.Repository.CreateBranch(repSpec, "/main/task", main.Changeset, null);
+
+                Task<bool> confirm = DeleteBranchDialog.UserConfirmsDelete(
+                    driver.Owner, new List<BranchInfo> { task });
+                DeleteBranchDialog dialog = driver.GetDialog<DeleteBranchDialog>();
+
+                DialogDriver.Click(dialog.DeleteButton);
+                Assert.False(confirm.IsCompleted);
+
+                dialog.ConfirmationCheckBox.IsChecked = true;
+                DialogDriver.Click(dialog.DeleteButton);
+
+                Assert.True(DialogDriver.WaitResult(confirm));
+            }
+        }
+    
+        [AvaloniaFact]
+        public void CreateAttributeKeepsATakenNameAndReturnsANewOneWithItsComment()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                StandInServer.Repository.CreateAttributeType(repSpec, "status", null);
+
+                Task<AttributeData> create = AttributeDataDialog.CreateAttributeInRepoAsync(
+                    repSpec, driver.Owner);
+                AttributeDataDialog dialog = driver.GetDialog<AttributeDataDialog>();
+
+                dialog.NameTextField.Text = "status";
+                DialogDriver.Click(dialog.OkButton);
+                Assert.False(create.IsCompleted);
+                Assert.Equal(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.AttributeAlreadyExistsError, "status"),
+                    dialog.NotificationLabel.Text);
+
+                dialog.NameTextField.Text = "priority";
+                dialog.CommentTextView.Text = "high, medium or low";
+                DialogDriver.Click(dialog.OkButton);
+                AttributeData result = DialogDriver.WaitResult(create);
+
+                Assert.True(result.Result);
+                Assert.Equal("priority", result.Name);
+                Assert.Equal("high, medium or low", result.Comment);
+                Assert.Null(result.AttributeInfo);
             }
         }
     }
