@@ -179,6 +179,82 @@ namespace StandInServer
             return result;
         }
 
+        // A deleted file and a private file are one move when their contents match within the
+        // allowed share of changed lines.
+        public static void DetectMoves(
+            WorkspaceInfo wkInfo,
+            List<WorkspaceChange> changes,
+            double allowedChangesPerUnit,
+            bool bBinMatchingOnlySameExtension,
+            bool bTxtMatchingOnlySameExtension,
+            bool bPreferSameNameMatch)
+        {
+            WorkspaceMetadata metadata = GetMetadata(wkInfo);
+            RepositorySpec repSpec = GetRepositorySpec(wkInfo);
+
+            List<WorkspaceChange> privates = changes
+                .Where(c => c.Type == WorkspaceChangeType.Private).ToList();
+
+            foreach (WorkspaceChange deleted in changes
+                .Where(c => c.Type == WorkspaceChangeType.Deleted).ToList())
+            {
+                string[] oldLines = ReadLines(Store.GetBlob(repSpec, metadata.Files[deleted.Path]));
+
+                IEnumerable<WorkspaceChange> candidates = privates.Where(p =>
+                    !(oldLines == null ? bBinMatchingOnlySameExtension : bTxtMatchingOnlySameExtension)
+                    || Path.GetExtension(p.Path) == Path.GetExtension(deleted.Path));
+
+                if (bPreferSameNameMatch)
+                    candidates = candidates.OrderBy(p =>
+                        Path.GetFileName(p.Path) == Path.GetFileName(deleted.Path) ? 0 : 1);
+
+                WorkspaceChange match = candidates.FirstOrDefault(p => IsSimilar(
+                    oldLines,
+                    metadata.Files[deleted.Path],
+                    ToLocalPath(wkInfo.ClientPath, p.Path),
+                    allowedChangesPerUnit));
+
+                if (match == null)
+                    continue;
+
+                privates.Remove(match);
+                changes.Remove(match);
+                deleted.OldPath = deleted.Path;
+                deleted.Path = match.Path;
+                deleted.Type = WorkspaceChangeType.Moved;
+            }
+        }
+
+        static bool IsSimilar(
+            string[] oldLines, string oldHash, string newFile, double allowedChangesPerUnit)
+        {
+            if (oldLines == null)
+                return Store.HashFile(newFile) == oldHash;
+
+            string[] newLines = ReadLines(File.ReadAllBytes(newFile));
+
+            if (newLines == null)
+                return false;
+
+            int total = Math.Max(oldLines.Length, newLines.Length);
+
+            if (total == 0)
+                return true;
+
+            HashSet<string> newSet = new HashSet<string>(newLines);
+            int changed = oldLines.Count(l => !newSet.Contains(l)) + Math.Abs(newLines.Length - oldLines.Length);
+            return (double)changed / total <= allowedChangesPerUnit;
+        }
+
+        // null for binary content
+        static string[] ReadLines(byte[] content)
+        {
+            if (Array.IndexOf(content, (byte)0) >= 0)
+                return null;
+
+            return System.Text.Encoding.UTF8.GetString(content).Split('\n');
+        }
+
         public static void Add(WorkspaceInfo wkInfo, IEnumerable<string> localPaths)
         {
             WorkspaceMetadata metadata = GetMetadata(wkInfo);
@@ -295,7 +371,10 @@ namespace StandInServer
             RepositorySpec repSpec = GetRepositorySpec(wkInfo);
             string root = wkInfo.ClientPath;
 
-            foreach (WorkspaceChange change in Select(GetStatus(wkInfo), root, localPaths))
+            List<WorkspaceChange> status = GetStatus(wkInfo);
+            DetectMoves(wkInfo, status, 0.2, true, true, true);
+
+            foreach (WorkspaceChange change in Select(status, root, localPaths))
             {
                 if (!change.IsControlled)
                     continue;
