@@ -76,10 +76,12 @@ namespace StandInServer
                 if (data.Labels.Any(l => l.Name == name))
                     throw new CmClientException("The label '{0}' already exists.", name);
 
-                GetChangeset(data, changesetId);
+                ChangesetInfo changeset = GetChangeset(data, changesetId);
 
-                MarkerInfo label = new MarkerInfo
+                MarkerExtendedInfo label = new MarkerExtendedInfo
                 {
+                    BranchId = changeset.BranchId,
+                    BranchName = changeset.BranchName,
                     Id = data.NewObjectId(),
                     GUID = Guid.NewGuid(),
                     Name = name,

@@ -17,7 +17,7 @@ namespace StandInServer
         // changeset id -> workspace-relative path ("/dir/file") -> blob hash; "" for a directory
         public Dictionary<long, SortedDictionary<string, string>> Trees { get; set; } =
             new Dictionary<long, SortedDictionary<string, string>>();
-        public List<MarkerInfo> Labels { get; set; } = new List<MarkerInfo>();
+        public List<MarkerExtendedInfo> Labels { get; set; } = new List<MarkerExtendedInfo>();
         public List<AttributeInfo> AttributeTypes { get; set; } = new List<AttributeInfo>();
         public List<AttributeRealizationInfo> AttributeValues { get; set; } =
             new List<AttributeRealizationInfo>();

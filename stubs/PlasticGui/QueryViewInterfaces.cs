@@ -1,0 +1,28 @@
+// Stand-in for the GUI library's small callbacks through which the query views hand over their
+// query text, filter text, text filter and repository.
+using Codice.CM.Common;
+
+namespace PlasticGui
+{
+    public interface IGetQueryText
+    {
+        string Get();
+    }
+
+    public interface IGetFilterText
+    {
+        string Get();
+        void Clear();
+    }
+
+    public interface IGetFilter
+    {
+        Filter Get();
+        void Clear();
+    }
+
+    public interface IGetRepositorySpec
+    {
+        RepositorySpec Get();
+    }
+}

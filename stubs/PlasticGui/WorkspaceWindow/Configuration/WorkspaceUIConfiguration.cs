@@ -1,0 +1,49 @@
+// Stand-in for the GUI library's per-workspace view settings (display filters of the query views
+// and the saved filters), kept as JSON in the workspace's metadata folder.
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+using Codice.CM.Common;
+using Codice.Client.BaseCommands.LayoutFilters;
+using StandInServer;
+
+namespace PlasticGui.WorkspaceWindow.Configuration
+{
+    public class ViewFilters
+    {
+        public DateFilter DateFilter { get; set; }
+        public BranchFilter BranchFilter { get; set; }
+        public UserFilter UserFilter { get; set; }
+    }
+
+    public class WorkspaceUIConfiguration
+    {
+        public ViewFilters ChangesetsViewFilters { get; set; } = new ViewFilters();
+        public ViewFilters LabelsViewFilters { get; set; } = new ViewFilters();
+        public ViewFilters ShelvesViewFilters { get; set; } = new ViewFilters();
+        public ViewFilters AttributesViewFilters { get; set; } = new ViewFilters();
+        public List<BranchFilter> BranchFilters { get; set; } = new List<BranchFilter>();
+        public List<UserFilter> UserFilters { get; set; } = new List<UserFilter>();
+
+        public static WorkspaceUIConfiguration Get(WorkspaceInfo wkInfo)
+        {
+            string file = GetFile(wkInfo);
+
+            if (!File.Exists(file))
+                return new WorkspaceUIConfiguration();
+
+            return JsonSerializer.Deserialize<WorkspaceUIConfiguration>(File.ReadAllText(file));
+        }
+
+        public void Save(WorkspaceInfo wkInfo)
+        {
+            File.WriteAllText(GetFile(wkInfo), JsonSerializer.Serialize(this));
+        }
+
+        static string GetFile(WorkspaceInfo wkInfo)
+        {
+            return Path.Combine(wkInfo.ClientPath, WorkspaceMetadata.DIRECTORY, "workspaceui.conf");
+        }
+    }
+}

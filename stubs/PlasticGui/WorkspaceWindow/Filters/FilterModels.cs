@@ -1,0 +1,49 @@
+// Stand-in for the GUI library's entries of the user and branch display filters.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.Client.Common;
+
+namespace PlasticGui.WorkspaceWindow.Filters
+{
+    public class UserFilterModel
+    {
+        public SEID User { get; private set; }
+        public string Name { get; private set; }
+
+        public static UserFilterModel ToModel(ResolvedUser user)
+        {
+            return user == null ? null : new UserFilterModel { User = user.User, Name = user.Name };
+        }
+
+        public static List<UserFilterModel> ToModel(List<ResolvedUser> users)
+        {
+            return users.Select(ToModel).ToList();
+        }
+    }
+
+    public class BranchFilterModel
+    {
+        public Guid Guid { get; private set; }
+        public string Name { get; private set; }
+        public bool IsWorkingBranch { get; private set; }
+
+        public static BranchFilterModel ToModel(BranchInfo branch)
+        {
+            return branch == null ? null
+                : new BranchFilterModel { Guid = branch.GUID, Name = branch.Name, IsWorkingBranch = true };
+        }
+
+        public static List<BranchFilterModel> ToModel(List<BranchInfo> branches, BranchInfo workingBranch)
+        {
+            return branches.Select(b => new BranchFilterModel
+            {
+                Guid = b.GUID,
+                Name = b.Name,
+                IsWorkingBranch = workingBranch != null && workingBranch.GUID == b.GUID
+            }).ToList();
+        }
+    }
+}

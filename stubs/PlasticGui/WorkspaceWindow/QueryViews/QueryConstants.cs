@@ -1,0 +1,37 @@
+// Stand-in for the GUI library's default queries of the query views and the date clause the
+// display date filter adds to them.
+using System;
+using System.Globalization;
+
+using Codice.Client.BaseCommands.LayoutFilters;
+
+namespace PlasticGui.WorkspaceWindow.QueryViews
+{
+    public static class QueryConstants
+    {
+        public static string GetChangesetsQuery()
+        {
+            return BuildQueryFromDateFilter("find changeset", DateFilter.OneMonthAgo);
+        }
+
+        public static string BuildHiddenBranchesQuery()
+        {
+            return "find branch where hidden = 'true'";
+        }
+
+        public static string BuildQueryFromDateFilter(string findQuery, DateFilter dateFilter)
+        {
+            DateTime? sinceDate = dateFilter == null ? null : dateFilter.GetSinceDate();
+
+            if (sinceDate == null)
+                return findQuery;
+
+            string condition = string.Format(
+                "date >= '{0}'", sinceDate.Value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture));
+
+            return findQuery.IndexOf(" where ", StringComparison.OrdinalIgnoreCase) >= 0
+                ? findQuery + " and " + condition
+                : findQuery + " where " + condition;
+        }
+    }
+}
