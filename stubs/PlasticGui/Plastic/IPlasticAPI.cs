@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 
 using Codice.CM.Common;
+using Codice.CM.Common.Merge;
+using Codice.CM.Common.Mount;
 using Codice.Client.Common;
 
 namespace PlasticGui
@@ -36,5 +38,6 @@ namespace PlasticGui
         string GetUserName(string server, SEID seid);
         List<ResolvedUser> GetUserNames(string server, List<SEID> seids);
         void SendLicense(string server, byte[] license);
+        IDictionary<MountPoint, IList<PendingMergeLink>> GetPendingMergeLinks(WorkspaceInfo wkInfo);
     }
 }

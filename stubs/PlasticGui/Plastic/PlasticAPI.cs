@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
+using Codice.CM.Common.Merge;
+using Codice.CM.Common.Mount;
 using Codice.Client.Common;
 using StandInServer;
 
@@ -151,6 +153,21 @@ namespace PlasticGui
         public void SendLicense(string server, byte[] license)
         {
             License.Install(server, license);
+        }
+
+        public IDictionary<MountPoint, IList<PendingMergeLink>> GetPendingMergeLinks(WorkspaceInfo wkInfo)
+        {
+            Dictionary<MountPoint, IList<PendingMergeLink>> result =
+                new Dictionary<MountPoint, IList<PendingMergeLink>>();
+
+            List<PendingMergeLink> links = Workspaces.GetMetadata(wkInfo).PendingMergeLinks
+                .Select(l => new PendingMergeLink { SourceChangesetId = l.SourceChangesetId, MergeType = l.Type })
+                .ToList();
+
+            if (links.Count > 0)
+                result.Add(new MountPoint(Workspaces.GetRepositorySpec(wkInfo), "/"), links);
+
+            return result;
         }
 
         static QueryResult Find(RepositorySpec defaultRepSpec, string text)
