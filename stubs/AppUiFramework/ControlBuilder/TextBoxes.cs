@@ -55,6 +55,12 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static void AddSquareCornersClass(TextBox textBox)
+        {
+            textBox.Classes.Add("squareCorners");
+            textBox.CornerRadius = new CornerRadius(0);
+        }
+
         public static TextBox CreateSelectableMultilineLabel(string text)
         {
             TextBox result = CreateSelectableLabel(text);

@@ -1,0 +1,113 @@
+// Stands in for the UI framework's table cell: text, optional icon and tooltip, and the style and
+// colour the cell is drawn with.
+using Avalonia.Media;
+
+namespace AppUiFramework.DataGrid.CellPanels
+{
+    public class PlasticTableCell
+    {
+        public enum StyleType
+        {
+            Default,
+            Normal,
+            Regular,
+            Hyperlink,
+            Link,
+            Underlined,
+            DimmedText,
+            Secondary,
+            Italic,
+            Large,
+            Icon,
+            MonospacedFont,
+            SelectedConflict,
+            ImageTextEmphasis
+        }
+
+        public enum ColorType
+        {
+            Default,
+            Normal,
+            Regular,
+            Error,
+            Warn,
+            Pending,
+            Must,
+            MustNot,
+            Link,
+            Disabled,
+            SolvedConflict
+        }
+
+        public enum Alignment
+        {
+            Normal,
+            Left,
+            Right
+        }
+
+        public const double DEFAULT_SIZE = 16;
+
+        public string Text { get; }
+        public string ToolTip { get; }
+        public IImage Image { get; }
+        public double ImageWidth { get; }
+        public double ImageHeight { get; }
+        public StyleType Style { get; }
+        public ColorType Color { get; }
+        public Alignment TextAlignment { get; set; }
+
+        public PlasticTableCell(string text)
+            : this(text, null, null, DEFAULT_SIZE, DEFAULT_SIZE, StyleType.Default, ColorType.Default)
+        {
+        }
+
+        public PlasticTableCell(string text, IImage image)
+            : this(text, null, image, DEFAULT_SIZE, DEFAULT_SIZE, StyleType.Default, ColorType.Default)
+        {
+        }
+
+        public PlasticTableCell(string text, string toolTip)
+            : this(text, toolTip, null, DEFAULT_SIZE, DEFAULT_SIZE, StyleType.Default, ColorType.Default)
+        {
+        }
+
+        public PlasticTableCell(string text, StyleType styleType, ColorType colorType)
+            : this(text, null, null, DEFAULT_SIZE, DEFAULT_SIZE, styleType, colorType)
+        {
+        }
+
+        public PlasticTableCell(string text, IImage image, StyleType styleType)
+            : this(text, null, image, DEFAULT_SIZE, DEFAULT_SIZE, styleType, ColorType.Default)
+        {
+        }
+
+        public PlasticTableCell(string text, IImage image, StyleType styleType, ColorType colorType)
+            : this(text, null, image, DEFAULT_SIZE, DEFAULT_SIZE, styleType, colorType)
+        {
+        }
+
+        public PlasticTableCell(string text, string toolTip, IImage image, StyleType styleType)
+            : this(text, toolTip, image, DEFAULT_SIZE, DEFAULT_SIZE, styleType, ColorType.Default)
+        {
+        }
+
+        public PlasticTableCell(
+            string text,
+            string toolTip,
+            IImage image,
+            double imageWidth,
+            double imageHeight,
+            StyleType styleType,
+            ColorType colorType)
+        {
+            Text = text;
+            ToolTip = toolTip;
+            Image = image;
+            ImageWidth = imageWidth;
+            ImageHeight = imageHeight;
+            Style = styleType;
+            Color = colorType;
+        }
+    }
+}

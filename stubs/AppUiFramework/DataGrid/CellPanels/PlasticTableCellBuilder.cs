@@ -1,0 +1,101 @@
+// Stands in for the UI framework's cell drawing: icon and text laid out, styled and coloured.
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
+
+namespace AppUiFramework.DataGrid.CellPanels
+{
+    public static class PlasticTableCellBuilder
+    {
+        public static Control Build(PlasticTableCell cell)
+        {
+            StackPanel result = new StackPanel();
+            result.Orientation = Orientation.Horizontal;
+            result.Spacing = 4;
+            result.Margin = new Thickness(4, 2);
+
+            if (cell.Image != null)
+            {
+                Image image = new Image();
+                image.Source = cell.Image;
+                image.Width = cell.ImageWidth;
+                image.Height = cell.ImageHeight;
+                result.Children.Add(image);
+            }
+
+            TextBlock text = new TextBlock();
+            text.Text = cell.Text;
+            text.VerticalAlignment = VerticalAlignment.Center;
+            text.TextTrimming = TextTrimming.CharacterEllipsis;
+            text.FontWeight = GetTextBlockFontWeight(cell.Style);
+            text.FontStyle = cell.Style == PlasticTableCell.StyleType.Italic ? FontStyle.Italic : FontStyle.Normal;
+
+            IBrush foreground = GetTextBlockForeground(cell.Color, cell.Style);
+            if (foreground != null)
+                text.Foreground = foreground;
+
+            if (cell.Style == PlasticTableCell.StyleType.Underlined ||
+                cell.Style == PlasticTableCell.StyleType.Hyperlink)
+                text.TextDecorations = TextDecorations.Underline;
+
+            if (cell.Style == PlasticTableCell.StyleType.MonospacedFont)
+                text.FontFamily = new FontFamily("monospace");
+
+            result.Children.Add(text);
+
+            if (cell.TextAlignment == PlasticTableCell.Alignment.Right)
+                result.HorizontalAlignment = HorizontalAlignment.Right;
+
+            if (!string.IsNullOrEmpty(cell.ToolTip))
+                ToolTip.SetTip(result, cell.ToolTip);
+
+            return result;
+        }
+
+        public static FontWeight GetTextBlockFontWeight(PlasticTableCell.StyleType style)
+        {
+            return style == PlasticTableCell.StyleType.ImageTextEmphasis ||
+                   style == PlasticTableCell.StyleType.Large ?
+                FontWeight.SemiBold : FontWeight.Normal;
+        }
+
+        /// <summary>
+        /// null keeps the table's own foreground.
+        /// </summary>
+        public static IBrush GetTextBlockForeground(
+            PlasticTableCell.ColorType color, PlasticTableCell.StyleType style)
+        {
+            switch (color)
+            {
+                case PlasticTableCell.ColorType.Error:
+                case PlasticTableCell.ColorType.MustNot:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.ErrorText);
+                case PlasticTableCell.ColorType.Warn:
+                case PlasticTableCell.ColorType.Pending:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.WarningForeground);
+                case PlasticTableCell.ColorType.Must:
+                case PlasticTableCell.ColorType.SolvedConflict:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.ForegroundSuccess);
+                case PlasticTableCell.ColorType.Link:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.Link);
+                case PlasticTableCell.ColorType.Disabled:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.Text_Disabled);
+            }
+
+            switch (style)
+            {
+                case PlasticTableCell.StyleType.Hyperlink:
+                case PlasticTableCell.StyleType.Link:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.Link);
+                case PlasticTableCell.StyleType.DimmedText:
+                case PlasticTableCell.StyleType.Secondary:
+                    return ThemeBrushes.GetBrush(ThemeBrushes.Name.TextSecondary);
+            }
+
+            return null;
+        }
+    }
+}
