@@ -1162,6 +1162,7 @@ namespace PlasticGui
             UnresolvedMergeLinks,
             Unsubscribe,
             UpdateButton,
+            UpdateReportExplanation,
             UpdateWorkspaceMercurialCommit,
             UpdateXlink,
             Updating,

@@ -36,6 +36,21 @@ namespace StandInServer
             Store.CreateServer(server);
         }
 
+        // Any other setting of client.conf, by its element name (null when not set).
+        public static string ReadSetting(string name)
+        {
+            return Read(name);
+        }
+
+        public static void WriteSetting(string name, string value)
+        {
+            string file = GetFile();
+            XDocument doc = File.Exists(file)
+                ? XDocument.Load(file) : new XDocument(new XElement("ClientConfigData"));
+            doc.Root.SetElementValue(name, value);
+            doc.Save(file);
+        }
+
         static string Read(string name)
         {
             string file = GetFile();

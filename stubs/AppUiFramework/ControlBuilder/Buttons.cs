@@ -112,6 +112,27 @@ namespace AppUiFramework.ControlBuilder
             return new Controls.RadioButtonGroup(groupName, captions, null);
         }
 
+        /// <summary>
+        /// Captions longer than the space given are trimmed; the first option starts checked.
+        /// The buttons are left for the caller to place (each beside its own explanation).
+        /// </summary>
+        public static Controls.RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, IList<string> captions, TextTrimming textTrimming)
+        {
+            Controls.RadioButtonGroup result = new Controls.RadioButtonGroup(groupName, captions, null);
+
+            foreach (RadioButton radioButton in result.RadioButtons)
+            {
+                TextBlock caption = TextBlocks.CreateTextBlock((string)radioButton.Tag);
+                caption.TextTrimming = textTrimming;
+                radioButton.Content = caption;
+            }
+
+            result.Children.Clear();
+            result.CheckRadioButton(0);
+            return result;
+        }
+
         public static Controls.RadioButtonGroup CreateRadioButtonGroup(
             string groupName, IList<string> captions, IList<IImage> images)
         {

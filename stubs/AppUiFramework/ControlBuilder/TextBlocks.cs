@@ -41,6 +41,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            AddDescriptionClass(result);
+            return result;
+        }
+
         public static TextBlock CreateTextBlockAutoTooltip(string text)
         {
             TextBlock result = CreateTextBlock(text);

@@ -56,6 +56,38 @@ namespace AppUiFramework.Controls
                 lastButton.IsCancel = true;
         }
 
+        /// <summary>
+        /// Modal box with a message and its detail: the first button (OK when no caption is
+        /// given) answers Ok, the second one Cancel; closing it otherwise gives the default.
+        /// </summary>
+        public static DialogResult ShowCustomMessage(
+            Window owner,
+            string title,
+            string message,
+            string detail,
+            string firstButtonCaption,
+            string secondButtonCaption,
+            MessageBoxIcon icon,
+            DialogResult defaultResult)
+        {
+            string text = string.IsNullOrEmpty(detail) ? message : message + "\n\n" + detail;
+
+            using (MessageBox box = new MessageBox(
+                title,
+                text,
+                firstButtonCaption ?? PlasticGui.PlasticLocalization.GetString(
+                    PlasticGui.PlasticLocalization.Name.OkButton),
+                secondButtonCaption))
+            {
+                box.ShowDialogSync<DialogResult>(owner);
+
+                if (box.ClickedButtonIndex < 0)
+                    return defaultResult;
+
+                return box.ClickedButtonIndex == 0 ? DialogResult.Ok : DialogResult.Cancel;
+            }
+        }
+
         void System.IDisposable.Dispose()
         {
             foreach (Control control in ButtonsPanel.Children)

@@ -226,7 +226,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Update
             Image image = ControlBuilder.Images.CreateImage(
                 PlasticImages.GetImage(
                     PlasticImages.Name.Warn,
-                    Theme.ThemeBrushes.Name.WarningForeground),
+                    AppUiFramework.Theme.ThemeBrushes.Name.WarningForeground),
                 20);
 
             TextBlock warningText = ControlBuilder.TextBlocks.CreateTextBlock(
@@ -234,8 +234,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Update
                     PlasticLocalization.Name.OverwriteExistingShelvedChanges));
 
             warningText.VerticalAlignment = VerticalAlignment.Center;
-            warningText.FontSize = Theme.ThemeFontSizes.GetFontSize(
-                Theme.ThemeFontSizes.Name.Smaller);
+            warningText.FontSize = AppUiFramework.Theme.ThemeFontSizes.GetFontSize(
+                AppUiFramework.Theme.ThemeFontSizes.Name.Smaller);
 
             result.Children.Add(image);
             result.Children.Add(warningText);

@@ -14,6 +14,16 @@ namespace Codice.Client.Common
             return StandInServer.ClientConfiguration.IsConfigured();
         }
 
+        public ClientConfigData GetClientConfigData()
+        {
+            return ClientConfigData.Read();
+        }
+
+        public void Save(ClientConfigData data)
+        {
+            data.Write();
+        }
+
         public string GetDefaultServer()
         {
             return StandInServer.ClientConfiguration.GetServer();
