@@ -1,10 +1,6 @@
-// Stand-in for the client library's thread waiter: runs an operation on the thread pool, then
-// the after-operation back on the UI thread (Avalonia's dispatcher), with the error kept.
+// Stand-in for the client library's thread waiter: hands background operations, and timers, to
+// the builder the program initializes.
 using System;
-using System.Threading;
-using System.Threading.Tasks;
-
-using Avalonia.Threading;
 
 namespace Codice.Client.Common.Threading
 {
@@ -64,82 +60,8 @@ namespace Codice.Client.Common.Threading
             return mBuilder.GetTimer(timerIntervalMilliseconds, timerTickDelegate);
         }
 
-        static IThreadWaiterBuilder mBuilder = new DispatcherWaiterBuilder();
-
-        class DispatcherWaiterBuilder : IThreadWaiterBuilder
-        {
-            public IThreadWaiter GetWaiter(int delay)
-            {
-                return new DispatcherWaiter(delay);
-            }
-
-            public IThreadWaiter GetModalWaiter(int delay)
-            {
-                return new DispatcherWaiter(delay);
-            }
-
-            public IPlasticTimer GetTimer(int timerIntervalMilliseconds, TimerTick timerTickDelegate)
-            {
-                return new DispatcherPlasticTimer(timerIntervalMilliseconds, timerTickDelegate);
-            }
-        }
-
-        class DispatcherWaiter : IThreadWaiter
-        {
-            internal DispatcherWaiter(int delay)
-            {
-                mDelay = delay;
-            }
-
-            public Exception Exception { get; private set; }
-
-            public void Execute(
-                PlasticThread.Operation threadOperationDelegate,
-                PlasticThread.Operation afterOperationDelegate)
-            {
-                Task.Run(() =>
-                {
-                    if (mDelay > 0)
-                        Thread.Sleep(mDelay);
-
-                    try
-                    {
-                        threadOperationDelegate();
-                    }
-                    catch (Exception ex)
-                    {
-                        Exception = ex;
-                    }
-
-                    Dispatcher.UIThread.Post(() => afterOperationDelegate());
-                });
-            }
-
-            readonly int mDelay;
-        }
-
-        class DispatcherPlasticTimer : IPlasticTimer
-        {
-            internal DispatcherPlasticTimer(int interval, TimerTick tick)
-            {
-                mTimer = new DispatcherTimer(
-                    TimeSpan.FromMilliseconds(interval),
-                    DispatcherPriority.Background,
-                    (sender, e) => tick());
-                mTimer.Stop();
-            }
-
-            public void Start()
-            {
-                mTimer.Start();
-            }
-
-            public void Stop()
-            {
-                mTimer.Stop();
-            }
-
-            readonly DispatcherTimer mTimer;
-        }
+        // until the program initializes its own builder
+        static IThreadWaiterBuilder mBuilder =
+            new AppUiFramework.Threading.PlasticThreadWaiterBuilder();
     }
 }
