@@ -29,14 +29,20 @@ namespace Codice.CM.Common
             if (other == null)
                 return false;
 
-            return string.Equals(
-                Path.GetFullPath(ClientPath ?? string.Empty).TrimEnd(Path.DirectorySeparatorChar),
-                Path.GetFullPath(other.ClientPath ?? string.Empty).TrimEnd(Path.DirectorySeparatorChar));
+            return Normalize(ClientPath) == Normalize(other.ClientPath);
         }
 
         public override int GetHashCode()
         {
-            return (ClientPath ?? string.Empty).TrimEnd(Path.DirectorySeparatorChar).GetHashCode();
+            return Normalize(ClientPath).GetHashCode();
+        }
+
+        static string Normalize(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+                return string.Empty;
+
+            return Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
         }
 
         public override string ToString()
