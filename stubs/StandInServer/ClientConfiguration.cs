@@ -1,8 +1,10 @@
-// Stand-in server: the client's own settings, client.conf in the user config folder (server, user).
+// Stand-in server: the client's own settings, client.conf in the user config folder (server,
+// user and the client's options).
 using System;
 using System.IO;
-using System.Xml.Linq;
+using System.Xml.Serialization;
 
+using Codice.Client.Common;
 using Codice.Utils;
 
 namespace StandInServer
@@ -16,40 +18,48 @@ namespace StandInServer
 
         public static string GetServer()
         {
-            return Read("WorkspaceServer");
+            return Load().WorkspaceServer;
         }
 
         public static string GetUser()
         {
-            string user = Read("User");
+            string user = Load().User;
             return string.IsNullOrEmpty(user) ? Environment.UserName : user;
         }
 
         // Configuring the client: writes client.conf and creates the server's folder.
         public static void Configure(string server, string user)
         {
-            XElement root = new XElement("ClientConfigData",
-                new XElement("WorkspaceServer", server),
-                new XElement("User", user ?? string.Empty));
-            root.Save(GetFile());
+            ClientConfigData data = Load();
+            data.WorkspaceServer = server;
+            data.User = user;
+            Save(data);
 
             Store.CreateServer(server);
         }
 
-        static string Read(string name)
+        public static ClientConfigData Load()
         {
             string file = GetFile();
 
             if (!File.Exists(file))
-                return null;
+                return new ClientConfigData();
 
-            XElement element = XDocument.Load(file).Root.Element(name);
-            return element == null ? null : element.Value;
+            using (FileStream stream = File.OpenRead(file))
+                return (ClientConfigData)mSerializer.Deserialize(stream);
         }
 
-        static string GetFile()
+        public static void Save(ClientConfigData data)
+        {
+            using (FileStream stream = File.Create(GetFile()))
+                mSerializer.Serialize(stream, data);
+        }
+
+        public static string GetFile()
         {
             return UserConfigFolder.GetConfigFile("client.conf");
         }
+
+        static readonly XmlSerializer mSerializer = new XmlSerializer(typeof(ClientConfigData));
     }
 }

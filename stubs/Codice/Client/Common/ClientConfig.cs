@@ -1,12 +1,47 @@
 // Stand-in for the client library's configuration: client.conf in the user config folder,
-// kept by the stand-in server's ClientConfiguration.
+// read once per folder and kept in memory until saved or reset.
+using PlasticGui.WorkspaceWindow.Open;
+
 namespace Codice.Client.Common
 {
+    public class ClientConfigData
+    {
+        public string WorkspaceServer { get; set; }
+        public string User { get; set; }
+        public string PendingChangesOnSwitchAction { get; set; }
+        public string FindOutputDateFormat { get; set; } = "yyyy/MM/dd HH:mm";
+        public bool ServerSideMergeEnabled { get; set; }
+
+        public void SetPendingChangesOnSwitchAction(UserAction action)
+        {
+            PendingChangesOnSwitchAction = action.ToString();
+        }
+
+        public bool IsServerSideMergeEnabled()
+        {
+            return ServerSideMergeEnabled;
+        }
+    }
+
     public class ClientConfig
     {
         public static ClientConfig Get()
         {
-            return new ClientConfig();
+            lock (mLock)
+            {
+                string file = StandInServer.ClientConfiguration.GetFile();
+
+                if (mInstance == null || mInstance.mFile != file)
+                    mInstance = new ClientConfig(file, StandInServer.ClientConfiguration.Load());
+
+                return mInstance;
+            }
+        }
+
+        public static void Reset()
+        {
+            lock (mLock)
+                mInstance = null;
         }
 
         public static bool IsConfigured()
@@ -14,9 +49,32 @@ namespace Codice.Client.Common
             return StandInServer.ClientConfiguration.IsConfigured();
         }
 
+        public ClientConfigData GetClientConfigData()
+        {
+            return mData;
+        }
+
         public string GetDefaultServer()
         {
-            return StandInServer.ClientConfiguration.GetServer();
+            return mData.WorkspaceServer;
         }
+
+        public void Save(ClientConfigData data)
+        {
+            StandInServer.ClientConfiguration.Save(data);
+            mData = data;
+        }
+
+        ClientConfig(string file, ClientConfigData data)
+        {
+            mFile = file;
+            mData = data;
+        }
+
+        ClientConfigData mData;
+        readonly string mFile;
+
+        static ClientConfig mInstance;
+        static readonly object mLock = new object();
     }
 }
