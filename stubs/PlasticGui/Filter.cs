@@ -7,6 +7,11 @@ namespace PlasticGui
 {
     public class Filter
     {
+        public interface IFilterableRow
+        {
+            string GetColumnText(string columnName);
+        }
+
         public string FilterString { get; private set; }
 
         public bool IsEmpty
@@ -30,6 +35,17 @@ namespace PlasticGui
                 if (colon > 0 && colon < part.Length - 1)
                     mParameters[part.Substring(0, colon)] = part.Substring(colon + 1);
             }
+        }
+
+        public bool IsMatch(IFilterableRow row, List<string> columnNames)
+        {
+            if (IsEmpty)
+                return true;
+
+            if (IsNonParameterizedFilter)
+                return columnNames.Exists(c => MatchFull(row.GetColumnText(c)));
+
+            return columnNames.TrueForAll(c => MatchParameter(row.GetColumnText(c), c));
         }
 
         public bool MatchFull(string value)
