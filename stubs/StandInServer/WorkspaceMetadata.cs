@@ -19,6 +19,7 @@ namespace StandInServer
         public List<string> Added { get; set; } = new List<string>();
         public List<MoveData> Moves { get; set; } = new List<MoveData>();
         public List<MergeLinkData> PendingMergeLinks { get; set; } = new List<MergeLinkData>();
+        public List<ChangelistData> Changelists { get; set; } = new List<ChangelistData>();
 
         public static bool Exists(string wkPath)
         {
@@ -51,6 +52,15 @@ namespace StandInServer
         }
 
         public const string DIRECTORY = ".plastic";
+    }
+
+    public class ChangelistData
+    {
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public bool IsPersistent { get; set; }
+        // workspace paths of the pending changes in it
+        public List<string> Paths { get; set; } = new List<string>();
     }
 
     public class MoveData

@@ -428,6 +428,49 @@ namespace StandInServer
             metadata.Save(wkInfo.ClientPath);
         }
 
+        public static void SaveChangelist(
+            WorkspaceInfo wkInfo, string oldName, string name, string description, bool bIsPersistent)
+        {
+            WorkspaceMetadata metadata = GetMetadata(wkInfo);
+
+            if (name != oldName && metadata.Changelists.Exists(c => c.Name == name))
+                throw new CmClientException("The changelist '{0}' already exists.", name);
+
+            ChangelistData changelist = metadata.Changelists.Find(c => c.Name == oldName);
+
+            if (changelist == null)
+            {
+                changelist = new ChangelistData();
+                metadata.Changelists.Add(changelist);
+            }
+
+            changelist.Name = name;
+            changelist.Description = description;
+            changelist.IsPersistent = bIsPersistent;
+            metadata.Save(wkInfo.ClientPath);
+        }
+
+        // A change belongs to one changelist at most; moving it takes it out of the one it was in.
+        public static void MoveToChangelist(
+            WorkspaceInfo wkInfo, IEnumerable<string> localPaths, string changelistName)
+        {
+            WorkspaceMetadata metadata = GetMetadata(wkInfo);
+            ChangelistData target = metadata.Changelists.Find(c => c.Name == changelistName);
+
+            if (target == null)
+                throw new CmClientException("The changelist '{0}' does not exist.", changelistName);
+
+            foreach (string path in localPaths.Select(p => ToWorkspacePath(wkInfo.ClientPath, p)))
+            {
+                foreach (ChangelistData changelist in metadata.Changelists)
+                    changelist.Paths.Remove(path);
+
+                target.Paths.Add(path);
+            }
+
+            metadata.Save(wkInfo.ClientPath);
+        }
+
         public static string ToWorkspacePath(string root, string localPath)
         {
             string relative = Path.GetRelativePath(root, Path.GetFullPath(localPath));
