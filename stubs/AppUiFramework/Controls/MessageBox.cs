@@ -56,6 +56,49 @@ namespace AppUiFramework.Controls
                 lastButton.IsCancel = true;
         }
 
+        /// <summary>
+        /// Shows a resizable box whose text can be selected and copied; with no owner it is a
+        /// window of its own. Ok-only sets show one button, the others two.
+        /// </summary>
+        public static System.Threading.Tasks.Task<DialogResult> ShowSelectableMessage(
+            Window owner,
+            string title,
+            string header,
+            string message,
+            MessageBoxButtons buttons,
+            MessageBoxIcon icon,
+            DialogResult defaultResult,
+            double width,
+            double height,
+            bool canResize,
+            Avalonia.Media.FontFamily fontFamily)
+        {
+            MessageBox box = buttons == MessageBoxButtons.Ok ?
+                new MessageBox(header, message, PlasticGui.PlasticLocalization.GetString(
+                    PlasticGui.PlasticLocalization.Name.OkButton)) :
+                new MessageBox(header, message,
+                    PlasticGui.PlasticLocalization.GetString(PlasticGui.PlasticLocalization.Name.OkButton),
+                    PlasticGui.PlasticLocalization.GetString(PlasticGui.PlasticLocalization.Name.CancelButton));
+
+            box.Title = title ?? string.Empty;
+            box.CanResize = canResize;
+            if (!double.IsNaN(width))
+                box.Width = width;
+            if (!double.IsNaN(height))
+                box.Height = height;
+            if (fontFamily != null)
+                box.FontFamily = fontFamily;
+
+            if (owner != null)
+                return box.ShowDialog<DialogResult>(owner);
+
+            System.Threading.Tasks.TaskCompletionSource<DialogResult> result =
+                new System.Threading.Tasks.TaskCompletionSource<DialogResult>();
+            box.Closed += (sender, e) => result.TrySetResult(box.DialogResult);
+            box.Show();
+            return result.Task;
+        }
+
         void System.IDisposable.Dispose()
         {
             foreach (Control control in ButtonsPanel.Children)

@@ -64,6 +64,11 @@ namespace Codice.Client.Common.Threading
             return mBuilder.GetTimer(timerIntervalMilliseconds, timerTickDelegate);
         }
 
+        internal static IThreadWaiterBuilder CreateDispatcherBuilder()
+        {
+            return new DispatcherWaiterBuilder();
+        }
+
         static IThreadWaiterBuilder mBuilder = new DispatcherWaiterBuilder();
 
         class DispatcherWaiterBuilder : IThreadWaiterBuilder

@@ -1,0 +1,26 @@
+// Stands in for the UI framework's theme fonts: the font families the theme names, as Avalonia fonts.
+using Avalonia.Media;
+
+namespace AppUiFramework.Theme
+{
+    public static class ThemeFontFamilies
+    {
+        public enum Name
+        {
+            Plastic,
+            Overlock,
+            Monospace
+        }
+
+        public static FontFamily GetFontFamily(Name name)
+        {
+            switch (name)
+            {
+                case Name.Monospace:
+                    return new FontFamily("monospace");
+                default:
+                    return FontFamily.Default;
+            }
+        }
+    }
+}
