@@ -21,7 +21,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.QueryViews;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.QueryViews;
-using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
 
 using PlasticAvalonia.Ui;
 

@@ -21,7 +21,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.QueryViews;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.QueryViews;
-using PlasticGui.WorkspaceWindow.Views.QueryViews.Labels;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels;
 
 using AppUiFramework.ControlBuilder;
 

@@ -15,7 +15,7 @@ using AppUiFramework.Theme;
 
 namespace AppUiFramework.DataGrid.Table
 {
-    public class PlasticTable<T> : PlasticGui.IPlasticTable<T>, IDisposable
+    public class PlasticTable<T> : PlasticGui.IPlasticTable<T>, PlasticGui.IFilterableTable, IDisposable
         where T : class
     {
         public TreeDataGrid Table { get { return mTable; } }
@@ -82,6 +82,7 @@ namespace AppUiFramework.DataGrid.Table
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
         {
             mUnfilteredCount = entries.Count;
+            mEntries = entries;
 
             IList<T> shown = string.IsNullOrEmpty(filterText) ?
                 entries : Filter(entries, filterText);
@@ -97,6 +98,11 @@ namespace AppUiFramework.DataGrid.Table
             SelectRows(rowsToSelect);
 
             mUpdateContent?.Invoke(mRows);
+        }
+
+        public void ApplyFilter(PlasticGui.Filter filter)
+        {
+            FillEntriesAndSelectRows(mEntries, GetSelectedRows(), filter.FilterString);
         }
 
         public T GetSelectedRow()
@@ -225,6 +231,7 @@ namespace AppUiFramework.DataGrid.Table
         readonly FlatTreeDataGridSource<T> mSource;
         readonly TreeDataGrid mTable;
 
+        IList<T> mEntries = new List<T>();
         IComparer<T> mSortComparer;
         int mUnfilteredCount;
     }

@@ -10,7 +10,7 @@ using StandInServer;
 
 namespace PlasticGui.WorkspaceWindow.Configuration
 {
-    public class ViewFilters
+    public class DisplayFilters
     {
         public DateFilter DateFilter { get; set; }
         public BranchFilter BranchFilter { get; set; }
@@ -19,10 +19,10 @@ namespace PlasticGui.WorkspaceWindow.Configuration
 
     public class WorkspaceUIConfiguration
     {
-        public ViewFilters ChangesetsViewFilters { get; set; } = new ViewFilters();
-        public ViewFilters LabelsViewFilters { get; set; } = new ViewFilters();
-        public ViewFilters ShelvesViewFilters { get; set; } = new ViewFilters();
-        public ViewFilters AttributesViewFilters { get; set; } = new ViewFilters();
+        public DisplayFilters ChangesetsViewFilters { get; set; } = new DisplayFilters();
+        public DisplayFilters LabelsViewFilters { get; set; } = new DisplayFilters();
+        public DisplayFilters ShelvesViewFilters { get; set; } = new DisplayFilters();
+        public DisplayFilters AttributesViewFilters { get; set; } = new DisplayFilters();
         public List<BranchFilter> BranchFilters { get; set; } = new List<BranchFilter>();
         public List<UserFilter> UserFilters { get; set; } = new List<UserFilter>();
 

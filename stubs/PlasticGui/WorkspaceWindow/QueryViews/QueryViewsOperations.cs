@@ -17,7 +17,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
         // A query of its own while display filters are set: the filters would hide what the
         // query asks for, so the user is asked to reset them.
         public static bool ShouldResetDisplayFilters(
-            string query, string defaultQuery, ViewFilters filters)
+            string query, string defaultQuery, DisplayFilters filters)
         {
             if (filters == null)
                 return false;
@@ -95,7 +95,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
 
         // The user and branch filters are applied here; the date filter is part of the query.
         public static List<object> FilterObjects(
-            List<object> objects, List<BranchInfo> branches, ViewFilters filters)
+            List<object> objects, List<BranchInfo> branches, DisplayFilters filters)
         {
             if (filters == null)
                 return new List<object>(objects);
@@ -103,7 +103,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return objects.Where(o => IsShown(GetRepObject(o), branches, filters)).ToList();
         }
 
-        static bool IsShown(RepObjectInfo repObject, List<BranchInfo> branches, ViewFilters filters)
+        static bool IsShown(RepObjectInfo repObject, List<BranchInfo> branches, DisplayFilters filters)
         {
             if (filters.UserFilter != null && !filters.UserFilter.Contains(repObject.Owner))
                 return false;

@@ -47,28 +47,53 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
         private readonly IGetQueryText mGetQueryText;
         private readonly IGetFilterText mGetFilterText;
         private readonly IShowContentView mShowContentView;
+        private readonly WorkspaceInfo mWkInfo;
+        private readonly GuiHelp mGuiHelp;
+        private readonly GuiHelpEvents mGuiHelpEvents;
 
         internal FillChangesetsView(
+            WorkspaceInfo wkInfo,
+            GuiHelp guiHelp,
+            GuiHelpEvents guiHelpEvents,
             IGetQueryText getQueryText,
             IGetFilterText getFilterText,
+            IShowHiddenChangesetsButton showHiddenChangesetsButton,
             IShowContentView showContentView)
         {
+            mWkInfo = wkInfo;
+            mGuiHelp = guiHelp;
+            mGuiHelpEvents = guiHelpEvents;
             mGetQueryText = getQueryText;
             mGetFilterText = getFilterText;
             mShowContentView = showContentView;
         }
 
-        internal void FillView(
+        internal void InitializeFiltersAndFillView(
+            IPlasticTable<object> table, IProgressControls progressControls, HelpPanel helpPanel,
+            FiltersPanel filtersPanel, QueryPanel queryPanel, List<object> changesetsToSelect,
+            bool bShowHiddenChangesets = false, bool? bNewShowHiddenChangesets = null,
+            DateFilter oldDateFilter = null, DateFilter newDateFilter = null)
+        {
+            FillView(table, progressControls, helpPanel, filtersPanel, queryPanel, changesetsToSelect,
+                bShowHiddenChangesets, bNewShowHiddenChangesets, oldDateFilter, newDateFilter);
+        }
+
+        internal bool FillView(
             IPlasticTable<object> table,
-            WorkspaceInfo wkInfo,
-            List<object> changesetsToSelect,
             IProgressControls progressControls,
-            GuiHelp guiHelp,
-            GuiHelpEvents guiHelpEvents,
             HelpPanel helpPanel,
             FiltersPanel filtersPanel,
-            QueryPanel queryPanel)
+            QueryPanel queryPanel,
+            List<object> changesetsToSelect,
+            bool bShowHiddenChangesets = false,
+            bool? bNewShowHiddenChangesets = null,
+            DateFilter oldDateFilter = null,
+            DateFilter newDateFilter = null)
         {
+            WorkspaceInfo wkInfo = mWkInfo;
+            GuiHelp guiHelp = mGuiHelp;
+            GuiHelpEvents guiHelpEvents = mGuiHelpEvents;
+
             // This check runs before the IsUpdating guard and only once mConfig has been loaded.
             // The very first fill never prompts, and a user who declines leaves both the filters
             // and the view unchanged.
@@ -77,7 +102,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
                 && QueryViewsOperations.ShouldResetDisplayFilters(query, "find changeset", mConfig.ChangesetsViewFilters))
             {
                 if (!FilterWarningDialog.UserWantsToResetFilters())
-                    return;
+                    return false;
 
                 // The filters are cleared and saved before querying, so the new query's results
                 // are not hidden by the old date, branch or user filter.
@@ -88,7 +113,18 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
             }
 
             if (mbIsUpdating)
-                return;
+                return false;
+
+            // A new date filter is kept and its query is run in place of the one built from the
+            // old date.
+            if (newDateFilter != null)
+            {
+                if (mConfig != null)
+                    mConfig.ChangesetsViewFilters.DateFilter = newDateFilter;
+
+                queryPanel.LoadQuery(QueryConstants.BuildQueryFromDateFilter("find changeset", newDateFilter));
+                query = mGetQueryText.Get();
+            }
 
             mbIsUpdating = true;
 
@@ -241,6 +277,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
                         mbIsUpdating = false;
                     }
                 });
+
+            return true;
         }
 
         internal void UpdateWorkingObject(ChangesetInfo changesetInfo)
@@ -389,6 +427,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
             {
                 branchFilter.UpdateBranchNames(branches);
             }
+        }
+
+        internal interface IShowHiddenChangesetsButton
+        {
+            bool IsChecked { get; set; }
         }
 
         internal interface IShowContentView

@@ -13,7 +13,6 @@ using Codice.Utils;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow;
-using PlasticGui.WorkspaceWindow.BrowseRepository;
 using PlasticGui.WorkspaceWindow.Configuration;
 using PlasticGui.WorkspaceWindow.Filters;
 using PlasticGui.WorkspaceWindow.QueryViews;
@@ -34,26 +33,40 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
         internal bool IsUpdating { get { return mbIsUpdating; } }
 
         internal FillLabelsView(
+            WorkspaceInfo wkInfo,
+            GuiHelp guiHelp,
+            GuiHelpEvents guiHelpEvents,
             IGetQueryText getQueryText,
             IGetFilterText getFilterText,
             IShowContentView showContentView)
         {
+            mWkInfo = wkInfo;
+            mGuiHelp = guiHelp;
+            mGuiHelpEvents = guiHelpEvents;
             mGetQueryText = getQueryText;
             mGetFilterText = getFilterText;
             mShowContentView = showContentView;
         }
 
+        internal void InitializeFiltersAndFillView(
+            IPlasticTable<object> table, IProgressControls progressControls, HelpPanel helpPanel,
+            FiltersPanel filtersPanel, QueryPanel queryPanel, List<object> labelsToSelect)
+        {
+            FillView(table, progressControls, helpPanel, filtersPanel, queryPanel, labelsToSelect);
+        }
+
         internal void FillView(
             IPlasticTable<object> table,
-            WorkspaceInfo wkInfo,
-            List<object> labelsToSelect,
             IProgressControls progressControls,
-            GuiHelp guiHelp,
-            GuiHelpEvents guiHelpEvents,
             HelpPanel helpPanel,
             FiltersPanel filtersPanel,
-            QueryPanel queryPanel)
+            QueryPanel queryPanel,
+            List<object> labelsToSelect)
         {
+            WorkspaceInfo wkInfo = mWkInfo;
+            GuiHelp guiHelp = mGuiHelp;
+            GuiHelpEvents guiHelpEvents = mGuiHelpEvents;
+
             string query = mGetQueryText.Get();
 
             // The reset check happens before the IsUpdating guard, so a declined dialog leaves the
@@ -327,6 +340,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
         private readonly IGetQueryText mGetQueryText;
         private readonly IGetFilterText mGetFilterText;
         private readonly IShowContentView mShowContentView;
+        private readonly WorkspaceInfo mWkInfo;
+        private readonly GuiHelp mGuiHelp;
+        private readonly GuiHelpEvents mGuiHelpEvents;
 
         private List<object> mLabels = new List<object>();
         private List<BranchInfo> mBranches = new List<BranchInfo>();

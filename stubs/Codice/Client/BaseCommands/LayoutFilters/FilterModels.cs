@@ -1,4 +1,4 @@
-// Stand-in for the GUI library's entries of the user and branch display filters.
+// Stand-in for the client library's entries of the user and branch display filters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using System.Linq;
 using Codice.CM.Common;
 using Codice.Client.Common;
 
-namespace PlasticGui.WorkspaceWindow.Filters
+namespace Codice.Client.BaseCommands.LayoutFilters
 {
     public class UserFilterModel
     {

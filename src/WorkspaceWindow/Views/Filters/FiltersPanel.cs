@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+
+using Avalonia.Controls;
+using Avalonia.Layout;
+
+using Codice.Client.BaseCommands.LayoutFilters;
+using Codice.CM.Common;
+
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.Configuration;
+using PlasticGui.WorkspaceWindow.Filters;
+
+namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
+{
+    /// <summary>
+    /// The display filters of a query view (user, branch and date), read from and kept in the
+    /// workspace's view settings; the view re-shows its rows when they change.
+    /// </summary>
+    internal class FiltersPanel : StackPanel, IDisposable
+    {
+        internal interface IFilterableView
+        {
+            void ApplyFilter(bool bRefreshView);
+            bool ApplyDateFilter(DateFilter oldFilter, DateFilter newFilter);
+        }
+
+        internal List<UserFilterModel> AvailableUsers { get { return mAvailableUsers; } }
+        internal List<BranchFilterModel> AvailableBranches { get { return mAvailableBranches; } }
+
+        internal FiltersPanel(
+            WorkspaceInfo wkInfo,
+            RepositorySpec repSpec,
+            PlasticGui.WorkspaceWindow.Filters.FilterableViewType viewType,
+            IFilterableView filterableView)
+        {
+            mWkInfo = wkInfo;
+            mRepSpec = repSpec;
+            mViewType = viewType;
+            mFilterableView = filterableView;
+
+            Orientation = Orientation.Horizontal;
+            Spacing = 10;
+
+            Children.Add(mUserFilterText);
+            Children.Add(mBranchFilterText);
+            Children.Add(mDateFilterText);
+        }
+
+        internal void UpdateRepositorySpec(RepositorySpec repSpec)
+        {
+            mRepSpec = repSpec;
+        }
+
+        internal void SetWorkspaceUIConfiguration(WorkspaceUIConfiguration config)
+        {
+            mConfig = config;
+        }
+
+        internal void SetData(
+            List<UserFilterModel> availableUsers,
+            UserFilterModel currentUser,
+            List<BranchFilterModel> availableBranches,
+            BranchFilterModel workingBranch,
+            DateFilter posDateFilter)
+        {
+            mAvailableUsers = availableUsers;
+            mCurrentUser = currentUser;
+            mAvailableBranches = availableBranches;
+            mWorkingBranch = workingBranch;
+        }
+
+        /// <summary>
+        /// Shows the filters the view has now.
+        /// </summary>
+        internal void LoadConfiguration()
+        {
+            DisplayFilters filters = GetDisplayFilters();
+
+            mUserFilterText.Text = filters == null || filters.UserFilter == null ?
+                string.Empty : filters.UserFilter.FilterName;
+            mBranchFilterText.Text = filters == null || filters.BranchFilter == null ?
+                string.Empty : filters.BranchFilter.FilterName;
+            mDateFilterText.Text = filters == null || filters.DateFilter == null ?
+                string.Empty : filters.DateFilter.SinceTimeType.ToString();
+        }
+
+        public void Dispose()
+        {
+            Children.Clear();
+        }
+
+        DisplayFilters GetDisplayFilters()
+        {
+            if (mConfig == null)
+                return null;
+
+            switch (mViewType)
+            {
+                case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Changesets:
+                    return mConfig.ChangesetsViewFilters;
+                case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Labels:
+                    return mConfig.LabelsViewFilters;
+                case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Shelves:
+                    return mConfig.ShelvesViewFilters;
+                case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Attributes:
+                    return mConfig.AttributesViewFilters;
+                default:
+                    return null;
+            }
+        }
+
+        WorkspaceUIConfiguration mConfig;
+        RepositorySpec mRepSpec;
+        List<UserFilterModel> mAvailableUsers = new List<UserFilterModel>();
+        List<BranchFilterModel> mAvailableBranches = new List<BranchFilterModel>();
+        UserFilterModel mCurrentUser;
+        BranchFilterModel mWorkingBranch;
+
+        readonly TextBlock mUserFilterText = new TextBlock();
+        readonly TextBlock mBranchFilterText = new TextBlock();
+        readonly TextBlock mDateFilterText = new TextBlock();
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly PlasticGui.WorkspaceWindow.Filters.FilterableViewType mViewType;
+        readonly IFilterableView mFilterableView;
+    }
+}

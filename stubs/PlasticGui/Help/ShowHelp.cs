@@ -1,0 +1,38 @@
+// Stand-in for the GUI library's rules on when a view shows its help panel.
+using Codice.CM.Common;
+
+using AppUiFramework.Help;
+
+namespace PlasticGui.Help
+{
+    public static class ShowHelp
+    {
+        /// <summary>
+        /// An empty result shows the view's help (why it may be empty); a full one hides it,
+        /// unless the user asked for the help.
+        /// </summary>
+        public static void ForQueryView(
+            WorkspaceInfo wkInfo,
+            GuiHelp guiHelp,
+            ViewType viewType,
+            int objectsCount,
+            string filterText,
+            string query,
+            HelpPanel helpPanel,
+            bool showAlways = false)
+        {
+            if (helpPanel == null)
+                return;
+
+            if (!showAlways && objectsCount > 0)
+            {
+                helpPanel.HideHelp();
+                return;
+            }
+
+            helpPanel.ShowHelp(objectsCount == 0 && !string.IsNullOrEmpty(filterText) ?
+                PlasticLocalization.GetString(PlasticLocalization.Name.FilterEmptyStateWarning) :
+                null);
+        }
+    }
+}

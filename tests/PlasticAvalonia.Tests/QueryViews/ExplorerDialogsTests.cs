@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using Xunit;
+
+using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.Help;
+
+using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
+
+namespace PlasticAvalonia.Tests.QueryViews
+{
+    [Collection("Home")]
+    public class ExplorerDialogsTests
+    {
+        [AvaloniaFact]
+        public void ChangesetPickerListsTheQueryResultsAndReturnsTheSelectedOne()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                WorkspaceInfo wkInfo = CreateWorkspaceWithCheckin(driver, "first file");
+
+                Task<ChangesetInfo> pick = ChangesetExplorerDialog.AskForChangesetAsync(
+                    driver.Owner, wkInfo, new GuiHelpEvents());
+                ChangesetExplorerDialog dialog = driver.GetDialog<ChangesetExplorerDialog>();
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(2, dialog.Table.Rows.Count);
+
+                dialog.QueryArea.QueryEntry.Text = "find changeset where comment = 'first file'";
+                DialogDriver.Click(dialog.RefreshButton);
+
+                Assert.Single(dialog.Table.Rows);
+                Assert.False(dialog.OkButton.IsEnabled);
+
+                dialog.Table.RowSelection.Select(new IndexPath(0));
+                DialogDriver.Click(dialog.OkButton);
+
+                Assert.Equal(1, DialogDriver.WaitResult(pick).ChangesetId);
+            }
+        }
+
+        [AvaloniaFact]
+        public void LabelPickerReturnsTheSelectedLabelOfTheRepository()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                WorkspaceInfo wkInfo = CreateWorkspaceWithCheckin(driver, "release");
+                RepositorySpec repSpec = StandInServer.Workspaces.GetRepositorySpec(wkInfo);
+                StandInServer.Repository.CreateLabel(repSpec, "BL001", 1, "first baseline");
+
+                Task<MarkerInfo> pick = LabelExplorerDialog.AskForLabelAsync(
+                    driver.Owner, wkInfo, repSpec, new GuiHelpEvents());
+                LabelExplorerDialog dialog = driver.GetDialog<LabelExplorerDialog>();
+                DialogDriver.RunPendingWork();
+
+                TreeDataGrid table = dialog.GetLogicalDescendants().OfType<TreeDataGrid>().Single();
+                Button okButton = dialog.GetLogicalDescendants().OfType<Button>().Single(
+                    b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.OkButton));
+
+                Assert.Single(table.Rows);
+
+                table.RowSelection.Select(new IndexPath(0));
+                DialogDriver.Click(okButton);
+
+                Assert.Equal("BL001", DialogDriver.WaitResult(pick).Name);
+            }
+        }
+
+        static WorkspaceInfo CreateWorkspaceWithCheckin(DialogDriver driver, string comment)
+        {
+            RepositorySpec repSpec = driver.CreateRepository("code");
+            string path = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "wk");
+            Directory.CreateDirectory(path);
+
+            WorkspaceInfo wkInfo = StandInServer.Workspaces.Create("wk", path, repSpec);
+
+            string file = Path.Combine(path, "a.txt");
+            File.WriteAllText(file, "a");
+            StandInServer.Workspaces.Add(wkInfo, new List<string> { file });
+            StandInServer.Workspaces.Checkin(wkInfo, new List<string> { file }, comment);
+
+            return wkInfo;
+        }
+    }
+}
