@@ -75,6 +75,27 @@ namespace PlasticAvalonia.Tests.QueryViews
             }
         }
 
+        [AvaloniaFact]
+        public void ServerPickerReturnsTheSelectedServer()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                Task<string> pick = ServerExplorerDialog.AskForServer(
+                    new List<string> { "local", " remote " }, driver.Owner);
+                ServerExplorerDialog dialog = driver.GetDialog<ServerExplorerDialog>();
+
+                Assert.Equal(
+                    new[] { "local", "remote" },
+                    dialog.Table.Rows.Select(r => (string)r.Model).OrderBy(s => s));
+
+                int remote = (string)dialog.Table.Rows[0].Model == "remote" ? 0 : 1;
+                dialog.Table.RowSelection.Select(new IndexPath(remote));
+                DialogDriver.Click(dialog.OkButton);
+
+                Assert.Equal("remote", DialogDriver.WaitResult(pick));
+            }
+        }
+
         static WorkspaceInfo CreateWorkspaceWithCheckin(DialogDriver driver, string comment)
         {
             RepositorySpec repSpec = driver.CreateRepository("code");
