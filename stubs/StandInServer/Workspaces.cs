@@ -707,6 +707,6 @@ namespace StandInServer
             return UserConfigFolder.GetConfigFile("workspaces.json");
         }
 
-        const string DELETED = "-";
+        public const string DELETED = "-";
     }
 }

@@ -1,0 +1,31 @@
+// Stands in for the GUI library's differences of an item between two trees of a repository.
+namespace PlasticGui.WorkspaceWindow.Diff
+{
+    public class FileDifference
+    {
+        public enum DifferenceType
+        {
+            Added,
+            Deleted,
+            Changed
+        }
+
+        public string Path { get; private set; }
+        public DifferenceType Type { get; private set; }
+
+        /// <summary>
+        /// Content hashes in the store; null on the side where the item does not exist.
+        /// </summary>
+        public string SourceHash { get; private set; }
+        public string DestinationHash { get; private set; }
+
+        public FileDifference(string path, string sourceHash, string destinationHash)
+        {
+            Path = path;
+            SourceHash = sourceHash;
+            DestinationHash = destinationHash;
+            Type = sourceHash == null ? DifferenceType.Added :
+                destinationHash == null ? DifferenceType.Deleted : DifferenceType.Changed;
+        }
+    }
+}
