@@ -21,8 +21,23 @@ namespace AppUiFramework.Theme
 
         public static Name CurrentTheme { get { return mCurrentTheme; } }
 
+        /// <summary>
+        /// Gives the application the Fluent control themes and the text editor's, once.
+        /// </summary>
         public static void Initialize(bool? useDarkTheme, TraceTimer.Span timer)
         {
+            Application app = Application.Current;
+            if (app != null && !System.Linq.Enumerable.Any(
+                    System.Linq.Enumerable.OfType<Avalonia.Themes.Fluent.FluentTheme>(app.Styles)))
+            {
+                app.Styles.Add(new Avalonia.Themes.Fluent.FluentTheme());
+                app.Styles.Add(new Avalonia.Markup.Xaml.Styling.StyleInclude(
+                    new System.Uri("avares://AvaloniaEdit/"))
+                {
+                    Source = new System.Uri("avares://AvaloniaEdit/Themes/Fluent/AvaloniaEdit.xaml")
+                });
+            }
+
             SwitchTheme(useDarkTheme == true ? Name.DarkTheme : Name.LightTheme);
         }
 
