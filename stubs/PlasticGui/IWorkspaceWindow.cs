@@ -1,10 +1,27 @@
 // Stand-in for the GUI library's workspace window interface: what views ask of the window
 // that holds them.
+using Codice.CM.Common.Replication;
+
+using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.Replication;
+
 namespace PlasticGui
 {
     public interface IWorkspaceWindow
     {
         void UpdateTitle();
         void RefreshView(ViewType viewType);
+
+        void ShowReplicationProgress(IReplicationOperation replicationOperation);
+        void RefreshReplicationProgress(
+            BranchReplicationData replicationData,
+            ReplicationStatus replicationStatus,
+            int current,
+            int total);
+        void EndReplicationProgress(ReplicationStatus replicationStatus);
+
+        void ShowProgress(IProgressOperation progressOperation);
+        void RefreshProgress(ProgressData progressData);
+        void EndProgress();
     }
 }

@@ -27,6 +27,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Controls.DropDownTextBox CreateDropDownTextBox(string text, ContextMenu dropDown)
+        {
+            return new Controls.DropDownTextBox(text, dropDown);
+        }
+
         public static TextBox CreatePasswordTextBox()
         {
             TextBox result = CreateTextBox();

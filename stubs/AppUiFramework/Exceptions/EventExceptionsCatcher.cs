@@ -157,6 +157,16 @@ namespace AppUiFramework.Exceptions
             buttonGroup.SelectedSegmentChanged -= ToEventHandler(Unwrap(buttonGroup, handler));
         }
 
+        public void SetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)
+        {
+            dropDown.SelectedIndexChanged += ToEventHandler(Wrap(dropDown, handler));
+        }
+
+        public void UnsetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)
+        {
+            dropDown.SelectedIndexChanged -= ToEventHandler(Unwrap(dropDown, handler));
+        }
+
         public static void SetSelectedSegmentChangedEvent(
             Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
         {

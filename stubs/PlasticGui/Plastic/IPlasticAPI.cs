@@ -19,6 +19,7 @@ namespace PlasticGui
         RepositoryInfo GetRootRepositoryInfo(WorkspaceInfo wkInfo);
         RepositoryInfo GetRootRepositoryInfo(string path);
         RepositoryInfo GetRepositoryInfo(RepositorySpec repSpec);
+        Codice.Utils.HashAlgorithmType GetRepositoryHashingAlgorithm(string server, long repId);
         BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo);
         long GetWorkingChangeset(RepositorySpec repSpec, WorkspaceInfo wkInfo);
         long GetCurrentChangesetOnWorkspace(WorkspaceInfo wkInfo);

@@ -53,6 +53,15 @@ namespace PlasticGui
             return Store.Load(repSpec).Info;
         }
 
+        // The stand-in server names its content blobs by their SHA-1.
+        public Codice.Utils.HashAlgorithmType GetRepositoryHashingAlgorithm(string server, long repId)
+        {
+            if (!Store.GetRepositories(server).Any(r => r.Id == repId))
+                throw new CmClientException("The repository {0} does not exist on {1}.", repId, server);
+
+            return Codice.Utils.HashAlgorithmType.SHA1;
+        }
+
         public BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo)
         {
             WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);

@@ -1,0 +1,69 @@
+// Stands in for the UI framework's text box with a drop-down of suggested values: picking one
+// writes it in the box and raises SelectedIndexChanged.
+using System;
+
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+
+namespace AppUiFramework.Controls
+{
+    public class DropDownTextBox : TextBox
+    {
+        public event EventHandler SelectedIndexChanged;
+
+        public ContextMenu DropDown { get { return mDropDown; } }
+
+        public int SelectedIndex { get { return mSelectedIndex; } }
+
+        protected override Type StyleKeyOverride { get { return typeof(TextBox); } }
+
+        public DropDownTextBox(string text, ContextMenu dropDown)
+        {
+            Text = text;
+            mDropDown = dropDown;
+            ContextMenu = dropDown;
+        }
+
+        public void FillItems(string[] items)
+        {
+            mDropDown.Items.Clear();
+
+            foreach (string item in items)
+            {
+                MenuItem menuItem = new MenuItem { Header = item };
+                menuItem.Click += MenuItem_Click;
+                mDropDown.Items.Add(menuItem);
+            }
+
+            mSelectedIndex = -1;
+        }
+
+        public void SelectItem(int index)
+        {
+            mSelectedIndex = index;
+            Text = (string)((MenuItem)mDropDown.Items[index]).Header;
+            SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.Key == Key.Down && e.KeyModifiers == KeyModifiers.Alt && mDropDown.ItemCount > 0)
+            {
+                mDropDown.Open(this);
+                e.Handled = true;
+                return;
+            }
+
+            base.OnKeyDown(e);
+        }
+
+        void MenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            SelectItem(mDropDown.Items.IndexOf(sender));
+        }
+
+        int mSelectedIndex = -1;
+        readonly ContextMenu mDropDown;
+    }
+}
