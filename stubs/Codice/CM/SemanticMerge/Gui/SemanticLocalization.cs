@@ -7,6 +7,25 @@ namespace Codice.CM.SemanticMerge.Gui
     {
         public enum Name
         {
+            BaseHeader,
+            ConflictsCount,
+            DestinationHeader,
+            DiffWindowTitle,
+            DifferenceAdded,
+            DifferenceChanged,
+            DifferenceDeleted,
+            DifferenceMoved,
+            DifferencesCount,
+            KeepBaseButton,
+            KeepDestinationButton,
+            KeepSourceButton,
+            MergeWindowTitle,
+            NoParserForLanguage,
+            ResultHeader,
+            SaveAndExitButton,
+            SaveResultFileTitle,
+            SourceHeader,
+            Unresolved,
             UsageDialogTitle,
             UsageText,
             WelcomeTitle
