@@ -5,12 +5,21 @@ namespace Codice.CM.Client.Differences.Graphic
 {
     public class ColorConfiguration
     {
-        public static ColorConfiguration Value { get; } = new ColorConfiguration();
+        public static ColorConfiguration Value { get { return mValue; } }
 
-        public Color AddedColor = Color.FromRgb(0xC8, 0xEB, 0xC8);
-        public Color DeletedColor = Color.FromRgb(0xF5, 0xC8, 0xC8);
-        public Color ChangedColor = Color.FromRgb(0xDC, 0xE6, 0xF5);
-        public Color MovedColor = Color.FromRgb(0xF5, 0xE6, 0xC3);
-        public Color ConflictColor = Color.FromRgb(0xF5, 0xB4, 0x78);
+        public Color AddedColor { get; set; }
+        public Color DeletedColor { get; set; }
+        public Color ChangedColor { get; set; }
+        public Color MovedColor { get; set; }
+        public Color ConflictColor { get; set; }
+
+        static readonly ColorConfiguration mValue = new ColorConfiguration
+        {
+            AddedColor = Color.FromArgb(70, 60, 180, 75),
+            DeletedColor = Color.FromArgb(70, 220, 50, 50),
+            ChangedColor = Color.FromArgb(70, 60, 120, 220),
+            MovedColor = Color.FromArgb(70, 230, 190, 60),
+            ConflictColor = Color.FromArgb(90, 240, 150, 20)
+        };
     }
 }
