@@ -5,13 +5,17 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Threading;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Xunit;
 
 using Codice.CM.Common;
 
 using PlasticAvalonia.WorkspaceWindow.Views;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 
 namespace PlasticAvalonia.Tests.Ui
 {
@@ -47,6 +51,55 @@ namespace PlasticAvalonia.Tests.Ui
 
                 DialogDriver.Click(dialog.CloseButton);
                 Assert.False(DialogDriver.WaitResult(report));
+            }
+        }
+    
+        [AvaloniaFact]
+        public void CheckinCommentCanBeTakenFromTheRecentOnes()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                string wkPath = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "wk");
+                WorkspaceInfo wkInfo = StandInServer.Workspaces.Create("wk", wkPath, repSpec);
+                File.WriteAllText(Path.Combine(wkPath, "parser.c"), "int main;");
+                StandInServer.Workspaces.Add(wkInfo, new[] { Path.Combine(wkPath, "parser.c") });
+                StandInServer.Workspaces.Checkin(wkInfo, null, "Fix the parser");
+
+                int step = 0;
+                IDisposable user = DispatcherTimer.Run(() =>
+                {
+                    CommentsDialog dialog = driver.Owner.OwnedWindows.OfType<CommentsDialog>().FirstOrDefault();
+                    if (dialog == null)
+                        return true;
+
+                    Button recentButton = dialog.GetLogicalDescendants().OfType<RecentCommentsPanel>()
+                        .Single().RecentCommentsButton;
+                    MenuFlyout menu = FlyoutBase.GetAttachedFlyout(recentButton) as MenuFlyout;
+
+                    if (step == 0)
+                    {
+                        recentButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                        step++;
+                        return true;
+                    }
+
+                    if (menu == null)
+                        return true;
+
+                    ((MenuItem)menu.Items[0]).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                    menu.Hide();
+                    dialog.GetLogicalDescendants().OfType<Button>().Single(button => button.IsDefault)
+                        .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                    return false;
+                }, TimeSpan.FromMilliseconds(20));
+
+                bool cancel;
+                string comment = CommentsDialog.GetComments(wkInfo.Id, driver.Owner, out cancel);
+                user.Dispose();
+
+                Assert.False(cancel);
+                Assert.Equal("Fix the parser", comment);
             }
         }
     }
