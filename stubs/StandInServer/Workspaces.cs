@@ -179,6 +179,82 @@ namespace StandInServer
             return result;
         }
 
+        // A deleted file and a private file are one move when their contents match within the
+        // allowed share of changed lines.
+        public static void DetectMoves(
+            WorkspaceInfo wkInfo,
+            List<WorkspaceChange> changes,
+            double allowedChangesPerUnit,
+            bool bBinMatchingOnlySameExtension,
+            bool bTxtMatchingOnlySameExtension,
+            bool bPreferSameNameMatch)
+        {
+            WorkspaceMetadata metadata = GetMetadata(wkInfo);
+            RepositorySpec repSpec = GetRepositorySpec(wkInfo);
+
+            List<WorkspaceChange> privates = changes
+                .Where(c => c.Type == WorkspaceChangeType.Private).ToList();
+
+            foreach (WorkspaceChange deleted in changes
+                .Where(c => c.Type == WorkspaceChangeType.Deleted).ToList())
+            {
+                string[] oldLines = ReadLines(Store.GetBlob(repSpec, metadata.Files[deleted.Path]));
+
+                IEnumerable<WorkspaceChange> candidates = privates.Where(p =>
+                    !(oldLines == null ? bBinMatchingOnlySameExtension : bTxtMatchingOnlySameExtension)
+                    || Path.GetExtension(p.Path) == Path.GetExtension(deleted.Path));
+
+                if (bPreferSameNameMatch)
+                    candidates = candidates.OrderBy(p =>
+                        Path.GetFileName(p.Path) == Path.GetFileName(deleted.Path) ? 0 : 1);
+
+                WorkspaceChange match = candidates.FirstOrDefault(p => IsSimilar(
+                    oldLines,
+                    metadata.Files[deleted.Path],
+                    ToLocalPath(wkInfo.ClientPath, p.Path),
+                    allowedChangesPerUnit));
+
+                if (match == null)
+                    continue;
+
+                privates.Remove(match);
+                changes.Remove(match);
+                deleted.OldPath = deleted.Path;
+                deleted.Path = match.Path;
+                deleted.Type = WorkspaceChangeType.Moved;
+            }
+        }
+
+        static bool IsSimilar(
+            string[] oldLines, string oldHash, string newFile, double allowedChangesPerUnit)
+        {
+            if (oldLines == null)
+                return Store.HashFile(newFile) == oldHash;
+
+            string[] newLines = ReadLines(File.ReadAllBytes(newFile));
+
+            if (newLines == null)
+                return false;
+
+            int total = Math.Max(oldLines.Length, newLines.Length);
+
+            if (total == 0)
+                return true;
+
+            HashSet<string> newSet = new HashSet<string>(newLines);
+            int changed = oldLines.Count(l => !newSet.Contains(l)) + Math.Abs(newLines.Length - oldLines.Length);
+            return (double)changed / total <= allowedChangesPerUnit;
+        }
+
+        // null for binary content
+        static string[] ReadLines(byte[] content)
+        {
+            if (Array.IndexOf(content, (byte)0) >= 0)
+                return null;
+
+            return System.Text.Encoding.UTF8.GetString(content).Split('\n');
+        }
+
         public static void Add(WorkspaceInfo wkInfo, IEnumerable<string> localPaths)
         {
             WorkspaceMetadata metadata = GetMetadata(wkInfo);
@@ -295,7 +371,10 @@ namespace StandInServer
             RepositorySpec repSpec = GetRepositorySpec(wkInfo);
             string root = wkInfo.ClientPath;
 
-            foreach (WorkspaceChange change in Select(GetStatus(wkInfo), root, localPaths))
+            List<WorkspaceChange> status = GetStatus(wkInfo);
+            DetectMoves(wkInfo, status, 0.2, true, true, true);
+
+            foreach (WorkspaceChange change in Select(status, root, localPaths))
             {
                 if (!change.IsControlled)
                     continue;
@@ -344,6 +423,49 @@ namespace StandInServer
 
                 if (!metadata.Files.ContainsKey(entry.Key) && !metadata.Added.Contains(entry.Key))
                     metadata.Added.Add(entry.Key);
+            }
+
+            metadata.Save(wkInfo.ClientPath);
+        }
+
+        public static void SaveChangelist(
+            WorkspaceInfo wkInfo, string oldName, string name, string description, bool bIsPersistent)
+        {
+            WorkspaceMetadata metadata = GetMetadata(wkInfo);
+
+            if (name != oldName && metadata.Changelists.Exists(c => c.Name == name))
+                throw new CmClientException("The changelist '{0}' already exists.", name);
+
+            ChangelistData changelist = metadata.Changelists.Find(c => c.Name == oldName);
+
+            if (changelist == null)
+            {
+                changelist = new ChangelistData();
+                metadata.Changelists.Add(changelist);
+            }
+
+            changelist.Name = name;
+            changelist.Description = description;
+            changelist.IsPersistent = bIsPersistent;
+            metadata.Save(wkInfo.ClientPath);
+        }
+
+        // A change belongs to one changelist at most; moving it takes it out of the one it was in.
+        public static void MoveToChangelist(
+            WorkspaceInfo wkInfo, IEnumerable<string> localPaths, string changelistName)
+        {
+            WorkspaceMetadata metadata = GetMetadata(wkInfo);
+            ChangelistData target = metadata.Changelists.Find(c => c.Name == changelistName);
+
+            if (target == null)
+                throw new CmClientException("The changelist '{0}' does not exist.", changelistName);
+
+            foreach (string path in localPaths.Select(p => ToWorkspacePath(wkInfo.ClientPath, p)))
+            {
+                foreach (ChangelistData changelist in metadata.Changelists)
+                    changelist.Paths.Remove(path);
+
+                target.Paths.Add(path);
             }
 
             metadata.Save(wkInfo.ClientPath);
