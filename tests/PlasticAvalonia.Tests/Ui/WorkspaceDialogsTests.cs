@@ -13,9 +13,12 @@ using Avalonia.LogicalTree;
 using Xunit;
 
 using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
 
 using PlasticAvalonia.WorkspaceWindow.Views;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs;
 
 namespace PlasticAvalonia.Tests.Ui
 {
@@ -100,6 +103,43 @@ namespace PlasticAvalonia.Tests.Ui
 
                 Assert.False(cancel);
                 Assert.Equal("Fix the parser", comment);
+            }
+        }
+    
+        [AvaloniaFact]
+        public void CreateChangelistKeepsAnEmptyOrTakenNameAndReturnsANewOne()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                WorkspaceInfo wkInfo = StandInServer.Workspaces.Create(
+                    "wk", Path.Combine(Environment.GetEnvironmentVariable("HOME"), "wk"), repSpec);
+                StandInServer.Workspaces.SaveChangelist(wkInfo, null, "review", null, false);
+
+                Task<ChangelistCreationData> create = CreateChangelistDialog.CreateChangelistAsync(
+                    wkInfo, driver.Owner);
+                CreateChangelistDialog dialog = driver.GetDialog<CreateChangelistDialog>();
+                TextBox message = dialog.GetLogicalDescendants().OfType<TextBox>()
+                    .Single(textBox => textBox.IsReadOnly);
+
+                DialogDriver.Click(dialog.OkButton);
+                Assert.False(create.IsCompleted);
+                Assert.Equal(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.EmptyNameError), message.Text);
+
+                dialog.ChangelistNameEntry.Text = "review";
+                DialogDriver.Click(dialog.OkButton);
+                Assert.False(create.IsCompleted);
+                Assert.Contains("review", message.Text);
+
+                dialog.ChangelistNameEntry.Text = "docs";
+                dialog.DescriptionTextView.Text = "Manual updates";
+                DialogDriver.Click(dialog.OkButton);
+                ChangelistCreationData result = DialogDriver.WaitResult(create);
+
+                Assert.True(result.Result);
+                Assert.Equal("docs", result.ChangelistInfo.Name);
+                Assert.Equal("Manual updates", result.ChangelistInfo.Description);
             }
         }
     }

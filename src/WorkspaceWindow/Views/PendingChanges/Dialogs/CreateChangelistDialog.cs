@@ -6,9 +6,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 
 using AppUiFramework;
-using AppUiFramework.Dialogs.Layout;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Forms.ControlBuilders;
 
 using Codice.Client.Commands;
 using Codice.Client.Common.Threading;
