@@ -15,7 +15,7 @@ using AppUiFramework.Theme;
 
 namespace AppUiFramework.DataGrid.Table
 {
-    public class PlasticTable<T> : PlasticGui.IPlasticTable<T>, IDisposable
+    public class PlasticTable<T> : PlasticGui.IPlasticTable<T>, PlasticGui.IFilterableTable, IDisposable
         where T : class
     {
         public TreeDataGrid Table { get { return mTable; } }
@@ -81,6 +81,7 @@ namespace AppUiFramework.DataGrid.Table
         /// </summary>
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
         {
+            mAllEntries = entries;
             mUnfilteredCount = entries.Count;
 
             IList<T> shown = string.IsNullOrEmpty(filterText) ?
@@ -97,6 +98,17 @@ namespace AppUiFramework.DataGrid.Table
             SelectRows(rowsToSelect);
 
             mUpdateContent?.Invoke(mRows);
+        }
+
+        /// <summary>
+        /// Filters the rows of the last fill again, keeping the selected ones selected.
+        /// </summary>
+        public void ApplyFilter(PlasticGui.Filter filter)
+        {
+            if (mAllEntries == null)
+                return;
+
+            FillEntriesAndSelectRows(mAllEntries, GetSelectedRows(), filter.FilterString);
         }
 
         public T GetSelectedRow()
@@ -226,6 +238,7 @@ namespace AppUiFramework.DataGrid.Table
         readonly TreeDataGrid mTable;
 
         IComparer<T> mSortComparer;
+        IList<T> mAllEntries;
         int mUnfilteredCount;
     }
 }
