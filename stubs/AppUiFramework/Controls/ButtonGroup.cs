@@ -40,13 +40,22 @@ namespace AppUiFramework.Controls
         public void AddSegments(params string[] captions)
         {
             foreach (string caption in captions)
-            {
-                ToggleButton button = new ToggleButton();
-                button.Content = caption;
-                button.Click += Segment_Click;
-                mSegments.Add(button);
-                Children.Add(button);
-            }
+                AddSegment(caption);
+        }
+
+        public void AddSegments(params Control[] contents)
+        {
+            foreach (Control content in contents)
+                AddSegment(content);
+        }
+
+        void AddSegment(object content)
+        {
+            ToggleButton button = new ToggleButton();
+            button.Content = content;
+            button.Click += Segment_Click;
+            mSegments.Add(button);
+            Children.Add(button);
         }
 
         public void AddClassToSegment(int segment, string styleClass)

@@ -112,7 +112,8 @@ namespace PlasticGui
 
         public QueryResult FindQuery(WorkspaceInfo wkInfo, string query)
         {
-            return Find(Workspaces.GetRepositorySpec(wkInfo), query);
+            // Without a workspace, the query names its repository.
+            return Find(wkInfo == null ? null : Workspaces.GetRepositorySpec(wkInfo), query);
         }
 
         public QueryResult FindQuery(RepositorySpec repSpec, string query)
@@ -176,7 +177,8 @@ namespace PlasticGui
 
             RepositorySpec repSpec = query.Repository == null
                 ? defaultRepSpec
-                : Store.ParseRepSpec(query.Repository, defaultRepSpec.Server);
+                : Store.ParseRepSpec(query.Repository,
+                    defaultRepSpec == null ? ClientConfiguration.GetServer() : defaultRepSpec.Server);
 
             RepositoryData data = Store.Load(repSpec);
 

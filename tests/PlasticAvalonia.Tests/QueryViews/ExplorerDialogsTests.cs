@@ -12,9 +12,11 @@ using Xunit;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
 
 namespace PlasticAvalonia.Tests.QueryViews
 {
@@ -76,6 +78,41 @@ namespace PlasticAvalonia.Tests.QueryViews
         }
 
         [AvaloniaFact]
+        public void BranchPickerShowsChildBranchesUnderTheirParentInTreeModeAndReturnsThePickedOne()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                RepositorySpec repSpec = driver.CreateRepository("code");
+                long root = Plastic.API.GetMainBranch(repSpec).Changeset;
+                StandInServer.Repository.CreateBranch(repSpec, "/main/task", root, null);
+                StandInServer.Repository.CreateBranch(repSpec, "/main/task/fix", root, null);
+
+                Task<BranchInfo> pick = BranchesExplorerDialog.AskForBranchAsync(
+                    driver.Owner,
+                    string.Format("find branch on repository '{0}'", repSpec.ToDisplayString()),
+                    new GuiHelpEvents());
+                BranchesExplorerDialog dialog = driver.GetDialog<BranchesExplorerDialog>();
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(
+                    new[] { "/main", "/main/task", "/main/task/fix" },
+                    dialog.Table.Rows.Select(r => Describe(r.Model)));
+
+                dialog.GetLogicalDescendants().OfType<BranchesViewModePanel>().Single()
+                    .ViewModeButtonGroup.SelectedSegment = 1;
+
+                Assert.Equal(
+                    new[] { "/main", "  /main/task", "    /main/task/fix" },
+                    dialog.Table.Rows.Select(r => Describe(r.Model)));
+
+                dialog.Table.RowSelection.Select(new IndexPath(0, 0));
+                DialogDriver.Click(dialog.OkButton);
+
+                Assert.Equal("/main/task", DialogDriver.WaitResult(pick).Name);
+            }
+        }
+
+        [AvaloniaFact]
         public void ServerPickerReturnsTheSelectedServer()
         {
             using (DialogDriver driver = new DialogDriver())
@@ -94,6 +131,17 @@ namespace PlasticAvalonia.Tests.QueryViews
 
                 Assert.Equal("remote", DialogDriver.WaitResult(pick));
             }
+        }
+
+        static string Describe(object node)
+        {
+            BranchTreeNode branchNode = (BranchTreeNode)node;
+            string indent = string.Empty;
+
+            for (BranchTreeNode parent = branchNode.Parent; parent != null; parent = parent.Parent)
+                indent += "  ";
+
+            return indent + branchNode.BranchInfo.Name;
         }
 
         static WorkspaceInfo CreateWorkspaceWithCheckin(DialogDriver driver, string comment)

@@ -97,6 +97,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
 
             switch (mViewType)
             {
+                case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Branches:
+                    return mConfig.BranchesViewFilters;
                 case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Changesets:
                     return mConfig.ChangesetsViewFilters;
                 case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Labels:

@@ -19,6 +19,7 @@ namespace PlasticGui.WorkspaceWindow.Configuration
 
     public class WorkspaceUIConfiguration
     {
+        public DisplayFilters BranchesViewFilters { get; set; } = new DisplayFilters();
         public DisplayFilters ChangesetsViewFilters { get; set; } = new DisplayFilters();
         public DisplayFilters LabelsViewFilters { get; set; } = new DisplayFilters();
         public DisplayFilters ShelvesViewFilters { get; set; } = new DisplayFilters();

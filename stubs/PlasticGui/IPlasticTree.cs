@@ -1,0 +1,16 @@
+// Stand-in for the GUI library's tree models shown in tree grids: the top nodes, and each node's
+// children.
+using System.Collections.Generic;
+
+namespace PlasticGui
+{
+    public interface IPlasticTreeNode
+    {
+        List<IPlasticTreeNode> GetChildren();
+    }
+
+    public interface IPlasticTree
+    {
+        List<IPlasticTreeNode> GetNodes();
+    }
+}
