@@ -26,12 +26,15 @@ namespace PlasticGui.Help
 
             if (!showAlways && objectsCount > 0)
             {
-                helpPanel.HideHelp();
+                helpPanel.Hide();
                 return;
             }
 
-            helpPanel.ShowHelp(objectsCount == 0 && !string.IsNullOrEmpty(filterText) ?
-                PlasticLocalization.GetString(PlasticLocalization.Name.FilterEmptyStateWarning) :
+            helpPanel.Show(
+                viewType,
+                objectsCount == 0 && !string.IsNullOrEmpty(filterText) ?
+                    PlasticLocalization.GetString(PlasticLocalization.Name.FilterEmptyStateWarning) :
+                    null,
                 null);
         }
     }

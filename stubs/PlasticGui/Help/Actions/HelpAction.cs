@@ -1,0 +1,33 @@
+// Stands in for the GUI library's help actions: the actions a help text can offer as links.
+namespace PlasticGui.Help.Actions
+{
+    public enum HelpAction
+    {
+        AddDotIgnore,
+        AddGitIgnore,
+        AddUnityIgnoreRules,
+        AddVisualStudioIgnoreRules,
+        ChangeOptions,
+        ClearFilter,
+        ClearLocks,
+        CloseMergeView,
+        ConfigLocks,
+        ConfigureLockRules,
+        EditAdvancedQueries,
+        ExpandQuery,
+        ExplainMerge,
+        FindQuery,
+        FindRevisions,
+        LaunchMerge,
+        LocksBackToSCM,
+        LocksConfigureLockRules,
+        ONLY,
+        ProcessAllMerges,
+        Query,
+        SETTINGS,
+        ShowAdvancedFind,
+        ShowQuery,
+        UndoChanges,
+        Update,
+    }
+}
