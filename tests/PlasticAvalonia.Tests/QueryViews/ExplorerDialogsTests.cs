@@ -144,7 +144,7 @@ namespace PlasticAvalonia.Tests.QueryViews
             return indent + branchNode.BranchInfo.Name;
         }
 
-        static WorkspaceInfo CreateWorkspaceWithCheckin(DialogDriver driver, string comment)
+        internal static WorkspaceInfo CreateWorkspaceWithCheckin(DialogDriver driver, string comment)
         {
             RepositorySpec repSpec = driver.CreateRepository("code");
             string path = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "wk");

@@ -23,9 +23,18 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
     /// </summary>
     internal static class QueryViewTableDefinition
     {
-        internal interface IGetRepositorySpec
+        /// <summary>
+        /// The fill classes hand the table their repository through this; views hand it through
+        /// the GUI library's own IGetRepositorySpec, which this one answers as well.
+        /// </summary>
+        internal interface IGetRepositorySpec : PlasticGui.IGetRepositorySpec
         {
-            RepositorySpec Get();
+            new RepositorySpec Get();
+
+            RepositorySpec PlasticGui.IGetRepositorySpec.Get()
+            {
+                return Get();
+            }
         }
 
         internal interface IGetWorkingObject
@@ -53,7 +62,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
         }
 
         internal static Func<string, object, PlasticTableCell> BuildCellRenderFunction(
-            IGetRepositorySpec getRepositorySpec,
+            PlasticGui.IGetRepositorySpec getRepositorySpec,
             PlasticImages.Name icon,
             string iconColumnName,
             Func<string, object, PlasticTableCell.ColorType> getTextColor = null,
@@ -80,13 +89,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
         }
 
         internal static Func<object, string> BuildSearchValueFunction(
-            IGetRepositorySpec getRepositorySpec, string columnName)
+            PlasticGui.IGetRepositorySpec getRepositorySpec, string columnName)
         {
             return row => GetColumnText(columnName, row, GetRepSpec(row, getRepositorySpec));
         }
 
         internal static Dictionary<string, IComparer<object>> BuildColumnComparers(
-            ViewType viewType, IGetRepositorySpec getRepositorySpec)
+            ViewType viewType, PlasticGui.IGetRepositorySpec getRepositorySpec)
         {
             Dictionary<string, IComparer<object>> result = new Dictionary<string, IComparer<object>>();
 
@@ -107,7 +116,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
         /// their column.
         /// </summary>
         internal static Func<string, IList<object>, IList<object>> BuildFilterFunction(
-            IGetRepositorySpec getRepositorySpec)
+            PlasticGui.IGetRepositorySpec getRepositorySpec)
         {
             return (filterText, rows) =>
             {
@@ -252,7 +261,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
             return extended != null ? extended.RepObjectInfo : row as RepObjectInfo;
         }
 
-        static RepositorySpec GetRepSpec(object row, IGetRepositorySpec getRepositorySpec)
+        static RepositorySpec GetRepSpec(object row, PlasticGui.IGetRepositorySpec getRepositorySpec)
         {
             ViewQueryResult.ExtendedRepObjectInfo extended = row as ViewQueryResult.ExtendedRepObjectInfo;
 

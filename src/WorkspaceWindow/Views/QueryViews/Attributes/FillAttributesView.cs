@@ -5,7 +5,6 @@ using Codice.CM.Common;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
-using Codice.Client.Common.Threading.Models;
 
 using PlasticGui;
 using PlasticGui.Help;

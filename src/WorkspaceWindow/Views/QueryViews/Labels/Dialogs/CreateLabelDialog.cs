@@ -13,7 +13,6 @@ using AppUiFramework;
 using AppUiFramework.Exceptions;
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Plastic;
 using PlasticGui.WorkspaceWindow.QueryViews.Labels;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
