@@ -18,6 +18,14 @@ namespace AppUiFramework.Threading
             return Dispatcher.UIThread.InvokeAsync(action).GetTask();
         }
 
+        /// <summary>
+        /// The task ends when the task the function starts ends, not when it is started.
+        /// </summary>
+        public static Task InvokeAsync(Func<Task> func)
+        {
+            return Dispatcher.UIThread.InvokeAsync(func);
+        }
+
         public static Task<T> InvokeAsync<T>(Func<T> func)
         {
             return Dispatcher.UIThread.InvokeAsync(func).GetTask();
