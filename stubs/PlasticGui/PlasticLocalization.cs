@@ -669,6 +669,7 @@ namespace PlasticGui
             MergeAlreadyProcessedMessagePart1,
             MergeAlreadyProcessedMessagePart2,
             MergeAncestorChangeset,
+            MergeAncestorNotFound,
             MergeAutomaticAncestor,
             MergeBothOption,
             MergeBranchMenuItem,

@@ -118,6 +118,28 @@ namespace AppUiFramework.ControlBuilder
             return new Controls.RadioButtonGroup(groupName, captions, images);
         }
 
+        /// <summary>
+        /// Each button shows its caption with a dimmed comment under it.
+        /// </summary>
+        public static Controls.RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, IList<string> captions, IList<string> comments)
+        {
+            Controls.RadioButtonGroup result = new Controls.RadioButtonGroup(groupName, captions, null);
+
+            for (int i = 0; i < result.RadioButtons.Count && i < comments.Count; i++)
+            {
+                TextBlock comment = TextBlocks.CreateTextBlock(comments[i]);
+                comment.Opacity = 0.7;
+
+                StackPanel content = new StackPanel();
+                content.Children.Add(TextBlocks.CreateTextBlock(captions[i]));
+                content.Children.Add(comment);
+                result.RadioButtons[i].Content = content;
+            }
+
+            return result;
+        }
+
         public static SplitButton CreateSplitButton(string text)
         {
             SplitButton result = new SplitButton();

@@ -26,8 +26,22 @@ namespace AppUiFramework.Controls
                     Buttons.CreateButtonContent(images[i], captions[i]) : (object)captions[i];
                 radioButton.Tag = captions[i];
                 mRadioButtons.Add(radioButton);
-                Children.Add(radioButton);
             }
+        }
+
+        /// <summary>
+        /// The buttons join the group's panel once it is shown; callers that place the buttons
+        /// in panels of their own leave the group out.
+        /// </summary>
+        protected override void OnAttachedToLogicalTree(Avalonia.LogicalTree.LogicalTreeAttachmentEventArgs e)
+        {
+            foreach (RadioButton radioButton in mRadioButtons)
+            {
+                if (radioButton.Parent == null)
+                    Children.Add(radioButton);
+            }
+
+            base.OnAttachedToLogicalTree(e);
         }
 
         public void CheckRadioButton(int index)

@@ -1,0 +1,13 @@
+// Stands in for the client library's merge types: a merge, a cherry pick, an interval merge or cherry pick, a subtractive merge, a shelve.
+namespace Codice.CM.Common
+{
+    public enum EnumMergeType
+    {
+        Merge,
+        ChangesetCherryPick,
+        IntervalCherryPick,
+        IntervalMerge,
+        ChangesetSubtractive,
+        MergeShelve
+    }
+}
