@@ -1,0 +1,35 @@
+// Stands in for the GUI library's merge view captions.
+namespace PlasticGui.WorkspaceWindow.Merge
+{
+    public static class MergeViewTexts
+    {
+        public static string GetDirectoryConflictsUnsolvedCaption(int conflictsCount)
+        {
+            return PlasticLocalization.GetString(conflictsCount == 1 ?
+                PlasticLocalization.Name.MergeDirectoryConflictCaption :
+                PlasticLocalization.Name.MergeDirectoryConflictsCaption);
+        }
+
+        /// <summary>
+        /// In an incoming merge the conflicts are with the workspace's own changes.
+        /// </summary>
+        public static string GetFileConflictsCaption(int conflictsCount, bool isIncomingMerge)
+        {
+            if (isIncomingMerge)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.MergeIncomingFileConflictsCaption);
+
+            return PlasticLocalization.GetString(conflictsCount == 1 ?
+                PlasticLocalization.Name.MergeFileConflictCaption :
+                PlasticLocalization.Name.MergeFileConflictsCaption);
+        }
+
+        public static string GetChangesToApplyCaption(MergeChangesTreeParser.ChangesToApplySummary summary)
+        {
+            if (summary.Added + summary.Changed + summary.Deleted == 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.MergeNoChangesToApplyCaption);
+
+            return PlasticLocalization.GetString(PlasticLocalization.Name.MergeChangesToApplyCaption,
+                summary.Added, summary.Changed, summary.Deleted);
+        }
+    }
+}

@@ -1,0 +1,142 @@
+// Stand-in server: a merge's common ancestor in the changeset graph (parents and merge links) and the changes and conflicts between three trees.
+using System;
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
+namespace StandInServer
+{
+    public enum MergeItemKind
+    {
+        Added,
+        Changed,
+        Deleted,
+        FileConflict,
+        AddedInBoth,
+        DeletedChanged,
+        ChangedDeleted
+    }
+
+    /// <summary>
+    /// One file of a merge: its content hash in the ancestor, the source and the destination
+    /// (null where it does not exist).
+    /// </summary>
+    public class MergeItem
+    {
+        public string Path { get; set; }
+        public MergeItemKind Kind { get; set; }
+        public string BaseHash { get; set; }
+        public string SourceHash { get; set; }
+        public string DestinationHash { get; set; }
+    }
+
+    public static class Merges
+    {
+        /// <summary>
+        /// The newest changeset both reach through parents and merge links; -1 when none.
+        /// </summary>
+        public static long FindCommonAncestor(RepositoryData data, long sourceId, long destinationId)
+        {
+            HashSet<long> sourceAncestors = GetAncestors(data, sourceId);
+            long result = -1;
+
+            foreach (long id in GetAncestors(data, destinationId))
+            {
+                if (sourceAncestors.Contains(id) && id > result)
+                    result = id;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// What merging the source tree into the destination tree does, from their ancestor:
+        /// files only the source changed are changes to apply; files both changed differently
+        /// conflict. In path order.
+        /// </summary>
+        public static List<MergeItem> Calculate(
+            IDictionary<string, string> baseTree,
+            IDictionary<string, string> sourceTree,
+            IDictionary<string, string> destinationTree)
+        {
+            SortedSet<string> paths = new SortedSet<string>(StringComparer.Ordinal);
+            paths.UnionWith(baseTree.Keys);
+            paths.UnionWith(sourceTree.Keys);
+            paths.UnionWith(destinationTree.Keys);
+
+            List<MergeItem> result = new List<MergeItem>();
+            foreach (string path in paths)
+            {
+                string baseHash = GetFileHash(baseTree, path);
+                string sourceHash = GetFileHash(sourceTree, path);
+                string destinationHash = GetFileHash(destinationTree, path);
+
+                if (sourceHash == baseHash || sourceHash == destinationHash)
+                    continue;
+
+                MergeItemKind kind;
+                if (destinationHash == baseHash)
+                    kind = baseHash == null ? MergeItemKind.Added :
+                        sourceHash == null ? MergeItemKind.Deleted : MergeItemKind.Changed;
+                else if (baseHash == null)
+                    kind = MergeItemKind.AddedInBoth;
+                else if (sourceHash == null)
+                    kind = MergeItemKind.DeletedChanged;
+                else if (destinationHash == null)
+                    kind = MergeItemKind.ChangedDeleted;
+                else
+                    kind = MergeItemKind.FileConflict;
+
+                result.Add(new MergeItem
+                {
+                    Path = path,
+                    Kind = kind,
+                    BaseHash = baseHash,
+                    SourceHash = sourceHash,
+                    DestinationHash = destinationHash
+                });
+            }
+            return result;
+        }
+
+        public static SortedDictionary<string, string> GetTree(RepositoryData data, long changesetId)
+        {
+            SortedDictionary<string, string> tree;
+            if (!data.Trees.TryGetValue(changesetId, out tree))
+                return new SortedDictionary<string, string>(StringComparer.Ordinal);
+            return tree;
+        }
+
+        static HashSet<long> GetAncestors(RepositoryData data, long changesetId)
+        {
+            HashSet<long> result = new HashSet<long>();
+            Queue<long> pending = new Queue<long>();
+            pending.Enqueue(changesetId);
+
+            while (pending.Count > 0)
+            {
+                long id = pending.Dequeue();
+                if (id < 0 || !result.Add(id))
+                    continue;
+
+                ChangesetInfo changeset = data.Changesets.Find(c => c.ChangesetId == id);
+                if (changeset != null)
+                    pending.Enqueue(changeset.ParentId);
+
+                foreach (MergeLinkData link in data.MergeLinks)
+                {
+                    if (link.DestinationChangesetId == id)
+                        pending.Enqueue(link.SourceChangesetId);
+                }
+            }
+            return result;
+        }
+
+        static string GetFileHash(IDictionary<string, string> tree, string path)
+        {
+            string hash;
+            if (!tree.TryGetValue(path, out hash) || hash.Length == 0 || hash == Workspaces.DELETED)
+                return null;
+            return hash;
+        }
+    }
+}
