@@ -461,6 +461,7 @@ namespace PlasticGui
             DiffForLastInBranch,
             DiffForRevisionButton,
             DiffLabelTitle,
+            DiffLoadedRevisionName,
             DiffRevisionsInBranchPanelDescription,
             DiffRevisionsInBranchPanelTitle,
             DiffSelectedButton,

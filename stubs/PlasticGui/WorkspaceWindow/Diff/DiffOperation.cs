@@ -1,0 +1,81 @@
+// Stands in for the GUI library's file diff operation: a workspace file against the revision it was loaded from, through the diff tool launcher.
+using System;
+using System.IO;
+
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
+using Codice.Client.Common.Threading;
+using Codice.CM.Common;
+using StandInServer;
+
+namespace PlasticGui.WorkspaceWindow.Diff
+{
+    public static class DiffOperation
+    {
+        /// <summary>
+        /// The loaded revision (of the old path, for a move) goes to a temporary file; added
+        /// files compare with nothing, deleted ones with nothing on the right.
+        /// </summary>
+        public static void DiffWorkspaceContent(
+            WorkspaceInfo wkInfo,
+            ChangeInfo change,
+            ChangeInfo changedForMoved,
+            IProgressControls progressControls,
+            IToolLauncher diffLauncher,
+            IToolLauncher imageDiffLauncher)
+        {
+            string left = null;
+            string right = null;
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                delegate
+                {
+                    string basePath = change.OldPath ?? change.Path;
+                    string tempDir = Path.Combine(Path.GetTempPath(), "diff-" + Guid.NewGuid().ToString("N"));
+                    Directory.CreateDirectory(tempDir);
+
+                    left = Path.Combine(tempDir, Path.GetFileName(basePath));
+                    File.WriteAllBytes(left, GetLoadedContent(wkInfo, basePath));
+
+                    right = change.Path;
+                    if (!File.Exists(right))
+                    {
+                        right = Path.Combine(tempDir, "deleted", Path.GetFileName(change.Path));
+                        Directory.CreateDirectory(Path.GetDirectoryName(right));
+                        File.WriteAllBytes(right, new byte[0]);
+                    }
+                },
+                delegate
+                {
+                    if (waiter.Exception != null)
+                    {
+                        if (progressControls != null)
+                            progressControls.ShowError(waiter.Exception.Message);
+                        else
+                            ExceptionsHandler.HandleException(waiter.Exception);
+                        return;
+                    }
+
+                    diffLauncher.Launch(null, string.Format(
+                        "--left=\"{0}\" --right=\"{1}\" --leftname=\"{2}\" --rightname=\"{3}\"",
+                        left, right,
+                        PlasticLocalization.GetString(PlasticLocalization.Name.DiffLoadedRevisionName,
+                            Path.GetFileName(change.OldPath ?? change.Path)),
+                        change.Path), null);
+                });
+        }
+
+        static byte[] GetLoadedContent(WorkspaceInfo wkInfo, string localPath)
+        {
+            string workspacePath = Workspaces.ToWorkspacePath(wkInfo.ClientPath, localPath);
+
+            string hash;
+            if (!Workspaces.GetMetadata(wkInfo).Files.TryGetValue(workspacePath, out hash) ||
+                hash.Length == 0)
+                return new byte[0];
+
+            return Store.GetBlob(Workspaces.GetRepositorySpec(wkInfo), hash);
+        }
+    }
+}
