@@ -9,7 +9,9 @@ namespace AppUiFramework.Theme
         {
             Plastic,
             Overlock,
-            Monospace
+            Monospace,
+            Default,
+            SegoeUi
         }
 
         public static FontFamily GetFontFamily(Name name)

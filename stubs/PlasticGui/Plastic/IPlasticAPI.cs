@@ -4,6 +4,9 @@ using System;
 using System.Collections.Generic;
 
 using Codice.CM.Common;
+using Codice.Client.BaseCommands.BranchExplorer;
+using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
+using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Mount;
 using Codice.Client.Common;
@@ -39,5 +42,10 @@ namespace PlasticGui
         List<ResolvedUser> GetUserNames(string server, List<SEID> seids);
         void SendLicense(string server, byte[] license);
         IDictionary<MountPoint, IList<PendingMergeLink>> GetPendingMergeLinks(WorkspaceInfo wkInfo);
+        BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, RepositorySpec repSpec, FilterCollection filters,
+            DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree);
+        BrExLayout GetBranchExplorerLayout(
+            RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions);
     }
 }

@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
+using Codice.Client.BaseCommands.BranchExplorer;
+using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
+using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Mount;
 using Codice.Client.Common;
@@ -185,6 +188,31 @@ namespace PlasticGui
                 RepInfos = new[] { data.Info },
                 Result = new[] { query.Run(data, ClientConfiguration.GetUser()) }
             };
+        }
+
+        public BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, RepositorySpec repSpec, FilterCollection filters,
+            DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree)
+        {
+            tree = BrExTree.Build(repSpec, filters);
+
+            if (wkInfo != null)
+                tree.AddPendingMergeLinks(Workspaces.GetMetadata(wkInfo).PendingMergeLinks);
+
+            RepObjectInfo homeObjectInfo;
+            tree.SetCurrentBranchAndChangeset(
+                workingObjectInfo.GetChangesetId(),
+                workingObjectInfo.BranchInfo != null ? workingObjectInfo.BranchInfo.Name : string.Empty,
+                out homeObjectInfo);
+            tree.CalculateRelevantChangesets();
+
+            return BrExLayoutBuilder.Build(tree, displayOptions);
+        }
+
+        public BrExLayout GetBranchExplorerLayout(
+            RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions)
+        {
+            return BrExLayoutBuilder.Build(tree, displayOptions);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Text.Json;
 
 using Codice.CM.Common;
+using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.Client.BaseCommands.LayoutFilters;
 using StandInServer;
 
@@ -25,6 +26,8 @@ namespace PlasticGui.WorkspaceWindow.Configuration
         public DisplayFilters AttributesViewFilters { get; set; } = new DisplayFilters();
         public List<BranchFilter> BranchFilters { get; set; } = new List<BranchFilter>();
         public List<UserFilter> UserFilters { get; set; } = new List<UserFilter>();
+        public DisplayOptions DisplayOptions { get; set; } = new DisplayOptions();
+        public List<Rule> Rules { get; set; } = new List<Rule>();
 
         public static WorkspaceUIConfiguration Get(WorkspaceInfo wkInfo)
         {

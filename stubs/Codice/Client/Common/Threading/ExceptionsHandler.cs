@@ -19,6 +19,11 @@ namespace Codice.Client.Common.Threading
             DisplayException(ex);
         }
 
+        public static void LogException(Exception ex)
+        {
+            LogException(ex.Source, ex);
+        }
+
         public static void LogException(string origin, Exception ex)
         {
             mLog.ErrorFormat("{0}: {1}", origin, ex.Message);

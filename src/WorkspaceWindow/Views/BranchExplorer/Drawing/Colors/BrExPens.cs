@@ -228,7 +228,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Colors
             internal static IPen GetPen(
                 MergeType mergeType,
                 bool isSelected,
-                bool isPending,
+                bool isPending = false,
                 bool isMergeIntervalParentLinkHighlight = false)
             {
                 IBrush brush = BrExBrushes.MergeLink.GetBrushForMergeType(

@@ -386,7 +386,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
 
                 // Lifts the marker above its neighbours while the full list is shown, so the popup
                 // is not covered by other shapes.
-                ZIndex = IsMouseInsideCaptionRectangle ? 999999 : ZIndex.GetZIndex(this);
+                ZIndex = IsMouseInsideCaptionRectangle ? 999999 : VirtualCanvas.GetZIndex(VirtualShape.ShapeType);
                 InvalidateVisual();
             }
             else if (e.Property == HoverScaleProperty)

@@ -35,7 +35,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Text
             string mergeType = string.Empty;
 
             // The pending prefix is joined straight onto the type text with no separator.
-            // StandardMerge adds empty text, so a pending standard merge shows only the prefix.
+            // Merge adds empty text, so a pending standard merge shows only the prefix.
             if (link.Pending)
                 mergeType += PlasticLocalization.GetString(
                     PlasticLocalization.Name.BranchExplorerMergePendingTitlePrefix);
@@ -63,8 +63,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Text
         {
             // Interval and cherry-pick links describe a changeset range. Both ends must be known;
             // otherwise a fixed "unknown" text is shown.
-            if (link.MergeType == MergeType.IntervalMerge ||
-                link.MergeType == MergeType.CherryPickMerge)
+            if (link.MergeType == MergeType.IntervalCherryPick ||
+                link.MergeType == MergeType.CherryPick)
             {
                 if (link.MergeInterval != null &&
                     link.MergeInterval.InitialChangeset != null &&
@@ -103,24 +103,24 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Text
         }
 
         /// <summary>
-        /// StandardMerge and any type not listed give an empty string.
+        /// Merge and any type not listed give an empty string.
         /// </summary>
         static string GetMergeTypeLocalizedString(MergeType mergeType)
         {
             switch (mergeType)
             {
-                case MergeType.StandardMerge:
+                case MergeType.Merge:
                     break;
-                case MergeType.ExternalMerge:
+                case MergeType.SubtractiveCherryPick:
                     return PlasticLocalization.GetString(
                         PlasticLocalization.Name.BranchExplorerMergeTitleExternalMerge);
-                case MergeType.MixedMerge:
+                case MergeType.SubtractiveIntervalCherryPick:
                     return PlasticLocalization.GetString(
                         PlasticLocalization.Name.BranchExplorerMergeTitleMixedMerge);
-                case MergeType.CherryPickMerge:
+                case MergeType.CherryPick:
                     return PlasticLocalization.GetString(
                         PlasticLocalization.Name.BranchExplorerMergeTitleIntervalMerge);
-                case MergeType.IntervalMerge:
+                case MergeType.IntervalCherryPick:
                     return PlasticLocalization.GetString(
                         PlasticLocalization.Name.BranchExplorerMergeTitleConsecutiveMerge);
             }
