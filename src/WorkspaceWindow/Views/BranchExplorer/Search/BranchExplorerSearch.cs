@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
@@ -13,12 +15,53 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search
     /// </summary>
     internal class BranchExplorerSearch
     {
+        internal interface IBrExNavigate
+        {
+            void NavigateToShape(IVirtualShape shape, bool animate);
+        }
+
+        internal int CurrentSearchIndex { get { return mSearchResults.HasSearchResults() ? mSearchResults.CurrentIndex + 1 : 0; } }
+        internal int TotalSearchResults { get { return mSearchResults.GetSearchResults().Count; } }
+
         internal BranchExplorerSearch(
             IBrExNavigate brExNavigate,
-            VirtualCanvas canvas)
+            Func<IEnumerable> getVirtualShapes)
         {
             mBrExNavigate = brExNavigate;
-            mVirtualCanvas = canvas;
+            mGetVirtualShapes = getVirtualShapes;
+        }
+
+        /// <summary>
+        /// Searches only when the pattern differs from the last one searched.
+        /// </summary>
+        internal bool FindItemsIfChanged(string searchPattern)
+        {
+            if (searchPattern == mLastPattern)
+                return false;
+
+            mLastPattern = searchPattern;
+            FindItems(searchPattern);
+            return true;
+        }
+
+        /// <summary>
+        /// Searches the last pattern again over the shapes drawn now, keeping the current result
+        /// when it is still found.
+        /// </summary>
+        internal void RefreshCurrentSearch()
+        {
+            VirtualShape current = GetCurrentSearchResult();
+
+            FindItems(mLastPattern);
+
+            List<VirtualShape> results = GetSearchResults();
+            VirtualShape newCurrent = results.Find(shape => VirtualShapeKey.IsSameShape(shape, current));
+
+            if (newCurrent == null)
+                return;
+
+            UpdateSearchResults(new List<VirtualShape>(results), newCurrent);
+            newCurrent.IsCurrentSearchResult = true;
         }
 
         internal void SetWorkspaceUIConfiguration(
@@ -126,7 +169,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search
                 SearchObjects(
                     RemovePrefix(searchPattern),
                     FindVirtualShape.GetShapesOfType(
-                        mVirtualCanvas.VirtualChildren, ShapeType.Branch));
+                        (List<IVirtualChild>)mGetVirtualShapes(), ShapeType.Branch));
                 return;
             }
 
@@ -135,7 +178,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search
                 SearchObjects(
                     RemovePrefix(searchPattern),
                     FindVirtualShape.GetShapesOfType(
-                        mVirtualCanvas.VirtualChildren, ShapeType.Changeset));
+                        (List<IVirtualChild>)mGetVirtualShapes(), ShapeType.Changeset));
                 return;
             }
 
@@ -144,7 +187,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search
                 SearchObjects(
                     RemovePrefix(searchPattern),
                     FindVirtualShape.GetShapesOfType(
-                        mVirtualCanvas.VirtualChildren, ShapeType.Label));
+                        (List<IVirtualChild>)mGetVirtualShapes(), ShapeType.Label));
                 return;
             }
 
@@ -157,7 +200,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search
             SearchObjects(
                 searchPattern,
                 FindVirtualShape.GetShapesOfTypes(
-                    mVirtualCanvas.VirtualChildren, searchableShapeTypes));
+                    (List<IVirtualChild>)mGetVirtualShapes(), searchableShapeTypes));
         }
 
         /// <summary>
@@ -241,6 +284,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search
         /// </summary>
         internal class SearchResults
         {
+            internal int CurrentIndex { get { return mCurrentSearchResultIndex; } }
+
             internal bool HasSearchResults()
             {
                 return mSearchResults.Count > 0;
@@ -350,7 +395,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search
 
         PlasticGui.WorkspaceWindow.Configuration.WorkspaceUIConfiguration mConfig;
 
-        readonly VirtualCanvas mVirtualCanvas;
+        string mLastPattern;
+
+        readonly Func<IEnumerable> mGetVirtualShapes;
         readonly IBrExNavigate mBrExNavigate;
         readonly SearchResults mSearchResults = new SearchResults();
     }

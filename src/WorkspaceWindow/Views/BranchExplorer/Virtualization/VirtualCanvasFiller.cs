@@ -71,7 +71,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                 return;
 
             VirtualShape shape = new VirtualShape(
-                branch.IsEmpty() ? ShapeType.EmptyBranch : ShapeType.Branch,
+                ShapeType.Branch,
                 branch, ToRect(branch.Bounds), options, s => new BranchShape(s, colorProvider));
             branch.Visual = shape;
             shapes.Add(shape);
