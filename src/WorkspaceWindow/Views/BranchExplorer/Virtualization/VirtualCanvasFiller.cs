@@ -98,7 +98,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             ColorProvider colorProvider)
         {
             VirtualShape shape = new VirtualShape(ShapeType.Changeset, changeset,
-                ToRect(changeset.Bounds).Inflate(new Thickness(20, 5, 20, 20)), options,
+                ToRect(changeset.Bounds), options,
                 s => new ChangesetShape(s, colorProvider));
             changeset.Visual = shape;
             shapes.Add(shape);
