@@ -43,7 +43,7 @@ namespace AppUiFramework.DataGrid.CellPanels
         public object HeaderContent { get { return mHeaderContent; } }
         public Render[] Renders { get { return mRenders; } }
 
-        public PlasticTableColumn(string name, double width, Render[] renders)
+        public PlasticTableColumn(string name, double width, params Render[] renders)
             : this(name, width, null, renders)
         {
         }
