@@ -30,6 +30,8 @@ namespace StandInServer
         public List<ReviewInfo> Reviews { get; set; } = new List<ReviewInfo>();
         public List<ReviewCommentData> ReviewComments { get; set; } = new List<ReviewCommentData>();
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
+        public List<SecuredPathInfo> SecuredPaths { get; set; } =
+            new List<SecuredPathInfo>();
 
         public long NewObjectId()
         {

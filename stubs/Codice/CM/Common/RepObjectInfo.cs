@@ -36,6 +36,11 @@ namespace Codice.CM.Common
             get { return Name; }
         }
 
+        public long BranchId
+        {
+            get { return Id; }
+        }
+
         public bool IsMainBranch()
         {
             return Name == "/main";
