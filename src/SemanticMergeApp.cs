@@ -127,7 +127,7 @@ namespace PlasticAvalonia
 
             startupTimer.Add(
                 "Init Localization",
-                () => Codice.CM.Client.Differences.Graphic.InitLocalization.Init());
+                () => PlasticGui.InitLocalization.Init());
 
             if (!IsUnitTesting)
                 startupTimer.Add(
@@ -406,7 +406,7 @@ namespace PlasticAvalonia
                 SemanticLocalization.GetString(SemanticLocalization.Name.UsageDialogTitle),
                 SemanticLocalization.GetString(SemanticLocalization.Name.WelcomeTitle),
                 SemanticLocalization.GetString(SemanticLocalization.Name.UsageText,
-                    PlasticGui.GetProcessName.ForPlasticX(true)),
+                    GetProcessName.ForPlasticX(true)),
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Information,
                 AppUiFramework.DialogResult.OK,

@@ -9,7 +9,8 @@ namespace AppUiFramework.Theme
         {
             Plastic,
             Overlock,
-            Monospace
+            Monospace,
+            Text
         }
 
         public static FontFamily GetFontFamily(Name name)

@@ -1,5 +1,9 @@
 // Stands in for the merge tools' windowless merge: an automatic or silent request merges without asking when nothing conflicts.
+using System.Threading.Tasks;
+
 using Codice.CM.Client.Differences.Merge;
+using Codice.CM.SemanticMerge.Gui.Controller;
+using Codice.CM.SemanticMerge.Gui.Model;
 using Codice.LogWrapper;
 
 namespace MergetoolGui.Merge
@@ -30,6 +34,18 @@ namespace MergetoolGui.Merge
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// The semantic tool's form: the same, over the declarations' merge; a missing result
+        /// file is asked for.
+        /// </summary>
+        public static Task<bool> Handle(
+            SemanticToolInfo toolInfo,
+            MergeController mergeController,
+            IGetResultFile getResultFile)
+        {
+            return mergeController.HandleAutomaticOrSilentMerge(getResultFile);
         }
 
         static readonly ILog mLog = LogManager.GetLogger("AutomaticOrSilentMerge");
