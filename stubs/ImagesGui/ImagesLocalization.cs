@@ -8,6 +8,8 @@ namespace ImagesGui
         public enum Name
         {
             HideProperties,
+            ImageDiffWindowTitle,
+            ImageProperties,
             ShowProperties
         }
 

@@ -9,6 +9,8 @@ namespace MergetoolGui
         {
             AddSelectedTextToDiffSelection,
             BaseTitle,
+            BinaryFileChanged,
+            BinaryFileUnchanged,
             BinaryMergeHelp,
             BinaryMergeLong,
             BinaryMergeShort,
