@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 using Avalonia.Controls;
@@ -85,9 +86,17 @@ namespace SemanticMergeAvalonia.Merge
             ResolveCurrent(ResolveConflictAction.KeepBase);
         }
 
-        void SaveButton_Click(object sender, RoutedEventArgs e)
+        async void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            mMergeController.SaveResult(mMergeController.ResultFile);
+            // An automatic merge may come with no result file: it's asked for.
+            string resultFile = mMergeController.ResultFile ??
+                await ((IGetResultFile)new GetResultFileDialog(this)).GetResultFile(
+                    Path.GetFileName(mMergeController.SemanticToolInfo.ItemContributors[0].DstFile));
+
+            if (resultFile == null)
+                return;
+
+            mMergeController.SaveResult(resultFile);
             Close();
         }
 
