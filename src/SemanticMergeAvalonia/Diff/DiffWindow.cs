@@ -39,6 +39,9 @@ namespace SemanticMergeAvalonia.Diff
             Height = 800;
 
             BuildComponents(left, right, diffController.DiffInfo.Differences);
+
+            if (diffController.DiffInfo.Differences.Count > 0)
+                mDifferencesList.SelectedIndex = 0;
         }
 
         void IFileNavigator.GoToDeclarationOnLeft(Declaration declaration)
