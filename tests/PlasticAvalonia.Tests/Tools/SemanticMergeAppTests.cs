@@ -90,6 +90,31 @@ namespace PlasticAvalonia.Tests.Tools
         }
 
         [AvaloniaFact]
+        public void AutomaticMergeWithoutConflictsSavesWithoutAWindow()
+        {
+            string result = mDriver.Path_("result.cs");
+            ClassicDesktopStyleApplicationLifetime lifetime = mDriver.Start(new SemanticMergeApp(),
+                MergeArgs(result, "return 1;").Append("--automatic").ToArray());
+
+            Assert.Empty(mDriver.Opened);
+            Assert.Equal(MERGED, File.ReadAllText(result));
+            Assert.Equal(0, ToolAppDriver.Shutdown(lifetime));
+        }
+
+        [AvaloniaFact]
+        public void FilesThatDontParseFallBackToTheTextMergeTool()
+        {
+            mDriver.Start(new SemanticMergeApp(),
+                "--semanticmerge",
+                "--base=" + mDriver.Write("base.cs", BASE),
+                "--left=" + mDriver.Write("source.cs", BASE.Replace("return 1;", "return 2")),
+                "--right=" + mDriver.Write("destination.cs", BASE),
+                "--result=" + mDriver.Path_("result.cs"));
+
+            Assert.IsType<XMergeWindow>(mDriver.Opened.Single());
+        }
+
+        [AvaloniaFact]
         public void AnotherLanguageFallsBackToTheTextMergeTool()
         {
             mDriver.Start(new SemanticMergeApp(),
@@ -102,7 +127,7 @@ namespace PlasticAvalonia.Tests.Tools
             Assert.IsType<XMergeWindow>(mDriver.Opened.Single());
         }
 
-        string[] MergeArgs(string result)
+        string[] MergeArgs(string result, string destinationReturn = "return 3;")
         {
             // The source changes F and moves G into B; the destination changes F too and adds H.
             string source = BASE
@@ -110,7 +135,7 @@ namespace PlasticAvalonia.Tests.Tools
                 .Replace(G, string.Empty)
                 .Replace("    class B\n    {\n", "    class B\n    {\n" + G);
             string destination = BASE
-                .Replace("return 1;", "return 3;")
+                .Replace("return 1;", destinationReturn)
                 .Replace(G, G + H);
 
             return new string[] {
