@@ -11,7 +11,8 @@ namespace AppUiFramework.Theme
             Overlock,
             Monospace,
             Default,
-            SegoeUi
+            SegoeUi,
+            Text
         }
 
         public static FontFamily GetFontFamily(Name name)
