@@ -17,6 +17,12 @@ namespace AppUiFramework
         Anticlockwise,
         LeftStatusRightTop
     }
+}
+
+// The framework puts the filler beside DockPanel, so callers reach it through Avalonia.Controls.
+namespace Avalonia.Controls
+{
+    using AppUiFramework;
 
     public static class DockPanelExtensions
     {

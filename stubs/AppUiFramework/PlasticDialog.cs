@@ -88,9 +88,9 @@ namespace AppUiFramework
         /// <summary>
         /// Buttons go in the given order at the right of the buttons area; null entries are skipped.
         /// </summary>
-        public void AddButtons(params Button[] buttons)
+        public void AddButtons(params Control[] buttons)
         {
-            foreach (Button button in buttons)
+            foreach (Control button in buttons)
             {
                 if (button != null)
                     mButtonsPanel.Children.Add(button);

@@ -238,7 +238,7 @@ namespace StandInServer
                     case "status": return review.Status;
                     case "assignee": return review.Assignee == null ? null : review.Assignee.Data;
                     case "targetid": return review.TargetId;
-                    case "targettype": return review.TargetType;
+                    case "targettype": return review.TargetType.ToString().ToLowerInvariant();
                 }
             }
 

@@ -43,6 +43,21 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreatePrimarySplitButton(string text)
+        {
+            SplitButton result = CreateSplitButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateFlatDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            SetFlatStyle(result);
+            return result;
+        }
+
         public static Button CreatePrimaryButton(string text, IImage image)
         {
             Button result = CreatePrimaryButton(text);

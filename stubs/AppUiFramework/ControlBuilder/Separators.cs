@@ -9,12 +9,12 @@ namespace AppUiFramework.ControlBuilder
 {
     public static class Separators
     {
-        public static Control CreateHorizontalSeparator()
+        public static Panel CreateHorizontalSeparator()
         {
-            Rectangle result = new Rectangle();
+            Panel result = new Panel();
             result.Height = 1;
             result.HorizontalAlignment = HorizontalAlignment.Stretch;
-            result.Fill = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
             return result;
         }
 

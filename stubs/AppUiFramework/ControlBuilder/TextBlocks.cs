@@ -41,6 +41,18 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateTextBlockAutoTooltip()
+        {
+            TextBlock result = CreateTextBlock();
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
         public static TextBlock CreateTextBlockAutoTooltip(string text)
         {
             TextBlock result = CreateTextBlock(text);
@@ -74,6 +86,11 @@ namespace AppUiFramework.ControlBuilder
         public static void AddH4Class(TextBlock textBlock)
         {
             SetHeader(textBlock, "h4", 13);
+        }
+
+        public static void AddH5Class(TextBlock textBlock)
+        {
+            SetHeader(textBlock, "h5", 12);
         }
 
         public static void AddDescriptionClass(TextBlock textBlock)

@@ -243,6 +243,16 @@ namespace AppUiFramework.Exceptions
             window.Deactivated -= ToEventHandler(Unwrap(window, handler));
         }
 
+        public void SetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler<EventArgs> handler)
+        {
+            flyout.Opened += ToEventHandler(Wrap(flyout, handler));
+        }
+
+        public void UnsetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler<EventArgs> handler)
+        {
+            flyout.Opened -= ToEventHandler(Unwrap(flyout, handler));
+        }
+
         public void SetLayoutUpdatedEvent(Control control, EventHandler<EventArgs> handler)
         {
             control.LayoutUpdated += ToEventHandler(Wrap(control, handler));

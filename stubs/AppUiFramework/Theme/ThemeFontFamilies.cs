@@ -8,6 +8,7 @@ namespace AppUiFramework.Theme
         public enum Name
         {
             Plastic,
+            RegularText,
             Overlock,
             Monospace
         }

@@ -39,5 +39,6 @@ namespace PlasticGui
         List<ResolvedUser> GetUserNames(string server, List<SEID> seids);
         void SendLicense(string server, byte[] license);
         IDictionary<MountPoint, IList<PendingMergeLink>> GetPendingMergeLinks(WorkspaceInfo wkInfo);
+        void EditMergeRequestStatus(RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId);
     }
 }

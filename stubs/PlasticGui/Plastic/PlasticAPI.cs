@@ -170,6 +170,12 @@ namespace PlasticGui
             return result;
         }
 
+        public void EditMergeRequestStatus(
+            RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId)
+        {
+            Reviews.EditMergeRequestStatus(repSpec, reviewId, status);
+        }
+
         static QueryResult Find(RepositorySpec defaultRepSpec, string text)
         {
             Query query = Query.Parse(text);

@@ -17,6 +17,8 @@ using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.BranchPopup;
 
+using DropDownButton = AppUiFramework.Controls.DropDownButton;
+
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest
 {
     /// <summary>

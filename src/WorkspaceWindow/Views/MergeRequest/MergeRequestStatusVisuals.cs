@@ -7,7 +7,6 @@ using Avalonia.Media;
 using Codice.CM.Common;
 using AppUiFramework;
 using AppUiFramework.Controls;
-using AppUiFramework.Resources;
 using AppUiFramework.Theme;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.MergeRequest;

@@ -108,7 +108,26 @@ namespace Codice.CM.Common
         public int Status { get; set; }
         public SEID Assignee { get; set; }
         public long TargetId { get; set; }
-        public int TargetType { get; set; }
+        public ObjectType TargetType { get; set; }
         public List<ReviewerInfo> Reviewers { get; set; }
+        public bool IsMergeRequest { get; set; }
+        public MergeRequestStatus MergeRequestStatus { get; set; }
+        public long MergeDestinationBranchId { get; set; } = -1;
+        public int UserCommentsCount { get; set; }
+        public int UnansweredQuestionsCount { get; set; }
+        public int UnresolvedChangesCount { get; set; }
+        public DateTime UtcModifiedTimeStamp { get; set; }
+
+        [System.Text.Json.Serialization.JsonIgnore]
+        public int StatusId
+        {
+            get { return Status; }
+            set { Status = value; }
+        }
+
+        public DateTime LocalModifiedTimeStamp
+        {
+            get { return UtcModifiedTimeStamp.ToLocalTime(); }
+        }
     }
 }

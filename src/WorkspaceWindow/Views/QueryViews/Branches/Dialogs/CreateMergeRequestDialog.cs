@@ -226,7 +226,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs
                 mRepSpec,
                 mExistingMergeRequest,
                 mSourceBranch,
-                isReadOnly: false);
+                bShowReviewChangesTab: false);
         }
 
         void ExistingMergeRequestPanel.IActions.OnCloseMergeRequestClicked()

@@ -1,0 +1,20 @@
+// Stand-in for the client library's server connection: who the current user is on a server.
+using Codice.CM.Common;
+
+namespace Codice.Client.Common
+{
+    public class CmConnection
+    {
+        public static CmConnection Get()
+        {
+            return mInstance;
+        }
+
+        public SEID GetRemoteSEIDForServer(string server)
+        {
+            return new SEID(StandInServer.ClientConfiguration.GetUser());
+        }
+
+        static readonly CmConnection mInstance = new CmConnection();
+    }
+}
