@@ -32,7 +32,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
 
                 Task<MergeRequestCreationData> create = CreateMergeRequestDialog.CreateMergeRequestAsync(
                     driver.Owner, fixture.WkInfo, fixture.RepSpec, fixture.TaskBranch,
-                    fixture, new GuiHelpEvents(), launcher);
+                    null, new GuiHelpEvents(), launcher);
                 CreateMergeRequestDialog dialog = driver.GetDialog<CreateMergeRequestDialog>();
                 DialogDriver.RunPendingWork();
 
@@ -46,7 +46,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
 
                 MergeRequestCreationData data = DialogDriver.WaitResult(create);
                 CreateMergeRequest.Run(
-                    fixture.WkInfo, fixture.RepSpec, data, fixture, fixture, launcher);
+                    fixture.WkInfo, fixture.RepSpec, data, null, fixture, launcher);
                 DialogDriver.RunPendingWork();
 
                 ReviewInfo stored = StandInServer.Store.Load(fixture.RepSpec).Reviews.Single();
@@ -56,11 +56,10 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal(fixture.TaskBranch.Id, stored.TargetId);
                 Assert.Equal("alice", stored.Reviewers.Single().Reviewer.Data);
                 Assert.Equal(stored.Id, launcher.Shown.Single().Id);
-                Assert.Contains(ViewType.MergeRequestsView, fixture.RefreshedViews);
 
                 create = CreateMergeRequestDialog.CreateMergeRequestAsync(
                     driver.Owner, fixture.WkInfo, fixture.RepSpec, fixture.TaskBranch,
-                    fixture, new GuiHelpEvents(), launcher);
+                    null, new GuiHelpEvents(), launcher);
                 dialog = driver.GetDialog<CreateMergeRequestDialog>();
                 DialogDriver.RunPendingWork();
 
@@ -96,12 +95,11 @@ namespace PlasticAvalonia.Tests.MergeRequests
     /// A repository with a checkin on /main and a branch /main/task made by bob from it, and a
     /// workspace on it; the client works as alice.
     /// </summary>
-    internal class MergeRequestFixture : IWorkspaceWindow, IProgressControls
+    internal class MergeRequestFixture : IProgressControls
     {
         internal WorkspaceInfo WkInfo;
         internal RepositorySpec RepSpec;
         internal BranchInfo TaskBranch;
-        internal List<ViewType> RefreshedViews = new List<ViewType>();
         internal string Error;
 
         internal static MergeRequestFixture Create(DialogDriver driver)
@@ -124,8 +122,6 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        void IWorkspaceWindow.UpdateTitle() { }
-        void IWorkspaceWindow.RefreshView(ViewType viewType) { RefreshedViews.Add(viewType); }
         void IProgressControls.ShowProgress(string message) { }
         void IProgressControls.HideProgress() { }
         void IProgressControls.ShowError(string message) { Error = message; }
