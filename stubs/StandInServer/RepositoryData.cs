@@ -30,6 +30,8 @@ namespace StandInServer
         public List<ReviewInfo> Reviews { get; set; } = new List<ReviewInfo>();
         public List<ReviewCommentData> ReviewComments { get; set; } = new List<ReviewCommentData>();
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
+        public List<ReviewSubscriptionData> ReviewSubscriptions { get; set; } =
+            new List<ReviewSubscriptionData>();
 
         public long NewObjectId()
         {
@@ -62,6 +64,14 @@ namespace StandInServer
         public string Owner { get; set; }
         public string Text { get; set; }
         public System.DateTime Date { get; set; }
+    }
+
+    public class ReviewSubscriptionData
+    {
+        public long ReviewId { get; set; }
+        public string User { get; set; }
+        // why the user follows the review: "creates", "participates", "watcher"
+        public string Reason { get; set; }
     }
 
     public class PermissionData

@@ -40,9 +40,10 @@ namespace StandInServer
                     MergeRequestStatus = mergeRequestStatus,
                     Status = (int)CodeReviewStatus.UnderReview,
                     Reviewers = (reviewers ?? new List<SEID>()).Distinct().Select(
-                        r => new ReviewerInfo { Reviewer = r, Status = (int)CodeReviewStatus.Pending }).ToList()
+                        r => new CodeReviewerInfo { Reviewer = r, Status = CodeReviewStatus.Pending }).ToList()
                 };
                 data.Reviews.Add(review);
+                Subscribe(data, review.Id, review.Owner.Data, CREATES);
                 return review;
             });
         }
@@ -51,6 +52,143 @@ namespace StandInServer
             RepositorySpec repSpec, long reviewId, MergeRequestStatus status)
         {
             return Update(repSpec, reviewId, review => review.MergeRequestStatus = status);
+        }
+
+        public static ReviewInfo UpdateTitle(RepositorySpec repSpec, long reviewId, string title)
+        {
+            return Update(repSpec, reviewId, review => review.Title = title);
+        }
+
+        public static ReviewInfo UpdateDestination(
+            RepositorySpec repSpec, long reviewId, long destinationBranchId)
+        {
+            return Update(repSpec, reviewId, review => review.MergeDestinationBranchId = destinationBranchId);
+        }
+
+        public static ReviewInfo AddReviewer(RepositorySpec repSpec, long reviewId, SEID reviewer)
+        {
+            return Update(repSpec, reviewId, review =>
+            {
+                if (review.Reviewers.Any(r => r.Reviewer.Equals(reviewer)))
+                    return;
+
+                review.Reviewers.Add(new CodeReviewerInfo { Reviewer = reviewer, Status = CodeReviewStatus.Pending });
+            });
+        }
+
+        public static ReviewInfo RemoveReviewer(RepositorySpec repSpec, long reviewId, SEID reviewer)
+        {
+            return Update(repSpec, reviewId, review =>
+            {
+                review.Reviewers.RemoveAll(r => r.Reviewer.Equals(reviewer));
+                UpdateReviewStatus(review);
+            });
+        }
+
+        // Asks a reviewer to review again: their vote goes back to pending.
+        public static ReviewInfo ReRequestReview(RepositorySpec repSpec, long reviewId, SEID reviewer)
+        {
+            return Update(repSpec, reviewId, review =>
+            {
+                CodeReviewerInfo info = review.Reviewers.FirstOrDefault(r => r.Reviewer.Equals(reviewer));
+
+                if (info == null)
+                    throw new CmClientException("{0} is not a reviewer of the code review.", reviewer.Data);
+
+                info.Status = CodeReviewStatus.Pending;
+                UpdateReviewStatus(review);
+            });
+        }
+
+        // The user's own vote, with an optional comment kept in the review's conversation; a user
+        // who was not a reviewer becomes one.
+        public static ReviewInfo SetReviewerStatus(
+            RepositorySpec repSpec, long reviewId, string user, CodeReviewStatus status, string comment)
+        {
+            return Store.Update(repSpec, data =>
+            {
+                ReviewInfo review = Get(data, reviewId);
+                SEID seid = new SEID(user);
+                CodeReviewerInfo info = review.Reviewers.FirstOrDefault(r => r.Reviewer.Equals(seid));
+
+                if (info == null)
+                {
+                    info = new CodeReviewerInfo { Reviewer = seid };
+                    review.Reviewers.Add(info);
+                }
+
+                info.Status = status;
+                UpdateReviewStatus(review);
+                review.UtcModifiedTimeStamp = DateTime.UtcNow;
+
+                if (!string.IsNullOrWhiteSpace(comment))
+                {
+                    data.ReviewComments.Add(new ReviewCommentData
+                    {
+                        Id = data.NewObjectId(),
+                        ReviewId = reviewId,
+                        Owner = user,
+                        Text = comment,
+                        Date = DateTime.UtcNow
+                    });
+                    review.UserCommentsCount++;
+                }
+
+                Subscribe(data, reviewId, user, PARTICIPATES);
+                return review;
+            });
+        }
+
+        public static ReviewSubscriptionData GetSubscription(RepositorySpec repSpec, long reviewId, string user)
+        {
+            return Store.Load(repSpec).ReviewSubscriptions.FirstOrDefault(
+                s => s.ReviewId == reviewId && s.User == user);
+        }
+
+        public static void Subscribe(RepositorySpec repSpec, long reviewId, string user)
+        {
+            Store.Update(repSpec, data =>
+            {
+                Get(data, reviewId);
+                Subscribe(data, reviewId, user, WATCHER);
+                return data;
+            });
+        }
+
+        public static void Unsubscribe(RepositorySpec repSpec, long reviewId, string user)
+        {
+            Store.Update(repSpec, data =>
+                data.ReviewSubscriptions.RemoveAll(s => s.ReviewId == reviewId && s.User == user));
+        }
+
+        static void Subscribe(RepositoryData data, long reviewId, string user, string reason)
+        {
+            if (data.ReviewSubscriptions.Any(s => s.ReviewId == reviewId && s.User == user))
+                return;
+
+            data.ReviewSubscriptions.Add(new ReviewSubscriptionData
+            {
+                ReviewId = reviewId,
+                User = user,
+                Reason = reason
+            });
+        }
+
+        // Any change request makes the review need rework; all reviewers approving makes it
+        // reviewed.
+        static void UpdateReviewStatus(ReviewInfo review)
+        {
+            if (review.Reviewers.Any(r => r.Status == CodeReviewStatus.Rejected ||
+                                         r.Status == CodeReviewStatus.ReworkRequired))
+            {
+                review.Status = (int)CodeReviewStatus.ReworkRequired;
+                return;
+            }
+
+            review.Status = review.Reviewers.Count > 0 && review.Reviewers.All(
+                r => r.Status == CodeReviewStatus.Approved || r.Status == CodeReviewStatus.Reviewed)
+                ? (int)CodeReviewStatus.Reviewed
+                : (int)CodeReviewStatus.UnderReview;
         }
 
         public static ReviewInfo Update(RepositorySpec repSpec, long reviewId, Action<ReviewInfo> change)
@@ -63,6 +201,10 @@ namespace StandInServer
                 return review;
             });
         }
+
+        public const string CREATES = "creates";
+        public const string PARTICIPATES = "participates";
+        public const string WATCHER = "watcher";
 
         public static ReviewInfo Get(RepositoryData data, long reviewId)
         {

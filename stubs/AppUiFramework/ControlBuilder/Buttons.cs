@@ -147,6 +147,19 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Control CreateButtonContent(string text, IImage image)
+        {
+            return CreateButtonContent(image, text);
+        }
+
+        public static Button CreatePrimaryFlyoutButton(Flyout flyout)
+        {
+            Button result = new Button();
+            result.Classes.Add("accent");
+            result.Flyout = flyout;
+            return result;
+        }
+
         public static Control CreateButtonContent(IImage image, string text)
         {
             StackPanel result = new StackPanel();

@@ -41,6 +41,25 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateSubTitle(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            SetHeader(result, "subtitle", 15);
+            return result;
+        }
+
+        public static SelectableTextBlock CreateSelectableTextBlockAutoTooltip()
+        {
+            SelectableTextBlock result = CreateSelectableTextBlock();
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
         public static TextBlock CreateTextBlockAutoTooltip()
         {
             TextBlock result = CreateTextBlock();

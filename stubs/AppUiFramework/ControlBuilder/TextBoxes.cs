@@ -32,6 +32,12 @@ namespace AppUiFramework.ControlBuilder
             return new Controls.DropDownTextBox(text, dropDown);
         }
 
+        public static void AddH5Class(TextBox textBox)
+        {
+            textBox.Classes.Add("h5");
+            textBox.FontSize = 12;
+        }
+
         public static TextBox CreatePasswordTextBox()
         {
             TextBox result = CreateTextBox();

@@ -25,8 +25,8 @@ namespace AppUiFramework.Controls
                 radioButton.Content = images != null && i < images.Count ?
                     Buttons.CreateButtonContent(images[i], captions[i]) : (object)captions[i];
                 radioButton.Tag = captions[i];
+                // Callers place the buttons themselves, so the group doesn't parent them.
                 mRadioButtons.Add(radioButton);
-                Children.Add(radioButton);
             }
         }
 
@@ -51,7 +51,23 @@ namespace AppUiFramework.Controls
         {
             foreach (RadioButton radioButton in mRadioButtons)
                 radioButton.IsCheckedChanged += handler;
+
+            mCheckedChangedHandlers.Add(handler);
         }
+
+        public void Dispose()
+        {
+            foreach (EventHandler<RoutedEventArgs> handler in mCheckedChangedHandlers)
+            {
+                foreach (RadioButton radioButton in mRadioButtons)
+                    radioButton.IsCheckedChanged -= handler;
+            }
+
+            mCheckedChangedHandlers.Clear();
+        }
+
+        readonly List<EventHandler<RoutedEventArgs>> mCheckedChangedHandlers =
+            new List<EventHandler<RoutedEventArgs>>();
 
         readonly List<RadioButton> mRadioButtons = new List<RadioButton>();
     }

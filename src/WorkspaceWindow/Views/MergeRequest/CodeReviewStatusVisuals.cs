@@ -4,7 +4,6 @@ using Codice.CM.Common;
 using PlasticGui;
 using AppUiFramework.Controls;
 using AppUiFramework;
-using AppUiFramework.Resources;
 using AppUiFramework.Theme;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest

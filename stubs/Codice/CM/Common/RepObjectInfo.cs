@@ -96,10 +96,11 @@ namespace Codice.CM.Common
         public string Value { get; set; }
     }
 
-    public class ReviewerInfo
+    public class CodeReviewerInfo
     {
         public SEID Reviewer { get; set; }
-        public int Status { get; set; }
+        public CodeReviewStatus Status { get; set; }
+        public bool IsAuthor { get; set; }
     }
 
     public class ReviewInfo : RepObjectInfo
@@ -109,7 +110,7 @@ namespace Codice.CM.Common
         public SEID Assignee { get; set; }
         public long TargetId { get; set; }
         public ObjectType TargetType { get; set; }
-        public List<ReviewerInfo> Reviewers { get; set; }
+        public List<CodeReviewerInfo> Reviewers { get; set; }
         public bool IsMergeRequest { get; set; }
         public MergeRequestStatus MergeRequestStatus { get; set; }
         public long MergeDestinationBranchId { get; set; } = -1;

@@ -1,0 +1,23 @@
+// Stands in for the UI framework's helper that gives a set of controls the width of the widest.
+using Avalonia;
+using Avalonia.Controls;
+
+namespace AppUiFramework.Controls
+{
+    public static class UniformControlWidth
+    {
+        public static void MakeUniformWidths(Control[] controls)
+        {
+            double width = 0;
+
+            foreach (Control control in controls)
+            {
+                control.Measure(Size.Infinity);
+                width = System.Math.Max(width, control.DesiredSize.Width);
+            }
+
+            foreach (Control control in controls)
+                control.MinWidth = width;
+        }
+    }
+}

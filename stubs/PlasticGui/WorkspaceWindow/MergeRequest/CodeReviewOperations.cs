@@ -1,0 +1,209 @@
+// Stand-in for the GUI library's controller of a code review or merge request window: it loads
+// the review from the server and hands it to the window, and runs the window's header, reviewer
+// and review status actions on the server.
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.Client.Common;
+using Codice.Client.Common.Threading;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
+using PlasticGui.WorkspaceWindow.Security;
+
+namespace PlasticGui.WorkspaceWindow.MergeRequest
+{
+    public interface IMergeRequestWindow
+    {
+        void SetReviewInfo(
+            int reviewStatusId,
+            CodeReviewStatus? currentReviewerStatus,
+            List<Reviewer> reviewers,
+            bool isReviewRequired);
+
+        UserGroupData AskForUser(RepositorySpec repSpec);
+    }
+
+    public interface IHeaderPanelOperations
+    {
+        void ReloadReview();
+    }
+
+    public interface IStatusPanelOperations
+    {
+        void UpdateCurrentReviewerStatus(CodeReviewStatus status, string comment);
+    }
+
+    public class Reviewer
+    {
+        public CodeReviewerInfo Info { get; private set; }
+        public string Name { get; private set; }
+        public bool IsAuthor { get; private set; }
+
+        public Reviewer(CodeReviewerInfo info, string name, bool isAuthor)
+        {
+            Info = info;
+            Name = name;
+            IsAuthor = isAuthor;
+        }
+    }
+
+    public class CodeReviewOperations :
+        IHeaderPanelOperations,
+        IReviewersPanelOperations,
+        IStatusPanelOperations
+    {
+        public bool IsMergeRequest { get { return mReviewInfo != null && mReviewInfo.IsMergeRequest; } }
+        public ReviewInfo ReviewInfo { get { return mReviewInfo; } }
+
+        public CodeReviewOperations(
+            GuiHelpEvents guiHelpEvents,
+            IMergeRequestWindow window,
+            IProgressControls progressControls,
+            GuiMessage.IGuiMessage guiMessage)
+        {
+            mGuiHelpEvents = guiHelpEvents;
+            mWindow = window;
+            mProgressControls = progressControls;
+            mGuiMessage = guiMessage;
+        }
+
+        public void Initialize(
+            RepositorySpec repSpec,
+            RepObjectInfo repObjectInfo,
+            ReviewInfo reviewInfo,
+            IRefreshableView codeReviewsViewRefresher)
+        {
+            mRepSpec = repSpec;
+            mRepObjectInfo = repObjectInfo;
+            mReviewInfo = reviewInfo;
+            mCodeReviewsViewRefresher = codeReviewsViewRefresher;
+        }
+
+        public void LoadReview()
+        {
+            ReviewInfo review = null;
+            string currentUser = null;
+
+            RunOnServer(() =>
+            {
+                currentUser = CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data;
+                review = StandInServer.Reviews.Get(StandInServer.Store.Load(mRepSpec), mReviewInfo.Id);
+            },
+            () =>
+            {
+                mReviewInfo = review;
+
+                CodeReviewerInfo current = review.Reviewers.FirstOrDefault(
+                    r => !r.Reviewer.IsGroup && r.Reviewer.Data == currentUser);
+
+                mWindow.SetReviewInfo(
+                    review.StatusId,
+                    current == null ? (CodeReviewStatus?)null : ToOwnStatus(current.Status),
+                    review.Reviewers.Select(r => new Reviewer(
+                        r, r.Reviewer.Data, r.Reviewer.Equals(review.Owner))).ToList(),
+                    review.Reviewers.Count > 0);
+            });
+        }
+
+        void IHeaderPanelOperations.ReloadReview()
+        {
+            LoadReview();
+        }
+
+        void IReviewersPanelOperations.AddReviewer()
+        {
+            UserGroupData user = mWindow.AskForUser(mRepSpec);
+
+            if (user == null)
+                return;
+
+            SEID reviewer = new SEID(user.Name, user.IsGroup);
+            RunAndReload(() => StandInServer.Reviews.AddReviewer(mRepSpec, mReviewInfo.Id, reviewer));
+        }
+
+        void IReviewersPanelOperations.RemoveReviewer(SEID reviewer)
+        {
+            RunAndReload(() => StandInServer.Reviews.RemoveReviewer(mRepSpec, mReviewInfo.Id, reviewer));
+        }
+
+        void IReviewersPanelOperations.ReRequestReview(SEID reviewer)
+        {
+            RunAndReload(() => StandInServer.Reviews.ReRequestReview(mRepSpec, mReviewInfo.Id, reviewer));
+        }
+
+        void IStatusPanelOperations.UpdateCurrentReviewerStatus(CodeReviewStatus status, string comment)
+        {
+            RunAndReload(() => StandInServer.Reviews.SetReviewerStatus(
+                mRepSpec, mReviewInfo.Id,
+                CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data,
+                FromOwnStatus(status), comment));
+        }
+
+        // A reviewer's vote is kept as approved, rejected or pending; the status popup speaks
+        // of reviewed, rework required and under review.
+        static CodeReviewStatus ToOwnStatus(CodeReviewStatus vote)
+        {
+            switch (vote)
+            {
+                case CodeReviewStatus.Approved:
+                case CodeReviewStatus.Reviewed:
+                    return CodeReviewStatus.Reviewed;
+                case CodeReviewStatus.Rejected:
+                case CodeReviewStatus.ReworkRequired:
+                    return CodeReviewStatus.ReworkRequired;
+                default:
+                    return CodeReviewStatus.UnderReview;
+            }
+        }
+
+        static CodeReviewStatus FromOwnStatus(CodeReviewStatus status)
+        {
+            switch (status)
+            {
+                case CodeReviewStatus.Reviewed:
+                    return CodeReviewStatus.Approved;
+                case CodeReviewStatus.ReworkRequired:
+                    return CodeReviewStatus.Rejected;
+                default:
+                    return CodeReviewStatus.Pending;
+            }
+        }
+
+        void RunAndReload(System.Action serverOperation)
+        {
+            RunOnServer(serverOperation, () =>
+            {
+                if (mCodeReviewsViewRefresher != null)
+                    mCodeReviewsViewRefresher.Refresh();
+
+                LoadReview();
+            });
+        }
+
+        void RunOnServer(System.Action serverOperation, System.Action afterOperation)
+        {
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter(10);
+            waiter.Execute(() => serverOperation(), () =>
+            {
+                if (waiter.Exception != null)
+                {
+                    mProgressControls.ShowError(waiter.Exception.Message);
+                    return;
+                }
+
+                afterOperation();
+            });
+        }
+
+        RepositorySpec mRepSpec;
+        RepObjectInfo mRepObjectInfo;
+        ReviewInfo mReviewInfo;
+        IRefreshableView mCodeReviewsViewRefresher;
+
+        readonly GuiHelpEvents mGuiHelpEvents;
+        readonly IMergeRequestWindow mWindow;
+        readonly IProgressControls mProgressControls;
+        readonly GuiMessage.IGuiMessage mGuiMessage;
+    }
+}

@@ -1,0 +1,131 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using Xunit;
+
+using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.MergeRequest;
+using PlasticGui.WorkspaceWindow.Security;
+
+using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Header;
+
+namespace PlasticAvalonia.Tests.MergeRequests
+{
+    [Collection("Home")]
+    public class MergeRequestWindowPanelsTests
+    {
+        [AvaloniaFact]
+        public void TitleReviewersAndOwnReviewStatusAreChangedOnTheServer()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open,
+                    new List<SEID> { new SEID("alice"), new SEID("carol") });
+
+                ReviewWindow window = new ReviewWindow(fixture, review);
+                window.Show();
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(new[] { "alice", "carol" }, window.ReviewerRows().Select(r => r.Reviewer.Data));
+                Assert.True(window.StatusPanel.Button.IsEnabled);
+
+                DialogDriver.Click(window.ReviewersPanel.AddReviewerButton);
+                window.ReviewerRows().Single(r => r.Reviewer.Data == "carol").DeleteButton
+                    .RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(new[] { "alice", "dave" }, window.ReviewerRows().Select(r => r.Reviewer.Data));
+
+                ReviewStatusPopup popup = window.StatusPanel.ReviewStatusPopup;
+                popup.ButtonGroup.CheckRadioButton(1);
+                popup.CommentTextBox.Text = "Please split the class";
+                DialogDriver.Click(popup.SaveButton);
+
+                ReviewInfo stored = Load(fixture, review.Id);
+                Assert.Equal(CodeReviewStatus.Rejected, stored.Reviewers.Single(r => r.Reviewer.Data == "alice").Status);
+                Assert.Equal((int)CodeReviewStatus.ReworkRequired, stored.StatusId);
+                Assert.Equal("Please split the class",
+                    StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single().Text);
+                Assert.False(window.ReviewerRows().Single(r => r.Reviewer.Data == "alice").ReRequestReviewButton.IsVisible);
+
+                DialogDriver.Click(window.TitlePanel.GetLogicalDescendants().OfType<Button>().First(
+                    b => b.Content is Image));
+                window.TitlePanel.GetLogicalDescendants().OfType<TextBox>().Single().Text = "Merge the task";
+                DialogDriver.Click(window.TitlePanel.GetLogicalDescendants().OfType<Button>().Single(
+                    b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.SaveButton)));
+
+                Assert.Equal("Merge the task", Load(fixture, review.Id).Title);
+                Assert.Equal("Merge the task", window.Title);
+                window.Close();
+            }
+        }
+
+        static ReviewInfo Load(MergeRequestFixture fixture, long reviewId)
+        {
+            return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == reviewId);
+        }
+
+        /// <summary>
+        /// Joins the header, reviewers and status panels to the review operations the way the merge
+        /// request window does; the user picker answers "dave".
+        /// </summary>
+        class ReviewWindow : Window, IMergeRequestWindow
+        {
+            internal ReviewersPanel ReviewersPanel;
+            internal StatusPanel StatusPanel;
+            internal TitlePanel TitlePanel;
+
+            internal ReviewWindow(MergeRequestFixture fixture, ReviewInfo review)
+            {
+                CodeReviewOperations operations = new CodeReviewOperations(
+                    new GuiHelpEvents(), this, fixture, new PlasticGuiMessage(this));
+
+                TitlePanel = new TitlePanel(
+                    fixture.RepSpec, review.Id, true, review.Title, operations,
+                    null, null, this, new GuiHelpEvents());
+                ReviewersPanel = new ReviewersPanel(operations, operations);
+                StatusPanel = new StatusPanel(operations);
+
+                StackPanel content = new StackPanel();
+                content.Children.Add(TitlePanel);
+                content.Children.Add(StatusPanel.Button);
+                content.Children.Add(ReviewersPanel);
+                Content = content;
+
+                operations.Initialize(fixture.RepSpec, fixture.TaskBranch, review, null);
+                operations.LoadReview();
+            }
+
+            internal List<ReviewersPanel.ReviewerPanel> ReviewerRows()
+            {
+                return ReviewersPanel.GetLogicalDescendants()
+                    .OfType<ReviewersPanel.ReviewerPanel>().ToList();
+            }
+
+            void IMergeRequestWindow.SetReviewInfo(
+                int reviewStatusId, CodeReviewStatus? currentReviewerStatus,
+                List<Reviewer> reviewers, bool isReviewRequired)
+            {
+                ReviewersPanel.SetReviewInfo(currentReviewerStatus, reviewers);
+                StatusPanel.SetCurrentReviewerStatus(currentReviewerStatus);
+            }
+
+            UserGroupData IMergeRequestWindow.AskForUser(RepositorySpec repSpec)
+            {
+                return new UserGroupData { Name = "dave" };
+            }
+        }
+    }
+}
