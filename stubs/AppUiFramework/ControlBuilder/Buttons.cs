@@ -43,6 +43,21 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreatePrimarySplitButton(string text)
+        {
+            SplitButton result = CreateSplitButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateFlatDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            SetFlatStyle(result);
+            return result;
+        }
+
         public static Button CreatePrimaryButton(string text, IImage image)
         {
             Button result = CreatePrimaryButton(text);
@@ -151,6 +166,19 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateButton(image, null, imageSize);
             SetFlatStyle(result);
+            return result;
+        }
+
+        public static Control CreateButtonContent(string text, IImage image)
+        {
+            return CreateButtonContent(image, text);
+        }
+
+        public static Button CreatePrimaryFlyoutButton(Flyout flyout)
+        {
+            Button result = new Button();
+            result.Classes.Add("accent");
+            result.Flyout = flyout;
             return result;
         }
 

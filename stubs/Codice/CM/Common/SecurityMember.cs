@@ -1,10 +1,14 @@
-// Stand-in for the client library's security member: a user or a group, by name.
+// Stand-in for the client library's security member: a user or group of the server.
 namespace Codice.CM.Common
 {
     public class SecurityMember
     {
-        public string Name { get; private set; }
-        public bool IsGroup { get; private set; }
+        public string Name { get; set; }
+        public bool IsGroup { get; set; }
+
+        public SecurityMember()
+        {
+        }
 
         public SecurityMember(string name, bool isGroup)
         {
@@ -16,7 +20,10 @@ namespace Codice.CM.Common
         {
             SecurityMember other = obj as SecurityMember;
 
-            return other != null && other.Name == Name && other.IsGroup == IsGroup;
+            if (other == null)
+                return false;
+
+            return Name == other.Name && IsGroup == other.IsGroup;
         }
 
         public override int GetHashCode()
