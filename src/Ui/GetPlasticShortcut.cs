@@ -1,0 +1,58 @@
+using Avalonia.Input;
+
+namespace PlasticAvalonia.Ui
+{
+    /// <summary>
+    /// The program's keyboard shortcuts, one place for the menus that show them and the views
+    /// that handle them.
+    /// </summary>
+    internal static class GetPlasticShortcut
+    {
+        internal static KeyGesture ForRefresh() { return new KeyGesture(Key.F5); }
+        internal static KeyGesture ForDelete() { return new KeyGesture(Key.Delete); }
+        internal static KeyGesture ForRename() { return new KeyGesture(Key.F2); }
+        internal static KeyGesture ForSearch() { return Ctrl(Key.F); }
+        internal static KeyGesture ForFindInFiles() { return CtrlShift(Key.F); }
+        internal static KeyGesture ForDiff() { return Ctrl(Key.D); }
+        internal static KeyGesture ForHistory() { return Ctrl(Key.H); }
+        internal static KeyGesture ForAnnotate() { return CtrlShift(Key.A); }
+        internal static KeyGesture ForSwitch() { return CtrlShift(Key.S); }
+        internal static KeyGesture ForMerge() { return Ctrl(Key.M); }
+        internal static KeyGesture ForPermissions() { return CtrlShift(Key.P); }
+        internal static KeyGesture ForNew() { return Ctrl(Key.N); }
+        internal static KeyGesture ForNewFile() { return Ctrl(Key.N); }
+        internal static KeyGesture ForNewDirectory() { return CtrlShift(Key.N); }
+        internal static KeyGesture ForOpen() { return Ctrl(Key.O); }
+        internal static KeyGesture ForCheckout() { return CtrlShift(Key.O); }
+        internal static KeyGesture ForCheckin() { return Ctrl(Key.Enter); }
+        internal static KeyGesture ForUndo() { return CtrlShift(Key.U); }
+        internal static KeyGesture ForAdd() { return CtrlShift(Key.D); }
+        internal static KeyGesture ForAddRecursive() { return CtrlShift(Key.R); }
+        internal static KeyGesture ForCut() { return Ctrl(Key.X); }
+        internal static KeyGesture ForPaste() { return Ctrl(Key.V); }
+        internal static KeyGesture ForBranch() { return Ctrl(Key.B); }
+        internal static KeyGesture ForLabel() { return Ctrl(Key.L); }
+        internal static KeyGesture ForApplyLabel() { return CtrlShift(Key.L); }
+        internal static KeyGesture ForHideUnhide() { return CtrlShift(Key.H); }
+        internal static KeyGesture ForExpandAll() { return CtrlShift(Key.E); }
+        internal static KeyGesture ForCollapseAll() { return CtrlShift(Key.C); }
+        internal static KeyGesture ForMoveBranchUp() { return new KeyGesture(Key.Up, KeyModifiers.Alt); }
+        internal static KeyGesture ForMoveBranchDown() { return new KeyGesture(Key.Down, KeyModifiers.Alt); }
+        internal static KeyGesture ForMoveBranchTop() { return new KeyGesture(Key.Home, KeyModifiers.Alt); }
+        internal static KeyGesture ForMoveBranchBottom() { return new KeyGesture(Key.End, KeyModifiers.Alt); }
+        internal static KeyGesture ForClearBranchLayout() { return CtrlShift(Key.K); }
+        internal static KeyGesture ForBinType() { return CtrlShift(Key.B); }
+        internal static KeyGesture ForTxtType() { return CtrlShift(Key.T); }
+        internal static KeyGesture ForAppMenuPreferences() { return Ctrl(Key.OemComma); }
+
+        static KeyGesture Ctrl(Key key)
+        {
+            return new KeyGesture(key, KeyModifiers.Control);
+        }
+
+        static KeyGesture CtrlShift(Key key)
+        {
+            return new KeyGesture(key, KeyModifiers.Control | KeyModifiers.Shift);
+        }
+    }
+}
