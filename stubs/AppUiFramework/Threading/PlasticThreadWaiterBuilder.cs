@@ -1,5 +1,5 @@
-// Stand-in for the UI framework's thread waiters: an operation runs on the thread pool and the
-// after-operation back on the UI thread through Avalonia's dispatcher, with the error kept.
+// Stands in for the UI framework's thread waiters: the operation runs on the thread pool (after
+// the delay), then the after-operation runs on the UI thread with any error kept.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,27 +14,27 @@ namespace AppUiFramework.Threading
     {
         public IThreadWaiter GetWaiter(int delay)
         {
-            return new DispatcherWaiter(delay);
+            return new PlasticThreadWaiter(delay);
         }
 
         public IThreadWaiter GetModalWaiter(int delay)
         {
-            return new DispatcherWaiter(delay);
+            return new PlasticThreadWaiter(delay);
         }
 
         public IPlasticTimer GetTimer(int timerIntervalMilliseconds, ThreadWaiter.TimerTick timerTickDelegate)
         {
-            return new DispatcherPlasticTimer(timerIntervalMilliseconds, timerTickDelegate);
+            return new PlasticTimer(timerIntervalMilliseconds, timerTickDelegate);
         }
 
-        class DispatcherWaiter : IThreadWaiter
+        class PlasticThreadWaiter : IThreadWaiter
         {
-            internal DispatcherWaiter(int delay)
+            public Exception Exception { get { return mException; } }
+
+            internal PlasticThreadWaiter(int delay)
             {
                 mDelay = delay;
             }
-
-            public Exception Exception { get; private set; }
 
             public void Execute(
                 PlasticThread.Operation threadOperationDelegate,
@@ -51,25 +51,23 @@ namespace AppUiFramework.Threading
                     }
                     catch (Exception ex)
                     {
-                        Exception = ex;
+                        mException = ex;
                     }
 
                     Dispatcher.UIThread.Post(() => afterOperationDelegate());
                 });
             }
 
+            volatile Exception mException;
             readonly int mDelay;
         }
 
-        class DispatcherPlasticTimer : IPlasticTimer
+        class PlasticTimer : IPlasticTimer
         {
-            internal DispatcherPlasticTimer(int interval, ThreadWaiter.TimerTick tick)
+            internal PlasticTimer(int interval, ThreadWaiter.TimerTick tick)
             {
-                mTimer = new DispatcherTimer(
-                    TimeSpan.FromMilliseconds(interval),
-                    DispatcherPriority.Background,
-                    (sender, e) => tick());
-                mTimer.Stop();
+                mTimer = new PlasticDispatcherTimer(interval);
+                mTimer.Tick += (sender, e) => tick();
             }
 
             public void Start()
@@ -82,7 +80,7 @@ namespace AppUiFramework.Threading
                 mTimer.Stop();
             }
 
-            readonly DispatcherTimer mTimer;
+            readonly PlasticDispatcherTimer mTimer;
         }
     }
 }
