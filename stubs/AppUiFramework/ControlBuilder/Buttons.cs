@@ -92,6 +92,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateSmallLinkButton(IImage image)
+        {
+            Button result = CreateButton(image, null, SMALL_ICON_SIZE);
+            SetLinkLabelStyle(result);
+            return result;
+        }
+
         public static ToggleButton CreateToggleButton(string text)
         {
             ToggleButton result = new ToggleButton();
