@@ -1,5 +1,5 @@
-// Stands in for the UI framework's thread waiters: the operation runs on the thread pool (after
-// the delay), then the after-operation runs on the UI thread with any error kept.
+// Stand-in for the UI framework's thread waiters: an operation runs on the thread pool and the
+// after-operation back on the UI thread through Avalonia's dispatcher, with the error kept.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,27 +14,27 @@ namespace AppUiFramework.Threading
     {
         public IThreadWaiter GetWaiter(int delay)
         {
-            return new PlasticThreadWaiter(delay);
+            return new DispatcherWaiter(delay);
         }
 
         public IThreadWaiter GetModalWaiter(int delay)
         {
-            return new PlasticThreadWaiter(delay);
+            return new DispatcherWaiter(delay);
         }
 
         public IPlasticTimer GetTimer(int timerIntervalMilliseconds, ThreadWaiter.TimerTick timerTickDelegate)
         {
-            return new PlasticTimer(timerIntervalMilliseconds, timerTickDelegate);
+            return new DispatcherPlasticTimer(timerIntervalMilliseconds, timerTickDelegate);
         }
 
-        class PlasticThreadWaiter : IThreadWaiter
+        class DispatcherWaiter : IThreadWaiter
         {
-            public Exception Exception { get { return mException; } }
-
-            internal PlasticThreadWaiter(int delay)
+            internal DispatcherWaiter(int delay)
             {
                 mDelay = delay;
             }
+
+            public Exception Exception { get; private set; }
 
             public void Execute(
                 PlasticThread.Operation threadOperationDelegate,
@@ -51,23 +51,25 @@ namespace AppUiFramework.Threading
                     }
                     catch (Exception ex)
                     {
-                        mException = ex;
+                        Exception = ex;
                     }
 
                     Dispatcher.UIThread.Post(() => afterOperationDelegate());
                 });
             }
 
-            volatile Exception mException;
             readonly int mDelay;
         }
 
-        class PlasticTimer : IPlasticTimer
+        class DispatcherPlasticTimer : IPlasticTimer
         {
-            internal PlasticTimer(int interval, ThreadWaiter.TimerTick tick)
+            internal DispatcherPlasticTimer(int interval, ThreadWaiter.TimerTick tick)
             {
-                mTimer = new PlasticDispatcherTimer(interval);
-                mTimer.Tick += (sender, e) => tick();
+                mTimer = new DispatcherTimer(
+                    TimeSpan.FromMilliseconds(interval),
+                    DispatcherPriority.Background,
+                    (sender, e) => tick());
+                mTimer.Stop();
             }
 
             public void Start()
@@ -80,7 +82,7 @@ namespace AppUiFramework.Threading
                 mTimer.Stop();
             }
 
-            readonly PlasticDispatcherTimer mTimer;
+            readonly DispatcherTimer mTimer;
         }
     }
 }
