@@ -1,9 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
 using Xunit;
 
+using AppUiFramework.Controls;
+using Codice.Client.Common;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.QueryViews.Attributes;
@@ -139,6 +146,43 @@ namespace PlasticAvalonia.Tests.Ui
                 Assert.Equal("priority", result.Name);
                 Assert.Equal("high, medium or low", result.Comment);
                 Assert.Null(result.AttributeInfo);
+            }
+        }
+    
+        [AvaloniaFact]
+        public void RenameBranchThatFailsToOpenShowsTheErrorAndRenamesNothing()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                GuiMessage.Initialize(new PlasticGuiMessage(driver.Owner));
+                string shownMessage = null;
+
+                IDisposable user = DispatcherTimer.Run(() =>
+                {
+                    MessageBox messageBox = driver.Owner.OwnedWindows.OfType<MessageBox>().FirstOrDefault();
+                    if (messageBox == null)
+                        return true;
+
+                    shownMessage = messageBox.Text;
+                    messageBox.ButtonsPanel.Children.OfType<Button>().First()
+                        .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                    return false;
+                }, TimeSpan.FromMilliseconds(20));
+
+                try
+                {
+                    BranchRenameData result = DialogDriver.WaitResult(
+                        RenameBranchDialog.RenameBranchAsync(driver.Owner, null, null));
+
+                    Assert.False(result.Result);
+                    Assert.Null(result.NewName);
+                    Assert.False(string.IsNullOrEmpty(shownMessage));
+                }
+                finally
+                {
+                    user.Dispose();
+                    GuiMessage.Initialize(null);
+                }
             }
         }
     }
