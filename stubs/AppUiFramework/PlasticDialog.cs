@@ -1,6 +1,7 @@
 // Stands in for the UI framework's modal dialog: a title, an explanation, the content rows and a
 // buttons area with room for a validation panel on the left.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Avalonia;
@@ -58,7 +59,15 @@ namespace AppUiFramework
             root.Children.Add(mComponentsPanel);
 
             Content = root;
+
+            Opened += (sender, e) => mOpenDialogs.Add(this);
+            Closed += (sender, e) => mOpenDialogs.Remove(this);
         }
+
+        /// <summary>
+        /// The dialogs on screen, the last opened last.
+        /// </summary>
+        internal static IReadOnlyList<PlasticDialog> OpenDialogs { get { return mOpenDialogs; } }
 
         public DialogResult DialogResult { get { return mDialogResult; } }
 
@@ -147,6 +156,8 @@ namespace AppUiFramework
             Show();
             return result.Task;
         }
+
+        static readonly List<PlasticDialog> mOpenDialogs = new List<PlasticDialog>();
 
         readonly TextBlock mTitleTextBlock;
         readonly TextBlock mExplanationTextBlock;
