@@ -99,6 +99,20 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Controls.DropDownButton CreateDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateFlatDropDownButton(string text)
+        {
+            Controls.DropDownButton result = CreateDropDownButton(text);
+            SetFlatStyle(result);
+            return result;
+        }
+
         public static ToggleButton CreateToggleButton(string text)
         {
             ToggleButton result = new ToggleButton();
