@@ -113,6 +113,51 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreatePrimarySplitButton(string text)
+        {
+            SplitButton result = CreateSplitButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, FlyoutBase flyout)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = Images.CreateImage(image, SMALL_ICON_SIZE);
+            result.Flyout = flyout;
+            SetFlatStyle(result);
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, ContextMenu menu)
+        {
+            MenuFlyout flyout = new MenuFlyout();
+            foreach (object item in menu.Items)
+                flyout.Items.Add(item);
+            return CreateSmallFlatDropDownButton(image, (FlyoutBase)flyout);
+        }
+
+        public static Button CreateImageAndTextButton(IImage image, string text, int imageSize, bool isFlat)
+        {
+            Button result = new Button();
+            StackPanel content = (StackPanel)CreateButtonContent(image, text);
+            ((Image)content.Children[0]).Width = imageSize;
+            ((Image)content.Children[0]).Height = imageSize;
+            result.Content = content;
+
+            if (isFlat)
+                SetFlatStyle(result);
+
+            return result;
+        }
+
+        public static Button CreatePrimaryFlyoutButton(FlyoutBase flyout)
+        {
+            Button result = CreatePrimaryButton(string.Empty);
+            result.Flyout = flyout;
+            return result;
+        }
+
         public static ToggleButton CreateToggleButton(string text)
         {
             ToggleButton result = new ToggleButton();

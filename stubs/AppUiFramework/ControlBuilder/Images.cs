@@ -20,6 +20,12 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Image CreateMenuImage(IImage source)
+        {
+            return CreateImage(source, MENU_SIZE);
+        }
+
         const double DEFAULT_SIZE = 16;
+        const double MENU_SIZE = 14;
     }
 }

@@ -56,6 +56,40 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SelectableTextBlock CreateSelectableTextBlockAutoTooltip()
+        {
+            SelectableTextBlock result = CreateSelectableTextBlock();
+            result.TextWrapping = TextWrapping.NoWrap;
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddTextDescriptorClass(result);
+            return result;
+        }
+
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddDescriptionClass(result);
+            return result;
+        }
+
+        public static TextBlock CreateSubTitle(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            AddH3Class(result);
+            return result;
+        }
+
         public static void AddH1Class(TextBlock textBlock)
         {
             SetHeader(textBlock, "h1", 20);
