@@ -87,6 +87,20 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddTextDescriptorClass(result);
+            return result;
+        }
+
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddDescriptionClass(result);
+            return result;
+        }
+
         public static void AddH1Class(TextBlock textBlock)
         {
             SetHeader(textBlock, "h1", 20);
