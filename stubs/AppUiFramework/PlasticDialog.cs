@@ -1,6 +1,7 @@
 // Stands in for the UI framework's modal dialog: a title, an explanation, the content rows and a
 // buttons area with room for a validation panel on the left.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Avalonia;
@@ -58,7 +59,15 @@ namespace AppUiFramework
             root.Children.Add(mComponentsPanel);
 
             Content = root;
+
+            Opened += (sender, e) => mOpenDialogs.Add(this);
+            Closed += (sender, e) => mOpenDialogs.Remove(this);
         }
+
+        /// <summary>
+        /// The dialogs on screen, the last opened last.
+        /// </summary>
+        internal static IReadOnlyList<PlasticDialog> OpenDialogs { get { return mOpenDialogs; } }
 
         public DialogResult DialogResult { get { return mDialogResult; } }
 
@@ -88,9 +97,9 @@ namespace AppUiFramework
         /// <summary>
         /// Buttons go in the given order at the right of the buttons area; null entries are skipped.
         /// </summary>
-        public void AddButtons(params Button[] buttons)
+        public void AddButtons(params Control[] buttons)
         {
-            foreach (Button button in buttons)
+            foreach (Control button in buttons)
             {
                 if (button != null)
                     mButtonsPanel.Children.Add(button);
@@ -147,6 +156,8 @@ namespace AppUiFramework
             Show();
             return result.Task;
         }
+
+        static readonly List<PlasticDialog> mOpenDialogs = new List<PlasticDialog>();
 
         readonly TextBlock mTitleTextBlock;
         readonly TextBlock mExplanationTextBlock;

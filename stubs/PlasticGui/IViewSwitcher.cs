@@ -1,16 +1,18 @@
-// Stand-in for the GUI library's view switcher: what operations ask of the sidebar that holds
-// the workspace views.
+// Stand-in for the GUI library's interface of the workspace window's view switcher.
+using PlasticGui.WorkspaceWindow.Merge;
+
 namespace PlasticGui
 {
     public interface IViewSwitcher
     {
         void ShowView(ViewType viewType);
         void ShowPendingChanges();
-        void ShowShelvesView();
         void ShowBranchExplorerView();
+        void ShowShelvesView();
         void ShowSyncView(string syncViewToSelect);
+        bool IsIncomingChangesView();
+        IMergeView GetMergeView();
         void CloseMergeView();
         void DisableMergeView();
-        bool IsIncomingChangesView();
     }
 }

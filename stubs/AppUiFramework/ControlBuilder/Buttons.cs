@@ -43,6 +43,21 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreatePrimarySplitButton(string text)
+        {
+            SplitButton result = CreateSplitButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateFlatDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            SetFlatStyle(result);
+            return result;
+        }
+
         public static Button CreatePrimaryButton(string text, IImage image)
         {
             Button result = CreatePrimaryButton(text);
@@ -92,6 +107,58 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateSmallLinkButton(IImage image)
+        {
+            Button result = CreateButton(image, null, SMALL_ICON_SIZE);
+            SetLinkLabelStyle(result);
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, FlyoutBase flyout)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = Images.CreateImage(image, SMALL_ICON_SIZE);
+            result.Flyout = flyout;
+            SetFlatStyle(result);
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, ContextMenu menu)
+        {
+            MenuFlyout flyout = new MenuFlyout();
+            foreach (object item in menu.Items)
+                flyout.Items.Add(item);
+            return CreateSmallFlatDropDownButton(image, (FlyoutBase)flyout);
+        }
+
+        public static Button CreateImageAndTextButton(IImage image, string text, int imageSize, bool isFlat)
+        {
+            Button result = new Button();
+            StackPanel content = (StackPanel)CreateButtonContent(image, text);
+            ((Image)content.Children[0]).Width = imageSize;
+            ((Image)content.Children[0]).Height = imageSize;
+            result.Content = content;
+
+            if (isFlat)
+                SetFlatStyle(result);
+
+            return result;
+        }
+
+        public static Button CreatePrimaryFlyoutButton(FlyoutBase flyout)
+        {
+            Button result = CreatePrimaryButton(string.Empty);
+            result.Flyout = flyout;
+            return result;
+        }
+
         public static ToggleButton CreateToggleButton(string text)
         {
             ToggleButton result = new ToggleButton();
@@ -114,7 +181,6 @@ namespace AppUiFramework.ControlBuilder
 
         /// <summary>
         /// Captions longer than the space given are trimmed; the first option starts checked.
-        /// The buttons are left for the caller to place (each beside its own explanation).
         /// </summary>
         public static Controls.RadioButtonGroup CreateRadioButtonGroup(
             string groupName, IList<string> captions, TextTrimming textTrimming)
@@ -128,7 +194,6 @@ namespace AppUiFramework.ControlBuilder
                 radioButton.Content = caption;
             }
 
-            result.Children.Clear();
             result.CheckRadioButton(0);
             return result;
         }
@@ -137,6 +202,28 @@ namespace AppUiFramework.ControlBuilder
             string groupName, IList<string> captions, IList<IImage> images)
         {
             return new Controls.RadioButtonGroup(groupName, captions, images);
+        }
+
+        /// <summary>
+        /// Each button shows its caption with a dimmed comment under it.
+        /// </summary>
+        public static Controls.RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, IList<string> captions, IList<string> comments)
+        {
+            Controls.RadioButtonGroup result = new Controls.RadioButtonGroup(groupName, captions, null);
+
+            for (int i = 0; i < result.RadioButtons.Count && i < comments.Count; i++)
+            {
+                TextBlock comment = TextBlocks.CreateTextBlock(comments[i]);
+                comment.Opacity = 0.7;
+
+                StackPanel content = new StackPanel();
+                content.Children.Add(TextBlocks.CreateTextBlock(captions[i]));
+                content.Children.Add(comment);
+                result.RadioButtons[i].Content = content;
+            }
+
+            return result;
         }
 
         public static SplitButton CreateSplitButton(string text)
@@ -150,6 +237,19 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateButton(image, null, imageSize);
             SetFlatStyle(result);
+            return result;
+        }
+
+        public static Control CreateButtonContent(string text, IImage image)
+        {
+            return CreateButtonContent(image, text);
+        }
+
+        public static Button CreatePrimaryFlyoutButton(Flyout flyout)
+        {
+            Button result = new Button();
+            result.Classes.Add("accent");
+            result.Flyout = flyout;
             return result;
         }
 

@@ -41,10 +41,34 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static TextBlock CreateDescriptionTextBlock(string text)
+        public static TextBlock CreateSubTitle(string text)
         {
             TextBlock result = CreateTextBlock(text);
-            AddDescriptionClass(result);
+            SetHeader(result, "subtitle", 15);
+            return result;
+        }
+
+        public static SelectableTextBlock CreateSelectableTextBlockAutoTooltip()
+        {
+            SelectableTextBlock result = CreateSelectableTextBlock();
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
+        public static TextBlock CreateTextBlockAutoTooltip()
+        {
+            TextBlock result = CreateTextBlock();
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
             return result;
         }
 
@@ -60,6 +84,20 @@ namespace AppUiFramework.ControlBuilder
         {
             TextBlock result = CreateTextBlock(text);
             result.FontWeight = FontWeight.SemiBold;
+            return result;
+        }
+
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddTextDescriptorClass(result);
+            return result;
+        }
+
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddDescriptionClass(result);
             return result;
         }
 
@@ -81,6 +119,11 @@ namespace AppUiFramework.ControlBuilder
         public static void AddH4Class(TextBlock textBlock)
         {
             SetHeader(textBlock, "h4", 13);
+        }
+
+        public static void AddH5Class(TextBlock textBlock)
+        {
+            SetHeader(textBlock, "h5", 12);
         }
 
         public static void AddDescriptionClass(TextBlock textBlock)

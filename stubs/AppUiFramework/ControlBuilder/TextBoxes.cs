@@ -27,6 +27,17 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Controls.DropDownTextBox CreateDropDownTextBox(string text, ContextMenu dropDown)
+        {
+            return new Controls.DropDownTextBox(text, dropDown);
+        }
+
+        public static void AddH5Class(TextBox textBox)
+        {
+            textBox.Classes.Add("h5");
+            textBox.FontSize = 12;
+        }
+
         public static TextBox CreatePasswordTextBox()
         {
             TextBox result = CreateTextBox();

@@ -1,13 +1,13 @@
-// Stands in for the UI framework's message box icons.
+// Stands in for the UI framework's message box icons; the spellings callers use share values.
 namespace AppUiFramework.Controls
 {
     public enum MessageBoxIcon
     {
         None,
         Info,
-        Information = Info,
-        Question,
         Warning,
-        Error
+        Error,
+        Question,
+        Information = Info
     }
 }

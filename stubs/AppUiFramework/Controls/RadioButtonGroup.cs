@@ -25,9 +25,24 @@ namespace AppUiFramework.Controls
                 radioButton.Content = images != null && i < images.Count ?
                     Buttons.CreateButtonContent(images[i], captions[i]) : (object)captions[i];
                 radioButton.Tag = captions[i];
+                // Callers place the buttons themselves, so the group doesn't parent them.
                 mRadioButtons.Add(radioButton);
-                Children.Add(radioButton);
             }
+        }
+
+        /// <summary>
+        /// The buttons join the group's panel once it is shown; callers that place the buttons
+        /// in panels of their own leave the group out.
+        /// </summary>
+        protected override void OnAttachedToLogicalTree(Avalonia.LogicalTree.LogicalTreeAttachmentEventArgs e)
+        {
+            foreach (RadioButton radioButton in mRadioButtons)
+            {
+                if (radioButton.Parent == null)
+                    Children.Add(radioButton);
+            }
+
+            base.OnAttachedToLogicalTree(e);
         }
 
         public void CheckRadioButton(int index)
@@ -51,7 +66,23 @@ namespace AppUiFramework.Controls
         {
             foreach (RadioButton radioButton in mRadioButtons)
                 radioButton.IsCheckedChanged += handler;
+
+            mCheckedChangedHandlers.Add(handler);
         }
+
+        public void Dispose()
+        {
+            foreach (EventHandler<RoutedEventArgs> handler in mCheckedChangedHandlers)
+            {
+                foreach (RadioButton radioButton in mRadioButtons)
+                    radioButton.IsCheckedChanged -= handler;
+            }
+
+            mCheckedChangedHandlers.Clear();
+        }
+
+        readonly List<EventHandler<RoutedEventArgs>> mCheckedChangedHandlers =
+            new List<EventHandler<RoutedEventArgs>>();
 
         readonly List<RadioButton> mRadioButtons = new List<RadioButton>();
     }

@@ -157,6 +157,16 @@ namespace AppUiFramework.Exceptions
             buttonGroup.SelectedSegmentChanged -= ToEventHandler(Unwrap(buttonGroup, handler));
         }
 
+        public void SetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)
+        {
+            dropDown.SelectedIndexChanged += ToEventHandler(Wrap(dropDown, handler));
+        }
+
+        public void UnsetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)
+        {
+            dropDown.SelectedIndexChanged -= ToEventHandler(Unwrap(dropDown, handler));
+        }
+
         public static void SetSelectedSegmentChangedEvent(
             Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
         {
@@ -241,6 +251,16 @@ namespace AppUiFramework.Exceptions
         public void UnsetDeactivatedEvent(Window window, EventHandler<EventArgs> handler)
         {
             window.Deactivated -= ToEventHandler(Unwrap(window, handler));
+        }
+
+        public void SetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler<EventArgs> handler)
+        {
+            flyout.Opened += ToEventHandler(Wrap(flyout, handler));
+        }
+
+        public void UnsetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler<EventArgs> handler)
+        {
+            flyout.Opened -= ToEventHandler(Unwrap(flyout, handler));
         }
 
         public void SetLayoutUpdatedEvent(Control control, EventHandler<EventArgs> handler)

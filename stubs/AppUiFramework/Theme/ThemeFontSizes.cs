@@ -1,50 +1,44 @@
-// Stands in for the UI framework's named font sizes of the theme.
+// Stands in for the UI framework's theme font sizes, by name.
 namespace AppUiFramework.Theme
 {
     public static class ThemeFontSizes
     {
         public enum Name
         {
-            ExtraSmall,
-            Smaller,
-            Small,
-            DefaultSmall,
-            SmallText,
-            Changeset,
-            Normal,
-            normal = Normal,
-            Standard,
-            RegularText,
-            Size,
             Action,
             ButtonGroup,
-            MenuItemInput,
-            Medium,
+            Changeset,
+            DefaultSmall,
+            ExtraSmall,
             HeadlineBigger,
-            Huge
+            Huge,
+            Medium,
+            MenuItemInput,
+            Normal,
+            normal = Normal,
+            RegularText,
+            Size,
+            Small,
+            SmallText,
+            Smaller,
+            Standard
         }
 
         public static double GetFontSize(Name name)
         {
             switch (name)
             {
-                case Name.ExtraSmall:
-                    return 10;
-                case Name.Smaller:
-                    return 11;
+                case Name.Huge: return 24;
+                case Name.HeadlineBigger: return 18;
+                case Name.Medium: return 14;
                 case Name.Small:
-                case Name.DefaultSmall:
                 case Name.SmallText:
+                case Name.DefaultSmall:
                 case Name.Changeset:
-                    return 12;
-                case Name.Medium:
-                    return 15;
-                case Name.HeadlineBigger:
-                    return 20;
-                case Name.Huge:
-                    return 28;
-                default:
-                    return 13;
+                    return 11;
+                case Name.Smaller: return 10;
+                case Name.ExtraSmall: return 9;
+                default: return 12;
             }
         }
     }

@@ -4,6 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
+using Codice.Client.BaseCommands.BranchExplorer;
+using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
+using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Mount;
 using Codice.Client.Common;
@@ -51,6 +54,15 @@ namespace PlasticGui
         public RepositoryInfo GetRepositoryInfo(RepositorySpec repSpec)
         {
             return Store.Load(repSpec).Info;
+        }
+
+        // The stand-in server names its content blobs by their SHA-1.
+        public Codice.Utils.HashAlgorithmType GetRepositoryHashingAlgorithm(string server, long repId)
+        {
+            if (!Store.GetRepositories(server).Any(r => r.Id == repId))
+                throw new CmClientException("The repository {0} does not exist on {1}.", repId, server);
+
+            return Codice.Utils.HashAlgorithmType.SHA1;
         }
 
         public BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo)
@@ -112,7 +124,8 @@ namespace PlasticGui
 
         public QueryResult FindQuery(WorkspaceInfo wkInfo, string query)
         {
-            return Find(Workspaces.GetRepositorySpec(wkInfo), query);
+            // Without a workspace, the query names its repository.
+            return Find(wkInfo == null ? null : Workspaces.GetRepositorySpec(wkInfo), query);
         }
 
         public QueryResult FindQuery(RepositorySpec repSpec, string query)
@@ -170,13 +183,20 @@ namespace PlasticGui
             return result;
         }
 
+        public void EditMergeRequestStatus(
+            RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId)
+        {
+            Reviews.EditMergeRequestStatus(repSpec, reviewId, status);
+        }
+
         static QueryResult Find(RepositorySpec defaultRepSpec, string text)
         {
             Query query = Query.Parse(text);
 
             RepositorySpec repSpec = query.Repository == null
                 ? defaultRepSpec
-                : Store.ParseRepSpec(query.Repository, defaultRepSpec.Server);
+                : Store.ParseRepSpec(query.Repository,
+                    defaultRepSpec == null ? ClientConfiguration.GetServer() : defaultRepSpec.Server);
 
             RepositoryData data = Store.Load(repSpec);
 
@@ -185,6 +205,31 @@ namespace PlasticGui
                 RepInfos = new[] { data.Info },
                 Result = new[] { query.Run(data, ClientConfiguration.GetUser()) }
             };
+        }
+
+        public BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, RepositorySpec repSpec, FilterCollection filters,
+            DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree)
+        {
+            tree = BrExTree.Build(repSpec, filters);
+
+            if (wkInfo != null)
+                tree.AddPendingMergeLinks(Workspaces.GetMetadata(wkInfo).PendingMergeLinks);
+
+            RepObjectInfo homeObjectInfo;
+            tree.SetCurrentBranchAndChangeset(
+                workingObjectInfo.GetChangesetId(),
+                workingObjectInfo.BranchInfo != null ? workingObjectInfo.BranchInfo.Name : string.Empty,
+                out homeObjectInfo);
+            tree.CalculateRelevantChangesets();
+
+            return BrExLayoutBuilder.Build(tree, displayOptions);
+        }
+
+        public BrExLayout GetBranchExplorerLayout(
+            RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions)
+        {
+            return BrExLayoutBuilder.Build(tree, displayOptions);
         }
     }
 }

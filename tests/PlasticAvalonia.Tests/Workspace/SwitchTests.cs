@@ -7,6 +7,7 @@ using Xunit;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.Open;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;

@@ -9,8 +9,11 @@ using Avalonia.Threading;
 
 using Codice.Client.Common;
 using Codice.CM.Common;
+using Codice.CM.Common.Replication;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.Merge;
+using PlasticGui.WorkspaceWindow.Replication;
 
 using PlasticAvalonia.Tests.Ui;
 
@@ -109,7 +112,16 @@ namespace PlasticAvalonia.Tests.Workspace
         void IViewSwitcher.DisableMergeView() { }
         bool IViewSwitcher.IsIncomingChangesView() { return false; }
 
+        IMergeView IViewSwitcher.GetMergeView() { return null; }
+
         void IWorkspaceWindow.UpdateTitle() { }
+        void IWorkspaceWindow.ShowReplicationProgress(IReplicationOperation replicationOperation) { }
+        void IWorkspaceWindow.RefreshReplicationProgress(
+            BranchReplicationData replicationData, ReplicationStatus replicationStatus, int current, int total) { }
+        void IWorkspaceWindow.EndReplicationProgress(ReplicationStatus replicationStatus) { }
+        void IWorkspaceWindow.ShowProgress(IProgressOperation progressOperation) { }
+        void IWorkspaceWindow.RefreshProgress(ProgressData progressData) { }
+        void IWorkspaceWindow.EndProgress() { }
         void IWorkspaceWindow.RefreshView(ViewType viewType) { mRefreshes++; }
 
         void IPendingChangesUpdater.Update(DateTime lastUpdateTime) { mRefreshes++; }

@@ -1,4 +1,4 @@
-// Stand-in for the GUI library's report of the items a shelve could not be applied to.
+// Stand-in for the GUI library's report of the items applying a shelve couldn't bring.
 using System.Collections.Generic;
 
 using Codice.CM.Common;

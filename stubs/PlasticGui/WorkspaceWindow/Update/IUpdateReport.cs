@@ -1,5 +1,4 @@
-// Stand-in for the GUI library's update report: shows the lines an update or a switch left to
-// the user (items kept with their local changes).
+// Stand-in for the GUI library's report of the items an update or switch couldn't bring.
 using System.Collections;
 
 using Codice.CM.Common;

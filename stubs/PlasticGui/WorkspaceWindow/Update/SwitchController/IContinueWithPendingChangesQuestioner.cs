@@ -1,4 +1,4 @@
-// Stand-in for the GUI library's question asked before a switch carries pending changes along.
+// Stand-in for the GUI library's question before switching with pending changes.
 namespace PlasticGui.WorkspaceWindow.Update.SwitchController
 {
     public interface IContinueWithPendingChangesQuestioner
