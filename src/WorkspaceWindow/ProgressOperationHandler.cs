@@ -101,9 +101,9 @@ namespace PlasticAvalonia.WorkspaceWindow
             {
                 GuiMessage.ShowInformation(
                     PlasticLocalization.GetString(
-                        PlasticLocalization.Name.OperationInProgressMessage),
+                        PlasticLocalization.Name.OperationInProgressTitle),
                     PlasticLocalization.GetString(
-                        PlasticLocalization.Name.OperationInProgressTitle));
+                        PlasticLocalization.Name.OperationInProgressMessage));
                 return true;
             }
             return false;
