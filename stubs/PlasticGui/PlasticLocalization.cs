@@ -815,6 +815,7 @@ namespace PlasticGui
             NoReviewsMessage,
             NoSelectedChangesForCheckin,
             NoSelectedChangesForUndo,
+            NoLocksFound,
             NoShelvesCreated,
             NoShelvesFound,
             NoWorkspaceFoundForCurrentDir,

@@ -55,6 +55,8 @@ namespace StandInServer
         public string BranchName { get; set; }
         public string WorkspaceName { get; set; }
         public System.DateTime Date { get; set; }
+        // "Locked" while held; "Retained" once released until its changes reach the main branch
+        public string Status { get; set; } = "Locked";
     }
 
     public class ReviewCommentData

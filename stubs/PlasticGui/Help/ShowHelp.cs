@@ -37,5 +37,17 @@ namespace PlasticGui.Help
                     null,
                 null);
         }
+
+        /// <summary>
+        /// The locks view shows its help only when the user asks for it.
+        /// </summary>
+        public static void ForLocks(
+            GuiHelp guiHelp, HelpPanel helpPanel, bool bIsCloud, bool showAlways)
+        {
+            if (helpPanel == null || !showAlways)
+                return;
+
+            helpPanel.Show(ViewType.LocksView, null, null);
+        }
     }
 }

@@ -38,6 +38,7 @@ namespace PlasticGui
         QueryResult FindQuery(RepositorySpec repSpec, string query);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
         string ResolveServerFromUserInput(string server);
+        bool IsCloud(string server);
         ResolvedUser GetCurrentUser(string server);
         string GetUserName(string server, SEID seid);
         List<ResolvedUser> GetUserNames(string server, List<SEID> seids);

@@ -147,6 +147,12 @@ namespace PlasticGui
             return server.Trim();
         }
 
+        // Cloud organizations are spelt "organization@cloud".
+        public bool IsCloud(string server)
+        {
+            return server != null && server.EndsWith("@cloud", StringComparison.Ordinal);
+        }
+
         public ResolvedUser GetCurrentUser(string server)
         {
             string user = ClientConfiguration.GetUser();

@@ -18,11 +18,9 @@ using PlasticGui.Help.Actions;
 
 using AppUiFramework;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Controls.Help;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Help;
 
-using PlasticAvalonia.AppUiFramework.Controls.DataGrid;
 using PlasticAvalonia.WorkspaceWindow.Views.Details;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Locks
