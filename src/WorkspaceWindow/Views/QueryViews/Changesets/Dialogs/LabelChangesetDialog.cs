@@ -8,12 +8,10 @@ using AvaloniaEdit.Utils;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Tree;
 using Codice.Utils;
 
 using AppUiFramework;
 using AppUiFramework.ControlBuilder;
-using AppUiFramework.EntriesPacker;
 using AppUiFramework.Exceptions;
 using PlasticAvalonia.Ui;
 using PlasticGui;

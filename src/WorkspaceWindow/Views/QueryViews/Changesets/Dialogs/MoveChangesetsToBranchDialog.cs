@@ -9,7 +9,6 @@ using Codice.CM.Common;
 
 using AppUiFramework;
 using AppUiFramework.ControlBuilder;
-using AppUiFramework.EntriesPacker;
 using AppUiFramework.Exceptions;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
