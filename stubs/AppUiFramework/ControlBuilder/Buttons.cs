@@ -43,6 +43,21 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreatePrimarySplitButton(string text)
+        {
+            SplitButton result = CreateSplitButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateFlatDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            SetFlatStyle(result);
+            return result;
+        }
+
         public static Button CreatePrimaryButton(string text, IImage image)
         {
             Button result = CreatePrimaryButton(text);
@@ -118,6 +133,28 @@ namespace AppUiFramework.ControlBuilder
             return new Controls.RadioButtonGroup(groupName, captions, images);
         }
 
+        /// <summary>
+        /// Each button shows its caption with a dimmed comment under it.
+        /// </summary>
+        public static Controls.RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, IList<string> captions, IList<string> comments)
+        {
+            Controls.RadioButtonGroup result = new Controls.RadioButtonGroup(groupName, captions, null);
+
+            for (int i = 0; i < result.RadioButtons.Count && i < comments.Count; i++)
+            {
+                TextBlock comment = TextBlocks.CreateTextBlock(comments[i]);
+                comment.Opacity = 0.7;
+
+                StackPanel content = new StackPanel();
+                content.Children.Add(TextBlocks.CreateTextBlock(captions[i]));
+                content.Children.Add(comment);
+                result.RadioButtons[i].Content = content;
+            }
+
+            return result;
+        }
+
         public static SplitButton CreateSplitButton(string text)
         {
             SplitButton result = new SplitButton();
@@ -129,6 +166,19 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateButton(image, null, imageSize);
             SetFlatStyle(result);
+            return result;
+        }
+
+        public static Control CreateButtonContent(string text, IImage image)
+        {
+            return CreateButtonContent(image, text);
+        }
+
+        public static Button CreatePrimaryFlyoutButton(Flyout flyout)
+        {
+            Button result = new Button();
+            result.Classes.Add("accent");
+            result.Flyout = flyout;
             return result;
         }
 
