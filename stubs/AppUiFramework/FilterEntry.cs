@@ -2,6 +2,7 @@
 // key, Enter applies at once and Escape clears the filter.
 using System;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Threading;
@@ -76,6 +77,11 @@ namespace AppUiFramework
         /// <summary>
         /// The box grows with its text between its default and its maximum width.
         /// </summary>
+        public void SetCustomMargin(Thickness margin)
+        {
+            Margin = margin;
+        }
+
         public void EnableDynamicWidth()
         {
             Width = double.NaN;

@@ -46,6 +46,7 @@ namespace AppUiFramework
             mButtonsArea.Children.Add(mButtonsPanel);
 
             StackPanel header = new StackPanel();
+            mHeaderPanel = header;
             header.Children.Add(mTitleTextBlock);
             header.Children.Add(mExplanationTextBlock);
 
@@ -64,10 +65,21 @@ namespace AppUiFramework
 
         protected Panel ButtonsPanel { get { return mButtonsPanel; } }
 
+        protected Panel HeaderPanel { get { return mHeaderPanel; } }
+
         public void SetTitle(string title)
         {
             mTitleTextBlock.Text = title;
             mTitleTextBlock.IsVisible = !string.IsNullOrEmpty(title);
+        }
+
+        /// <summary>
+        /// A control in place of the title text.
+        /// </summary>
+        public void SetTitle(Control title)
+        {
+            mTitleTextBlock.IsVisible = false;
+            mHeaderPanel.Children.Insert(mHeaderPanel.Children.IndexOf(mTitleTextBlock) + 1, title);
         }
 
         public void SetExplanation(string explanation)
@@ -151,6 +163,7 @@ namespace AppUiFramework
         readonly TextBlock mTitleTextBlock;
         readonly TextBlock mExplanationTextBlock;
         readonly StackPanel mComponentsPanel;
+        Panel mHeaderPanel;
         readonly StackPanel mButtonsPanel;
         readonly DockPanel mButtonsArea;
         DialogResult mDialogResult = DialogResult.None;

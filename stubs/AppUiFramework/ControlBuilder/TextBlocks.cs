@@ -80,6 +80,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddTextDescriptorClass(result);
+            return result;
+        }
+
         public static TextBlock CreateLabelTextBlock(string text)
         {
             TextBlock result = CreateTextBlock(text);

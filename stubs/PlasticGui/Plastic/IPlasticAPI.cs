@@ -35,6 +35,8 @@ namespace PlasticGui
         MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
         Guid GetProjectGuid(RepositorySpec repSpec);
         QueryResult FindQuery(WorkspaceInfo wkInfo, string query);
+        IIssueTrackerExtension GetIssueTracker(
+            Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
         QueryResult FindQuery(RepositorySpec repSpec, string query);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
         string ResolveServerFromUserInput(string server);

@@ -128,6 +128,15 @@ namespace PlasticGui
             return Find(wkInfo == null ? null : Workspaces.GetRepositorySpec(wkInfo), query);
         }
 
+        /// <summary>
+        /// The stand-in server configures no issue tracker for any repository.
+        /// </summary>
+        public IIssueTrackerExtension GetIssueTracker(
+            Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec)
+        {
+            return new IssueTrackerExtension(null, ClientConfiguration.GetUser());
+        }
+
         public QueryResult FindQuery(RepositorySpec repSpec, string query)
         {
             return Find(repSpec, query);
