@@ -1194,6 +1194,7 @@ namespace PlasticGui
             UnsavedTitleTitle,
             Unsubscribe,
             UpdateButton,
+            UpdateReportExplanation,
             UpdateWorkspaceMercurialCommit,
             UpdateXlink,
             Updating,
