@@ -15,6 +15,7 @@ using PlasticAvalonia.Tests.Core;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Colors;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Zoom;
 
 namespace PlasticAvalonia.Tests.BranchExplorer
 {
@@ -60,6 +61,21 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                 LinkDrawInfo merge = layout.MergeLinkDraws.Single();
                 Assert.Equal("3", merge.SourceChangeset.Caption);
                 Assert.Same(home4, merge.DestinationChangeset);
+
+                // keyboard navigation: left along the branch, down to the next branch
+                ObjectDrawInfo left = FindDrawInfo.GetObjectOnLeft(home4, layout, false, false, false);
+                Assert.Equal("1", ((ChangesetDrawInfo)left).Caption);
+                Assert.Equal("/main/task", ((ChangesetDrawInfo)FindDrawInfo.GetObjectOnBottom(left, layout)).Branch.Caption);
+
+                // zooming out realizes the same shapes at half the size
+                BrExZoom zoom = new BrExZoom(repository.WkInfo, new ScrollViewer(),
+                    (ScaleTransform)((TransformGroup)canvas.ContentCanvas.RenderTransform).Children[0],
+                    (TranslateTransform)((TransformGroup)canvas.ContentCanvas.RenderTransform).Children[1],
+                    canvas.ContentCanvas);
+                zoom.ZoomOut();
+                zoom.ZoomOut();
+                Assert.Equal(1 / 1.44, zoom.ZoomLevel, 3);
+                Assert.Equal(5, canvas.ContentCanvas.GetChangesetShapes().Count);
             }
         }
     }

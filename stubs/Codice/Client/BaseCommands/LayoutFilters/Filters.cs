@@ -100,6 +100,9 @@ namespace Codice.Client.BaseCommands.LayoutFilters
 
         public SinceTimeType SinceTimeType { get; set; }
 
+        [System.Text.Json.Serialization.JsonIgnore]
+        public DateTime? StartDate { get { return GetSinceDate(); } }
+
         // null when the filter lets every date through
         public DateTime? GetSinceDate()
         {
