@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
+using Avalonia.Threading;
 using Xunit;
 
 using Codice.Client.BaseCommands.BranchExplorer;
@@ -24,7 +26,7 @@ namespace PlasticAvalonia.Tests.BranchExplorer
     public class SearchTests
     {
         [AvaloniaFact]
-        public void BranchSearchStepsThroughItsMatchesAndKeepsThemAndTheSelectionAcrossARefill()
+        public void BranchSearchStepsThroughItsMatchesTheSelectionReachesTheDetailsAndBothSurviveARefill()
         {
             using (TempHome home = new TempHome())
             {
@@ -40,7 +42,10 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                 BranchExplorerSearch search = new BranchExplorerSearch(
                     navigator, () => canvas.VirtualChildren);
                 search.SetWorkspaceUIConfiguration(config);
-                BranchExplorerSelection selection = new BranchExplorerSelection(new FocusListener());
+                BranchExplorerFocusListener focusListener = new BranchExplorerFocusListener();
+                FocusObserver observer = new FocusObserver();
+                focusListener.AddFocusedObjectObserver(observer);
+                BranchExplorerSelection selection = new BranchExplorerSelection(focusListener);
 
                 Assert.True(search.FindItemsIfChanged("br:/main/"));
                 Assert.False(search.FindItemsIfChanged("br:/main/"));
@@ -53,6 +58,10 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                 Assert.Equal(2, search.TotalSearchResults);
 
                 selection.SelectShape((VirtualShape)FindChangeset(canvas, "3"), false);
+
+                // the details follow the selection once it settles
+                Dispatcher.UIThread.MainLoop(new CancellationTokenSource(500).Token);
+                Assert.Equal("3", ((ChangesetDrawInfo)observer.Focused).Caption);
 
                 Fill(canvas, repository, config);
                 SearchAndSelectionUpdater.Update(search, selection, () => canvas.VirtualChildren);
@@ -92,10 +101,13 @@ namespace PlasticAvalonia.Tests.BranchExplorer
             }
         }
 
-        class FocusListener : IBranchExplorerFocusListener
+        class FocusObserver : IFocusedObjectObserver
         {
-            public void OnFocusChanged(ObjectDrawInfo drawInfo)
+            internal ObjectDrawInfo Focused;
+
+            public void DelayedFocusedObjectChanged(ObjectDrawInfo focusedObject)
             {
+                Focused = focusedObject;
             }
         }
     }
