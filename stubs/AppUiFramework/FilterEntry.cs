@@ -1,8 +1,9 @@
-// Stands in for the UI framework's filter box: the text typed narrows a list or table shortly after
-// the user stops typing.
+// Stands in for the UI framework's filter box: typing narrows the table a moment after the last
+// key, Enter applies at once and Escape clears the filter.
 using System;
 
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Threading;
 
 using PlasticGui;
@@ -13,18 +14,18 @@ namespace AppUiFramework
     {
         protected override Type StyleKeyOverride { get { return typeof(TextBox); } }
 
-        /// <summary>
-        /// The owner is the view or dialog the entry lives in.
-        /// </summary>
-        public FilterEntry(IFilterableTable filterableTable, object owner)
+        public FilterEntry(IFilterableTable filterableTable, Control parentView)
         {
             mFilterableTable = filterableTable;
-            MinWidth = MIN_WIDTH;
 
-            mTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(DELAY_MS) };
-            mTimer.Tick += Timer_Tick;
+            MinWidth = DEFAULT_WIDTH;
+            Width = DEFAULT_WIDTH;
+
+            mDelayTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(FILTER_DELAY_MS) };
+            mDelayTimer.Tick += DelayTimer_Tick;
 
             TextChanged += FilterEntry_TextChanged;
+            KeyDown += FilterEntry_KeyDown;
         }
 
         public string GetText()
@@ -39,13 +40,26 @@ namespace AppUiFramework
 
         public void ApplyFilter()
         {
-            mTimer.Stop();
+            mDelayTimer.Stop();
             mFilterableTable.ApplyFilter(GetFilter());
         }
 
+        /// <summary>
+        /// Empties the box without filtering again; the caller refreshes the table itself.
+        /// </summary>
         public void ClearFilter()
         {
-            Text = string.Empty;
+            mbIgnoreTextChange = true;
+            try
+            {
+                Text = string.Empty;
+            }
+            finally
+            {
+                mbIgnoreTextChange = false;
+            }
+
+            mDelayTimer.Stop();
         }
 
         public void ClearFilterAndApplyImmediately()
@@ -59,34 +73,59 @@ namespace AppUiFramework
             Focus();
         }
 
+        /// <summary>
+        /// The box grows with its text between its default and its maximum width.
+        /// </summary>
         public void EnableDynamicWidth()
         {
-            MinWidth = 0;
-            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
+            Width = double.NaN;
+            MaxWidth = MAX_DYNAMIC_WIDTH;
         }
 
         public void Dispose()
         {
-            mTimer.Stop();
-            mTimer.Tick -= Timer_Tick;
+            mDelayTimer.Stop();
+            mDelayTimer.Tick -= DelayTimer_Tick;
             TextChanged -= FilterEntry_TextChanged;
+            KeyDown -= FilterEntry_KeyDown;
         }
 
         void FilterEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            mTimer.Stop();
-            mTimer.Start();
+            if (mbIgnoreTextChange)
+                return;
+
+            mDelayTimer.Stop();
+            mDelayTimer.Start();
         }
 
-        void Timer_Tick(object sender, EventArgs e)
+        void FilterEntry_KeyDown(object sender, KeyEventArgs e)
         {
-            ApplyFilter();
+            if (e.Key == Key.Escape)
+            {
+                ClearFilterAndApplyImmediately();
+                e.Handled = true;
+                return;
+            }
+
+            if (e.Key == Key.Enter)
+            {
+                ApplyFilter();
+                e.Handled = true;
+            }
+        }
+
+        void DelayTimer_Tick(object sender, EventArgs e)
+        {
+            Exceptions.EventExceptionsCatcher.Run(ApplyFilter);
         }
 
         readonly IFilterableTable mFilterableTable;
-        readonly DispatcherTimer mTimer;
+        readonly DispatcherTimer mDelayTimer;
+        bool mbIgnoreTextChange;
 
-        const int DELAY_MS = 300;
-        const double MIN_WIDTH = 200;
+        const int FILTER_DELAY_MS = 300;
+        const double DEFAULT_WIDTH = 200;
+        const double MAX_DYNAMIC_WIDTH = 400;
     }
 }

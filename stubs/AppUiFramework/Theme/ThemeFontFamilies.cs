@@ -8,10 +8,12 @@ namespace AppUiFramework.Theme
         public enum Name
         {
             Plastic,
+            RegularText,
             Overlock,
             Monospace,
             Default,
-            SegoeUi
+            SegoeUi,
+            Text
         }
 
         public static FontFamily GetFontFamily(Name name)

@@ -48,5 +48,6 @@ namespace PlasticGui
             DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree);
         BrExLayout GetBranchExplorerLayout(
             RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions);
+        void EditMergeRequestStatus(RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId);
     }
 }

@@ -124,7 +124,8 @@ namespace PlasticGui
 
         public QueryResult FindQuery(WorkspaceInfo wkInfo, string query)
         {
-            return Find(Workspaces.GetRepositorySpec(wkInfo), query);
+            // Without a workspace, the query names its repository.
+            return Find(wkInfo == null ? null : Workspaces.GetRepositorySpec(wkInfo), query);
         }
 
         public QueryResult FindQuery(RepositorySpec repSpec, string query)
@@ -182,13 +183,20 @@ namespace PlasticGui
             return result;
         }
 
+        public void EditMergeRequestStatus(
+            RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId)
+        {
+            Reviews.EditMergeRequestStatus(repSpec, reviewId, status);
+        }
+
         static QueryResult Find(RepositorySpec defaultRepSpec, string text)
         {
             Query query = Query.Parse(text);
 
             RepositorySpec repSpec = query.Repository == null
                 ? defaultRepSpec
-                : Store.ParseRepSpec(query.Repository, defaultRepSpec.Server);
+                : Store.ParseRepSpec(query.Repository,
+                    defaultRepSpec == null ? ClientConfiguration.GetServer() : defaultRepSpec.Server);
 
             RepositoryData data = Store.Load(repSpec);
 
