@@ -21,7 +21,7 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.BranchExplorer;
-using PlasticGui.WorkspaceWindow.BranchExplorer.Search;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Search;
 using PlasticGui.WorkspaceWindow.Configuration;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.MergeRequest;
