@@ -223,6 +223,16 @@ namespace AppUiFramework.Exceptions
             target.PropertyChanged -= Unwrap(target, handler);
         }
 
+        public void SetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            control.ContainerClearing += Wrap(control, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            control.ContainerClearing -= Unwrap(control, handler);
+        }
+
         public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
         {
             window.Closing += Wrap(window, handler);

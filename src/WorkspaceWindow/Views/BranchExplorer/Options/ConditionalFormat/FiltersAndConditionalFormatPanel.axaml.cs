@@ -12,7 +12,6 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Configuration;
 using Rule = PlasticGui.WorkspaceWindow.Configuration.Rule;
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.ConditionalFormat
 {

@@ -10,7 +10,6 @@ using AppUiFramework.Controls;
 using static AppUiFramework.Controls.ColorPickerButton;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.ChangesetColors.ByReplicationSource
 {
@@ -125,7 +124,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.Changeset
             // size.
             mToggleVisibilityButton.RenderTransform = new ScaleTransform(0.7, 0.7);
             mToggleVisibilityButton.Margin = ControlBuilder.Margin.DefaultRight;
-            mToggleVisibilityButton.Cursor = Avalonia.Input.Cursors.Hand;
+            mToggleVisibilityButton.Cursor = AppUiFramework.Cursors.Hand;
 
             mImage = new Image();
             mImage.Source = PlasticImages.GetImage(PlasticImages.Name.FilledCircle24);
@@ -136,7 +135,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.Changeset
             mChangeColorButton.CornerRadius = new Avalonia.CornerRadius(0);
             mChangeColorButton.BorderThickness = new Avalonia.Thickness(0);
             mChangeColorButton.VerticalAlignment = VerticalAlignment.Stretch;
-            mChangeColorButton.Cursor = Avalonia.Input.Cursors.Hand;
+            mChangeColorButton.Cursor = AppUiFramework.Cursors.Hand;
             // Narrow strip on the row's edge that shows the current color and opens the picker.
             mChangeColorButton.Width = 10;
 
