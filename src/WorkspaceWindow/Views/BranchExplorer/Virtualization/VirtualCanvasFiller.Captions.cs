@@ -28,7 +28,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             Fill(canvas, layout, config, colorProvider,
                 shape => new BranchCaptionShape(
                     wkInfo, repSpec, shape, taskLoader,
-                    mergeRequestLoader, mergeRequestWindowLauncher));
+                    mergeRequestLoader, mergeRequestWindowLauncher),
+                commentResolver, userNameResolver);
         }
     }
 }

@@ -5,6 +5,7 @@ using Avalonia;
 
 using Codice.Client.BaseCommands.BranchExplorer;
 using Codice.Client.BaseCommands.BranchExplorer.Layout;
+using PlasticGui.WorkspaceWindow.BranchExplorer;
 using PlasticGui.WorkspaceWindow.Configuration;
 
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Colors;
@@ -24,7 +25,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             BrExLayout layout,
             WorkspaceUIConfiguration config,
             ColorProvider colorProvider,
-            Func<VirtualShape, BrExShape> createBranchCaption)
+            Func<VirtualShape, BrExShape> createBranchCaption,
+            AsyncChangesetCommentResolver commentResolver = null,
+            AsyncUserNameResolver userNameResolver = null)
         {
             List<IVirtualChild> shapes = new List<IVirtualChild>();
             canvas.ContentCanvas.Layout = layout;
@@ -49,7 +52,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                 AddBranch(shapes, branch, options, colorProvider, createBranchCaption);
 
             foreach (ChangesetDrawInfo changeset in layout.ChangesetDraws)
-                AddChangeset(shapes, changeset, options, colorProvider);
+                AddChangeset(shapes, changeset, options, colorProvider, commentResolver, userNameResolver);
 
             if (options.DisplayMergeLinks)
                 AddMergeLinks(shapes, layout, options);
@@ -95,11 +98,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             List<IVirtualChild> shapes,
             ChangesetDrawInfo changeset,
             DisplayOptions options,
-            ColorProvider colorProvider)
+            ColorProvider colorProvider,
+            AsyncChangesetCommentResolver commentResolver,
+            AsyncUserNameResolver userNameResolver)
         {
             VirtualShape shape = new VirtualShape(ShapeType.Changeset, changeset,
                 ToRect(changeset.Bounds), options,
-                s => new ChangesetShape(s, colorProvider));
+                s => new ChangesetShape(s, colorProvider, commentResolver, userNameResolver));
             changeset.Visual = shape;
             shapes.Add(shape);
 
