@@ -1,6 +1,7 @@
 // Stands in for the UI framework's modal dialog: a title, an explanation, the content rows and a
 // buttons area with room for a validation panel on the left.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Avalonia;
@@ -46,6 +47,7 @@ namespace AppUiFramework
             mButtonsArea.Children.Add(mButtonsPanel);
 
             StackPanel header = new StackPanel();
+            mHeaderPanel = header;
             header.Children.Add(mTitleTextBlock);
             header.Children.Add(mExplanationTextBlock);
 
@@ -58,16 +60,35 @@ namespace AppUiFramework
             root.Children.Add(mComponentsPanel);
 
             Content = root;
+
+            Opened += (sender, e) => mOpenDialogs.Add(this);
+            Closed += (sender, e) => mOpenDialogs.Remove(this);
         }
+
+        /// <summary>
+        /// The dialogs on screen, the last opened last.
+        /// </summary>
+        internal static IReadOnlyList<PlasticDialog> OpenDialogs { get { return mOpenDialogs; } }
 
         public DialogResult DialogResult { get { return mDialogResult; } }
 
         protected Panel ButtonsPanel { get { return mButtonsPanel; } }
 
+        protected Panel HeaderPanel { get { return mHeaderPanel; } }
+
         public void SetTitle(string title)
         {
             mTitleTextBlock.Text = title;
             mTitleTextBlock.IsVisible = !string.IsNullOrEmpty(title);
+        }
+
+        /// <summary>
+        /// A control in place of the title text.
+        /// </summary>
+        public void SetTitle(Control title)
+        {
+            mTitleTextBlock.IsVisible = false;
+            mHeaderPanel.Children.Insert(mHeaderPanel.Children.IndexOf(mTitleTextBlock) + 1, title);
         }
 
         public void SetExplanation(string explanation)
@@ -148,9 +169,12 @@ namespace AppUiFramework
             return result.Task;
         }
 
+        static readonly List<PlasticDialog> mOpenDialogs = new List<PlasticDialog>();
+
         readonly TextBlock mTitleTextBlock;
         readonly TextBlock mExplanationTextBlock;
         readonly StackPanel mComponentsPanel;
+        Panel mHeaderPanel;
         readonly StackPanel mButtonsPanel;
         readonly DockPanel mButtonsArea;
         DialogResult mDialogResult = DialogResult.None;
