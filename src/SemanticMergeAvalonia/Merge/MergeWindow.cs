@@ -113,6 +113,9 @@ namespace SemanticMergeAvalonia.Merge
                 return;
 
             Conflict conflict = mMergeController.Conflicts[index];
+            // What the source and the destination versions differ in, line by line.
+            mConflictDifferencesBlock.Text = string.Join("\n",
+                mMergeController.GetConflictDifferences(conflict).Where(l => !l.StartsWith("  ")));
             mSourceEditor.GoToDeclaration(conflict.Src);
             mBaseEditor.GoToDeclaration(conflict.Base);
             mDestinationEditor.GoToDeclaration(conflict.Dst);
@@ -199,6 +202,15 @@ namespace SemanticMergeAvalonia.Merge
             mConflictsList = new ListBox();
             mConflictsList.SelectionChanged += ConflictsList_SelectionChanged;
 
+            mConflictDifferencesBlock = TextBlocks.CreateSelectableTextBlock();
+            mConflictDifferencesBlock.FontFamily = new Avalonia.Media.FontFamily("monospace");
+            mConflictDifferencesBlock.Margin = AppUiFramework.ControlBuilder.Margin.DefaultAll;
+
+            DockPanel conflictsPanel = new DockPanel();
+            DockPanel.SetDock(mConflictDifferencesBlock, Avalonia.Controls.Dock.Bottom);
+            conflictsPanel.Children.Add(mConflictDifferencesBlock);
+            conflictsPanel.Children.Add(new ScrollViewer { Content = mConflictsList });
+
             mSourceEditor = new ContributorEditor(SemanticLocalization.GetString(
                 SemanticLocalization.Name.SourceHeader, source.Files[Contributor.Source].SymbolicName),
                 source.Files[Contributor.Source].Text);
@@ -226,7 +238,7 @@ namespace SemanticMergeAvalonia.Merge
 
             Grid grid = new Grid();
             grid.ColumnDefinitions = new ColumnDefinitions("320,4,*");
-            AddToGrid(grid, new ScrollViewer { Content = mConflictsList }, 0, 0);
+            AddToGrid(grid, conflictsPanel, 0, 0);
             AddToGrid(grid, Splitters.CreateVerticalSplitter(), 0, 1);
             AddToGrid(grid, contributors, 0, 2);
 
@@ -246,6 +258,7 @@ namespace SemanticMergeAvalonia.Merge
         }
 
         ListBox mConflictsList;
+        SelectableTextBlock mConflictDifferencesBlock;
         TextBlock mCountBlock;
         Button mKeepSourceButton;
         Button mKeepDestinationButton;

@@ -1,5 +1,4 @@
-// Stands in for the semantic engine's declaration tree: a file split into nested declarations,
-// each owning the lines it spans (its header and footer lines around its children).
+// Stands in for the semantic engine's declaration tree: a file split into nested declarations, each owning the lines it spans (its header and footer lines around its children).
 using System.Collections.Generic;
 using System.Text;
 

@@ -1,5 +1,4 @@
-// Stands in for the merge engine's text merge of one declaration: a three-way line merge over
-// DiffPlex's line differences, that fails where both sides changed the same lines differently.
+// Stands in for the merge engine's text merge of one declaration: a three-way line merge over DiffPlex's line differences, that fails where both sides changed the same lines differently.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

@@ -1,5 +1,4 @@
-// Stands in for the merge engine's text executors: the three-way and two-way line merges of one
-// declaration's text, and the line differences shown for it.
+// Stands in for the merge engine's text executors: the three-way and two-way line merges of one declaration's text, and the line differences shown for it.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,5 +1,4 @@
-// Stands in for the semantic engine's differences: declarations of two files paired by kind and
-// name (also across containers), then reported as added, deleted, changed or moved.
+// Stands in for the semantic engine's differences: declarations of two files paired by kind and name (also across containers), then reported as added, deleted, changed or moved.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,6 +1,4 @@
-// Stands in for the semantic engine's three-way merge: declarations of base, source and destination
-// paired, each side's changes applied to the base tree, and conflicts raised per declaration where
-// both sides touched the same one in ways that can't be combined.
+// Stands in for the semantic engine's three-way merge: declarations of base, source and destination paired, each side's changes applied to the base tree, and conflicts raised per declaration where both sides touched the same one in ways that can't be combined.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

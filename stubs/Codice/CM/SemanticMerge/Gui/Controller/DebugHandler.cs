@@ -1,5 +1,4 @@
-// Stands in for the semantic tool's windowless runs: resolve every conflict one way and save, or
-// write the conflicts to a report file.
+// Stands in for the semantic tool's windowless runs: resolve every conflict one way and save, or write the conflicts to a report file.
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,5 +1,4 @@
-// Stands in for the semantic tool's diff controller: loads the two files and works out their
-// declarations' differences.
+// Stands in for the semantic tool's diff controller: loads the two files and works out their declarations' differences.
 using Codice.CM.SemanticMerge.Gui.Model;
 
 namespace Codice.CM.SemanticMerge.Gui.Controller

@@ -1,5 +1,4 @@
-// Stands in for the semantic tool's merge controller: loads base, source and destination, merges
-// their declarations, keeps the conflicts' resolutions and saves the result file.
+// Stands in for the semantic tool's merge controller: loads base, source and destination, merges their declarations, keeps the conflicts' resolutions and saves the result file.
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;

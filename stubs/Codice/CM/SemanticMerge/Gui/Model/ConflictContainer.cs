@@ -1,5 +1,4 @@
-// Stands in for the semantic tool's view model pieces the window interfaces name: a conflict with
-// its file, the declaration ranges of the current conflict, a toolbar option with its explanation.
+// Stands in for the semantic tool's view model pieces the window interfaces name: a conflict with its file, the declaration ranges of the current conflict, a toolbar option with its explanation.
 using Codice.Tree;
 
 using XDiffGui.Semantic;

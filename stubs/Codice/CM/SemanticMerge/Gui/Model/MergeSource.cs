@@ -1,5 +1,4 @@
-// Stands in for the semantic tool's loaded contributors: each file's text and declaration tree,
-// and the files that failed to parse or to be rebuilt from their declarations.
+// Stands in for the semantic tool's loaded contributors: each file's text and declaration tree, and the files that failed to parse or to be rebuilt from their declarations.
 using System.Collections.Generic;
 using System.IO;
 

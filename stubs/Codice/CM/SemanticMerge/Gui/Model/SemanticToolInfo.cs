@@ -1,5 +1,4 @@
-// Stands in for the semantic tool's request: the contributor files, their names, the result file
-// and the windowless options, read from the command line.
+// Stands in for the semantic tool's request: the contributor files, their names, the result file and the windowless options, read from the command line.
 using System;
 using System.Collections.Generic;
 using System.IO;
