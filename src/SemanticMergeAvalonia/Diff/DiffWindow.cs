@@ -3,9 +3,11 @@ using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Layout;
+using Avalonia.Media;
 
 using AppUiFramework.ControlBuilder;
 
+using Codice.CM.Client.Differences.Graphic;
 using Codice.CM.SemanticMerge;
 using Codice.CM.SemanticMerge.Gui;
 using Codice.CM.SemanticMerge.Gui.Controller;
@@ -69,7 +71,11 @@ namespace SemanticMergeAvalonia.Diff
         void BuildComponents(ContributorFile left, ContributorFile right, List<Difference> differences)
         {
             mDifferencesList = new ListBox();
-            mDifferencesList.ItemsSource = differences.Select(GetText).ToList();
+            mDifferencesList.ItemsSource = differences.Select(d => new ListBoxItem
+            {
+                Content = GetText(d),
+                Background = new SolidColorBrush(GetColor(d, ColorConfiguration.Value))
+            }).ToList();
             mDifferencesList.SelectionChanged += DifferencesList_SelectionChanged;
 
             TextBlock countBlock = TextBlocks.CreateTextBlock(SemanticLocalization.GetString(
@@ -123,6 +129,17 @@ namespace SemanticMergeAvalonia.Diff
 
             return SemanticLocalization.GetString(
                 SemanticLocalization.Name.DifferenceChanged, declaration.Type, declaration.FullName);
+        }
+
+        static Color GetColor(Difference difference, ColorConfiguration colors)
+        {
+            if (difference is DiffAdded)
+                return colors.AddedColor;
+            if (difference is DiffDeleted)
+                return colors.DeletedColor;
+            if (difference is DiffMoved)
+                return colors.MovedColor;
+            return colors.ChangedColor;
         }
 
         static string GetContainerName(Declaration declaration)

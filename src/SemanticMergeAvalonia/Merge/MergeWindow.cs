@@ -5,6 +5,7 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
+using Avalonia.Media;
 
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
@@ -123,7 +124,11 @@ namespace SemanticMergeAvalonia.Merge
 
         void Refresh()
         {
-            mConflictsList.ItemsSource = mMergeController.Conflicts.Select(GetText).ToList();
+            mConflictsList.ItemsSource = mMergeController.Conflicts.Select(c => new ListBoxItem
+            {
+                Content = GetText(c),
+                Background = c.IsResolved ? null : new SolidColorBrush(mMergeController.Colors.ConflictColor)
+            }).ToList();
 
             mCountBlock.Text = SemanticLocalization.GetString(
                 SemanticLocalization.Name.ConflictsCount,
@@ -203,7 +208,7 @@ namespace SemanticMergeAvalonia.Merge
             mConflictsList.SelectionChanged += ConflictsList_SelectionChanged;
 
             mConflictDifferencesBlock = TextBlocks.CreateSelectableTextBlock();
-            mConflictDifferencesBlock.FontFamily = new Avalonia.Media.FontFamily("monospace");
+            mConflictDifferencesBlock.FontFamily = new FontFamily("monospace");
             mConflictDifferencesBlock.Margin = AppUiFramework.ControlBuilder.Margin.DefaultAll;
 
             DockPanel conflictsPanel = new DockPanel();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 
@@ -41,7 +42,7 @@ namespace PlasticAvalonia.Tests.Tools
                     "Moved method G() from N.A to N.B",
                     "Deleted class N.C",
                     "Added class N.D" },
-                window.DifferencesList.ItemsSource.Cast<string>().ToArray());
+                window.DifferencesList.ItemsSource.Cast<ListBoxItem>().Select(i => i.Content).ToArray());
             Assert.Equal(0, ToolAppDriver.Shutdown(lifetime));
         }
 
@@ -54,7 +55,7 @@ namespace PlasticAvalonia.Tests.Tools
 
             MergeWindow window = mDriver.Opened.OfType<MergeWindow>().Single();
             Assert.Equal("changed/changed: method N.A.F() (unresolved)",
-                window.ConflictsList.ItemsSource.Cast<string>().Single());
+                window.ConflictsList.ItemsSource.Cast<ListBoxItem>().Single().Content);
             Assert.False(window.SaveButton.IsEnabled);
 
             ToolAppDriver.Click(window.KeepSourceButton);
