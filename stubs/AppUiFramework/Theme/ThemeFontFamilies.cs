@@ -8,8 +8,11 @@ namespace AppUiFramework.Theme
         public enum Name
         {
             Plastic,
+            RegularText,
             Overlock,
             Monospace,
+            Default,
+            SegoeUi,
             Text
         }
 
