@@ -169,6 +169,12 @@ namespace PlasticAvalonia
             mSemanticToolInfo = CommandLineInfoParser.
                 GetSemanticToolInfo(args, null, false);
 
+            if (mSemanticToolInfo == null)
+            {
+                ShowUsage();
+                return;
+            }
+
             // The result file time must be captured before any tool runs, so a later save is
             // detected by comparing against it.
             mResultFileLastWriteTime = GetResultFileLastWriteTime(

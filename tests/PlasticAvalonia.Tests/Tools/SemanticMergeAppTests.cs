@@ -128,6 +128,18 @@ namespace PlasticAvalonia.Tests.Tools
             Assert.IsType<XMergeWindow>(mDriver.Opened.Single());
         }
 
+        [AvaloniaFact]
+        public void BadArgumentsShowTheUsageAndExitWithOne()
+        {
+            ClassicDesktopStyleApplicationLifetime lifetime = mDriver.Start(new SemanticMergeApp(),
+                "--semanticmerge", "--left=" + mDriver.Write("left.cs", BASE));
+
+            AppUiFramework.Controls.MessageBox usage =
+                Assert.IsType<AppUiFramework.Controls.MessageBox>(mDriver.Opened.Single());
+            Assert.Contains("--autoresolve=src|dst|base", usage.Text);
+            Assert.Equal(1, ToolAppDriver.Shutdown(lifetime));
+        }
+
         string[] MergeArgs(string result, string destinationReturn = "return 3;")
         {
             // The source changes F and moves G into B; the destination changes F too and adds H.

@@ -93,8 +93,9 @@ namespace Codice.CM.SemanticMerge.Gui.Model
     public static class CommandLineInfoParser
     {
         /// <summary>
-        /// Missing --left or --right, or a bad --autoresolve, give null, or an ArgumentException
-        /// when throwOnError is set. The language comes from the extension of the destination.
+        /// Missing --left or --right, a bad --autoresolve, or a windowless run without the files
+        /// it needs, give null, or an ArgumentException when throwOnError is set. The language
+        /// comes from the extension of the destination.
         /// </summary>
         public static SemanticToolInfo GetSemanticToolInfo(
             SemanticCommandLineArguments args,
@@ -130,6 +131,13 @@ namespace Codice.CM.SemanticMerge.Gui.Model
                     return Fail(throwOnError, "--autoresolve takes src, dst or base");
                 result.AutomaticConflictResolution = action;
             }
+
+            if ((result.AutomaticConflictResolution != null || result.ConflictsReportFile != null) &&
+                item.BaseFile == null)
+                return Fail(throwOnError, "--autoresolve and --conflictsreport need a --base");
+
+            if (result.AutomaticConflictResolution != null && item.ResultFile == null)
+                return Fail(throwOnError, "--autoresolve needs a --result");
 
             item.SrcName = item.SrcName ?? Path.GetFileName(item.SrcFile);
             item.DstName = item.DstName ?? Path.GetFileName(item.DstFile);
