@@ -1,5 +1,5 @@
-// Stands in for the UI framework's filter highlighter: splits a text in the parts that match a
-// filter (ignoring case) and the parts that don't.
+// Stands in for the UI framework's splitter of a text into the parts that match a filter
+// (case-insensitive) and the parts between them, for highlighting.
 using System;
 using System.Collections.Generic;
 
@@ -9,41 +9,45 @@ namespace AppUiFramework
     {
         public class TextMatch
         {
-            public string Text { get; set; }
-            public bool Matches { get; set; }
+            public string Text { get; private set; }
+            public bool Matches { get; private set; }
+
+            public TextMatch(string text, bool matches)
+            {
+                Text = text;
+                Matches = matches;
+            }
         }
 
         public static List<TextMatch> Get(string text, string filter)
         {
             List<TextMatch> result = new List<TextMatch>();
-
-            if (string.IsNullOrEmpty(text))
-                return result;
+            text = text ?? string.Empty;
 
             if (string.IsNullOrEmpty(filter))
             {
-                result.Add(new TextMatch { Text = text });
+                result.Add(new TextMatch(text, false));
                 return result;
             }
 
-            int pos = 0;
+            int start = 0;
 
-            while (pos < text.Length)
+            while (start < text.Length)
             {
-                int index = text.IndexOf(filter, pos, StringComparison.OrdinalIgnoreCase);
+                int index = text.IndexOf(filter, start, StringComparison.OrdinalIgnoreCase);
 
                 if (index < 0)
-                {
-                    result.Add(new TextMatch { Text = text.Substring(pos) });
                     break;
-                }
 
-                if (index > pos)
-                    result.Add(new TextMatch { Text = text.Substring(pos, index - pos) });
+                if (index > start)
+                    result.Add(new TextMatch(text.Substring(start, index - start), false));
 
-                result.Add(new TextMatch { Text = text.Substring(index, filter.Length), Matches = true });
-                pos = index + filter.Length;
+                result.Add(new TextMatch(text.Substring(index, filter.Length), true));
+                start = index + filter.Length;
             }
+
+            if (start < text.Length)
+                result.Add(new TextMatch(text.Substring(start), false));
 
             return result;
         }

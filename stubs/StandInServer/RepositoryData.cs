@@ -32,6 +32,8 @@ namespace StandInServer
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
         public List<ReviewSubscriptionData> ReviewSubscriptions { get; set; } =
             new List<ReviewSubscriptionData>();
+        public List<SecuredPathInfo> SecuredPaths { get; set; } =
+            new List<SecuredPathInfo>();
 
         public long NewObjectId()
         {

@@ -1,66 +1,56 @@
-// Stands in for the UI framework's user avatar: with no pictures to load, a round badge with
-// the user's initial (or a group mark) in a colour taken from the name.
+// Stands in for the UI framework's avatar: a coloured circle (a rounded square for a group) with
+// the first letter of the user or group name, drawn in code.
+using System;
+using System.Globalization;
+
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Layout;
 using Avalonia.Media;
+
+using AppUiFramework.Theme;
 
 namespace AppUiFramework.Controls
 {
-    public class AvatarImage : Border
+    public class AvatarImage : Control
     {
         public string UserName
         {
             get { return mUserName; }
-            set { mUserName = value; Redraw(); }
+            set { mUserName = value; InvalidateVisual(); }
         }
 
         public bool IsGroup
         {
             get { return mbIsGroup; }
-            set { mbIsGroup = value; Redraw(); }
+            set { mbIsGroup = value; InvalidateVisual(); }
         }
 
-        public bool IsAdmin { get; set; }
-
-        public AvatarImage()
+        public override void Render(DrawingContext context)
         {
-            mInitial = new TextBlock
-            {
-                HorizontalAlignment = HorizontalAlignment.Center,
-                VerticalAlignment = VerticalAlignment.Center,
-                Foreground = Brushes.White,
-                FontSize = 10
-            };
-            Child = mInitial;
-            ClipToBounds = true;
-            Redraw();
-        }
+            Rect bounds = new Rect(Bounds.Size);
 
-        protected override void OnSizeChanged(SizeChangedEventArgs e)
-        {
-            base.OnSizeChanged(e);
-            CornerRadius = new CornerRadius(e.NewSize.Width / 2);
-        }
+            if (bounds.Width <= 0 || bounds.Height <= 0)
+                return;
 
-        void Redraw()
-        {
-            string name = mUserName ?? string.Empty;
-            mInitial.Text = mbIsGroup ? "#" :
-                (name.Length > 0 ? char.ToUpperInvariant(name[0]).ToString() : string.Empty);
+            double radius = mbIsGroup ? bounds.Width / 5 : bounds.Width / 2;
+            context.DrawRectangle(ThemeBrushes.GetAvatarBrush(mUserName), null, bounds, radius, radius);
 
-            uint hash = 2166136261;
-            foreach (char c in name)
-                hash = (hash ^ c) * 16777619;
+            if (string.IsNullOrEmpty(mUserName))
+                return;
 
-            Background = new SolidColorBrush(Color.FromRgb(
-                (byte)(64 + (hash & 0x7F)),
-                (byte)(64 + ((hash >> 8) & 0x7F)),
-                (byte)(64 + ((hash >> 16) & 0x7F))));
+            FormattedText initial = new FormattedText(
+                mUserName.Substring(0, 1).ToUpperInvariant(),
+                CultureInfo.CurrentCulture,
+                FlowDirection.LeftToRight,
+                Typeface.Default,
+                bounds.Height / 2,
+                Brushes.White);
+
+            context.DrawText(initial, new Point(
+                (bounds.Width - initial.Width) / 2, (bounds.Height - initial.Height) / 2));
         }
 
         string mUserName;
         bool mbIsGroup;
-        readonly TextBlock mInitial;
     }
 }

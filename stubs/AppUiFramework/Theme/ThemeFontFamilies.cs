@@ -10,7 +10,10 @@ namespace AppUiFramework.Theme
             Plastic,
             RegularText,
             Overlock,
-            Monospace
+            Monospace,
+            Default,
+            SegoeUi,
+            Text
         }
 
         public static FontFamily GetFontFamily(Name name)

@@ -1,43 +1,37 @@
-// Stands in for the UI framework's theme font sizes, by name.
+// Stands in for the UI framework's theme font sizes: the sizes the theme names, in pixels.
 namespace AppUiFramework.Theme
 {
     public static class ThemeFontSizes
     {
         public enum Name
         {
-            Action,
-            ButtonGroup,
-            Changeset,
-            DefaultSmall,
             ExtraSmall,
-            HeadlineBigger,
-            Huge,
-            Medium,
-            MenuItemInput,
-            Normal,
-            normal = Normal,
-            RegularText,
-            Size,
+            Smaller,
             Small,
             SmallText,
-            Smaller,
-            Standard
+            DefaultSmall,
+            Standard,
+            Normal,
+            RegularText,
+            MenuItemInput,
+            ButtonGroup,
+            Medium,
+            HeadlineBigger,
+            Huge
         }
 
         public static double GetFontSize(Name name)
         {
             switch (name)
             {
-                case Name.Huge: return 24;
-                case Name.HeadlineBigger: return 18;
-                case Name.Medium: return 14;
+                case Name.ExtraSmall: return 9;
+                case Name.Smaller: return 10;
                 case Name.Small:
                 case Name.SmallText:
-                case Name.DefaultSmall:
-                case Name.Changeset:
-                    return 11;
-                case Name.Smaller: return 10;
-                case Name.ExtraSmall: return 9;
+                case Name.DefaultSmall: return 11;
+                case Name.Medium: return 14;
+                case Name.HeadlineBigger: return 18;
+                case Name.Huge: return 16;
                 default: return 12;
             }
         }

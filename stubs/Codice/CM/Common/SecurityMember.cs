@@ -1,14 +1,10 @@
-// Stand-in for the client library's security member: a user or group of the server.
+// Stand-in for the client library's security member: a user or a group, by name.
 namespace Codice.CM.Common
 {
     public class SecurityMember
     {
-        public string Name { get; set; }
-        public bool IsGroup { get; set; }
-
-        public SecurityMember()
-        {
-        }
+        public string Name { get; private set; }
+        public bool IsGroup { get; private set; }
 
         public SecurityMember(string name, bool isGroup)
         {
@@ -20,10 +16,7 @@ namespace Codice.CM.Common
         {
             SecurityMember other = obj as SecurityMember;
 
-            if (other == null)
-                return false;
-
-            return Name == other.Name && IsGroup == other.IsGroup;
+            return other != null && other.Name == Name && other.IsGroup == IsGroup;
         }
 
         public override int GetHashCode()
