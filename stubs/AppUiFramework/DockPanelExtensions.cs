@@ -75,6 +75,19 @@ namespace Avalonia.Controls
             return panel;
         }
 
+        // The type argument names the kind of the controls given; they are placed as above.
+        public static DockPanel AddChildren<T>(
+            this DockPanel panel,
+            object top = null,
+            object left = null,
+            object fill = null,
+            object right = null,
+            object bottom = null,
+            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default) where T : Control
+        {
+            return AddChildren(panel, top, left, fill, right, bottom, order);
+        }
+
         static void AddDocked(DockPanel panel, object slot, Dock dock)
         {
             foreach (Control control in ToControls(slot, dock == Dock.Right || dock == Dock.Bottom))

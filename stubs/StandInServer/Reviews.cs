@@ -202,6 +202,37 @@ namespace StandInServer
             });
         }
 
+        // Whether merging the source branch's head into the destination's would conflict.
+        public static bool HasMergeConflicts(RepositoryData data, BranchInfo source, BranchInfo destination)
+        {
+            long ancestor = Merges.FindCommonAncestor(data, source.Changeset, destination.Changeset);
+
+            if (ancestor < 0)
+                return false;
+
+            return Merges.Calculate(
+                Merges.GetTree(data, ancestor),
+                Merges.GetTree(data, source.Changeset),
+                Merges.GetTree(data, destination.Changeset)).Any(
+                    item => item.Kind != MergeItemKind.Added &&
+                            item.Kind != MergeItemKind.Changed &&
+                            item.Kind != MergeItemKind.Deleted);
+        }
+
+        public static void HideBranch(RepositorySpec repSpec, long branchId)
+        {
+            Store.Update(repSpec, data =>
+            {
+                BranchInfo branch = data.Branches.FirstOrDefault(b => b.Id == branchId);
+
+                if (branch == null)
+                    throw new CmClientException("The branch '{0}' does not exist.", branchId);
+
+                branch.IsHidden = true;
+                return branch;
+            });
+        }
+
         public const string CREATES = "creates";
         public const string PARTICIPATES = "participates";
         public const string WATCHER = "watcher";

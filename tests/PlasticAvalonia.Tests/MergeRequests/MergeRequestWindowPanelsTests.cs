@@ -16,6 +16,7 @@ using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.MergeRequestStatusPanel;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Header;
 
 namespace PlasticAvalonia.Tests.MergeRequests
@@ -72,6 +73,45 @@ namespace PlasticAvalonia.Tests.MergeRequests
             }
         }
 
+        [AvaloniaFact]
+        public void AnApprovedMergeRequestIsMergedIntoItsDestinationAndItsBranchHiddenAfterwards()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open,
+                    new List<SEID> { new SEID("carol") });
+
+                ReviewWindow window = new ReviewWindow(fixture, review);
+                window.Show();
+                DialogDriver.RunPendingWork();
+
+                Assert.False(window.MergeButton().IsEnabled);
+
+                StandInServer.Reviews.SetReviewerStatus(
+                    fixture.RepSpec, review.Id, "carol", CodeReviewStatus.Approved, null);
+                window.Operations.LoadReview();
+                DialogDriver.RunPendingWork();
+
+                DialogDriver.Click(window.MergeButton());
+                Assert.Equal(new[] { "/main/task", "/main" }, window.LaunchedMerge);
+
+                Plastic.API.EditMergeRequestStatus(fixture.RepSpec, review.Id, MergeRequestStatus.Merged, 2);
+                window.Operations.LoadReview();
+                DialogDriver.RunPendingWork();
+
+                Assert.True(window.CompletedPanel.IsVisible);
+                DialogDriver.Click(window.CompletedPanel.HideBranchButton);
+
+                Assert.True(StandInServer.Store.Load(fixture.RepSpec).Branches.Single(
+                    b => b.Id == fixture.TaskBranch.Id).IsHidden);
+                Assert.False(window.CompletedPanel.HideBranchButton.IsVisible);
+                window.Close();
+            }
+        }
+
         static ReviewInfo Load(MergeRequestFixture fixture, long reviewId)
         {
             return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == reviewId);
@@ -81,11 +121,16 @@ namespace PlasticAvalonia.Tests.MergeRequests
         /// Joins the header, reviewers and status panels to the review operations the way the merge
         /// request window does; the user picker answers "dave".
         /// </summary>
-        class ReviewWindow : Window, IMergeRequestWindow
+        class ReviewWindow : Window, IMergeRequestWindow, MergeSection.ILaunchMergeTo
         {
+            internal CodeReviewOperations Operations;
             internal ReviewersPanel ReviewersPanel;
             internal StatusPanel StatusPanel;
             internal TitlePanel TitlePanel;
+            internal MergeSection MergeSection;
+            internal ConflictsSection ConflictsSection;
+            internal CompletedMergeRequestStatusPanel CompletedPanel;
+            internal string[] LaunchedMerge;
 
             internal ReviewWindow(MergeRequestFixture fixture, ReviewInfo review)
             {
@@ -97,11 +142,18 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     null, null, this, new GuiHelpEvents());
                 ReviewersPanel = new ReviewersPanel(operations, operations);
                 StatusPanel = new StatusPanel(operations);
+                MergeSection = new MergeSection(fixture.RepSpec, this);
+                ConflictsSection = new ConflictsSection(fixture.RepSpec, this, true);
+                CompletedPanel = new CompletedMergeRequestStatusPanel(operations);
+                Operations = operations;
 
                 StackPanel content = new StackPanel();
                 content.Children.Add(TitlePanel);
                 content.Children.Add(StatusPanel.Button);
                 content.Children.Add(ReviewersPanel);
+                content.Children.Add(ConflictsSection);
+                content.Children.Add(MergeSection);
+                content.Children.Add(CompletedPanel);
                 Content = content;
 
                 operations.Initialize(fixture.RepSpec, fixture.TaskBranch, review, null);
@@ -114,12 +166,35 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     .OfType<ReviewersPanel.ReviewerPanel>().ToList();
             }
 
+            internal Button MergeButton()
+            {
+                return MergeSection.GetLogicalDescendants().OfType<Button>().First(b => b is not CheckBox);
+            }
+
             void IMergeRequestWindow.SetReviewInfo(
                 int reviewStatusId, CodeReviewStatus? currentReviewerStatus,
                 List<Reviewer> reviewers, bool isReviewRequired)
             {
                 ReviewersPanel.SetReviewInfo(currentReviewerStatus, reviewers);
                 StatusPanel.SetCurrentReviewerStatus(currentReviewerStatus);
+                MergeSection.SetApproved(MergeRequestHealth.IsApproved(
+                    (CodeReviewStatus)reviewStatusId, reviewers.Count, isReviewRequired));
+            }
+
+            void IMergeRequestWindow.SetMergeInfo(
+                bool isMergeRequest, MergeRequestStatus status, BranchInfo reviewedBranch,
+                BranchInfo baseBranch, bool hasConflicts, bool isCurrentUserAdmin, bool isBranchHidden)
+            {
+                CompletedPanel.SetMergeInfo(status, isBranchHidden);
+                CompletedPanel.IsVisible =
+                    status == MergeRequestStatus.Merged || status == MergeRequestStatus.Closed;
+                ConflictsSection.SetConflictsInfo(hasConflicts, reviewedBranch, baseBranch);
+                MergeSection.SetMergeInfo(status, reviewedBranch, baseBranch, hasConflicts, isCurrentUserAdmin);
+            }
+
+            void MergeSection.ILaunchMergeTo.InWorkspace(BranchInfo srcBranchInfo, BranchInfo dstBranchInfo)
+            {
+                LaunchedMerge = new[] { srcBranchInfo.Name, dstBranchInfo.Name };
             }
 
             UserGroupData IMergeRequestWindow.AskForUser(RepositorySpec repSpec)

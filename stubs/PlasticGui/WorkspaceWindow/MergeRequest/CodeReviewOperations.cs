@@ -21,7 +21,21 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             List<Reviewer> reviewers,
             bool isReviewRequired);
 
+        void SetMergeInfo(
+            bool isMergeRequest,
+            MergeRequestStatus status,
+            BranchInfo reviewedBranch,
+            BranchInfo baseBranch,
+            bool hasConflicts,
+            bool isCurrentUserAdmin,
+            bool isBranchHidden);
+
         UserGroupData AskForUser(RepositorySpec repSpec);
+    }
+
+    public interface ICompletedMergeRequestStatusPanelOperations
+    {
+        void HideBranch();
     }
 
     public interface IHeaderPanelOperations
@@ -51,7 +65,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
     public class CodeReviewOperations :
         IHeaderPanelOperations,
         IReviewersPanelOperations,
-        IStatusPanelOperations
+        IStatusPanelOperations,
+        ICompletedMergeRequestStatusPanelOperations
     {
         public bool IsMergeRequest { get { return mReviewInfo != null && mReviewInfo.IsMergeRequest; } }
         public ReviewInfo ReviewInfo { get { return mReviewInfo; } }
@@ -84,11 +99,26 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         {
             ReviewInfo review = null;
             string currentUser = null;
+            BranchInfo reviewedBranch = null;
+            BranchInfo baseBranch = null;
+            bool hasConflicts = false;
+            bool isCurrentUserAdmin = false;
 
             RunOnServer(() =>
             {
                 currentUser = CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data;
-                review = StandInServer.Reviews.Get(StandInServer.Store.Load(mRepSpec), mReviewInfo.Id);
+                StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
+                review = StandInServer.Reviews.Get(data, mReviewInfo.Id);
+
+                if (review.TargetType == ObjectType.Branch)
+                    reviewedBranch = data.Branches.FirstOrDefault(b => b.Id == review.TargetId);
+
+                baseBranch = data.Branches.FirstOrDefault(b => b.Id == review.MergeDestinationBranchId);
+
+                if (reviewedBranch != null && baseBranch != null)
+                    hasConflicts = StandInServer.Reviews.HasMergeConflicts(data, reviewedBranch, baseBranch);
+
+                isCurrentUserAdmin = StandInServer.License.IsAdmin(mRepSpec.Server, currentUser);
             },
             () =>
             {
@@ -103,6 +133,15 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     review.Reviewers.Select(r => new Reviewer(
                         r, r.Reviewer.Data, r.Reviewer.Equals(review.Owner))).ToList(),
                     review.Reviewers.Count > 0);
+
+                mWindow.SetMergeInfo(
+                    review.IsMergeRequest,
+                    review.MergeRequestStatus,
+                    reviewedBranch,
+                    baseBranch,
+                    hasConflicts,
+                    isCurrentUserAdmin,
+                    reviewedBranch != null && reviewedBranch.IsHidden);
             });
         }
 
@@ -138,6 +177,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 mRepSpec, mReviewInfo.Id,
                 CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data,
                 FromOwnStatus(status), comment));
+        }
+
+        void ICompletedMergeRequestStatusPanelOperations.HideBranch()
+        {
+            if (mReviewInfo.TargetType != ObjectType.Branch)
+                return;
+
+            RunAndReload(() => StandInServer.Reviews.HideBranch(mRepSpec, mReviewInfo.TargetId));
         }
 
         // A reviewer's vote is kept as approved, rejected or pending; the status popup speaks

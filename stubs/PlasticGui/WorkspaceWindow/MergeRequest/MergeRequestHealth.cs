@@ -12,5 +12,16 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             Outdated,
             HasConflicts
         }
+
+        // A review that needs reviewers is approved once they have all approved it; one that
+        // doesn't, when nobody asked for changes.
+        public static bool IsApproved(
+            Codice.CM.Common.CodeReviewStatus reviewStatus, int reviewersCount, bool isReviewRequired)
+        {
+            if (reviewStatus == Codice.CM.Common.CodeReviewStatus.Reviewed)
+                return true;
+
+            return !isReviewRequired && reviewersCount == 0;
+        }
     }
 }
