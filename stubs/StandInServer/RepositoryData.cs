@@ -30,10 +30,10 @@ namespace StandInServer
         public List<ReviewInfo> Reviews { get; set; } = new List<ReviewInfo>();
         public List<ReviewCommentData> ReviewComments { get; set; } = new List<ReviewCommentData>();
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
-        public List<ReviewSubscriptionData> ReviewSubscriptions { get; set; } =
-            new List<ReviewSubscriptionData>();
         public List<SecuredPathInfo> SecuredPaths { get; set; } =
             new List<SecuredPathInfo>();
+        public List<ReviewSubscriptionData> ReviewSubscriptions { get; set; } =
+            new List<ReviewSubscriptionData>();
 
         public long NewObjectId()
         {

@@ -19,6 +19,8 @@ namespace AppUiFramework.Controls
             set { mUserName = value; InvalidateVisual(); }
         }
 
+        public bool IsAdmin { get; set; }
+
         public bool IsGroup
         {
             get { return mbIsGroup; }

@@ -1,37 +1,43 @@
-// Stands in for the UI framework's theme font sizes: the sizes the theme names, in pixels.
+// Stands in for the UI framework's theme font sizes, by name.
 namespace AppUiFramework.Theme
 {
     public static class ThemeFontSizes
     {
         public enum Name
         {
+            Action,
+            ButtonGroup,
+            Changeset,
+            DefaultSmall,
             ExtraSmall,
-            Smaller,
+            HeadlineBigger,
+            Huge,
+            Medium,
+            MenuItemInput,
+            Normal,
+            normal = Normal,
+            RegularText,
+            Size,
             Small,
             SmallText,
-            DefaultSmall,
-            Standard,
-            Normal,
-            RegularText,
-            MenuItemInput,
-            ButtonGroup,
-            Medium,
-            HeadlineBigger,
-            Huge
+            Smaller,
+            Standard
         }
 
         public static double GetFontSize(Name name)
         {
             switch (name)
             {
-                case Name.ExtraSmall: return 9;
-                case Name.Smaller: return 10;
+                case Name.Huge: return 24;
+                case Name.HeadlineBigger: return 18;
+                case Name.Medium: return 14;
                 case Name.Small:
                 case Name.SmallText:
-                case Name.DefaultSmall: return 11;
-                case Name.Medium: return 14;
-                case Name.HeadlineBigger: return 18;
-                case Name.Huge: return 16;
+                case Name.DefaultSmall:
+                case Name.Changeset:
+                    return 11;
+                case Name.Smaller: return 10;
+                case Name.ExtraSmall: return 9;
                 default: return 12;
             }
         }

@@ -43,11 +43,11 @@ namespace PlasticGui
         List<ResolvedUser> GetUserNames(string server, List<SEID> seids);
         void SendLicense(string server, byte[] license);
         IDictionary<MountPoint, IList<PendingMergeLink>> GetPendingMergeLinks(WorkspaceInfo wkInfo);
-        void EditMergeRequestStatus(RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId);
         BrExLayout GetBranchExplorerLayout(
             WorkspaceInfo wkInfo, RepositorySpec repSpec, FilterCollection filters,
             DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree);
         BrExLayout GetBranchExplorerLayout(
             RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions);
+        void EditMergeRequestStatus(RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId);
     }
 }
