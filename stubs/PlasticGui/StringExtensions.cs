@@ -3,6 +3,11 @@ namespace PlasticGui
 {
     public static class StringExtensions
     {
+        public static string PrependWhitespace(this string text)
+        {
+            return string.IsNullOrEmpty(text) ? text : " " + text;
+        }
+
         public static string ReplaceTabsBySpaces(this string text)
         {
             return text == null ? null : text.Replace("\t", "    ");

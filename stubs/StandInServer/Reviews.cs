@@ -59,6 +59,11 @@ namespace StandInServer
             return Update(repSpec, reviewId, review => review.Title = title);
         }
 
+        public static ReviewInfo UpdateDescription(RepositorySpec repSpec, long reviewId, string description)
+        {
+            return Update(repSpec, reviewId, review => review.Comment = description);
+        }
+
         public static ReviewInfo UpdateDestination(
             RepositorySpec repSpec, long reviewId, long destinationBranchId)
         {

@@ -102,7 +102,7 @@ namespace AppUiFramework.ControlBuilder
             SetHeader(textBlock, "h3", 15);
         }
 
-        public static void AddH4Class(TextBlock textBlock)
+        public static void AddH4Class(this TextBlock textBlock)
         {
             SetHeader(textBlock, "h4", 13);
         }

@@ -72,6 +72,11 @@ namespace AppUiFramework.ControlBuilder
             textBox.CornerRadius = new CornerRadius(0);
         }
 
+        public static TextBox CreateSelectableMultilineLabel()
+        {
+            return CreateSelectableMultilineLabel(string.Empty);
+        }
+
         public static TextBox CreateSelectableMultilineLabel(string text)
         {
             TextBox result = CreateSelectableLabel(text);

@@ -253,6 +253,18 @@ namespace AppUiFramework.Exceptions
             window.Deactivated -= ToEventHandler(Unwrap(window, handler));
         }
 
+        public void SetTextChangedEvent(
+            Controls.RichTextBox.RichTextBox textBox, EventHandler<EventArgs> handler)
+        {
+            textBox.TextChanged += ToEventHandler(Wrap(textBox, handler));
+        }
+
+        public void UnsetTextChangedEvent(
+            Controls.RichTextBox.RichTextBox textBox, EventHandler<EventArgs> handler)
+        {
+            textBox.TextChanged -= ToEventHandler(Unwrap(textBox, handler));
+        }
+
         public void SetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler<EventArgs> handler)
         {
             flyout.Opened += ToEventHandler(Wrap(flyout, handler));

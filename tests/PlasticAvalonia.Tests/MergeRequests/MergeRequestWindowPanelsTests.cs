@@ -6,10 +6,13 @@ using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Xunit;
 
+using AppUiFramework.Controls.RichTextBox;
 using Codice.CM.Common;
+using Codice.Client.Common;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
+using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
 using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia.Tests.Ui;
@@ -112,6 +115,39 @@ namespace PlasticAvalonia.Tests.MergeRequests
             }
         }
 
+        [AvaloniaFact]
+        public void TheDescriptionIsWrittenSavedAndShown()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open, new List<SEID>());
+
+                ReviewWindow window = new ReviewWindow(fixture, review);
+                window.Show();
+                DialogDriver.RunPendingWork();
+
+                DialogDriver.Click(DescriptionButton(window, PlasticLocalization.Name.DescriptionPanelHeader));
+                RichTextBox editor = window.DescriptionPanel.GetLogicalDescendants().OfType<RichTextBox>().Single();
+                editor.Text = "Adds the task. @bob please look";
+                DialogDriver.Click(DescriptionButton(window, PlasticLocalization.Name.UpdateButton));
+
+                Assert.Equal("Adds the task. @bob please look", Load(fixture, review.Id).Comment);
+                Assert.Contains(window.DescriptionPanel.GetLogicalDescendants().OfType<TextBox>(),
+                    t => t.Text == "Adds the task. @bob please look" && t.IsEffectivelyVisible);
+                Assert.Contains("alice", window.Users);
+                window.Close();
+            }
+        }
+
+        static Button DescriptionButton(ReviewWindow window, PlasticLocalization.Name text)
+        {
+            return window.DescriptionPanel.GetLogicalDescendants().OfType<Button>().First(
+                b => b.Content as string == PlasticLocalization.GetString(text) && b.IsEffectivelyVisible);
+        }
+
         static ReviewInfo Load(MergeRequestFixture fixture, long reviewId)
         {
             return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == reviewId);
@@ -121,8 +157,11 @@ namespace PlasticAvalonia.Tests.MergeRequests
         /// Joins the header, reviewers and status panels to the review operations the way the merge
         /// request window does; the user picker answers "dave".
         /// </summary>
-        class ReviewWindow : Window, IMergeRequestWindow, MergeSection.ILaunchMergeTo
+        class ReviewWindow : Window, IMergeRequestWindow, MergeSection.ILaunchMergeTo,
+            UsersCompletionPopup.IDataProvider
         {
+            internal DescriptionPanel DescriptionPanel;
+            internal IList<string> Users;
             internal CodeReviewOperations Operations;
             internal ReviewersPanel ReviewersPanel;
             internal StatusPanel StatusPanel;
@@ -146,10 +185,12 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 ConflictsSection = new ConflictsSection(fixture.RepSpec, this, true);
                 CompletedPanel = new CompletedMergeRequestStatusPanel(operations);
                 Operations = operations;
+                DescriptionPanel = new DescriptionPanel(fixture.RepSpec, review.Id, this, this);
 
                 StackPanel content = new StackPanel();
                 content.Children.Add(TitlePanel);
                 content.Children.Add(StatusPanel.Button);
+                content.Children.Add(DescriptionPanel);
                 content.Children.Add(ReviewersPanel);
                 content.Children.Add(ConflictsSection);
                 content.Children.Add(MergeSection);
@@ -190,6 +231,22 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     status == MergeRequestStatus.Merged || status == MergeRequestStatus.Closed;
                 ConflictsSection.SetConflictsInfo(hasConflicts, reviewedBranch, baseBranch);
                 MergeSection.SetMergeInfo(status, reviewedBranch, baseBranch, hasConflicts, isCurrentUserAdmin);
+            }
+
+            void IMergeRequestWindow.SetAllAvailableUsers(SecurityMember[] users)
+            {
+                Users = users.Select(u => u.Name).OrderBy(u => u).ToList();
+            }
+
+            void IMergeRequestWindow.ShowConversation(List<ConversationComment> comments, ResolvedUser currentUser)
+            {
+                DescriptionPanel.SetDescription(comments.FirstOrDefault(
+                    c => c.CommentType == ConversationComment.Type.MergeRequestDescription));
+            }
+
+            IList<string> UsersCompletionPopup.IDataProvider.GetUsers()
+            {
+                return Users;
             }
 
             void MergeSection.ILaunchMergeTo.InWorkspace(BranchInfo srcBranchInfo, BranchInfo dstBranchInfo)

@@ -30,6 +30,10 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             bool isCurrentUserAdmin,
             bool isBranchHidden);
 
+        void SetAllAvailableUsers(SecurityMember[] users);
+
+        void ShowConversation(List<ConversationComment> comments, ResolvedUser currentUser);
+
         UserGroupData AskForUser(RepositorySpec repSpec);
     }
 
@@ -103,6 +107,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             BranchInfo baseBranch = null;
             bool hasConflicts = false;
             bool isCurrentUserAdmin = false;
+            SecurityMember[] users = null;
 
             RunOnServer(() =>
             {
@@ -119,10 +124,21 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     hasConflicts = StandInServer.Reviews.HasMergeConflicts(data, reviewedBranch, baseBranch);
 
                 isCurrentUserAdmin = StandInServer.License.IsAdmin(mRepSpec.Server, currentUser);
+                users = SelectUserGroupDialogOperations.GetSecurityMembers(
+                    mRepSpec.Server, EnumSecurityMembers.Users, string.Empty, true);
             },
             () =>
             {
                 mReviewInfo = review;
+                mWindow.SetAllAvailableUsers(users);
+
+                List<ConversationComment> comments = new List<ConversationComment>();
+                ConversationComment description = ConversationComment.FromReviewDescription(review);
+
+                if (description != null)
+                    comments.Add(description);
+
+                mWindow.ShowConversation(comments, new ResolvedUser(new SEID(currentUser), currentUser));
 
                 CodeReviewerInfo current = review.Reviewers.FirstOrDefault(
                     r => !r.Reviewer.IsGroup && r.Reviewer.Data == currentUser);

@@ -10,22 +10,18 @@ using Avalonia.Media;
 using Avalonia.Metadata;
 using AvaloniaEdit.TextMate;
 using AvaloniaEdit.Highlighting;
-using AvaloniaEdit.TextArea;
 
 using Codice.CM.Common;
 using Codice.Client.Common;
 using PlasticGui;
-using PlasticGui.WorkspaceWindow.PendingChanges.Controls;
 using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
 using AppUiFramework;
 using AppUiFramework.Controls;
 using AppUiFramework.Controls.RichTextBox;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
-using PlasticAvalonia.Views.Branches;
 using PlasticAvalonia.Ui;
 using AppUiFramework.ControlBuilder;
-using AppUiFramework.Controls.ColorTextBlock;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation
 {
@@ -408,7 +404,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation
 
                 // The text box is passed as the fill element, so the header stays on top, the
                 // buttons stay at the bottom, and the editor takes the remaining space.
-                AddChildren(
+                this.AddChildren(
                     new Control[]
                     {
                         lblDescription,
@@ -491,7 +487,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation
                 mAddDescriptionButton.HorizontalAlignment = HorizontalAlignment.Right;
                 mAddDescriptionButton.VerticalAlignment = VerticalAlignment.Center;
 
-                AddChildren(null, mImage, textStackPanel, mAddDescriptionButton);
+                this.AddChildren(null, mImage, textStackPanel, mAddDescriptionButton);
             }
 
             Image mImage;
