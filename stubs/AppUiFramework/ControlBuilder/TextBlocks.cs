@@ -80,10 +80,24 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddTextDescriptorClass(result);
+            return result;
+        }
+
         public static TextBlock CreateLabelTextBlock(string text)
         {
             TextBlock result = CreateTextBlock(text);
             result.FontWeight = FontWeight.SemiBold;
+            return result;
+        }
+
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddDescriptionClass(result);
             return result;
         }
 
