@@ -1,4 +1,6 @@
 // Stands in for the UI framework's tab control factory.
+using System.Collections.Generic;
+
 using Avalonia.Controls;
 
 namespace AppUiFramework.ControlBuilder
@@ -16,10 +18,11 @@ namespace AppUiFramework.ControlBuilder
         {
             TabControl result = new TabControl();
             AddTabItems(result, items);
+            result.SelectedIndex = 0;
             return result;
         }
 
-        public static void AddTabItems(TabControl tabControl, TabItem[] items)
+        public static void AddTabItems(TabControl tabControl, IEnumerable<TabItem> items)
         {
             foreach (TabItem item in items)
                 tabControl.Items.Add(item);

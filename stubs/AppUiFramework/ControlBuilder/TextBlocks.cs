@@ -80,17 +80,17 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static TextBlock CreateLabelTextBlock(string text)
-        {
-            TextBlock result = CreateTextBlock(text);
-            result.FontWeight = FontWeight.SemiBold;
-            return result;
-        }
-
         public static TextBlock CreateMultilineTextDescriptorBlock(string text)
         {
             TextBlock result = CreateMultilineTextBlock(text);
             AddTextDescriptorClass(result);
+            return result;
+        }
+
+        public static TextBlock CreateLabelTextBlock(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            result.FontWeight = FontWeight.SemiBold;
             return result;
         }
 
@@ -116,7 +116,7 @@ namespace AppUiFramework.ControlBuilder
             SetHeader(textBlock, "h3", 15);
         }
 
-        public static void AddH4Class(TextBlock textBlock)
+        public static void AddH4Class(this TextBlock textBlock)
         {
             SetHeader(textBlock, "h4", 13);
         }

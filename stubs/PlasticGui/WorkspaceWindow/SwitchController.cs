@@ -11,6 +11,7 @@ using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using PlasticGui.SwitchAndShelve;
+using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.Update;

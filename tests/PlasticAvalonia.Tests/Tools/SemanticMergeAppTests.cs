@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 
@@ -41,7 +42,7 @@ namespace PlasticAvalonia.Tests.Tools
                     "Moved method G() from N.A to N.B",
                     "Deleted class N.C",
                     "Added class N.D" },
-                window.DifferencesList.ItemsSource.Cast<string>().ToArray());
+                window.DifferencesList.ItemsSource.Cast<ListBoxItem>().Select(i => i.Content).ToArray());
             Assert.Equal(0, ToolAppDriver.Shutdown(lifetime));
         }
 
@@ -54,7 +55,7 @@ namespace PlasticAvalonia.Tests.Tools
 
             MergeWindow window = mDriver.Opened.OfType<MergeWindow>().Single();
             Assert.Equal("changed/changed: method N.A.F() (unresolved)",
-                window.ConflictsList.ItemsSource.Cast<string>().Single());
+                window.ConflictsList.ItemsSource.Cast<ListBoxItem>().Single().Content);
             Assert.False(window.SaveButton.IsEnabled);
 
             ToolAppDriver.Click(window.KeepSourceButton);
@@ -125,6 +126,18 @@ namespace PlasticAvalonia.Tests.Tools
                 "--result=" + mDriver.Path_("result.txt"));
 
             Assert.IsType<XMergeWindow>(mDriver.Opened.Single());
+        }
+
+        [AvaloniaFact]
+        public void BadArgumentsShowTheUsageAndExitWithOne()
+        {
+            ClassicDesktopStyleApplicationLifetime lifetime = mDriver.Start(new SemanticMergeApp(),
+                "--semanticmerge", "--left=" + mDriver.Write("left.cs", BASE));
+
+            AppUiFramework.Controls.MessageBox usage =
+                Assert.IsType<AppUiFramework.Controls.MessageBox>(mDriver.Opened.Single());
+            Assert.Contains("--autoresolve=src|dst|base", usage.Text);
+            Assert.Equal(1, ToolAppDriver.Shutdown(lifetime));
         }
 
         string[] MergeArgs(string result, string destinationReturn = "return 3;")

@@ -9,11 +9,10 @@ using Avalonia.Threading;
 
 using Codice.Client.Common;
 using Codice.CM.Common;
-using Codice.CM.Common.Replication;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
-using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.Replication;
+using Codice.CM.Common.Replication;
 
 using PlasticAvalonia.Tests.Ui;
 
@@ -112,9 +111,8 @@ namespace PlasticAvalonia.Tests.Workspace
         void IViewSwitcher.DisableMergeView() { }
         bool IViewSwitcher.IsIncomingChangesView() { return false; }
 
-        IMergeView IViewSwitcher.GetMergeView() { return null; }
-
         void IWorkspaceWindow.UpdateTitle() { }
+        void IWorkspaceWindow.RefreshView(ViewType viewType) { mRefreshes++; }
         void IWorkspaceWindow.ShowReplicationProgress(IReplicationOperation replicationOperation) { }
         void IWorkspaceWindow.RefreshReplicationProgress(
             BranchReplicationData replicationData, ReplicationStatus replicationStatus, int current, int total) { }
@@ -122,7 +120,7 @@ namespace PlasticAvalonia.Tests.Workspace
         void IWorkspaceWindow.ShowProgress(IProgressOperation progressOperation) { }
         void IWorkspaceWindow.RefreshProgress(ProgressData progressData) { }
         void IWorkspaceWindow.EndProgress() { }
-        void IWorkspaceWindow.RefreshView(ViewType viewType) { mRefreshes++; }
+        PlasticGui.WorkspaceWindow.Merge.IMergeView IViewSwitcher.GetMergeView() { return null; }
 
         void IPendingChangesUpdater.Update(DateTime lastUpdateTime) { mRefreshes++; }
         void IIncomingChangesUpdater.Update(DateTime lastUpdateTime) { mRefreshes++; }

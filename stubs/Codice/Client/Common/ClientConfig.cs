@@ -17,6 +17,12 @@ namespace Codice.Client.Common
             PendingChangesOnSwitchAction = action.ToString();
         }
 
+        public UserAction GetPendingChangesOnSwitchAction()
+        {
+            UserAction result;
+            return System.Enum.TryParse(PendingChangesOnSwitchAction, out result) ? result : UserAction.None;
+        }
+
         public bool IsServerSideMergeEnabled()
         {
             return ServerSideMergeEnabled;

@@ -21,7 +21,25 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             List<Reviewer> reviewers,
             bool isReviewRequired);
 
+        void SetMergeInfo(
+            bool isMergeRequest,
+            MergeRequestStatus status,
+            BranchInfo reviewedBranch,
+            BranchInfo baseBranch,
+            bool hasConflicts,
+            bool isCurrentUserAdmin,
+            bool isBranchHidden);
+
+        void SetAllAvailableUsers(SecurityMember[] users);
+
+        void ShowConversation(List<ConversationComment> comments, ResolvedUser currentUser);
+
         UserGroupData AskForUser(RepositorySpec repSpec);
+    }
+
+    public interface ICompletedMergeRequestStatusPanelOperations
+    {
+        void HideBranch();
     }
 
     public interface IHeaderPanelOperations
@@ -51,7 +69,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
     public class CodeReviewOperations :
         IHeaderPanelOperations,
         IReviewersPanelOperations,
-        IStatusPanelOperations
+        IStatusPanelOperations,
+        ICompletedMergeRequestStatusPanelOperations
     {
         public bool IsMergeRequest { get { return mReviewInfo != null && mReviewInfo.IsMergeRequest; } }
         public ReviewInfo ReviewInfo { get { return mReviewInfo; } }
@@ -84,15 +103,42 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         {
             ReviewInfo review = null;
             string currentUser = null;
+            BranchInfo reviewedBranch = null;
+            BranchInfo baseBranch = null;
+            bool hasConflicts = false;
+            bool isCurrentUserAdmin = false;
+            SecurityMember[] users = null;
 
             RunOnServer(() =>
             {
                 currentUser = CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data;
-                review = StandInServer.Reviews.Get(StandInServer.Store.Load(mRepSpec), mReviewInfo.Id);
+                StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
+                review = StandInServer.Reviews.Get(data, mReviewInfo.Id);
+
+                if (review.TargetType == ObjectType.Branch)
+                    reviewedBranch = data.Branches.FirstOrDefault(b => b.Id == review.TargetId);
+
+                baseBranch = data.Branches.FirstOrDefault(b => b.Id == review.MergeDestinationBranchId);
+
+                if (reviewedBranch != null && baseBranch != null)
+                    hasConflicts = StandInServer.Reviews.HasMergeConflicts(data, reviewedBranch, baseBranch);
+
+                isCurrentUserAdmin = StandInServer.License.IsAdmin(mRepSpec.Server, currentUser);
+                users = SelectUserGroupDialogOperations.GetSecurityMembers(
+                    mRepSpec.Server, EnumSecurityMembers.Users, string.Empty, true);
             },
             () =>
             {
                 mReviewInfo = review;
+                mWindow.SetAllAvailableUsers(users);
+
+                List<ConversationComment> comments = new List<ConversationComment>();
+                ConversationComment description = ConversationComment.FromReviewDescription(review);
+
+                if (description != null)
+                    comments.Add(description);
+
+                mWindow.ShowConversation(comments, new ResolvedUser(new SEID(currentUser), currentUser));
 
                 CodeReviewerInfo current = review.Reviewers.FirstOrDefault(
                     r => !r.Reviewer.IsGroup && r.Reviewer.Data == currentUser);
@@ -103,6 +149,15 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     review.Reviewers.Select(r => new Reviewer(
                         r, r.Reviewer.Data, r.Reviewer.Equals(review.Owner))).ToList(),
                     review.Reviewers.Count > 0);
+
+                mWindow.SetMergeInfo(
+                    review.IsMergeRequest,
+                    review.MergeRequestStatus,
+                    reviewedBranch,
+                    baseBranch,
+                    hasConflicts,
+                    isCurrentUserAdmin,
+                    reviewedBranch != null && reviewedBranch.IsHidden);
             });
         }
 
@@ -138,6 +193,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 mRepSpec, mReviewInfo.Id,
                 CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data,
                 FromOwnStatus(status), comment));
+        }
+
+        void ICompletedMergeRequestStatusPanelOperations.HideBranch()
+        {
+            if (mReviewInfo.TargetType != ObjectType.Branch)
+                return;
+
+            RunAndReload(() => StandInServer.Reviews.HideBranch(mRepSpec, mReviewInfo.TargetId));
         }
 
         // A reviewer's vote is kept as approved, rejected or pending; the status popup speaks
