@@ -109,6 +109,19 @@ namespace AppUiFramework
         /// <summary>
         /// Buttons go in the given order at the right of the buttons area; null entries are skipped.
         /// </summary>
+        /// <summary>
+        /// For dialogs that lay their buttons out themselves: adds the given ones (nulls skipped)
+        /// to that panel, in order.
+        /// </summary>
+        public static void AddButtonsToPanel(Panel panel, params Control[] buttons)
+        {
+            foreach (Control button in buttons)
+            {
+                if (button != null)
+                    panel.Children.Add(button);
+            }
+        }
+
         public void AddButtons(params Control[] buttons)
         {
             foreach (Control button in buttons)

@@ -20,6 +20,14 @@ namespace PlasticGui
         public bool CommitUseChangeLists { get; set; }
         public bool CommitGroupInCategories { get; set; } = true;
         public bool CommitViewAsATree { get; set; } = true;
+        public bool CommitAlwaysSelectPrivateFiles { get; set; }
+        public bool CommitCheckFileContentForChanged { get; set; }
+        // the pending changes view's workspace status options; 0 while the defaults apply
+        public int CommitStatusOptions { get; set; }
+        public double MovedAllowedChangesPerUnit { get; set; } = 0.2;
+        public bool MovedBinMatchingOnlySameExtension { get; set; } = true;
+        public bool MovedTxtMatchingOnlySameExtension { get; set; } = true;
+        public bool MovedPreferSameNameMatch { get; set; } = true;
         public bool BranchesViewAsATree { get; set; }
         public double EmbeddedBranchesViewDiffsHeightPercent { get; set; } = 50;
         public double EmbeddedChangesetsViewDiffsHeightPercent { get; set; } = 50;

@@ -22,6 +22,33 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        /// <summary>
+        /// A strip of buttons, one per tab, that selects the tabs; the tab control's own headers
+        /// are hidden so that only the strip shows them.
+        /// </summary>
+        public static Panel CreateHeaderPanel(TabControl tabControl)
+        {
+            StackPanel result = new StackPanel();
+            result.Orientation = Avalonia.Layout.Orientation.Horizontal;
+
+            int index = 0;
+            foreach (TabItem item in tabControl.Items)
+            {
+                int tabIndex = index++;
+                Avalonia.Controls.Primitives.ToggleButton button =
+                    new Avalonia.Controls.Primitives.ToggleButton();
+                button.Content = item.Header;
+                button.IsChecked = tabControl.SelectedIndex == tabIndex;
+                button.Click += (sender, e) => tabControl.SelectedIndex = tabIndex;
+                tabControl.SelectionChanged += (sender, e) =>
+                    button.IsChecked = tabControl.SelectedIndex == tabIndex;
+                item.IsVisible = false;
+                result.Children.Add(button);
+            }
+
+            return result;
+        }
+
         public static void AddTabItems(TabControl tabControl, IEnumerable<TabItem> items)
         {
             foreach (TabItem item in items)
