@@ -763,6 +763,8 @@ namespace PlasticGui
             MoveBranchUpMenuItem,
             MoveButton,
             MoveChangesDoNotCheckin,
+            MoveChangesNoTargetBranchError,
+            MoveChangesSameBranchError,
             MoveChangesToBranchCreateNewSubtitle,
             MoveChangesToBranchDialogTitle,
             MoveChangesToBranchExistingExplanation,
