@@ -24,6 +24,51 @@ namespace AppUiFramework.DataGrid.Tree
         public HierarchicalTreeDataGridSource<IPlasticTreeNode> Source { get { return mSource; } }
         public bool IsUpdatingOrCollapsing { get { return mbIsUpdating; } }
 
+        /// <summary>
+        /// For trees whose column comparers are written for their own node type.
+        /// </summary>
+        public PlasticTree(
+            PlasticTableColumn[] columns,
+            Func<string, IPlasticTreeNode, PlasticTableCell> cellRenderFunction,
+            Func<IPlasticTreeNode, string> searchValueFunction,
+            Func<IPlasticTree, IPlasticTreeNode, bool> expandFunction,
+            Func<IPlasticTreeNode, bool> defaultSelectionFunction,
+            Func<IPlasticTreeNode, bool> secondarySelectionFunction,
+            IEqualityComparer<IPlasticTreeNode> equalityComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            SelectionType selectionType,
+            string emptyMessage,
+            bool isVirtualized,
+            string treeName,
+            Thickness borderThickness,
+            Action<IEnumerable<IPlasticTreeNode>> updateContent = null,
+            Action afterFillAction = null)
+            : this(columns, cellRenderFunction, searchValueFunction, expandFunction,
+                   defaultSelectionFunction, secondarySelectionFunction, equalityComparer,
+                   ToNodeComparers(columnComparers), selectionType, emptyMessage, isVirtualized,
+                   treeName, borderThickness, updateContent, afterFillAction)
+        {
+        }
+
+        static Dictionary<string, IComparer<IPlasticTreeNode>> ToNodeComparers(
+            Dictionary<string, IComparer<T>> columnComparers)
+        {
+            if (columnComparers == null)
+                return null;
+
+            Dictionary<string, IComparer<IPlasticTreeNode>> result =
+                new Dictionary<string, IComparer<IPlasticTreeNode>>();
+
+            foreach (KeyValuePair<string, IComparer<T>> pair in columnComparers)
+            {
+                IComparer<T> comparer = pair.Value;
+                result[pair.Key] = Comparer<IPlasticTreeNode>.Create(
+                    (x, y) => comparer.Compare((T)(object)x, (T)(object)y));
+            }
+
+            return result;
+        }
+
         public PlasticTree(
             PlasticTableColumn[] columns,
             Func<string, IPlasticTreeNode, PlasticTableCell> cellRenderFunction,

@@ -8,6 +8,7 @@ using Avalonia.Layout;
 
 using AppUiFramework;
 using AppUiFramework.ControlBuilder;
+using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.Tree;
 using AppUiFramework.Exceptions;
 
