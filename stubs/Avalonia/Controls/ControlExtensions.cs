@@ -1,10 +1,10 @@
-// Stands in for the UI framework's focus helpers: focus goes to the control once it is shown.
+// Stands in for the UI framework's focus helpers on Avalonia controls: focus goes to the
+// control once it is shown.
 using System.Threading.Tasks;
 
-using Avalonia.Controls;
 using Avalonia.Threading;
 
-namespace AppUiFramework
+namespace Avalonia.Controls
 {
     public static class ControlExtensions
     {

@@ -1,10 +1,8 @@
-// Stands in for the UI framework's one-call dock panel filler: each slot takes a control or an
-// array of controls, and the order says which docked side claims its room first.
+// Stands in for the UI framework's one-call dock panel filler on Avalonia's DockPanel: each
+// slot takes a control or an array of controls, and the order says which side docks first.
 using System.Collections.Generic;
 
-using Avalonia.Controls;
-
-namespace AppUiFramework
+namespace Avalonia.Controls
 {
     public enum DockPanelChildrenOrder
     {
