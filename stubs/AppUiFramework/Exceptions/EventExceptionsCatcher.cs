@@ -169,6 +169,16 @@ namespace AppUiFramework.Exceptions
             translator.Catcher.UnsetSelectedSegmentChangedEvent(buttonGroup, handler);
         }
 
+        public void SetContainerClearingEvent(ItemsControl itemsControl, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            itemsControl.ContainerClearing += Wrap(itemsControl, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl itemsControl, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            itemsControl.ContainerClearing -= Unwrap(itemsControl, handler);
+        }
+
         public void SetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
         {
             textBox.TextChanged += Wrap(textBox, handler);

@@ -10,7 +10,6 @@ using AppUiFramework.Controls;
 using static AppUiFramework.Controls.ColorPickerButton;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.ChangesetColors.ByReplicationSource
 {

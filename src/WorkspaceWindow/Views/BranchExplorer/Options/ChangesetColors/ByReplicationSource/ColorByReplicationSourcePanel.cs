@@ -19,7 +19,6 @@ using Codice.CM.Common;
 using AppUiFramework;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
-using ControlBuilder = AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.ChangesetColors.ByReplicationSource
 {

@@ -1,7 +1,6 @@
-// Stands in for the UI framework's shared cursors.
-using Avalonia.Input;
+// Stands in for the UI framework's shared cursors, named from Avalonia.Input.
 
-namespace AppUiFramework
+namespace Avalonia.Input
 {
     public static class Cursors
     {
