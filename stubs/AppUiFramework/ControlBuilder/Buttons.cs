@@ -99,16 +99,38 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static Controls.DropDownButton CreateDropDownButton(string text)
+        public static DropDownButton CreateDropDownButton(string text)
         {
-            Controls.DropDownButton result = new Controls.DropDownButton();
+            DropDownButton result = new DropDownButton();
             result.Content = text;
             return result;
         }
 
-        public static Controls.DropDownButton CreateFlatDropDownButton(string text)
+        /// <summary>
+        /// The menu's items are asked for each time it opens; clicking one hands its tag back.
+        /// </summary>
+        public static DropDownButton CreateDropDownButton(string text, Controls.DropDownButton.IDropDownMenu menu)
         {
-            Controls.DropDownButton result = CreateDropDownButton(text);
+            DropDownButton result = CreateDropDownButton(text);
+            MenuFlyout flyout = new MenuFlyout();
+            flyout.Opening += (sender, e) =>
+            {
+                flyout.Items.Clear();
+                foreach (Control item in menu.GetItems())
+                {
+                    if (item is MenuItem menuItem)
+                        menuItem.Click += (s, args) => Exceptions.EventExceptionsCatcher.Run(
+                            () => menu.OnClick(menuItem.Tag as string));
+                    flyout.Items.Add(item);
+                }
+            };
+            result.Flyout = flyout;
+            return result;
+        }
+
+        public static DropDownButton CreateFlatDropDownButton(string text)
+        {
+            DropDownButton result = CreateDropDownButton(text);
             SetFlatStyle(result);
             return result;
         }
@@ -120,16 +142,16 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, FlyoutBase flyout)
+        public static DropDownButton CreateSmallFlatDropDownButton(IImage image, FlyoutBase flyout)
         {
-            Controls.DropDownButton result = new Controls.DropDownButton();
+            DropDownButton result = new DropDownButton();
             result.Content = Images.CreateImage(image, SMALL_ICON_SIZE);
             result.Flyout = flyout;
             SetFlatStyle(result);
             return result;
         }
 
-        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, ContextMenu menu)
+        public static DropDownButton CreateSmallFlatDropDownButton(IImage image, ContextMenu menu)
         {
             MenuFlyout flyout = new MenuFlyout();
             foreach (object item in menu.Items)
