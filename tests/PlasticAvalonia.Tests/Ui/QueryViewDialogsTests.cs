@@ -24,6 +24,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs;
 
 namespace PlasticAvalonia.Tests.Ui
 {
+    [Collection("Home")]
     public class QueryViewDialogsTests
     {
         [AvaloniaFact]

@@ -22,6 +22,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs;
 
 namespace PlasticAvalonia.Tests.Ui
 {
+    [Collection("Home")]
     public class WorkspaceDialogsTests
     {
         [AvaloniaFact]
