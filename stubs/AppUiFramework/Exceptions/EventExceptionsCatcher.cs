@@ -179,6 +179,16 @@ namespace AppUiFramework.Exceptions
             translator.Catcher.UnsetSelectedSegmentChangedEvent(buttonGroup, handler);
         }
 
+        public void SetContainerClearingEvent(ItemsControl itemsControl, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            itemsControl.ContainerClearing += Wrap(itemsControl, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl itemsControl, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            itemsControl.ContainerClearing -= Unwrap(itemsControl, handler);
+        }
+
         public void SetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
         {
             textBox.TextChanged += Wrap(textBox, handler);
@@ -221,16 +231,6 @@ namespace AppUiFramework.Exceptions
         public void UnsetPropertyChangedEvent(AvaloniaObject target, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
         {
             target.PropertyChanged -= Unwrap(target, handler);
-        }
-
-        public void SetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
-        {
-            control.ContainerClearing += Wrap(control, handler);
-        }
-
-        public void UnsetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
-        {
-            control.ContainerClearing -= Unwrap(control, handler);
         }
 
         public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
