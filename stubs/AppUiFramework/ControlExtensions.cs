@@ -4,7 +4,8 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Threading;
 
-namespace AppUiFramework
+// The framework puts these beside the controls, so callers reach them through Avalonia.Controls.
+namespace Avalonia.Controls
 {
     public static class ControlExtensions
     {
