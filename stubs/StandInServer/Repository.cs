@@ -143,6 +143,11 @@ namespace StandInServer
             });
         }
 
+        public static void RemoveAttribute(RepositorySpec repSpec, long realizationId)
+        {
+            Store.Update(repSpec, data => data.AttributeValues.RemoveAll(v => v.Id == realizationId));
+        }
+
         public static RepObjectInfo FindObject(RepositoryData data, long objectId)
         {
             return AllObjects(data).FirstOrDefault(o => o.Id == objectId);

@@ -35,6 +35,9 @@ namespace PlasticGui
         MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
         Guid GetProjectGuid(RepositorySpec repSpec);
         QueryResult FindQuery(WorkspaceInfo wkInfo, string query);
+        AttributeRealizationInfo[] GetAttributeRealizations(RepositorySpec repSpec, long objectId);
+        void SetAttribute(RepositorySpec repSpec, long attributeId, long objectId, string value);
+        void RemoveAttributeRealization(RepositorySpec repSpec, AttributeRealizationInfo realization);
         IIssueTrackerExtension GetIssueTracker(
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
         QueryResult FindQuery(RepositorySpec repSpec, string query);

@@ -137,6 +137,21 @@ namespace PlasticGui
             return new IssueTrackerExtension(null, ClientConfiguration.GetUser());
         }
 
+        public AttributeRealizationInfo[] GetAttributeRealizations(RepositorySpec repSpec, long objectId)
+        {
+            return Store.Load(repSpec).AttributeValues.Where(v => v.ObjectId == objectId).ToArray();
+        }
+
+        public void SetAttribute(RepositorySpec repSpec, long attributeId, long objectId, string value)
+        {
+            StandInServer.Repository.SetAttribute(repSpec, attributeId, objectId, value);
+        }
+
+        public void RemoveAttributeRealization(RepositorySpec repSpec, AttributeRealizationInfo realization)
+        {
+            StandInServer.Repository.RemoveAttribute(repSpec, realization.Id);
+        }
+
         public QueryResult FindQuery(RepositorySpec repSpec, string query)
         {
             return Find(repSpec, query);
