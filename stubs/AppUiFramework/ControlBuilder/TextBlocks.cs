@@ -94,6 +94,13 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddDescriptionClass(result);
+            return result;
+        }
+
         public static void AddH1Class(TextBlock textBlock)
         {
             SetHeader(textBlock, "h1", 20);

@@ -16,12 +16,10 @@ namespace AppUiFramework.Theme
             switch (name)
             {
                 case Name.Halved:
-                    return new Thickness(DEFAULT / 2);
+                    return new Thickness(4, 2);
                 default:
-                    return new Thickness(DEFAULT / 2, DEFAULT);
+                    return new Thickness(2, 1);
             }
         }
-
-        const double DEFAULT = 10;
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the UI framework's dispatcher helper: work posted or invoked on Avalonia's UI thread.
+// Stands in for the UI framework's way back to the UI thread: Avalonia's dispatcher.
 using System;
 using System.Threading.Tasks;
 
@@ -13,22 +13,24 @@ namespace AppUiFramework.Threading
             Dispatcher.UIThread.Post(action);
         }
 
+        public static void Post(Action action, DispatcherPriority priority)
+        {
+            Dispatcher.UIThread.Post(action, priority);
+        }
+
         public static Task InvokeAsync(Action action)
         {
             return Dispatcher.UIThread.InvokeAsync(action).GetTask();
         }
 
-        /// <summary>
-        /// The task ends when the task the function starts ends, not when it is started.
-        /// </summary>
-        public static Task InvokeAsync(Func<Task> func)
+        public static Task InvokeAsync(Action action, DispatcherPriority priority)
         {
-            return Dispatcher.UIThread.InvokeAsync(func);
+            return Dispatcher.UIThread.InvokeAsync(action, priority).GetTask();
         }
 
-        public static Task<T> InvokeAsync<T>(Func<T> func)
+        public static Task<T> InvokeAsync<T>(Func<T> function)
         {
-            return Dispatcher.UIThread.InvokeAsync(func).GetTask();
+            return Dispatcher.UIThread.InvokeAsync(function).GetTask();
         }
     }
 }
