@@ -26,21 +26,6 @@ namespace Avalonia.Controls
 
     public static class DockPanelExtensions
     {
-        /// <summary>
-        /// The same filler, with the type of the slots' controls spelt out by the caller.
-        /// </summary>
-        public static DockPanel AddChildren<T>(
-            this DockPanel panel,
-            object top = null,
-            object left = null,
-            object fill = null,
-            object right = null,
-            object bottom = null,
-            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default)
-        {
-            return AddChildren(panel, top, left, fill, right, bottom, order);
-        }
-
         public static DockPanel AddChildren(
             this DockPanel panel,
             object top = null,
