@@ -181,7 +181,6 @@ namespace AppUiFramework.ControlBuilder
 
         /// <summary>
         /// Captions longer than the space given are trimmed; the first option starts checked.
-        /// The buttons are left for the caller to place (each beside its own explanation).
         /// </summary>
         public static Controls.RadioButtonGroup CreateRadioButtonGroup(
             string groupName, IList<string> captions, TextTrimming textTrimming)
@@ -195,7 +194,6 @@ namespace AppUiFramework.ControlBuilder
                 radioButton.Content = caption;
             }
 
-            result.Children.Clear();
             result.CheckRadioButton(0);
             return result;
         }
