@@ -1,4 +1,9 @@
 // Stands in for the GUI library's merge calculation over the stand-in server: merging a changeset into a workspace's loaded changeset.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Merge;
 using Codice.CM.Common;
 using StandInServer;
@@ -11,6 +16,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public long DestinationChangesetId { get; private set; }
         public long AncestorChangesetId { get; private set; }
         public MergeChangesTree Tree { get; private set; }
+        public RepositorySpec RepSpec { get; private set; }
 
         /// <summary>
         /// Nothing to merge: the source is already in the destination's history.
@@ -33,6 +39,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
                     Merges.FindCommonAncestor(data, sourceChangesetId, destinationId);
 
             MergeCalculation result = new MergeCalculation();
+            result.RepSpec = repSpec;
             result.SourceChangesetId = sourceChangesetId;
             result.DestinationChangesetId = destinationId;
             result.AncestorChangesetId = ancestorId;
@@ -41,6 +48,120 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 Merges.GetTree(data, sourceChangesetId),
                 Merges.GetTree(data, destinationId)));
             return result;
+        }
+
+        /// <summary>
+        /// Brings the merge into the workspace as pending changes: the changes to apply are
+        /// written, each file conflict takes the chosen contributor or goes to the merge tool
+        /// (with base, source and destination in temporary files and the workspace file as the
+        /// result), and the merge link waits for the next checkin. Directory conflicts and file
+        /// conflicts the tool left unsaved stay as they are; the solved ones are recorded.
+        /// </summary>
+        public void Process(
+            WorkspaceInfo wkInfo,
+            IToolLauncher toolLauncher,
+            MergeContributorType contributor,
+            MergeSolvedFileConflicts solvedFileConflicts)
+        {
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+
+            foreach (MergeChangesCategory category in Tree.Categories)
+            {
+                foreach (MergeChangeInfo change in category.Changes)
+                {
+                    MergeItem item = change.Item;
+                    string localPath = Workspaces.ToLocalPath(wkInfo.ClientPath, item.Path);
+
+                    switch (category.CategoryType)
+                    {
+                        case MergeChangesCategory.Type.NewCheckedIn:
+                            WriteContent(localPath, item.SourceHash);
+                            if (!metadata.Added.Contains(item.Path))
+                                metadata.Added.Add(item.Path);
+                            break;
+                        case MergeChangesCategory.Type.ModifiedCheckedIn:
+                            WriteContent(localPath, item.SourceHash);
+                            CheckOut(metadata, item.Path);
+                            break;
+                        case MergeChangesCategory.Type.DeletedCheckedIn:
+                            if (File.Exists(localPath))
+                                File.Delete(localPath);
+                            break;
+                        case MergeChangesCategory.Type.FileConflicts:
+                            if (solvedFileConflicts.IsSolved(item.Path))
+                                break;
+                            if (ResolveFileConflict(item, localPath, toolLauncher, contributor))
+                            {
+                                CheckOut(metadata, item.Path);
+                                solvedFileConflicts.SetSolved(item.Path);
+                            }
+                            break;
+                    }
+                }
+            }
+
+            if (!metadata.PendingMergeLinks.Exists(l => l.SourceChangesetId == SourceChangesetId))
+                metadata.PendingMergeLinks.Add(new MergeLinkData
+                {
+                    SourceChangesetId = SourceChangesetId,
+                    Type = "merge"
+                });
+
+            metadata.Save(wkInfo.ClientPath);
+        }
+
+        bool ResolveFileConflict(
+            MergeItem item, string localPath, IToolLauncher toolLauncher, MergeContributorType contributor)
+        {
+            if (contributor == MergeContributorType.Destination)
+                return true;
+
+            if (contributor == MergeContributorType.Source)
+            {
+                WriteContent(localPath, item.SourceHash);
+                return true;
+            }
+
+            string tempDir = Path.Combine(Path.GetTempPath(), "merge-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(tempDir);
+            string name = Path.GetFileName(localPath);
+            string baseFile = WriteTemp(tempDir, "base", name, item.BaseHash);
+            string sourceFile = WriteTemp(tempDir, "source", name, item.SourceHash);
+            string destinationFile = WriteTemp(tempDir, "destination", name, item.DestinationHash);
+
+            // The tool writes the result over the workspace file, so it only counts once the
+            // file was written after the tool started.
+            DateTime before = File.GetLastWriteTimeUtc(localPath);
+            bool launched = toolLauncher.Launch(null, string.Format(
+                "--base=\"{0}\" --left=\"{1}\" --right=\"{2}\" --result=\"{3}\" " +
+                "--basename=\"{4}\" --leftname=\"{5}\" --rightname=\"{6}\" --automatic",
+                baseFile, sourceFile, destinationFile, localPath,
+                PlasticLocalization.GetString(PlasticLocalization.Name.DiffChangesetTitle, AncestorChangesetId),
+                PlasticLocalization.GetString(PlasticLocalization.Name.DiffChangesetTitle, SourceChangesetId),
+                PlasticLocalization.GetString(PlasticLocalization.Name.DiffChangesetTitle, DestinationChangesetId)),
+                null);
+
+            return launched && File.GetLastWriteTimeUtc(localPath) > before;
+        }
+
+        string WriteTemp(string tempDir, string side, string name, string hash)
+        {
+            string path = Path.Combine(tempDir, side, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, hash == null ? new byte[0] : Store.GetBlob(RepSpec, hash));
+            return path;
+        }
+
+        void WriteContent(string localPath, string hash)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+            File.WriteAllBytes(localPath, Store.GetBlob(RepSpec, hash));
+        }
+
+        static void CheckOut(WorkspaceMetadata metadata, string workspacePath)
+        {
+            if (!metadata.CheckedOut.Contains(workspacePath))
+                metadata.CheckedOut.Add(workspacePath);
         }
     }
 }

@@ -1,0 +1,117 @@
+using System.IO;
+using System.Threading.Tasks;
+
+using Avalonia.Headless.XUnit;
+
+using Xunit;
+
+using Codice.CM.Common;
+using PlasticAvalonia.Tests.Core;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+using PlasticGui.WorkspaceWindow.Merge;
+using StandInServer;
+
+namespace PlasticAvalonia.Tests.Merge
+{
+    /// <summary>
+    /// A branch made from an ancestor changeset and main moved on; the workspace is on main.
+    /// </summary>
+    [Collection("Home")]
+    public class MergeFromBranchTests
+    {
+        [AvaloniaFact]
+        public void SummaryShowsTheConflictsAndChangesFromTheCommonAncestor()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "source\n", "destination\n");
+
+                MergeCalculation merge = MergeCalculation.FromChangeset(
+                    scenario.WkInfo, scenario.Source.ChangesetId, null);
+                SummaryPanel panel = new SummaryPanel();
+                panel.UpdateData(merge.Tree, new MergeSolvedFileConflicts(), false);
+
+                Assert.Equal(scenario.Ancestor.ChangesetId, merge.AncestorChangesetId);
+                Assert.Equal("1/1", panel.PendingDirectoryConflictsTextBlock.Text);
+                Assert.Equal("1/1", panel.PendingFileConflictsTextBlock.Text);
+                Assert.Equal("Changes to apply: 1 added, 1 changed, 0 deleted",
+                    panel.ChangesToApplyTextBlock.Text);
+            }
+        }
+
+        [AvaloniaFact]
+        public void ProcessedMergeMergesTheConflictWithTheToolAndIsCheckedInWithItsLink()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "A\nb\nc\n", "a\nb\nC\n");
+
+                MergeCalculation merge = MergeCalculation.FromChangeset(
+                    scenario.WkInfo, scenario.Source.ChangesetId, null);
+                MergeSolvedFileConflicts solved = new MergeSolvedFileConflicts();
+                // The merge tool launcher waits for the UI thread, so processing runs off it.
+                Task process = Task.Run(() =>
+                    merge.Process(scenario.WkInfo, new XMergeLauncher((XMergeLauncher.IWindowHandler)null),
+                        MergeContributorType.Both, solved));
+                Assert.True(process.Wait(10000));
+
+                Assert.Equal(1, solved.GetCount());
+                Assert.Equal("A\nb\nC\n", scenario.Read("both.txt"));
+                Assert.Equal("source\n", scenario.Read("source.txt"));
+                Assert.Equal("new\n", scenario.Read("new.txt"));
+
+                Workspaces.Checkin(scenario.WkInfo, null, "merge");
+
+                Assert.True(MergeCalculation.FromChangeset(
+                    scenario.WkInfo, scenario.Source.ChangesetId, null).IsAlreadyMerged);
+            }
+        }
+
+        class Scenario
+        {
+            internal WorkspaceInfo WkInfo;
+            internal ChangesetInfo Ancestor;
+            internal ChangesetInfo Source;
+
+            internal Scenario(TempHome home, string sourceBoth, string destinationBoth)
+            {
+                RepositorySpec repSpec = Store.CreateRepository(TempHome.SERVER, "repo").GetRepSpec();
+                mPath = Path.Combine(home.Path, "wk");
+                Directory.CreateDirectory(mPath);
+                WkInfo = Workspaces.Create("wk", mPath, repSpec);
+
+                Write("both.txt", "a\nb\nc\n");
+                Write("source.txt", "1\n");
+                Write("deleted.txt", "1\n");
+                Workspaces.Add(WkInfo, Directory.GetFiles(mPath));
+                Ancestor = Workspaces.Checkin(WkInfo, null, "ancestor");
+
+                Repository.CreateBranch(repSpec, "/main/task", Ancestor.ChangesetId, string.Empty);
+                Workspaces.SwitchToBranch(WkInfo, "/main/task");
+                Write("both.txt", sourceBoth);
+                Write("source.txt", "source\n");
+                File.Delete(Path.Combine(mPath, "deleted.txt"));
+                Write("new.txt", "new\n");
+                Workspaces.Add(WkInfo, new[] { Path.Combine(mPath, "new.txt") });
+                Source = Workspaces.Checkin(WkInfo, null, "source");
+
+                Workspaces.SwitchToBranch(WkInfo, "/main");
+                Write("both.txt", destinationBoth);
+                Write("deleted.txt", "destination\n");
+                Workspaces.Checkin(WkInfo, null, "destination");
+            }
+
+            internal string Read(string name)
+            {
+                return File.ReadAllText(Path.Combine(mPath, name));
+            }
+
+            void Write(string name, string content)
+            {
+                File.WriteAllText(Path.Combine(mPath, name), content);
+            }
+
+            readonly string mPath;
+        }
+    }
+}
