@@ -32,8 +32,13 @@ namespace StandInServer
 
     public static class Merges
     {
+        public const string MERGE_LINK = "merge";
+        public const string CHERRYPICK_LINK = "cherrypick";
+        public const string SUBTRACTIVE_LINK = "subtractive";
+
         /// <summary>
-        /// The newest changeset both reach through parents and merge links; -1 when none.
+        /// The newest changeset both reach through parents and merge links (cherry picks and
+        /// subtractive merges bring changes, not history); -1 when none.
         /// </summary>
         public static long FindCommonAncestor(RepositoryData data, long sourceId, long destinationId)
         {
@@ -124,7 +129,8 @@ namespace StandInServer
 
                 foreach (MergeLinkData link in data.MergeLinks)
                 {
-                    if (link.DestinationChangesetId == id)
+                    if (link.DestinationChangesetId == id &&
+                        (link.Type == null || link.Type == MERGE_LINK))
                         pending.Enqueue(link.SourceChangesetId);
                 }
             }

@@ -67,6 +67,35 @@ namespace PlasticAvalonia.Tests.Merge
             }
         }
 
+        [AvaloniaFact]
+        public void CherryPickTakesOnlyTheChangesetsOwnChangesAndLeavesTheMergeToDo()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "source\n", "destination\n");
+                Workspaces.SwitchToBranch(scenario.WkInfo, "/main/task");
+                scenario.Write("picked.txt", "picked\n");
+                Workspaces.Add(scenario.WkInfo, new[] { scenario.GetPath("picked.txt") });
+                ChangesetInfo picked = Workspaces.Checkin(scenario.WkInfo, null, "picked");
+                Workspaces.SwitchToBranch(scenario.WkInfo, "/main");
+
+                MergeCalculation cherryPick = MergeCalculation.FromChangeset(
+                    scenario.WkInfo, picked.ChangesetId,
+                    new MergeDialogParameters(null, EnumMergeType.ChangesetCherryPick));
+                SummaryPanel panel = new SummaryPanel();
+                panel.UpdateData(cherryPick.Tree, new MergeSolvedFileConflicts(), false);
+                Assert.Equal("Changes to apply: 1 added, 0 changed, 0 deleted",
+                    panel.ChangesToApplyTextBlock.Text);
+
+                cherryPick.Process(scenario.WkInfo, null, MergeContributorType.Both,
+                    new MergeSolvedFileConflicts());
+                Workspaces.Checkin(scenario.WkInfo, null, "cherry pick");
+
+                Assert.False(MergeCalculation.FromChangeset(
+                    scenario.WkInfo, picked.ChangesetId, null).IsAlreadyMerged);
+            }
+        }
+
         class Scenario
         {
             internal WorkspaceInfo WkInfo;
@@ -106,7 +135,12 @@ namespace PlasticAvalonia.Tests.Merge
                 return File.ReadAllText(Path.Combine(mPath, name));
             }
 
-            void Write(string name, string content)
+            internal string GetPath(string name)
+            {
+                return Path.Combine(mPath, name);
+            }
+
+            internal void Write(string name, string content)
             {
                 File.WriteAllText(Path.Combine(mPath, name), content);
             }

@@ -17,14 +17,20 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public long AncestorChangesetId { get; private set; }
         public MergeChangesTree Tree { get; private set; }
         public RepositorySpec RepSpec { get; private set; }
+        public EnumMergeType MergeType { get; private set; }
 
         /// <summary>
         /// Nothing to merge: the source is already in the destination's history.
         /// </summary>
-        public bool IsAlreadyMerged { get { return AncestorChangesetId == SourceChangesetId; } }
+        public bool IsAlreadyMerged
+        {
+            get { return MergeType == EnumMergeType.Merge && AncestorChangesetId == SourceChangesetId; }
+        }
 
         /// <summary>
-        /// The ancestor is the common one, unless the parameters ask for one by hand.
+        /// A merge takes the changes from the common ancestor (or the one the parameters give
+        /// by hand); a cherry pick only the changeset's own changes, from its parent; a
+        /// subtractive merge undoes them, going from the changeset back to its parent.
         /// </summary>
         public static MergeCalculation FromChangeset(
             WorkspaceInfo wkInfo, long sourceChangesetId, MergeDialogParameters parameters)
@@ -32,22 +38,41 @@ namespace PlasticGui.WorkspaceWindow.Merge
             RepositorySpec repSpec = Workspaces.GetRepositorySpec(wkInfo);
             RepositoryData data = Store.Load(repSpec);
             long destinationId = Workspaces.GetMetadata(wkInfo).ChangesetId;
+            EnumMergeType mergeType = parameters == null ? EnumMergeType.Merge : parameters.MergeType;
+            long parentId = GetParent(data, sourceChangesetId);
 
-            long ancestorId = parameters != null && parameters.Strategy == MergeStrategy.UBaseMerge &&
-                parameters.AncestorSpec != null ?
-                    parameters.AncestorSpec.csNumber :
-                    Merges.FindCommonAncestor(data, sourceChangesetId, destinationId);
+            long ancestorId;
+            long sourceTreeId = sourceChangesetId;
+            if (mergeType == EnumMergeType.ChangesetCherryPick)
+                ancestorId = parentId;
+            else if (mergeType == EnumMergeType.ChangesetSubtractive)
+            {
+                ancestorId = sourceChangesetId;
+                sourceTreeId = parentId;
+            }
+            else if (parameters != null && parameters.Strategy == MergeStrategy.UBaseMerge &&
+                parameters.AncestorSpec != null)
+                ancestorId = parameters.AncestorSpec.csNumber;
+            else
+                ancestorId = Merges.FindCommonAncestor(data, sourceChangesetId, destinationId);
 
             MergeCalculation result = new MergeCalculation();
             result.RepSpec = repSpec;
+            result.MergeType = mergeType;
             result.SourceChangesetId = sourceChangesetId;
             result.DestinationChangesetId = destinationId;
             result.AncestorChangesetId = ancestorId;
             result.Tree = new MergeChangesTree(Merges.Calculate(
                 Merges.GetTree(data, ancestorId),
-                Merges.GetTree(data, sourceChangesetId),
+                Merges.GetTree(data, sourceTreeId),
                 Merges.GetTree(data, destinationId)));
             return result;
+        }
+
+        static long GetParent(RepositoryData data, long changesetId)
+        {
+            ChangesetInfo changeset = data.Changesets.Find(c => c.ChangesetId == changesetId);
+            return changeset == null ? -1 : changeset.ParentId;
         }
 
         /// <summary>
@@ -104,10 +129,23 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 metadata.PendingMergeLinks.Add(new MergeLinkData
                 {
                     SourceChangesetId = SourceChangesetId,
-                    Type = "merge"
+                    Type = GetLinkType(MergeType)
                 });
 
             metadata.Save(wkInfo.ClientPath);
+        }
+
+        static string GetLinkType(EnumMergeType mergeType)
+        {
+            switch (mergeType)
+            {
+                case EnumMergeType.ChangesetCherryPick:
+                    return Merges.CHERRYPICK_LINK;
+                case EnumMergeType.ChangesetSubtractive:
+                    return Merges.SUBTRACTIVE_LINK;
+                default:
+                    return Merges.MERGE_LINK;
+            }
         }
 
         bool ResolveFileConflict(
