@@ -127,7 +127,7 @@ namespace PlasticAvalonia
 
             startupTimer.Add(
                 "Init Localization",
-                () => Codice.CM.Client.Differences.Graphic.InitLocalization.Init());
+                () => PlasticGui.InitLocalization.Init());
 
             if (!IsUnitTesting)
                 startupTimer.Add(
@@ -168,6 +168,12 @@ namespace PlasticAvalonia
 
             mSemanticToolInfo = CommandLineInfoParser.
                 GetSemanticToolInfo(args, null, false);
+
+            if (mSemanticToolInfo == null)
+            {
+                ShowUsage();
+                return;
+            }
 
             // The result file time must be captured before any tool runs, so a later save is
             // detected by comparing against it.
@@ -406,7 +412,7 @@ namespace PlasticAvalonia
                 SemanticLocalization.GetString(SemanticLocalization.Name.UsageDialogTitle),
                 SemanticLocalization.GetString(SemanticLocalization.Name.WelcomeTitle),
                 SemanticLocalization.GetString(SemanticLocalization.Name.UsageText,
-                    PlasticGui.GetProcessName.ForPlasticX(true)),
+                    GetProcessName.ForPlasticX(true)),
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Information,
                 AppUiFramework.DialogResult.OK,

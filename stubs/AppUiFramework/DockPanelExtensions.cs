@@ -17,6 +17,12 @@ namespace AppUiFramework
         Anticlockwise,
         LeftStatusRightTop
     }
+}
+
+// The framework puts the filler beside DockPanel, so callers reach it through Avalonia.Controls.
+namespace Avalonia.Controls
+{
+    using AppUiFramework;
 
     public static class DockPanelExtensions
     {
@@ -67,6 +73,19 @@ namespace AppUiFramework
                 panel.Children.Add(control);
 
             return panel;
+        }
+
+        // The type argument names the kind of the controls given; they are placed as above.
+        public static DockPanel AddChildren<T>(
+            this DockPanel panel,
+            object top = null,
+            object left = null,
+            object fill = null,
+            object right = null,
+            object bottom = null,
+            DockPanelChildrenOrder order = DockPanelChildrenOrder.Default) where T : Control
+        {
+            return AddChildren(panel, top, left, fill, right, bottom, order);
         }
 
         static void AddDocked(DockPanel panel, object slot, Dock dock)

@@ -43,6 +43,21 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static SplitButton CreatePrimarySplitButton(string text)
+        {
+            SplitButton result = CreateSplitButton(text);
+            result.Classes.Add("accent");
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateFlatDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            SetFlatStyle(result);
+            return result;
+        }
+
         public static Button CreatePrimaryButton(string text, IImage image)
         {
             Button result = CreatePrimaryButton(text);
@@ -92,6 +107,58 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateSmallLinkButton(IImage image)
+        {
+            Button result = CreateButton(image, null, SMALL_ICON_SIZE);
+            SetLinkLabelStyle(result);
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateDropDownButton(string text)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = text;
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, FlyoutBase flyout)
+        {
+            Controls.DropDownButton result = new Controls.DropDownButton();
+            result.Content = Images.CreateImage(image, SMALL_ICON_SIZE);
+            result.Flyout = flyout;
+            SetFlatStyle(result);
+            return result;
+        }
+
+        public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, ContextMenu menu)
+        {
+            MenuFlyout flyout = new MenuFlyout();
+            foreach (object item in menu.Items)
+                flyout.Items.Add(item);
+            return CreateSmallFlatDropDownButton(image, (FlyoutBase)flyout);
+        }
+
+        public static Button CreateImageAndTextButton(IImage image, string text, int imageSize, bool isFlat)
+        {
+            Button result = new Button();
+            StackPanel content = (StackPanel)CreateButtonContent(image, text);
+            ((Image)content.Children[0]).Width = imageSize;
+            ((Image)content.Children[0]).Height = imageSize;
+            result.Content = content;
+
+            if (isFlat)
+                SetFlatStyle(result);
+
+            return result;
+        }
+
+        public static Button CreatePrimaryFlyoutButton(FlyoutBase flyout)
+        {
+            Button result = CreatePrimaryButton(string.Empty);
+            result.Flyout = flyout;
+            return result;
+        }
+
         public static ToggleButton CreateToggleButton(string text)
         {
             ToggleButton result = new ToggleButton();
@@ -110,6 +177,27 @@ namespace AppUiFramework.ControlBuilder
             string groupName, IList<string> captions)
         {
             return new Controls.RadioButtonGroup(groupName, captions, null);
+        }
+
+        /// <summary>
+        /// Captions longer than the space given are trimmed; the first option starts checked.
+        /// The buttons are left for the caller to place (each beside its own explanation).
+        /// </summary>
+        public static Controls.RadioButtonGroup CreateRadioButtonGroup(
+            string groupName, IList<string> captions, TextTrimming textTrimming)
+        {
+            Controls.RadioButtonGroup result = new Controls.RadioButtonGroup(groupName, captions, null);
+
+            foreach (RadioButton radioButton in result.RadioButtons)
+            {
+                TextBlock caption = TextBlocks.CreateTextBlock((string)radioButton.Tag);
+                caption.TextTrimming = textTrimming;
+                radioButton.Content = caption;
+            }
+
+            result.Children.Clear();
+            result.CheckRadioButton(0);
+            return result;
         }
 
         public static Controls.RadioButtonGroup CreateRadioButtonGroup(
@@ -151,6 +239,19 @@ namespace AppUiFramework.ControlBuilder
         {
             Button result = CreateButton(image, null, imageSize);
             SetFlatStyle(result);
+            return result;
+        }
+
+        public static Control CreateButtonContent(string text, IImage image)
+        {
+            return CreateButtonContent(image, text);
+        }
+
+        public static Button CreatePrimaryFlyoutButton(Flyout flyout)
+        {
+            Button result = new Button();
+            result.Classes.Add("accent");
+            result.Flyout = flyout;
             return result;
         }
 

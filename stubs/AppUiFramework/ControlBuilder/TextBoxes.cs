@@ -32,6 +32,12 @@ namespace AppUiFramework.ControlBuilder
             return new Controls.DropDownTextBox(text, dropDown);
         }
 
+        public static void AddH5Class(TextBox textBox)
+        {
+            textBox.Classes.Add("h5");
+            textBox.FontSize = 12;
+        }
+
         public static TextBox CreatePasswordTextBox()
         {
             TextBox result = CreateTextBox();
@@ -64,6 +70,11 @@ namespace AppUiFramework.ControlBuilder
         {
             textBox.Classes.Add("squareCorners");
             textBox.CornerRadius = new CornerRadius(0);
+        }
+
+        public static TextBox CreateSelectableMultilineLabel()
+        {
+            return CreateSelectableMultilineLabel(string.Empty);
         }
 
         public static TextBox CreateSelectableMultilineLabel(string text)
