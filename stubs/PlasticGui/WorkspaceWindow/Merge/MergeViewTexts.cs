@@ -31,5 +31,33 @@ namespace PlasticGui.WorkspaceWindow.Merge
             return PlasticLocalization.GetString(PlasticLocalization.Name.MergeChangesToApplyCaption,
                 summary.Added, summary.Changed, summary.Deleted);
         }
+
+        /// <summary>
+        /// Merging to a branch without a workspace keeps the destination, not the workspace; an
+        /// incoming merge keeps your own changes.
+        /// </summary>
+        public static string GetMergeKeepingSourceChangesMenuItemText(bool isIncomingMerge, bool isMergeTo)
+        {
+            return PlasticLocalization.GetString(isIncomingMerge ?
+                PlasticLocalization.Name.MergeKeepingIncomingChangesMenuItem :
+                PlasticLocalization.Name.MergeKeepingSourceChangesMenuItem);
+        }
+
+        public static string GetMergeKeepingWorkspaceChangesMenuItemText(bool isIncomingMerge, bool isMergeTo)
+        {
+            if (isIncomingMerge)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.MergeKeepingYourChangesMenuItem);
+
+            return PlasticLocalization.GetString(isMergeTo ?
+                PlasticLocalization.Name.MergeKeepingDestinationChangesMenuItem :
+                PlasticLocalization.Name.MergeKeepingWorkspaceChangesMenuItem);
+        }
+
+        public static string GetDiffSourceWithAncestorMenuItemText(bool isIncomingMerge)
+        {
+            return PlasticLocalization.GetString(isIncomingMerge ?
+                PlasticLocalization.Name.MergeDiffIncomingWithAncestorMenu :
+                PlasticLocalization.Name.MergeDiffSourceWithAncestorMenu);
+        }
     }
 }

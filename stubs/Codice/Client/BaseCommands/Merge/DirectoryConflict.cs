@@ -5,11 +5,20 @@ namespace Codice.Client.BaseCommands.Merge
 {
     public class DirectoryConflict
     {
+        /// <summary>
+        /// The stand-in server keeps no item identities, so it finds no moves: the move kinds
+        /// never come from its merges.
+        /// </summary>
         public enum ConflictType
         {
             EvilTwin,
             DeleteChange,
-            ChangeDelete
+            ChangeDelete,
+            MovedEvilTwin,
+            MoveAdd,
+            MoveDelete,
+            CycleMove,
+            DivergentMove
         }
 
         public ConflictType Type { get; private set; }
@@ -21,6 +30,14 @@ namespace Codice.Client.BaseCommands.Merge
             Type = item.Kind == MergeItemKind.AddedInBoth ? ConflictType.EvilTwin :
                 item.Kind == MergeItemKind.DeletedChanged ? ConflictType.DeleteChange :
                 ConflictType.ChangeDelete;
+        }
+
+        /// <summary>
+        /// Both contributors have the item, so the two can be diffed.
+        /// </summary>
+        public bool SourceAndDestinationAreSameType()
+        {
+            return mItem.SourceHash != null && mItem.DestinationHash != null;
         }
 
         public bool IsResolved()

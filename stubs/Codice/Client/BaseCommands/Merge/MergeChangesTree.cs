@@ -1,6 +1,7 @@
 // Stands in for the client library's merge tree: the entries of a merge grouped in categories, conflicts first.
 using System.Collections.Generic;
 
+using PlasticGui.WorkspaceWindow.Merge;
 using StandInServer;
 
 namespace Codice.Client.BaseCommands.Merge

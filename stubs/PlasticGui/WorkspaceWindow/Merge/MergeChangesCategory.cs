@@ -1,7 +1,7 @@
-// Stands in for the client library's merge categories: directory conflicts, file conflicts and the changes to apply by kind.
+// Stands in for the GUI library's merge categories: directory conflicts, file conflicts and the changes to apply by kind.
 using System.Collections.Generic;
 
-namespace Codice.Client.BaseCommands.Merge
+namespace PlasticGui.WorkspaceWindow.Merge
 {
     public class MergeChangesCategory
     {

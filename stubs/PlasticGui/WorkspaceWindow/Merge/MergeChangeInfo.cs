@@ -1,7 +1,8 @@
-// Stands in for the client library's merge entry: one file of a merge, in its category, with its conflict if it has one.
+// Stands in for the GUI library's merge entry: one file of a merge, in its category, with its conflict if it has one.
+using Codice.Client.BaseCommands.Merge;
 using StandInServer;
 
-namespace Codice.Client.BaseCommands.Merge
+namespace PlasticGui.WorkspaceWindow.Merge
 {
     public class MergeChangeInfo
     {
