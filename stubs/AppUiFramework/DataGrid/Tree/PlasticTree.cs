@@ -89,6 +89,14 @@ namespace AppUiFramework.DataGrid.Tree
             return mSource.RowSelection.SelectedItems.Where(n => n != null).ToList();
         }
 
+        /// <summary>
+        /// The selected rows that are entries of the tree's kind (categories left out).
+        /// </summary>
+        public List<T> GetSelectedNodes()
+        {
+            return GetAllSelection().OfType<T>().ToList();
+        }
+
         public IPlasticTreeNode GetSelectedNode()
         {
             return mSource.RowSelection.SelectedItem;
