@@ -1,0 +1,7 @@
+// Stands in for the semantic library's group of related refactors found across the files of a diff.
+namespace Codice.CM.SemanticMerge.MultiFile
+{
+    public class RefactorGroup
+    {
+    }
+}
