@@ -9,6 +9,7 @@ namespace Codice.Client.IssueTracker
         public string Title { get; set; }
         public string Owner { get; set; }
         public string Status { get; set; }
+        public string Description { get; set; }
     }
 
     public interface IPlasticIssueTrackerExtension
@@ -16,5 +17,6 @@ namespace Codice.Client.IssueTracker
         string GetBranchPrefix();
         List<PlasticTask> GetPendingTasks(string assignee);
         void MarkTaskAsOpen(string taskId, string assignee);
+        void OpenTaskExternally(string taskId);
     }
 }

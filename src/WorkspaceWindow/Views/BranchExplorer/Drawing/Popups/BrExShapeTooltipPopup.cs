@@ -11,14 +11,13 @@ using AppUiFramework.Exceptions;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes.Tooltip;
 
-using PlasticGui.WorkspaceWindow.Issues;
+using PlasticGui;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.BranchExplorer;
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.Common.Threading;
 using Codice.Client.IssueTracker;
-using Codice.Client.Common.Threading.Concurrency;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Popups
 {
