@@ -170,7 +170,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                 case ShapeType.BranchCaption: return 15;
                 case ShapeType.ChangesetParentLink:
                 case ShapeType.BranchParentLink: return 20;
-                case ShapeType.MergeLink: return 25;
+                case ShapeType.MergeLink: return 45;
                 case ShapeType.Changeset: return 30;
                 case ShapeType.Label: return 40;
                 case ShapeType.ColumnHeader: return 50;
