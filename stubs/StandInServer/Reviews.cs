@@ -59,6 +59,11 @@ namespace StandInServer
             return Update(repSpec, reviewId, review => review.Title = title);
         }
 
+        public static ReviewInfo UpdateDescription(RepositorySpec repSpec, long reviewId, string description)
+        {
+            return Update(repSpec, reviewId, review => review.Comment = description);
+        }
+
         public static ReviewInfo UpdateDestination(
             RepositorySpec repSpec, long reviewId, long destinationBranchId)
         {
@@ -199,6 +204,37 @@ namespace StandInServer
                 change(review);
                 review.UtcModifiedTimeStamp = DateTime.UtcNow;
                 return review;
+            });
+        }
+
+        // Whether merging the source branch's head into the destination's would conflict.
+        public static bool HasMergeConflicts(RepositoryData data, BranchInfo source, BranchInfo destination)
+        {
+            long ancestor = Merges.FindCommonAncestor(data, source.Changeset, destination.Changeset);
+
+            if (ancestor < 0)
+                return false;
+
+            return Merges.Calculate(
+                Merges.GetTree(data, ancestor),
+                Merges.GetTree(data, source.Changeset),
+                Merges.GetTree(data, destination.Changeset)).Any(
+                    item => item.Kind != MergeItemKind.Added &&
+                            item.Kind != MergeItemKind.Changed &&
+                            item.Kind != MergeItemKind.Deleted);
+        }
+
+        public static void HideBranch(RepositorySpec repSpec, long branchId)
+        {
+            Store.Update(repSpec, data =>
+            {
+                BranchInfo branch = data.Branches.FirstOrDefault(b => b.Id == branchId);
+
+                if (branch == null)
+                    throw new CmClientException("The branch '{0}' does not exist.", branchId);
+
+                branch.IsHidden = true;
+                return branch;
             });
         }
 

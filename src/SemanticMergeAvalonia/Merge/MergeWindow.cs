@@ -5,6 +5,7 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
+using Avalonia.Media;
 
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
@@ -113,6 +114,9 @@ namespace SemanticMergeAvalonia.Merge
                 return;
 
             Conflict conflict = mMergeController.Conflicts[index];
+            // What the source and the destination versions differ in, line by line.
+            mConflictDifferencesBlock.Text = string.Join("\n",
+                mMergeController.GetConflictDifferences(conflict).Where(l => !l.StartsWith("  ")));
             mSourceEditor.GoToDeclaration(conflict.Src);
             mBaseEditor.GoToDeclaration(conflict.Base);
             mDestinationEditor.GoToDeclaration(conflict.Dst);
@@ -120,7 +124,11 @@ namespace SemanticMergeAvalonia.Merge
 
         void Refresh()
         {
-            mConflictsList.ItemsSource = mMergeController.Conflicts.Select(GetText).ToList();
+            mConflictsList.ItemsSource = mMergeController.Conflicts.Select(c => new ListBoxItem
+            {
+                Content = GetText(c),
+                Background = c.IsResolved ? null : new SolidColorBrush(mMergeController.Colors.ConflictColor)
+            }).ToList();
 
             mCountBlock.Text = SemanticLocalization.GetString(
                 SemanticLocalization.Name.ConflictsCount,
@@ -199,6 +207,15 @@ namespace SemanticMergeAvalonia.Merge
             mConflictsList = new ListBox();
             mConflictsList.SelectionChanged += ConflictsList_SelectionChanged;
 
+            mConflictDifferencesBlock = TextBlocks.CreateSelectableTextBlock();
+            mConflictDifferencesBlock.FontFamily = new FontFamily("monospace");
+            mConflictDifferencesBlock.Margin = AppUiFramework.ControlBuilder.Margin.DefaultAll;
+
+            DockPanel conflictsPanel = new DockPanel();
+            DockPanel.SetDock(mConflictDifferencesBlock, Avalonia.Controls.Dock.Bottom);
+            conflictsPanel.Children.Add(mConflictDifferencesBlock);
+            conflictsPanel.Children.Add(new ScrollViewer { Content = mConflictsList });
+
             mSourceEditor = new ContributorEditor(SemanticLocalization.GetString(
                 SemanticLocalization.Name.SourceHeader, source.Files[Contributor.Source].SymbolicName),
                 source.Files[Contributor.Source].Text);
@@ -226,7 +243,7 @@ namespace SemanticMergeAvalonia.Merge
 
             Grid grid = new Grid();
             grid.ColumnDefinitions = new ColumnDefinitions("320,4,*");
-            AddToGrid(grid, new ScrollViewer { Content = mConflictsList }, 0, 0);
+            AddToGrid(grid, conflictsPanel, 0, 0);
             AddToGrid(grid, Splitters.CreateVerticalSplitter(), 0, 1);
             AddToGrid(grid, contributors, 0, 2);
 
@@ -246,6 +263,7 @@ namespace SemanticMergeAvalonia.Merge
         }
 
         ListBox mConflictsList;
+        SelectableTextBlock mConflictDifferencesBlock;
         TextBlock mCountBlock;
         Button mKeepSourceButton;
         Button mKeepDestinationButton;

@@ -6,16 +6,20 @@ using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Xunit;
 
+using AppUiFramework.Controls.RichTextBox;
 using Codice.CM.Common;
+using Codice.Client.Common;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
+using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
 using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.MergeRequestStatusPanel;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Header;
 
 namespace PlasticAvalonia.Tests.MergeRequests
@@ -72,6 +76,78 @@ namespace PlasticAvalonia.Tests.MergeRequests
             }
         }
 
+        [AvaloniaFact]
+        public void AnApprovedMergeRequestIsMergedIntoItsDestinationAndItsBranchHiddenAfterwards()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open,
+                    new List<SEID> { new SEID("carol") });
+
+                ReviewWindow window = new ReviewWindow(fixture, review);
+                window.Show();
+                DialogDriver.RunPendingWork();
+
+                Assert.False(window.MergeButton().IsEnabled);
+
+                StandInServer.Reviews.SetReviewerStatus(
+                    fixture.RepSpec, review.Id, "carol", CodeReviewStatus.Approved, null);
+                window.Operations.LoadReview();
+                DialogDriver.RunPendingWork();
+
+                DialogDriver.Click(window.MergeButton());
+                Assert.Equal(new[] { "/main/task", "/main" }, window.LaunchedMerge);
+
+                Plastic.API.EditMergeRequestStatus(fixture.RepSpec, review.Id, MergeRequestStatus.Merged, 2);
+                window.Operations.LoadReview();
+                DialogDriver.RunPendingWork();
+
+                Assert.True(window.CompletedPanel.IsVisible);
+                DialogDriver.Click(window.CompletedPanel.HideBranchButton);
+
+                Assert.True(StandInServer.Store.Load(fixture.RepSpec).Branches.Single(
+                    b => b.Id == fixture.TaskBranch.Id).IsHidden);
+                Assert.False(window.CompletedPanel.HideBranchButton.IsVisible);
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheDescriptionIsWrittenSavedAndShown()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open, new List<SEID>());
+
+                ReviewWindow window = new ReviewWindow(fixture, review);
+                window.Show();
+                DialogDriver.RunPendingWork();
+
+                DialogDriver.Click(DescriptionButton(window, PlasticLocalization.Name.DescriptionPanelHeader));
+                RichTextBox editor = window.DescriptionPanel.GetLogicalDescendants().OfType<RichTextBox>().Single();
+                editor.Text = "Adds the task. @bob please look";
+                DialogDriver.Click(DescriptionButton(window, PlasticLocalization.Name.UpdateButton));
+
+                Assert.Equal("Adds the task. @bob please look", Load(fixture, review.Id).Comment);
+                Assert.Contains(window.DescriptionPanel.GetLogicalDescendants().OfType<TextBox>(),
+                    t => t.Text == "Adds the task. @bob please look" && t.IsEffectivelyVisible);
+                Assert.Contains("alice", window.Users);
+                window.Close();
+            }
+        }
+
+        static Button DescriptionButton(ReviewWindow window, PlasticLocalization.Name text)
+        {
+            return window.DescriptionPanel.GetLogicalDescendants().OfType<Button>().First(
+                b => b.Content as string == PlasticLocalization.GetString(text) && b.IsEffectivelyVisible);
+        }
+
         static ReviewInfo Load(MergeRequestFixture fixture, long reviewId)
         {
             return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == reviewId);
@@ -81,11 +157,19 @@ namespace PlasticAvalonia.Tests.MergeRequests
         /// Joins the header, reviewers and status panels to the review operations the way the merge
         /// request window does; the user picker answers "dave".
         /// </summary>
-        class ReviewWindow : Window, IMergeRequestWindow
+        class ReviewWindow : Window, IMergeRequestWindow, MergeSection.ILaunchMergeTo,
+            UsersCompletionPopup.IDataProvider
         {
+            internal DescriptionPanel DescriptionPanel;
+            internal IList<string> Users;
+            internal CodeReviewOperations Operations;
             internal ReviewersPanel ReviewersPanel;
             internal StatusPanel StatusPanel;
             internal TitlePanel TitlePanel;
+            internal MergeSection MergeSection;
+            internal ConflictsSection ConflictsSection;
+            internal CompletedMergeRequestStatusPanel CompletedPanel;
+            internal string[] LaunchedMerge;
 
             internal ReviewWindow(MergeRequestFixture fixture, ReviewInfo review)
             {
@@ -97,11 +181,20 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     null, null, this, new GuiHelpEvents());
                 ReviewersPanel = new ReviewersPanel(operations, operations);
                 StatusPanel = new StatusPanel(operations);
+                MergeSection = new MergeSection(fixture.RepSpec, this);
+                ConflictsSection = new ConflictsSection(fixture.RepSpec, this, true);
+                CompletedPanel = new CompletedMergeRequestStatusPanel(operations);
+                Operations = operations;
+                DescriptionPanel = new DescriptionPanel(fixture.RepSpec, review.Id, this, this);
 
                 StackPanel content = new StackPanel();
                 content.Children.Add(TitlePanel);
                 content.Children.Add(StatusPanel.Button);
+                content.Children.Add(DescriptionPanel);
                 content.Children.Add(ReviewersPanel);
+                content.Children.Add(ConflictsSection);
+                content.Children.Add(MergeSection);
+                content.Children.Add(CompletedPanel);
                 Content = content;
 
                 operations.Initialize(fixture.RepSpec, fixture.TaskBranch, review, null);
@@ -114,12 +207,51 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     .OfType<ReviewersPanel.ReviewerPanel>().ToList();
             }
 
+            internal Button MergeButton()
+            {
+                return MergeSection.GetLogicalDescendants().OfType<Button>().First(b => b is not CheckBox);
+            }
+
             void IMergeRequestWindow.SetReviewInfo(
                 int reviewStatusId, CodeReviewStatus? currentReviewerStatus,
                 List<Reviewer> reviewers, bool isReviewRequired)
             {
                 ReviewersPanel.SetReviewInfo(currentReviewerStatus, reviewers);
                 StatusPanel.SetCurrentReviewerStatus(currentReviewerStatus);
+                MergeSection.SetApproved(MergeRequestHealth.IsApproved(
+                    (CodeReviewStatus)reviewStatusId, reviewers.Count, isReviewRequired));
+            }
+
+            void IMergeRequestWindow.SetMergeInfo(
+                bool isMergeRequest, MergeRequestStatus status, BranchInfo reviewedBranch,
+                BranchInfo baseBranch, bool hasConflicts, bool isCurrentUserAdmin, bool isBranchHidden)
+            {
+                CompletedPanel.SetMergeInfo(status, isBranchHidden);
+                CompletedPanel.IsVisible =
+                    status == MergeRequestStatus.Merged || status == MergeRequestStatus.Closed;
+                ConflictsSection.SetConflictsInfo(hasConflicts, reviewedBranch, baseBranch);
+                MergeSection.SetMergeInfo(status, reviewedBranch, baseBranch, hasConflicts, isCurrentUserAdmin);
+            }
+
+            void IMergeRequestWindow.SetAllAvailableUsers(SecurityMember[] users)
+            {
+                Users = users.Select(u => u.Name).OrderBy(u => u).ToList();
+            }
+
+            void IMergeRequestWindow.ShowConversation(List<ConversationComment> comments, ResolvedUser currentUser)
+            {
+                DescriptionPanel.SetDescription(comments.FirstOrDefault(
+                    c => c.CommentType == ConversationComment.Type.MergeRequestDescription));
+            }
+
+            IList<string> UsersCompletionPopup.IDataProvider.GetUsers()
+            {
+                return Users;
+            }
+
+            void MergeSection.ILaunchMergeTo.InWorkspace(BranchInfo srcBranchInfo, BranchInfo dstBranchInfo)
+            {
+                LaunchedMerge = new[] { srcBranchInfo.Name, dstBranchInfo.Name };
             }
 
             UserGroupData IMergeRequestWindow.AskForUser(RepositorySpec repSpec)
