@@ -7,6 +7,7 @@ namespace PlasticGui
     public interface IPlasticTreeNode
     {
         List<IPlasticTreeNode> GetChildren();
+        IPlasticTreeNode GetParent();
     }
 
     public interface IPlasticTree

@@ -23,6 +23,11 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
                 parent.mChildren.Add(this);
         }
 
+        public IPlasticTreeNode GetParent()
+        {
+            return Parent;
+        }
+
         public List<IPlasticTreeNode> GetChildren()
         {
             return mChildren.ConvertAll(c => (IPlasticTreeNode)c);
