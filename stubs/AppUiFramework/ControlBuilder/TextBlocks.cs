@@ -41,6 +41,37 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateSubTitle(string text)
+        {
+            TextBlock result = CreateTextBlock(text);
+            SetHeader(result, "subtitle", 15);
+            return result;
+        }
+
+        public static SelectableTextBlock CreateSelectableTextBlockAutoTooltip()
+        {
+            SelectableTextBlock result = CreateSelectableTextBlock();
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
+        public static TextBlock CreateTextBlockAutoTooltip()
+        {
+            TextBlock result = CreateTextBlock();
+            result.TextTrimming = TextTrimming.CharacterEllipsis;
+            result.PropertyChanged += (sender, e) =>
+            {
+                if (e.Property == TextBlock.TextProperty)
+                    ToolTip.SetTip(result, result.Text);
+            };
+            return result;
+        }
+
         public static TextBlock CreateTextBlockAutoTooltip(string text)
         {
             TextBlock result = CreateTextBlock(text);
@@ -49,10 +80,24 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static TextBlock CreateMultilineTextDescriptorBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddTextDescriptorClass(result);
+            return result;
+        }
+
         public static TextBlock CreateLabelTextBlock(string text)
         {
             TextBlock result = CreateTextBlock(text);
             result.FontWeight = FontWeight.SemiBold;
+            return result;
+        }
+
+        public static TextBlock CreateDescriptionTextBlock(string text)
+        {
+            TextBlock result = CreateMultilineTextBlock(text);
+            AddDescriptionClass(result);
             return result;
         }
 
@@ -71,9 +116,14 @@ namespace AppUiFramework.ControlBuilder
             SetHeader(textBlock, "h3", 15);
         }
 
-        public static void AddH4Class(TextBlock textBlock)
+        public static void AddH4Class(this TextBlock textBlock)
         {
             SetHeader(textBlock, "h4", 13);
+        }
+
+        public static void AddH5Class(TextBlock textBlock)
+        {
+            SetHeader(textBlock, "h5", 12);
         }
 
         public static void AddDescriptionClass(TextBlock textBlock)

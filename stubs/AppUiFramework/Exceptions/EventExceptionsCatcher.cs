@@ -223,6 +223,16 @@ namespace AppUiFramework.Exceptions
             target.PropertyChanged -= Unwrap(target, handler);
         }
 
+        public void SetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            control.ContainerClearing += Wrap(control, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            control.ContainerClearing -= Unwrap(control, handler);
+        }
+
         public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)
         {
             window.Closing += Wrap(window, handler);
@@ -251,6 +261,28 @@ namespace AppUiFramework.Exceptions
         public void UnsetDeactivatedEvent(Window window, EventHandler<EventArgs> handler)
         {
             window.Deactivated -= ToEventHandler(Unwrap(window, handler));
+        }
+
+        public void SetTextChangedEvent(
+            Controls.RichTextBox.RichTextBox textBox, EventHandler<EventArgs> handler)
+        {
+            textBox.TextChanged += ToEventHandler(Wrap(textBox, handler));
+        }
+
+        public void UnsetTextChangedEvent(
+            Controls.RichTextBox.RichTextBox textBox, EventHandler<EventArgs> handler)
+        {
+            textBox.TextChanged -= ToEventHandler(Unwrap(textBox, handler));
+        }
+
+        public void SetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler<EventArgs> handler)
+        {
+            flyout.Opened += ToEventHandler(Wrap(flyout, handler));
+        }
+
+        public void UnsetFlyoutOpenedEvent(FlyoutBase flyout, EventHandler<EventArgs> handler)
+        {
+            flyout.Opened -= ToEventHandler(Unwrap(flyout, handler));
         }
 
         public void SetLayoutUpdatedEvent(Control control, EventHandler<EventArgs> handler)

@@ -8,8 +8,12 @@ namespace AppUiFramework.Theme
         public enum Name
         {
             Plastic,
+            RegularText,
             Overlock,
-            Monospace
+            Monospace,
+            Default,
+            SegoeUi,
+            Text
         }
 
         public static FontFamily GetFontFamily(Name name)

@@ -81,8 +81,8 @@ namespace AppUiFramework.DataGrid.Table
         /// </summary>
         public void FillEntriesAndSelectRows(IList<T> entries, IList<T> rowsToSelect, string filterText)
         {
+            mAllEntries = entries;
             mUnfilteredCount = entries.Count;
-            mEntries = entries;
 
             IList<T> shown = string.IsNullOrEmpty(filterText) ?
                 entries : Filter(entries, filterText);
@@ -100,9 +100,15 @@ namespace AppUiFramework.DataGrid.Table
             mUpdateContent?.Invoke(mRows);
         }
 
+        /// <summary>
+        /// Filters the rows of the last fill again, keeping the selected ones selected.
+        /// </summary>
         public void ApplyFilter(PlasticGui.Filter filter)
         {
-            FillEntriesAndSelectRows(mEntries, GetSelectedRows(), filter.FilterString);
+            if (mAllEntries == null)
+                return;
+
+            FillEntriesAndSelectRows(mAllEntries, GetSelectedRows(), filter.FilterString);
         }
 
         public T GetSelectedRow()
@@ -231,8 +237,8 @@ namespace AppUiFramework.DataGrid.Table
         readonly FlatTreeDataGridSource<T> mSource;
         readonly TreeDataGrid mTable;
 
-        IList<T> mEntries = new List<T>();
         IComparer<T> mSortComparer;
+        IList<T> mAllEntries;
         int mUnfilteredCount;
     }
 }

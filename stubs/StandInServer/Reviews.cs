@@ -1,0 +1,294 @@
+// Stand-in server: the operations on a repository's code reviews and merge requests.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.Client.Common;
+
+namespace StandInServer
+{
+    public static class Reviews
+    {
+        public static ReviewInfo Create(
+            RepositorySpec repSpec,
+            string title,
+            string description,
+            ObjectType targetType,
+            long targetId,
+            long destinationBranchId,
+            bool isMergeRequest,
+            MergeRequestStatus mergeRequestStatus,
+            List<SEID> reviewers)
+        {
+            return Store.Update(repSpec, data =>
+            {
+                ReviewInfo review = new ReviewInfo
+                {
+                    Id = data.NewObjectId(),
+                    GUID = Guid.NewGuid(),
+                    Title = title,
+                    Comment = description ?? string.Empty,
+                    Owner = new SEID(ClientConfiguration.GetUser()),
+                    UtcTimeStamp = DateTime.UtcNow,
+                    UtcModifiedTimeStamp = DateTime.UtcNow,
+                    RepId = data.Info.Id,
+                    TargetType = targetType,
+                    TargetId = targetId,
+                    MergeDestinationBranchId = destinationBranchId,
+                    IsMergeRequest = isMergeRequest,
+                    MergeRequestStatus = mergeRequestStatus,
+                    Status = (int)CodeReviewStatus.UnderReview,
+                    Reviewers = (reviewers ?? new List<SEID>()).Distinct().Select(
+                        r => new CodeReviewerInfo { Reviewer = r, Status = CodeReviewStatus.Pending }).ToList()
+                };
+                data.Reviews.Add(review);
+                Subscribe(data, review.Id, review.Owner.Data, CREATES);
+                return review;
+            });
+        }
+
+        public static ReviewInfo EditMergeRequestStatus(
+            RepositorySpec repSpec, long reviewId, MergeRequestStatus status)
+        {
+            return Update(repSpec, reviewId, review => review.MergeRequestStatus = status);
+        }
+
+        public static ReviewInfo UpdateTitle(RepositorySpec repSpec, long reviewId, string title)
+        {
+            return Update(repSpec, reviewId, review => review.Title = title);
+        }
+
+        public static ReviewInfo UpdateDescription(RepositorySpec repSpec, long reviewId, string description)
+        {
+            return Update(repSpec, reviewId, review => review.Comment = description);
+        }
+
+        public static ReviewInfo UpdateDestination(
+            RepositorySpec repSpec, long reviewId, long destinationBranchId)
+        {
+            return Update(repSpec, reviewId, review => review.MergeDestinationBranchId = destinationBranchId);
+        }
+
+        public static ReviewInfo AddReviewer(RepositorySpec repSpec, long reviewId, SEID reviewer)
+        {
+            return Update(repSpec, reviewId, review =>
+            {
+                if (review.Reviewers.Any(r => r.Reviewer.Equals(reviewer)))
+                    return;
+
+                review.Reviewers.Add(new CodeReviewerInfo { Reviewer = reviewer, Status = CodeReviewStatus.Pending });
+            });
+        }
+
+        public static ReviewInfo RemoveReviewer(RepositorySpec repSpec, long reviewId, SEID reviewer)
+        {
+            return Update(repSpec, reviewId, review =>
+            {
+                review.Reviewers.RemoveAll(r => r.Reviewer.Equals(reviewer));
+                UpdateReviewStatus(review);
+            });
+        }
+
+        // Asks a reviewer to review again: their vote goes back to pending.
+        public static ReviewInfo ReRequestReview(RepositorySpec repSpec, long reviewId, SEID reviewer)
+        {
+            return Update(repSpec, reviewId, review =>
+            {
+                CodeReviewerInfo info = review.Reviewers.FirstOrDefault(r => r.Reviewer.Equals(reviewer));
+
+                if (info == null)
+                    throw new CmClientException("{0} is not a reviewer of the code review.", reviewer.Data);
+
+                info.Status = CodeReviewStatus.Pending;
+                UpdateReviewStatus(review);
+            });
+        }
+
+        // The user's own vote, with an optional comment kept in the review's conversation; a user
+        // who was not a reviewer becomes one.
+        public static ReviewInfo SetReviewerStatus(
+            RepositorySpec repSpec, long reviewId, string user, CodeReviewStatus status, string comment)
+        {
+            return Store.Update(repSpec, data =>
+            {
+                ReviewInfo review = Get(data, reviewId);
+                SEID seid = new SEID(user);
+                CodeReviewerInfo info = review.Reviewers.FirstOrDefault(r => r.Reviewer.Equals(seid));
+
+                if (info == null)
+                {
+                    info = new CodeReviewerInfo { Reviewer = seid };
+                    review.Reviewers.Add(info);
+                }
+
+                info.Status = status;
+                UpdateReviewStatus(review);
+                review.UtcModifiedTimeStamp = DateTime.UtcNow;
+
+                if (!string.IsNullOrWhiteSpace(comment))
+                {
+                    data.ReviewComments.Add(new ReviewCommentData
+                    {
+                        Id = data.NewObjectId(),
+                        ReviewId = reviewId,
+                        Owner = user,
+                        Text = comment,
+                        Date = DateTime.UtcNow
+                    });
+                    review.UserCommentsCount++;
+                }
+
+                Subscribe(data, reviewId, user, PARTICIPATES);
+                return review;
+            });
+        }
+
+        public static ReviewSubscriptionData GetSubscription(RepositorySpec repSpec, long reviewId, string user)
+        {
+            return Store.Load(repSpec).ReviewSubscriptions.FirstOrDefault(
+                s => s.ReviewId == reviewId && s.User == user);
+        }
+
+        public static void Subscribe(RepositorySpec repSpec, long reviewId, string user)
+        {
+            Store.Update(repSpec, data =>
+            {
+                Get(data, reviewId);
+                Subscribe(data, reviewId, user, WATCHER);
+                return data;
+            });
+        }
+
+        public static void Unsubscribe(RepositorySpec repSpec, long reviewId, string user)
+        {
+            Store.Update(repSpec, data =>
+                data.ReviewSubscriptions.RemoveAll(s => s.ReviewId == reviewId && s.User == user));
+        }
+
+        static void Subscribe(RepositoryData data, long reviewId, string user, string reason)
+        {
+            if (data.ReviewSubscriptions.Any(s => s.ReviewId == reviewId && s.User == user))
+                return;
+
+            data.ReviewSubscriptions.Add(new ReviewSubscriptionData
+            {
+                ReviewId = reviewId,
+                User = user,
+                Reason = reason
+            });
+        }
+
+        // Any change request makes the review need rework; all reviewers approving makes it
+        // reviewed.
+        static void UpdateReviewStatus(ReviewInfo review)
+        {
+            if (review.Reviewers.Any(r => r.Status == CodeReviewStatus.Rejected ||
+                                         r.Status == CodeReviewStatus.ReworkRequired))
+            {
+                review.Status = (int)CodeReviewStatus.ReworkRequired;
+                return;
+            }
+
+            review.Status = review.Reviewers.Count > 0 && review.Reviewers.All(
+                r => r.Status == CodeReviewStatus.Approved || r.Status == CodeReviewStatus.Reviewed)
+                ? (int)CodeReviewStatus.Reviewed
+                : (int)CodeReviewStatus.UnderReview;
+        }
+
+        public static ReviewInfo Update(RepositorySpec repSpec, long reviewId, Action<ReviewInfo> change)
+        {
+            return Store.Update(repSpec, data =>
+            {
+                ReviewInfo review = Get(data, reviewId);
+                change(review);
+                review.UtcModifiedTimeStamp = DateTime.UtcNow;
+                return review;
+            });
+        }
+
+        // Whether merging the source branch's head into the destination's would conflict.
+        public static bool HasMergeConflicts(RepositoryData data, BranchInfo source, BranchInfo destination)
+        {
+            long ancestor = Merges.FindCommonAncestor(data, source.Changeset, destination.Changeset);
+
+            if (ancestor < 0)
+                return false;
+
+            return Merges.Calculate(
+                Merges.GetTree(data, ancestor),
+                Merges.GetTree(data, source.Changeset),
+                Merges.GetTree(data, destination.Changeset)).Any(
+                    item => item.Kind != MergeItemKind.Added &&
+                            item.Kind != MergeItemKind.Changed &&
+                            item.Kind != MergeItemKind.Deleted);
+        }
+
+        public static void HideBranch(RepositorySpec repSpec, long branchId)
+        {
+            Store.Update(repSpec, data =>
+            {
+                BranchInfo branch = data.Branches.FirstOrDefault(b => b.Id == branchId);
+
+                if (branch == null)
+                    throw new CmClientException("The branch '{0}' does not exist.", branchId);
+
+                branch.IsHidden = true;
+                return branch;
+            });
+        }
+
+        public const string CREATES = "creates";
+        public const string PARTICIPATES = "participates";
+        public const string WATCHER = "watcher";
+
+        public static ReviewInfo Get(RepositoryData data, long reviewId)
+        {
+            ReviewInfo result = data.Reviews.FirstOrDefault(r => r.Id == reviewId);
+
+            if (result == null)
+                throw new CmClientException("The code review '{0}' does not exist.", reviewId);
+
+            return result;
+        }
+
+        // The branches a branch comes from, the farthest first: each branch starts at a
+        // changeset of the branch before it.
+        public static List<BranchInfo> GetAncestorBranches(RepositorySpec repSpec, long branchId)
+        {
+            RepositoryData data = Store.Load(repSpec);
+            List<BranchInfo> result = new List<BranchInfo>();
+            BranchInfo branch = data.Branches.FirstOrDefault(b => b.Id == branchId);
+
+            while (branch != null)
+            {
+                BranchInfo parent = GetParentBranch(data, branch);
+
+                if (parent == null || result.Contains(parent) || parent.Id == branchId)
+                    break;
+
+                result.Insert(0, parent);
+                branch = parent;
+            }
+
+            return result;
+        }
+
+        static BranchInfo GetParentBranch(RepositoryData data, BranchInfo branch)
+        {
+            ChangesetInfo first = data.Changesets
+                .Where(c => c.BranchId == branch.Id)
+                .OrderBy(c => c.ChangesetId)
+                .FirstOrDefault();
+
+            long baseChangesetId = first != null ? first.ParentId : branch.Changeset;
+            ChangesetInfo baseChangeset = data.Changesets.FirstOrDefault(
+                c => c.ChangesetId == baseChangesetId);
+
+            if (baseChangeset != null && baseChangeset.BranchId != branch.Id)
+                return data.Branches.FirstOrDefault(b => b.Id == baseChangeset.BranchId);
+
+            return data.Branches.FirstOrDefault(b => b.Id == branch.ParentId);
+        }
+    }
+}
