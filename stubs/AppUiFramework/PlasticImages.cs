@@ -216,6 +216,11 @@ namespace AppUiFramework
             return CreateBlankImage(ThemeBrushes.GetBrush(tint));
         }
 
+        public static IImage GetWarningBranchIcon(ThemeBrushes.Name tint)
+        {
+            return GetImage(Name.WarnMessage, tint);
+        }
+
         public static IImage GetFileIcon(string path)
         {
             return CreateBlankImage(null);

@@ -6,6 +6,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
@@ -155,6 +156,20 @@ namespace AppUiFramework.Exceptions
         public void UnsetSelectedSegmentChangedEvent(Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler)
         {
             buttonGroup.SelectedSegmentChanged -= ToEventHandler(Unwrap(buttonGroup, handler));
+        }
+
+        public void SetRowExpandingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanding += Wrap<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>(
+                source, handler, (sender, e) => handler(sender, e));
+        }
+
+        public void UnsetRowExpandingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanding -= (EventHandler<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>)
+                Remove(source, handler);
         }
 
         public void SetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)

@@ -89,6 +89,11 @@ namespace AppUiFramework.DataGrid.Tree
             return mSource.RowSelection.SelectedItems.Where(n => n != null).ToList();
         }
 
+        public List<IPlasticTreeNode> GetSelectedNodes()
+        {
+            return GetAllSelection();
+        }
+
         public IPlasticTreeNode GetSelectedNode()
         {
             return mSource.RowSelection.SelectedItem;

@@ -1,0 +1,54 @@
+// Stands in for the UI framework's operations on a tree grid's rows by model node: find the row
+// showing a node, expand or collapse it.
+using System.Collections.Generic;
+
+using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
+
+using PlasticGui;
+
+namespace AppUiFramework.DataGrid.Tree
+{
+    public static class TreeOperations
+    {
+        public static int FindRowIndex(
+            TreeDataGrid tree, IPlasticTreeNode node, IEqualityComparer<IPlasticTreeNode> comparer)
+        {
+            comparer = comparer ?? EqualityComparer<IPlasticTreeNode>.Default;
+
+            for (int i = 0; i < tree.Rows.Count; i++)
+            {
+                if (comparer.Equals((IPlasticTreeNode)tree.Rows[i].Model, node))
+                    return i;
+            }
+
+            return -1;
+        }
+
+        public static void Expand(
+            TreeDataGrid tree, IPlasticTreeNode node, IEqualityComparer<IPlasticTreeNode> comparer)
+        {
+            SetExpanded(tree, node, comparer, true);
+        }
+
+        public static void Collapse(
+            TreeDataGrid tree, IPlasticTreeNode node, IEqualityComparer<IPlasticTreeNode> comparer)
+        {
+            SetExpanded(tree, node, comparer, false);
+        }
+
+        static void SetExpanded(
+            TreeDataGrid tree, IPlasticTreeNode node, IEqualityComparer<IPlasticTreeNode> comparer, bool bExpanded)
+        {
+            int index = FindRowIndex(tree, node, comparer);
+
+            if (index < 0)
+                return;
+
+            HierarchicalRow<IPlasticTreeNode> row = tree.Rows[index] as HierarchicalRow<IPlasticTreeNode>;
+
+            if (row != null && row.IsExpanded != bExpanded)
+                row.IsExpanded = bExpanded;
+        }
+    }
+}
