@@ -116,10 +116,13 @@ namespace StandInServer
                 }
 
                 MoveHeads(sourceData, data, changesets, changesetIds);
+                RecordPartner(data, branchGuid, source);
                 CopyMergeLinks(sourceData, data, changesetIds);
                 CopyLabels(sourceData, data, changesetIds);
                 return count;
             });
+
+            Store.Update(source, data => RecordPartner(data, branchGuid, destination));
 
             if (!bFetchData)
                 return introduced;
@@ -131,6 +134,26 @@ namespace StandInServer
             }
 
             return introduced;
+        }
+
+        public static ReplicationSourceData GetLatestPartner(RepositorySpec repSpec, Guid? branchGuid)
+        {
+            return Store.Load(repSpec).ReplicationSources
+                .Where(r => branchGuid == null || r.BranchGuid == branchGuid)
+                .OrderByDescending(r => r.UtcDate)
+                .FirstOrDefault();
+        }
+
+        static int RecordPartner(RepositoryData data, Guid branchGuid, RepositorySpec partner)
+        {
+            data.ReplicationSources.Add(new ReplicationSourceData
+            {
+                BranchGuid = branchGuid,
+                Server = partner.Server,
+                Repository = partner.Name,
+                UtcDate = DateTime.UtcNow
+            });
+            return data.ReplicationSources.Count;
         }
 
         static void MapBranch(

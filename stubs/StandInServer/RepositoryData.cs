@@ -32,6 +32,8 @@ namespace StandInServer
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
         public List<SecuredPathInfo> SecuredPaths { get; set; } =
             new List<SecuredPathInfo>();
+        public List<ReplicationSourceData> ReplicationSources { get; set; } =
+            new List<ReplicationSourceData>();
         public List<ReviewSubscriptionData> ReviewSubscriptions { get; set; } =
             new List<ReviewSubscriptionData>();
 
@@ -74,6 +76,15 @@ namespace StandInServer
         public string User { get; set; }
         // why the user follows the review: "creates", "participates", "watcher"
         public string Reason { get; set; }
+    }
+
+    // A repository a branch was last replicated with, in either direction.
+    public class ReplicationSourceData
+    {
+        public System.Guid BranchGuid { get; set; }
+        public string Server { get; set; }
+        public string Repository { get; set; }
+        public System.DateTime UtcDate { get; set; }
     }
 
     public class PermissionData

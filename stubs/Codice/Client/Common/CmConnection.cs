@@ -1,4 +1,5 @@
-// Stand-in for the client library's server connection: who the current user is on a server.
+// Stand-in for the client library's server connection: who the current user is on a server, and
+// the connection profiles.
 using Codice.CM.Common;
 
 namespace Codice.Client.Common
@@ -15,6 +16,12 @@ namespace Codice.Client.Common
             return new SEID(StandInServer.ClientConfiguration.GetUser());
         }
 
+        public ProfileManager GetProfileManager()
+        {
+            return mProfileManager;
+        }
+
         static readonly CmConnection mInstance = new CmConnection();
+        readonly ProfileManager mProfileManager = new ProfileManager();
     }
 }
