@@ -2,9 +2,9 @@
 // array of controls, and the order says which docked side claims its room first.
 using System.Collections.Generic;
 
-using Avalonia.Controls;
-
-namespace AppUiFramework
+// The framework puts the filler and its orders beside DockPanel, so callers reach them through
+// Avalonia.Controls.
+namespace Avalonia.Controls
 {
     public enum DockPanelChildrenOrder
     {
@@ -17,12 +17,6 @@ namespace AppUiFramework
         Anticlockwise,
         LeftStatusRightTop
     }
-}
-
-// The framework puts the filler beside DockPanel, so callers reach it through Avalonia.Controls.
-namespace Avalonia.Controls
-{
-    using AppUiFramework;
 
     public static class DockPanelExtensions
     {

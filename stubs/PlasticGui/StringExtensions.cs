@@ -3,10 +3,6 @@ namespace PlasticGui
 {
     public static class StringExtensions
     {
-        public static string PrependWhitespace(this string text)
-        {
-            return string.IsNullOrEmpty(text) ? text : " " + text;
-        }
 
         public static string ReplaceTabsBySpaces(this string text)
         {

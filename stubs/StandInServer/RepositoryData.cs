@@ -61,6 +61,8 @@ namespace StandInServer
     {
         public long Id { get; set; }
         public long ReviewId { get; set; }
+        // the comment this one replies to; 0 for none
+        public long ParentId { get; set; }
         public long RevisionId { get; set; }
         public long ChangesetId { get; set; }
         public string Owner { get; set; }

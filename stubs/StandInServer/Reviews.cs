@@ -144,6 +144,78 @@ namespace StandInServer
             });
         }
 
+        public static ReviewCommentData AddComment(
+            RepositorySpec repSpec, long reviewId, string user, string text, long parentId)
+        {
+            return Store.Update(repSpec, data =>
+            {
+                ReviewInfo review = Get(data, reviewId);
+
+                if (parentId != 0 && !data.ReviewComments.Any(c => c.Id == parentId && c.ReviewId == reviewId))
+                    throw new CmClientException("The comment '{0}' does not exist.", parentId);
+
+                ReviewCommentData comment = new ReviewCommentData
+                {
+                    Id = data.NewObjectId(),
+                    ReviewId = reviewId,
+                    ParentId = parentId,
+                    Owner = user,
+                    Text = text,
+                    Date = DateTime.UtcNow
+                };
+                data.ReviewComments.Add(comment);
+                review.UserCommentsCount++;
+                review.UtcModifiedTimeStamp = DateTime.UtcNow;
+                Subscribe(data, reviewId, user, PARTICIPATES);
+                return comment;
+            });
+        }
+
+        public static void EditComment(RepositorySpec repSpec, long commentId, string user, string text)
+        {
+            Store.Update(repSpec, data =>
+            {
+                ReviewCommentData comment = GetOwnComment(data, commentId, user);
+                comment.Text = text;
+                return comment;
+            });
+        }
+
+        // A comment goes with its replies.
+        public static void DeleteComment(RepositorySpec repSpec, long commentId, string user)
+        {
+            Store.Update(repSpec, data =>
+            {
+                ReviewCommentData comment = GetOwnComment(data, commentId, user);
+                List<long> deleted = new List<long> { comment.Id };
+
+                for (int i = 0; i < deleted.Count; i++)
+                    deleted.AddRange(data.ReviewComments.Where(c => c.ParentId == deleted[i]).Select(c => c.Id));
+
+                data.ReviewComments.RemoveAll(c => deleted.Contains(c.Id));
+
+                ReviewInfo review = data.Reviews.FirstOrDefault(r => r.Id == comment.ReviewId);
+
+                if (review != null)
+                    review.UserCommentsCount = Math.Max(0, review.UserCommentsCount - deleted.Count);
+
+                return comment;
+            });
+        }
+
+        static ReviewCommentData GetOwnComment(RepositoryData data, long commentId, string user)
+        {
+            ReviewCommentData comment = data.ReviewComments.FirstOrDefault(c => c.Id == commentId);
+
+            if (comment == null)
+                throw new CmClientException("The comment '{0}' does not exist.", commentId);
+
+            if (comment.Owner != user)
+                throw new CmClientException("Only {0} can change the comment.", comment.Owner);
+
+            return comment;
+        }
+
         public static ReviewSubscriptionData GetSubscription(RepositorySpec repSpec, long reviewId, string user)
         {
             return Store.Load(repSpec).ReviewSubscriptions.FirstOrDefault(

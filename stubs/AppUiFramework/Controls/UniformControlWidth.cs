@@ -6,7 +6,7 @@ namespace AppUiFramework.Controls
 {
     public static class UniformControlWidth
     {
-        public static void MakeUniformWidths(Control[] controls)
+        public static void MakeUniformWidths(params Control[] controls)
         {
             double width = 0;
 

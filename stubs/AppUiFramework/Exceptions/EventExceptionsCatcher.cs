@@ -254,13 +254,13 @@ namespace AppUiFramework.Exceptions
         }
 
         public void SetTextChangedEvent(
-            Controls.RichTextBox.RichTextBox textBox, EventHandler<EventArgs> handler)
+            AvaloniaEdit.TextEditor textBox, EventHandler<EventArgs> handler)
         {
             textBox.TextChanged += ToEventHandler(Wrap(textBox, handler));
         }
 
         public void UnsetTextChangedEvent(
-            Controls.RichTextBox.RichTextBox textBox, EventHandler<EventArgs> handler)
+            AvaloniaEdit.TextEditor textBox, EventHandler<EventArgs> handler)
         {
             textBox.TextChanged -= ToEventHandler(Unwrap(textBox, handler));
         }

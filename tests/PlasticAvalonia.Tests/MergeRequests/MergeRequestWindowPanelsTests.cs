@@ -19,6 +19,7 @@ using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.MergeRequestStatusPanel;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Header;
 
@@ -142,6 +143,65 @@ namespace PlasticAvalonia.Tests.MergeRequests
             }
         }
 
+        [AvaloniaFact]
+        public void CommentsAreWrittenRepliedEditedDeletedAndTheRequestClosed()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open, new List<SEID>());
+
+                ReviewWindow window = new ReviewWindow(fixture, review);
+                window.Show();
+                DialogDriver.RunPendingWork();
+
+                window.WritePanel.CommentTextBox.Text = "Why a new class?";
+                DialogDriver.Click(window.WritePanel.CommentButton);
+
+                Assert.Equal(string.Empty, window.WritePanel.CommentTextBox.Text);
+                WriteReplyPanel replyPanel = window.CommentsPanel.GetLogicalDescendants().OfType<WriteReplyPanel>().Single();
+                replyPanel.TextBox.Text = "It keeps the merge apart";
+                DialogDriver.Click(replyPanel.ReplyButton);
+
+                EditableCommentPanel reply = window.CommentsPanel.GetLogicalDescendants()
+                    .OfType<RepliesExpander>().Single()
+                    .GetLogicalDescendants().OfType<EditableCommentPanel>().Single();
+                reply.EnterEditMode();
+                reply.GetLogicalDescendants().OfType<RichTextBox>().Single().Text = "It keeps the merge on its own";
+                DialogDriver.Click(reply.GetLogicalDescendants().OfType<Button>().Single(
+                    b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.SaveButton)));
+
+                List<StandInServer.ReviewCommentData> stored = StandInServer.Store.Load(fixture.RepSpec).ReviewComments;
+                Assert.Equal("It keeps the merge on its own", stored.Single(c => c.ParentId != 0).Text);
+                Assert.Equal(stored.Single(c => c.ParentId == 0).Id, stored.Single(c => c.ParentId != 0).ParentId);
+
+                CommentActionsButton replyActions = window.CommentsPanel.GetLogicalDescendants()
+                    .OfType<RepliesExpander>().Single()
+                    .GetLogicalDescendants().OfType<CommentActionsButton>().Single();
+                MenuItem delete = ((MenuFlyout)replyActions.GetLogicalDescendants()
+                    .OfType<AppUiFramework.Controls.DropDownButton>().Single().Flyout)
+                    .Items.OfType<MenuItem>().Single(
+                        m => m.Header as string == PlasticLocalization.GetString(PlasticLocalization.Name.Deletelabel));
+                delete.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(MenuItem.ClickEvent));
+                DialogDriver.RunPendingWork();
+
+                Assert.Single(StandInServer.Store.Load(fixture.RepSpec).ReviewComments);
+                Assert.Empty(window.CommentsPanel.GetLogicalDescendants().OfType<RepliesExpander>());
+
+                window.WritePanel.CommentTextBox.Text = "Done in another branch";
+                window.WritePanel.CloseMergeRequestSplitButton.RaiseEvent(
+                    new Avalonia.Interactivity.RoutedEventArgs(SplitButton.ClickEvent));
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(MergeRequestStatus.Closed, Load(fixture, review.Id).MergeRequestStatus);
+                Assert.Equal(2, StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Count);
+                Assert.True(window.WritePanel.ReopenMergeRequestButton.IsVisible);
+                window.Close();
+            }
+        }
+
         static Button DescriptionButton(ReviewWindow window, PlasticLocalization.Name text)
         {
             return window.DescriptionPanel.GetLogicalDescendants().OfType<Button>().First(
@@ -161,6 +221,9 @@ namespace PlasticAvalonia.Tests.MergeRequests
             UsersCompletionPopup.IDataProvider
         {
             internal DescriptionPanel DescriptionPanel;
+            internal WriteConversationPanel WritePanel;
+            internal StackPanel CommentsPanel = new StackPanel();
+            CodeReviewOperations mOperations;
             internal IList<string> Users;
             internal CodeReviewOperations Operations;
             internal ReviewersPanel ReviewersPanel;
@@ -186,11 +249,15 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 CompletedPanel = new CompletedMergeRequestStatusPanel(operations);
                 Operations = operations;
                 DescriptionPanel = new DescriptionPanel(fixture.RepSpec, review.Id, this, this);
+                WritePanel = new WriteConversationPanel(review.MergeRequestStatus, operations, this);
+                mOperations = operations;
 
                 StackPanel content = new StackPanel();
                 content.Children.Add(TitlePanel);
                 content.Children.Add(StatusPanel.Button);
                 content.Children.Add(DescriptionPanel);
+                content.Children.Add(WritePanel);
+                content.Children.Add(CommentsPanel);
                 content.Children.Add(ReviewersPanel);
                 content.Children.Add(ConflictsSection);
                 content.Children.Add(MergeSection);
@@ -230,6 +297,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 CompletedPanel.IsVisible =
                     status == MergeRequestStatus.Merged || status == MergeRequestStatus.Closed;
                 ConflictsSection.SetConflictsInfo(hasConflicts, reviewedBranch, baseBranch);
+                WritePanel.SetMergeRequestStatus(status);
                 MergeSection.SetMergeInfo(status, reviewedBranch, baseBranch, hasConflicts, isCurrentUserAdmin);
             }
 
@@ -242,6 +310,13 @@ namespace PlasticAvalonia.Tests.MergeRequests
             {
                 DescriptionPanel.SetDescription(comments.FirstOrDefault(
                     c => c.CommentType == ConversationComment.Type.MergeRequestDescription));
+
+                CommentsPanel.Children.Clear();
+                foreach (ConversationComment comment in comments.Where(
+                    c => c.CommentType == ConversationComment.Type.ConversationCreated))
+                {
+                    CommentsPanel.Children.Add(new ConversationCommentPanel(comment, currentUser, mOperations, this));
+                }
             }
 
             IList<string> UsersCompletionPopup.IDataProvider.GetUsers()

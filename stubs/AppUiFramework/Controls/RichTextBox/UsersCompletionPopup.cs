@@ -20,12 +20,12 @@ namespace AppUiFramework.Controls.RichTextBox
         }
 
         public static UsersCompletionPopup Install(
-            RichTextBox textBox, IDataProvider dataProvider, string trigger)
+            AvaloniaEdit.TextEditor textBox, IDataProvider dataProvider, string trigger)
         {
             return new UsersCompletionPopup(textBox, dataProvider, trigger);
         }
 
-        UsersCompletionPopup(RichTextBox textBox, IDataProvider dataProvider, string trigger)
+        UsersCompletionPopup(AvaloniaEdit.TextEditor textBox, IDataProvider dataProvider, string trigger)
         {
             mTextBox = textBox;
             mDataProvider = dataProvider;
@@ -81,7 +81,7 @@ namespace AppUiFramework.Controls.RichTextBox
 
         CompletionWindow mWindow;
 
-        readonly RichTextBox mTextBox;
+        readonly AvaloniaEdit.TextEditor mTextBox;
         readonly IDataProvider mDataProvider;
         readonly string mTrigger;
     }

@@ -37,6 +37,19 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         UserGroupData AskForUser(RepositorySpec repSpec);
     }
 
+    public interface IConversationDetailsPanelOperations
+    {
+        void AddComment(string text, IProgressControls progressControls, System.Action afterAction);
+        void AddReplyComment(
+            string text, CodeReviewCommentInfo parent, IProgressControls progressControls, System.Action afterAction);
+        void Edit(CodeReviewCommentInfo comment, IProgressControls progressControls);
+        void Delete(CodeReviewCommentInfo comment);
+        void CloseMergeRequest(string text, IProgressControls progressControls, System.Action afterAction);
+        void ReopenMergeRequest(string text, IProgressControls progressControls, System.Action afterAction);
+        void ConvertToDraft(string text, IProgressControls progressControls, System.Action afterAction);
+        void MarkAsOpen(string text, IProgressControls progressControls, System.Action afterAction);
+    }
+
     public interface ICompletedMergeRequestStatusPanelOperations
     {
         void HideBranch();
@@ -70,7 +83,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         IHeaderPanelOperations,
         IReviewersPanelOperations,
         IStatusPanelOperations,
-        ICompletedMergeRequestStatusPanelOperations
+        ICompletedMergeRequestStatusPanelOperations,
+        IConversationDetailsPanelOperations
     {
         public bool IsMergeRequest { get { return mReviewInfo != null && mReviewInfo.IsMergeRequest; } }
         public ReviewInfo ReviewInfo { get { return mReviewInfo; } }
@@ -108,12 +122,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             bool hasConflicts = false;
             bool isCurrentUserAdmin = false;
             SecurityMember[] users = null;
+            List<StandInServer.ReviewCommentData> reviewComments = null;
 
             RunOnServer(() =>
             {
                 currentUser = CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data;
                 StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
                 review = StandInServer.Reviews.Get(data, mReviewInfo.Id);
+                reviewComments = data.ReviewComments.Where(c => c.ReviewId == review.Id).ToList();
 
                 if (review.TargetType == ObjectType.Branch)
                     reviewedBranch = data.Branches.FirstOrDefault(b => b.Id == review.TargetId);
@@ -137,6 +153,9 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
                 if (description != null)
                     comments.Add(description);
+
+                comments.AddRange(ConversationComment.FromReviewComments(
+                    reviewComments, review.RepId));
 
                 mWindow.ShowConversation(comments, new ResolvedUser(new SEID(currentUser), currentUser));
 
@@ -201,6 +220,101 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 return;
 
             RunAndReload(() => StandInServer.Reviews.HideBranch(mRepSpec, mReviewInfo.TargetId));
+        }
+
+        void IConversationDetailsPanelOperations.AddComment(
+            string text, IProgressControls progressControls, System.Action afterAction)
+        {
+            RunAndReload(progressControls, () => StandInServer.Reviews.AddComment(
+                mRepSpec, mReviewInfo.Id, GetCurrentUser(), text, 0), afterAction);
+        }
+
+        void IConversationDetailsPanelOperations.AddReplyComment(
+            string text, CodeReviewCommentInfo parent, IProgressControls progressControls, System.Action afterAction)
+        {
+            RunAndReload(progressControls, () => StandInServer.Reviews.AddComment(
+                mRepSpec, mReviewInfo.Id, GetCurrentUser(), text, parent.Id), afterAction);
+        }
+
+        void IConversationDetailsPanelOperations.Edit(
+            CodeReviewCommentInfo comment, IProgressControls progressControls)
+        {
+            RunAndReload(progressControls, () => StandInServer.Reviews.EditComment(
+                mRepSpec, comment.Id, GetCurrentUser(), comment.Comment), null);
+        }
+
+        void IConversationDetailsPanelOperations.Delete(CodeReviewCommentInfo comment)
+        {
+            RunAndReload(() => StandInServer.Reviews.DeleteComment(
+                mRepSpec, comment.Id, GetCurrentUser()));
+        }
+
+        void IConversationDetailsPanelOperations.CloseMergeRequest(
+            string text, IProgressControls progressControls, System.Action afterAction)
+        {
+            ChangeStatus(MergeRequestStatus.Closed, text, progressControls, afterAction);
+        }
+
+        void IConversationDetailsPanelOperations.ReopenMergeRequest(
+            string text, IProgressControls progressControls, System.Action afterAction)
+        {
+            ChangeStatus(MergeRequestStatus.Open, text, progressControls, afterAction);
+        }
+
+        void IConversationDetailsPanelOperations.ConvertToDraft(
+            string text, IProgressControls progressControls, System.Action afterAction)
+        {
+            ChangeStatus(MergeRequestStatus.Draft, text, progressControls, afterAction);
+        }
+
+        void IConversationDetailsPanelOperations.MarkAsOpen(
+            string text, IProgressControls progressControls, System.Action afterAction)
+        {
+            ChangeStatus(MergeRequestStatus.Open, text, progressControls, afterAction);
+        }
+
+        // The text, when there is one, goes to the conversation with the status change.
+        void ChangeStatus(
+            MergeRequestStatus status, string text, IProgressControls progressControls, System.Action afterAction)
+        {
+            RunAndReload(progressControls, () =>
+            {
+                if (!string.IsNullOrWhiteSpace(text))
+                    StandInServer.Reviews.AddComment(mRepSpec, mReviewInfo.Id, GetCurrentUser(), text, 0);
+
+                StandInServer.Reviews.EditMergeRequestStatus(mRepSpec, mReviewInfo.Id, status);
+            }, afterAction);
+        }
+
+        string GetCurrentUser()
+        {
+            return CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data;
+        }
+
+        void RunAndReload(
+            IProgressControls progressControls, System.Action serverOperation, System.Action afterAction)
+        {
+            progressControls.ShowProgress(string.Empty);
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter(10);
+            waiter.Execute(() => serverOperation(), () =>
+            {
+                progressControls.HideProgress();
+
+                if (waiter.Exception != null)
+                {
+                    progressControls.ShowError(waiter.Exception.Message);
+                    return;
+                }
+
+                if (afterAction != null)
+                    afterAction();
+
+                if (mCodeReviewsViewRefresher != null)
+                    mCodeReviewsViewRefresher.Refresh();
+
+                LoadReview();
+            });
         }
 
         // A reviewer's vote is kept as approved, rejected or pending; the status popup speaks

@@ -97,7 +97,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
             // of the bold user name in the same block.
             usernameTextBlock.Inlines.Add(new Run(
                 Time.GetTimeAgoString(comment.Info.LocalTimeStamp).ToLower().PrependWhitespace()) {
-                    Foreground = Theme.ThemeBrushes.GetBrush(Theme.ThemeBrushes.Name.DescriptionTextForeground)});
+                    Foreground = AppUiFramework.Theme.ThemeBrushes.GetBrush(AppUiFramework.Theme.ThemeBrushes.Name.DescriptionTextForeground)});
 
             mCommentPanel = new EditableCommentPanel(comment, conversationDetailsPanelOperations, usersProvider);
             mCommentPanel.Margin = AppUiFramework.ControlBuilder.Margin.DefaultLeft;

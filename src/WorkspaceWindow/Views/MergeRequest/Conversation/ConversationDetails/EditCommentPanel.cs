@@ -6,7 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 
 using AvaloniaEdit;
-using AvaloniaEdit.TextArea;
 
 using AppUiFramework.Exceptions;
 

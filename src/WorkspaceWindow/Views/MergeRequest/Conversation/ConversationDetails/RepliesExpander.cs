@@ -10,7 +10,7 @@ using Codice.CM.Common;
 
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Theme;
 
 using PlasticGui;
@@ -76,7 +76,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
             ExpanderProperties.SetContentBackground(this,null);
             Expanders.AddLinkClass(this);
             HorizontalContentAlignment = HorizontalAlignment.Stretch;
-            Margin = Margin.DefaultTop;
+            Margin = AppUiFramework.ControlBuilder.Margin.DefaultTop;
             // The expander starts open, so the first header must be the "hide" text. OnExpanded
             // does not run for this initial value.
             IsExpanded = true;
@@ -84,7 +84,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
 
             StackPanel panel = new StackPanel();
             panel.Spacing = 5;
-            panel.Margin = Margin.DefaultTop;
+            panel.Margin = AppUiFramework.ControlBuilder.Margin.DefaultTop;
 
             // Nested replies are flattened so a reply to a reply shows at the same level. Sorting
             // after flattening orders by time across all depths, not per branch.
@@ -155,7 +155,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
             TextBlock nameAndDateTextBlock = (TextBlock)TextBlocks.CreateSelectableTextBlock();
 
             nameAndDateTextBlock.VerticalAlignment = VerticalAlignment.Center;
-            nameAndDateTextBlock.Margin = Margin.DefaultLeft;
+            nameAndDateTextBlock.Margin = AppUiFramework.ControlBuilder.Margin.DefaultLeft;
             nameAndDateTextBlock.Inlines.Add(new Avalonia.Controls.Documents.Run(
                 reply.Owner.Name)
             {
@@ -172,7 +172,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
                 reply,
                 conversationDetailsPanelOperations,
                 usersProvider);
-            mCommentPanel.Margin = Margin.DefaultLeft;
+            mCommentPanel.Margin = AppUiFramework.ControlBuilder.Margin.DefaultLeft;
 
             // The button gets this reply's EnterEditMode, so its edit action drives this reply's
             // own panel, not the shared field.
