@@ -18,6 +18,13 @@ namespace PlasticGui
         List<WorkspaceInfo> GetAllWorkspaces();
         WorkspaceInfo[] GetAllWorkspacesArray();
         WorkspaceInfo GetWorkspaceFromPath(string path);
+        WorkspaceInfo CreateWorkspace(string wkName, string wkPath, RepositorySpec repSpec);
+        void RenameWorkspace(WorkspaceInfo wkInfo, string newName);
+        void DeleteWorkspace(WorkspaceInfo wkInfo);
+        List<RepositoryInfo> GetAllRepositories(string server);
+        RepositoryInfo CreateRepository(string server, string repName);
+        void RenameRepository(RepositorySpec repSpec, string newName);
+        void DeleteRepository(RepositorySpec repSpec);
         RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo);
         RepositoryInfo GetRootRepositoryInfo(WorkspaceInfo wkInfo);
         RepositoryInfo GetRootRepositoryInfo(string path);

@@ -31,6 +31,41 @@ namespace PlasticGui
             return Workspaces.FindFromPath(path);
         }
 
+        public WorkspaceInfo CreateWorkspace(string wkName, string wkPath, RepositorySpec repSpec)
+        {
+            return Workspaces.Create(wkName, wkPath, repSpec);
+        }
+
+        public void RenameWorkspace(WorkspaceInfo wkInfo, string newName)
+        {
+            Workspaces.Rename(wkInfo, newName);
+        }
+
+        public void DeleteWorkspace(WorkspaceInfo wkInfo)
+        {
+            Workspaces.Delete(wkInfo);
+        }
+
+        public List<RepositoryInfo> GetAllRepositories(string server)
+        {
+            return Store.GetRepositories(server);
+        }
+
+        public RepositoryInfo CreateRepository(string server, string repName)
+        {
+            return Store.CreateRepository(server, repName);
+        }
+
+        public void RenameRepository(RepositorySpec repSpec, string newName)
+        {
+            Store.RenameRepository(repSpec, newName);
+        }
+
+        public void DeleteRepository(RepositorySpec repSpec)
+        {
+            Store.DeleteRepository(repSpec);
+        }
+
         public RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo)
         {
             return Workspaces.GetRepositorySpec(wkInfo);
