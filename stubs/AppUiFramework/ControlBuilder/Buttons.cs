@@ -295,6 +295,28 @@ namespace AppUiFramework.ControlBuilder
             button.BorderThickness = new Thickness(0);
         }
 
+        /// <summary>
+        /// The menu's items are asked for each time it opens; clicking one hands its tag back.
+        /// </summary>
+        public static Controls.DropDownButton CreateDropDownButton(string text, Controls.DropDownButton.IDropDownMenu menu)
+        {
+            Controls.DropDownButton result = CreateDropDownButton(text);
+            MenuFlyout flyout = new MenuFlyout();
+            flyout.Opening += (sender, e) =>
+            {
+                flyout.Items.Clear();
+                foreach (Control item in menu.GetItems())
+                {
+                    if (item is MenuItem menuItem)
+                        menuItem.Click += (s, args) => Exceptions.EventExceptionsCatcher.Run(
+                            () => menu.OnClick(menuItem.Tag as string));
+                    flyout.Items.Add(item);
+                }
+            };
+            result.Flyout = flyout;
+            return result;
+        }
+
         const int MIN_BUTTON_WIDTH = 80;
         const int DEFAULT_ICON_SIZE = 16;
         const int SMALL_ICON_SIZE = 12;

@@ -18,6 +18,13 @@ namespace PlasticGui
         List<WorkspaceInfo> GetAllWorkspaces();
         WorkspaceInfo[] GetAllWorkspacesArray();
         WorkspaceInfo GetWorkspaceFromPath(string path);
+        WorkspaceInfo CreateWorkspace(string wkName, string wkPath, RepositorySpec repSpec);
+        void RenameWorkspace(WorkspaceInfo wkInfo, string newName);
+        void DeleteWorkspace(WorkspaceInfo wkInfo);
+        List<RepositoryInfo> GetAllRepositories(string server);
+        RepositoryInfo CreateRepository(string server, string repName);
+        void RenameRepository(RepositorySpec repSpec, string newName);
+        void DeleteRepository(RepositorySpec repSpec);
         RepositorySpec GetRepositorySpec(WorkspaceInfo wkInfo);
         RepositoryInfo GetRootRepositoryInfo(WorkspaceInfo wkInfo);
         RepositoryInfo GetRootRepositoryInfo(string path);
@@ -35,6 +42,9 @@ namespace PlasticGui
         MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
         Guid GetProjectGuid(RepositorySpec repSpec);
         QueryResult FindQuery(WorkspaceInfo wkInfo, string query);
+        AttributeRealizationInfo[] GetAttributeRealizations(RepositorySpec repSpec, long objectId);
+        void SetAttribute(RepositorySpec repSpec, long attributeId, long objectId, string value);
+        void RemoveAttributeRealization(RepositorySpec repSpec, AttributeRealizationInfo realization);
         IIssueTrackerExtension GetIssueTracker(
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
         QueryResult FindQuery(RepositorySpec repSpec, string query);
