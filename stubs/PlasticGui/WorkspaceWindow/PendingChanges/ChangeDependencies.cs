@@ -34,10 +34,18 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             return mChildren;
         }
 
+        public IPlasticTreeNode GetParent()
+        {
+            return mParent;
+        }
+
         internal void Add(DependencyNode child)
         {
+            child.mParent = this;
             mChildren.Add(child);
         }
+
+        DependencyNode mParent;
 
         readonly List<IPlasticTreeNode> mChildren = new List<IPlasticTreeNode>();
     }
