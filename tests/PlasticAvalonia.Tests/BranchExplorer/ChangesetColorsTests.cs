@@ -42,7 +42,7 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                     rows.Select(r => r.GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text != null).Text));
 
                 ColorPickerButton picker = rows[1].GetLogicalDescendants().OfType<ColorPickerButton>().Single();
-                Button swatch = (Button)((UniformGrid)((Flyout)picker.Flyout).Content).Children[0];
+                Button swatch = ((Panel)((Flyout)picker.Flyout).Content).GetLogicalDescendants().OfType<Button>().First();
                 swatch.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
                 Assert.Same(zoe, listener.Changed);
