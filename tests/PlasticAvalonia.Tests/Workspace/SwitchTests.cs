@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Avalonia.Headless.XUnit;
@@ -59,6 +60,31 @@ namespace PlasticAvalonia.Tests.Workspace
                 Assert.True(wk.PendingChangesShown);
                 Assert.Equal("/main", StandInServer.Workspaces.GetMetadata(wk.WkInfo).BranchName);
                 Assert.Equal("changed\n", wk.ReadFile("a.txt"));
+            }
+        }
+
+        [AvaloniaFact]
+        public void ItemsThatKeepTheirChangesOnASwitchAreReported()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                BranchInfo task = StandInServer.Repository.CreateBranch(wk.RepSpec, "/main/task", 1, "task");
+                BranchInfo main = StandInServer.Repository.GetBranch(StandInServer.Store.Load(wk.RepSpec), "/main");
+                SwitchController controller = BuildAsBranchesViewDoes(wk);
+
+                Switch(controller, wk, task);
+                wk.WriteFile("a.txt", "on task\n");
+                StandInServer.Workspaces.Checkin(wk.WkInfo, null, "task change");
+                Switch(controller, wk, main);
+                wk.WriteFile("a.txt", "local\n");
+
+                wk.AnswerNextDialog<ConfirmContinueWithPendingChangesDialog>("Continue");
+                controller.SwitchToBranch(wk.RepSpec, task, null, null, SwitchController.RefreshOptions.None);
+                UpdateReportDialog report = wk.Driver.GetDialog<UpdateReportDialog>();
+
+                Assert.Equal("local\n", wk.ReadFile("a.txt"));
+                Assert.Contains("/a.txt", report.ReportList.Items.Cast<string>().Single());
+                DialogDriver.Click(report.CloseButton);
             }
         }
 
