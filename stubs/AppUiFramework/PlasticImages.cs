@@ -226,6 +226,57 @@ namespace AppUiFramework
             return CreateBlankImage(null);
         }
 
+        public static IImage GetControlledFileIcon(string path)
+        {
+            return GetFileIcon(path);
+        }
+
+        public static IImage GetChangedFileIcon(string path)
+        {
+            return CreateBlankImage(ThemeBrushes.GetBrush(ThemeBrushes.Name.WarningForeground));
+        }
+
+        public static IImage GetCheckedOutFileIcon(string path)
+        {
+            return CreateBlankImage(ThemeBrushes.GetBrush(ThemeBrushes.Name.WarningForeground));
+        }
+
+        public static IImage GetDeletedFileIcon(string path)
+        {
+            return CreateBlankImage(ThemeBrushes.GetBrush(ThemeBrushes.Name.ErrorText));
+        }
+
+        public static IImage GetIgnoredFileIcon(string path)
+        {
+            return CreateBlankImage(ThemeBrushes.GetBrush(ThemeBrushes.Name.GrayMedium));
+        }
+
+        public static IImage GetControlledDirectoryIcon()
+        {
+            return GetDirectoryIcon();
+        }
+
+        public static IImage GetCheckedOutDirectoryIcon()
+        {
+            return GetDirectoryIcon(ThemeBrushes.Name.WarningForeground);
+        }
+
+        public static IImage GetDeletedDirectoryIcon()
+        {
+            return GetDirectoryIcon(ThemeBrushes.Name.ErrorText);
+        }
+
+        public static IImage GetIgnoredDirectoryIcon()
+        {
+            return GetDirectoryIcon(ThemeBrushes.Name.GrayMedium);
+        }
+
+        // The icon of a cut item: the same placeholder, drawn at half opacity.
+        public static IImage GetSemiTransparentIcon(IImage icon)
+        {
+            return CreateBlankImage(new SolidColorBrush(Colors.Gray, 0.5));
+        }
+
         public static IImage GetDirectoryIcon()
         {
             return CreateBlankImage(null);

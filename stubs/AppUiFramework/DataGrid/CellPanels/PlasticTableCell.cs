@@ -92,6 +92,23 @@ namespace AppUiFramework.DataGrid.CellPanels
         {
         }
 
+        public PlasticTableCell(string text, IImage image, double imageHeight)
+            : this(text, null, image, imageHeight, imageHeight, StyleType.Default, ColorType.Default)
+        {
+        }
+
+        public PlasticTableCell(
+            string text, IImage image, double imageWidth, double imageHeight, StyleType styleType)
+            : this(text, null, image, imageWidth, imageHeight, styleType, ColorType.Default)
+        {
+        }
+
+        public PlasticTableCell(string text, StyleType styleType, Alignment alignment)
+            : this(text, null, null, DEFAULT_SIZE, DEFAULT_SIZE, styleType, ColorType.Default)
+        {
+            TextAlignment = alignment;
+        }
+
         public PlasticTableCell(
             string text,
             string toolTip,

@@ -18,6 +18,12 @@ namespace Codice.Client.Common
             return StandInServer.Workspaces.ToWorkspacePath(wkPath, path);
         }
 
+        // A workspace path ("/dir/file") under the workspace folder.
+        public static string ConcatWorkspacePath(string wkPath, string workspacePath)
+        {
+            return StandInServer.Workspaces.ToLocalPath(wkPath, workspacePath);
+        }
+
         public static string GetWorkspaceRelativePath(string wkPath, string path)
         {
             return Path.GetRelativePath(wkPath, path);

@@ -1,0 +1,510 @@
+// Stand-in for the GUI library's workspace explorer model: the workspace folder as a tree whose
+// folders list their items on demand, each with its pending status, size, date, type, the
+// changeset, branch and author of its loaded revision, and its lock; over the stand-in server.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Codice.Client.Commands.WkTree;
+using Codice.CM.Common;
+using StandInServer;
+
+namespace PlasticGui.WorkspaceWindow.Items
+{
+    public enum VfsFileState
+    {
+        None,
+        Online,
+        Offline
+    }
+
+    public class LockStatus
+    {
+        public string Owner { get; set; }
+        public bool IsLocked { get; set; }
+        public bool IsRetained { get; set; }
+    }
+
+    public class LockStatusCache
+    {
+        public void FillCache(WorkspaceInfo wkInfo)
+        {
+            Dictionary<string, LockStatus> locks = Store.Load(
+                Workspaces.GetRepositorySpec(wkInfo)).Locks.ToDictionary(
+                l => l.Path,
+                l => new LockStatus
+                {
+                    Owner = l.Owner,
+                    IsLocked = l.Status != "Retained",
+                    IsRetained = l.Status == "Retained"
+                });
+
+            lock (mLock)
+                mLocks = locks;
+        }
+
+        // Null when the item has no lock (or the cache was not filled).
+        public LockStatus GetLockStatus(WorkspaceTreeNode node, string fullPath)
+        {
+            lock (mLock)
+            {
+                LockStatus result;
+                return mLocks.TryGetValue(node.Path, out result) ? result : null;
+            }
+        }
+
+        Dictionary<string, LockStatus> mLocks = new Dictionary<string, LockStatus>();
+
+        readonly object mLock = new object();
+    }
+
+    public class ExpandedPathsCache
+    {
+        public List<string> GetExpandedPaths()
+        {
+            return mExpandedPaths.ToList();
+        }
+
+        public void AddExpandedPath(string relativePath)
+        {
+            mExpandedPaths.Add(relativePath);
+        }
+
+        public void RemoveExpandedPath(string relativePath)
+        {
+            mExpandedPaths.Remove(relativePath);
+        }
+
+        readonly HashSet<string> mExpandedPaths = new HashSet<string>();
+    }
+
+    public class ExpandedTree : IPlasticTree
+    {
+        public ExpandedTree(
+            WorkspaceInfo wkInfo, LockStatusCache lockStatusCache, Action branchesLoadedDelegate)
+        {
+            mWkInfo = wkInfo;
+            mBranchesLoadedDelegate = branchesLoadedDelegate;
+        }
+
+        // Reads the workspace's status and loaded revisions again and starts a new root.
+        public void Reload()
+        {
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(mWkInfo);
+            RepositorySpec repSpec = Workspaces.GetRepositorySpec(mWkInfo);
+
+            Dictionary<string, WorkspaceChangeType> status = new Dictionary<string, WorkspaceChangeType>();
+            foreach (WorkspaceChange change in Workspaces.GetStatus(mWkInfo))
+            {
+                status[change.Path] = change.Type;
+
+                if (change.OldPath != null)
+                    status[change.OldPath] = WorkspaceChangeType.Deleted;
+            }
+
+            Dictionary<string, WorkspaceTreeNode> controlled = new Dictionary<string, WorkspaceTreeNode>();
+            foreach (KeyValuePair<string, string> file in metadata.Files)
+                controlled[file.Key] = new WorkspaceTreeNode { Path = file.Key, Hash = file.Value };
+
+            mLoadedChangesetId = metadata.ChangesetId;
+            mRoot = new ExpandedTreeNode(this, null, "/", true, status, controlled, repSpec);
+        }
+
+        // Lists a folder's items again the next time they are asked for.
+        public void ReloadNode(ExpandedTreeNode node)
+        {
+            node.ClearChildren();
+        }
+
+        /// <summary>
+        /// The changeset, branch and author of a folder's loaded files come from the repository's
+        /// history, off the UI thread; the explorer is told to redraw once they are there.
+        /// </summary>
+        public void QueueBranchLoadIfNecessary(ExpandedTreeNode node)
+        {
+            List<WorkspaceTreeNode> toLoad = node.GetChildren().Cast<ExpandedTreeNode>()
+                .Append(node)
+                .Select(n => n.ControlledNode)
+                .Where(n => n != null && n.ChangesetId == 0 && n.BranchName == null)
+                .ToList();
+
+            if (toLoad.Count == 0)
+                return;
+
+            RepositorySpec repSpec = ExpandedTreeNode.GetRepositorySpec(node);
+            long loadedChangesetId = mLoadedChangesetId;
+
+            Codice.Client.Common.Threading.IThreadWaiter waiter =
+                Codice.Client.Common.Threading.ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                /*threadOperationDelegate*/ delegate
+                {
+                    RepositoryData data = Store.Load(repSpec);
+
+                    foreach (WorkspaceTreeNode controlledNode in toLoad)
+                    {
+                        ChangesetInfo revision = FindRevisionChangeset(
+                            data, loadedChangesetId, controlledNode.Path, controlledNode.Hash);
+
+                        controlledNode.Owner = revision.Owner == null ? null : revision.Owner.Data;
+                        controlledNode.ChangesetId = revision.ChangesetId;
+                        controlledNode.BranchName = revision.BranchName;
+                    }
+                },
+                /*afterOperationDelegate*/ delegate
+                {
+                    if (waiter.Exception == null && mBranchesLoadedDelegate != null)
+                        mBranchesLoadedDelegate();
+                });
+        }
+
+        public ExpandedTreeNode GetRootNode()
+        {
+            return mRoot;
+        }
+
+        public List<IPlasticTreeNode> GetNodes()
+        {
+            return mRoot == null ? new List<IPlasticTreeNode>() : new List<IPlasticTreeNode> { mRoot };
+        }
+
+        internal WorkspaceInfo WkInfo { get { return mWkInfo; } }
+
+        // The changeset that brought a file's loaded content: the oldest of the loaded
+        // changeset's ancestors that still has that content.
+        static ChangesetInfo FindRevisionChangeset(
+            RepositoryData data, long changesetId, string path, string hash)
+        {
+            ChangesetInfo result = Repository.GetChangeset(data, changesetId);
+
+            while (result.ParentId >= 0 && data.Trees.ContainsKey(result.ParentId))
+            {
+                string parentHash;
+                if (!data.Trees[result.ParentId].TryGetValue(path, out parentHash) || parentHash != hash)
+                    break;
+
+                result = Repository.GetChangeset(data, result.ParentId);
+            }
+
+            return result;
+        }
+
+        ExpandedTreeNode mRoot;
+        long mLoadedChangesetId;
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly Action mBranchesLoadedDelegate;
+    }
+
+    public class ExpandedTreeNode : IPlasticTreeNode
+    {
+        public enum IconType
+        {
+            PrivateDirectory,
+            IgnoredDirectory,
+            AddedDirectory,
+            DeletedDirectory,
+            CheckedOutDirectory,
+            ControlledDirectory,
+            PrivateFile,
+            IgnoredFile,
+            AddedFile,
+            DeletedFile,
+            CheckedOutFile,
+            ChangedFile,
+            ControlledFile,
+            OfflineFile,
+            VfsFile
+        }
+
+        public string RelativePath { get; private set; }
+        public WorkspaceTreeNode ControlledNode { get; private set; }
+        public VfsFileState VfsFileState { get { return VfsFileState.None; } }
+
+        internal ExpandedTreeNode(
+            ExpandedTree tree,
+            ExpandedTreeNode parent,
+            string relativePath,
+            bool bIsDirectory,
+            Dictionary<string, WorkspaceChangeType> status,
+            Dictionary<string, WorkspaceTreeNode> controlled,
+            RepositorySpec repSpec)
+        {
+            mTree = tree;
+            mParent = parent;
+            RelativePath = relativePath;
+            mbIsDirectory = bIsDirectory;
+            mStatus = status;
+            mControlled = controlled;
+            mRepSpec = repSpec;
+
+            WorkspaceTreeNode controlledNode;
+            if (controlled.TryGetValue(relativePath, out controlledNode))
+                ControlledNode = controlledNode;
+
+            if (!status.TryGetValue(relativePath, out mChangeType))
+                mChangeType = bIsDirectory ? GetDirectoryChangeType() : WorkspaceChangeType.None;
+        }
+
+        public string GetFullPath()
+        {
+            return Workspaces.ToLocalPath(mTree.WkInfo.ClientPath, RelativePath);
+        }
+
+        public IPlasticTreeNode GetParent()
+        {
+            return mParent;
+        }
+
+        // A folder lists what is on disk plus the loaded items deleted from it, folders first.
+        public List<IPlasticTreeNode> GetChildren()
+        {
+            if (!mbIsDirectory)
+                return new List<IPlasticTreeNode>();
+
+            if (mChildren != null)
+                return mChildren;
+
+            string prefix = RelativePath == "/" ? "/" : RelativePath + "/";
+            SortedDictionary<string, bool> entries = new SortedDictionary<string, bool>(StringComparer.Ordinal);
+
+            if (Directory.Exists(GetFullPath()))
+            {
+                foreach (string entry in Directory.EnumerateFileSystemEntries(GetFullPath()))
+                {
+                    string name = Path.GetFileName(entry);
+                    if (RelativePath == "/" && name == WorkspaceMetadata.DIRECTORY)
+                        continue;
+
+                    entries[prefix + name] = Directory.Exists(entry);
+                }
+            }
+
+            foreach (string path in mControlled.Keys.Where(p => p.StartsWith(prefix, StringComparison.Ordinal)))
+            {
+                string rest = path.Substring(prefix.Length);
+                int slash = rest.IndexOf('/');
+                string child = prefix + (slash < 0 ? rest : rest.Substring(0, slash));
+
+                if (!entries.ContainsKey(child))
+                    entries[child] = slash >= 0;
+            }
+
+            mChildren = entries.OrderBy(e => e.Value ? 0 : 1)
+                .Select(e => (IPlasticTreeNode)new ExpandedTreeNode(
+                    mTree, this, e.Key, e.Value, mStatus, mControlled, mRepSpec))
+                .ToList();
+
+            return mChildren;
+        }
+
+        internal void ClearChildren()
+        {
+            mChildren = null;
+        }
+
+        public static bool IsDirectory(ExpandedTreeNode node)
+        {
+            return node.mbIsDirectory;
+        }
+
+        public static bool IsSymlink(ExpandedTreeNode node)
+        {
+            FileSystemInfo info = node.mbIsDirectory
+                ? new DirectoryInfo(node.GetFullPath()) : (FileSystemInfo)new FileInfo(node.GetFullPath());
+            return info.Exists && info.LinkTarget != null;
+        }
+
+        public static string GetName(ExpandedTreeNode node)
+        {
+            return node.RelativePath == "/" ? node.mTree.WkInfo.Name : Path.GetFileName(node.RelativePath);
+        }
+
+        public static RepositorySpec GetRepositorySpec(ExpandedTreeNode node)
+        {
+            return node.mRepSpec;
+        }
+
+        public static IconType GetIconType(
+            WorkspaceInfo wkInfo, LockStatusCache lockStatusCache, ExpandedTreeNode node)
+        {
+            WorkspaceChangeType type = node.mChangeType;
+            bool bDir = node.mbIsDirectory;
+
+            if ((type & WorkspaceChangeType.Ignored) != 0)
+                return bDir ? IconType.IgnoredDirectory : IconType.IgnoredFile;
+            if ((type & WorkspaceChangeType.Private) != 0)
+                return bDir ? IconType.PrivateDirectory : IconType.PrivateFile;
+            if ((type & WorkspaceChangeType.Added) != 0)
+                return bDir ? IconType.AddedDirectory : IconType.AddedFile;
+            if ((type & WorkspaceChangeType.Deleted) != 0)
+                return bDir ? IconType.DeletedDirectory : IconType.DeletedFile;
+            if ((type & (WorkspaceChangeType.CheckedOut | WorkspaceChangeType.Moved)) != 0)
+                return bDir ? IconType.CheckedOutDirectory : IconType.CheckedOutFile;
+            if ((type & WorkspaceChangeType.Changed) != 0)
+                return bDir ? IconType.CheckedOutDirectory : IconType.ChangedFile;
+
+            return bDir ? IconType.ControlledDirectory : IconType.ControlledFile;
+        }
+
+        public static string GetColumnText(
+            WorkspaceInfo wkInfo, ExpandedTreeNode node, LockStatusCache lockStatusCache, string columnName)
+        {
+            if (columnName == Column(PlasticLocalization.Name.ItemColumn))
+                return GetName(node);
+
+            if (columnName == Column(PlasticLocalization.Name.StatusColumn))
+                return GetStatusText(node, lockStatusCache);
+
+            FileInfo file = new FileInfo(node.GetFullPath());
+
+            if (columnName == Column(PlasticLocalization.Name.SizeColumn))
+                return node.mbIsDirectory || !file.Exists ? string.Empty : GetSizeText(file.Length);
+
+            if (columnName == Column(PlasticLocalization.Name.DateColumn))
+            {
+                DateTime date = node.mbIsDirectory ? Directory.GetLastWriteTime(node.GetFullPath()) : file.LastWriteTime;
+                return node.mbIsDirectory || file.Exists ? date.ToString("g") : string.Empty;
+            }
+
+            if (columnName == Column(PlasticLocalization.Name.TypeColumn))
+                return GetTypeText(node, file);
+
+            if (columnName == Column(PlasticLocalization.Name.RepositoryColumn))
+                return node.mRepSpec.Name;
+
+            if (node.ControlledNode == null)
+                return string.Empty;
+
+            if (columnName == Column(PlasticLocalization.Name.CreatedBy))
+                return node.ControlledNode.Owner;
+
+            if (columnName == Column(PlasticLocalization.Name.RevisionColumn))
+                return node.ControlledNode.BranchName == null ? string.Empty : "cs:" + node.ControlledNode.ChangesetId;
+
+            if (columnName == Column(PlasticLocalization.Name.BranchColumn))
+                return node.ControlledNode.BranchName;
+
+            return string.Empty;
+        }
+
+        static string GetStatusText(ExpandedTreeNode node, LockStatusCache lockStatusCache)
+        {
+            if (node.ControlledNode != null)
+            {
+                LockStatus lockStatus = lockStatusCache.GetLockStatus(node.ControlledNode, node.GetFullPath());
+
+                if (lockStatus != null)
+                    return PlasticLocalization.GetString(lockStatus.IsRetained ?
+                        PlasticLocalization.Name.ItemStatusRetained :
+                        PlasticLocalization.Name.ItemStatusLocked, lockStatus.Owner);
+            }
+
+            WorkspaceChangeType type = node.mChangeType;
+
+            if ((type & WorkspaceChangeType.Ignored) != 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusIgnored);
+            if ((type & WorkspaceChangeType.Private) != 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusPrivate);
+            if ((type & WorkspaceChangeType.Added) != 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusAdded);
+            if ((type & WorkspaceChangeType.Deleted) != 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusDeleted);
+            if ((type & WorkspaceChangeType.Moved) != 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.MovedItem);
+            if ((type & WorkspaceChangeType.CheckedOut) != 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusCheckedOut);
+            if ((type & WorkspaceChangeType.Changed) != 0)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusChanged);
+
+            return PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusControlled);
+        }
+
+        static string GetTypeText(ExpandedTreeNode node, FileInfo file)
+        {
+            if (node.mbIsDirectory)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.ItemTypeDirectory);
+
+            if (!file.Exists)
+                return string.Empty;
+
+            byte[] head = new byte[Math.Min(8000, (int)Math.Min(file.Length, int.MaxValue))];
+            using (FileStream stream = file.OpenRead())
+                stream.ReadExactly(head, 0, head.Length);
+
+            return PlasticLocalization.GetString(Array.IndexOf(head, (byte)0) >= 0 ?
+                PlasticLocalization.Name.ItemTypeBinary : PlasticLocalization.Name.ItemTypeText);
+        }
+
+        static string GetSizeText(long bytes)
+        {
+            if (bytes < 1024)
+                return bytes + " bytes";
+
+            return bytes < 1024 * 1024
+                ? string.Format("{0:0.#} KB", bytes / 1024.0)
+                : string.Format("{0:0.#} MB", bytes / (1024.0 * 1024));
+        }
+
+        static string Column(PlasticLocalization.Name name)
+        {
+            return PlasticLocalization.GetString(name);
+        }
+
+        // A folder is private when nothing under it is controlled or added, added when only
+        // added items are, and controlled otherwise.
+        WorkspaceChangeType GetDirectoryChangeType()
+        {
+            if (RelativePath == "/")
+                return WorkspaceChangeType.None;
+
+            string prefix = RelativePath + "/";
+
+            if (mControlled.Keys.Any(p => p.StartsWith(prefix, StringComparison.Ordinal)))
+                return WorkspaceChangeType.None;
+
+            return mStatus.Any(s => s.Key.StartsWith(prefix, StringComparison.Ordinal)
+                    && (s.Value & WorkspaceChangeType.Added) != 0)
+                ? WorkspaceChangeType.Added : WorkspaceChangeType.Private;
+        }
+
+        List<IPlasticTreeNode> mChildren;
+        WorkspaceChangeType mChangeType;
+
+        readonly ExpandedTree mTree;
+        readonly ExpandedTreeNode mParent;
+        readonly bool mbIsDirectory;
+        readonly Dictionary<string, WorkspaceChangeType> mStatus;
+        readonly Dictionary<string, WorkspaceTreeNode> mControlled;
+        readonly RepositorySpec mRepSpec;
+    }
+
+    public class ExpandedNodesComparer : IComparer<ExpandedTreeNode>
+    {
+        public ExpandedNodesComparer(WorkspaceInfo wkInfo, string columnName, LockStatusCache lockStatusCache)
+        {
+            mWkInfo = wkInfo;
+            mColumnName = columnName;
+            mLockStatusCache = lockStatusCache;
+        }
+
+        // Folders go before files; then the column's text decides.
+        public int Compare(ExpandedTreeNode x, ExpandedTreeNode y)
+        {
+            int byKind = ExpandedTreeNode.IsDirectory(y).CompareTo(ExpandedTreeNode.IsDirectory(x));
+
+            if (byKind != 0)
+                return byKind;
+
+            return string.Compare(
+                ExpandedTreeNode.GetColumnText(mWkInfo, x, mLockStatusCache, mColumnName),
+                ExpandedTreeNode.GetColumnText(mWkInfo, y, mLockStatusCache, mColumnName),
+                StringComparison.OrdinalIgnoreCase);
+        }
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly string mColumnName;
+        readonly LockStatusCache mLockStatusCache;
+    }
+}
