@@ -10,14 +10,12 @@ using Avalonia.Interactivity;
 
 using Codice.CM.Common;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
-using Codice.Client.Common.ServerDisconnection;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.WebApi;
 
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Manager;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 using PlasticGui.WorkspaceWindow.Servers;
 
@@ -26,9 +24,7 @@ using AppUiFramework.Controls;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.Table;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Images;
 using AppUiFramework.Theme;
-using AppUiFramework.ViewWindow;
 
 namespace PlasticAvalonia.WorkspaceWindow.ExplorerDialogs
 {

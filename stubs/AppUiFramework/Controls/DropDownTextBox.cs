@@ -1,6 +1,7 @@
 // Stands in for the UI framework's text box with a drop-down of suggested values: picking one
 // writes it in the box and raises SelectedIndexChanged.
 using System;
+using System.Threading.Tasks;
 
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -37,6 +38,24 @@ namespace AppUiFramework.Controls
             }
 
             mSelectedIndex = -1;
+        }
+
+        /// <summary>
+        /// Fills the drop-down and picks the given value when it is one of the items; otherwise
+        /// the value is only written in the box.
+        /// </summary>
+        public Task FillItemsAndSelectAsync(string[] items, string itemToSelect)
+        {
+            FillItems(items);
+
+            int index = Array.IndexOf(items, itemToSelect);
+
+            if (index >= 0)
+                SelectItem(index);
+            else
+                Text = itemToSelect;
+
+            return Task.CompletedTask;
         }
 
         public void SelectItem(int index)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -113,6 +114,43 @@ namespace PlasticAvalonia.Tests.QueryViews
         }
 
         [AvaloniaFact]
+        public void RepositoryPickerListsTheRepositoriesOfThePickedServer()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                StandInServer.ClientConfiguration.Configure("local", "alice");
+                driver.CreateRepository("code");
+                StandInServer.Store.CreateServer("remote");
+                StandInServer.Store.CreateRepository("remote", "docs");
+                StandInServer.Store.CreateRepository("remote", "web");
+
+                Task<RepositoryInfo> pick = RepositoryExplorerDialog.AskForRepositoryAsync(
+                    null, driver.Owner, null, "remote");
+                RepositoryExplorerDialog dialog = driver.GetDialog<RepositoryExplorerDialog>();
+                WaitForRows(dialog.RepositoriesTable, 2);
+
+                Assert.Equal("remote", dialog.ServerComboBox.Text);
+                Assert.Equal(
+                    new[] { "docs", "web" },
+                    dialog.RepositoriesTable.Rows.Select(r => ((RepositoryInfo)r.Model).Name).OrderBy(n => n));
+
+                dialog.ServerComboBox.SelectItem(
+                    dialog.ServerComboBox.DropDown.Items.Cast<MenuItem>().ToList()
+                        .FindIndex(i => (string)i.Header == "local"));
+                WaitForRows(dialog.RepositoriesTable, 1);
+
+                Assert.Equal("code", ((RepositoryInfo)dialog.RepositoriesTable.Rows[0].Model).Name);
+
+                dialog.RepositoriesTable.RowSelection.Select(new IndexPath(0));
+                DialogDriver.Click(dialog.OkButton);
+
+                RepositoryInfo result = DialogDriver.WaitResult(pick);
+                Assert.Equal("code", result.Name);
+                Assert.Equal("local", result.Server);
+            }
+        }
+
+        [AvaloniaFact]
         public void ServerPickerReturnsTheSelectedServer()
         {
             using (DialogDriver driver = new DialogDriver())
@@ -131,6 +169,16 @@ namespace PlasticAvalonia.Tests.QueryViews
 
                 Assert.Equal("remote", DialogDriver.WaitResult(pick));
             }
+        }
+
+        /// <summary>
+        /// The servers and then the repositories load in the background, one after the other.
+        /// </summary>
+        static void WaitForRows(TreeDataGrid table, int count)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (table.Rows.Count != count && watch.ElapsedMilliseconds < 10000)
+                DialogDriver.RunPendingWork();
         }
 
         static string Describe(object node)

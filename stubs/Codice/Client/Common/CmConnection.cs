@@ -15,6 +15,13 @@ namespace Codice.Client.Common
             return new SEID(StandInServer.ClientConfiguration.GetUser());
         }
 
+        public ProfileManager GetProfileManager()
+        {
+            return mProfileManager;
+        }
+
+        readonly ProfileManager mProfileManager = new ProfileManager();
+
         static readonly CmConnection mInstance = new CmConnection();
     }
 }
