@@ -7,13 +7,19 @@ namespace AppUiFramework.ControlBuilder
     {
         public static ToggleSwitch CreateToggleSwitch()
         {
-            return new ToggleSwitch();
+            ToggleSwitch result = new ToggleSwitch();
+            result.OnContent = null;
+            result.OffContent = null;
+            return result;
         }
 
-        // Switches in rows that get reused should flip at once, without the knob's animation.
+        /// <summary>
+        /// The knob jumps instead of sliding, for switches whose state is set from code.
+        /// </summary>
         public static void AddDisableAnimationsClass(ToggleSwitch toggleSwitch)
         {
             toggleSwitch.Classes.Add("disableAnimations");
+            toggleSwitch.Transitions = null;
         }
     }
 }

@@ -6,6 +6,7 @@ using System.ComponentModel;
 
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
@@ -157,6 +158,20 @@ namespace AppUiFramework.Exceptions
             buttonGroup.SelectedSegmentChanged -= ToEventHandler(Unwrap(buttonGroup, handler));
         }
 
+        public void SetRowExpandingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanding += Wrap<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>(
+                source, handler, (sender, e) => handler(sender, e));
+        }
+
+        public void UnsetRowExpandingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanding -= (EventHandler<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>)
+                Remove(source, handler);
+        }
+
         public void SetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)
         {
             dropDown.SelectedIndexChanged += ToEventHandler(Wrap(dropDown, handler));
@@ -177,6 +192,16 @@ namespace AppUiFramework.Exceptions
             Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler, ProtectedEventsTranslator translator)
         {
             translator.Catcher.UnsetSelectedSegmentChangedEvent(buttonGroup, handler);
+        }
+
+        public void SetContainerClearingEvent(ItemsControl itemsControl, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            itemsControl.ContainerClearing += Wrap(itemsControl, handler);
+        }
+
+        public void UnsetContainerClearingEvent(ItemsControl itemsControl, EventHandler<ContainerClearingEventArgs> handler)
+        {
+            itemsControl.ContainerClearing -= Unwrap(itemsControl, handler);
         }
 
         public void SetTextChangedEvent(TextBox textBox, EventHandler<TextChangedEventArgs> handler)
@@ -221,16 +246,6 @@ namespace AppUiFramework.Exceptions
         public void UnsetPropertyChangedEvent(AvaloniaObject target, EventHandler<AvaloniaPropertyChangedEventArgs> handler)
         {
             target.PropertyChanged -= Unwrap(target, handler);
-        }
-
-        public void SetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
-        {
-            control.ContainerClearing += Wrap(control, handler);
-        }
-
-        public void UnsetContainerClearingEvent(ItemsControl control, EventHandler<ContainerClearingEventArgs> handler)
-        {
-            control.ContainerClearing -= Unwrap(control, handler);
         }
 
         public void SetClosingEvent(Window window, EventHandler<WindowClosingEventArgs> handler)

@@ -1,19 +1,39 @@
-// Stand-in for the client library's connection profiles: the servers the user has set up, here the
-// one client.conf names.
+// Stand-in for the client library's connection profiles: one per server of the stand-in (the
+// current user on that server).
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace Codice.Client.Common
 {
+    public class ServerProfile
+    {
+        public string Name { get; set; }
+        public string Server { get; set; }
+    }
+
     public class ProfileManager
     {
         public List<string> GetProfileServers()
         {
-            List<string> result = new List<string>();
+            string dir = StandInServer.Store.GetServersDirectory();
 
-            if (StandInServer.ClientConfiguration.IsConfigured())
-                result.Add(StandInServer.ClientConfiguration.GetServer());
+            if (!Directory.Exists(dir))
+                return new List<string>();
 
-            return result;
+            return Directory.GetDirectories(dir).Select(Path.GetFileName).OrderBy(s => s).ToList();
+        }
+
+        public ServerProfile GetProfileForServer(string server)
+        {
+            if (string.IsNullOrEmpty(server) || !StandInServer.Store.ServerExists(server))
+                return null;
+
+            return new ServerProfile
+            {
+                Name = StandInServer.ClientConfiguration.GetUser() + "@" + server,
+                Server = server
+            };
         }
     }
 }
