@@ -1,5 +1,4 @@
-// Stand-in for the client library's web (cloud) REST API; the stand-in works offline, so nothing
-// is asked of it.
+// Stands in for the client's web REST API; the stand-in is offline and offers no calls.
 namespace Codice.Client.Common.WebApi
 {
     public interface IPlasticWebRestApi
