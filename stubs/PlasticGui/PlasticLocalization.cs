@@ -782,6 +782,8 @@ namespace PlasticGui
             MoveBranchUpMenuItem,
             MoveButton,
             MoveChangesDoNotCheckin,
+            MoveChangesNoTargetBranchError,
+            MoveChangesSameBranchError,
             MoveChangesToBranchCreateNewSubtitle,
             MoveChangesToBranchDialogTitle,
             MoveChangesToBranchExistingExplanation,

@@ -1,5 +1,6 @@
 // Stands in for the UI framework's operations on a tree grid's rows by model node: find the row
-// showing a node, expand or collapse it.
+// showing a node, expand or collapse it; the expand rule that opens every node.
+using System;
 using System.Collections.Generic;
 
 using Avalonia.Controls;
@@ -11,6 +12,11 @@ namespace AppUiFramework.DataGrid.Tree
 {
     public static class TreeOperations
     {
+        public static Func<IPlasticTree, IPlasticTreeNode, bool> BuildExpandAllFunction()
+        {
+            return (tree, node) => true;
+        }
+
         public static int FindRowIndex(
             TreeDataGrid tree, IPlasticTreeNode node, IEqualityComparer<IPlasticTreeNode> comparer)
         {
