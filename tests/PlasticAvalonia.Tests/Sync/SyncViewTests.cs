@@ -67,6 +67,47 @@ namespace PlasticAvalonia.Tests.Sync
             }
         }
 
+        [AvaloniaFact]
+        public void ABranchThatFailsToReplicateToAnotherServerCanBeSkippedAndTheRestGoOn()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                StandInServer.ClientConfiguration.Configure("local", "alice");
+                RepositorySpec source = driver.CreateRepository("source");
+                StandInServer.Store.CreateServer("remote");
+                RepositorySpec target = StandInServer.Store.CreateRepository("remote", "target").GetRepSpec();
+                CheckinOnNewBranch(source, "/main/a", "a.txt");
+                CheckinOnNewBranch(source, "/main/b", "b.txt");
+                BranchInfo otherA = StandInServer.Repository.CreateBranch(
+                    target, "/main/a", Plastic.API.GetMainBranch(target).Changeset, null);
+
+                SyncView syncView = new SyncView("remote");
+                SyncReplicationSource replicationSource = new SyncReplicationSource(syncView, source);
+                syncView.ReplicationSources.Add(replicationSource);
+                replicationSource.Targets.Add(new SyncReplicationTarget(replicationSource, target));
+
+                ProgressWindow window = new ProgressWindow();
+                SyncViewDetailsTable table = new SyncViewDetailsTable(window, new Panel(), new Buttons());
+                mLastRows = () => string.Join(" | ", Rows(table));
+                table.FillTable(syncView, false, new ContentView());
+                RunUntil(() => Rows(table).Contains("Outgoing (2)"));
+
+                table.Tree.RowSelection.Select(table.Tree.Rows.RowIndexToModelIndex(Rows(table).IndexOf("target@remote")));
+                table.PushAll();
+                RunUntil(() => window.IsReplicationFinished);
+
+                Assert.NotNull(window.EndStatus.ErrorException);
+                Assert.True(window.ReplicationOperation.IsSkipOptionAvailable());
+
+                window.ReplicationOperation.Skip();
+                RunUntil(() => window.IsReplicationFinished && window.EndStatus == null);
+
+                StandInServer.RepositoryData data = StandInServer.Store.Load(target);
+                Assert.Equal(otherA.GUID, StandInServer.Repository.FindBranch(data, "/main/a").GUID);
+                Assert.NotNull(StandInServer.Repository.FindBranch(data, "/main/b"));
+            }
+        }
+
         static void CheckinOnNewBranch(RepositorySpec repSpec, string branch, string file)
         {
             string wkPath = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "wk-" + file);
