@@ -181,7 +181,6 @@ namespace AppUiFramework.ControlBuilder
 
         /// <summary>
         /// Captions longer than the space given are trimmed; the first option starts checked.
-        /// The buttons are left for the caller to place (each beside its own explanation).
         /// </summary>
         public static Controls.RadioButtonGroup CreateRadioButtonGroup(
             string groupName, IList<string> captions, TextTrimming textTrimming)
@@ -195,7 +194,6 @@ namespace AppUiFramework.ControlBuilder
                 radioButton.Content = caption;
             }
 
-            result.Children.Clear();
             result.CheckRadioButton(0);
             return result;
         }
@@ -295,6 +293,28 @@ namespace AppUiFramework.ControlBuilder
         {
             button.Background = Brushes.Transparent;
             button.BorderThickness = new Thickness(0);
+        }
+
+        /// <summary>
+        /// The menu's items are asked for each time it opens; clicking one hands its tag back.
+        /// </summary>
+        public static Controls.DropDownButton CreateDropDownButton(string text, Controls.DropDownButton.IDropDownMenu menu)
+        {
+            Controls.DropDownButton result = CreateDropDownButton(text);
+            MenuFlyout flyout = new MenuFlyout();
+            flyout.Opening += (sender, e) =>
+            {
+                flyout.Items.Clear();
+                foreach (Control item in menu.GetItems())
+                {
+                    if (item is MenuItem menuItem)
+                        menuItem.Click += (s, args) => Exceptions.EventExceptionsCatcher.Run(
+                            () => menu.OnClick(menuItem.Tag as string));
+                    flyout.Items.Add(item);
+                }
+            };
+            result.Flyout = flyout;
+            return result;
         }
 
         const int MIN_BUTTON_WIDTH = 80;

@@ -1,5 +1,5 @@
-// Stand-in for the UI framework's colour picker button: a swatch that opens a palette; picking a
-// colour reports it at once, and closing the palette reports that it closed.
+// Stands in for the UI framework's colour picker button: it shows the colour, and its flyout
+// offers a palette; each pick is reported at once, and the closing of the flyout at the end.
 using System;
 
 using Avalonia;
@@ -10,7 +10,7 @@ using Avalonia.Media;
 
 namespace AppUiFramework.Controls
 {
-    public class ColorPickerButton : Button
+    public class ColorPickerButton : Button, IDisposable
     {
         public interface IColorChangedListener
         {
@@ -22,9 +22,9 @@ namespace AppUiFramework.Controls
             void OnPopupClosed();
         }
 
-        public Color Color { get { return mColor; } }
-
         protected override Type StyleKeyOverride { get { return typeof(Button); } }
+
+        public Color Color { get { return mColor; } }
 
         public ColorPickerButton(
             IColorChangedListener colorChangedListener,
@@ -33,10 +33,21 @@ namespace AppUiFramework.Controls
             mColorChangedListener = colorChangedListener;
             mPopupClosedListener = popupClosedListener;
 
-            Height = 20;
-            mFlyout = new Flyout { Content = BuildPalette() };
+            Width = BUTTON_SIZE;
+            Height = BUTTON_SIZE;
+            MinWidth = 0;
+            MinHeight = 0;
+            Padding = new Thickness(0);
+
+            WrapPanel palette = new WrapPanel { Width = PALETTE_COLUMNS * (SWATCH_SIZE + 4) };
+            foreach (string color in PALETTE)
+                palette.Children.Add(CreateSwatch(Color.Parse(color)));
+
+            mFlyout = new Flyout { Content = palette };
             mFlyout.Closed += Flyout_Closed;
             Flyout = mFlyout;
+
+            SetColor(Colors.Gray);
         }
 
         public void SetColor(Color color)
@@ -50,41 +61,26 @@ namespace AppUiFramework.Controls
             mFlyout.Closed -= Flyout_Closed;
         }
 
-        void Swatch_Click(object sender, RoutedEventArgs e)
+        Button CreateSwatch(Color color)
         {
-            SetColor(((SolidColorBrush)((Button)sender).Background).Color);
-            mColorChangedListener.OnColorChanged(mColor);
+            Button result = new Button();
+            result.Width = SWATCH_SIZE;
+            result.Height = SWATCH_SIZE;
+            result.MinWidth = 0;
+            result.MinHeight = 0;
+            result.Margin = new Thickness(2);
+            result.Background = new SolidColorBrush(color);
+            result.Click += (sender, e) => Exceptions.EventExceptionsCatcher.Run(() =>
+            {
+                SetColor(color);
+                mColorChangedListener.OnColorChanged(color);
+            });
+            return result;
         }
 
         void Flyout_Closed(object sender, EventArgs e)
         {
-            mPopupClosedListener.OnPopupClosed();
-        }
-
-        // Hues round the colour wheel in two tones, then greys.
-        Control BuildPalette()
-        {
-            UniformGrid grid = new UniformGrid { Columns = 8 };
-
-            for (int i = 0; i < 24; i++)
-            {
-                double value = i < 16 ? (i < 8 ? 0.85 : 0.6) : 1 - (i - 16) / 7.0;
-                Color color = i < 16 ?
-                    HsvColor.ToRgb((i % 8) * 45, 0.7, value) :
-                    HsvColor.ToRgb(0, 0, value);
-
-                Button swatch = new Button
-                {
-                    Width = 22,
-                    Height = 22,
-                    Margin = new Thickness(2),
-                    Background = new SolidColorBrush(color)
-                };
-                swatch.Click += Swatch_Click;
-                grid.Children.Add(swatch);
-            }
-
-            return grid;
+            Exceptions.EventExceptionsCatcher.Run(mPopupClosedListener.OnPopupClosed);
         }
 
         Color mColor;
@@ -92,5 +88,17 @@ namespace AppUiFramework.Controls
         readonly Flyout mFlyout;
         readonly IColorChangedListener mColorChangedListener;
         readonly IPopupClosedListener mPopupClosedListener;
+
+        static readonly string[] PALETTE =
+        {
+            "#E53935", "#D81B60", "#8E24AA", "#5E35B1", "#3949AB", "#1E88E5",
+            "#039BE5", "#00ACC1", "#00897B", "#43A047", "#7CB342", "#C0CA33",
+            "#FDD835", "#FFB300", "#FB8C00", "#F4511E", "#6D4C41", "#757575",
+            "#546E7A", "#000000", "#FFFFFF", "#90CAF9", "#A5D6A7", "#FFCC80"
+        };
+
+        const double BUTTON_SIZE = 20;
+        const double SWATCH_SIZE = 18;
+        const int PALETTE_COLUMNS = 6;
     }
 }

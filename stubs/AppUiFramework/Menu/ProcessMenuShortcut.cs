@@ -1,5 +1,6 @@
-// Stands in for the UI framework's menu shortcuts: a key press runs the enabled menu item whose
-// gesture it matches.
+// Stands in for the UI framework's keyboard shortcuts of a context menu: a key that matches an
+// enabled item's gesture runs that item, as a click would.
+using System.Collections.Generic;
 using System.Linq;
 
 using Avalonia.Controls;
@@ -19,19 +20,30 @@ namespace AppUiFramework.Menu
         {
             MenuItem item = FindItem(menu, keyEvent);
 
-            if (item == null || !item.IsEnabled)
+            if (item == null)
                 return;
 
             item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            keyEvent.Handled = true;
         }
 
         static MenuItem FindItem(ContextMenu menu, KeyEventArgs keyEvent)
         {
-            if (menu == null)
-                return null;
+            return GetItems(menu.Items.OfType<MenuItem>()).FirstOrDefault(
+                item => item.IsEnabled
+                    && item.InputGesture != null
+                    && item.InputGesture.Matches(keyEvent));
+        }
 
-            return menu.Items.OfType<MenuItem>().FirstOrDefault(
-                i => i.InputGesture != null && i.InputGesture.Matches(keyEvent));
+        static IEnumerable<MenuItem> GetItems(IEnumerable<MenuItem> items)
+        {
+            foreach (MenuItem item in items)
+            {
+                yield return item;
+
+                foreach (MenuItem child in GetItems(item.Items.OfType<MenuItem>()))
+                    yield return child;
+            }
         }
     }
 }

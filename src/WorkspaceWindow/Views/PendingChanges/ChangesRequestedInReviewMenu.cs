@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using AppUiFramework.Controls.DropDownButton;
+using static AppUiFramework.Controls.DropDownButton;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.PendingChanges;

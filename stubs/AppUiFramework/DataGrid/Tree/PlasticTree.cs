@@ -89,9 +89,12 @@ namespace AppUiFramework.DataGrid.Tree
             return mSource.RowSelection.SelectedItems.Where(n => n != null).ToList();
         }
 
-        public List<IPlasticTreeNode> GetSelectedNodes()
+        /// <summary>
+        /// The selected rows that are entries of the tree's kind (categories left out).
+        /// </summary>
+        public List<T> GetSelectedNodes()
         {
-            return GetAllSelection();
+            return GetAllSelection().OfType<T>().ToList();
         }
 
         public IPlasticTreeNode GetSelectedNode()

@@ -1,4 +1,9 @@
 // Stands in for the GUI library's merge calculation over the stand-in server: merging a changeset into a workspace's loaded changeset.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Merge;
 using Codice.CM.Common;
 using StandInServer;
@@ -11,14 +16,21 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public long DestinationChangesetId { get; private set; }
         public long AncestorChangesetId { get; private set; }
         public MergeChangesTree Tree { get; private set; }
+        public RepositorySpec RepSpec { get; private set; }
+        public EnumMergeType MergeType { get; private set; }
 
         /// <summary>
         /// Nothing to merge: the source is already in the destination's history.
         /// </summary>
-        public bool IsAlreadyMerged { get { return AncestorChangesetId == SourceChangesetId; } }
+        public bool IsAlreadyMerged
+        {
+            get { return MergeType == EnumMergeType.Merge && AncestorChangesetId == SourceChangesetId; }
+        }
 
         /// <summary>
-        /// The ancestor is the common one, unless the parameters ask for one by hand.
+        /// A merge takes the changes from the common ancestor (or the one the parameters give
+        /// by hand); a cherry pick only the changeset's own changes, from its parent; a
+        /// subtractive merge undoes them, going from the changeset back to its parent.
         /// </summary>
         public static MergeCalculation FromChangeset(
             WorkspaceInfo wkInfo, long sourceChangesetId, MergeDialogParameters parameters)
@@ -26,21 +38,168 @@ namespace PlasticGui.WorkspaceWindow.Merge
             RepositorySpec repSpec = Workspaces.GetRepositorySpec(wkInfo);
             RepositoryData data = Store.Load(repSpec);
             long destinationId = Workspaces.GetMetadata(wkInfo).ChangesetId;
+            EnumMergeType mergeType = parameters == null ? EnumMergeType.Merge : parameters.MergeType;
+            long parentId = GetParent(data, sourceChangesetId);
 
-            long ancestorId = parameters != null && parameters.Strategy == MergeStrategy.UBaseMerge &&
-                parameters.AncestorSpec != null ?
-                    parameters.AncestorSpec.csNumber :
-                    Merges.FindCommonAncestor(data, sourceChangesetId, destinationId);
+            long ancestorId;
+            long sourceTreeId = sourceChangesetId;
+            if (mergeType == EnumMergeType.ChangesetCherryPick)
+                ancestorId = parentId;
+            else if (mergeType == EnumMergeType.ChangesetSubtractive)
+            {
+                ancestorId = sourceChangesetId;
+                sourceTreeId = parentId;
+            }
+            else if (parameters != null && parameters.Strategy == MergeStrategy.UBaseMerge &&
+                parameters.AncestorSpec != null)
+                ancestorId = parameters.AncestorSpec.csNumber;
+            else
+                ancestorId = Merges.FindCommonAncestor(data, sourceChangesetId, destinationId);
 
             MergeCalculation result = new MergeCalculation();
+            result.RepSpec = repSpec;
+            result.MergeType = mergeType;
             result.SourceChangesetId = sourceChangesetId;
             result.DestinationChangesetId = destinationId;
             result.AncestorChangesetId = ancestorId;
             result.Tree = new MergeChangesTree(Merges.Calculate(
                 Merges.GetTree(data, ancestorId),
-                Merges.GetTree(data, sourceChangesetId),
+                Merges.GetTree(data, sourceTreeId),
                 Merges.GetTree(data, destinationId)));
             return result;
+        }
+
+        static long GetParent(RepositoryData data, long changesetId)
+        {
+            ChangesetInfo changeset = data.Changesets.Find(c => c.ChangesetId == changesetId);
+            return changeset == null ? -1 : changeset.ParentId;
+        }
+
+        /// <summary>
+        /// Brings the merge into the workspace as pending changes: the changes to apply are
+        /// written, each file conflict takes the chosen contributor or goes to the merge tool
+        /// (with base, source and destination in temporary files and the workspace file as the
+        /// result), and the merge link waits for the next checkin. Directory conflicts and file
+        /// conflicts the tool left unsaved stay as they are; the solved ones are recorded.
+        /// </summary>
+        public void Process(
+            WorkspaceInfo wkInfo,
+            IToolLauncher toolLauncher,
+            MergeContributorType contributor,
+            MergeSolvedFileConflicts solvedFileConflicts)
+        {
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+
+            foreach (MergeChangesCategory category in Tree.Categories)
+            {
+                foreach (MergeChangeInfo change in category.Changes)
+                {
+                    MergeItem item = change.Item;
+                    string localPath = Workspaces.ToLocalPath(wkInfo.ClientPath, item.Path);
+
+                    switch (category.CategoryType)
+                    {
+                        case MergeChangesCategory.Type.NewCheckedIn:
+                            WriteContent(localPath, item.SourceHash);
+                            if (!metadata.Added.Contains(item.Path))
+                                metadata.Added.Add(item.Path);
+                            break;
+                        case MergeChangesCategory.Type.ModifiedCheckedIn:
+                            WriteContent(localPath, item.SourceHash);
+                            CheckOut(metadata, item.Path);
+                            break;
+                        case MergeChangesCategory.Type.DeletedCheckedIn:
+                            if (File.Exists(localPath))
+                                File.Delete(localPath);
+                            break;
+                        case MergeChangesCategory.Type.FileConflicts:
+                            if (solvedFileConflicts.IsSolved(item.Path))
+                                break;
+                            if (ResolveFileConflict(item, localPath, toolLauncher, contributor))
+                            {
+                                CheckOut(metadata, item.Path);
+                                solvedFileConflicts.SetSolved(item.Path);
+                            }
+                            break;
+                    }
+                }
+            }
+
+            if (!metadata.PendingMergeLinks.Exists(l => l.SourceChangesetId == SourceChangesetId))
+                metadata.PendingMergeLinks.Add(new MergeLinkData
+                {
+                    SourceChangesetId = SourceChangesetId,
+                    Type = GetLinkType(MergeType)
+                });
+
+            metadata.Save(wkInfo.ClientPath);
+        }
+
+        static string GetLinkType(EnumMergeType mergeType)
+        {
+            switch (mergeType)
+            {
+                case EnumMergeType.ChangesetCherryPick:
+                    return Merges.CHERRYPICK_LINK;
+                case EnumMergeType.ChangesetSubtractive:
+                    return Merges.SUBTRACTIVE_LINK;
+                default:
+                    return Merges.MERGE_LINK;
+            }
+        }
+
+        bool ResolveFileConflict(
+            MergeItem item, string localPath, IToolLauncher toolLauncher, MergeContributorType contributor)
+        {
+            if (contributor == MergeContributorType.Destination)
+                return true;
+
+            if (contributor == MergeContributorType.Source)
+            {
+                WriteContent(localPath, item.SourceHash);
+                return true;
+            }
+
+            string tempDir = Path.Combine(Path.GetTempPath(), "merge-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(tempDir);
+            string name = Path.GetFileName(localPath);
+            string baseFile = WriteTemp(tempDir, "base", name, item.BaseHash);
+            string sourceFile = WriteTemp(tempDir, "source", name, item.SourceHash);
+            string destinationFile = WriteTemp(tempDir, "destination", name, item.DestinationHash);
+
+            // The tool writes the result over the workspace file, so it only counts once the
+            // file was written after the tool started.
+            DateTime before = File.GetLastWriteTimeUtc(localPath);
+            bool launched = toolLauncher.Launch(null, string.Format(
+                "--base=\"{0}\" --left=\"{1}\" --right=\"{2}\" --result=\"{3}\" " +
+                "--basename=\"{4}\" --leftname=\"{5}\" --rightname=\"{6}\" --automatic",
+                baseFile, sourceFile, destinationFile, localPath,
+                PlasticLocalization.GetString(PlasticLocalization.Name.DiffChangesetTitle, AncestorChangesetId),
+                PlasticLocalization.GetString(PlasticLocalization.Name.DiffChangesetTitle, SourceChangesetId),
+                PlasticLocalization.GetString(PlasticLocalization.Name.DiffChangesetTitle, DestinationChangesetId)),
+                null);
+
+            return launched && File.GetLastWriteTimeUtc(localPath) > before;
+        }
+
+        string WriteTemp(string tempDir, string side, string name, string hash)
+        {
+            string path = Path.Combine(tempDir, side, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, hash == null ? new byte[0] : Store.GetBlob(RepSpec, hash));
+            return path;
+        }
+
+        void WriteContent(string localPath, string hash)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+            File.WriteAllBytes(localPath, Store.GetBlob(RepSpec, hash));
+        }
+
+        static void CheckOut(WorkspaceMetadata metadata, string workspacePath)
+        {
+            if (!metadata.CheckedOut.Contains(workspacePath))
+                metadata.CheckedOut.Add(workspacePath);
         }
     }
 }
