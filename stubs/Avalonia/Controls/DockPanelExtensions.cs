@@ -15,12 +15,6 @@ namespace Avalonia.Controls
         Anticlockwise,
         LeftStatusRightTop
     }
-}
-
-// The framework puts the filler beside DockPanel, so callers reach it through Avalonia.Controls.
-namespace Avalonia.Controls
-{
-    using AppUiFramework;
 
     public static class DockPanelExtensions
     {

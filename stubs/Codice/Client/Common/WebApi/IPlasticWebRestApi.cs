@@ -1,5 +1,4 @@
-// Stand-in for the client library's web REST API handed through the windows and dialogs; no
-// member of it is called, and offline there is no service behind it.
+// Stands in for the client's web REST API; the stand-in is offline and offers no calls.
 namespace Codice.Client.Common.WebApi
 {
     public interface IPlasticWebRestApi
