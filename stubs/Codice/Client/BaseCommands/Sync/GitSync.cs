@@ -94,8 +94,22 @@ namespace Codice.Client.BaseCommands.Sync
 
             internal void Pull(GitSyncResult result)
             {
-                // The main branch first, so the history the branches share lands on /main.
-                foreach (string gitRef in mRefs.Keys.OrderBy(r => r == mMainRef ? 0 : 1).ThenBy(r => r))
+                // The main branch first, so the history the branches share lands on /main; a commit
+                // goes to the branch whose first-parent line holds it.
+                List<string> refs = mRefs.Keys.OrderBy(r => r == mMainRef ? 0 : 1).ThenBy(r => r).ToList();
+                Dictionary<string, string> owners = new Dictionary<string, string>();
+
+                foreach (string gitRef in refs)
+                {
+                    foreach (string commit in Run(mMirror, null, null, "rev-list", "--first-parent", mRefs[gitRef])
+                        .Split('\n', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        if (!owners.ContainsKey(commit))
+                            owners[commit] = gitRef;
+                    }
+                }
+
+                foreach (string gitRef in refs)
                 {
                     string tip = mRefs[gitRef];
 
@@ -120,7 +134,8 @@ namespace Codice.Client.BaseCommands.Sync
                     List<string[]> newCommits = commits.Where(c => !mChangesetByCommit.ContainsKey(c[0])).ToList();
                     Dictionary<string, string> blobs = ReadBlobs(newCommits);
 
-                    result.PulledChangesets += Store.Update(mRepSpec, d => Import(d, branchName, newCommits, blobs));
+                    result.PulledChangesets += Store.Update(mRepSpec, d => Import(
+                        d, c => ToBranchName(owners.TryGetValue(c, out string owner) ? owner : gitRef), newCommits, blobs));
                 }
             }
 
@@ -209,9 +224,12 @@ namespace Codice.Client.BaseCommands.Sync
                 return changedRefs;
             }
 
-            int Import(RepositoryData data, string branchName, List<string[]> commits, Dictionary<string, string> blobs)
+            int Import(
+                RepositoryData data,
+                Func<string, string> getBranchName,
+                List<string[]> commits,
+                Dictionary<string, string> blobs)
             {
-                BranchInfo branch = StandInServer.Repository.FindBranch(data, branchName);
                 ChangesetInfo root = data.Changesets.First(c => c.ChangesetId == 0);
 
                 foreach (string[] commit in commits)
@@ -220,8 +238,9 @@ namespace Codice.Client.BaseCommands.Sync
                         ? data.Changesets.First(c => c.GUID == mChangesetByCommit[commit[1]])
                         : root;
 
-                    if (branch == null)
-                        branch = CreateBranch(data, branchName, parent.ChangesetId);
+                    string branchName = getBranchName(commit[0]);
+                    BranchInfo branch = StandInServer.Repository.FindBranch(data, branchName)
+                        ?? CreateBranch(data, branchName, parent.ChangesetId);
 
                     string[] header = Run(mMirror, null, null, "log", "-1", "--format=%an%n%at%n%B", commit[0]).Split('\n', 3);
 
