@@ -8,7 +8,7 @@ using Avalonia.Media;
 using AppUiFramework;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
