@@ -1,9 +1,7 @@
-// Stands in for the UI framework's one-call dock panel filler: each slot takes a control or an
-// array of controls, and the order says which docked side claims its room first.
+// Stands in for the UI framework's one-call dock panel filler on Avalonia's DockPanel: each
+// slot takes a control or an array of controls, and the order says which side docks first.
 using System.Collections.Generic;
 
-// The framework puts the filler and its orders beside DockPanel, so callers reach them through
-// Avalonia.Controls.
 namespace Avalonia.Controls
 {
     public enum DockPanelChildrenOrder
@@ -17,6 +15,12 @@ namespace Avalonia.Controls
         Anticlockwise,
         LeftStatusRightTop
     }
+}
+
+// The framework puts the filler beside DockPanel, so callers reach it through Avalonia.Controls.
+namespace Avalonia.Controls
+{
+    using AppUiFramework;
 
     public static class DockPanelExtensions
     {
