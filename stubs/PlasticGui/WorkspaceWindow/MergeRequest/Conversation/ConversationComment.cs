@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
-using Codice.Client.Common;
 
 namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
 {
@@ -18,11 +17,11 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
         }
 
         public Type CommentType { get; private set; }
-        public ResolvedUser Owner { get; private set; }
+        public SecurityMember Owner { get; private set; }
         public CodeReviewCommentInfo Info { get; private set; }
         public List<ConversationComment> Replies { get; private set; }
 
-        public ConversationComment(Type commentType, ResolvedUser owner, CodeReviewCommentInfo info)
+        public ConversationComment(Type commentType, SecurityMember owner, CodeReviewCommentInfo info)
         {
             CommentType = commentType;
             Owner = owner;
@@ -54,7 +53,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
 
             return new ConversationComment(
                 Type.MergeRequestDescription,
-                new ResolvedUser(review.Owner, review.Owner.Data),
+                new SecurityMember(review.Owner.Data, review.Owner.IsGroup),
                 new CodeReviewCommentInfo
                 {
                     Id = review.Id,
@@ -86,7 +85,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
 
             ConversationComment result = new ConversationComment(
                 type,
-                new ResolvedUser(owner, data.Owner),
+                new SecurityMember(data.Owner, false),
                 new CodeReviewCommentInfo
                 {
                     Id = data.Id,
