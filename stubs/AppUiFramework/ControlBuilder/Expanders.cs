@@ -1,4 +1,4 @@
-// Stands in for the UI framework's expander styles: a link-like header.
+// Stands in for the UI framework's expander factory and its link look.
 using Avalonia.Controls;
 
 using AppUiFramework.Theme;
@@ -7,6 +7,14 @@ namespace AppUiFramework.ControlBuilder
 {
     public static class Expanders
     {
+        public static Expander CreateExpander(object content)
+        {
+            Expander result = new Expander();
+            result.Content = content;
+            result.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Stretch;
+            return result;
+        }
+
         public static void AddLinkClass(Expander expander)
         {
             expander.Classes.Add("link");
