@@ -15,6 +15,12 @@ namespace Avalonia.Controls
         Anticlockwise,
         LeftStatusRightTop
     }
+}
+
+// The framework puts the filler beside DockPanel, so callers reach it through Avalonia.Controls.
+namespace Avalonia.Controls
+{
+    using AppUiFramework;
 
     public static class DockPanelExtensions
     {
