@@ -9,6 +9,9 @@ namespace PlasticAvalonia.Ui
     internal static class GetPlasticShortcut
     {
         internal static KeyGesture ForRefresh() { return new KeyGesture(Key.F5); }
+        internal static KeyGesture ForZoomReset { get { return Ctrl(Key.D0); } }
+        internal static KeyGesture ForZoomIn { get { return Ctrl(Key.OemPlus); } }
+        internal static KeyGesture ForZoomOut { get { return Ctrl(Key.OemMinus); } }
         internal static KeyGesture ForDelete() { return new KeyGesture(Key.Delete); }
         internal static KeyGesture ForRename() { return new KeyGesture(Key.F2); }
         internal static KeyGesture ForSearch() { return Ctrl(Key.F); }

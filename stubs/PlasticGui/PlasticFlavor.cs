@@ -19,5 +19,10 @@ namespace PlasticGui
         {
             return flavor != PlasticFlavor.Gluon;
         }
+
+        public static bool IsGluon(this PlasticFlavor flavor)
+        {
+            return flavor == PlasticFlavor.Gluon;
+        }
     }
 }

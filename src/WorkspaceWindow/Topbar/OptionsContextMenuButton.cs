@@ -18,7 +18,7 @@ using Codice.Utils;
 
 using PlasticGui;
 using PlasticGui.EventTracking;
-using PlasticGui.NewVersion.NewVersionNotificationLogic;
+using static PlasticGui.NewVersion.NewVersionNotificationLogic;
 
 namespace PlasticAvalonia.WorkspaceWindow.Topbar
 {

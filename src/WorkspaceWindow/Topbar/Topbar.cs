@@ -8,7 +8,6 @@ using AppUiFramework;
 using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
-using AppUiFramework.Theme.Colors;
 
 using Codice.CM.Common;
 using PlasticGui;

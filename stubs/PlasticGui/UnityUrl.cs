@@ -1,0 +1,17 @@
+// Stands in for the GUI library's web addresses of the vendor's pages (placeholder hosts).
+namespace PlasticGui
+{
+    public static class UnityUrl
+    {
+        public static class UnityDashboard
+        {
+            public static class Plastic
+            {
+                public static string Get()
+                {
+                    return "https://dashboard.vendor.example/devops";
+                }
+            }
+        }
+    }
+}
