@@ -13,6 +13,7 @@ using Codice.CM.Common;
 using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.Merge;
+using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.Update;
 using PlasticGui.WorkspaceWindow.Update.SwitchController;
 using StandInServer;
@@ -187,8 +188,8 @@ namespace PlasticGui.WorkspaceWindow
             if (mEnableSwitchAndShelveFeature != null && mEnableSwitchAndShelveFeature.IsEnabled())
                 return true;
 
-            return ClientConfig.Get().GetClientConfigData().GetPendingChangesOnSwitchAction()
-                == UserAction.Stash;
+            return ClientConfig.Get().GetClientConfigData().PendingChangesOnSwitchAction
+                == UserAction.Stash.ToString();
         }
 
         // The pending changes go to a shelve kept for the source branch (replacing the one kept
