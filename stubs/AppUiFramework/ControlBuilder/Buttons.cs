@@ -36,6 +36,24 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        // A flat button filling its row, like an item of a combo box's list.
+        public static Button CreateComboBoxItemButton()
+        {
+            Button result = CreateFlatButton();
+            result.HorizontalAlignment = HorizontalAlignment.Stretch;
+            result.HorizontalContentAlignment = HorizontalAlignment.Left;
+            return result;
+        }
+
+        // A radio button drawn as a selectable card: its content is the whole card.
+        public static RadioButton CreateCardRadioButton()
+        {
+            RadioButton result = new RadioButton();
+            result.Classes.Add("card");
+            result.HorizontalAlignment = HorizontalAlignment.Stretch;
+            return result;
+        }
+
         public static Button CreatePrimaryButton(string text)
         {
             Button result = CreateButton(text);

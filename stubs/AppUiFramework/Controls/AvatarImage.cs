@@ -35,6 +35,13 @@ namespace AppUiFramework.Controls
             set { mbIsAdmin = value; InvalidateVisual(); }
         }
 
+        // A ring of this width around the avatar; none when 0.
+        public double BorderThickness
+        {
+            get { return mBorderThickness; }
+            set { mBorderThickness = value; InvalidateVisual(); }
+        }
+
         static AvatarImage()
         {
             AffectsRender<AvatarImage>(UserNameProperty);
@@ -72,10 +79,12 @@ namespace AppUiFramework.Controls
                 (bounds.Width - size) / 2, (bounds.Height - size) / 2, size, size);
             IBrush background = ThemeBrushes.GetAvatarBrush(UserName);
 
+            Pen border = mBorderThickness > 0 ? new Pen(Brushes.White, mBorderThickness) : null;
+
             if (mbIsGroup)
-                context.DrawRectangle(background, null, square, size / 5, size / 5);
+                context.DrawRectangle(background, border, square, size / 5, size / 5);
             else
-                context.DrawEllipse(background, null, square.Center, size / 2, size / 2);
+                context.DrawEllipse(background, border, square.Center, size / 2, size / 2);
 
             FormattedText initials = new FormattedText(
                 GetInitials(UserName),
@@ -99,6 +108,7 @@ namespace AppUiFramework.Controls
 
         bool mbIsGroup;
         bool mbIsAdmin;
+        double mBorderThickness;
 
         const double DEFAULT_SIZE = 24;
     }

@@ -6,9 +6,8 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using AppUiFramework;
 
-using PlasticGui.WorkspaceWindow.Topbar.UpdateWorkspaceInfoBar;
+using static PlasticGui.WorkspaceWindow.Topbar.UpdateWorkspaceInfoBar;
 using AppUiFramework.Controls;
-using AppUiFramework.Theme.Colors;
 
 namespace PlasticAvalonia.WorkspaceWindow.Topbar.UserInfo
 {

@@ -10,11 +10,10 @@ using Avalonia.Media;
 using AppUiFramework;
 using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Theme.Colors;
 
 using PlasticGui;
 using Codice.Utils;
-using PlasticGui.WorkspaceWindow.Topbar.UpdateWorkspaceInfoBar;
+using static PlasticGui.WorkspaceWindow.Topbar.UpdateWorkspaceInfoBar;
 
 namespace PlasticAvalonia.WorkspaceWindow.Topbar.UserInfo
 {

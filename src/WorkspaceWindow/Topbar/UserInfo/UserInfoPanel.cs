@@ -5,7 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 
 using PlasticGui;
-using PlasticGui.WorkspaceWindow.Topbar.UpdateWorkspaceInfoBar;
+using static PlasticGui.WorkspaceWindow.Topbar.UpdateWorkspaceInfoBar;
 
 namespace PlasticAvalonia.WorkspaceWindow.Topbar.UserInfo
 {

@@ -10,6 +10,12 @@ namespace Codice.Client.Common
     {
         public string Name { get; set; }
         public string Server { get; set; }
+
+        // Cloud servers are named after their organization: "org@cloud".
+        public bool IsCloud()
+        {
+            return Server != null && Server.EndsWith("@cloud");
+        }
     }
 
     public class ProfileManager
