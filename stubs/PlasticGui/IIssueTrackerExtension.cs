@@ -8,6 +8,7 @@ namespace PlasticGui
     {
         IPlasticIssueTrackerExtension Extension { get; }
         string User { get; }
+        ExtensionWorkingMode GetWorkingMode();
     }
 
     public class IssueTrackerExtension : IIssueTrackerExtension
@@ -19,6 +20,12 @@ namespace PlasticGui
         {
             Extension = extension;
             User = user;
+        }
+
+        // With no tracker configured, nothing is linked.
+        public ExtensionWorkingMode GetWorkingMode()
+        {
+            return Extension == null ? ExtensionWorkingMode.None : ExtensionWorkingMode.IssueTracker;
         }
     }
 }

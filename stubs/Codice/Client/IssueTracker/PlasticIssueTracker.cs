@@ -12,9 +12,22 @@ namespace Codice.Client.IssueTracker
         public string Description { get; set; }
     }
 
+    // How a repository's tracker links tasks: to branches (issue tracker, or extended with the
+    // tasks of many branches), to each checkin (explicit), or asked online.
+    public enum ExtensionWorkingMode
+    {
+        None,
+        IssueTracker,
+        Extended,
+        Explicit,
+        Online
+    }
+
     public interface IPlasticIssueTrackerExtension
     {
         string GetBranchPrefix();
+        PlasticTask GetTaskForBranch(string fullBranchName);
+        Dictionary<string, PlasticTask> GetTasksForBranches(List<string> fullBranchNames);
         List<PlasticTask> GetPendingTasks(string assignee);
         void MarkTaskAsOpen(string taskId, string assignee);
         void OpenTaskExternally(string taskId);
