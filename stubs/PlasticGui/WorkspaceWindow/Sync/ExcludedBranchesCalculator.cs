@@ -1,11 +1,11 @@
 // Stand-in for the GUI library's excluded branches of a sync target: excluding and including
-// branches, and reading their details from the repositories on the thread pool.
+// branches, and reading their details from the repositories on the thread pool (through the thread waiter).
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 
 using Codice.CM.Common;
+using Codice.Client.Common.Threading;
 using PlasticGui.WorkspaceWindow.Sync.Details;
 using StandInServer;
 
@@ -56,9 +56,9 @@ namespace PlasticGui.WorkspaceWindow.Sync
             lock (mLock)
                 mRunning++;
 
-            Task.Run(() =>
-            {
-                try
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                /*threadOperationDelegate*/ delegate
                 {
                     foreach (RepositorySpec repSpec in new[] { target.SyncReplicationSource.Repository, target.Repository })
                     {
@@ -68,18 +68,18 @@ namespace PlasticGui.WorkspaceWindow.Sync
                                 item.ExcludedBranches.Add(new ExcludedBranch(branch, repSpec));
                         }
                     }
-                }
-                catch (Exception e)
+                },
+                /*afterOperationDelegate*/ delegate
                 {
-                    item.Error = e.Message;
-                }
+                    if (waiter.Exception != null)
+                        item.Error = waiter.Exception.Message;
 
-                lock (mLock)
-                {
-                    mRunning--;
-                    mCalculated.Add(item);
-                }
-            });
+                    lock (mLock)
+                    {
+                        mRunning--;
+                        mCalculated.Add(item);
+                    }
+                });
         }
 
         public List<ExcludedBranchesToCalculate> GetCalculatedExcludedBranches()

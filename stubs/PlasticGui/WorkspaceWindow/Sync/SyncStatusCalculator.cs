@@ -1,12 +1,12 @@
-// Stand-in for the GUI library's sync status calculation: on the thread pool, which branches of a
+// Stand-in for the GUI library's sync status calculation: on the thread pool (through the thread waiter), which branches of a
 // source repository a target lacks (outgoing), which of the target the source lacks (incoming),
 // and the ones changed on both sides; results are collected by polling.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 
 using Codice.CM.Common;
+using Codice.Client.Common.Threading;
 using StandInServer;
 
 namespace PlasticGui.WorkspaceWindow.Sync
@@ -58,23 +58,23 @@ namespace PlasticGui.WorkspaceWindow.Sync
             lock (mLock)
                 mRunning++;
 
-            Task.Run(() =>
-            {
-                try
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                /*threadOperationDelegate*/ delegate
                 {
                     item.ReplicationSyncStatus = Calculate(source.Repository, target.Repository, target.ExcludedBranches);
-                }
-                catch (Exception e)
+                },
+                /*afterOperationDelegate*/ delegate
                 {
-                    item.Error = e.Message;
-                }
+                    if (waiter.Exception != null)
+                        item.Error = waiter.Exception.Message;
 
-                lock (mLock)
-                {
-                    mRunning--;
-                    mCalculated.Add(item);
-                }
-            });
+                    lock (mLock)
+                    {
+                        mRunning--;
+                        mCalculated.Add(item);
+                    }
+                });
         }
 
         public List<SyncStatusToCalculate> GetCalculatedSyncs()
