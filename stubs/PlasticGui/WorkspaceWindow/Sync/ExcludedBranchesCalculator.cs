@@ -1,5 +1,5 @@
 // Stand-in for the GUI library's excluded branches of a sync target: excluding and including
-// branches, and reading their details from the repositories on the thread pool (through the thread waiter).
+// branches, and reading their details from the repositories through the thread waiter.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
-// Stand-in for the GUI library's sync status calculation: on the thread pool (through the thread waiter), which branches of a
-// source repository a target lacks (outgoing), which of the target the source lacks (incoming),
-// and the ones changed on both sides; results are collected by polling.
+// Stand-in for the GUI library's sync status calculation: through the thread waiter, which
+// branches of a source repository a target lacks (outgoing), which of the target the source lacks
+// (incoming), and the ones changed on both sides; results are collected by polling.
 using System;
 using System.Collections.Generic;
 using System.Linq;
