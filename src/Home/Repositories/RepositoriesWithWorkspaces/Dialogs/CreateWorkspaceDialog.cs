@@ -38,8 +38,22 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             RepositorySpec repSpec,
             bool isGluonMode)
         {
-            CreateWorkspaceDialog dialog = new CreateWorkspaceDialog(repSpec);
+            return await ShowAsync(new CreateWorkspaceDialog(repSpec, null), parentWindow);
+        }
 
+        /// <summary>
+        /// For a folder of the user's: the workspace goes there and takes the folder's name.
+        /// </summary>
+        internal static async Task<WorkspaceCreationData> CreateWorkspaceInPathAsync(
+            Window parentWindow,
+            string wkPath)
+        {
+            return await ShowAsync(new CreateWorkspaceDialog(null, wkPath), parentWindow);
+        }
+
+        static async Task<WorkspaceCreationData> ShowAsync(
+            CreateWorkspaceDialog dialog, Window parentWindow)
+        {
             DialogResult result = await dialog.ShowDialog<DialogResult>(parentWindow);
 
             WorkspaceCreationData data = dialog.BuildCreationData();
@@ -47,13 +61,19 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             return data;
         }
 
-        CreateWorkspaceDialog(RepositorySpec repSpec)
+        CreateWorkspaceDialog(RepositorySpec repSpec, string wkPath)
         {
             Title = PlasticLocalization.GetString(PlasticLocalization.Name.NewWorkspaceTitle);
             Width = 600;
 
             BuildComponents();
             FillRepositories(repSpec);
+
+            if (string.IsNullOrEmpty(wkPath))
+                return;
+
+            mWorkspacePathEntry.Text = wkPath;
+            mWorkspaceNameEntry.Text = Path.GetFileName(wkPath.TrimEnd(Path.DirectorySeparatorChar));
         }
 
         void CreateButton_Click(object sender, EventArgs e)
