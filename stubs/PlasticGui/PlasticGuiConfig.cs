@@ -1,6 +1,7 @@
 // Stand-in for the GUI library's settings file (plasticgui.conf in the user config folder),
 // read once and saved on request.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -36,6 +37,15 @@ namespace PlasticGui
         public string LastUsedRepServer { get; set; }
         public bool HandleMetaFiles { get; set; }
         public bool ShouldShowLaunchPlasticOrGluonWindow { get; set; } = true;
+        public string LastOpenedWorkspace { get; set; }
+        public List<WorkspaceLoadedView> LoadedViews { get; set; } = new List<WorkspaceLoadedView>();
+    }
+
+    // The view a workspace was last left on.
+    public class WorkspaceLoadedView
+    {
+        public Guid WorkspaceId { get; set; }
+        public ViewType View { get; set; }
     }
 
     public class PlasticGuiConfig

@@ -4,5 +4,6 @@ namespace PlasticGui
     public static class Plastic
     {
         public static IPlasticAPI API { get; } = new PlasticAPI();
+        public static PlasticConfigAPI ConfigAPI { get; } = new PlasticConfigAPI();
     }
 }
