@@ -3,6 +3,14 @@ namespace PlasticGui
 {
     public static class UnityUrl
     {
+        public static class UnityWebsite
+        {
+            public static string DevOps()
+            {
+                return "https://www.vendor.example/devops";
+            }
+        }
+
         public static class UnityDashboard
         {
             public static class Plastic

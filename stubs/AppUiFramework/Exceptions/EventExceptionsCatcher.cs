@@ -148,6 +148,26 @@ namespace AppUiFramework.Exceptions
             button.IsCheckedChanged -= Unwrap(button, handler);
         }
 
+        public void SetClickEvent(NativeMenuItem menuItem, EventHandler<EventArgs> handler)
+        {
+            menuItem.Click += ToEventHandler(Wrap(menuItem, handler));
+        }
+
+        public void UnsetClickEvent(NativeMenuItem menuItem, EventHandler<EventArgs> handler)
+        {
+            menuItem.Click -= ToEventHandler(Unwrap(menuItem, handler));
+        }
+
+        public void SetUpdateNeededEvent(NativeMenu menu, EventHandler<EventArgs> handler)
+        {
+            menu.NeedsUpdate += Wrap(menu, handler);
+        }
+
+        public void UnsetUpdateNeededEvent(NativeMenu menu, EventHandler<EventArgs> handler)
+        {
+            menu.NeedsUpdate -= Unwrap(menu, handler);
+        }
+
         public void SetSelectedSegmentChangedEvent(Controls.ButtonGroup buttonGroup, EventHandler<EventArgs> handler)
         {
             buttonGroup.SelectedSegmentChanged += ToEventHandler(Wrap(buttonGroup, handler));
