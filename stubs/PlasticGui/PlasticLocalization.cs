@@ -800,6 +800,8 @@ namespace PlasticGui
             MoveBranchUpMenuItem,
             MoveButton,
             MoveChangesDoNotCheckin,
+            MoveChangesNoTargetBranchError,
+            MoveChangesSameBranchError,
             MoveChangesToBranchCreateNewSubtitle,
             MoveChangesToBranchDialogTitle,
             MoveChangesToBranchExistingExplanation,
