@@ -236,6 +236,16 @@ namespace AppUiFramework
             return CreateBlankImage(ThemeBrushes.GetBrush(tint));
         }
 
+        public static IImage GetSolvedDirectoryIcon()
+        {
+            return GetDirectoryIcon(ThemeBrushes.Name.ForegroundSuccess);
+        }
+
+        public static IImage GetUnsolvedDirectoryIcon()
+        {
+            return GetDirectoryIcon(ThemeBrushes.Name.ErrorText);
+        }
+
         public static WindowIcon GetApplicationWindowIcon()
         {
             return null;

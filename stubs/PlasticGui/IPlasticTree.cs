@@ -8,10 +8,23 @@ namespace PlasticGui
     {
         List<IPlasticTreeNode> GetChildren();
         IPlasticTreeNode GetParent();
+
+        /// <summary>
+        /// What identifies the node across refills; the node itself unless it says otherwise.
+        /// </summary>
+        object GetKey()
+        {
+            return this;
+        }
     }
 
     public interface IPlasticTree
     {
         List<IPlasticTreeNode> GetNodes();
+
+        int GetNodesCount()
+        {
+            return GetNodes().Count;
+        }
     }
 }

@@ -1024,6 +1024,7 @@ namespace PlasticGui
             ResolveConflictCheckName,
             ResolveConflictResolution,
             ResolveItemButton,
+            ResolvedStatus,
             RetrievingXLinkDataProgress,
             Retry,
             RetryButton,

@@ -1,13 +1,21 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
+using Avalonia;
 using Avalonia.Headless.XUnit;
 
 using Xunit;
 
+using AppUiFramework.DataGrid;
+using AppUiFramework.DataGrid.CellPanels;
+using AppUiFramework.DataGrid.Tree;
 using Codice.CM.Common;
 using PlasticAvalonia.Tests.Core;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+using PlasticGui;
 using PlasticGui.WorkspaceWindow.Merge;
 using StandInServer;
 
@@ -94,6 +102,52 @@ namespace PlasticAvalonia.Tests.Merge
                 Assert.False(MergeCalculation.FromChangeset(
                     scenario.WkInfo, picked.ChangesetId, null).IsAlreadyMerged);
             }
+        }
+
+        [AvaloniaFact]
+        public void MergeTreeShowsTheCategoriesAndTheSolvedConflictOnceKeptFromTheSource()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "source\n", "destination\n");
+                MergeCalculation merge = MergeCalculation.FromChangeset(
+                    scenario.WkInfo, scenario.Source.ChangesetId, null);
+
+                // Built as the merge view builds its tree when it offers no check boxes.
+                Func<string, IPlasticTreeNode, PlasticTableCell> cells =
+                    MergeTreeDefinition.BuildCellRenderFunction(scenario.GetPath(""), merge, null);
+                PlasticTree<MergeChangeInfo> tree = new PlasticTree<MergeChangeInfo>(
+                    MergeTreeDefinition.BuildColumns(null),
+                    cells,
+                    MergeTreeDefinition.BuildSearchValueFunction(),
+                    MergeTreeDefinition.BuildExpandFunction(),
+                    MergeTreeDefinition.BuildDefaultSelectionFunction(false),
+                    MergeTreeDefinition.BuildDefaultSelectionFunction(false),
+                    new MergeTreeDefinition.EqualityComparer(),
+                    MergeTreeDefinition.BuildColumnComparers(),
+                    SelectionType.Multiple, "All", true, MergeTreeDefinition.NAME, new Thickness(0));
+
+                tree.FillItemsAndSelectRows(merge.Tree, null, new Filter(string.Empty));
+
+                Assert.Equal(new[] {
+                    "directory conflicts (1)", "/deleted.txt", "file conflicts (1)", "/both.txt",
+                    "Added (1)", "/new.txt", "Changed (1)", "/source.txt" },
+                    GetRows(tree).Select(n => cells("Item", n).Text));
+                Assert.Equal("Pending", cells("Resolution", GetRows(tree)[3]).Text);
+                Assert.Equal(PlasticTableCell.ColorType.Error, cells("Item", GetRows(tree)[2]).Color);
+
+                merge.Process(scenario.WkInfo, null, MergeContributorType.Src, merge.SolvedFileConflicts);
+                tree.FillItemsAndSelectRows(merge.Tree, null, new Filter(string.Empty));
+
+                Assert.Equal("source\n", scenario.Read("both.txt"));
+                Assert.Equal("Resolved", cells("Resolution", GetRows(tree)[3]).Text);
+                Assert.Equal(PlasticTableCell.ColorType.SolvedConflict, cells("Item", GetRows(tree)[2]).Color);
+            }
+        }
+
+        static List<IPlasticTreeNode> GetRows(PlasticTree<MergeChangeInfo> tree)
+        {
+            return tree.Source.Rows.Select(r => (IPlasticTreeNode)r.Model).ToList();
         }
 
         class Scenario

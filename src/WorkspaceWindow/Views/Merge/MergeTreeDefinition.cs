@@ -17,13 +17,15 @@ using AppUiFramework;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.CellPanels;
 using PlasticGui.WorkspaceWindow.Merge;
-using PlasticGui.WorkspaceWindow.Merge.MergeViewLogic;
+using static PlasticGui.WorkspaceWindow.Merge.MergeViewLogic;
 
 using CheckableItems = PlasticGui.CheckableItems;
 
 
 using Codice.Client.Common;
 using System.IO;
+
+using PlasticAvalonia.WorkspaceWindow.Views.CodeReview.Diff;
 
 using static PlasticGui.PlasticLocalization;
 using static AppUiFramework.PlasticImages;

@@ -1,5 +1,6 @@
 // Stands in for the UI framework's table cell: text, optional icon and tooltip, and the style and
 // colour the cell is drawn with.
+using Avalonia.Controls.Documents;
 using Avalonia.Media;
 
 namespace AppUiFramework.DataGrid.CellPanels
@@ -56,6 +57,7 @@ namespace AppUiFramework.DataGrid.CellPanels
         public StyleType Style { get; }
         public ColorType Color { get; }
         public Alignment TextAlignment { get; set; }
+        public InlineCollection Inlines { get; }
 
         public PlasticTableCell(string text)
             : this(text, null, null, DEFAULT_SIZE, DEFAULT_SIZE, StyleType.Default, ColorType.Default)
@@ -85,6 +87,22 @@ namespace AppUiFramework.DataGrid.CellPanels
         public PlasticTableCell(string text, IImage image, StyleType styleType, ColorType colorType)
             : this(text, null, image, DEFAULT_SIZE, DEFAULT_SIZE, styleType, colorType)
         {
+        }
+
+        /// <summary>
+        /// Inlines, when given, replace the plain text when drawn.
+        /// </summary>
+        public PlasticTableCell(
+            string text,
+            IImage image,
+            StyleType styleType,
+            ColorType colorType,
+            Alignment alignment,
+            InlineCollection inlines)
+            : this(text, null, image, DEFAULT_SIZE, DEFAULT_SIZE, styleType, colorType)
+        {
+            TextAlignment = alignment;
+            Inlines = inlines;
         }
 
         public PlasticTableCell(string text, string toolTip, IImage image, StyleType styleType)

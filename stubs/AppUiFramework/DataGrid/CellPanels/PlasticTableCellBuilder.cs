@@ -5,17 +5,35 @@ using Avalonia.Layout;
 using Avalonia.Media;
 
 using AppUiFramework.Theme;
+using PlasticGui;
 
 namespace AppUiFramework.DataGrid.CellPanels
 {
     public static class PlasticTableCellBuilder
     {
-        public static Control Build(PlasticTableCell cell)
+        /// <summary>
+        /// A checkable cell's box reports clicks with the node the cell shows.
+        /// </summary>
+        public static Control Build(PlasticTableCell cell, IPlasticTreeNode node = null)
         {
             StackPanel result = new StackPanel();
             result.Orientation = Orientation.Horizontal;
             result.Spacing = 4;
             result.Margin = new Thickness(4, 2);
+
+            CheckablePlasticTableCell<IPlasticTreeNode> checkable =
+                cell as CheckablePlasticTableCell<IPlasticTreeNode>;
+            if (checkable != null)
+            {
+                CheckBox checkBox = new CheckBox();
+                checkBox.IsChecked = checkable.IsChecked;
+                checkBox.Click += (sender, e) =>
+                {
+                    if (checkable.CheckBoxClicked != null)
+                        checkable.CheckBoxClicked(node, checkBox.IsChecked == true);
+                };
+                result.Children.Add(checkBox);
+            }
 
             if (cell.Image != null)
             {
@@ -27,7 +45,10 @@ namespace AppUiFramework.DataGrid.CellPanels
             }
 
             TextBlock text = new TextBlock();
-            text.Text = cell.Text;
+            if (cell.Inlines != null)
+                text.Inlines = cell.Inlines;
+            else
+                text.Text = cell.Text;
             text.VerticalAlignment = VerticalAlignment.Center;
             text.TextTrimming = TextTrimming.CharacterEllipsis;
             text.FontWeight = GetTextBlockFontWeight(cell.Style);

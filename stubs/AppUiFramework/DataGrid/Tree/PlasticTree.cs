@@ -69,6 +69,36 @@ namespace AppUiFramework.DataGrid.Tree
         }
 
         /// <summary>
+        /// Comparers of the tree's own entries; rows of other kinds (categories) keep their order.
+        /// </summary>
+        public PlasticTree(
+            PlasticTableColumn[] columns,
+            Func<string, IPlasticTreeNode, PlasticTableCell> cellRenderFunction,
+            Func<IPlasticTreeNode, string> searchValueFunction,
+            Func<IPlasticTree, IPlasticTreeNode, bool> expandFunction,
+            Func<IPlasticTreeNode, bool> defaultSelectionFunction,
+            Func<IPlasticTreeNode, bool> secondarySelectionFunction,
+            IEqualityComparer<IPlasticTreeNode> equalityComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            SelectionType selectionType,
+            string emptyMessage,
+            bool isVirtualized,
+            string treeName,
+            Thickness borderThickness,
+            Action<IEnumerable<IPlasticTreeNode>> updateContent = null,
+            Action afterFillAction = null)
+            : this(columns, cellRenderFunction, searchValueFunction, expandFunction,
+                defaultSelectionFunction, secondarySelectionFunction, equalityComparer,
+                columnComparers.ToDictionary(
+                    c => c.Key,
+                    c => (IComparer<IPlasticTreeNode>)Comparer<IPlasticTreeNode>.Create(
+                        (x, y) => x is T && y is T ? c.Value.Compare((T)x, (T)y) : 0)),
+                selectionType, emptyMessage, isVirtualized, treeName, borderThickness,
+                updateContent, afterFillAction)
+        {
+        }
+
+        /// <summary>
         /// Shows the model's nodes that pass the filter (with the parents of those that do), expands
         /// the ones the tree's expand function asks for, and selects the given nodes.
         /// </summary>
@@ -278,7 +308,7 @@ namespace AppUiFramework.DataGrid.Tree
             return new TemplateColumn<IPlasticTreeNode>(
                 column.HeaderContent ?? column.Name,
                 new FuncDataTemplate<IPlasticTreeNode>((node, nameScope) => node == null ? null :
-                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, node))),
+                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, node), node)),
                 null,
                 width,
                 options);

@@ -10,7 +10,7 @@ using StandInServer;
 
 namespace PlasticGui.WorkspaceWindow.Merge
 {
-    public class MergeCalculation
+    public class MergeCalculation : MergeViewLogic.IMergeController
     {
         public long SourceChangesetId { get; private set; }
         public long DestinationChangesetId { get; private set; }
@@ -18,6 +18,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public MergeChangesTree Tree { get; private set; }
         public RepositorySpec RepSpec { get; private set; }
         public EnumMergeType MergeType { get; private set; }
+        public MergeSolvedFileConflicts SolvedFileConflicts { get; private set; }
 
         /// <summary>
         /// Nothing to merge: the source is already in the destination's history.
@@ -62,10 +63,16 @@ namespace PlasticGui.WorkspaceWindow.Merge
             result.SourceChangesetId = sourceChangesetId;
             result.DestinationChangesetId = destinationId;
             result.AncestorChangesetId = ancestorId;
-            result.Tree = new MergeChangesTree(Merges.Calculate(
-                Merges.GetTree(data, ancestorId),
-                Merges.GetTree(data, sourceTreeId),
-                Merges.GetTree(data, destinationId)));
+            result.SolvedFileConflicts = new MergeSolvedFileConflicts();
+            result.Tree = new MergeChangesTree(
+                Merges.Calculate(
+                    Merges.GetTree(data, ancestorId),
+                    Merges.GetTree(data, sourceTreeId),
+                    Merges.GetTree(data, destinationId)),
+                repSpec,
+                data.Changesets.Find(c => c.ChangesetId == sourceTreeId),
+                data.Changesets.Find(c => c.ChangesetId == destinationId),
+                result.SolvedFileConflicts);
             return result;
         }
 
@@ -115,7 +122,10 @@ namespace PlasticGui.WorkspaceWindow.Merge
                         case MergeChangesCategory.Type.FileConflicts:
                             if (solvedFileConflicts.IsSolved(item.Path))
                                 break;
-                            if (ResolveFileConflict(item, localPath, toolLauncher, contributor))
+                            solvedFileConflicts.SetCurrentConflict(change);
+                            bool isSolved = ResolveFileConflict(item, localPath, toolLauncher, contributor);
+                            solvedFileConflicts.SetCurrentConflict(null);
+                            if (isSolved)
                             {
                                 CheckOut(metadata, item.Path);
                                 solvedFileConflicts.SetSolved(item.Path);

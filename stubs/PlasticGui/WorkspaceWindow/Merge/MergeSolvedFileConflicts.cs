@@ -1,6 +1,8 @@
 // Stands in for the GUI library's record of a merge's solved file conflicts and the one being solved now.
 using System.Collections.Generic;
 
+using Codice.CM.Common.Mount;
+
 namespace PlasticGui.WorkspaceWindow.Merge
 {
     public class MergeSolvedFileConflicts
@@ -8,10 +10,14 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public class CurrentConflict
         {
             public string Path { get; private set; }
+            public MountPointId MountId { get; private set; }
+            public long ItemId { get; private set; }
 
-            public CurrentConflict(string path)
+            public CurrentConflict(string path, MountPointId mountId, long itemId)
             {
                 Path = path;
+                MountId = mountId;
+                ItemId = itemId;
             }
         }
 
@@ -32,9 +38,14 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 mCurrent = null;
         }
 
-        public void SetCurrentConflict(string path)
+        /// <summary>
+        /// The conflict the merge tool is solving now; null when none is.
+        /// </summary>
+        public void SetCurrentConflict(MergeChangeInfo conflict)
         {
-            mCurrent = path == null ? null : new CurrentConflict(path);
+            mCurrent = conflict == null || conflict.GetMount() == null ? null :
+                new CurrentConflict(conflict.GetPath(), conflict.GetMount().Id,
+                    conflict.GetRevision().ItemId);
         }
 
         public bool TryGetCurrentConflict(out CurrentConflict currentConflict)

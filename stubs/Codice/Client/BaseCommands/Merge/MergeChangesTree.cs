@@ -1,12 +1,15 @@
 // Stands in for the client library's merge tree: the entries of a merge grouped in categories, conflicts first.
 using System.Collections.Generic;
 
+using Codice.CM.Common;
+using Codice.CM.Common.Mount;
+using PlasticGui;
 using PlasticGui.WorkspaceWindow.Merge;
 using StandInServer;
 
 namespace Codice.Client.BaseCommands.Merge
 {
-    public class MergeChangesTree
+    public class MergeChangesTree : IPlasticTree
     {
         public List<MergeChangesCategory> Categories { get { return mCategories; } }
 
@@ -14,7 +17,25 @@ namespace Codice.Client.BaseCommands.Merge
         /// Empty categories are left out.
         /// </summary>
         public MergeChangesTree(IEnumerable<MergeItem> items)
+            : this(items, null, null, null)
         {
+        }
+
+        /// <summary>
+        /// With a repository, each entry gets the revision the merge brings: its content's size
+        /// and the changeset's owner, date and comment (the destination's for a file the source
+        /// deleted).
+        /// </summary>
+        public MergeChangesTree(
+            IEnumerable<MergeItem> items,
+            RepositorySpec repSpec,
+            ChangesetInfo source,
+            ChangesetInfo destination,
+            MergeSolvedFileConflicts solvedFileConflicts = null)
+        {
+            MountPointWithPath mount = repSpec == null ? null :
+                new MountPointWithPath(new MountPoint(repSpec, "/"));
+
             Dictionary<MergeChangesCategory.Type, MergeChangesCategory> byType =
                 new Dictionary<MergeChangesCategory.Type, MergeChangesCategory>();
 
@@ -25,11 +46,12 @@ namespace Codice.Client.BaseCommands.Merge
                 MergeChangesCategory category;
                 if (!byType.TryGetValue(type, out category))
                 {
-                    category = new MergeChangesCategory(type);
+                    category = new MergeChangesCategory(type, solvedFileConflicts);
                     byType[type] = category;
                 }
 
-                category.Changes.Add(new MergeChangeInfo(type, item));
+                category.Changes.Add(new MergeChangeInfo(type, item, category, mount,
+                    repSpec == null ? null : BuildRevision(repSpec, item, source, destination)));
             }
 
             foreach (MergeChangesCategory.Type type in ORDER)
@@ -42,6 +64,52 @@ namespace Codice.Client.BaseCommands.Merge
         public MergeChangesCategory GetCategory(MergeChangesCategory.Type type)
         {
             return mCategories.Find(c => c.CategoryType == type);
+        }
+
+        public List<IPlasticTreeNode> GetNodes()
+        {
+            return new List<IPlasticTreeNode>(mCategories);
+        }
+
+        public static int GetSolvedDirectoryConflictsCount(MergeChangesCategory category)
+        {
+            return category.Changes.FindAll(
+                c => c.DirectoryConflict != null && c.DirectoryConflict.IsResolved()).Count;
+        }
+
+        static RevisionInfo BuildRevision(
+            RepositorySpec repSpec, MergeItem item, ChangesetInfo source, ChangesetInfo destination)
+        {
+            bool fromSource = item.SourceHash != null;
+            ChangesetInfo changeset = fromSource ? source : destination;
+            string hash = fromSource ? item.SourceHash : item.DestinationHash;
+            byte[] content = hash == null ? new byte[0] : Store.GetBlob(repSpec, hash);
+
+            RevisionInfo result = new RevisionInfo();
+            result.Type = System.Array.IndexOf(content, (byte)0) >= 0 ?
+                EnumRevisionType.enBinaryFile : EnumRevisionType.enTextFile;
+            result.ItemId = GetItemId(item.Path);
+            result.Hash = hash;
+            result.Size = content.Length;
+            if (changeset != null)
+            {
+                result.ChangesetId = changeset.ChangesetId;
+                result.Owner = changeset.Owner;
+                result.UtcTimeStamp = changeset.UtcTimeStamp;
+                result.Comment = changeset.Comment;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The stand-in server keeps no item identities: a path names the item.
+        /// </summary>
+        static long GetItemId(string path)
+        {
+            long result = unchecked((long)14695981039346656037UL);
+            foreach (char c in path)
+                result = unchecked((result ^ c) * 1099511628211L);
+            return result;
         }
 
         static MergeChangesCategory.Type GetCategoryType(MergeItemKind kind)

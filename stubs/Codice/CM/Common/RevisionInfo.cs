@@ -1,0 +1,20 @@
+// Stands in for the client library's revision: one item's content in a changeset (type, size, item id, the changeset's owner, date and comment).
+namespace Codice.CM.Common
+{
+    public enum EnumRevisionType
+    {
+        enTextFile,
+        enBinaryFile,
+        enDirectory,
+        enSymLink
+    }
+
+    public class RevisionInfo : RepObjectInfo
+    {
+        public EnumRevisionType Type { get; set; }
+        public long ItemId { get; set; }
+        public long ChangesetId { get; set; }
+        public long Size { get; set; }
+        public string Hash { get; set; }
+    }
+}
