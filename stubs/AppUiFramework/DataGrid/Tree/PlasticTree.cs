@@ -62,8 +62,9 @@ namespace AppUiFramework.DataGrid.Tree
             foreach (KeyValuePair<string, IComparer<T>> pair in columnComparers)
             {
                 IComparer<T> comparer = pair.Value;
+                // Rows of other kinds (categories) keep their order.
                 result[pair.Key] = Comparer<IPlasticTreeNode>.Create(
-                    (x, y) => comparer.Compare((T)(object)x, (T)(object)y));
+                    (x, y) => x is T && y is T ? comparer.Compare((T)(object)x, (T)(object)y) : 0);
             }
 
             return result;
@@ -111,36 +112,6 @@ namespace AppUiFramework.DataGrid.Tree
             mTree.Source = mSource;
             mTree.BorderThickness = borderThickness;
             mTree.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.Border);
-        }
-
-        /// <summary>
-        /// Comparers of the tree's own entries; rows of other kinds (categories) keep their order.
-        /// </summary>
-        public PlasticTree(
-            PlasticTableColumn[] columns,
-            Func<string, IPlasticTreeNode, PlasticTableCell> cellRenderFunction,
-            Func<IPlasticTreeNode, string> searchValueFunction,
-            Func<IPlasticTree, IPlasticTreeNode, bool> expandFunction,
-            Func<IPlasticTreeNode, bool> defaultSelectionFunction,
-            Func<IPlasticTreeNode, bool> secondarySelectionFunction,
-            IEqualityComparer<IPlasticTreeNode> equalityComparer,
-            Dictionary<string, IComparer<T>> columnComparers,
-            SelectionType selectionType,
-            string emptyMessage,
-            bool isVirtualized,
-            string treeName,
-            Thickness borderThickness,
-            Action<IEnumerable<IPlasticTreeNode>> updateContent = null,
-            Action afterFillAction = null)
-            : this(columns, cellRenderFunction, searchValueFunction, expandFunction,
-                defaultSelectionFunction, secondarySelectionFunction, equalityComparer,
-                columnComparers.ToDictionary(
-                    c => c.Key,
-                    c => (IComparer<IPlasticTreeNode>)Comparer<IPlasticTreeNode>.Create(
-                        (x, y) => x is T && y is T ? c.Value.Compare((T)x, (T)y) : 0)),
-                selectionType, emptyMessage, isVirtualized, treeName, borderThickness,
-                updateContent, afterFillAction)
-        {
         }
 
         /// <summary>
