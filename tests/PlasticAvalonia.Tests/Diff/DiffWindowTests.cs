@@ -57,6 +57,49 @@ namespace PlasticAvalonia.Tests.Diff
             }
         }
 
+        [AvaloniaFact]
+        public void LabelDiffLinkOpensTheLabelledChangesetsDiffAsTheMainWindow()
+        {
+            using (TempHome home = new TempHome())
+            {
+                RepositorySpec repSpec = Store.CreateRepository(TempHome.SERVER, "repo").GetRepSpec();
+                string wkPath = Path.Combine(home.Path, "wk");
+                Directory.CreateDirectory(wkPath);
+                WorkspaceInfo wkInfo = Workspaces.Create("wk", wkPath, repSpec);
+                File.WriteAllText(Path.Combine(wkPath, "a.txt"), "a\n");
+                Workspaces.Add(wkInfo, new[] { Path.Combine(wkPath, "a.txt") });
+                ChangesetInfo first = Workspaces.Checkin(wkInfo, null, "first");
+                MarkerInfo label = Repository.CreateLabel(repSpec, "BL001", first.ChangesetId, "baseline");
+
+                WindowHandler handler = new WindowHandler();
+                DiffWindow window = new DiffWindowLauncher(handler).LaunchLabelDiffs(
+                    wkInfo, repSpec, label.Id);
+                WaitLoaded(window.DiffView);
+
+                Assert.Same(window, handler.MainWindow);
+                Assert.Equal(new[] { "/a.txt Added" },
+                    window.DiffView.DiffTreeView.Items.Cast<FileDifference>()
+                        .Select(d => d.Path + " " + d.Type));
+                window.Close();
+            }
+        }
+
+        class WindowHandler : DiffWindowLauncher.IWindowHandler
+        {
+            internal Avalonia.Controls.Window MainWindow;
+
+            public void SetMainWindowIfNotSet(Avalonia.Controls.Window window)
+            {
+                if (MainWindow == null)
+                    MainWindow = window;
+            }
+
+            public PlasticGui.WorkspaceWindow.IPendingChangesUpdater GetPendingChangesUpdater() { return null; }
+            public PlasticGui.WorkspaceWindow.IIncomingChangesUpdater GetIncomingChangesUpdater() { return null; }
+            public PlasticGui.WorkspaceWindow.IShelvedChangesUpdater GetShelvedChangesUpdater() { return null; }
+            public PlasticGui.IWorkspaceWindow GetWorkspaceWindow() { return null; }
+        }
+
         static void WaitLoaded(DiffView view)
         {
             Stopwatch watch = Stopwatch.StartNew();
