@@ -145,6 +145,63 @@ namespace PlasticGui.WorkspaceWindow.Merge
             metadata.Save(wkInfo.ClientPath);
         }
 
+        /// <summary>
+        /// Keeping the source brings its operation into the workspace (its content, or the
+        /// deletion); keeping the destination leaves the workspace as it is; a rename moves the
+        /// destination's item to the new name beside it and brings the source's under the old
+        /// one. Skipped conflicts stay pending.
+        /// </summary>
+        public void ResolveDirectoryConflicts(
+            WorkspaceInfo wkInfo, List<DirectoryConflictResolutionData> resolutions)
+        {
+            foreach (DirectoryConflictResolutionData resolution in resolutions)
+            {
+                if (resolution.Action == DirectoryConflictResolveActions.Skip ||
+                    resolution.Conflict.IsResolved())
+                    continue;
+
+                MergeItem item = resolution.Conflict.Item;
+                string localPath = Workspaces.ToLocalPath(wkInfo.ClientPath, item.Path);
+
+                if (resolution.Action == DirectoryConflictResolveActions.Rename)
+                {
+                    Workspaces.Move(wkInfo, localPath,
+                        Path.Combine(Path.GetDirectoryName(localPath), resolution.RenameValue));
+                    WriteContent(localPath, item.SourceHash);
+                    Workspaces.Add(wkInfo, new[] { localPath });
+                }
+                else if (resolution.Action == DirectoryConflictResolveActions.KeepSource)
+                {
+                    KeepSource(wkInfo, item, localPath);
+                }
+
+                resolution.Conflict.SetResolved();
+            }
+        }
+
+        void KeepSource(WorkspaceInfo wkInfo, MergeItem item, string localPath)
+        {
+            if (item.SourceHash == null)
+            {
+                if (File.Exists(localPath))
+                    File.Delete(localPath);
+                return;
+            }
+
+            bool existed = File.Exists(localPath);
+            WriteContent(localPath, item.SourceHash);
+
+            if (!existed)
+            {
+                Workspaces.Add(wkInfo, new[] { localPath });
+                return;
+            }
+
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+            CheckOut(metadata, item.Path);
+            metadata.Save(wkInfo.ClientPath);
+        }
+
         static string GetLinkType(EnumMergeType mergeType)
         {
             switch (mergeType)

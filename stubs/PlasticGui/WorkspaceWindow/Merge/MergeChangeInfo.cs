@@ -16,6 +16,11 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public FileConflict FileConflict { get; private set; }
         public DirectoryConflict DirectoryConflict { get; private set; }
 
+        /// <summary>
+        /// The stand-in server has no Xlinks: always null.
+        /// </summary>
+        public object Xlink { get { return null; } }
+
         public MergeChangeInfo(MergeChangesCategory.Type categoryType, MergeItem item)
             : this(categoryType, item, null, null, null)
         {

@@ -23,6 +23,7 @@ namespace Codice.Client.BaseCommands.Merge
 
         public ConflictType Type { get; private set; }
         public string Path { get { return mItem.Path; } }
+        public MergeItem Item { get { return mItem; } }
 
         public DirectoryConflict(MergeItem item)
         {

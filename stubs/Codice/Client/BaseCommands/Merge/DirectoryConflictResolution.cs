@@ -1,0 +1,121 @@
+// Stands in for the client library's directory conflict resolution: the actions each kind of conflict offers, its title and each contributor's operation as shown to the user.
+using System.IO;
+
+using Codice.CM.Common.Mount;
+using PlasticGui;
+
+namespace Codice.Client.BaseCommands.Merge
+{
+    public enum DirectoryConflictResolveActions
+    {
+        Skip,
+        KeepSource,
+        KeepDestination,
+        Rename
+    }
+
+    public class DirectoryConflictAction
+    {
+        public DirectoryConflictResolveActions ActionKind { get; private set; }
+        public string ActionText { get; private set; }
+
+        public DirectoryConflictAction(DirectoryConflictResolveActions actionKind, string actionText)
+        {
+            ActionKind = actionKind;
+            ActionText = actionText;
+        }
+    }
+
+    public class DirectoryConflictUserInfo
+    {
+        public string ConflictTitle { get; set; }
+        public string ConflictExplanation { get; set; }
+        public string SourceOperation { get; set; }
+        public string DestinationOperation { get; set; }
+    }
+
+    public static class DirectoryConflictResolutionInfo
+    {
+        /// <summary>
+        /// An item added on both sides can be renamed on the destination to keep both; the
+        /// other kinds keep one contributor's operation. The first action is the proposed one.
+        /// </summary>
+        public static void FromDirectoryConflict(
+            MountPointWithPath mount,
+            DirectoryConflict conflict,
+            bool isCherrypickMerge,
+            out DirectoryConflictUserInfo conflictUserInfo,
+            out DirectoryConflictAction[] conflictActions)
+        {
+            string path = mount == null ? conflict.Path : mount.GetFullCmPath(conflict.Path);
+
+            conflictUserInfo = new DirectoryConflictUserInfo();
+            DirectoryConflictAction keepSource = new DirectoryConflictAction(
+                DirectoryConflictResolveActions.KeepSource,
+                PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictKeepSourceAction));
+            DirectoryConflictAction keepDestination = new DirectoryConflictAction(
+                DirectoryConflictResolveActions.KeepDestination,
+                PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictKeepDestinationAction));
+
+            switch (conflict.Type)
+            {
+                case DirectoryConflict.ConflictType.EvilTwin:
+                    conflictUserInfo.ConflictTitle = PlasticLocalization.GetString(
+                        PlasticLocalization.Name.EvilTwinConflictTitle);
+                    conflictUserInfo.ConflictExplanation = PlasticLocalization.GetString(
+                        PlasticLocalization.Name.EvilTwinConflictExplanation);
+                    conflictUserInfo.SourceOperation = GetOperation(
+                        PlasticLocalization.Name.DirectoryConflictAddedOperation, path);
+                    conflictUserInfo.DestinationOperation = conflictUserInfo.SourceOperation;
+                    conflictActions = new DirectoryConflictAction[] {
+                        new DirectoryConflictAction(
+                            DirectoryConflictResolveActions.Rename,
+                            PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictRenameAction)),
+                        keepSource,
+                        keepDestination };
+                    return;
+                case DirectoryConflict.ConflictType.DeleteChange:
+                    conflictUserInfo.ConflictTitle = PlasticLocalization.GetString(
+                        PlasticLocalization.Name.DeleteChangeConflictTitle);
+                    conflictUserInfo.ConflictExplanation = PlasticLocalization.GetString(
+                        PlasticLocalization.Name.DeleteChangeConflictExplanation);
+                    conflictUserInfo.SourceOperation = GetOperation(
+                        PlasticLocalization.Name.DirectoryConflictDeletedOperation, path);
+                    conflictUserInfo.DestinationOperation = GetOperation(
+                        PlasticLocalization.Name.DirectoryConflictChangedOperation, path);
+                    conflictActions = new DirectoryConflictAction[] { keepDestination, keepSource };
+                    return;
+                default:
+                    conflictUserInfo.ConflictTitle = PlasticLocalization.GetString(
+                        PlasticLocalization.Name.ChangeDeleteConflictTitle);
+                    conflictUserInfo.ConflictExplanation = PlasticLocalization.GetString(
+                        PlasticLocalization.Name.ChangeDeleteConflictExplanation);
+                    conflictUserInfo.SourceOperation = GetOperation(
+                        PlasticLocalization.Name.DirectoryConflictChangedOperation, path);
+                    conflictUserInfo.DestinationOperation = GetOperation(
+                        PlasticLocalization.Name.DirectoryConflictDeletedOperation, path);
+                    conflictActions = new DirectoryConflictAction[] { keepSource, keepDestination };
+                    return;
+            }
+        }
+
+        public static string GetOldItemName(DirectoryConflict conflict)
+        {
+            return Path.GetFileName(conflict.Path);
+        }
+
+        /// <summary>
+        /// The name with the suffix before its extension: a.txt with "dst" gives a-dst.txt.
+        /// </summary>
+        public static string GetProposeNewItemName(DirectoryConflict conflict, string suffix)
+        {
+            string name = GetOldItemName(conflict);
+            return Path.GetFileNameWithoutExtension(name) + "-" + suffix + Path.GetExtension(name);
+        }
+
+        static string GetOperation(PlasticLocalization.Name name, string path)
+        {
+            return PlasticLocalization.GetString(name, path);
+        }
+    }
+}
