@@ -62,8 +62,9 @@ namespace AppUiFramework.DataGrid.Tree
             foreach (KeyValuePair<string, IComparer<T>> pair in columnComparers)
             {
                 IComparer<T> comparer = pair.Value;
+                // Rows of other kinds (categories) keep their order.
                 result[pair.Key] = Comparer<IPlasticTreeNode>.Create(
-                    (x, y) => comparer.Compare((T)(object)x, (T)(object)y));
+                    (x, y) => x is T && y is T ? comparer.Compare((T)(object)x, (T)(object)y) : 0);
             }
 
             return result;
@@ -323,7 +324,7 @@ namespace AppUiFramework.DataGrid.Tree
             return new TemplateColumn<IPlasticTreeNode>(
                 column.HeaderContent ?? column.Name,
                 new FuncDataTemplate<IPlasticTreeNode>((node, nameScope) => node == null ? null :
-                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, node))),
+                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, node), node)),
                 null,
                 width,
                 options);

@@ -10,7 +10,7 @@ using StandInServer;
 
 namespace PlasticGui.WorkspaceWindow.Merge
 {
-    public class MergeCalculation
+    public class MergeCalculation : MergeViewLogic.IMergeController
     {
         public long SourceChangesetId { get; private set; }
         public long DestinationChangesetId { get; private set; }
@@ -18,6 +18,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public MergeChangesTree Tree { get; private set; }
         public RepositorySpec RepSpec { get; private set; }
         public EnumMergeType MergeType { get; private set; }
+        public MergeSolvedFileConflicts SolvedFileConflicts { get; private set; }
 
         /// <summary>
         /// Nothing to merge: the source is already in the destination's history.
@@ -62,10 +63,16 @@ namespace PlasticGui.WorkspaceWindow.Merge
             result.SourceChangesetId = sourceChangesetId;
             result.DestinationChangesetId = destinationId;
             result.AncestorChangesetId = ancestorId;
-            result.Tree = new MergeChangesTree(Merges.Calculate(
-                Merges.GetTree(data, ancestorId),
-                Merges.GetTree(data, sourceTreeId),
-                Merges.GetTree(data, destinationId)));
+            result.SolvedFileConflicts = new MergeSolvedFileConflicts();
+            result.Tree = new MergeChangesTree(
+                Merges.Calculate(
+                    Merges.GetTree(data, ancestorId),
+                    Merges.GetTree(data, sourceTreeId),
+                    Merges.GetTree(data, destinationId)),
+                repSpec,
+                data.Changesets.Find(c => c.ChangesetId == sourceTreeId),
+                data.Changesets.Find(c => c.ChangesetId == destinationId),
+                result.SolvedFileConflicts);
             return result;
         }
 
@@ -115,7 +122,10 @@ namespace PlasticGui.WorkspaceWindow.Merge
                         case MergeChangesCategory.Type.FileConflicts:
                             if (solvedFileConflicts.IsSolved(item.Path))
                                 break;
-                            if (ResolveFileConflict(item, localPath, toolLauncher, contributor))
+                            solvedFileConflicts.SetCurrentConflict(change);
+                            bool isSolved = ResolveFileConflict(item, localPath, toolLauncher, contributor);
+                            solvedFileConflicts.SetCurrentConflict(null);
+                            if (isSolved)
                             {
                                 CheckOut(metadata, item.Path);
                                 solvedFileConflicts.SetSolved(item.Path);
@@ -132,6 +142,63 @@ namespace PlasticGui.WorkspaceWindow.Merge
                     Type = GetLinkType(MergeType)
                 });
 
+            metadata.Save(wkInfo.ClientPath);
+        }
+
+        /// <summary>
+        /// Keeping the source brings its operation into the workspace (its content, or the
+        /// deletion); keeping the destination leaves the workspace as it is; a rename moves the
+        /// destination's item to the new name beside it and brings the source's under the old
+        /// one. Skipped conflicts stay pending.
+        /// </summary>
+        public void ResolveDirectoryConflicts(
+            WorkspaceInfo wkInfo, List<DirectoryConflictResolutionData> resolutions)
+        {
+            foreach (DirectoryConflictResolutionData resolution in resolutions)
+            {
+                if (resolution.Action == DirectoryConflictResolveActions.Skip ||
+                    resolution.Conflict.IsResolved())
+                    continue;
+
+                MergeItem item = resolution.Conflict.Item;
+                string localPath = Workspaces.ToLocalPath(wkInfo.ClientPath, item.Path);
+
+                if (resolution.Action == DirectoryConflictResolveActions.Rename)
+                {
+                    Workspaces.Move(wkInfo, localPath,
+                        Path.Combine(Path.GetDirectoryName(localPath), resolution.RenameValue));
+                    WriteContent(localPath, item.SourceHash);
+                    Workspaces.Add(wkInfo, new[] { localPath });
+                }
+                else if (resolution.Action == DirectoryConflictResolveActions.KeepSource)
+                {
+                    KeepSource(wkInfo, item, localPath);
+                }
+
+                resolution.Conflict.SetResolved();
+            }
+        }
+
+        void KeepSource(WorkspaceInfo wkInfo, MergeItem item, string localPath)
+        {
+            if (item.SourceHash == null)
+            {
+                if (File.Exists(localPath))
+                    File.Delete(localPath);
+                return;
+            }
+
+            bool existed = File.Exists(localPath);
+            WriteContent(localPath, item.SourceHash);
+
+            if (!existed)
+            {
+                Workspaces.Add(wkInfo, new[] { localPath });
+                return;
+            }
+
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+            CheckOut(metadata, item.Path);
             metadata.Save(wkInfo.ClientPath);
         }
 
