@@ -250,7 +250,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Popups
 
         void ShowLinkedTaskTooltip(PlasticTask task, ShapeTooltipInfo tooltipInfo)
         {
-            mLinkedTaskTooltip.SetInfo(task, tooltipInfo, mIssueTracker.Extension);
+            mLinkedTaskTooltip.SetInfo(
+                task, tooltipInfo.BranchInfo, tooltipInfo.Owner, mIssueTracker.Extension);
             mContent.Content = mLinkedTaskTooltip;
         }
 
