@@ -71,7 +71,19 @@ namespace Codice.Client.BaseCommands.BranchExplorer.Layout
             if (options.DisplayOnlyPendingToMergeBranches)
                 result = result.Where(b => tree.IsPendingToMerge(b) || b.FullName == tree.CurrentBranchName);
 
-            return OrderByHierarchy(result.ToList());
+            return ApplyRelayout(OrderByHierarchy(result.ToList()), options.BranchRelayout);
+        }
+
+        // The rows of the relaid-out branches take them in the user's order; the rest keep theirs.
+        static List<BrExBranch> ApplyRelayout(List<BrExBranch> branches, List<Guid> relayout)
+        {
+            if (relayout == null || relayout.Count == 0)
+                return branches;
+
+            Queue<BrExBranch> moved = new Queue<BrExBranch>(branches
+                .Where(b => relayout.Contains(b.Guid)).OrderBy(b => relayout.IndexOf(b.Guid)));
+
+            return branches.Select(b => relayout.Contains(b.Guid) ? moved.Dequeue() : b).ToList();
         }
 
         // Parents of the selected branches and the branches merged to or from them.

@@ -1,6 +1,7 @@
 // Stand-in for the client library's branch explorer display options: what is drawn and the
 // filters applied to the diagram.
 using System;
+using System.Collections.Generic;
 
 using Codice.Client.BaseCommands.LayoutFilters;
 
@@ -36,5 +37,8 @@ namespace Codice.Client.BaseCommands.BranchExplorer.Layout
         public UserFilter UserFilter { get; set; }
 
         public ChangesetColorMode ChangesetColorMode { get; set; }
+
+        // The rows the user moved branches to: the moved branches in their chosen order.
+        public List<Guid> BranchRelayout { get; set; }
     }
 }
