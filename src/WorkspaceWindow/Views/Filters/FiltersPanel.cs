@@ -27,6 +27,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
 
         internal List<UserFilterModel> AvailableUsers { get { return mAvailableUsers; } }
         internal List<BranchFilterModel> AvailableBranches { get { return mAvailableBranches; } }
+        internal OtherFilterButtonPanel OtherFilterButtonPanel { get { return mOtherFilterButtonPanel; } }
 
         internal FiltersPanel(
             WorkspaceInfo wkInfo,
@@ -45,6 +46,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             Children.Add(mUserFilterText);
             Children.Add(mBranchFilterText);
             Children.Add(mDateFilterText);
+
+            if (viewType != PlasticGui.WorkspaceWindow.Filters.FilterableViewType.BranchExplorer)
+                return;
+
+            mOtherFilterButtonPanel = new OtherFilterButtonPanel(wkInfo, filterableView);
+            Children.Add(mOtherFilterButtonPanel);
         }
 
         internal void UpdateRepositorySpec(RepositorySpec repSpec)
@@ -55,6 +62,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         internal void SetWorkspaceUIConfiguration(WorkspaceUIConfiguration config)
         {
             mConfig = config;
+
+            if (mOtherFilterButtonPanel != null)
+                mOtherFilterButtonPanel.SetWorkspaceUIConfiguration(config);
         }
 
         internal void SetData(
@@ -83,6 +93,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                 string.Empty : filters.BranchFilter.FilterName;
             mDateFilterText.Text = filters == null || filters.DateFilter == null ?
                 string.Empty : filters.DateFilter.SinceTimeType.ToString();
+
+            if (mOtherFilterButtonPanel != null)
+                mOtherFilterButtonPanel.LoadConfiguration();
         }
 
         public void Dispose()
@@ -118,6 +131,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         List<BranchFilterModel> mAvailableBranches = new List<BranchFilterModel>();
         UserFilterModel mCurrentUser;
         BranchFilterModel mWorkingBranch;
+
+        OtherFilterButtonPanel mOtherFilterButtonPanel;
 
         readonly TextBlock mUserFilterText = new TextBlock();
         readonly TextBlock mBranchFilterText = new TextBlock();

@@ -9,6 +9,7 @@ namespace PlasticGui.WorkspaceWindow.Filters
         Attributes,
         Shelves,
         CodeReviews,
-        MergeRequestsView
+        MergeRequestsView,
+        BranchExplorer
     }
 }
