@@ -9,6 +9,7 @@ using Xunit;
 using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
 using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.Client.BaseCommands.LayoutFilters;
+using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Configuration;
 using FilterableViewType = PlasticGui.WorkspaceWindow.Filters.FilterableViewType;
@@ -22,7 +23,7 @@ namespace PlasticAvalonia.Tests.BranchExplorer
     public class FiltersTests
     {
         [AvaloniaFact]
-        public void PendingToMergeSwitchIsKeptAndLaysOutOnlyThoseBranchesWhileHiddenBranchesFetchAgain()
+        public void FilterChoicesAreKeptAndLaidOutHiddenBranchesFetchedAgain()
         {
             using (TempHome home = new TempHome())
             {
@@ -45,6 +46,22 @@ namespace PlasticAvalonia.Tests.BranchExplorer
 
                 Click(panel.OtherFilterButtonPanel.FilterPopup.HiddenBranchesToggleSwitch);
                 Assert.Equal(new[] { false, true }, view.Applied);
+
+                // picking a branch shows it alone
+                Click(panel.OtherFilterButtonPanel.FilterPopup.PendingToMergeToggleSwitch);
+                BranchInfo main = Plastic.API.GetBranchInfo(repository.RepSpec, "/main");
+                BranchInfo task = Plastic.API.GetBranchInfo(repository.RepSpec, "/main/task");
+                panel.SetData(new List<UserFilterModel>(), null,
+                    BranchFilterModel.ToModel(new List<BranchInfo> { main, task }, main),
+                    BranchFilterModel.ToModel(main), null);
+
+                ListBox branches = panel.BranchFilterButtonPanel.FilterPopup.ListBox;
+                branches.SelectedItem = branches.Items.Cast<ListBoxItem>()
+                    .Single(item => (string)item.Content == "/main/task");
+
+                Assert.Equal(new[] { "/main/task" }, view.Rows);
+                Assert.Equal("/main/task", WorkspaceUIConfiguration.Get(repository.WkInfo)
+                    .DisplayOptions.BranchFilter.FilterName);
             }
         }
 

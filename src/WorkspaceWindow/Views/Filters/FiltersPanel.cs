@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Layout;
 
+using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.CM.Common;
 
@@ -28,6 +29,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         internal List<UserFilterModel> AvailableUsers { get { return mAvailableUsers; } }
         internal List<BranchFilterModel> AvailableBranches { get { return mAvailableBranches; } }
         internal OtherFilterButtonPanel OtherFilterButtonPanel { get { return mOtherFilterButtonPanel; } }
+        internal FilterButtonPanel<UserFilterPopup> UserFilterButtonPanel { get { return mUserFilterButtonPanel; } }
+        internal FilterButtonPanel<BranchFilterPopup> BranchFilterButtonPanel { get { return mBranchFilterButtonPanel; } }
+        internal FilterButtonPanel<DateFilterPopup> DateFilterButtonPanel { get { return mDateFilterButtonPanel; } }
 
         internal FiltersPanel(
             WorkspaceInfo wkInfo,
@@ -50,7 +54,19 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             if (viewType != PlasticGui.WorkspaceWindow.Filters.FilterableViewType.BranchExplorer)
                 return;
 
+            Children.Clear();
+
+            mUserFilterButtonPanel = new FilterButtonPanel<UserFilterPopup>(
+                new UserFilterPopup(wkInfo, filterableView));
+            mBranchFilterButtonPanel = new FilterButtonPanel<BranchFilterPopup>(
+                new BranchFilterPopup(wkInfo, filterableView));
+            mDateFilterButtonPanel = new FilterButtonPanel<DateFilterPopup>(
+                new DateFilterPopup(wkInfo, filterableView));
             mOtherFilterButtonPanel = new OtherFilterButtonPanel(wkInfo, filterableView);
+
+            Children.Add(mUserFilterButtonPanel);
+            Children.Add(mBranchFilterButtonPanel);
+            Children.Add(mDateFilterButtonPanel);
             Children.Add(mOtherFilterButtonPanel);
         }
 
@@ -63,8 +79,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         {
             mConfig = config;
 
-            if (mOtherFilterButtonPanel != null)
-                mOtherFilterButtonPanel.SetWorkspaceUIConfiguration(config);
+            if (mOtherFilterButtonPanel == null)
+                return;
+
+            mUserFilterButtonPanel.FilterPopup.SetWorkspaceUIConfiguration(config);
+            mBranchFilterButtonPanel.FilterPopup.SetWorkspaceUIConfiguration(config);
+            mDateFilterButtonPanel.FilterPopup.SetWorkspaceUIConfiguration(config);
+            mOtherFilterButtonPanel.SetWorkspaceUIConfiguration(config);
         }
 
         internal void SetData(
@@ -78,6 +99,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             mCurrentUser = currentUser;
             mAvailableBranches = availableBranches;
             mWorkingBranch = workingBranch;
+
+            if (mUserFilterButtonPanel == null)
+                return;
+
+            mUserFilterButtonPanel.FilterPopup.SetData(availableUsers, currentUser);
+            mBranchFilterButtonPanel.FilterPopup.SetData(availableBranches, workingBranch);
         }
 
         /// <summary>
@@ -94,8 +121,19 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             mDateFilterText.Text = filters == null || filters.DateFilter == null ?
                 string.Empty : filters.DateFilter.SinceTimeType.ToString();
 
-            if (mOtherFilterButtonPanel != null)
-                mOtherFilterButtonPanel.LoadConfiguration();
+            if (mOtherFilterButtonPanel == null || mConfig == null)
+                return;
+
+            DisplayOptions options = mConfig.DisplayOptions;
+            mUserFilterButtonPanel.Button.Content = options.UserFilter == null ?
+                PlasticLocalization.GetString(PlasticLocalization.Name.AllUsersFilterName) :
+                options.UserFilter.FilterName;
+            mBranchFilterButtonPanel.Button.Content = options.BranchFilter == null ?
+                PlasticLocalization.GetString(PlasticLocalization.Name.ShowAllBranches) :
+                options.BranchFilter.FilterName;
+            mDateFilterButtonPanel.Button.Content = DateFilterPopup.GetText(
+                options.DateFilter == null ? SinceTimeType.NoFilter : options.DateFilter.SinceTimeType);
+            mOtherFilterButtonPanel.LoadConfiguration();
         }
 
         public void Dispose()
@@ -133,6 +171,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         BranchFilterModel mWorkingBranch;
 
         OtherFilterButtonPanel mOtherFilterButtonPanel;
+        FilterButtonPanel<UserFilterPopup> mUserFilterButtonPanel;
+        FilterButtonPanel<BranchFilterPopup> mBranchFilterButtonPanel;
+        FilterButtonPanel<DateFilterPopup> mDateFilterButtonPanel;
 
         readonly TextBlock mUserFilterText = new TextBlock();
         readonly TextBlock mBranchFilterText = new TextBlock();
