@@ -1540,7 +1540,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
             mFiltersPanel = new FiltersPanel(
                 mWkInfo,
                 mRepSpec,
-                FilterableViewType.BranchExplorer,
+                PlasticGui.WorkspaceWindow.Filters.FilterableViewType.BranchExplorer,
                 this);
 
             mDetailsToggleButton = Buttons.CreateToggleButton(
