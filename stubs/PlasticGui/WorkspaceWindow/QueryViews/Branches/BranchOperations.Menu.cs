@@ -1,0 +1,244 @@
+// Stand-in for the GUI library's branch operations behind the branch menus: create, switch,
+// merge, rename, hide, unhide and delete branches, and create reviews and merge requests.
+using System.Collections.Generic;
+
+using Codice.Client.Commands;
+using Codice.Client.Common;
+using Codice.CM.Common;
+using PlasticGui.SwitchAndShelve;
+using PlasticGui.WorkspaceWindow.Merge;
+using PlasticGui.WorkspaceWindow.MergeRequest;
+using PlasticGui.WorkspaceWindow.Update;
+using PlasticGui.WorkspaceWindow.Update.SwitchController;
+using StandInServer;
+
+namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
+{
+    public enum BranchSelectionHiddenState
+    {
+        AllVisible,
+        AllHidden,
+        Mixed
+    }
+
+    public enum DeleteBranchOptions
+    {
+        None
+    }
+
+    public partial class BranchOperations
+    {
+        public BranchOperations(
+            WorkspaceInfo wkInfo,
+            IWorkspaceWindow workspaceWindow,
+            IMergeViewLauncher mergeViewLauncher,
+            IRefreshableView view,
+            ViewType viewType,
+            IProgressControls progressControls,
+            IUpdateReport updateReport,
+            IApplyShelveReport applyShelveReport,
+            IContinueWithPendingChangesQuestionerBuilder continueQuestionerBuilder,
+            IShelvePendingChangesQuestionerBuilder shelveQuestionerBuilder,
+            IApplyShelveWithConflictsQuestionerBuilder applyShelveQuestionerBuilder,
+            IPendingChangesUpdater pendingChangesUpdater,
+            IIncomingChangesUpdater incomingChangesUpdater,
+            IShelvedChangesUpdater shelvedChangesUpdater,
+            IEnableSwitchAndShelveFeature enableSwitchAndShelveFeature)
+        {
+            mWkInfo = wkInfo;
+            mWorkspaceWindow = workspaceWindow;
+            mMergeViewLauncher = mergeViewLauncher;
+            mView = view;
+            mViewType = viewType;
+            mProgressControls = progressControls;
+            mSwitchController = new SwitchController(
+                wkInfo, workspaceWindow, updateReport, applyShelveReport,
+                continueQuestionerBuilder, shelveQuestionerBuilder, applyShelveQuestionerBuilder,
+                pendingChangesUpdater, incomingChangesUpdater, shelvedChangesUpdater,
+                null, enableSwitchAndShelveFeature);
+        }
+
+        public static bool IsTopLevelBranch(BranchInfo branch)
+        {
+            return branch != null && branch.Name.LastIndexOf('/') == 0;
+        }
+
+        public void CreateBranch(
+            BranchCreationData data,
+            EndOperationDelegateForUpdatedItems switchSuccessDelegate,
+            IProgressControls switchProgressControls)
+        {
+            if (data == null || !data.Result)
+                return;
+
+            BranchInfo created = null;
+
+            RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.CreatingBranch,
+                () => created = Repository.CreateBranch(
+                    data.RepSpec, data.FullBranchName, data.ChangesetId, data.Comment),
+                () =>
+                {
+                    RefreshViews();
+
+                    if (data.SwitchToBranch)
+                        SwitchToBranch(data.RepSpec, created, switchSuccessDelegate, switchProgressControls);
+                });
+        }
+
+        public void SwitchToBranch(
+            RepositorySpec repSpec,
+            BranchInfo branch,
+            EndOperationDelegateForUpdatedItems successDelegate,
+            IProgressControls progressControls)
+        {
+            mSwitchController.SwitchToBranch(
+                repSpec, branch, progressControls ?? mProgressControls, successDelegate,
+                SwitchController.RefreshOptions.PendingChanges |
+                SwitchController.RefreshOptions.IncomingChanges |
+                SwitchController.RefreshOptions.ShelvedChanges);
+        }
+
+        public void MergeBranch(RepositorySpec repSpec, BranchInfo branch)
+        {
+            mMergeViewLauncher.MergeFrom(repSpec, branch, EnumMergeType.Merge, false);
+        }
+
+        public void CherrypickBranch(RepositorySpec repSpec, BranchInfo branch)
+        {
+            mMergeViewLauncher.MergeFrom(repSpec, branch, EnumMergeType.ChangesetCherryPick, false);
+        }
+
+        public void RenameBranch(BranchRenameData data)
+        {
+            if (data == null || !data.Result)
+                return;
+
+            RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.RenamingBranch,
+                () => Repository.RenameBranch(data.RepSpec, data.BranchInfo.Id, data.NewName),
+                () =>
+                {
+                    RefreshViews();
+                    mWorkspaceWindow.UpdateTitle();
+                });
+        }
+
+        public void HideBranch(
+            IList<RepositorySpec> repSpecs,
+            IList<BranchInfo> branches,
+            bool bKeepViewRows,
+            System.Action afterHideDelegate)
+        {
+            SetHidden(repSpecs, branches, true, PlasticLocalization.Name.HidingBranches, () =>
+            {
+                if (!bKeepViewRows)
+                    RefreshViews();
+
+                if (afterHideDelegate != null)
+                    afterHideDelegate();
+            });
+        }
+
+        public void UnhideBranch(IList<RepositorySpec> repSpecs, IList<BranchInfo> branches)
+        {
+            SetHidden(repSpecs, branches, false, PlasticLocalization.Name.UnhidingBranches, RefreshViews);
+        }
+
+        // Branches that can't go are reported when the others are gone; when hiding them is
+        // possible (they aren't listed as hidden already), the message says so.
+        public void DeleteBranch(
+            IList<RepositorySpec> repSpecs,
+            IList<BranchInfo> branches,
+            DeleteBranchOptions options,
+            bool bCanHideUndeletable)
+        {
+            List<string> errors = new List<string>();
+
+            RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.DeletingBranches,
+                () =>
+                {
+                    for (int i = 0; i < branches.Count; i++)
+                    {
+                        try
+                        {
+                            Repository.DeleteBranch(repSpecs[i], branches[i].Id);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            errors.Add(ex.Message);
+                        }
+                    }
+                },
+                () =>
+                {
+                    RefreshViews();
+
+                    if (errors.Count == 0)
+                        return;
+
+                    if (bCanHideUndeletable)
+                        errors.Add(PlasticLocalization.GetString(
+                            PlasticLocalization.Name.HideUndeletableBranchesHint));
+
+                    GuiMessage.ShowError(string.Join(System.Environment.NewLine, errors));
+                });
+        }
+
+        public void CreateReview(
+            RepositorySpec repSpec, BranchInfo branch, ILaunchCodeReviewWindow launcher)
+        {
+            ReviewInfo review = null;
+
+            RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.CreatingCodeReview,
+                () => review = Reviews.Create(
+                    repSpec, branch.Name, string.Empty, ObjectType.Branch, branch.Id, -1,
+                    false, MergeRequestStatus.Open, new List<SEID>()),
+                () =>
+                {
+                    mWorkspaceWindow.RefreshView(ViewType.CodeReviewsView);
+                    launcher.Show(mWkInfo, repSpec, review, branch, false);
+                });
+        }
+
+        public void CreateMergeRequest(
+            RepositorySpec repSpec, MergeRequestCreationData data, ILaunchCodeReviewWindow launcher)
+        {
+            PlasticGui.WorkspaceWindow.MergeRequest.CreateMergeRequest.Run(
+                mWkInfo, repSpec, data, mWorkspaceWindow, mProgressControls, launcher);
+        }
+
+        void SetHidden(
+            IList<RepositorySpec> repSpecs,
+            IList<BranchInfo> branches,
+            bool bHidden,
+            PlasticLocalization.Name progressMessage,
+            System.Action afterOperation)
+        {
+            RepObjectOperation.Run(mProgressControls, progressMessage,
+                () =>
+                {
+                    for (int i = 0; i < branches.Count; i++)
+                        Repository.SetBranchHidden(repSpecs[i], branches[i].Id, bHidden);
+                },
+                afterOperation);
+        }
+
+        void RefreshViews()
+        {
+            if (mView != null)
+                mView.Refresh();
+
+            if (mViewType != ViewType.BranchesView)
+                mWorkspaceWindow.RefreshView(ViewType.BranchesView);
+            if (mViewType != ViewType.BranchExplorerView)
+                mWorkspaceWindow.RefreshView(ViewType.BranchExplorerView);
+        }
+
+        readonly WorkspaceInfo mWkInfo;
+        readonly IWorkspaceWindow mWorkspaceWindow;
+        readonly IMergeViewLauncher mMergeViewLauncher;
+        readonly IRefreshableView mView;
+        readonly ViewType mViewType;
+        readonly IProgressControls mProgressControls;
+        readonly SwitchController mSwitchController;
+    }
+}
