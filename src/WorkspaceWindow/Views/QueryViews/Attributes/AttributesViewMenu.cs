@@ -8,7 +8,7 @@ using Avalonia.Interactivity;
 
 using AppUiFramework;
 using AppUiFramework.DataGrid;
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 

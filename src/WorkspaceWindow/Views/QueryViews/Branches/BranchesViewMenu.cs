@@ -8,6 +8,7 @@ using AppUiFramework;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
@@ -212,7 +213,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             // The label follows the hidden state of the selection: "Unhide" only when that state
             // is Hidden, and "Hide" for every other state. It is recomputed on every popup because
             // one item serves both actions.
-            mHideUnhideBranchMenuItem.Header = branchSelectionHiddenState == BranchSelectionHiddenState.Hidden ?
+            mHideUnhideBranchMenuItem.Header = branchSelectionHiddenState == BranchSelectionHiddenState.AllHidden ?
                 PlasticLocalization.GetString(PlasticLocalization.Name.UnhideBranch) :
                 PlasticLocalization.GetString(PlasticLocalization.Name.HideBranch);
             mDeleteBranchMenuItem.IsEnabled = availableOperations.HasFlag(BranchMenuOperations.DeleteBranch);

@@ -14,9 +14,10 @@ using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 
 using AppUiFramework.Exceptions;
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 using AppUiFramework.Menu;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets

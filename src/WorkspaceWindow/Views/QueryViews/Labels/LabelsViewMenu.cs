@@ -5,7 +5,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 
@@ -16,6 +16,8 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow.ExternalTools;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.Labels;
+
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
 {
