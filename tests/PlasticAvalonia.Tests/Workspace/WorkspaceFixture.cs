@@ -137,7 +137,7 @@ namespace PlasticAvalonia.Tests.Workspace
             string negativeButtonText, GuiMessage.GuiMessageType messageType)
         {
             mMessages.Add(message);
-            return GuiMessage.GuiMessageResponseButton.None;
+            return QuestionAnswer;
         }
 
         /// <summary>
@@ -146,6 +146,11 @@ namespace PlasticAvalonia.Tests.Workspace
         internal List<string> Messages { get { return mMessages; } }
 
         internal bool PendingChangesShown { get { return mPendingChangesShown; } }
+
+        /// <summary>
+        /// What the user answers to the program's questions (none: the question is dismissed).
+        /// </summary>
+        internal GuiMessage.GuiMessageResponseButton QuestionAnswer { get; set; }
 
         public void Dispose()
         {
