@@ -15,6 +15,9 @@ namespace AppUiFramework.Theme
 
         public class Span : IDisposable
         {
+            // For callers that time nothing: its steps still run.
+            public static Span Empty { get { return new Span(string.Empty); } }
+
             public DateTime IniTime { get { return mIniTime; } }
 
             internal Span(string name)

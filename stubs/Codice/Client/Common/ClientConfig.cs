@@ -44,6 +44,13 @@ namespace Codice.Client.Common
             }
         }
 
+        // Writes client.conf with the server and the user; the server is created when new.
+        public static void Configure(string server, string user)
+        {
+            StandInServer.ClientConfiguration.Configure(server, user);
+            Reset();
+        }
+
         public static void Reset()
         {
             lock (mLock)
