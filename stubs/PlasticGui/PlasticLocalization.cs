@@ -8,6 +8,8 @@ namespace PlasticGui
             About,
             AboutGluon,
             AboutPlastic,
+            AboutServerAndUser,
+            AboutVersion,
             AcceptButton,
             ActiveBranchMenuItem,
             AddAttributeButton,
