@@ -110,12 +110,15 @@ namespace PlasticAvalonia.Tests.Merge
             using (TempHome home = new TempHome())
             {
                 Scenario scenario = new Scenario(home, "source\n", "destination\n");
-                MergeCalculation merge = MergeCalculation.FromChangeset(
-                    scenario.WkInfo, scenario.Source.ChangesetId, null);
+                MergeController controller = new MergeController(
+                    scenario.WkInfo, null, scenario.Source, null, EnumMergeType.Merge, false,
+                    new PlasticNotifier());
+                controller.Calculate();
+                MergeCalculation merge = controller.Merge;
 
                 // Built as the merge view builds its tree when it offers no check boxes.
                 Func<string, IPlasticTreeNode, PlasticTableCell> cells =
-                    MergeTreeDefinition.BuildCellRenderFunction(scenario.GetPath(""), merge, null);
+                    MergeTreeDefinition.BuildCellRenderFunction(scenario.GetPath(""), controller, null);
                 PlasticTree<MergeChangeInfo> tree = new PlasticTree<MergeChangeInfo>(
                     MergeTreeDefinition.BuildColumns(null),
                     cells,

@@ -1,4 +1,4 @@
-// Stands in for the client library's merge types: a merge, a cherry pick, an interval merge or cherry pick, a subtractive merge, a shelve.
+// Stands in for the client library's merge types: a merge, a cherry pick, an interval merge or cherry pick, a subtractive merge, a shelve, the incoming changes of an update, a merge to a branch without a workspace.
 namespace Codice.CM.Common
 {
     public enum EnumMergeType
@@ -8,6 +8,8 @@ namespace Codice.CM.Common
         IntervalCherryPick,
         IntervalMerge,
         ChangesetSubtractive,
-        MergeShelve
+        MergeShelve,
+        IncomingMerge,
+        MergeTo
     }
 }

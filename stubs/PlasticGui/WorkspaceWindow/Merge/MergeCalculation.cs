@@ -10,7 +10,7 @@ using StandInServer;
 
 namespace PlasticGui.WorkspaceWindow.Merge
 {
-    public class MergeCalculation : MergeViewLogic.IMergeController
+    public class MergeCalculation
     {
         public long SourceChangesetId { get; private set; }
         public long DestinationChangesetId { get; private set; }
@@ -36,6 +36,41 @@ namespace PlasticGui.WorkspaceWindow.Merge
         public static MergeCalculation FromChangeset(
             WorkspaceInfo wkInfo, long sourceChangesetId, MergeDialogParameters parameters)
         {
+            return FromChangeset(wkInfo, sourceChangesetId, -1, parameters);
+        }
+
+        /// <summary>
+        /// A branch merges from its head, a label from the changeset it marks. With an interval
+        /// start, only the changes after it up to the object's changeset come.
+        /// </summary>
+        public static MergeCalculation FromObject(
+            WorkspaceInfo wkInfo,
+            ObjectInfo objectInfo,
+            ObjectInfo intervalStart,
+            MergeDialogParameters parameters)
+        {
+            return FromChangeset(
+                wkInfo,
+                GetChangesetId(objectInfo),
+                intervalStart == null ? -1 : GetChangesetId(intervalStart),
+                parameters);
+        }
+
+        static long GetChangesetId(ObjectInfo objectInfo)
+        {
+            if (objectInfo is BranchInfo)
+                return ((BranchInfo)objectInfo).Changeset;
+            if (objectInfo is MarkerInfo)
+                return ((MarkerInfo)objectInfo).Changeset;
+            return ((ChangesetInfo)objectInfo).ChangesetId;
+        }
+
+        static MergeCalculation FromChangeset(
+            WorkspaceInfo wkInfo,
+            long sourceChangesetId,
+            long intervalStartId,
+            MergeDialogParameters parameters)
+        {
             RepositorySpec repSpec = Workspaces.GetRepositorySpec(wkInfo);
             RepositoryData data = Store.Load(repSpec);
             long destinationId = Workspaces.GetMetadata(wkInfo).ChangesetId;
@@ -44,7 +79,9 @@ namespace PlasticGui.WorkspaceWindow.Merge
 
             long ancestorId;
             long sourceTreeId = sourceChangesetId;
-            if (mergeType == EnumMergeType.ChangesetCherryPick)
+            if (intervalStartId >= 0)
+                ancestorId = intervalStartId;
+            else if (mergeType == EnumMergeType.ChangesetCherryPick)
                 ancestorId = parentId;
             else if (mergeType == EnumMergeType.ChangesetSubtractive)
             {
@@ -95,6 +132,19 @@ namespace PlasticGui.WorkspaceWindow.Merge
             MergeContributorType contributor,
             MergeSolvedFileConflicts solvedFileConflicts)
         {
+            Process(wkInfo, toolLauncher, contributor, solvedFileConflicts, null);
+        }
+
+        /// <summary>
+        /// With paths, only those entries are processed.
+        /// </summary>
+        public void Process(
+            WorkspaceInfo wkInfo,
+            IToolLauncher toolLauncher,
+            MergeContributorType contributor,
+            MergeSolvedFileConflicts solvedFileConflicts,
+            ICollection<string> onlyPaths)
+        {
             WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
 
             foreach (MergeChangesCategory category in Tree.Categories)
@@ -102,6 +152,8 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 foreach (MergeChangeInfo change in category.Changes)
                 {
                     MergeItem item = change.Item;
+                    if (onlyPaths != null && !onlyPaths.Contains(item.Path))
+                        continue;
                     string localPath = Workspaces.ToLocalPath(wkInfo.ClientPath, item.Path);
 
                     switch (category.CategoryType)

@@ -3,6 +3,16 @@ namespace PlasticGui.WorkspaceWindow.Merge
 {
     public static class MergeViewTexts
     {
+        public static string GetMergeAlreadyProcessedMessage()
+        {
+            return PlasticLocalization.GetString(PlasticLocalization.Name.MergeAlreadyProcessedMessage);
+        }
+
+        public static bool IsMergeAlreadyProcessedMessage(string message)
+        {
+            return message == GetMergeAlreadyProcessedMessage();
+        }
+
         public static string GetDirectoryConflictsUnsolvedCaption(int conflictsCount)
         {
             return PlasticLocalization.GetString(conflictsCount == 1 ?
