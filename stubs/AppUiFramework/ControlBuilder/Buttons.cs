@@ -36,6 +36,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateButton(IImage image, string tooltip, double imageSize)
+        {
+            return CreateButton(image, tooltip, (int)imageSize);
+        }
+
         // A flat button filling its row, like an item of a combo box's list.
         public static Button CreateComboBoxItemButton()
         {

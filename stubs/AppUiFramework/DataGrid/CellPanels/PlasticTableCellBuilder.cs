@@ -83,6 +83,12 @@ namespace AppUiFramework.DataGrid.CellPanels
                 FontWeight.SemiBold : FontWeight.Normal;
         }
 
+        public static IBrush GetTextBlockForeground(
+            PlasticTableCell.StyleType style, PlasticTableCell.ColorType color)
+        {
+            return GetTextBlockForeground(color, style);
+        }
+
         /// <summary>
         /// null keeps the table's own foreground.
         /// </summary>

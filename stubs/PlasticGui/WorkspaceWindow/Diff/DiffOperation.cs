@@ -6,6 +6,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
+using Codice.CM.Common.Mount;
 using StandInServer;
 
 namespace PlasticGui.WorkspaceWindow.Diff
@@ -64,6 +65,99 @@ namespace PlasticGui.WorkspaceWindow.Diff
                             Path.GetFileName(change.OldPath ?? change.Path)),
                         change.Path), null);
                 });
+        }
+
+        /// <summary>
+        /// Each revision's content goes to a temporary file named after its path and changeset;
+        /// a missing revision compares as empty. Incoming merges diff the same way.
+        /// </summary>
+        public static void DiffRevisions(
+            WorkspaceInfo wkInfo,
+            RepositorySpec repSpec,
+            RevisionInfo leftRevision,
+            RevisionInfo rightRevision,
+            string leftPath,
+            string rightPath,
+            bool isIncomingMerge,
+            IToolLauncher diffLauncher,
+            IToolLauncher imageDiffLauncher)
+        {
+            string left = null;
+            string right = null;
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                delegate
+                {
+                    string tempDir = Path.Combine(Path.GetTempPath(), "diff-" + Guid.NewGuid().ToString("N"));
+                    left = WriteRevision(repSpec, leftRevision, Path.Combine(tempDir, "left"), leftPath);
+                    right = WriteRevision(repSpec, rightRevision, Path.Combine(tempDir, "right"), rightPath);
+                },
+                delegate
+                {
+                    if (waiter.Exception != null)
+                    {
+                        ExceptionsHandler.HandleException(waiter.Exception);
+                        return;
+                    }
+
+                    diffLauncher.Launch(null, string.Format(
+                        "--left=\"{0}\" --right=\"{1}\" --leftname=\"{2}\" --rightname=\"{3}\"",
+                        left, right,
+                        GetRevisionName(leftPath, leftRevision),
+                        GetRevisionName(rightPath, rightRevision)), null);
+                });
+        }
+
+        /// <summary>
+        /// The workspace file against the revision an update brings.
+        /// </summary>
+        public static void DiffYoursWithIncoming(
+            WorkspaceInfo wkInfo,
+            MountPointWithPath mount,
+            RevisionInfo incomingRevision,
+            string path,
+            IToolLauncher diffLauncher,
+            IToolLauncher imageDiffLauncher)
+        {
+            string incoming = null;
+            string local = Workspaces.ToLocalPath(wkInfo.ClientPath, path);
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                delegate
+                {
+                    string tempDir = Path.Combine(Path.GetTempPath(), "diff-" + Guid.NewGuid().ToString("N"));
+                    incoming = WriteRevision(mount.RepSpec, incomingRevision, tempDir, path);
+                },
+                delegate
+                {
+                    if (waiter.Exception != null)
+                    {
+                        ExceptionsHandler.HandleException(waiter.Exception);
+                        return;
+                    }
+
+                    diffLauncher.Launch(null, string.Format(
+                        "--left=\"{0}\" --right=\"{1}\" --leftname=\"{2}\" --rightname=\"{3}\"",
+                        local, incoming, local,
+                        GetRevisionName(path, incomingRevision)), null);
+                });
+        }
+
+        static string WriteRevision(
+            RepositorySpec repSpec, RevisionInfo revision, string tempDir, string path)
+        {
+            string result = Path.Combine(tempDir, Path.GetFileName(path));
+            Directory.CreateDirectory(tempDir);
+            File.WriteAllBytes(result, revision == null || revision.Hash == null ?
+                new byte[0] : Store.GetBlob(repSpec, revision.Hash));
+            return result;
+        }
+
+        static string GetRevisionName(string path, RevisionInfo revision)
+        {
+            return revision == null ? path : string.Format("{0}@cs:{1}", path, revision.ChangesetId);
         }
 
         static byte[] GetLoadedContent(WorkspaceInfo wkInfo, string localPath)

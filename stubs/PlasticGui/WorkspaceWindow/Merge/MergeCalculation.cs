@@ -107,6 +107,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
                     Merges.GetTree(data, sourceTreeId),
                     Merges.GetTree(data, destinationId)),
                 repSpec,
+                data.Changesets.Find(c => c.ChangesetId == ancestorId),
                 data.Changesets.Find(c => c.ChangesetId == sourceTreeId),
                 data.Changesets.Find(c => c.ChangesetId == destinationId),
                 result.SolvedFileConflicts);

@@ -36,6 +36,19 @@ namespace PlasticGui.WorkspaceWindow.Merge
             MergeChangesCategory category,
             MountPointWithPath mount,
             RevisionInfo revision)
+            : this(categoryType, item, category, mount, revision, null, null, null)
+        {
+        }
+
+        public MergeChangeInfo(
+            MergeChangesCategory.Type categoryType,
+            MergeItem item,
+            MergeChangesCategory category,
+            MountPointWithPath mount,
+            RevisionInfo revision,
+            RevisionInfo baseRevision,
+            RevisionInfo srcRevision,
+            RevisionInfo dstRevision)
         {
             CategoryType = categoryType;
             Item = item;
@@ -44,9 +57,9 @@ namespace PlasticGui.WorkspaceWindow.Merge
             mRevision = revision;
 
             if (categoryType == MergeChangesCategory.Type.FileConflicts)
-                FileConflict = new FileConflict(item);
+                FileConflict = new FileConflict(item, baseRevision, srcRevision, dstRevision);
             if (categoryType == MergeChangesCategory.Type.DirectoryConflicts)
-                DirectoryConflict = new DirectoryConflict(item);
+                DirectoryConflict = new DirectoryConflict(item, baseRevision, srcRevision, dstRevision);
         }
 
         public string GetPath()

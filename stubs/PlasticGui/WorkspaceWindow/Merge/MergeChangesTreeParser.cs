@@ -12,6 +12,11 @@ namespace PlasticGui.WorkspaceWindow.Merge
             public int Deleted { get; set; }
         }
 
+        public static bool HasFileConflicts(MergeChangesTree tree)
+        {
+            return tree != null && GetFileConflictsCount(tree) > 0;
+        }
+
         public static bool HasDirectoryConflictsCategory(MergeChangesTree tree)
         {
             return tree.GetCategory(MergeChangesCategory.Type.DirectoryConflicts) != null;

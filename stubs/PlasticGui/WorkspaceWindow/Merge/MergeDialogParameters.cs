@@ -23,6 +23,34 @@ namespace PlasticGui.WorkspaceWindow.Merge
         /// Only a plain merge chooses its contributors and its ancestor; the others merge both
         /// from the ancestor their kind defines.
         /// </summary>
+        public bool CherryPicking
+        {
+            get
+            {
+                return MergeType == EnumMergeType.ChangesetCherryPick ||
+                    MergeType == EnumMergeType.IntervalCherryPick;
+            }
+        }
+
+        /// <summary>
+        /// Only merge tracking, the ancestor and the strategy change what a merge calculates.
+        /// </summary>
+        public static bool AreParametersChanged(
+            bool previousIgnoreMergeTracking,
+            ChangesetSpec previousAncestor,
+            bool bIsPreviousManualStrategy,
+            MergeDialogParameters parameters)
+        {
+            return previousIgnoreMergeTracking != parameters.Options.IgnoreMergeTracking ||
+                GetChangesetNumber(previousAncestor) != GetChangesetNumber(parameters.AncestorSpec) ||
+                bIsPreviousManualStrategy != (parameters.Strategy == MergeStrategy.Merge);
+        }
+
+        static long GetChangesetNumber(ChangesetSpec spec)
+        {
+            return spec == null ? -1 : spec.csNumber;
+        }
+
         public bool IsRegularMerge()
         {
             return MergeType == EnumMergeType.Merge;

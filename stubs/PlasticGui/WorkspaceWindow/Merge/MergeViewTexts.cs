@@ -8,6 +8,20 @@ namespace PlasticGui.WorkspaceWindow.Merge
             return PlasticLocalization.GetString(PlasticLocalization.Name.MergeAlreadyProcessedMessage);
         }
 
+        /// <summary>
+        /// With conflicts left the button goes on to solve them; without, it applies the
+        /// changes (checks them in, for a merge to a branch).
+        /// </summary>
+        public static string GetProcessMergesButtonText(
+            bool hasFileConflicts, bool isIncomingMerge, bool isMergeTo)
+        {
+            if (hasFileConflicts)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.SolveConflictsButton);
+            if (isMergeTo)
+                return PlasticLocalization.GetString(PlasticLocalization.Name.MergeButton);
+            return PlasticLocalization.GetString(PlasticLocalization.Name.ApplySelectedMergesButton);
+        }
+
         public static bool IsMergeAlreadyProcessedMessage(string message)
         {
             return message == GetMergeAlreadyProcessedMessage();

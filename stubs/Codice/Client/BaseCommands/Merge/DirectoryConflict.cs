@@ -1,4 +1,5 @@
 // Stands in for the client library's directory conflict: an item added by both contributors, or deleted by one and changed by the other.
+using Codice.CM.Common;
 using StandInServer;
 
 namespace Codice.Client.BaseCommands.Merge
@@ -25,9 +26,22 @@ namespace Codice.Client.BaseCommands.Merge
         public string Path { get { return mItem.Path; } }
         public MergeItem Item { get { return mItem; } }
 
+        public ConflictContributorDiff SrcDiff { get; private set; }
+        public ConflictContributorDiff DstDiff { get; private set; }
+
         public DirectoryConflict(MergeItem item)
+            : this(item, null, null, null)
+        {
+        }
+
+        /// <summary>
+        /// Each contributor's revision with the ancestor's, when the merge has them.
+        /// </summary>
+        public DirectoryConflict(MergeItem item, RevisionInfo baseRevision, RevisionInfo srcRevision, RevisionInfo dstRevision)
         {
             mItem = item;
+            SrcDiff = new ConflictContributorDiff(item.Path, srcRevision, baseRevision);
+            DstDiff = new ConflictContributorDiff(item.Path, dstRevision, baseRevision);
             Type = item.Kind == MergeItemKind.AddedInBoth ? ConflictType.EvilTwin :
                 item.Kind == MergeItemKind.DeletedChanged ? ConflictType.DeleteChange :
                 ConflictType.ChangeDelete;

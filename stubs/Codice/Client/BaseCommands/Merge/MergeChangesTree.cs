@@ -17,7 +17,7 @@ namespace Codice.Client.BaseCommands.Merge
         /// Empty categories are left out.
         /// </summary>
         public MergeChangesTree(IEnumerable<MergeItem> items)
-            : this(items, null, null, null)
+            : this(items, null, null, null, null)
         {
         }
 
@@ -29,6 +29,7 @@ namespace Codice.Client.BaseCommands.Merge
         public MergeChangesTree(
             IEnumerable<MergeItem> items,
             RepositorySpec repSpec,
+            ChangesetInfo ancestor,
             ChangesetInfo source,
             ChangesetInfo destination,
             MergeSolvedFileConflicts solvedFileConflicts = null)
@@ -50,8 +51,17 @@ namespace Codice.Client.BaseCommands.Merge
                     byType[type] = category;
                 }
 
+                if (repSpec == null)
+                {
+                    category.Changes.Add(new MergeChangeInfo(type, item));
+                    continue;
+                }
+
                 category.Changes.Add(new MergeChangeInfo(type, item, category, mount,
-                    repSpec == null ? null : BuildRevision(repSpec, item, source, destination)));
+                    BuildRevision(repSpec, item, source, destination),
+                    BuildRevision(repSpec, item.Path, item.BaseHash, ancestor),
+                    BuildRevision(repSpec, item.Path, item.SourceHash, source),
+                    BuildRevision(repSpec, item.Path, item.DestinationHash, destination)));
             }
 
             foreach (MergeChangesCategory.Type type in ORDER)
@@ -64,6 +74,16 @@ namespace Codice.Client.BaseCommands.Merge
         public MergeChangesCategory GetCategory(MergeChangesCategory.Type type)
         {
             return mCategories.Find(c => c.CategoryType == type);
+        }
+
+        public List<string> GetCheckedPaths()
+        {
+            List<string> result = new List<string>();
+            foreach (MergeChangesCategory category in mCategories)
+                foreach (MergeChangeInfo change in category.Changes)
+                    if (change.IsChecked())
+                        result.Add(change.GetPath());
+            return result;
         }
 
         public List<IPlasticTreeNode> GetNodes()
@@ -81,14 +101,26 @@ namespace Codice.Client.BaseCommands.Merge
             RepositorySpec repSpec, MergeItem item, ChangesetInfo source, ChangesetInfo destination)
         {
             bool fromSource = item.SourceHash != null;
-            ChangesetInfo changeset = fromSource ? source : destination;
-            string hash = fromSource ? item.SourceHash : item.DestinationHash;
+            return BuildRevision(repSpec, item.Path,
+                fromSource ? item.SourceHash : item.DestinationHash,
+                fromSource ? source : destination);
+        }
+
+        /// <summary>
+        /// null where the contributor has no such item.
+        /// </summary>
+        static RevisionInfo BuildRevision(
+            RepositorySpec repSpec, string path, string hash, ChangesetInfo changeset)
+        {
+            if (hash == null && changeset != null)
+                return null;
+
             byte[] content = hash == null ? new byte[0] : Store.GetBlob(repSpec, hash);
 
             RevisionInfo result = new RevisionInfo();
             result.Type = System.Array.IndexOf(content, (byte)0) >= 0 ?
                 EnumRevisionType.enBinaryFile : EnumRevisionType.enTextFile;
-            result.ItemId = GetItemId(item.Path);
+            result.ItemId = GetItemId(path);
             result.Hash = hash;
             result.Size = content.Length;
             if (changeset != null)
