@@ -6,6 +6,15 @@ namespace AppUiFramework.Controls
 {
     public static class UniformControlWidth
     {
+        /// <summary>
+        /// At least the given width, wider when its content asks for more.
+        /// </summary>
+        public static void AdjustWidth(Control control, double minWidth)
+        {
+            control.Measure(Size.Infinity);
+            control.MinWidth = System.Math.Max(minWidth, control.DesiredSize.Width);
+        }
+
         public static void MakeUniformWidths(params Control[] controls)
         {
             double width = 0;

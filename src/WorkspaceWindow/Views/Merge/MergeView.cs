@@ -41,7 +41,7 @@ using AppUiFramework.Theme;
 
 using ImagesAvalonia.ImageDiff;
 
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 
 using PlasticAvalonia.Diff;
 using PlasticAvalonia.PlasticPanels;
