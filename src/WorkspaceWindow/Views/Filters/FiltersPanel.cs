@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Layout;
 
+using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.CM.Common;
 
@@ -27,6 +28,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
 
         internal List<UserFilterModel> AvailableUsers { get { return mAvailableUsers; } }
         internal List<BranchFilterModel> AvailableBranches { get { return mAvailableBranches; } }
+        internal OtherFilterButtonPanel OtherFilterButtonPanel { get { return mOtherFilterButtonPanel; } }
+        internal FilterButtonPanel<UserFilterPopup> UserFilterButtonPanel { get { return mUserFilterButtonPanel; } }
+        internal FilterButtonPanel<BranchFilterPopup> BranchFilterButtonPanel { get { return mBranchFilterButtonPanel; } }
+        internal FilterButtonPanel<DateFilterPopup> DateFilterButtonPanel { get { return mDateFilterButtonPanel; } }
 
         internal FiltersPanel(
             WorkspaceInfo wkInfo,
@@ -45,6 +50,24 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             Children.Add(mUserFilterText);
             Children.Add(mBranchFilterText);
             Children.Add(mDateFilterText);
+
+            if (viewType != PlasticGui.WorkspaceWindow.Filters.FilterableViewType.BranchExplorer)
+                return;
+
+            Children.Clear();
+
+            mUserFilterButtonPanel = new FilterButtonPanel<UserFilterPopup>(
+                new UserFilterPopup(wkInfo, filterableView));
+            mBranchFilterButtonPanel = new FilterButtonPanel<BranchFilterPopup>(
+                new BranchFilterPopup(wkInfo, filterableView));
+            mDateFilterButtonPanel = new FilterButtonPanel<DateFilterPopup>(
+                new DateFilterPopup(wkInfo, filterableView));
+            mOtherFilterButtonPanel = new OtherFilterButtonPanel(wkInfo, filterableView);
+
+            Children.Add(mUserFilterButtonPanel);
+            Children.Add(mBranchFilterButtonPanel);
+            Children.Add(mDateFilterButtonPanel);
+            Children.Add(mOtherFilterButtonPanel);
         }
 
         internal void UpdateRepositorySpec(RepositorySpec repSpec)
@@ -55,6 +78,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         internal void SetWorkspaceUIConfiguration(WorkspaceUIConfiguration config)
         {
             mConfig = config;
+
+            if (mOtherFilterButtonPanel == null)
+                return;
+
+            mUserFilterButtonPanel.FilterPopup.SetWorkspaceUIConfiguration(config);
+            mBranchFilterButtonPanel.FilterPopup.SetWorkspaceUIConfiguration(config);
+            mDateFilterButtonPanel.FilterPopup.SetWorkspaceUIConfiguration(config);
+            mOtherFilterButtonPanel.SetWorkspaceUIConfiguration(config);
         }
 
         internal void SetData(
@@ -68,6 +99,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             mCurrentUser = currentUser;
             mAvailableBranches = availableBranches;
             mWorkingBranch = workingBranch;
+
+            if (mUserFilterButtonPanel == null)
+                return;
+
+            mUserFilterButtonPanel.FilterPopup.SetData(availableUsers, currentUser);
+            mBranchFilterButtonPanel.FilterPopup.SetData(availableBranches, workingBranch);
         }
 
         /// <summary>
@@ -83,6 +120,20 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                 string.Empty : filters.BranchFilter.FilterName;
             mDateFilterText.Text = filters == null || filters.DateFilter == null ?
                 string.Empty : filters.DateFilter.SinceTimeType.ToString();
+
+            if (mOtherFilterButtonPanel == null || mConfig == null)
+                return;
+
+            DisplayOptions options = mConfig.DisplayOptions;
+            mUserFilterButtonPanel.Button.Content = options.UserFilter == null ?
+                PlasticLocalization.GetString(PlasticLocalization.Name.AllUsersFilterName) :
+                options.UserFilter.FilterName;
+            mBranchFilterButtonPanel.Button.Content = options.BranchFilter == null ?
+                PlasticLocalization.GetString(PlasticLocalization.Name.ShowAllBranches) :
+                options.BranchFilter.FilterName;
+            mDateFilterButtonPanel.Button.Content = DateFilterPopup.GetText(
+                options.DateFilter == null ? SinceTimeType.NoFilter : options.DateFilter.SinceTimeType);
+            mOtherFilterButtonPanel.LoadConfiguration();
         }
 
         public void Dispose()
@@ -118,6 +169,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         List<BranchFilterModel> mAvailableBranches = new List<BranchFilterModel>();
         UserFilterModel mCurrentUser;
         BranchFilterModel mWorkingBranch;
+
+        OtherFilterButtonPanel mOtherFilterButtonPanel;
+        FilterButtonPanel<UserFilterPopup> mUserFilterButtonPanel;
+        FilterButtonPanel<BranchFilterPopup> mBranchFilterButtonPanel;
+        FilterButtonPanel<DateFilterPopup> mDateFilterButtonPanel;
 
         readonly TextBlock mUserFilterText = new TextBlock();
         readonly TextBlock mBranchFilterText = new TextBlock();
