@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Codice.CM.Common
 {
-    public class RepObjectInfo
+    public class RepObjectInfo : ObjectInfo
     {
         public long Id { get; set; }
         public Guid GUID { get; set; }
