@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using Xunit;
 
+using Codice.Client.BaseCommands.Config;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using PlasticGui;
@@ -32,6 +33,28 @@ namespace PlasticAvalonia.Tests.QueryViews
     [Collection("Home")]
     public class QueryViewOperationsTests
     {
+        [AvaloniaFact]
+        public void BranchCreatedFromAChangesetIsSwitchedToWhenAsked()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Task<BranchCreationData> create = CreateBranchDialog.CreateBranchFromChangesetAsync(
+                    GlobalConfig.Instance, fixture.RepSpec,
+                    Plastic.API.GetChangesetInfoFromId(fixture.RepSpec, 1), fixture.Window, true);
+                CreateBranchDialog dialog = fixture.Driver.GetDialog<CreateBranchDialog>();
+                DialogDriver.RunPendingWork();
+                ((CreateBranchManualModePanel)dialog.SelectedTabItemContent).BranchNameEntry.Text = "fix";
+                DialogDriver.RunPendingWork();
+                DialogDriver.Click(dialog.OkButton);
+
+                BuildBranchOperations(fixture).CreateBranch(DialogDriver.WaitResult(create), null, null);
+
+                WaitUntil(() => Workspaces.GetMetadata(fixture.WkInfo).BranchName == "/main/fix");
+                Assert.Equal(1, Plastic.API.GetBranchInfo(fixture.RepSpec, "/main/fix").Changeset);
+                Assert.Equal(1, Workspaces.GetMetadata(fixture.WkInfo).ChangesetId);
+            }
+        }
+
         [AvaloniaFact]
         public void RenamedBranchTakesItsChildBranchesAndTheWorkspaceOnThemAlong()
         {
