@@ -22,18 +22,15 @@ using AppUiFramework.DataGrid;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.LogWrapper;
 using PlasticAvalonia.Ui;
-using PlasticAvalonia.WorkspaceWindow.QueryViews;
 using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters;
 using PlasticGui;
 using PlasticGui.Help.Actions;
 using PlasticGui.Help;
-using PlasticGui.Help.Locations;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Filters;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.Attributes;
-using Plastic.Resources;
 using PlasticGui.Configuration;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes
@@ -599,7 +596,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes
             mEventExceptionsCatcher.SetClickEvent(mRefreshButton, RefreshButton_Click);
 
             mFiltersPanel = new FiltersPanel(
-                mWkInfo, repSpec, FilterableViewType.Attributes, this);
+                mWkInfo, repSpec, PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Attributes, this);
 
             Panel rightAlignedButtons = CreateRightAlignedButtonsPanel(filterableTable, isDetailsViewOpened);
 

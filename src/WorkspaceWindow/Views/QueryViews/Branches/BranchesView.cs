@@ -1464,7 +1464,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             filtersPanel = new FiltersPanel(
                 wkInfo,
                 repSpec,
-                FilterableViewType.Branches,
+                PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Branches,
                 this);
 
             StackPanel filtersOptionsPanel = new StackPanel

@@ -971,7 +971,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
             mEventExceptionsCatcher.SetClickEvent(mRefreshButton, RefreshButton_Click);
 
             mFiltersPanel = new FiltersPanel(
-                mWkInfo, repSpec, FilterableViewType.Labels, this);
+                mWkInfo, repSpec, PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Labels, this);
 
             Panel rightAlignedPanel = CreateRightAlignedButtonsPanel(
                 filterableTable, isDetailsViewOpened);
