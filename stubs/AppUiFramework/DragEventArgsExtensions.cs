@@ -27,5 +27,30 @@ namespace AppUiFramework
         {
             return e.KeyModifiers.HasFlag(KeyModifiers.Shift);
         }
+
+        public static bool IsShiftPressed(KeyEventArgs e)
+        {
+            return e.KeyModifiers.HasFlag(KeyModifiers.Shift);
+        }
+
+        public static bool IsAltPressed(KeyEventArgs e)
+        {
+            return e.KeyModifiers.HasFlag(KeyModifiers.Alt);
+        }
+
+        public static bool IsSpacebarPressed(KeyEventArgs e)
+        {
+            return e.Key == Key.Space;
+        }
+
+        public static bool IsEnterPressed(KeyEventArgs e)
+        {
+            return e.Key == Key.Enter;
+        }
+
+        public static bool IsEscapePressed(KeyEventArgs e)
+        {
+            return e.Key == Key.Escape;
+        }
     }
 }
