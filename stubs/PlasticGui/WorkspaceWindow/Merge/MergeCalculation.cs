@@ -218,10 +218,12 @@ namespace PlasticGui.WorkspaceWindow.Merge
 
                 if (resolution.Action == DirectoryConflictResolveActions.Rename)
                 {
-                    Workspaces.Move(wkInfo, localPath,
-                        Path.Combine(Path.GetDirectoryName(localPath), resolution.RenameValue));
-                    WriteContent(localPath, item.SourceHash);
-                    Workspaces.Add(wkInfo, new[] { localPath });
+                    // The stand-in keeps no item identities, so the destination's item goes to
+                    // the new name as a copy and the source's takes the old one.
+                    string renamedPath = Path.Combine(Path.GetDirectoryName(localPath), resolution.RenameValue);
+                    File.Copy(localPath, renamedPath);
+                    Workspaces.Add(wkInfo, new[] { renamedPath });
+                    KeepSource(wkInfo, item, localPath);
                 }
                 else if (resolution.Action == DirectoryConflictResolveActions.KeepSource)
                 {
