@@ -1,0 +1,23 @@
+// Stand-in for the GUI library's contract of the pending changes view that its operations clear
+// after a checkin or shelve, and the task links a checkin carries (none without an issue tracker).
+using System.Collections.Generic;
+
+using Codice.Client.Commands;
+using Codice.CM.Common;
+
+namespace PlasticGui.WorkspaceWindow.PendingChanges
+{
+    public delegate void SuccessOperationDelegateForCreatedChangeset(
+        RepositorySpec repSpec, long createdChangesetId);
+
+    public interface IPendingChangesView
+    {
+        void ClearComments();
+        void CleanCheckedElements(List<ChangeInfo> checkedChanges);
+        void CleanLinkedTasks();
+    }
+
+    public class TaskToBeLinkedData
+    {
+    }
+}
