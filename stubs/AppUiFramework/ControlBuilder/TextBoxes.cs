@@ -19,9 +19,11 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static TextBox CreateTextBoxMultiline(string text)
+        // The text is the watermark shown while the box is empty.
+        public static TextBox CreateTextBoxMultiline(string watermark)
         {
-            TextBox result = CreateTextBox(text);
+            TextBox result = CreateTextBox();
+            result.Watermark = watermark;
             result.AcceptsReturn = true;
             result.TextWrapping = TextWrapping.Wrap;
             return result;

@@ -131,6 +131,40 @@ namespace AppUiFramework.Controls
             }
         }
 
+        /// <summary>
+        /// Modal box with up to three buttons and a "don't show again" check box holding the
+        /// given content. The first button is the default one and answers the default result, the
+        /// second Ok, the third Abort; closing it otherwise answers None. The check box's state
+        /// comes back with the answer.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<(DialogResult, bool)>
+            ShowCustomMessageWithDontShowAgainCheckBoxAsync(
+                Window owner,
+                string title,
+                string message,
+                string firstButtonCaption,
+                string secondButtonCaption,
+                string thirdButtonCaption,
+                MessageBoxIcon icon,
+                DialogResult defaultResult,
+                Control dontShowAgainContent)
+        {
+            using (MessageBox box = new MessageBox(
+                title, message, firstButtonCaption, secondButtonCaption, thirdButtonCaption))
+            {
+                CheckBox dontShowAgain = new CheckBox { Content = dontShowAgainContent };
+                box.AddComponents(dontShowAgain);
+
+                await box.ShowDialog<DialogResult>(owner);
+
+                DialogResult[] answers = { defaultResult, DialogResult.Ok, DialogResult.Abort };
+                DialogResult result = box.ClickedButtonIndex < 0 ?
+                    DialogResult.None : answers[box.ClickedButtonIndex];
+
+                return (result, dontShowAgain.IsChecked == true);
+            }
+        }
+
         void System.IDisposable.Dispose()
         {
             foreach (Control control in ButtonsPanel.Children)

@@ -8,7 +8,7 @@ using AppUiFramework.Controls;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 
-using PlasticAvalonia.Preferences.PreferencesWindow;
+using static PlasticAvalonia.Preferences.PreferencesWindow;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
 {
