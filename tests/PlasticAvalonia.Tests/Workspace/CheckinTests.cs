@@ -60,7 +60,7 @@ namespace PlasticAvalonia.Tests.Workspace
             }
         }
 
-        class View : IPendingChangesView, IProgressControls, RecentCommentsMenu.IRecentComments
+        internal class View : IPendingChangesView, IProgressControls, RecentCommentsMenu.IRecentComments
         {
             internal CommentsPanel CommentsPanel { get; private set; }
 

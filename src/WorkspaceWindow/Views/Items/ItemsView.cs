@@ -33,7 +33,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Update;
 using PlasticAvalonia.WorkspaceWindow.Views.Details;
 using PlasticAvalonia.WorkspaceWindow.Views.Details.Preview;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
-using PlasticAvalonia.Preferences.PreferencesWindow;
+using static PlasticAvalonia.Preferences.PreferencesWindow;
 using AppUiFramework;
 using AppUiFramework.Exceptions;
 using AppUiFramework.DataGrid;

@@ -23,7 +23,7 @@ using AppUiFramework;
 using AppUiFramework.Help;
 using AppUiFramework.Threading;
 using PlasticAvalonia.Diff;
-using PlasticAvalonia.Preferences.PreferencesWindow;
+using static PlasticAvalonia.Preferences.PreferencesWindow;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;

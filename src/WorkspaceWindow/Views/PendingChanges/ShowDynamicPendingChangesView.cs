@@ -9,7 +9,7 @@ using PlasticGui.WorkspaceWindow.CheckPendingChanges;
 using PlasticGui.WorkspaceWindow.Items.AddOperation;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 
-using PlasticAvalonia.Preferences.PreferencesWindow;
+using static PlasticAvalonia.Preferences.PreferencesWindow;
 using PlasticAvalonia.Ui;
 
 using PlasticGui.Help;
