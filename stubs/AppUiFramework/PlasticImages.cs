@@ -221,6 +221,11 @@ namespace AppUiFramework
             return GetImage(Name.WarnMessage, tint);
         }
 
+        public static IImage GetWorkspaceIcon(bool isCurrent, bool isDynamic, ThemeBrushes.Name tint)
+        {
+            return isCurrent ? GetImage(Name.IconWorkspace, tint) : GetImage(Name.IconWorkspace);
+        }
+
         public static IImage GetFileIcon(string path)
         {
             return CreateBlankImage(null);

@@ -38,6 +38,7 @@ namespace PlasticGui
         public bool HandleMetaFiles { get; set; }
         public bool ShouldShowLaunchPlasticOrGluonWindow { get; set; } = true;
         public string LastOpenedWorkspace { get; set; }
+        public List<string> RecentWorkspaces { get; set; } = new List<string>();
         public List<WorkspaceLoadedView> LoadedViews { get; set; } = new List<WorkspaceLoadedView>();
     }
 

@@ -223,7 +223,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Topbar
         {
             // Must walk the same items CreateContextMenu hooked, so each handler set there is
             // removed here.
-            foreach (MenuItem menuItem in GetMenuItems(menu.ItemsSource))
+            foreach (MenuItem menuItem in GetMenuItems(menu.Items))
             {
                 mEventExceptionsCatcher.UnsetClickEvent(
                     menuItem, MenuItem_Click);

@@ -5,6 +5,11 @@ namespace PlasticGui.NewVersion
 {
     public class NewVersionNotificationLogic
     {
+        public interface IApplicationCloser
+        {
+            bool Close();
+        }
+
         public interface IPushNotification
         {
             void ShowForUpdate();

@@ -265,7 +265,7 @@ namespace PlasticGui.WorkspaceWindow
                 mShelvedChangesUpdater.Update(DateTime.Now);
         }
 
-        static ChangesetInfo FindSwitchShelve(RepositoryData data, string branchName)
+        internal static ChangesetInfo FindSwitchShelve(RepositoryData data, string branchName)
         {
             string comment = GetSwitchShelveComment(branchName);
 

@@ -73,7 +73,7 @@ namespace PlasticAvalonia.Tests.Ui
             return task.Result;
         }
 
-        static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
