@@ -1,4 +1,4 @@
-// Stand-in for the GUI library's interface of a view that takes the keyboard focus when shown.
+// Stand-in for the GUI library's contract of a view that can take the keyboard focus when shown.
 namespace PlasticGui
 {
     public interface IFocusableView

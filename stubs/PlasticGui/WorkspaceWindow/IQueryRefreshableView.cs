@@ -1,7 +1,7 @@
-// Stand-in for the GUI library's interface of a query view that runs its query again and selects the given object.
+// Stand-in for the GUI library's contract of a query view that reloads and then selects an object.
 using Codice.CM.Common;
 
-namespace PlasticGui
+namespace PlasticGui.WorkspaceWindow
 {
     public interface IQueryRefreshableView
     {
