@@ -1,6 +1,7 @@
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
 using AppUiFramework.Theme;
+using DropDownButton = AppUiFramework.Controls.DropDownButton;
 
 using Avalonia;
 using Avalonia.Collections;

@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
@@ -73,21 +76,31 @@ namespace PlasticAvalonia.Tests.Workspace
         }
 
         [AvaloniaFact]
-        public void SwitchWorkspaceMenuListsRecentWorkspacesAndOpensThePickedOne()
+        public void SwitchWorkspaceButtonListsRecentWorkspacesAndOpensThePickedOne()
         {
             using (WorkspaceFixture wk = new WorkspaceFixture())
             {
                 WorkspaceInfo other = StandInServer.Workspaces.Create(
                     "other", Path.Combine(Path.GetTempPath(), "wk-" + Guid.NewGuid().ToString("N")), wk.RepSpec);
                 OpenWorkspaceRecorder opener = new OpenWorkspaceRecorder();
-                SwitchWorkspaceButtonMenu menu = new SwitchWorkspaceButtonMenu(opener);
+                SwitchWorkspaceButton button = new SwitchWorkspaceButton(opener);
+                wk.Window.Content = button;
 
-                menu.SetWorkspace(other);
-                DialogDriver.WaitFor(() => menu.GetMenu() != null);
-                menu.SetWorkspace(wk.WkInfo);
-                DialogDriver.WaitFor(() => GetItems(menu).Count() == 4);
+                button.SetWorkspace(other);
+                DialogDriver.WaitFor(() => CountRecent() == 1);
+                button.SetWorkspace(wk.WkInfo);
+                button.SetData(wk.WkInfo.Name, wk.WkInfo.ClientPath);
+                DialogDriver.WaitFor(() => CountRecent() == 2);
+                DialogDriver.RunPendingWork();
 
-                MenuItem[] items = GetItems(menu).ToArray();
+                Point center = button.TranslatePoint(
+                    new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), wk.Window).Value;
+                wk.Window.MouseDown(center, MouseButton.Left);
+                wk.Window.MouseUp(center, MouseButton.Left);
+                DialogDriver.RunPendingWork();
+
+                Assert.True(button.ContextMenu.IsOpen);
+                MenuItem[] items = button.ContextMenu.Items.OfType<MenuItem>().ToArray();
                 Assert.Equal(new[] { "wk", "other" }, items.Take(2).Select(i => i.Header as string));
 
                 items[1].RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
@@ -116,14 +129,9 @@ namespace PlasticAvalonia.Tests.Workspace
             }
         }
 
-        static System.Collections.Generic.IEnumerable<MenuItem> GetItems(SwitchWorkspaceButtonMenu menu)
+        static int CountRecent()
         {
-            ContextMenu contextMenu = menu.GetMenu();
-
-            if (contextMenu == null)
-                return Enumerable.Empty<MenuItem>();
-
-            return contextMenu.Items.OfType<MenuItem>();
+            return PlasticGuiConfig.Get().Configuration.RecentWorkspaces.Count;
         }
 
         static void CheckinFromOtherWorkspace(WorkspaceFixture wk)
