@@ -221,6 +221,18 @@ namespace AppUiFramework
             return GetImage(Name.WarnMessage, tint);
         }
 
+        public static IImage GetPendingChangesOverlayIcon(IImage icon)
+        {
+            DrawingGroup group = new DrawingGroup();
+            group.Children.Add(new ImageDrawing { ImageSource = icon, Rect = new Rect(0, 0, 16, 16) });
+            group.Children.Add(new GeometryDrawing
+            {
+                Brush = ThemeBrushes.GetBrush(ThemeBrushes.Name.WarningForeground),
+                Geometry = new EllipseGeometry(new Rect(10, 10, 6, 6)),
+            });
+            return new DrawingImage(group);
+        }
+
         public static IImage GetWorkspaceIcon(bool isCurrent, bool isDynamic, ThemeBrushes.Name tint)
         {
             return isCurrent ? GetImage(Name.IconWorkspace, tint) : GetImage(Name.IconWorkspace);

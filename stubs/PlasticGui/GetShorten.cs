@@ -40,6 +40,30 @@ namespace PlasticGui
                 levels[0], "...", levels[levels.Length - 2], levels[levels.Length - 1]);
         }
 
+        /// <summary>
+        /// A working object's name as the topbar shows it: a branch by its last level, any other
+        /// object (changeset number, label) as it is.
+        /// </summary>
+        public static string ObjectName(string objectName, string objectType)
+        {
+            if (objectType == PlasticLocalization.GetString(PlasticLocalization.Name.LabelObjectTypeBranch))
+                return BranchNameFromString(objectName);
+
+            return objectName;
+        }
+
+        /// <summary>
+        /// A server as the topbar shows it: without its port ("host" for "host:8087").
+        /// </summary>
+        public static string ServerName(string serverName)
+        {
+            if (string.IsNullOrEmpty(serverName))
+                return serverName;
+
+            int colon = serverName.LastIndexOf(':');
+            return colon <= 0 ? serverName : serverName.Substring(0, colon);
+        }
+
         const int MAX_PATH_LENGTH = 40;
     }
 }

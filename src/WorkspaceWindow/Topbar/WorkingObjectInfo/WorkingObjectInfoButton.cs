@@ -11,6 +11,7 @@ using AppUiFramework;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
 using AppUiFramework.Theme;
+using DropDownButton = AppUiFramework.Controls.DropDownButton;
 
 using PlasticAvalonia.WorkspaceWindow.Topbar.WorkingObjectInfo.BranchesList;
 

@@ -43,14 +43,14 @@ namespace PlasticGui.WorkspaceWindow.Topbar
             workspaceInfoPanel.UpdateInfo(wkInfo.Name, wkInfo.ClientPath);
 
             RepositorySpec repSpec = null;
-            WorkingObjectInfo workingObject = null;
+            PlasticGui.WorkingObjectInfo workingObject = null;
 
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
             waiter.Execute(
                 () =>
                 {
                     repSpec = Workspaces.GetRepositorySpec(wkInfo);
-                    workingObject = WorkingObjectInfo.Calculate(wkInfo);
+                    workingObject = PlasticGui.WorkingObjectInfo.Calculate(wkInfo);
                 },
                 () =>
                 {
