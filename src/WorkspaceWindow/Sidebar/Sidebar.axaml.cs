@@ -44,7 +44,6 @@ using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 using PlasticGui.WorkspaceWindow.QueryViews.MergeRequests;
-using PlasticAvalonia.WorkspaceWindow.Sidebar.Logout;
 using PlasticGui.WorkspaceWindow.Merge.MergeInProgress;
 
 using PlasticAvalonia.Ui.Dialogs;

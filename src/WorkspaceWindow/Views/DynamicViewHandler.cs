@@ -11,7 +11,7 @@ using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.CheckPendingChanges;
 
-using PlasticAvalonia.Preferences.PreferencesWindow;
+using static PlasticAvalonia.Preferences.PreferencesWindow;
 using PlasticAvalonia.Ui;
 using AppUiFramework.Help;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;

@@ -17,7 +17,7 @@ using AppUiFramework.Exceptions;
 using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 
 using PlasticGui;
-using PlasticAvalonia.MainMenu;
+using static PlasticAvalonia.MainMenu;
 using PlasticAvalonia.WorkspaceWindow.Security;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticGui.WorkspaceWindow.MergeRequest;
