@@ -9,11 +9,8 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Items;
 
-using AppUiFramework.Controls.DataGrid;
 using AppUiFramework.DataGrid;
-using AppUiFramework.DataGrid.CellPanels.PlasticTableCellBuilder;
-
-using PlasticAvalonia.AppUiFramework.Controls.DataGrid;
+using static AppUiFramework.DataGrid.CellPanels.PlasticTableCellBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Items
 {

@@ -12,11 +12,30 @@ namespace AppUiFramework.DataGrid.CellPanels
     public static class PlasticTableCellBuilder
     {
         /// <summary>
+        /// A built cell whose text can be redrawn in place.
+        /// </summary>
+        public interface ICellPanelWithText
+        {
+            void SetText(string text);
+        }
+
+        class CellPanel : StackPanel, ICellPanelWithText
+        {
+            internal TextBlock TextBlock;
+
+            void ICellPanelWithText.SetText(string text)
+            {
+                TextBlock.Inlines = null;
+                TextBlock.Text = text;
+            }
+        }
+
+        /// <summary>
         /// A checkable cell's box reports clicks with the node the cell shows.
         /// </summary>
         public static Control Build(PlasticTableCell cell, IPlasticTreeNode node = null)
         {
-            StackPanel result = new StackPanel();
+            CellPanel result = new CellPanel();
             result.Orientation = Orientation.Horizontal;
             result.Spacing = 4;
             result.Margin = new Thickness(4, 2);
@@ -66,6 +85,7 @@ namespace AppUiFramework.DataGrid.CellPanels
                 text.FontFamily = new FontFamily("monospace");
 
             result.Children.Add(text);
+            result.TextBlock = text;
 
             if (cell.TextAlignment == PlasticTableCell.Alignment.Right)
                 result.HorizontalAlignment = HorizontalAlignment.Right;

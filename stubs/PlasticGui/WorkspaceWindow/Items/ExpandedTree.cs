@@ -159,6 +159,15 @@ namespace PlasticGui.WorkspaceWindow.Items
                 });
         }
 
+        // Empty until the branch of the item's loaded revision is known.
+        public static string GetBranchName(ExpandedTreeNode node)
+        {
+            if (node.ControlledNode == null || node.ControlledNode.BranchName == null)
+                return string.Empty;
+
+            return node.ControlledNode.BranchName;
+        }
+
         public ExpandedTreeNode GetRootNode()
         {
             return mRoot;
@@ -387,6 +396,12 @@ namespace PlasticGui.WorkspaceWindow.Items
                 return node.ControlledNode.BranchName;
 
             return string.Empty;
+        }
+
+        public static string GetStatus(
+            WorkspaceInfo wkInfo, ExpandedTreeNode node, LockStatusCache lockStatusCache)
+        {
+            return GetStatusText(node, lockStatusCache);
         }
 
         static string GetStatusText(ExpandedTreeNode node, LockStatusCache lockStatusCache)
