@@ -9,7 +9,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters.Status
     /// </summary>
     public interface IStatusFilterConfiguration
     {
-        CodeReviewStatus Value { get; set; }
+        PlasticGui.WorkspaceWindow.Configuration.CodeReviewStatus Value { get; set; }
 
         void Save(WorkspaceInfo wkInfo);
     }
