@@ -105,6 +105,20 @@ namespace AppUiFramework.DataGrid.CellPanels
             Inlines = inlines;
         }
 
+        public PlasticTableCell(
+            string text,
+            string toolTip,
+            IImage image,
+            InlineCollection inlines,
+            double imageWidth,
+            double imageHeight,
+            StyleType styleType,
+            ColorType colorType)
+            : this(text, toolTip, image, imageWidth, imageHeight, styleType, colorType)
+        {
+            Inlines = inlines;
+        }
+
         public PlasticTableCell(string text, string toolTip, IImage image, StyleType styleType)
             : this(text, toolTip, image, DEFAULT_SIZE, DEFAULT_SIZE, styleType, ColorType.Default)
         {

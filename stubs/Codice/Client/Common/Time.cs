@@ -7,6 +7,11 @@ namespace Codice.Client.Common
 {
     public static class Time
     {
+        public static string GetTimeAgoTooltip(DateTime date, string dateFormat)
+        {
+            return date.ToString(dateFormat);
+        }
+
         public static string GetTimeAgoString(DateTime date)
         {
             DateTime now = date.Kind == DateTimeKind.Utc ? DateTime.UtcNow : DateTime.Now;
