@@ -11,6 +11,7 @@ namespace AppUiFramework.Theme
             RegularText,
             Overlock,
             Monospace,
+            MonospacedFont,
             Default,
             SegoeUi,
             Text
@@ -21,6 +22,7 @@ namespace AppUiFramework.Theme
             switch (name)
             {
                 case Name.Monospace:
+                case Name.MonospacedFont:
                     return new FontFamily("monospace");
                 default:
                     return FontFamily.Default;

@@ -18,6 +18,7 @@ namespace AppUiFramework.Theme
             normal = Normal,
             RegularText,
             Size,
+            Size3,
             Small,
             SmallText,
             Smaller,
@@ -30,6 +31,7 @@ namespace AppUiFramework.Theme
             {
                 case Name.Huge: return 24;
                 case Name.HeadlineBigger: return 18;
+                case Name.Size3: return 16;
                 case Name.Medium: return 14;
                 case Name.Small:
                 case Name.SmallText:
