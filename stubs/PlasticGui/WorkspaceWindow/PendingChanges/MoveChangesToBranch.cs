@@ -1,7 +1,5 @@
 // Stand-in for the GUI library's choice of the branch that pending changes move to: a new child
 // of the working branch, named by the user, or an existing branch; checked before the dialog closes.
-using System.Collections;
-
 using Codice.CM.Common;
 
 namespace PlasticGui.WorkspaceWindow.PendingChanges
@@ -56,54 +54,13 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             IProgressControls progressControls,
             MoveChangesToBranchData data)
         {
-            if (data.MoveChangesBranchMode == MoveChangesBranchMode.ExistingBranch)
-            {
-                SetUpExistingBranch(closer, progressControls, data);
-                return;
-            }
-
-            string fullName = data.WorkingBranch.Name + "/" + (data.NewBranchName ?? string.Empty).Trim();
-
-            QueryViews.ObjectNameValidation.Validate(data.NewBranchName, () =>
-            {
-                QueryResult result = Plastic.API.FindQuery(
-                    data.RepSpec, string.Format("find branch where name='{0}'", fullName));
-
-                foreach (IList rows in result.Result)
-                {
-                    if (rows.Count > 0)
-                    {
-                        return PlasticLocalization.GetString(
-                            PlasticLocalization.Name.BranchAlreadyExistsError, fullName);
-                    }
-                }
-
-                data.TargetBranch = new BranchInfo { Name = fullName, ParentId = data.WorkingBranch.Id };
-                return null;
-            }, closer, progressControls);
-        }
-
-        static void SetUpExistingBranch(
-            IPlasticDialogCloser closer,
-            IProgressControls progressControls,
-            MoveChangesToBranchData data)
-        {
-            if (data.SelectedExistingBranch == null)
-            {
-                progressControls.ShowError(PlasticLocalization.GetString(
-                    PlasticLocalization.Name.MoveChangesNoTargetBranchError));
-                return;
-            }
-
-            if (data.SelectedExistingBranch.GUID == data.WorkingBranch.GUID)
-            {
-                progressControls.ShowError(PlasticLocalization.GetString(
-                    PlasticLocalization.Name.MoveChangesSameBranchError));
-                return;
-            }
-
-            data.TargetBranch = data.SelectedExistingBranch;
-            closer.CloseDialog();
+            QueryViews.Changesets.MoveChangesetsActions.SetUpTargetBranch(
+                closer, progressControls, data.RepSpec, data.WorkingBranch,
+                data.MoveChangesBranchMode == MoveChangesBranchMode.NewBranch,
+                data.NewBranchName, data.SelectedExistingBranch,
+                PlasticLocalization.Name.MoveChangesNoTargetBranchError,
+                PlasticLocalization.Name.MoveChangesSameBranchError,
+                target => data.TargetBranch = target);
         }
     }
 }

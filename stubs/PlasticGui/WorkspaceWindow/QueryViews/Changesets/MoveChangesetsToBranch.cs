@@ -48,18 +48,57 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Changesets
             IProgressControls progressControls,
             MoveChangesetsToBranchData data)
         {
-            if (data.MoveChangesetsBranchMode == MoveChangesetsBranchMode.SelectExistingBranch)
+            SetUpTargetBranch(
+                closer, progressControls, data.RepSpec, data.SourceBranch,
+                data.MoveChangesetsBranchMode == MoveChangesetsBranchMode.CreateNewBranch,
+                data.NewBranchName, data.SelectedExistingBranch,
+                PlasticLocalization.Name.MoveChangesetsNoTargetBranchError,
+                PlasticLocalization.Name.MoveChangesetsSameBranchError,
+                target => data.TargetBranch = target);
+        }
+
+        /// <summary>
+        /// A new branch is a child of the source branch whose full name no branch has yet; an
+        /// existing one must be picked and differ from the source branch. The target is set only
+        /// when the check passes, and then the dialog closes.
+        /// </summary>
+        public static void SetUpTargetBranch(
+            IPlasticDialogCloser closer,
+            IProgressControls progressControls,
+            RepositorySpec repSpec,
+            BranchInfo sourceBranch,
+            bool bCreateNewBranch,
+            string newBranchName,
+            BranchInfo selectedExistingBranch,
+            PlasticLocalization.Name noTargetBranchError,
+            PlasticLocalization.Name sameBranchError,
+            System.Action<BranchInfo> setTargetBranch)
+        {
+            if (!bCreateNewBranch)
             {
-                SetUpExistingBranch(closer, progressControls, data);
+                if (selectedExistingBranch == null)
+                {
+                    progressControls.ShowError(PlasticLocalization.GetString(noTargetBranchError));
+                    return;
+                }
+
+                if (selectedExistingBranch.GUID == sourceBranch.GUID)
+                {
+                    progressControls.ShowError(PlasticLocalization.GetString(sameBranchError));
+                    return;
+                }
+
+                setTargetBranch(selectedExistingBranch);
+                closer.CloseDialog();
                 return;
             }
 
-            string fullName = data.SourceBranch.Name + "/" + (data.NewBranchName ?? string.Empty).Trim();
+            string fullName = sourceBranch.Name + "/" + (newBranchName ?? string.Empty).Trim();
 
-            ObjectNameValidation.Validate(data.NewBranchName, () =>
+            ObjectNameValidation.Validate(newBranchName, () =>
             {
                 QueryResult result = Plastic.API.FindQuery(
-                    data.RepSpec, string.Format("find branch where name='{0}'", fullName));
+                    repSpec, string.Format("find branch where name='{0}'", fullName));
 
                 foreach (IList rows in result.Result)
                 {
@@ -70,32 +109,9 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Changesets
                     }
                 }
 
-                data.TargetBranch = new BranchInfo { Name = fullName, ParentId = data.SourceBranch.Id };
+                setTargetBranch(new BranchInfo { Name = fullName, ParentId = sourceBranch.Id });
                 return null;
             }, closer, progressControls);
-        }
-
-        static void SetUpExistingBranch(
-            IPlasticDialogCloser closer,
-            IProgressControls progressControls,
-            MoveChangesetsToBranchData data)
-        {
-            if (data.SelectedExistingBranch == null)
-            {
-                progressControls.ShowError(PlasticLocalization.GetString(
-                    PlasticLocalization.Name.MoveChangesetsNoTargetBranchError));
-                return;
-            }
-
-            if (data.SelectedExistingBranch.GUID == data.SourceBranch.GUID)
-            {
-                progressControls.ShowError(PlasticLocalization.GetString(
-                    PlasticLocalization.Name.MoveChangesetsSameBranchError));
-                return;
-            }
-
-            data.TargetBranch = data.SelectedExistingBranch;
-            closer.CloseDialog();
         }
     }
 }
