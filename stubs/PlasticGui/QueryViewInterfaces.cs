@@ -4,6 +4,20 @@ using Codice.CM.Common;
 
 namespace PlasticGui
 {
+    public interface IGetFilter
+    {
+        Filter Get();
+        void Clear();
+    }
+
+    public interface IGetRepositorySpec
+    {
+        RepositorySpec Get();
+    }
+}
+
+namespace PlasticGui.WorkspaceWindow.QueryViews
+{
     public interface IGetQueryText
     {
         string Get();
@@ -15,14 +29,8 @@ namespace PlasticGui
         void Clear();
     }
 
-    public interface IGetFilter
+    public interface IGetWorkingObject
     {
-        Filter Get();
-        void Clear();
-    }
-
-    public interface IGetRepositorySpec
-    {
-        RepositorySpec Get();
+        object Get();
     }
 }

@@ -61,6 +61,9 @@ namespace PlasticGui
             DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree);
         BrExLayout GetBranchExplorerLayout(
             RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions);
+        BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, PlasticGui.WorkspaceWindow.BranchExplorer.RepositoryExplainMergeData explainMergeData,
+            DisplayOptions displayOptions, out BrExTree tree);
         void EditMergeRequestStatus(RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId);
     }
 }

@@ -296,5 +296,36 @@ namespace PlasticGui
         {
             return BrExLayoutBuilder.Build(tree, displayOptions);
         }
+
+        /// <summary>
+        /// A merge explanation draws only the branches of the merge's contributors, with the
+        /// workspace's pending merge links and the destination as the current changeset.
+        /// </summary>
+        public BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, PlasticGui.WorkspaceWindow.BranchExplorer.RepositoryExplainMergeData explainMergeData,
+            DisplayOptions displayOptions, out BrExTree tree)
+        {
+            RepositoryData data = Store.Load(explainMergeData.RepSpec);
+
+            List<long> contributors = new List<long>(explainMergeData.BaseCsets);
+            contributors.Add(explainMergeData.SrcCset);
+            contributors.Add(explainMergeData.DstCset);
+
+            FilterCollection filters = new FilterCollection();
+            filters.IncludedBranchIds = new HashSet<long>(data.Changesets
+                .Where(c => contributors.Contains(c.ChangesetId))
+                .Select(c => c.BranchId));
+
+            tree = BrExTree.Build(explainMergeData.RepSpec, filters);
+
+            if (wkInfo != null)
+                tree.AddPendingMergeLinks(Workspaces.GetMetadata(wkInfo).PendingMergeLinks);
+
+            RepObjectInfo homeObjectInfo;
+            tree.SetCurrentBranchAndChangeset(explainMergeData.DstCset, string.Empty, out homeObjectInfo);
+            tree.CalculateRelevantChangesets();
+
+            return BrExLayoutBuilder.Build(tree, displayOptions);
+        }
     }
 }

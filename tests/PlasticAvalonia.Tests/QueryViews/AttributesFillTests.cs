@@ -11,6 +11,7 @@ using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.QueryViews;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Ui;

@@ -8,6 +8,7 @@ using Xunit;
 using Codice.Client.BaseCommands.LayoutFilters;
 using Codice.CM.Common;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.QueryViews;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Ui;

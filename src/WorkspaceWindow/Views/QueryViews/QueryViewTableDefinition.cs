@@ -37,9 +37,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
             }
         }
 
-        internal interface IGetWorkingObject
+        internal interface IGetWorkingObject : PlasticGui.WorkspaceWindow.QueryViews.IGetWorkingObject
         {
-            object Get();
+            new object Get();
+
+            object PlasticGui.WorkspaceWindow.QueryViews.IGetWorkingObject.Get()
+            {
+                return Get();
+            }
         }
 
         internal static PlasticTableColumn[] BuildColumns(ViewType viewType)

@@ -1,27 +1,46 @@
-// Stands in for the GUI library's merge explanation: the source, destination and ancestor changesets a merge diagram draws.
+// Stands in for the GUI library's merge explanation: per repository, the source, destination and base changesets a merge diagram draws.
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+using PlasticGui.WorkspaceWindow.BranchExplorer;
+
 namespace PlasticGui.WorkspaceWindow.Merge
 {
     public class ExplainMergeData
     {
-        public long SourceChangesetId { get; private set; }
-        public long DestinationChangesetId { get; private set; }
-        public long AncestorChangesetId { get; private set; }
+        public List<RepositoryExplainMergeData> RepositoryExplainMergeDataList { get; private set; }
 
         public ExplainMergeData()
-            : this(-1, -1, -1)
         {
+            RepositoryExplainMergeDataList = new List<RepositoryExplainMergeData>();
         }
 
-        public ExplainMergeData(long sourceChangesetId, long destinationChangesetId, long ancestorChangesetId)
+        public ExplainMergeData(
+            RepositorySpec repSpec,
+            long sourceChangesetId,
+            long destinationChangesetId,
+            long ancestorChangesetId)
+            : this()
         {
-            SourceChangesetId = sourceChangesetId;
-            DestinationChangesetId = destinationChangesetId;
-            AncestorChangesetId = ancestorChangesetId;
+            if (sourceChangesetId < 0 || ancestorChangesetId < 0)
+                return;
+
+            RepositoryExplainMergeDataList.Add(new RepositoryExplainMergeData(
+                repSpec, sourceChangesetId, destinationChangesetId,
+                new List<long> { ancestorChangesetId }));
         }
 
         public bool IsEmpty()
         {
-            return SourceChangesetId < 0 || AncestorChangesetId < 0;
+            return RepositoryExplainMergeDataList.Count == 0;
+        }
+
+        public int GetMaxNumberOfBases()
+        {
+            int result = 0;
+            foreach (RepositoryExplainMergeData data in RepositoryExplainMergeDataList)
+                result = System.Math.Max(result, data.BaseCsets.Count);
+            return result;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 if (mMerge == null)
                     return new ExplainMergeData();
                 return new ExplainMergeData(
-                    mMerge.SourceChangesetId, mMerge.DestinationChangesetId, mMerge.AncestorChangesetId);
+                    mMerge.RepSpec, mMerge.SourceChangesetId, mMerge.DestinationChangesetId, mMerge.AncestorChangesetId);
             }
         }
 

@@ -23,6 +23,11 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Changesets
         void MoveChangeset();
         void DeleteChangeset();
         void CreateCodeReview();
+
+        // The menu offers no revert item; a view may still answer it.
+        void RevertToChangeset()
+        {
+        }
     }
 
     [Flags]
