@@ -49,6 +49,7 @@ namespace PlasticGui
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
         QueryResult FindQuery(RepositorySpec repSpec, string query);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
+        void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve);
         string ResolveServerFromUserInput(string server);
         bool IsCloud(string server);
         ResolvedUser GetCurrentUser(string server);

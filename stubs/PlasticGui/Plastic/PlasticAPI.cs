@@ -192,6 +192,11 @@ namespace PlasticGui
             return Find(repSpec, query);
         }
 
+        public void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve)
+        {
+            StandInServer.Repository.DeleteObject(repSpec, shelve.Id);
+        }
+
         public void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment)
         {
             StandInServer.Repository.UpdateComment(repSpec, repObject.Id, comment);

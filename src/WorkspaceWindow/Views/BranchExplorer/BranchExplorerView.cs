@@ -37,6 +37,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.ChangesetColo
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.ChangesetColors.ByUser;
 using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 
 using Codice.Client.BaseCommands;

@@ -259,14 +259,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
             return newLine < 0 ? text : text.Substring(0, newLine);
         }
 
-        static RepObjectInfo GetRepObject(object row)
+        internal static RepObjectInfo GetRepObject(object row)
         {
             ViewQueryResult.ExtendedRepObjectInfo extended = row as ViewQueryResult.ExtendedRepObjectInfo;
 
             return extended != null ? extended.RepObjectInfo : row as RepObjectInfo;
         }
 
-        static RepositorySpec GetRepSpec(object row, PlasticGui.IGetRepositorySpec getRepositorySpec)
+        internal static RepositorySpec GetRepSpec(object row, PlasticGui.IGetRepositorySpec getRepositorySpec)
         {
             ViewQueryResult.ExtendedRepObjectInfo extended = row as ViewQueryResult.ExtendedRepObjectInfo;
 

@@ -29,6 +29,7 @@ using AppUiFramework.Help;
 
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
 {

@@ -79,7 +79,11 @@ namespace PlasticGui.WorkspaceWindow.Merge
 
             long ancestorId;
             long sourceTreeId = sourceChangesetId;
-            if (intervalStartId >= 0)
+            ChangesetInfo shelve = mergeType == EnumMergeType.MergeShelve ?
+                data.Shelves.Find(c => c.ChangesetId == sourceChangesetId) : null;
+            if (shelve != null)
+                ancestorId = shelve.ParentId;
+            else if (intervalStartId >= 0)
                 ancestorId = intervalStartId;
             else if (mergeType == EnumMergeType.ChangesetCherryPick)
                 ancestorId = parentId;
@@ -104,13 +108,30 @@ namespace PlasticGui.WorkspaceWindow.Merge
             result.Tree = new MergeChangesTree(
                 Merges.Calculate(
                     Merges.GetTree(data, ancestorId),
-                    Merges.GetTree(data, sourceTreeId),
+                    shelve != null ? GetShelveTree(data, shelve) : Merges.GetTree(data, sourceTreeId),
                     Merges.GetTree(data, destinationId)),
                 repSpec,
                 data.Changesets.Find(c => c.ChangesetId == ancestorId),
-                data.Changesets.Find(c => c.ChangesetId == sourceTreeId),
+                shelve ?? data.Changesets.Find(c => c.ChangesetId == sourceTreeId),
                 data.Changesets.Find(c => c.ChangesetId == destinationId),
                 result.SolvedFileConflicts);
+            return result;
+        }
+
+        // A shelve keeps only what it changed over the changeset it was shelved from.
+        static SortedDictionary<string, string> GetShelveTree(RepositoryData data, ChangesetInfo shelve)
+        {
+            SortedDictionary<string, string> result = new SortedDictionary<string, string>(
+                Merges.GetTree(data, shelve.ParentId), StringComparer.Ordinal);
+
+            foreach (KeyValuePair<string, string> entry in data.ShelveTrees[shelve.ChangesetId])
+            {
+                if (entry.Value == Workspaces.DELETED)
+                    result.Remove(entry.Key);
+                else
+                    result[entry.Key] = entry.Value;
+            }
+
             return result;
         }
 
@@ -188,7 +209,9 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 }
             }
 
-            if (!metadata.PendingMergeLinks.Exists(l => l.SourceChangesetId == SourceChangesetId))
+            // Applying a shelve leaves no merge link: a shelve is not a changeset of the history.
+            if (MergeType != EnumMergeType.MergeShelve &&
+                !metadata.PendingMergeLinks.Exists(l => l.SourceChangesetId == SourceChangesetId))
                 metadata.PendingMergeLinks.Add(new MergeLinkData
                 {
                     SourceChangesetId = SourceChangesetId,

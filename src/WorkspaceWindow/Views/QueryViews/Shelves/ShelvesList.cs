@@ -22,6 +22,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves
     internal class ShelvesList : QueryViewTableDefinition.IGetRepositorySpec, IDisposable
     {
         internal TreeDataGrid Table { get { return mTable.Table; } }
+        internal PlasticTable<object> PlasticTable { get { return mTable; } }
 
         internal ShelvesList(Action<IEnumerable<object>> updateContent)
         {
