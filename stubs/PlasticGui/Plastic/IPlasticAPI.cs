@@ -39,6 +39,7 @@ namespace PlasticGui
         BranchInfo GetBranchInfo(RepositoryInfo repInfo, long branchId);
         ChangesetInfo GetChangesetInfo(RepositorySpec repSpec, Guid changesetGuid);
         ChangesetInfo GetChangesetInfoFromId(RepositorySpec repSpec, long changesetId);
+        RevisionInfo GetRevisionInfo(RepositorySpec repSpec, long revisionId);
         MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
         Guid GetProjectGuid(RepositorySpec repSpec);
         QueryResult FindQuery(WorkspaceInfo wkInfo, string query);

@@ -147,6 +147,11 @@ namespace PlasticGui
             return Store.Load(repSpec).Changesets.FirstOrDefault(c => c.ChangesetId == changesetId);
         }
 
+        public RevisionInfo GetRevisionInfo(RepositorySpec repSpec, long revisionId)
+        {
+            return StandInServer.Revisions.Find(Store.Load(repSpec), revisionId);
+        }
+
         public MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId)
         {
             return Store.Load(repSpec).Labels.FirstOrDefault(l => l.Id == labelId);

@@ -23,12 +23,14 @@ namespace Codice.CM.Common
             }
         }
 
+        public RepositorySpec RepSpec { get; private set; }
         public string Path { get; private set; }
         public Contributor Left { get; private set; }
         public Contributor Right { get; private set; }
 
-        public DiffViewEntry(string path, RevisionInfo left, RevisionInfo right)
+        public DiffViewEntry(RepositorySpec repSpec, string path, RevisionInfo left, RevisionInfo right)
         {
+            RepSpec = repSpec;
             Path = path;
             Left = new Contributor(left, path);
             Right = new Contributor(right, path);

@@ -6,7 +6,8 @@ namespace Codice.CM.Common
         enTextFile,
         enBinaryFile,
         enDirectory,
-        enSymLink
+        enSymLink,
+        Text = enTextFile
     }
 
     public class RevisionInfo : RepObjectInfo

@@ -1,0 +1,86 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Media;
+
+using Codice.CM.Client.Differences.CodeReview;
+
+namespace DiffAvalonia.CodeReview
+{
+    /// <summary>
+    /// Narrow column beside a text view with one icon per line that starts a review thread. The
+    /// text view it sits beside sets the line height and the vertical offset as it scrolls.
+    /// </summary>
+    internal class CodeReviewIconsBar : Control
+    {
+        internal CodeReviewIconsBarLogic Logic { get { return mLogic; } }
+
+        internal CodeReviewIconsBar(ICodeReviewIconsBarListener listener)
+        {
+            mLogic = new CodeReviewIconsBarLogic(listener, InvalidateVisual);
+            Width = BAR_WIDTH;
+            Cursor = new Cursor(StandardCursorType.Hand);
+        }
+
+        internal void SetScroll(double lineHeight, double verticalOffset)
+        {
+            mLineHeight = lineHeight;
+            mVerticalOffset = verticalOffset;
+            InvalidateVisual();
+        }
+
+        public override void Render(DrawingContext context)
+        {
+            context.FillRectangle(Brushes.Transparent, new Rect(Bounds.Size));
+
+            if (mLineHeight <= 0)
+                return;
+
+            foreach (int line in mLogic.Icons.Lines)
+            {
+                double top = line * mLineHeight - mVerticalOffset;
+
+                if (top + mLineHeight < 0 || top > Bounds.Height)
+                    continue;
+
+                Rect iconRect = new Rect(2, top + 1, BAR_WIDTH - 4, mLineHeight - 2);
+                context.DrawRectangle(
+                    GetBrush(mLogic.Icons.GetIcons(line)[0].Type),
+                    line == mLogic.SelectedLine ? mSelectedPen : null,
+                    iconRect, 3, 3);
+            }
+        }
+
+        protected override void OnPointerPressed(PointerPressedEventArgs e)
+        {
+            base.OnPointerPressed(e);
+
+            if (mLineHeight <= 0)
+                return;
+
+            e.Handled = true;
+            mLogic.Click((int)((e.GetPosition(this).Y + mVerticalOffset) / mLineHeight));
+        }
+
+        static IBrush GetBrush(CodeReviewIconType type)
+        {
+            switch (type)
+            {
+                case CodeReviewIconType.Question:
+                    return Brushes.Orange;
+                case CodeReviewIconType.Change:
+                    return Brushes.IndianRed;
+                default:
+                    return Brushes.SteelBlue;
+            }
+        }
+
+        double mLineHeight;
+        double mVerticalOffset;
+
+        readonly CodeReviewIconsBarLogic mLogic;
+        readonly IPen mSelectedPen = new Pen(Brushes.Black, 1.5);
+
+        const double BAR_WIDTH = 16;
+    }
+}
