@@ -512,6 +512,7 @@ namespace PlasticGui
             DiffShelveTitle,
             DiffSourceToDstActionButton,
             DiffSourceVsDestinationMenuItem,
+            DiffViewerNoItemSelected,
             DiffWindowTitleBetween,
             DiffWindowTitleSingle,
             DiffWithAnotherBranch,

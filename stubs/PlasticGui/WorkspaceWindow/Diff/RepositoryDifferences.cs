@@ -90,10 +90,30 @@ namespace PlasticGui.WorkspaceWindow.Diff
             }
         }
 
+        /// <summary>
+        /// The text a workspace file had when it was loaded (its base); empty when it is new.
+        /// </summary>
+        public static string GetBaseText(WorkspaceInfo wkInfo, string localPath)
+        {
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+
+            string hash;
+            metadata.Files.TryGetValue(
+                Workspaces.ToWorkspacePath(wkInfo.ClientPath, localPath), out hash);
+
+            return GetText(Workspaces.GetRepositorySpec(wkInfo), GetFileHash(hash));
+        }
+
         static string GetFileHash(SortedDictionary<string, string> tree, string path)
         {
             string hash;
-            if (!tree.TryGetValue(path, out hash) || hash.Length == 0 || hash == Workspaces.DELETED)
+            tree.TryGetValue(path, out hash);
+            return GetFileHash(hash);
+        }
+
+        static string GetFileHash(string hash)
+        {
+            if (string.IsNullOrEmpty(hash) || hash == Workspaces.DELETED)
                 return null;
             return hash;
         }
