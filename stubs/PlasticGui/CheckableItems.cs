@@ -7,6 +7,7 @@ namespace PlasticGui
     public interface ICheckablePlasticTreeNode : IPlasticTreeNode
     {
         bool IsChecked();
+        void UpdateCheckedState(bool isChecked);
     }
 
     public static class CheckableItems

@@ -430,6 +430,7 @@ namespace PlasticGui
             DateFilterOneYearAgo,
             DateFilterSixMonthsAgo,
             DateFilterThreeMonthsAgo,
+            DefaultChangelist,
             Delete,
             DeleteAttributeMenuItem,
             DeleteAttributesQuestion,

@@ -14,6 +14,7 @@ using Codice.Client.Commands.CheckIn;
 using AppUiFramework;
 using PlasticAvalonia.Ui;
 using AppUiFramework.Forms.Controls;
+using ProgressData = Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime.ProgressData;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs
 {
