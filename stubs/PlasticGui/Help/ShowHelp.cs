@@ -1,7 +1,12 @@
 // Stand-in for the GUI library's rules on when a view shows its help panel.
+using System;
+using System.Collections.Generic;
+
+using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
 using Codice.CM.Common;
 
 using AppUiFramework.Help;
+using PlasticGui.Help.Actions;
 
 namespace PlasticGui.Help
 {
@@ -49,5 +54,61 @@ namespace PlasticGui.Help
 
             helpPanel.Show(ViewType.LocksView, null, null);
         }
+    
+        /// <summary>
+        /// The branch explorer shows its help when the diagram has nothing since the date
+        /// filter's start, or when drawing every changeset was slow: then it offers to draw only
+        /// the relevant ones.
+        /// </summary>
+        public static void ForBranchExplorer(
+            GuiHelpEvents guiHelpEvents,
+            GuiHelp guiHelp,
+            BrExTree tree,
+            DateTime dateFilterStart,
+            int calculationTimeMs,
+            bool bDisplayOnlyRelevantChangesets,
+            HelpPanel helpPanel,
+            bool showAlways)
+        {
+            if (helpPanel == null)
+                return;
+
+            bool bIsEmpty = tree == null || tree.GetChangesetsSortedByDate().Count == 0;
+            bool bIsSlow = !bDisplayOnlyRelevantChangesets &&
+                calculationTimeMs > SLOW_BRANCH_EXPLORER_MS;
+
+            if (!showAlways && !bIsEmpty && !bIsSlow)
+            {
+                helpPanel.Hide();
+                return;
+            }
+
+            List<KeyValuePair<string, HelpAction>> links = new List<KeyValuePair<string, HelpAction>>();
+
+            if (!bDisplayOnlyRelevantChangesets)
+                links.Add(new KeyValuePair<string, HelpAction>(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.OnlyRelevantChangesetsFilter),
+                    HelpAction.ONLY_RELEVANT_BRANCHES));
+
+            links.Add(new KeyValuePair<string, HelpAction>(
+                PlasticLocalization.GetString(PlasticLocalization.Name.Settings),
+                HelpAction.SETTINGS));
+
+            helpPanel.Show(ViewType.BranchExplorerView, null, links);
+        }
+
+        /// <summary>
+        /// The sync view shows its help only when the user asks for it.
+        /// </summary>
+        public static void ForSyncRepositories(
+            GuiHelpEvents guiHelpEvents, GuiHelp guiHelp, HelpPanel helpPanel, bool showAlways)
+        {
+            if (helpPanel == null || !showAlways)
+                return;
+
+            helpPanel.Show(ViewType.SyncReplicationView, null, null);
+        }
+
+        const int SLOW_BRANCH_EXPLORER_MS = 5000;
     }
 }

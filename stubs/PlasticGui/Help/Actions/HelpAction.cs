@@ -22,6 +22,7 @@ namespace PlasticGui.Help.Actions
         LocksBackToSCM,
         LocksConfigureLockRules,
         ONLY,
+        ONLY_RELEVANT_BRANCHES,
         ProcessAllMerges,
         Query,
         SETTINGS,
