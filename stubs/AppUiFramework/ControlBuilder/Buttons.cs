@@ -256,11 +256,9 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static Button CreateButtonImage(IImage image, int imageSize)
+        public static Image CreateButtonImage(IImage image, int imageSize)
         {
-            Button result = CreateButton(image, null, imageSize);
-            SetFlatStyle(result);
-            return result;
+            return Images.CreateImage(image, imageSize);
         }
 
         public static Control CreateButtonContent(string text, IImage image)

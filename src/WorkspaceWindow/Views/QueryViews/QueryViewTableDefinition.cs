@@ -3,11 +3,15 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Media;
+using Avalonia.VisualTree;
 
 using Codice.CM.Common;
 
 using AppUiFramework;
+using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.CellPanels;
 
 using PlasticGui;
@@ -130,6 +134,42 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
                 return rows.Where(row => IsMatch(
                     filter, row, GetRepSpec(row, getRepositorySpec))).ToList();
             };
+        }
+
+        /// <summary>
+        /// The row of the working changeset is written in bold; only the rows on screen are
+        /// redrawn, the others get their weight when they are realized.
+        /// </summary>
+        internal static void UpdateFontWeightsForRealizedElements(
+            TreeDataGrid tree, int columnIndex, ChangesetInfo workingChangeset)
+        {
+            if (tree.RowsPresenter == null)
+                return;
+
+            foreach (Control rowControl in tree.RowsPresenter.GetRealizedElements())
+            {
+                TreeDataGridRow row = rowControl as TreeDataGridRow;
+                if (row == null)
+                    continue;
+
+                Control cell = tree.TryGetCell(columnIndex, row.RowIndex);
+                TextBlock text = cell == null ? null : cell.FindDescendantOfType<TextBlock>();
+                if (text == null)
+                    continue;
+
+                ChangesetInfo changeset = GetRepObject(
+                    DataGridOperations.GetNodeAtRow<object>(tree, row.RowIndex)) as ChangesetInfo;
+
+                text.FontWeight = IsWorkingChangeset(changeset, workingChangeset) ?
+                    FontWeight.Bold : FontWeight.Normal;
+            }
+        }
+
+        static bool IsWorkingChangeset(ChangesetInfo changeset, ChangesetInfo workingChangeset)
+        {
+            return changeset != null && workingChangeset != null &&
+                changeset.ChangesetId == workingChangeset.ChangesetId &&
+                changeset.RepId == workingChangeset.RepId;
         }
 
         internal static string GetColumnText(string columnName, object row, RepositorySpec repSpec)

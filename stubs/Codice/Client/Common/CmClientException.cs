@@ -6,6 +6,7 @@ namespace Codice.Client.Common
     public class CmClientException : Exception
     {
         public string Key { get; private set; }
+        public string KeyMessage { get { return Key; } }
 
         public CmClientException(string key, params object[] args)
             : base(args == null || args.Length == 0 ? key : string.Format(key, args))

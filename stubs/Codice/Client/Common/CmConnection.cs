@@ -16,6 +16,11 @@ namespace Codice.Client.Common
             return new SEID(StandInServer.ClientConfiguration.GetUser());
         }
 
+        public UnityOrgResolver UnityOrgResolver
+        {
+            get { return mUnityOrgResolver; }
+        }
+
         public ProfileManager GetProfileManager()
         {
             return mProfileManager;
@@ -23,5 +28,6 @@ namespace Codice.Client.Common
 
         static readonly CmConnection mInstance = new CmConnection();
         readonly ProfileManager mProfileManager = new ProfileManager();
+        readonly UnityOrgResolver mUnityOrgResolver = new UnityOrgResolver();
     }
 }

@@ -14,6 +14,13 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return BuildQueryFromDateFilter("find changeset", DateFilter.OneMonthAgo);
         }
 
+        // Changesets of hidden branches are told apart by the view's fill, not by the query, so
+        // the query stays the default one that the display filters recognise.
+        public static string BuildChangesetsQuery(DateFilter dateFilter, bool bShowHiddenChangesets)
+        {
+            return BuildQueryFromDateFilter("find changeset", dateFilter);
+        }
+
         public static string BuildHiddenBranchesQuery()
         {
             return "find branch where hidden = 'true'";

@@ -1,0 +1,30 @@
+// Stands in for the client library's object specs shown to the user: br:, cs: or lb: and the
+// object, then @ and the repository spec.
+using Codice.CM.Common;
+
+namespace Codice.Client.Common
+{
+    public static class SpecGenerator
+    {
+        public static string GetSpecFromRepObjectInfo(
+            RepositorySpec repSpec,
+            RepObjectInfo repObject,
+            WorkspaceInfo wkInfo,
+            UnityOrgResolver orgResolver)
+        {
+            return string.Format("{0}@{1}@{2}",
+                GetObjectSpec(repObject), repSpec.Name, orgResolver.ResolveServer(repSpec.Server));
+        }
+
+        static string GetObjectSpec(RepObjectInfo repObject)
+        {
+            if (repObject is BranchInfo)
+                return "br:" + ((BranchInfo)repObject).BranchName;
+
+            if (repObject is MarkerInfo)
+                return "lb:" + ((MarkerInfo)repObject).Name;
+
+            return "cs:" + ((ChangesetInfo)repObject).ChangesetId;
+        }
+    }
+}
