@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Media;
+using AvaloniaEdit;
+using AvaloniaEdit.Rendering;
 
 using Codice.CM.Client.Differences.CodeReview;
 
@@ -20,6 +22,18 @@ namespace DiffAvalonia.CodeReview
             mLogic = new CodeReviewIconsBarLogic(listener, InvalidateVisual);
             Width = BAR_WIDTH;
             Cursor = new Cursor(StandardCursorType.Hand);
+        }
+
+        /// <summary>
+        /// Keeps the icons beside the lines of the given editor as it scrolls.
+        /// </summary>
+        internal void Follow(TextEditor editor)
+        {
+            TextView textView = editor.TextArea.TextView;
+            textView.ScrollOffsetChanged += (sender, e) =>
+                SetScroll(textView.DefaultLineHeight, textView.VerticalOffset);
+            textView.VisualLinesChanged += (sender, e) =>
+                SetScroll(textView.DefaultLineHeight, textView.VerticalOffset);
         }
 
         internal void SetScroll(double lineHeight, double verticalOffset)

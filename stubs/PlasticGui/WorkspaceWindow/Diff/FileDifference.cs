@@ -19,6 +19,13 @@ namespace PlasticGui.WorkspaceWindow.Diff
         public string SourceHash { get; private set; }
         public string DestinationHash { get; private set; }
 
+        /// <summary>
+        /// The changesets the two sides come from; -1 when a side is not a changeset's (a
+        /// shelve's, a workspace's).
+        /// </summary>
+        public long SourceChangesetId { get; set; } = -1;
+        public long DestinationChangesetId { get; set; } = -1;
+
         public FileDifference(string path, string sourceHash, string destinationHash)
         {
             Path = path;

@@ -42,7 +42,11 @@ namespace PlasticGui.WorkspaceWindow.Diff
                 if (sourceHash == destinationHash)
                     continue;
 
-                result.Add(new FileDifference(path, sourceHash, destinationHash));
+                result.Add(new FileDifference(path, sourceHash, destinationHash)
+                {
+                    SourceChangesetId = sourceChangesetId,
+                    DestinationChangesetId = destinationIsShelve ? NO_CHANGESET : destinationChangesetId
+                });
             }
             return result;
         }

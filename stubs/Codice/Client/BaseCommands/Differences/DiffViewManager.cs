@@ -2,24 +2,39 @@
 // read once per content from the stand-in server.
 using System.Collections.Generic;
 
+using Codice.Client.Common;
 using Codice.CM.Common;
+using Codice.CM.Common.Mount;
 using PlasticGui.WorkspaceWindow.Diff;
+using StandInServer;
 
 namespace Codice.Client.BaseCommands.Differences
 {
     public class DiffViewManager
     {
-        // The same entry object for the same path and revisions, so the views can compare them.
-        public DiffViewEntry GetCachedDiffViewEntry(
-            RepositorySpec repSpec, string path, RevisionInfo left, RevisionInfo right)
+        // Entries and texts come from the mount's repository, whatever the workspace.
+        public DiffViewManager(WorkspaceInfo wkInfo, BranchResolver brResolver)
         {
-            string key = string.Join("|", repSpec, path, GetKey(left), GetKey(right));
+        }
+
+        // The same entry object for the same difference, so the views can compare them.
+        public DiffViewEntry GetCachedDiffViewEntry(MountPoint mount, FileDifference difference)
+        {
+            if (mount == null || difference == null)
+                return null;
+
+            string key = string.Join("|", mount.RepSpec, difference.Path,
+                difference.SourceChangesetId, difference.SourceHash,
+                difference.DestinationChangesetId, difference.DestinationHash);
 
             DiffViewEntry result;
             if (mEntries.TryGetValue(key, out result))
                 return result;
 
-            result = new DiffViewEntry(repSpec, path, left, right);
+            RepositoryData data = Store.Load(mount.RepSpec);
+            result = new DiffViewEntry(mount.RepSpec, difference.Path,
+                GetRevision(data, difference.SourceChangesetId, difference.Path, difference.SourceHash),
+                GetRevision(data, difference.DestinationChangesetId, difference.Path, difference.DestinationHash));
             mEntries[key] = result;
             return result;
         }
@@ -41,9 +56,24 @@ namespace Codice.Client.BaseCommands.Differences
             return result;
         }
 
-        static string GetKey(RevisionInfo revision)
+        // A side without a changeset of the store (a shelve's, a workspace's) has its content only.
+        static RevisionInfo GetRevision(RepositoryData data, long changesetId, string path, string hash)
         {
-            return revision == null ? "-" : revision.ChangesetId + ":" + revision.Hash;
+            if (hash == null)
+                return null;
+
+            RevisionInfo result = Revisions.Get(data, changesetId, path);
+
+            if (result != null && result.Hash == hash)
+                return result;
+
+            return new RevisionInfo
+            {
+                Id = -1,
+                ChangesetId = changesetId,
+                Hash = hash,
+                Type = EnumRevisionType.enTextFile
+            };
         }
 
         readonly Dictionary<string, DiffViewEntry> mEntries = new Dictionary<string, DiffViewEntry>();
