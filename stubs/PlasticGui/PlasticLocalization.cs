@@ -239,6 +239,7 @@ namespace PlasticGui
             CodeReviewDiscarded,
             CodeReviewInfoDiffRevisionLabel,
             CodeReviewInfoDiffRevisionLabelExplanation,
+            CodeReviewItemNotInReview,
             CodeReviewLinkedInCs,
             CodeReviewMark,
             CodeReviewNeedsRework,

@@ -6,7 +6,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.Diff;
 
 using PlasticGui.Diff;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges
 {

@@ -22,14 +22,14 @@ using PlasticAvalonia.Ui.Controls;
 using PlasticAvalonia.WorkspaceWindow.FindInFiles;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Type;
-using PlasticAvalonia.WorkspaceWindow.Views.Properties.Header.PropertiesHeaderTitlePanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.Properties.Header.PropertiesHeaderTitlePanel;
 
 using PlasticGui;
 using PlasticGui.Diff;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.Diff.Type;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
 
 using Image = Avalonia.Controls.Image;
 using ToolTip = Avalonia.Controls.ToolTip;

@@ -3,7 +3,7 @@ using PlasticAvalonia.Diff;
 
 using Codice.CM.Common;
 using PlasticGui.Diff;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges
 {

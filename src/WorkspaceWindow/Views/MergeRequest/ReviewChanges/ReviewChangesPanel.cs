@@ -9,13 +9,13 @@ using Avalonia.Media;
 using Avalonia.Threading;
 
 using AppUiFramework;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Threading;
 
 using Codice.Client.BaseCommands.Differences;
 using Codice.Client.Commands;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.CM.Client.Differences.CodeReview;
 using Codice.CM.Client.Gui;
 using Codice.CM.Common;

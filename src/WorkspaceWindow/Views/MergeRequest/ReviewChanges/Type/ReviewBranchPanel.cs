@@ -6,7 +6,7 @@ using AppUiFramework.Theme;
 
 using PlasticAvalonia.WorkspaceWindow.Views.Properties.Header;
 using PlasticGui;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
 using PlasticGui.WorkspaceWindow.Diff.Type;
 using Diffs = PlasticGui.Diff;
 using ReviewChangesetByChangesetPanel = PlasticAvalonia.WorkspaceWindow.Views.Diff.Type.ReviewChangesetByChangesetPanel;

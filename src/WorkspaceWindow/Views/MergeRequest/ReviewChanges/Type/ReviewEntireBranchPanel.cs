@@ -12,7 +12,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Properties;
 using PlasticAvalonia.WorkspaceWindow.Views.Properties.Header;
 using PlasticGui;
 using PlasticGui.Diff;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Navigate;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Type;
 using PlasticGui.WorkspaceWindow.Diff.Type;
 
