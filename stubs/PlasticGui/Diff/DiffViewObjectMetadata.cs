@@ -6,6 +6,7 @@ namespace PlasticGui.Diff
     public class DiffViewObjectMetadata
     {
         public RepObjectInfo RepObject { get; private set; }
+        public RepositorySpec RepSpec { get; set; }
 
         public DiffViewObjectMetadata(RepObjectInfo repObject)
         {
