@@ -240,6 +240,7 @@ namespace PlasticGui
             CodeReviewDiscarded,
             CodeReviewInfoDiffRevisionLabel,
             CodeReviewInfoDiffRevisionLabelExplanation,
+            CodeReviewItemNotInReview,
             CodeReviewLinkedInCs,
             CodeReviewMark,
             CodeReviewNeedsRework,
