@@ -358,12 +358,16 @@ namespace StandInServer
             });
         }
 
-        // Removes a label, an attribute type (with its values) or a shelve.
+        // Removes a label, an attribute type (with its values), a code review (with its comments)
+        // or a shelve.
         public static void DeleteObject(RepositorySpec repSpec, long objectId)
         {
             Store.Update(repSpec, data =>
             {
                 data.Labels.RemoveAll(l => l.Id == objectId);
+                data.Reviews.RemoveAll(r => r.Id == objectId);
+                data.ReviewComments.RemoveAll(c => c.ReviewId == objectId);
+                data.ReviewSubscriptions.RemoveAll(s => s.ReviewId == objectId);
                 data.AttributeValues.RemoveAll(v => v.ObjectId == objectId || v.AttributeId == objectId);
                 data.AttributeTypes.RemoveAll(a => a.Id == objectId);
 

@@ -158,6 +158,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                     return mConfig.ShelvesViewFilters;
                 case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.Attributes:
                     return mConfig.AttributesViewFilters;
+                case PlasticGui.WorkspaceWindow.Filters.FilterableViewType.MergeRequestsView:
+                    return mConfig.MergeRequestsViewFilters;
                 default:
                     return null;
             }

@@ -25,6 +25,7 @@ namespace PlasticGui.WorkspaceWindow.Configuration
         public DisplayFilters LabelsViewFilters { get; set; } = new DisplayFilters();
         public DisplayFilters ShelvesViewFilters { get; set; } = new DisplayFilters();
         public DisplayFilters AttributesViewFilters { get; set; } = new DisplayFilters();
+        public DisplayFilters MergeRequestsViewFilters { get; set; } = new DisplayFilters();
         public List<BranchFilter> BranchFilters { get; set; } = new List<BranchFilter>();
         public List<UserFilter> UserFilters { get; set; } = new List<UserFilter>();
         public DisplayOptions DisplayOptions { get; set; } = new DisplayOptions();

@@ -16,7 +16,7 @@ using Codice.Client.Common;
 using Codice.CM.Common;
 
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
-using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ReviewersPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ReviewersPanel;
 using PlasticAvalonia.WorkspaceWindow.Views.Properties.Header;
 
 using PlasticGui;

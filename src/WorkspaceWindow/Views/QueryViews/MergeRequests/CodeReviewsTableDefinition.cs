@@ -8,9 +8,9 @@ using Avalonia.Media;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.QueryViews;
-using PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
+using static PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
 
-using static AppUiFramework.ControlBuilder;
+using AppUiFramework.ControlBuilder;
 using CellPanels = AppUiFramework.DataGrid.CellPanels;
 using Icons = AppUiFramework.PlasticImages;
 using Theme = AppUiFramework.Theme;

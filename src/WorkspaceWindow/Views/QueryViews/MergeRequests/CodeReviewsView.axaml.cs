@@ -27,6 +27,7 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.Help.Actions;
 using PlasticGui.SwitchAndShelve;
+using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Filters;
 using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.MergeRequest;
@@ -36,7 +37,7 @@ using PlasticGui.WorkspaceWindow.Update.SwitchController;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters;
 using PlasticAvalonia.Ui;
 using static PlasticAvalonia.WorkspaceWindow.Views.Filters.FiltersPanel;
-using static PlasticGui.WorkspaceWindow.QueryViews.MergeRequests.FillMergeRequestsView;
+using static PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests.FillMergeRequestsView;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
 {

@@ -15,13 +15,12 @@ using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.QueryViews;
 using PlasticGui.WorkspaceWindow.QueryViews.MergeRequests;
-using PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
-using CodeReview = Codice.CM.Common.CodeReview;
+using static PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
 using MergeRequestPanel =
     PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests.MergeRequestPanel.MergeRequestPanel;
 using Avalonia.VisualTree;
 
-using static AppUiFramework.ControlBuilder;
+using AppUiFramework.ControlBuilder;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
 {
@@ -257,7 +256,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
             return true;
         }
 
-        void ForEachRealizedPanel(Action<MergeRequestPanel, object> action)
+        void ForEachRealizedPanel(Action<MergeRequestPanel.MergeRequestPanel, object> action)
         {
             // Before the grid has been laid out there are no realized rows to visit.
             if (mList.RowsPresenter == null)
@@ -278,8 +277,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
                 if (cell == null)
                     continue;
 
-                MergeRequestPanel panel =
-                    cell.FindDescendantOfType<MergeRequestPanel>();
+                MergeRequestPanel.MergeRequestPanel panel =
+                    cell.FindDescendantOfType<MergeRequestPanel.MergeRequestPanel>();
 
                 if (panel == null)
                     continue;
@@ -297,8 +296,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
         void List_CellPrepared(
             object sender, TreeDataGridCellEventArgs e)
         {
-            MergeRequestPanel panel =
-                e.Cell.FindDescendantOfType<MergeRequestPanel>();
+            MergeRequestPanel.MergeRequestPanel panel =
+                e.Cell.FindDescendantOfType<MergeRequestPanel.MergeRequestPanel>();
 
             if (panel == null)
                 return;
@@ -312,8 +311,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
         void List_CellClearing(
             object sender, TreeDataGridCellEventArgs e)
         {
-            MergeRequestPanel panel =
-                e.Cell.FindDescendantOfType<MergeRequestPanel>();
+            MergeRequestPanel.MergeRequestPanel panel =
+                e.Cell.FindDescendantOfType<MergeRequestPanel.MergeRequestPanel>();
 
             if (panel == null)
                 return;
@@ -355,7 +354,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
             // Starts empty; rows arrive through Fill.
             source = new FlatTreeDataGridSource<object>(new List<object>());
             source.Columns.Add(TreeDataGrids.CreateTemplateColumn<object>(
-                () => new MergeRequestPanel(getRepositorySpec, getWorkingBranch), true));
+                () => new MergeRequestPanel.MergeRequestPanel(getRepositorySpec, getWorkingBranch), true));
 
             list.Source = source;
 

@@ -10,6 +10,7 @@ using AppUiFramework.Controls;
 using AppUiFramework.Theme;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.QueryViews;
+using IGetRepositorySpec = PlasticGui.IGetRepositorySpec;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using CommonStatus = PlasticGui.WorkspaceWindow.MergeRequest.MergeRequestHealth.Status;
 using AvaloniaControlBuilder = AppUiFramework.ControlBuilder;
