@@ -147,6 +147,11 @@ namespace PlasticGui
             return Store.Load(repSpec).Changesets.FirstOrDefault(c => c.ChangesetId == changesetId);
         }
 
+        public RevisionInfo GetRevisionInfo(RepositorySpec repSpec, long revisionId)
+        {
+            return StandInServer.Revisions.Find(Store.Load(repSpec), revisionId);
+        }
+
         public MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId)
         {
             return Store.Load(repSpec).Labels.FirstOrDefault(l => l.Id == labelId);
@@ -190,6 +195,11 @@ namespace PlasticGui
         public QueryResult FindQuery(RepositorySpec repSpec, string query)
         {
             return Find(repSpec, query);
+        }
+
+        public void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve)
+        {
+            StandInServer.Repository.DeleteObject(repSpec, shelve.Id);
         }
 
         public void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment)
@@ -294,6 +304,37 @@ namespace PlasticGui
         public BrExLayout GetBranchExplorerLayout(
             RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions)
         {
+            return BrExLayoutBuilder.Build(tree, displayOptions);
+        }
+
+        /// <summary>
+        /// A merge explanation draws only the branches of the merge's contributors, with the
+        /// workspace's pending merge links and the destination as the current changeset.
+        /// </summary>
+        public BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, PlasticGui.WorkspaceWindow.BranchExplorer.RepositoryExplainMergeData explainMergeData,
+            DisplayOptions displayOptions, out BrExTree tree)
+        {
+            RepositoryData data = Store.Load(explainMergeData.RepSpec);
+
+            List<long> contributors = new List<long>(explainMergeData.BaseCsets);
+            contributors.Add(explainMergeData.SrcCset);
+            contributors.Add(explainMergeData.DstCset);
+
+            FilterCollection filters = new FilterCollection();
+            filters.IncludedBranchIds = new HashSet<long>(data.Changesets
+                .Where(c => contributors.Contains(c.ChangesetId))
+                .Select(c => c.BranchId));
+
+            tree = BrExTree.Build(explainMergeData.RepSpec, filters);
+
+            if (wkInfo != null)
+                tree.AddPendingMergeLinks(Workspaces.GetMetadata(wkInfo).PendingMergeLinks);
+
+            RepObjectInfo homeObjectInfo;
+            tree.SetCurrentBranchAndChangeset(explainMergeData.DstCset, string.Empty, out homeObjectInfo);
+            tree.CalculateRelevantChangesets();
+
             return BrExLayoutBuilder.Build(tree, displayOptions);
         }
     }
