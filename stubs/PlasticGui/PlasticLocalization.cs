@@ -675,6 +675,7 @@ namespace PlasticGui
             IncomingChangesNotificationTooltip,
             InitialColumn,
             IntroduceLabelLong,
+            InvalidCodeReviewLink,
             InvalidNameCharsError,
             ItemColumn,
             ItemNameCanNotBeEmpty,

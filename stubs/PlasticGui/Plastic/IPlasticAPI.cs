@@ -29,6 +29,8 @@ namespace PlasticGui
         RepositoryInfo GetRootRepositoryInfo(WorkspaceInfo wkInfo);
         RepositoryInfo GetRootRepositoryInfo(string path);
         RepositoryInfo GetRepositoryInfo(RepositorySpec repSpec);
+        void SetSelector(
+            WorkspaceInfo wkInfo, string selector, Codice.Client.BaseCommands.SetSelectorFlags flags);
         Codice.Utils.HashAlgorithmType GetRepositoryHashingAlgorithm(string server, long repId);
         BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo);
         long GetWorkingChangeset(RepositorySpec repSpec, WorkspaceInfo wkInfo);

@@ -91,6 +91,24 @@ namespace PlasticGui
             return Store.Load(repSpec).Info;
         }
 
+        public void SetSelector(
+            WorkspaceInfo wkInfo, string selector, Codice.Client.BaseCommands.SetSelectorFlags flags)
+        {
+            long changesetId;
+            string branchName;
+
+            if (Codice.Client.BaseCommands.SelectorBuilder.IsChangesetSelector(selector, out changesetId))
+            {
+                Workspaces.SwitchToChangeset(wkInfo, changesetId);
+                return;
+            }
+
+            if (!Codice.Client.BaseCommands.SelectorBuilder.IsBranchSelector(selector, out branchName))
+                throw new CmClientException("'{0}' is not a selector.", selector);
+
+            Workspaces.SwitchToBranch(wkInfo, branchName);
+        }
+
         // The stand-in server names its content blobs by their SHA-1.
         public Codice.Utils.HashAlgorithmType GetRepositoryHashingAlgorithm(string server, long repId)
         {

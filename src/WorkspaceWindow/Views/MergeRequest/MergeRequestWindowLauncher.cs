@@ -10,7 +10,6 @@ using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.QueryViews.MergeRequests;
 
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
-using PlasticAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest
 {

@@ -2,7 +2,7 @@ using System;
 
 using Avalonia.Threading;
 
-using AppUiFramework.Theme.TraceTimer;
+using static AppUiFramework.Theme.TraceTimer;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
@@ -14,7 +14,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
 
 using PlasticGui;
-using PlasticGui.Plastic;
+using static PlasticGui.Plastic;
 using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Home;
@@ -27,7 +27,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest
     /// Opens a workspace on a repository, reusing an existing one when found and otherwise asking
     /// the user to create one, then optionally switches it to a branch or changeset.
     /// </summary>
-    internal static class OpenOrCreateWorkspace
+    internal static partial class OpenOrCreateWorkspace
     {
         internal delegate void WorkspaceOpenedDelegate(PlasticWindow plasticWindow, WorkspaceInfo wkInfo);
 

@@ -13,7 +13,6 @@ using PlasticGui.WorkspaceWindow.MergeRequest;
 
 using Codice.CM.Common;
 
-using PlasticAvalonia.WorkspaceWindow.Views.WorkspaceExplorer;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Header
 {
