@@ -6,6 +6,7 @@ using Avalonia;
 using Avalonia.Headless.XUnit;
 using Xunit;
 
+using AppUiFramework;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.Tree;
 using PlasticGui;

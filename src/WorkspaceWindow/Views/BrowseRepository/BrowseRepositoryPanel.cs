@@ -15,7 +15,7 @@ using AppUiFramework;
 using AppUiFramework.Controls;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.DataGrid;
-using AppUiFramework.DataGrid.CellPanels.PlasticTableCellBuilder;
+using static AppUiFramework.DataGrid.CellPanels.PlasticTableCellBuilder;
 using AppUiFramework.DataGrid.Tree;
 using AppUiFramework.Exceptions;
 

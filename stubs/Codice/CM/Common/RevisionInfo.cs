@@ -14,7 +14,13 @@ namespace Codice.CM.Common
         public EnumRevisionType Type { get; set; }
         public long ItemId { get; set; }
         public long ChangesetId { get; set; }
+        public long BranchId { get; set; }
         public long Size { get; set; }
         public string Hash { get; set; }
+
+        /// <summary>
+        /// The changeset that made this revision, as the GUI code names it.
+        /// </summary>
+        public long Changeset { get { return ChangesetId; } }
     }
 }

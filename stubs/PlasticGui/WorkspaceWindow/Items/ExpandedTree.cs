@@ -59,26 +59,6 @@ namespace PlasticGui.WorkspaceWindow.Items
         readonly object mLock = new object();
     }
 
-    public class ExpandedPathsCache
-    {
-        public List<string> GetExpandedPaths()
-        {
-            return mExpandedPaths.ToList();
-        }
-
-        public void AddExpandedPath(string relativePath)
-        {
-            mExpandedPaths.Add(relativePath);
-        }
-
-        public void RemoveExpandedPath(string relativePath)
-        {
-            mExpandedPaths.Remove(relativePath);
-        }
-
-        readonly HashSet<string> mExpandedPaths = new HashSet<string>();
-    }
-
     public class ExpandedTree : IPlasticTree
     {
         public ExpandedTree(
@@ -452,7 +432,7 @@ namespace PlasticGui.WorkspaceWindow.Items
                 PlasticLocalization.Name.ItemTypeBinary : PlasticLocalization.Name.ItemTypeText);
         }
 
-        static string GetSizeText(long bytes)
+        internal static string GetSizeText(long bytes)
         {
             if (bytes < 1024)
                 return bytes + " bytes";
