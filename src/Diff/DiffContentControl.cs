@@ -24,6 +24,7 @@ namespace PlasticAvalonia.Diff
 
             if (mCodeReviewIconsBar != null)
             {
+                mCodeReviewIconsBar.Follow(mEditor);
                 DockPanel.SetDock(mCodeReviewIconsBar, Dock.Right);
                 Children.Add(mCodeReviewIconsBar);
             }

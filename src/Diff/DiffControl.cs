@@ -20,6 +20,7 @@ namespace PlasticAvalonia.Diff
             if (mCodeReviewIconsBar == null)
                 return;
 
+            mCodeReviewIconsBar.Follow(RightEditor);
             ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
             Grid.SetColumn(mCodeReviewIconsBar, 3);
             Children.Add(mCodeReviewIconsBar);

@@ -11,6 +11,7 @@ using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using Codice.CM.Client.Differences;
+using Codice.CM.Client.Differences.CodeReview;
 using Codice.CM.Common;
 using Codice.CM.Common.Mount;
 using DiffAvalonia.CodeReview;
@@ -33,6 +34,7 @@ namespace PlasticAvalonia.Diff
         internal DiffViewManager DiffViewManager { get { return mDiffViewManager; } }
         internal DiffControl DiffControl { get { return mDiffControl; } }
         internal DiffContentControl ContentControl { get { return mContentControl; } }
+        internal string EditedFile { get { return mEditedFile; } }
 
         /// <summary>
         /// With a container, the viewer shows a close button that asks the container to hide it.
@@ -173,6 +175,12 @@ namespace PlasticAvalonia.Diff
 
             if (mAfterSaveChangesListener != null)
                 mAfterSaveChangesListener.AfterSaveChanges(file);
+        }
+
+        internal void DiscardChanges()
+        {
+            if (HasUnsavedChanges())
+                mDiffControl.RightEditor.Text = mSavedText;
         }
 
         internal void Dispose()

@@ -11,6 +11,7 @@ using AppUiFramework.Menu;
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.Config;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.BrowseRepository;
 using PlasticGui.WorkspaceWindow.ExternalTools;

@@ -18,6 +18,7 @@ using PlasticGui.WorkspaceWindow.Items;
 using PlasticGui.WorkspaceWindow.Open;
 
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 
 using Separator = Avalonia.Controls.Separator;
 
