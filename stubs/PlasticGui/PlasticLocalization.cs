@@ -683,6 +683,7 @@ namespace PlasticGui
             ItemColumn,
             ItemNameCanNotBeEmpty,
             ItemPropertiesTitle,
+            ItemSearchWatermark,
             ItemStatusAdded,
             ItemStatusChanged,
             ItemStatusCheckedOut,
