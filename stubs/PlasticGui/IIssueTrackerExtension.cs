@@ -16,6 +16,11 @@ namespace PlasticGui
         public IPlasticIssueTrackerExtension Extension { get; private set; }
         public string User { get; private set; }
 
+        public string ExtensionName
+        {
+            get { return Extension == null ? null : Extension.GetType().Name; }
+        }
+
         public IssueTrackerExtension(IPlasticIssueTrackerExtension extension, string user)
         {
             Extension = extension;

@@ -158,6 +158,7 @@ namespace PlasticGui
             CancelAndViewPendingchanges,
             CancelButton,
             CancelMerge,
+            CantAnnotateItem,
             Change,
             ChangeDeleteConflictExplanation,
             ChangeDeleteConflictTitle,

@@ -55,13 +55,8 @@ namespace PlasticGui.WorkspaceWindow
                     if (waiter.Exception != null)
                         return;
 
-                    if (status.WorkspaceStatusResult.Changes.Count > 0)
-                    {
-                        mUpdatePendingChanges.Show(mWkInfo, status);
-                        return;
-                    }
-
-                    mUpdatePendingChanges.Hide(mWkInfo);
+                    CheckPendingChanges.CheckPendingChanges.UpdateNotification(
+                        mWkInfo, mUpdatePendingChanges, status);
                 });
         }
 

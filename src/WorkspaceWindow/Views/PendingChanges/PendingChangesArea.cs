@@ -51,6 +51,7 @@ using PlasticGui.Gluon.WorkspaceWindow.Views.Checkin.Symbols;
 using PlasticGui.Help;
 using PlasticGui.Symbols;
 using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.CheckPendingChanges;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
@@ -207,7 +208,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
             Action<string> updateAutoTextCheckinCommentAction,
             Action<IssueTrackerExtension> updateLinkedTasksButtonStateAction,
             IShowContentView showContentView,
-            CheckPendingChanges.IUpdatePendingChanges updatePendingChanges)
+            IUpdatePendingChanges updatePendingChanges)
         {
             // Re-entry guard: a reload requested while one is already running is dropped, not
             // queued. The flag is cleared only in the finally block of the UI-thread callback, so
