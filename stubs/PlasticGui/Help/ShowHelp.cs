@@ -1,7 +1,14 @@
 // Stand-in for the GUI library's rules on when a view shows its help panel.
+using System;
+using System.Collections.Generic;
+
+using Codice.Client.Commands;
 using Codice.CM.Common;
+using Codice.CM.Common.Merge;
+using Codice.CM.Common.Mount;
 
 using AppUiFramework.Help;
+using PlasticGui.Help.Actions;
 
 namespace PlasticGui.Help
 {
@@ -48,6 +55,100 @@ namespace PlasticGui.Help
                 return;
 
             helpPanel.Show(ViewType.LocksView, null, null);
+        }
+        /// <summary>
+        /// A merge still pending wins; otherwise the help (ignore rules, undo) shows when the
+        /// user asks for it, or warns when the filter hides every change.
+        /// </summary>
+        public static void ForPendingChanges(
+            GuiHelpEvents guiHelpEvents,
+            GuiHelp guiHelp,
+            WorkspaceInfo wkInfo,
+            WorkspaceStatusResult statusResult,
+            IDictionary<MountPoint, IList<PendingMergeLink>> pendingMergeLinks,
+            bool hasAllMergeChangesRequiredError,
+            WorkspaceStatusOptions options,
+            PendingMergeLink mergeInProgressLink,
+            string filterText,
+            int changesCount,
+            HelpPanel helpPanel,
+            bool showAlways)
+        {
+            if (helpPanel == null)
+                return;
+
+            if (mergeInProgressLink != null)
+            {
+                helpPanel.Show(
+                    ViewType.PendingChangesView,
+                    PlasticLocalization.GetString(PlasticLocalization.Name.HelpPendingChangesMergeInProgress),
+                    new[] { Link(PlasticLocalization.Name.HelpLinkLaunchMerge, HelpAction.LaunchMerge) });
+                return;
+            }
+
+            if (changesCount == 0 && !string.IsNullOrEmpty(filterText))
+            {
+                helpPanel.Show(
+                    ViewType.PendingChangesView,
+                    PlasticLocalization.GetString(PlasticLocalization.Name.FilterEmptyStateWarning),
+                    null);
+                return;
+            }
+
+            if (!showAlways)
+            {
+                helpPanel.Hide();
+                return;
+            }
+
+            helpPanel.Show(
+                ViewType.PendingChangesView,
+                PlasticLocalization.GetString(PlasticLocalization.Name.HelpPendingChanges),
+                new[]
+                {
+                    Link(PlasticLocalization.Name.HelpLinkUnityIgnoreRules, HelpAction.AddUnityIgnoreRules),
+                    Link(PlasticLocalization.Name.HelpLinkVisualStudioIgnoreRules, HelpAction.AddVisualStudioIgnoreRules),
+                    Link(PlasticLocalization.Name.HelpLinkUndoChanges, HelpAction.UndoChanges)
+                });
+        }
+
+        /// <summary>
+        /// Shown when the user asks for it; a plain refresh hides it and reports the refresh.
+        /// </summary>
+        public static void ForWorkspaceExplorer(
+            GuiHelpEvents guiHelpEvents,
+            GuiHelp guiHelp,
+            WorkspaceInfo wkInfo,
+            HelpPanel helpPanel,
+            bool showAlways,
+            Action afterRefreshAction)
+        {
+            if (helpPanel == null)
+                return;
+
+            if (!showAlways)
+            {
+                helpPanel.Hide();
+
+                if (afterRefreshAction != null)
+                    afterRefreshAction();
+                return;
+            }
+
+            helpPanel.Show(
+                ViewType.ItemsView,
+                PlasticLocalization.GetString(PlasticLocalization.Name.HelpWorkspaceExplorer),
+                new[]
+                {
+                    Link(PlasticLocalization.Name.HelpLinkUpdate, HelpAction.Update),
+                    Link(PlasticLocalization.Name.HelpLinkUnityIgnoreRules, HelpAction.AddGitIgnore),
+                    Link(PlasticLocalization.Name.HelpLinkVisualStudioIgnoreRules, HelpAction.AddDotIgnore)
+                });
+        }
+
+        static KeyValuePair<string, HelpAction> Link(PlasticLocalization.Name text, HelpAction action)
+        {
+            return new KeyValuePair<string, HelpAction>(PlasticLocalization.GetString(text), action);
         }
     }
 }
