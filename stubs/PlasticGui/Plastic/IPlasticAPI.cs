@@ -39,6 +39,7 @@ namespace PlasticGui
         BranchInfo GetBranchInfo(RepositoryInfo repInfo, long branchId);
         ChangesetInfo GetChangesetInfo(RepositorySpec repSpec, Guid changesetGuid);
         ChangesetInfo GetChangesetInfoFromId(RepositorySpec repSpec, long changesetId);
+        RevisionInfo GetRevisionInfo(RepositorySpec repSpec, long revisionId);
         MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
         Guid GetProjectGuid(RepositorySpec repSpec);
         QueryResult FindQuery(WorkspaceInfo wkInfo, string query);
@@ -49,6 +50,7 @@ namespace PlasticGui
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
         QueryResult FindQuery(RepositorySpec repSpec, string query);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
+        void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve);
         string ResolveServerFromUserInput(string server);
         bool IsCloud(string server);
         ResolvedUser GetCurrentUser(string server);
@@ -61,6 +63,9 @@ namespace PlasticGui
             DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree);
         BrExLayout GetBranchExplorerLayout(
             RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions);
+        BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, PlasticGui.WorkspaceWindow.BranchExplorer.RepositoryExplainMergeData explainMergeData,
+            DisplayOptions displayOptions, out BrExTree tree);
         void EditMergeRequestStatus(RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId);
     }
 }
