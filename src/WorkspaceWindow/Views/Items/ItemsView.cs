@@ -51,7 +51,7 @@ using Codice.Client.Common.WebApi;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Items
 {
-    public class ItemsView : OverlappedView, IRefreshableView, IHelpView, IItemsNavigator, IItemsRefreshableView,
+    internal class ItemsView : OverlappedView, IRefreshableView, IHelpView, IItemsNavigator, IItemsRefreshableView,
         IFocusableView, ItemSearch.IShowSearchResults, MainMenu.IMainMenuActions,
         IDisposable
     {

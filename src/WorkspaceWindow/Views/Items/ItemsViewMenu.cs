@@ -8,7 +8,7 @@ using Avalonia;
 
 using Codice.Client.BaseCommands.Config;
 
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 

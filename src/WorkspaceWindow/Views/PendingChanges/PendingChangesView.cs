@@ -910,7 +910,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
             FillView(pendingChangesStatus);
         }
 
-        internal void UpdateLinkedTasksButtonState(Codice.Client.BaseCommands.IssueTrackerExtension extension)
+        internal void UpdateLinkedTasksButtonState(IssueTrackerExtension extension)
         {
             // The linked tasks toggle is shown only in the main view, and only for an issue
             // tracker extension in explicit working mode. When it is hidden, the linked tasks

@@ -16,16 +16,27 @@ namespace AppUiFramework.DataGrid.Tree
         public ExpandedNodesCache(IEqualityComparer<IPlasticTreeNode> comparer)
         {
             mExpandedNodes = new HashSet<IPlasticTreeNode>(comparer);
+            mCollapsedNodes = new HashSet<IPlasticTreeNode>(comparer);
         }
 
         public void ExpandNode(IPlasticTreeNode node)
         {
             mExpandedNodes.Add(node);
+            mCollapsedNodes.Remove(node);
         }
 
         public void CollapseNode(IPlasticTreeNode node)
         {
             mExpandedNodes.Remove(node);
+            mCollapsedNodes.Add(node);
+        }
+
+        /// <summary>
+        /// Only what the user collapsed; a node never shown is neither expanded nor collapsed.
+        /// </summary>
+        public bool IsCollapsed(IPlasticTreeNode node)
+        {
+            return mCollapsedNodes.Contains(node);
         }
 
         public bool IsExpanded(IPlasticTreeNode node)
@@ -50,5 +61,6 @@ namespace AppUiFramework.DataGrid.Tree
         }
 
         readonly HashSet<IPlasticTreeNode> mExpandedNodes;
+        readonly HashSet<IPlasticTreeNode> mCollapsedNodes;
     }
 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using Codice.CM.Common;
 using StandInServer;
@@ -42,6 +43,28 @@ namespace PlasticGui.WorkspaceWindow.Items
                         DeleteFromDisk(path);
                 },
                 pathsToSelect, pendingChangesUpdater, afterOperationDelegate);
+        }
+
+        /// <summary>
+        /// From the pending changes view: the paths with changes are undone before they leave the
+        /// disk, the rest (private) just leave it.
+        /// </summary>
+        public static void Delete(
+            IWorkspaceWindow workspaceWindow,
+            IProgressControls progressControls,
+            WorkspaceInfo wkInfo,
+            List<string> paths,
+            List<string> changedPaths,
+            IPendingChangesUpdater pendingChangesUpdater,
+            IIncomingChangesUpdater incomingChangesUpdater,
+            IShelvedChangesUpdater shelvedChangesUpdater,
+            Action afterOperationDelegate)
+        {
+            Delete(
+                workspaceWindow, null, progressControls, wkInfo,
+                paths.Except(changedPaths).ToList(), changedPaths, new List<string>(), null,
+                pendingChangesUpdater, incomingChangesUpdater, shelvedChangesUpdater,
+                afterOperationDelegate);
         }
 
         static void DeleteFromDisk(string path)

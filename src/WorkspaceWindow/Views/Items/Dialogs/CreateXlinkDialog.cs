@@ -19,7 +19,7 @@ using AppUiFramework.Theme;
 
 using Codice.Client.BaseCommands.XLinkCmdImpl;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.WebApi;
 
 using Codice.Client.Common.Threading;

@@ -8,7 +8,7 @@ using AppUiFramework.Exceptions;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 
-using Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
+using static Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
 using Codice.Client.BaseCommands.CheckIn.Progress;
 using Codice.Client.Commands.CheckIn;
 using AppUiFramework;

@@ -3,7 +3,7 @@
 using System;
 using System.IO;
 
-using Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
+using static Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
 using Codice.Client.Commands.CheckIn;
 
 namespace Codice.Client.BaseCommands.CheckIn.Progress
