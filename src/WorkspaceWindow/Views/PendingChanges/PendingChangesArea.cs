@@ -14,7 +14,6 @@ using AppUiFramework;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.CellPanels;
-using AppUiFramework.DataGrid.Columns;
 using AppUiFramework.DataGrid.Tree;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Help;
@@ -24,15 +23,11 @@ using Codice.Client.Commands;
 using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.BaseCommands.Merge;
-using Codice.Client.ChangeTracking;
 using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
 using Codice.Client.Common.FsNodeReaders;
-using Codice.Client.Common.FsNodeReaders.ProgressHandling;
 using Codice.Client.Common.Text;
 using Codice.Client.Common.Threading;
-using Codice.Client.Common.WizardsToGui;
-using Codice.Client.DiffWindow;
 using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
@@ -46,15 +41,12 @@ using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.IssueTrackers;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.PendingMergeLinks;
 
 using PlasticGui;
-using PlasticGui.Gluon;
-using PlasticGui.Gluon.WorkspaceWindow.Views.Checkin.Symbols;
 using PlasticGui.Help;
-using PlasticGui.Symbols;
 using PlasticGui.WorkspaceWindow;
+using PlasticGui.WorkspaceWindow.CheckPendingChanges;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.PendingChanges.Changelists;
-using PlasticGui.WorkspaceWindow.Constants;
 using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 
@@ -207,7 +199,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
             Action<string> updateAutoTextCheckinCommentAction,
             Action<IssueTrackerExtension> updateLinkedTasksButtonStateAction,
             IShowContentView showContentView,
-            CheckPendingChanges.IUpdatePendingChanges updatePendingChanges)
+            IUpdatePendingChanges updatePendingChanges)
         {
             // Re-entry guard: a reload requested while one is already running is dropped, not
             // queued. The flag is cleared only in the finally block of the UI-thread callback, so
