@@ -13,6 +13,11 @@ namespace AppUiFramework.Theme
             return new Span(name);
         }
 
+        public static Span Create(string name)
+        {
+            return GetTimer(name);
+        }
+
         public class Span : IDisposable
         {
             // For callers that time nothing: its steps still run.

@@ -3,7 +3,7 @@ namespace Codice.LogWrapper
 {
     public interface ILog
     {
-        bool IsDebugEnabled { get; }
+        bool IsDebugEnabled();
         void Debug(object message);
         void DebugFormat(string format, params object[] args);
         void Info(object message);
@@ -30,7 +30,7 @@ namespace Codice.LogWrapper
                 mLog = log;
             }
 
-            public bool IsDebugEnabled { get { return mLog.IsDebugEnabled; } }
+            public bool IsDebugEnabled() { return mLog.IsDebugEnabled; }
             public void Debug(object message) { mLog.Debug(message); }
             public void DebugFormat(string format, params object[] args) { mLog.DebugFormat(format, args); }
             public void Info(object message) { mLog.Info(message); }

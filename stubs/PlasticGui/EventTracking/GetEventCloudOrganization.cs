@@ -5,6 +5,12 @@ namespace PlasticGui.EventTracking
 {
     public static class GetEventCloudOrganization
     {
+        // Every workspace of the stand-in works against the default server.
+        public static string FromCurrentWorkspace()
+        {
+            return Default();
+        }
+
         public static string Default()
         {
             string server = ClientConfiguration.GetServer() ?? string.Empty;

@@ -5,5 +5,7 @@ namespace PlasticGui
     {
         public static IPlasticAPI API { get; } = new PlasticAPI();
         public static PlasticConfigAPI ConfigAPI { get; } = new PlasticConfigAPI();
+        public static Codice.Client.Common.WebApi.IPlasticWebRestApi WebRestAPI { get; } =
+            new Codice.Client.Common.WebApi.OfflineWebRestApi();
     }
 }

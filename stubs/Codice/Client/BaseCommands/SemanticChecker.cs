@@ -1,11 +1,20 @@
 // Stands in for the client library's semantic merge check: whether a file's extension is among those the semantic tool is set up for.
 using System;
+using System.Collections.Generic;
 using System.IO;
+
+using Codice.Tree;
 
 namespace Codice.Client.BaseCommands
 {
     public static class SemanticChecker
     {
+        // Once languages are enabled, a file must be in one of them too.
+        public static void EnableLanguages(List<Language> languages)
+        {
+            mEnabledLanguages = languages;
+        }
+
         /// <summary>
         /// fileExtensions lists extensions such as ".cs;.java" (';', ',' or spaces between them,
         /// a leading '*' allowed).
@@ -19,6 +28,9 @@ namespace Codice.Client.BaseCommands
             if (extension.Length == 0)
                 return false;
 
+            if (mEnabledLanguages != null && !mEnabledLanguages.Contains(LanguageFromFile.Get(fileName)))
+                return false;
+
             foreach (string candidate in fileExtensions.Split(
                 new char[] { ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -27,5 +39,7 @@ namespace Codice.Client.BaseCommands
             }
             return false;
         }
+
+        static List<Language> mEnabledLanguages;
     }
 }

@@ -19,6 +19,17 @@ namespace Codice.Client.Common.Threading
             DisplayException(ex);
         }
 
+        // Usage tracking is offline: the organization only tags the log line. A terminating
+        // exception is logged alone, the process is going down.
+        public static void TrackAndHandleUnhandledException(
+            Exception ex, bool isTerminating, Func<string> getCloudOrganization)
+        {
+            LogException("Unhandled [" + getCloudOrganization() + "]", ex);
+
+            if (!isTerminating)
+                DisplayException(ex);
+        }
+
         public static void LogException(Exception ex)
         {
             LogException(ex.Source, ex);
