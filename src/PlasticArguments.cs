@@ -11,6 +11,7 @@ namespace PlasticAvalonia
     /// as its first plain argument, and --configure, --preferences, --createworkspace,
     /// --startuptest, --showview=VIEW, --annotate=REVSPEC with --annotatepath=PATH,
     /// --branchexplorer=PATH, --mergefrom=BRANCH with --mergeto=BRANCH and --commandfile=FILE.
+    /// A plastic:// link argument opens what it names (see PlasticGui.PlasticLink).
     /// </summary>
     internal class PlasticArguments
     {
@@ -38,6 +39,11 @@ namespace PlasticAvalonia
 
         internal bool HasCommandFile { get { return !string.IsNullOrEmpty(CommandFile); } }
         internal string CommandFile { get; private set; }
+
+        internal string RepositoryPlasticLink { get; private set; }
+        internal string FilePlasticLink { get; private set; }
+        internal string DiffPlasticLink { get; private set; }
+        internal string CodeReviewPlasticLink { get; private set; }
 
         internal PlasticArguments(string[] args)
         {
@@ -67,8 +73,47 @@ namespace PlasticAvalonia
             return !string.IsNullOrEmpty(MergeFrom);
         }
 
+        internal bool HasToHandlePlasticLink()
+        {
+            return RepositoryPlasticLink != null || FilePlasticLink != null
+                || DiffPlasticLink != null || CodeReviewPlasticLink != null;
+        }
+
+        // Repository and file links may ask for the companion app.
+        internal bool HasToLaunchGluon()
+        {
+            return mLinkForGluon && (RepositoryPlasticLink != null || FilePlasticLink != null);
+        }
+
+        internal bool HasToOpenRepository()
+        {
+            return RepositoryPlasticLink != null;
+        }
+
+        internal bool HasToProcessFilePlasticLink()
+        {
+            return FilePlasticLink != null;
+        }
+
+        internal bool HasToLaunchDiff()
+        {
+            return DiffPlasticLink != null;
+        }
+
+        internal bool HasToLaunchCodeReview()
+        {
+            return CodeReviewPlasticLink != null;
+        }
+
         void ParseArgument(string arg)
         {
+            Uri link = PlasticLink.Parse(arg);
+            if (link != null)
+            {
+                ParseLink(arg, link);
+                return;
+            }
+
             if (!arg.StartsWith("--"))
             {
                 if (WorkspacePath == null)
@@ -119,5 +164,28 @@ namespace PlasticAvalonia
                     break;
             }
         }
+
+        void ParseLink(string arg, Uri link)
+        {
+            mLinkForGluon = PlasticLink.GetParameter(link, "app") == "gluon";
+
+            switch (PlasticLink.GetKind(link))
+            {
+                case PlasticLink.REPOSITORY:
+                    RepositoryPlasticLink = arg;
+                    break;
+                case PlasticLink.FILE:
+                    FilePlasticLink = arg;
+                    break;
+                case PlasticLink.DIFF:
+                    DiffPlasticLink = arg;
+                    break;
+                case PlasticLink.REVIEW:
+                    CodeReviewPlasticLink = arg;
+                    break;
+            }
+        }
+
+        bool mLinkForGluon;
     }
 }

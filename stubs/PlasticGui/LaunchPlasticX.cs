@@ -29,6 +29,15 @@ namespace PlasticGui
             Process.Start(startInfo);
         }
 
+        // The link is handed on as the companion app's argument.
+        public static void WithArgs(string plasticLink)
+        {
+            ProcessStartInfo startInfo = new ProcessStartInfo(COMPANION_PROCESS_NAME);
+            startInfo.ArgumentList.Add(plasticLink);
+            startInfo.UseShellExecute = false;
+            Process.Start(startInfo);
+        }
+
         const string COMPANION_PROCESS_NAME = "gluonx";
     }
 }

@@ -84,6 +84,33 @@ namespace PlasticAvalonia.Tests.Diff
             }
         }
 
+        [AvaloniaFact]
+        public void DiffLinkArgumentOpensTheChangesetsDiff()
+        {
+            using (TempHome home = new TempHome())
+            {
+                RepositorySpec repSpec = Store.CreateRepository(TempHome.SERVER, "repo").GetRepSpec();
+                string wkPath = Path.Combine(home.Path, "wk");
+                Directory.CreateDirectory(wkPath);
+                WorkspaceInfo wkInfo = Workspaces.Create("wk", wkPath, repSpec);
+                File.WriteAllText(Path.Combine(wkPath, "a.txt"), "a\n");
+                Workspaces.Add(wkInfo, new[] { Path.Combine(wkPath, "a.txt") });
+                ChangesetInfo first = Workspaces.Checkin(wkInfo, null, "first");
+
+                PlasticArguments args = new PlasticArguments(new[] {
+                    PlasticGui.GetDiffPlasticLink.FromChangesetId(repSpec, first.ChangesetId) });
+                Assert.True(args.HasToLaunchDiff());
+
+                DiffWindow window = LaunchDiffWindow.FromArgs(args, new DiffWindowLauncher(new WindowHandler()));
+                WaitLoaded(window.DiffView);
+
+                Assert.Equal(new[] { "/a.txt Added" },
+                    window.DiffView.DiffTreeView.Items.Cast<FileDifference>()
+                        .Select(d => d.Path + " " + d.Type));
+                window.Close();
+            }
+        }
+
         class WindowHandler : DiffWindowLauncher.IWindowHandler
         {
             internal Avalonia.Controls.Window MainWindow;
