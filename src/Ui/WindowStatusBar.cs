@@ -6,6 +6,7 @@ using Avalonia.Layout;
 
 using AppUiFramework;
 using AppUiFramework.Theme;
+using PlasticAvalonia.NewVersion;
 
 namespace PlasticAvalonia.Ui
 {
@@ -26,6 +27,7 @@ namespace PlasticAvalonia.Ui
         }
 
         internal string MessageText { get { return mMessageTextBlock.Text; } }
+        internal DownloadNewVersionBar DownloadNewVersionBar { get { return mDownloadNewVersionBar; } }
 
         WindowStatusBar()
         {
@@ -40,8 +42,13 @@ namespace PlasticAvalonia.Ui
             mMessageTextBlock = ControlBuilder.TextBlocks.CreateTextBlockAutoTooltip(string.Empty);
             mMessageTextBlock.Margin = new Thickness(5, 0);
 
+            mDownloadNewVersionBar = new DownloadNewVersionBar();
+            mDownloadNewVersionBar.Margin = new Thickness(5, 0);
+
             SetDock(mProgressBar, Dock.Left);
+            SetDock(mDownloadNewVersionBar, Dock.Right);
             Children.Add(mProgressBar);
+            Children.Add(mDownloadNewVersionBar);
             Children.Add(mMessageTextBlock);
         }
 
@@ -82,6 +89,7 @@ namespace PlasticAvalonia.Ui
         }
 
         readonly ProgressBar mProgressBar;
+        readonly DownloadNewVersionBar mDownloadNewVersionBar;
         readonly TextBlock mMessageTextBlock;
 
         const double STATUS_BAR_HEIGHT = 24;
