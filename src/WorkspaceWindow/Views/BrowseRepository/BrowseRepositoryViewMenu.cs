@@ -4,13 +4,14 @@ using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.Config;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.BrowseRepository;
 using PlasticGui.WorkspaceWindow.ExternalTools;
