@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 
+using Codice.Client.Common;
 using Codice.CM.Common;
 
 namespace StandInServer
@@ -135,6 +136,89 @@ namespace StandInServer
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Merges a changeset into a branch on the server, with no workspace: the branch gets a
+        /// new changeset with the source's changes and a merge link from the source. A merge with
+        /// conflicts must be done in a workspace, and one with nothing to bring is refused.
+        /// </summary>
+        public static ChangesetInfo MergeTo(
+            RepositorySpec repSpec, long sourceId, string destinationBranchName, string comment)
+        {
+            string owner = ClientConfiguration.GetUser();
+
+            return Store.Update(repSpec, data =>
+            {
+                BranchInfo branch = Repository.GetBranch(data, destinationBranchName);
+                long ancestorId = FindCommonAncestor(data, sourceId, branch.Changeset);
+
+                if (ancestorId == sourceId)
+                    throw new CmClientException(
+                        "The changeset {0} is already merged into {1}.", sourceId, branch.Name);
+
+                SortedDictionary<string, string> sourceTree = GetTree(data, sourceId);
+                SortedDictionary<string, string> tree = new SortedDictionary<string, string>(
+                    GetTree(data, branch.Changeset), StringComparer.Ordinal);
+
+                foreach (MergeItem item in Calculate(GetTree(data, ancestorId), sourceTree, tree))
+                {
+                    switch (item.Kind)
+                    {
+                        case MergeItemKind.Added:
+                        case MergeItemKind.Changed:
+                            tree[item.Path] = item.SourceHash;
+                            AddParentDirectories(sourceTree, tree, item.Path);
+                            break;
+                        case MergeItemKind.Deleted:
+                            tree.Remove(item.Path);
+                            break;
+                        default:
+                            throw new CmClientException(
+                                "The merge into {0} has conflicts in {1}: merge it in a workspace.",
+                                branch.Name, item.Path);
+                    }
+                }
+
+                ChangesetInfo changeset = new ChangesetInfo
+                {
+                    Id = data.NewObjectId(),
+                    GUID = Guid.NewGuid(),
+                    ChangesetId = data.NextChangesetId++,
+                    BranchId = branch.Id,
+                    BranchName = branch.Name,
+                    ParentId = branch.Changeset,
+                    Comment = comment ?? string.Empty,
+                    Owner = new SEID(owner),
+                    UtcTimeStamp = DateTime.UtcNow,
+                    RepId = data.Info.Id
+                };
+
+                data.Changesets.Add(changeset);
+                data.Trees[changeset.ChangesetId] = tree;
+                branch.Changeset = changeset.ChangesetId;
+                data.MergeLinks.Add(new MergeLinkData
+                {
+                    SourceChangesetId = sourceId,
+                    DestinationChangesetId = changeset.ChangesetId,
+                    Type = MERGE_LINK
+                });
+
+                return changeset;
+            });
+        }
+
+        static void AddParentDirectories(
+            IDictionary<string, string> sourceTree, IDictionary<string, string> tree, string path)
+        {
+            for (int i = path.LastIndexOf('/'); i > 0; i = path.LastIndexOf('/', i - 1))
+            {
+                string parent = path.Substring(0, i);
+                string hash;
+
+                if (!tree.ContainsKey(parent) && sourceTree.TryGetValue(parent, out hash))
+                    tree[parent] = hash;
+            }
         }
 
         static string GetFileHash(IDictionary<string, string> tree, string path)

@@ -206,6 +206,20 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
                 mWkInfo, repSpec, data, mWorkspaceWindow, mProgressControls, launcher);
         }
 
+        // The branch's head is merged into the destination on the server; no destination
+        // chosen, nothing to do.
+        public void MergeToBranch(RepositorySpec repSpec, BranchInfo branch, BranchInfo destination)
+        {
+            if (destination == null)
+                return;
+
+            RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.MergingToBranch,
+                () => Merges.MergeTo(repSpec, branch.Changeset, destination.Name,
+                    PlasticLocalization.GetString(
+                        PlasticLocalization.Name.MergeToComment, branch.Name, destination.Name)),
+                RefreshViews);
+        }
+
         void SetHidden(
             IList<RepositorySpec> repSpecs,
             IList<BranchInfo> branches,

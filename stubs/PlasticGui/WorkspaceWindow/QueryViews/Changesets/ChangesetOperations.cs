@@ -171,6 +171,20 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Changesets
                 });
         }
 
+        public void MergeToChangeset(
+            RepositorySpec repSpec, ChangesetInfo changeset, BranchInfo destination)
+        {
+            if (destination == null)
+                return;
+
+            RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.MergingToBranch,
+                () => Merges.MergeTo(repSpec, changeset.ChangesetId, destination.Name,
+                    PlasticLocalization.GetString(
+                        PlasticLocalization.Name.MergeToComment,
+                        "cs:" + changeset.ChangesetId, destination.Name)),
+                () => RefreshViews(ViewType.BranchesView));
+        }
+
         // The later changeset is the source; the earlier one bounds the interval.
         void MergeInterval(
             RepositorySpec repSpec, ChangesetInfo first, ChangesetInfo second, EnumMergeType mergeType)

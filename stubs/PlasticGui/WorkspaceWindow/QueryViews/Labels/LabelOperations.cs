@@ -130,6 +130,18 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Labels
                 RefreshViews);
         }
 
+        public void MergeToLabel(RepositorySpec repSpec, MarkerInfo label, BranchInfo destination)
+        {
+            if (destination == null)
+                return;
+
+            RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.MergingToBranch,
+                () => Merges.MergeTo(repSpec, label.Changeset, destination.Name,
+                    PlasticLocalization.GetString(
+                        PlasticLocalization.Name.MergeToComment, label.Name, destination.Name)),
+                RefreshViews);
+        }
+
         void RefreshViews()
         {
             if (mView != null)
