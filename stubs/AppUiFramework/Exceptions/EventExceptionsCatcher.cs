@@ -192,6 +192,34 @@ namespace AppUiFramework.Exceptions
                 Remove(source, handler);
         }
 
+        public void SetRowExpandedEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanded += Wrap<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>(
+                source, handler, (sender, e) => handler(sender, e));
+        }
+
+        public void UnsetRowExpandedEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanded -= (EventHandler<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>)
+                Remove(source, handler);
+        }
+
+        public void SetRowCollapsingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowCollapsing += Wrap<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>(
+                source, handler, (sender, e) => handler(sender, e));
+        }
+
+        public void UnsetRowCollapsingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowCollapsing -= (EventHandler<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>)
+                Remove(source, handler);
+        }
+
         public void SetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)
         {
             dropDown.SelectedIndexChanged += ToEventHandler(Wrap(dropDown, handler));

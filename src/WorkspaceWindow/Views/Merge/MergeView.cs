@@ -25,7 +25,6 @@ using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Mount;
-using Codice.CM.Common.Serialization;
 using Codice.CM.WorkspaceServer.DataStore.Merge;
 
 using AppUiFramework;
@@ -44,7 +43,6 @@ using ImagesAvalonia.ImageDiff;
 using static PlasticGui.Help.ShowHelp;
 
 using PlasticAvalonia.Diff;
-using PlasticAvalonia.PlasticPanels;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge.DirectoryConflicts;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge.Dialogs.Options;
@@ -58,7 +56,6 @@ using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.BranchExplorer;
 using PlasticGui.WorkspaceWindow.CheckShelvedChanges;
 using PlasticGui.WorkspaceWindow.Diff;
-using PlasticGui.WorkspaceWindow.HistoryView;
 using PlasticGui.WorkspaceWindow.Merge;
 using static PlasticGui.WorkspaceWindow.Merge.MergeViewLogic;
 using PlasticGui.WorkspaceWindow.MergeRequest;

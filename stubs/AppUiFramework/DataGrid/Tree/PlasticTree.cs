@@ -143,9 +143,11 @@ namespace AppUiFramework.DataGrid.Tree
             return GetAllSelection().OfType<T>().ToList();
         }
 
-        public IPlasticTreeNode GetSelectedNode()
+        // The selected row when it is an entry of the tree's kind.
+        public T GetSelectedNode()
         {
-            return mSource.RowSelection.SelectedItem;
+            IPlasticTreeNode selected = mSource.RowSelection.SelectedItem;
+            return selected is T ? (T)selected : default(T);
         }
 
         public int GetSelectedRowsCount()

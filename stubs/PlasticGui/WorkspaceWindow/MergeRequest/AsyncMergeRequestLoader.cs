@@ -23,7 +23,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
     public class AsyncMergeRequestLoader
     {
-        public event EventHandler MergeRequestsLoaded;
+        public event Action MergeRequestsLoaded;
 
         public AsyncMergeRequestLoader(RepositorySpec repSpec)
         {
@@ -92,7 +92,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                         mMergeRequests[branchId] = waiter.Exception == null ? loaded : null;
 
                     if (waiter.Exception == null && MergeRequestsLoaded != null)
-                        MergeRequestsLoaded(this, EventArgs.Empty);
+                        MergeRequestsLoaded();
                 });
         }
 

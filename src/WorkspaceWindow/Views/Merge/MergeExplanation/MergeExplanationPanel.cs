@@ -12,7 +12,6 @@ using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer;
 
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.WebApi;
-using Codice.Client.Common.Settings;
 using Codice.CM.Common;
 
 using PlasticGui;

@@ -49,7 +49,6 @@ using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.ExternalTools;
-using PlasticGui.WorkspaceWindow.ExtendedInfo;
 using PlasticGui.WorkspaceWindow.Filters;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.QueryViews;

@@ -2,10 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Media;
+using Avalonia.VisualTree;
+
 using Codice.CM.Common;
 
 using AppUiFramework;
+using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.CellPanels;
+using AppUiFramework.DataGrid.Tree;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.BranchExplorer;
@@ -116,6 +123,69 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             return result;
         }
 
+        // In tree mode a branch opens again as the user left it.
+        internal static Func<IPlasticTree, IPlasticTreeNode, bool> BuildExpandFunction(
+            ExpandedNodesCache expandedNodesCache)
+        {
+            return (tree, node) => expandedNodesCache.IsExpanded(node);
+        }
+
+        /// <summary>
+        /// Only the rows on screen are redrawn: the working branch in bold, the others normal.
+        /// </summary>
+        internal static void UpdateFontWeightsForRealizedElements(
+            TreeDataGrid tree, int columnIndex, BranchInfo workingBranch)
+        {
+            ForEachRealizedCell(tree, columnIndex, (cell, branch) =>
+            {
+                TextBlock text = cell.FindDescendantOfType<TextBlock>();
+                if (text == null)
+                    return;
+
+                text.FontWeight = workingBranch != null && branch.GUID == workingBranch.GUID ?
+                    FontWeight.SemiBold : FontWeight.Normal;
+            });
+        }
+
+        /// <summary>
+        /// Once the merge requests are loaded, the rows on screen show them and get the hover
+        /// popup of their merge requests.
+        /// </summary>
+        internal static void UpdateMergeRequestCellsForRealizedElements(
+            TreeDataGrid tree, AsyncMergeRequestLoader mergeRequestLoader, Action<Control> attachHover)
+        {
+            ForEachRealizedCell(tree, MERGE_REQUEST_COLUMN_INDEX, (cell, branch) =>
+            {
+                TextBlock text = cell.FindDescendantOfType<TextBlock>();
+                if (text != null)
+                    text.Text = GetMergeRequestText(mergeRequestLoader, branch);
+
+                if (attachHover != null)
+                    attachHover(cell);
+            });
+        }
+
+        static void ForEachRealizedCell(
+            TreeDataGrid tree, int columnIndex, Action<Control, BranchInfo> action)
+        {
+            if (tree.RowsPresenter == null)
+                return;
+
+            foreach (Control rowControl in tree.RowsPresenter.GetRealizedElements())
+            {
+                TreeDataGridRow row = rowControl as TreeDataGridRow;
+                if (row == null)
+                    continue;
+
+                BranchTreeNode node = DataGridOperations.GetNodeAtRow<IPlasticTreeNode>(
+                    tree, row.RowIndex) as BranchTreeNode;
+                Control cell = tree.TryGetCell(columnIndex, row.RowIndex);
+
+                if (node != null && cell != null)
+                    action(cell, node.BranchInfo);
+            }
+        }
+
         internal static string GetColumnText(
             string columnName, BranchTreeNode node, FillBranchesView.ViewMode viewMode)
         {
@@ -187,6 +257,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             return PlasticLocalization.GetString(name);
         }
 
+        // The merge requests column comes right after the name one.
+        const int MERGE_REQUEST_COLUMN_INDEX = 1;
         const double NAME_WIDTH = 250;
         const double COLUMN_WIDTH = 150;
     }

@@ -45,8 +45,6 @@ using PlasticGui.WorkspaceWindow.QueryViews.Labels;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using PlasticGui.WorkspaceWindow.Update;
 using PlasticGui.WorkspaceWindow.Update.SwitchController;
-using PlasticGui.WorkspaceWindow.Views;
-using PlasticGui.WorkspaceWindow.Views.QueryViews.Labels;
 using PlasticGui.Help;
 using PlasticGui.Help.Actions;
 using PlasticGui.SwitchAndShelve;
