@@ -32,6 +32,7 @@ namespace AppUiFramework
             ButtonFind,
             ButtonHelpQuestion,
             ButtonRefresh,
+            CancelIcon,
             CancelSearch,
             Changeset,
             CheckTag,

@@ -2,12 +2,22 @@
 using System.Collections.Generic;
 using System.Linq;
 
+using Codice.Client.Common;
 using Codice.CM.Common;
 
 namespace PlasticGui
 {
     public static class DeleteObjectsAlert
     {
+        // Asks to confirm deleting the given number of objects; true when the user agrees.
+        public static bool ShowAlert(int objectsCount)
+        {
+            return GuiMessage.ShowQuestion(
+                PlasticLocalization.GetString(PlasticLocalization.Name.DeleteObjectsTitle),
+                PlasticLocalization.GetString(PlasticLocalization.Name.DeleteObjectsQuestion, objectsCount),
+                PlasticLocalization.GetString(PlasticLocalization.Name.DeleteButton));
+        }
+
         public static string BuildDeleteBranchConfirmationMessage(IList<BranchInfo> branches)
         {
             if (branches.Count == 1)

@@ -456,6 +456,8 @@ namespace PlasticGui
             DeleteLabelsTitle,
             DeleteMenuItem,
             DeleteMenuOption,
+            DeleteObjectsQuestion,
+            DeleteObjectsTitle,
             DeleteRepositoryExplanation,
             DeleteRepositoryTitle,
             DeleteReviewQuestion,

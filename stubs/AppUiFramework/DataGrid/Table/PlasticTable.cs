@@ -27,14 +27,14 @@ namespace AppUiFramework.DataGrid.Table
             IEqualityComparer<T> equalityComparer,
             Dictionary<string, IComparer<T>> columnComparers,
             Func<string, IList<T>, IList<T>> filterFunction,
-            int sortColumnIndex,
+            int columnIndexToSearch,
             string sortColumnName,
-            bool reverseSortOrder,
+            bool isMultiSelect,
             string tableName,
             Thickness borderThickness)
             : this(columns, cellRenderFunction, searchValueFunction, equalityComparer,
-                   columnComparers, filterFunction, sortColumnIndex, sortColumnName,
-                   reverseSortOrder, tableName, borderThickness, null)
+                   columnComparers, filterFunction, columnIndexToSearch, sortColumnName,
+                   isMultiSelect, tableName, borderThickness, null)
         {
         }
 
@@ -45,9 +45,9 @@ namespace AppUiFramework.DataGrid.Table
             IEqualityComparer<T> equalityComparer,
             Dictionary<string, IComparer<T>> columnComparers,
             Func<string, IList<T>, IList<T>> filterFunction,
-            int sortColumnIndex,
+            int columnIndexToSearch,
             string sortColumnName,
-            bool reverseSortOrder,
+            bool isMultiSelect,
             string tableName,
             Thickness borderThickness,
             Action<IEnumerable<T>> updateContent)
@@ -72,7 +72,9 @@ namespace AppUiFramework.DataGrid.Table
             mTable.BorderThickness = borderThickness;
             mTable.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.Border);
 
-            SortBy(sortColumnName, sortColumnIndex, reverseSortOrder);
+            // The rows start ordered by the searched column; the query views, which select
+            // several rows, list it in reverse (newest first).
+            SortBy(sortColumnName, columnIndexToSearch, isMultiSelect);
         }
 
         /// <summary>

@@ -11,7 +11,9 @@ namespace PlasticGui.WorkspaceWindow.Replication
     {
         Push,
         Pull,
-        PullRemote
+        PullRemote,
+        // A branch the target doesn't have yet: it comes whole, like a pull.
+        Clone
     }
 
     public class BranchReplicationData

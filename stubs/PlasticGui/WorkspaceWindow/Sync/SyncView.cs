@@ -34,6 +34,11 @@ namespace PlasticGui.WorkspaceWindow.Sync
             SyncView = syncView;
             Repository = repository;
         }
+
+        public void AddReplicationTarget(SyncReplicationTarget target)
+        {
+            Targets.Add(target);
+        }
     }
 
     public class SyncReplicationTarget

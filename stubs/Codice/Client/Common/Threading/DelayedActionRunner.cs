@@ -8,16 +8,17 @@ namespace Codice.Client.Common.Threading
 {
     public class DelayedActionRunner
     {
-        public DelayedActionRunner(int delayMilliseconds, Action action)
+        public DelayedActionRunner(int delayMilliseconds, ThreadWaiter.TimerTick action)
             : this(delayMilliseconds, delayMilliseconds, action)
         {
         }
 
-        public DelayedActionRunner(int firstDelayMilliseconds, int delayMilliseconds, Action action)
+        public DelayedActionRunner(
+            int firstDelayMilliseconds, int delayMilliseconds, ThreadWaiter.TimerTick action)
         {
             mFirstDelay = TimeSpan.FromMilliseconds(firstDelayMilliseconds);
             mDelay = TimeSpan.FromMilliseconds(delayMilliseconds);
-            mAction = action;
+            mAction = new Action(action);
         }
 
         public void Run()

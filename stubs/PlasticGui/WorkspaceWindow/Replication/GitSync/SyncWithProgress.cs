@@ -14,6 +14,20 @@ namespace PlasticGui.WorkspaceWindow.Replication.GitSync
             IProgressOperation progressOperation,
             GitSyncData data)
         {
+            Run(window, progressOperation, null, null, data);
+        }
+
+        /// <summary>
+        /// The changesets pulled from Git can be incoming changes of the workspace, so the
+        /// updaters given check again once the sync ends.
+        /// </summary>
+        public static void Run(
+            IWorkspaceWindow window,
+            IProgressOperation progressOperation,
+            IIncomingChangesUpdater incomingChangesUpdater,
+            IShelvedChangesUpdater shelvedChangesUpdater,
+            GitSyncData data)
+        {
             double[] phases = new double[3];
             GitSyncResult result = null;
 
@@ -61,6 +75,12 @@ namespace PlasticGui.WorkspaceWindow.Replication.GitSync
                     window.RefreshProgress(done);
                     window.RefreshView(ViewType.BranchesView);
                     window.RefreshView(ViewType.ChangesetsView);
+
+                    if (incomingChangesUpdater != null)
+                        incomingChangesUpdater.Update(System.DateTime.Now);
+
+                    if (shelvedChangesUpdater != null)
+                        shelvedChangesUpdater.Update(System.DateTime.Now);
                 });
         }
 
