@@ -15,6 +15,9 @@ namespace PlasticAvalonia.Diff
     /// </summary>
     internal class XDiffLauncher : IToolLauncher
     {
+        // What a changeset named from inside the diff opens (its changeset diff).
+        internal Action<long> OpenChangesetAction { get; set; }
+
         bool IToolLauncher.Launch(string tool, string arguments, string fileExtensions)
         {
             try

@@ -1,4 +1,7 @@
+using System;
+
 using Avalonia.Controls;
+using Avalonia.Threading;
 
 using AppUiFramework.Controls;
 
@@ -35,6 +38,7 @@ namespace PlasticAvalonia.Ui
 
         void PlasticGui.IProgressControls.HideProgress()
         {
+            StopDelayedProgress();
             mOverlayProgressControl?.HideProgress();
             mNotifyStatusBar?.ClearNotification();
             SetControlsEnabled(true);
@@ -53,6 +57,18 @@ namespace PlasticAvalonia.Ui
         internal void ShowProgress(string message)
         {
             ((PlasticGui.IProgressControls)this).ShowProgress(message);
+        }
+
+        // Short operations end before the delay and show no progress at all.
+        internal void ShowProgress(string message, TimeSpan delay)
+        {
+            StopDelayedProgress();
+
+            mDelayedProgress = DispatcherTimer.RunOnce(() =>
+            {
+                mDelayedProgress = null;
+                ShowProgress(message);
+            }, delay);
         }
 
         internal void HideProgress()
@@ -78,6 +94,15 @@ namespace PlasticAvalonia.Ui
             mNotifyStatusBar.Notify(new NotifyStatusBar.Message(type, message));
         }
 
+        void StopDelayedProgress()
+        {
+            if (mDelayedProgress == null)
+                return;
+
+            mDelayedProgress.Dispose();
+            mDelayedProgress = null;
+        }
+
         void SetControlsEnabled(bool isEnabled)
         {
             foreach (Control control in mControlsToDisable)
@@ -86,6 +111,8 @@ namespace PlasticAvalonia.Ui
                     control.IsEnabled = isEnabled;
             }
         }
+
+        IDisposable mDelayedProgress;
 
         readonly NotifyStatusBar mNotifyStatusBar;
         readonly OverlayProgressControl mOverlayProgressControl;

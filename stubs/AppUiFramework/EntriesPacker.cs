@@ -41,7 +41,7 @@ namespace AppUiFramework
             return result;
         }
 
-        public static Panel CreateHPanel(int spacing, params Control[] controls)
+        public static Panel CreateHPanel(double spacing, params Control[] controls)
         {
             return CreateStack(Orientation.Horizontal, spacing, controls);
         }

@@ -32,6 +32,7 @@ namespace PlasticGui
         public bool BranchesViewAsATree { get; set; }
         public double EmbeddedBranchesViewDiffsHeightPercent { get; set; } = 50;
         public double EmbeddedChangesetsViewDiffsHeightPercent { get; set; } = 50;
+        public double EmbeddedBranchExplorerDiffsHeightPercent { get; set; } = 50;
         public int BrExExpandedOptionsPanels { get; set; }
         public int RecentWorkspacesCount { get; set; } = 5;
         public string LastUsedRepServer { get; set; }

@@ -50,6 +50,8 @@ namespace PlasticGui
         void RemoveAttributeRealization(RepositorySpec repSpec, AttributeRealizationInfo realization);
         IIssueTrackerExtension GetIssueTracker(
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
+        IIssueTrackerExtension GetIssueTracker(
+            Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, WorkspaceInfo wkInfo);
         QueryResult FindQuery(RepositorySpec repSpec, string query);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
         void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve);

@@ -195,6 +195,12 @@ namespace PlasticGui
             return new IssueTrackerExtension(null, ClientConfiguration.GetUser());
         }
 
+        public IIssueTrackerExtension GetIssueTracker(
+            Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, WorkspaceInfo wkInfo)
+        {
+            return GetIssueTracker(globalConfig, Workspaces.GetRepositorySpec(wkInfo));
+        }
+
         public AttributeRealizationInfo[] GetAttributeRealizations(RepositorySpec repSpec, long objectId)
         {
             return Store.Load(repSpec).AttributeValues.Where(v => v.ObjectId == objectId).ToArray();

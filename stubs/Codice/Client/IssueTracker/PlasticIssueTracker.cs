@@ -20,7 +20,9 @@ namespace Codice.Client.IssueTracker
         IssueTracker,
         Extended,
         Explicit,
-        Online
+        Online,
+        // The branch explorer's tooltips name the branch-task mode so.
+        Active = IssueTracker
     }
 
     public interface IPlasticIssueTrackerExtension

@@ -11,12 +11,12 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 {
     public class MergeRequestData
     {
-        public ReviewInfo ReviewInfo { get; private set; }
+        public ReviewInfo Info { get; private set; }
         public RepositorySpec RepSpec { get; private set; }
 
         public MergeRequestData(ReviewInfo reviewInfo, RepositorySpec repSpec)
         {
-            ReviewInfo = reviewInfo;
+            Info = reviewInfo;
             RepSpec = repSpec;
         }
     }
@@ -50,6 +50,15 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 return mMergeRequests.TryGetValue(branchId, out result) && result != null ?
                     result : new List<MergeRequestData>();
             }
+        }
+
+        // The status of the branch's first merge request; None when it has none loaded.
+        public MergeRequestStatus GetMergeRequestStatusForBranch(long branchId)
+        {
+            List<MergeRequestData> mergeRequests = GetMergeRequests(branchId);
+
+            return mergeRequests.Count == 0 ?
+                MergeRequestStatus.None : mergeRequests[0].Info.MergeRequestStatus;
         }
 
         public int GetAdditionalMergeRequestsCount(long branchId)

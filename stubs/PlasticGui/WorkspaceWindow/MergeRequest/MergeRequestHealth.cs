@@ -1,5 +1,9 @@
 // Stand-in for the GUI library's merge request health: whether the reviewed branch can be
 // merged cleanly and is approved.
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
 namespace PlasticGui.WorkspaceWindow.MergeRequest
 {
     public static class MergeRequestHealth
@@ -22,6 +26,26 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 return true;
 
             return !isReviewRequired && reviewersCount == 0;
+        }
+
+        // A branch's merge request is healthy once approved, unhealthy while changes are asked
+        // for or left unresolved; with no merge request, or one still under way, there is no
+        // health to tell.
+        public static Status Calculate(List<MergeRequestData> mergeRequests)
+        {
+            if (mergeRequests == null || mergeRequests.Count == 0)
+                return Status.None;
+
+            ReviewInfo info = mergeRequests[0].Info;
+
+            if (info.MergeRequestStatus == MergeRequestStatus.ChangesRequested ||
+                info.UnresolvedChangesCount > 0)
+                return Status.Unhealthy;
+
+            if (info.MergeRequestStatus == MergeRequestStatus.Approved)
+                return Status.Healthy;
+
+            return Status.None;
         }
     }
 }

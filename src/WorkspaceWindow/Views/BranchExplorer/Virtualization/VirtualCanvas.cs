@@ -20,6 +20,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
 
         internal List<IVirtualChild> VirtualChildren { get { return mVirtualChildren; } }
 
+        internal double ZoomLevel { get { return mScale.ScaleX; } }
+
         internal VirtualCanvasScroll ScrollOwner { get; set; }
 
         internal Size ExtentSize { get { return mExtentSize; } }

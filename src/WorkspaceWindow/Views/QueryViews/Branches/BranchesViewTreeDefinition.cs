@@ -225,8 +225,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
 
             int additional = loader.GetAdditionalMergeRequestsCount(branch.Id);
 
-            return additional == 0 ? mergeRequests[0].ReviewInfo.Title :
-                string.Format("{0} +{1}", mergeRequests[0].ReviewInfo.Title, additional);
+            return additional == 0 ? mergeRequests[0].Info.Title :
+                string.Format("{0} +{1}", mergeRequests[0].Info.Title, additional);
         }
 
         static List<string> GetSearchColumns()

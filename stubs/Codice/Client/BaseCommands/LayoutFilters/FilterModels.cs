@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
+using Codice.Client.BaseCommands.BranchExplorer;
 using Codice.Client.Common;
 
 namespace Codice.Client.BaseCommands.LayoutFilters
@@ -34,6 +35,17 @@ namespace Codice.Client.BaseCommands.LayoutFilters
         {
             return branch == null ? null
                 : new BranchFilterModel { Guid = branch.GUID, Name = branch.Name, IsWorkingBranch = true };
+        }
+
+        // The branch explorer's branches, named in full as the other views name them.
+        public static List<BranchFilterModel> ToModel(List<BrExBranch> branches, BranchInfo workingBranch)
+        {
+            return branches.Select(b => new BranchFilterModel
+            {
+                Guid = b.Guid,
+                Name = b.FullName,
+                IsWorkingBranch = workingBranch != null && workingBranch.GUID == b.Guid
+            }).ToList();
         }
 
         public static List<BranchFilterModel> ToModel(List<BranchInfo> branches, BranchInfo workingBranch)

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
+using Codice.Client.BaseCommands.BranchExplorer;
 using Codice.Client.Common;
 
 namespace Codice.Client.BaseCommands.LayoutFilters
@@ -69,6 +70,12 @@ namespace Codice.Client.BaseCommands.LayoutFilters
         }
 
         // Branches get renamed; the filter keeps their guids and refreshes the names shown.
+        public void UpdateBranchNames(List<BrExBranch> branches)
+        {
+            UpdateBranchNames(branches.Select(
+                b => new BranchInfo { GUID = b.Guid, Name = b.FullName }).ToList());
+        }
+
         public void UpdateBranchNames(List<BranchInfo> branches)
         {
             for (int i = 0; i < BranchGuids.Count; i++)

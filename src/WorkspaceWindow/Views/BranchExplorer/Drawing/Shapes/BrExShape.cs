@@ -16,7 +16,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
     /// defines, like a shape whose rendering the subclass owns. A click selects the shape through the
     /// nearest IBrExShapeClickListener up the visual tree; a double click runs its default action.
     /// </summary>
-    internal abstract class BrExShape : Control
+    internal abstract partial class BrExShape : Control
     {
         internal interface IBrExShapeClickListener
         {
@@ -69,7 +69,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
 
         internal virtual void Dispose()
         {
+            DisposeTooltipPopup();
         }
+
+        partial void DisposeTooltipPopup();
 
         /// <summary>
         /// The shape a click on this one selects; a caption selects its branch, for instance.
