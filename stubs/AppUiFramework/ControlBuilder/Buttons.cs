@@ -144,6 +144,14 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        // The menu opens under the button when its click handler asks for it.
+        public static Controls.DropDownButton CreateDropDownButton(string text, ContextMenu menu)
+        {
+            Controls.DropDownButton result = CreateDropDownButton(text);
+            result.ContextMenu = menu;
+            return result;
+        }
+
         public static Controls.DropDownButton CreateSmallFlatDropDownButton(IImage image, FlyoutBase flyout)
         {
             Controls.DropDownButton result = new Controls.DropDownButton();

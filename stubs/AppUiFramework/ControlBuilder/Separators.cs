@@ -1,6 +1,5 @@
 // Stands in for the UI framework's separator lines.
 using Avalonia.Controls;
-using Avalonia.Controls.Shapes;
 using Avalonia.Layout;
 
 using AppUiFramework.Theme;
@@ -18,12 +17,12 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
-        public static Control CreateVerticalSeparator()
+        public static Panel CreateVerticalSeparator()
         {
-            Rectangle result = new Rectangle();
+            Panel result = new Panel();
             result.Width = 1;
             result.VerticalAlignment = VerticalAlignment.Stretch;
-            result.Fill = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
+            result.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
             return result;
         }
     }

@@ -1,5 +1,7 @@
-// Stands in for the UI framework's side bar factory: the flat buttons of the top and side bars.
+// Stands in for the UI framework's side bar factory: the flat buttons of the top and side bars,
+// and the tab strip a dialog lists its pages in.
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 
 namespace AppUiFramework.ControlBuilder
 {
@@ -10,6 +12,20 @@ namespace AppUiFramework.ControlBuilder
             Button result = new Button();
             result.Classes.Add("sidebar");
             result.Background = Avalonia.Media.Brushes.Transparent;
+            return result;
+        }
+
+        public static TabStrip CreateSideBar()
+        {
+            TabStrip result = new TabStrip();
+            result.Classes.Add("sidebar");
+            return result;
+        }
+
+        public static TabStripItem CreateDialogSideBarItem()
+        {
+            TabStripItem result = new TabStripItem();
+            result.Classes.Add("sidebar");
             return result;
         }
 
