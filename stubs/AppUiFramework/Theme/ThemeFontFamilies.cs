@@ -14,7 +14,8 @@ namespace AppUiFramework.Theme
             MonospacedFont,
             Default,
             SegoeUi,
-            Text
+            Text,
+            TextRegular
         }
 
         public static FontFamily GetFontFamily(Name name)

@@ -8,6 +8,7 @@ namespace AppUiFramework.Theme
             Action,
             ButtonGroup,
             Changeset,
+            Changeset_ContributorFontSize,
             DefaultSmall,
             ExtraSmall,
             HeadlineBigger,
@@ -37,6 +38,7 @@ namespace AppUiFramework.Theme
                 case Name.SmallText:
                 case Name.DefaultSmall:
                 case Name.Changeset:
+                case Name.Changeset_ContributorFontSize:
                     return 11;
                 case Name.Smaller: return 10;
                 case Name.ExtraSmall: return 9;

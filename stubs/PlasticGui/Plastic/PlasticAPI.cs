@@ -359,7 +359,21 @@ namespace PlasticGui
             tree.SetCurrentBranchAndChangeset(explainMergeData.DstCset, string.Empty, out homeObjectInfo);
             tree.CalculateRelevantChangesets();
 
-            return BrExLayoutBuilder.Build(tree, displayOptions);
+            BrExLayout layout = BrExLayoutBuilder.Build(tree, displayOptions);
+
+            foreach (ChangesetDrawInfo changeset in layout.ChangesetDraws)
+            {
+                long id = ((BrExChangeset)changeset.Tag).Id;
+
+                if (explainMergeData.BaseCsets.Contains(id))
+                    changeset.ContributorRole |= ContributorRole.Base;
+                if (id == explainMergeData.DstCset)
+                    changeset.ContributorRole |= ContributorRole.Destination;
+                if (id == explainMergeData.SrcCset)
+                    changeset.ContributorRole |= ContributorRole.Incoming;
+            }
+
+            return layout;
         }
     }
 }

@@ -41,6 +41,16 @@ namespace Codice.Client.BaseCommands.BranchExplorer
         public string Caption { get; set; }
     }
 
+    // A changeset can be both the base and the destination of a merge.
+    [Flags]
+    public enum ContributorRole
+    {
+        None = 0,
+        Base = 1,
+        Destination = 2,
+        Incoming = 4
+    }
+
     public class ChangesetDrawInfo : CaptionedObjectDrawInfo
     {
         public int Column { get; set; }
@@ -51,6 +61,8 @@ namespace Codice.Client.BaseCommands.BranchExplorer
         public bool IsWorkspaceChangeset { get; set; }
         public bool IsCheckoutChangeset { get; set; }
         public bool IsRelevant { get; set; }
+        // what the changeset is to the merge a merge explanation draws
+        public ContributorRole ContributorRole { get; set; }
         // the view's virtual shape drawing the link to the parent
         public object ParentLinkVisual { get; set; }
     }

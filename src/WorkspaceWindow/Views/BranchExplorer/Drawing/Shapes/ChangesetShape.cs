@@ -78,6 +78,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
                         bIsCheckout),
                     DefiningGeometry);
 
+                if (ChangesetDraw.ContributorRole != ContributorRole.None)
+                {
+                    ExplainMergeContributorLabelDrawer.DrawContributorLabel(
+                        context, ChangesetDraw.ContributorRole, DefiningGeometry.Bounds);
+                }
+
                 if (ChangesetDraw.IsWorkspaceChangeset)
                 {
                     context.DrawGeometry(
