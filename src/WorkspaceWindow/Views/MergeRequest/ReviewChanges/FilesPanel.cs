@@ -8,17 +8,12 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 
 using AppUiFramework;
-using AppUiFramework.Cocktails;
-using AppUiFramework.Cocktails.Application;
-using AppUiFramework.Cocktails.StatusBar;
 using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Paddings;
 
 using Codice.CM.Common;
 
 using PlasticAvalonia.Ui;
-using PlasticAvalonia.Ui.Controls;
 using PlasticAvalonia.WorkspaceWindow.FindInFiles;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Type;

@@ -59,8 +59,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Type
                 repSpec,
                 launchDiffs,
                 workspaceWindow,
-                isRepositoryTabActive: true,
-                isForMergeRequest: true);
+                bIsObjectLinkClickable: true,
+                bFillCommentArea: true);
 
             // This wrapping border supplies the background; the outer border only holds it as its
             // child.

@@ -104,8 +104,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Type
                 repSpec,
                 launchDiffs,
                 workspaceWindow,
-                isRepositoryTabActive: true,
-                isForMergeRequest: true); 
+                bIsObjectLinkClickable: true,
+                bFillCommentArea: true); 
 
             Children.Add(mPropertiesPanel); 
         }
