@@ -29,6 +29,8 @@ namespace PlasticGui
         RepositoryInfo GetRootRepositoryInfo(WorkspaceInfo wkInfo);
         RepositoryInfo GetRootRepositoryInfo(string path);
         RepositoryInfo GetRepositoryInfo(RepositorySpec repSpec);
+        void SetSelector(
+            WorkspaceInfo wkInfo, string selector, Codice.Client.BaseCommands.SetSelectorFlags flags);
         Codice.Utils.HashAlgorithmType GetRepositoryHashingAlgorithm(string server, long repId);
         BranchInfo GetWorkingBranch(WorkspaceInfo wkInfo);
         long GetWorkingChangeset(RepositorySpec repSpec, WorkspaceInfo wkInfo);
@@ -50,6 +52,7 @@ namespace PlasticGui
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
         QueryResult FindQuery(RepositorySpec repSpec, string query);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
+        void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve);
         string ResolveServerFromUserInput(string server);
         bool IsCloud(string server);
         ResolvedUser GetCurrentUser(string server);
@@ -62,6 +65,9 @@ namespace PlasticGui
             DisplayOptions displayOptions, WorkingObjectInfo workingObjectInfo, out BrExTree tree);
         BrExLayout GetBranchExplorerLayout(
             RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions);
+        BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, PlasticGui.WorkspaceWindow.BranchExplorer.RepositoryExplainMergeData explainMergeData,
+            DisplayOptions displayOptions, out BrExTree tree);
         void EditMergeRequestStatus(RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId);
     }
 }

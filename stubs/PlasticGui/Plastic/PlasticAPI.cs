@@ -91,6 +91,24 @@ namespace PlasticGui
             return Store.Load(repSpec).Info;
         }
 
+        public void SetSelector(
+            WorkspaceInfo wkInfo, string selector, Codice.Client.BaseCommands.SetSelectorFlags flags)
+        {
+            long changesetId;
+            string branchName;
+
+            if (Codice.Client.BaseCommands.SelectorBuilder.IsChangesetSelector(selector, out changesetId))
+            {
+                Workspaces.SwitchToChangeset(wkInfo, changesetId);
+                return;
+            }
+
+            if (!Codice.Client.BaseCommands.SelectorBuilder.IsBranchSelector(selector, out branchName))
+                throw new CmClientException("'{0}' is not a selector.", selector);
+
+            Workspaces.SwitchToBranch(wkInfo, branchName);
+        }
+
         // The stand-in server names its content blobs by their SHA-1.
         public Codice.Utils.HashAlgorithmType GetRepositoryHashingAlgorithm(string server, long repId)
         {
@@ -197,6 +215,11 @@ namespace PlasticGui
             return Find(repSpec, query);
         }
 
+        public void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve)
+        {
+            StandInServer.Repository.DeleteObject(repSpec, shelve.Id);
+        }
+
         public void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment)
         {
             StandInServer.Repository.UpdateComment(repSpec, repObject.Id, comment);
@@ -299,6 +322,37 @@ namespace PlasticGui
         public BrExLayout GetBranchExplorerLayout(
             RepositorySpec repSpec, BrExTree tree, DisplayOptions displayOptions)
         {
+            return BrExLayoutBuilder.Build(tree, displayOptions);
+        }
+
+        /// <summary>
+        /// A merge explanation draws only the branches of the merge's contributors, with the
+        /// workspace's pending merge links and the destination as the current changeset.
+        /// </summary>
+        public BrExLayout GetBranchExplorerLayout(
+            WorkspaceInfo wkInfo, PlasticGui.WorkspaceWindow.BranchExplorer.RepositoryExplainMergeData explainMergeData,
+            DisplayOptions displayOptions, out BrExTree tree)
+        {
+            RepositoryData data = Store.Load(explainMergeData.RepSpec);
+
+            List<long> contributors = new List<long>(explainMergeData.BaseCsets);
+            contributors.Add(explainMergeData.SrcCset);
+            contributors.Add(explainMergeData.DstCset);
+
+            FilterCollection filters = new FilterCollection();
+            filters.IncludedBranchIds = new HashSet<long>(data.Changesets
+                .Where(c => contributors.Contains(c.ChangesetId))
+                .Select(c => c.BranchId));
+
+            tree = BrExTree.Build(explainMergeData.RepSpec, filters);
+
+            if (wkInfo != null)
+                tree.AddPendingMergeLinks(Workspaces.GetMetadata(wkInfo).PendingMergeLinks);
+
+            RepObjectInfo homeObjectInfo;
+            tree.SetCurrentBranchAndChangeset(explainMergeData.DstCset, string.Empty, out homeObjectInfo);
+            tree.CalculateRelevantChangesets();
+
             return BrExLayoutBuilder.Build(tree, displayOptions);
         }
     }

@@ -8,12 +8,13 @@ using AppUiFramework.Exceptions;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 
-using Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
+using static Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
 using Codice.Client.BaseCommands.CheckIn.Progress;
 using Codice.Client.Commands.CheckIn;
 using AppUiFramework;
 using PlasticAvalonia.Ui;
 using AppUiFramework.Forms.Controls;
+using ProgressData = Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime.ProgressData;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs
 {
