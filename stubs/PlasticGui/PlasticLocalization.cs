@@ -677,6 +677,7 @@ namespace PlasticGui
             IntroduceLabelLong,
             InvalidCodeReviewLink,
             InvalidNameCharsError,
+            InvalidRepositoryLink,
             ItemColumn,
             ItemNameCanNotBeEmpty,
             ItemPropertiesTitle,

@@ -19,7 +19,7 @@ using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
 
 using AppUiFramework;
 using AppUiFramework.Controls;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 using PlasticAvalonia.Controls;

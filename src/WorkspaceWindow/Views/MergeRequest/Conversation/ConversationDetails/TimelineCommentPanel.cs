@@ -13,7 +13,7 @@ using Avalonia.Media;
 
 using AppUiFramework;
 using AppUiFramework.Controls;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 

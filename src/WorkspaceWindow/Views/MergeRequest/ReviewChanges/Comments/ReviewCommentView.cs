@@ -18,7 +18,7 @@ using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.CM.Common;
 
 using GuidExtensions = System.GuidExtensions;

@@ -7,7 +7,7 @@ using Avalonia.Layout;
 
 using AppUiFramework;
 using AppUiFramework.Exceptions;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;

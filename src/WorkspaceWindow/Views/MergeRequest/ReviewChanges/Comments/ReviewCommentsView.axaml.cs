@@ -6,7 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 
 using Codice.CM.Common;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.CommentViewOperations;

@@ -9,7 +9,7 @@ using AppUiFramework.ControlBuilder;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.Table;
 using AppUiFramework.Exceptions;
-using AppUiFramework.PlasticImages;
+using static AppUiFramework.PlasticImages;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Diff.Type;

@@ -6,7 +6,7 @@ using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.MergeRequest;
-using LaunchWindow;
+using static PlasticAvalonia.LaunchWindow;
 using AppUiFramework.Theme;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.MergeRequestStatusPanel
