@@ -1,5 +1,4 @@
-// Stand-in for the GUI library's reading of the repository named by a plastic link:
-// plastic://<server>/<repository>[/...].
+// Stand-in for the GUI library's repository of a link; null when the link names none.
 using System;
 
 using Codice.CM.Common;
@@ -8,20 +7,15 @@ namespace PlasticGui
 {
     public static class CreateRepSpecFromUri
     {
-        // null for a link that names no repository
         public static RepositorySpec GetRepSpecFromUri(Uri uri)
         {
-            if (uri.Scheme != "plastic")
+            string server = PlasticLink.GetParameter(uri, "server");
+            string repository = PlasticLink.GetParameter(uri, "repository");
+
+            if (string.IsNullOrEmpty(server) || string.IsNullOrEmpty(repository))
                 return null;
 
-            string repository = uri.AbsolutePath.Trim('/').Split('/')[0];
-            string server = uri.GetComponents(UriComponents.HostAndPort, UriFormat.Unescaped);
-
-            if (repository.Length == 0 || server.Length == 0)
-                return null;
-
-            return RepositorySpec.BuildFromNameAndResolvedServer(
-                Uri.UnescapeDataString(repository), server);
+            return RepositorySpec.BuildFromNameAndResolvedServer(repository, server);
         }
     }
 }

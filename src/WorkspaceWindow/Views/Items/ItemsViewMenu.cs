@@ -8,7 +8,7 @@ using Avalonia;
 
 using Codice.Client.BaseCommands.Config;
 
-using AppUiFramework.DataGrid.ProcessDataGridEvent;
+using static AppUiFramework.DataGrid.ProcessDataGridEvent;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 
@@ -18,6 +18,7 @@ using PlasticGui.WorkspaceWindow.Items;
 using PlasticGui.WorkspaceWindow.Open;
 
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 
 using Separator = Avalonia.Controls.Separator;
 
