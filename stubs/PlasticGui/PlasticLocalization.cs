@@ -1384,6 +1384,8 @@ namespace PlasticGui
             UnityWebSite,
             UnresolvedInfoTooltip,
             UnresolvedMergeLinks,
+            UnsavedCommentMessage,
+            UnsavedCommentTitle,
             UnsavedDescriptionMessage,
             UnsavedDescriptionTitle,
             UnsavedTitleMessage,

@@ -31,9 +31,10 @@ namespace AppUiFramework.DataGrid.CellPanels
         }
 
         /// <summary>
-        /// A checkable cell's box reports clicks with the node the cell shows.
+        /// A checkable cell's box reports clicks with the node the cell shows, a clickable cell's
+        /// text with the row.
         /// </summary>
-        public static Control Build(PlasticTableCell cell, IPlasticTreeNode node = null)
+        public static Control Build(PlasticTableCell cell, IPlasticTreeNode node = null, object row = null)
         {
             CellPanel result = new CellPanel();
             result.Orientation = Orientation.Horizontal;
@@ -83,6 +84,13 @@ namespace AppUiFramework.DataGrid.CellPanels
 
             if (cell.Style == PlasticTableCell.StyleType.MonospacedFont)
                 text.FontFamily = new FontFamily("monospace");
+
+            IClickablePlasticTableCell clickable = cell as IClickablePlasticTableCell;
+            if (clickable != null && !clickable.IsLinkDisabled && row != null)
+            {
+                text.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
+                text.PointerPressed += (sender, e) => clickable.Click(row);
+            }
 
             result.Children.Add(text);
             result.TextBlock = text;

@@ -219,7 +219,7 @@ namespace AppUiFramework.DataGrid.Table
             return new TemplateColumn<T>(
                 column.HeaderContent ?? column.Name,
                 new FuncDataTemplate<T>((row, nameScope) => row == null ? null :
-                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, row))),
+                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, row), null, row)),
                 null,
                 width,
                 options);

@@ -9,7 +9,6 @@ using Avalonia.Media;
 
 using AvaloniaEdit;
 using AvaloniaEdit.Indentation;
-using AvaloniaEdit.TextArea;
 
 using AppUiFramework;
 using AppUiFramework.Controls;

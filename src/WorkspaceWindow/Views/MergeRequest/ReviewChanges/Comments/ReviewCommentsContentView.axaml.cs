@@ -11,7 +11,7 @@ using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
 
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments

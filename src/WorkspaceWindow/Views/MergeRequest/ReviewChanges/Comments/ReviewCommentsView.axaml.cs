@@ -8,8 +8,8 @@ using Avalonia.Layout;
 using Codice.CM.Common;
 using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.CommentViewOperations;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.CommentViewOperations;
 
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments
