@@ -1,6 +1,5 @@
-// Stand-in for the GUI library's plastic link of a code review or merge request:
-// plastic://<server>/<repository>/<codereview|mergerequest>/<id>, with "?tab=changes" to open
-// the changes tab.
+// Stand-in for the GUI library's plastic link of a code review or merge request: a review link
+// with its id, and "tab=changes" to open the changes tab.
 using System;
 
 using Codice.CM.Common;
@@ -12,12 +11,10 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         public static string From(
             RepositorySpec repSpec, long reviewId, bool bShowReviewChangesTab, bool isMergeRequest)
         {
-            return string.Format("plastic://{0}/{1}/{2}/{3}{4}",
-                Uri.EscapeDataString(repSpec.Server),
-                Uri.EscapeDataString(repSpec.Name),
-                isMergeRequest ? MERGE_REQUEST : CODE_REVIEW,
-                reviewId,
-                bShowReviewChangesTab ? CHANGES_TAB : string.Empty);
+            return PlasticLink.Build(PlasticLink.REVIEW, repSpec,
+                "id", reviewId.ToString(),
+                "type", isMergeRequest ? "mergerequest" : "codereview",
+                "tab", bShowReviewChangesTab ? CHANGES_TAB : null);
         }
 
         public static bool TryParse(
@@ -27,25 +24,17 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             reviewId = 0;
             bShowReviewChangesTab = false;
 
-            Uri uri;
-            if (!Uri.TryCreate(link, UriKind.Absolute, out uri) || uri.Scheme != "plastic")
+            Uri uri = PlasticLink.Parse(link);
+
+            if (uri == null || PlasticLink.GetKind(uri) != PlasticLink.REVIEW ||
+                !long.TryParse(PlasticLink.GetParameter(uri, "id"), out reviewId))
                 return false;
 
-            string[] path = uri.AbsolutePath.Trim('/').Split('/');
-
-            if (path.Length != 3 || (path[1] != CODE_REVIEW && path[1] != MERGE_REQUEST) ||
-                !long.TryParse(path[2], out reviewId))
-                return false;
-
-            repSpec = RepositorySpec.BuildFromNameAndResolvedServer(
-                Uri.UnescapeDataString(path[0]),
-                Uri.UnescapeDataString(uri.GetComponents(UriComponents.HostAndPort, UriFormat.Unescaped)));
-            bShowReviewChangesTab = uri.Query == CHANGES_TAB;
-            return true;
+            repSpec = CreateRepSpecFromUri.GetRepSpecFromUri(uri);
+            bShowReviewChangesTab = PlasticLink.GetParameter(uri, "tab") == CHANGES_TAB;
+            return repSpec != null;
         }
 
-        const string CODE_REVIEW = "codereview";
-        const string MERGE_REQUEST = "mergerequest";
-        const string CHANGES_TAB = "?tab=changes";
+        const string CHANGES_TAB = "changes";
     }
 }
