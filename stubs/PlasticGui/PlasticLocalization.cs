@@ -237,6 +237,7 @@ namespace PlasticGui
             CodeReviewCommentResolvedAsErrorFixed,
             CodeReviewCommentUpdated,
             CodeReviewComments,
+            CodeReviewCommentsNotSupported,
             CodeReviewDeleteReviewerTooltipText,
             CodeReviewDiscarded,
             CodeReviewInfoDiffRevisionLabel,

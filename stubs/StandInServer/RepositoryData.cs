@@ -72,6 +72,11 @@ namespace StandInServer
         public string Owner { get; set; }
         public string Text { get; set; }
         public System.DateTime Date { get; set; }
+        // a line comment's zero-based line as text; null for a comment on no line
+        public string Location { get; set; }
+        public CodeReviewCommentType Type { get; set; }
+        public long AppliedInChangesetId { get; set; } = -1;
+        public bool IsDiscarded { get; set; }
     }
 
     public class ReviewSubscriptionData

@@ -171,6 +171,51 @@ namespace StandInServer
             });
         }
 
+        // A comment on a line of a revision; a reply keeps its parent's place.
+        public static ReviewCommentData AddLineComment(
+            RepositorySpec repSpec, long reviewId, string user, string text, long parentId,
+            long revisionId, long changesetId, string location, CodeReviewCommentType type)
+        {
+            ReviewCommentData added = AddComment(repSpec, reviewId, user, text, parentId);
+
+            return Store.Update(repSpec, data =>
+            {
+                ReviewCommentData comment = data.ReviewComments.First(c => c.Id == added.Id);
+                comment.RevisionId = revisionId;
+                comment.ChangesetId = changesetId;
+                comment.Location = location;
+                comment.Type = type;
+                return comment;
+            });
+        }
+
+        public static void EditLineComment(
+            RepositorySpec repSpec, long commentId, string user, string text, CodeReviewCommentType type)
+        {
+            Store.Update(repSpec, data =>
+            {
+                ReviewCommentData comment = GetOwnComment(data, commentId, user);
+                comment.Text = text;
+                comment.Type = type;
+                return comment;
+            });
+        }
+
+        // A question or change request set aside: it no longer waits for an answer or a change.
+        public static void DiscardComment(RepositorySpec repSpec, long commentId)
+        {
+            Store.Update(repSpec, data =>
+            {
+                ReviewCommentData comment = data.ReviewComments.FirstOrDefault(c => c.Id == commentId);
+
+                if (comment == null)
+                    throw new CmClientException("The comment '{0}' does not exist.", commentId);
+
+                comment.IsDiscarded = true;
+                return comment;
+            });
+        }
+
         public static void EditComment(RepositorySpec repSpec, long commentId, string user, string text)
         {
             Store.Update(repSpec, data =>

@@ -7,12 +7,15 @@ using Avalonia.LogicalTree;
 using Xunit;
 
 using AppUiFramework.Controls.RichTextBox;
+using Codice.CM.Client.Differences.CodeReview;
 using Codice.CM.Common;
 using Codice.Client.Common;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
+using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges;
+using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
 using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia.Tests.Ui;
@@ -208,6 +211,52 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 b => b.Content as string == PlasticLocalization.GetString(text) && b.IsEffectivelyVisible);
         }
 
+        [AvaloniaFact]
+        public void LineCommentsAreWrittenOnTheShownRevisionAndThreadedWithTheirReplies()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open, new List<SEID>());
+
+                ReviewWindow window = new ReviewWindow(fixture, review);
+                window.Show();
+                DialogDriver.RunPendingWork();
+
+                RevisionInfo revision = StandInServer.Revisions.Get(
+                    StandInServer.Store.Load(fixture.RepSpec), 1, "/a.txt");
+                DiffViewEntry entry = new DiffViewEntry(fixture.RepSpec, "/a.txt", null, revision);
+
+                ((IUpdateReviewCommentsOperations)window.Operations).UpdateReviewComments(entry);
+                DialogDriver.RunPendingWork();
+                Assert.Equal("file", window.NoComments);
+
+                ((ICodeReviewIconsBarListener)window.Operations).OnLineClicked(2);
+                Assert.Equal(0, window.LineComments.Single().Comment.Id);
+
+                ((IReviewCommentOperations)window.Operations).AddComment(
+                    "Why this name?", CodeReviewCommentType.Question, fixture);
+                DialogDriver.RunPendingWork();
+
+                CodeReviewCommentInfo question = window.LineComments.Single().Comment;
+                Assert.Equal(new[] { 2 }, window.Icons.Lines);
+                Assert.Equal(CodeReviewIconType.Question, window.Icons.GetIcons(2).Single().Type);
+                Assert.Equal(revision.Id, question.RevisionId);
+
+                ((IReviewCommentOperations)window.Operations).ReplyComment(
+                    question, "It reads better", CodeReviewCommentType.Comment, fixture);
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(
+                    new[] { "0 Why this name?", "1 It reads better" },
+                    window.LineComments.Select(c => c.Indent + " " + c.Comment.Comment));
+                Assert.Null(fixture.Error);
+                window.Close();
+            }
+        }
+
         static ReviewInfo Load(MergeRequestFixture fixture, long reviewId)
         {
             return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == reviewId);
@@ -332,6 +381,26 @@ namespace PlasticAvalonia.Tests.MergeRequests
             UserGroupData IMergeRequestWindow.AskForUser(RepositorySpec repSpec)
             {
                 return new UserGroupData { Name = "dave" };
+            }
+
+            internal string NoComments;
+            internal List<CodeReviewCommentIndented> LineComments;
+            internal LineIndexedCodeReviewIcons Icons;
+
+            void IMergeRequestWindow.ShowNoComments() { NoComments = "none"; }
+            void IMergeRequestWindow.ShowNoCommentsForFile() { NoComments = "file"; }
+            void IMergeRequestWindow.ShowNoCommentsToShow() { NoComments = "line"; }
+            void IMergeRequestWindow.ShowNoCommentsSupported(string reason) { NoComments = reason; }
+            void IMergeRequestWindow.ShowIcons(LineIndexedCodeReviewIcons icons) { Icons = icons; }
+            void IMergeRequestWindow.SetIconAsSelected(int line) { }
+            void IMergeRequestWindow.SelectComment(int line, long commentId) { }
+            void IMergeRequestWindow.CleanIcons() { Icons = null; }
+
+            void IMergeRequestWindow.ShowLineComments(
+                int line, long commentId, List<CodeReviewCommentIndented> comments, SEID currentSEID)
+            {
+                NoComments = null;
+                LineComments = comments;
             }
         }
     }

@@ -13,7 +13,7 @@ using PlasticGui.WorkspaceWindow.Security;
 
 namespace PlasticGui.WorkspaceWindow.MergeRequest
 {
-    public interface IMergeRequestWindow
+    public partial interface IMergeRequestWindow
     {
         void SetReviewInfo(
             int reviewStatusId,
@@ -79,7 +79,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         }
     }
 
-    public class CodeReviewOperations :
+    public partial class CodeReviewOperations :
         IHeaderPanelOperations,
         IReviewersPanelOperations,
         IStatusPanelOperations,
