@@ -299,6 +299,16 @@ namespace AppUiFramework
             return CreateBlankImage(null);
         }
 
+        public static IImage GetBrowseRepositoryDirectoryIcon()
+        {
+            return GetDirectoryIcon();
+        }
+
+        public static IImage GetBrowseRepositoryFileIcon(string name)
+        {
+            return GetFileIcon(name);
+        }
+
         public static IImage GetDirectoryIcon(ThemeBrushes.Name tint)
         {
             return CreateBlankImage(ThemeBrushes.GetBrush(tint));

@@ -624,6 +624,8 @@ namespace PlasticGui
             FilterMenuHiddenChanges,
             FilterMenuIgnored,
             FilterMergeRequestsWatermark,
+            FilterRulesConfirmationExplanation,
+            FilterRulesConfirmationTitle,
             FilterSelectedAndRelatedBranches,
             FilterSelectedBranches,
             FilterSelectedBranchesPendingMerges,

@@ -1,6 +1,8 @@
 // Stands in for the GUI library's file diff operation: a workspace file against the revision it was loaded from, through the diff tool launcher.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
@@ -106,6 +108,60 @@ namespace PlasticGui.WorkspaceWindow.Diff
                         left, right,
                         GetRevisionName(leftPath, leftRevision),
                         GetRevisionName(rightPath, rightRevision)), null);
+                });
+        }
+
+        /// <summary>
+        /// A revision of the repository against the one before it: the item's content in the
+        /// parent of the changeset that made the revision (nothing when the item was new there).
+        /// The item is found by its id in that changeset when no path is given.
+        /// </summary>
+        public static void DiffWithPrevious(
+            WorkspaceInfo wkInfo,
+            RepositorySpec repSpec,
+            string name,
+            string cmPath,
+            long revisionId,
+            long itemId,
+            long changeset,
+            IProgressControls progressControls,
+            IToolLauncher diffLauncher,
+            IToolLauncher imageDiffLauncher)
+        {
+            RevisionInfo previous = null;
+            RevisionInfo current = null;
+            string path = cmPath;
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                delegate
+                {
+                    RepositoryData data = Store.Load(repSpec);
+                    ChangesetInfo changesetInfo = data.Changesets.Find(c => c.ChangesetId == changeset);
+                    SortedDictionary<string, string> tree = data.Trees[changeset];
+
+                    if (path == null)
+                        path = tree.Keys.First(p => Codice.CM.WorkspaceServer.Tree.TreeContent.GetItemId(p) == itemId);
+
+                    current = new RevisionInfo { Hash = tree[path], ChangesetId = changeset };
+
+                    SortedDictionary<string, string> parentTree;
+                    string parentHash;
+                    if (changesetInfo != null &&
+                        data.Trees.TryGetValue(changesetInfo.ParentId, out parentTree) &&
+                        parentTree.TryGetValue(path, out parentHash))
+                        previous = new RevisionInfo { Hash = parentHash, ChangesetId = changesetInfo.ParentId };
+                },
+                delegate
+                {
+                    if (waiter.Exception != null)
+                    {
+                        progressControls.ShowError(waiter.Exception.Message);
+                        return;
+                    }
+
+                    DiffRevisions(wkInfo, repSpec, previous, current, path, path,
+                        false, diffLauncher, imageDiffLauncher);
                 });
         }
 
