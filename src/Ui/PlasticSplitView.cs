@@ -1,34 +1,64 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Layout;
 
 using AppUiFramework.Theme;
 
 namespace PlasticAvalonia.Ui
 {
     /// <summary>
-    /// The main view on the left and an optional side view on the right, with a splitter between
-    /// them. The side view's share of the width is kept while it is hidden and shown again.
+    /// The main view on the left and an optional side view on the right (or, vertical, the main
+    /// view on top and the side view below), with a splitter between them. The side view's share
+    /// of the size is kept while it is hidden and shown again.
     /// </summary>
     internal class PlasticSplitView : Grid
     {
-        internal PlasticSplitView()
+        internal PlasticSplitView() : this(Orientation.Horizontal)
         {
-            ColumnDefinitions.Add(new ColumnDefinition(1, GridUnitType.Star));
-            ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
-            ColumnDefinitions.Add(new ColumnDefinition(0, GridUnitType.Pixel));
-
-            mSplitter = new GridSplitter();
-            mSplitter.Width = SPLITTER_WIDTH;
-            mSplitter.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
-            mSplitter.ResizeDirection = GridResizeDirection.Columns;
-            mSplitter.IsVisible = false;
-            SetColumn(mSplitter, 1);
-            Children.Add(mSplitter);
         }
 
-        internal PlasticSplitView(Control mainView) : this()
+        internal PlasticSplitView(Control mainView) : this(mainView, Orientation.Horizontal)
+        {
+        }
+
+        internal PlasticSplitView(Control mainView, Orientation orientation) : this(orientation)
         {
             SetMainView(mainView);
+        }
+
+        PlasticSplitView(Orientation orientation)
+        {
+            mbIsVertical = orientation == Orientation.Vertical;
+
+            for (int i = 0; i < 3; i++)
+            {
+                if (mbIsVertical)
+                    RowDefinitions.Add(new RowDefinition());
+                else
+                    ColumnDefinitions.Add(new ColumnDefinition());
+            }
+
+            SetSize(0, new GridLength(1, GridUnitType.Star));
+            SetSize(1, GridLength.Auto);
+            SetSize(2, new GridLength(0, GridUnitType.Pixel));
+
+            mSplitter = new GridSplitter();
+            mSplitter.Background = ThemeBrushes.GetBrush(ThemeBrushes.Name.Separator);
+            mSplitter.IsVisible = false;
+
+            if (mbIsVertical)
+            {
+                mSplitter.Height = SPLITTER_WIDTH;
+                mSplitter.ResizeDirection = GridResizeDirection.Rows;
+            }
+            else
+            {
+                mSplitter.Width = SPLITTER_WIDTH;
+                mSplitter.ResizeDirection = GridResizeDirection.Columns;
+            }
+
+            Place(mSplitter, 1);
+            Children.Add(mSplitter);
         }
 
         internal void SetMainView(Control mainView)
@@ -41,7 +71,7 @@ namespace PlasticAvalonia.Ui
             if (mainView == null)
                 return;
 
-            SetColumn(mainView, 0);
+            Place(mainView, 0);
             Children.Add(mainView);
         }
 
@@ -63,7 +93,7 @@ namespace PlasticAvalonia.Ui
             mMaxWidth = maxWidth;
             mWidthPercent = widthPercent;
 
-            SetColumn(subview, 2);
+            Place(subview, 2);
             Children.Add(subview);
             ShowSubview();
         }
@@ -86,21 +116,17 @@ namespace PlasticAvalonia.Ui
             mSubview.IsVisible = true;
             mSplitter.IsVisible = true;
 
-            ColumnDefinition mainColumn = ColumnDefinitions[0];
-            ColumnDefinition subviewColumn = ColumnDefinitions[2];
-
-            subviewColumn.MinWidth = mMinWidth;
-            subviewColumn.MaxWidth = mMaxWidth > 0 ? mMaxWidth : double.PositiveInfinity;
+            SetLimits(2, mMinWidth, mMaxWidth > 0 ? mMaxWidth : double.PositiveInfinity);
 
             if (mWidthPercent > 0 && mWidthPercent < 100)
             {
-                mainColumn.Width = new GridLength(100 - mWidthPercent, GridUnitType.Star);
-                subviewColumn.Width = new GridLength(mWidthPercent, GridUnitType.Star);
+                SetSize(0, new GridLength(100 - mWidthPercent, GridUnitType.Star));
+                SetSize(2, new GridLength(mWidthPercent, GridUnitType.Star));
                 return;
             }
 
-            mainColumn.Width = new GridLength(1, GridUnitType.Star);
-            subviewColumn.Width = new GridLength(mMinWidth, GridUnitType.Pixel);
+            SetSize(0, new GridLength(1, GridUnitType.Star));
+            SetSize(2, new GridLength(mMinWidth, GridUnitType.Pixel));
         }
 
         internal void HideSubview()
@@ -113,9 +139,9 @@ namespace PlasticAvalonia.Ui
             mSubview.IsVisible = false;
             mSplitter.IsVisible = false;
 
-            ColumnDefinitions[0].Width = new GridLength(1, GridUnitType.Star);
-            ColumnDefinitions[2].MinWidth = 0;
-            ColumnDefinitions[2].Width = new GridLength(0, GridUnitType.Pixel);
+            SetSize(0, new GridLength(1, GridUnitType.Star));
+            SetLimits(2, 0, double.PositiveInfinity);
+            SetSize(2, new GridLength(0, GridUnitType.Pixel));
         }
 
         internal bool IsSubViewVisible()
@@ -124,14 +150,49 @@ namespace PlasticAvalonia.Ui
         }
 
         /// <summary>
-        /// The side view's share of the whole width, in percent, as last laid out.
+        /// The side view's share of the whole width (height, vertical), in percent, as last laid
+        /// out.
         /// </summary>
         internal double GetSubviewSizePercent()
         {
-            if (!IsSubViewVisible() || Bounds.Width <= 0)
+            double size = mbIsVertical ? Bounds.Height : Bounds.Width;
+
+            if (!IsSubViewVisible() || size <= 0)
                 return mWidthPercent;
 
-            return ColumnDefinitions[2].ActualWidth * 100 / Bounds.Width;
+            double subviewSize = mbIsVertical ?
+                RowDefinitions[2].ActualHeight : ColumnDefinitions[2].ActualWidth;
+
+            return subviewSize * 100 / size;
+        }
+
+        void Place(Control control, int index)
+        {
+            if (mbIsVertical)
+                SetRow(control, index);
+            else
+                SetColumn(control, index);
+        }
+
+        void SetSize(int index, GridLength size)
+        {
+            if (mbIsVertical)
+                RowDefinitions[index].Height = size;
+            else
+                ColumnDefinitions[index].Width = size;
+        }
+
+        void SetLimits(int index, double min, double max)
+        {
+            if (mbIsVertical)
+            {
+                RowDefinitions[index].MinHeight = min;
+                RowDefinitions[index].MaxHeight = max;
+                return;
+            }
+
+            ColumnDefinitions[index].MinWidth = min;
+            ColumnDefinitions[index].MaxWidth = max;
         }
 
         Control mMainView;
@@ -140,6 +201,7 @@ namespace PlasticAvalonia.Ui
         double mMinWidth;
         double mMaxWidth = -1;
 
+        readonly bool mbIsVertical;
         readonly GridSplitter mSplitter;
 
         const double SPLITTER_WIDTH = 1;

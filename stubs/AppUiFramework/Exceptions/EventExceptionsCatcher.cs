@@ -78,6 +78,26 @@ namespace AppUiFramework.Exceptions
             element.Tapped -= Unwrap(element, handler);
         }
 
+        public void SetExpandedEvent(Expander expander, EventHandler<RoutedEventArgs> handler)
+        {
+            expander.Expanded += Wrap(expander, handler);
+        }
+
+        public void UnsetExpandedEvent(Expander expander, EventHandler<RoutedEventArgs> handler)
+        {
+            expander.Expanded -= Unwrap(expander, handler);
+        }
+
+        public void SetCollapsedEvent(Expander expander, EventHandler<RoutedEventArgs> handler)
+        {
+            expander.Collapsed += Wrap(expander, handler);
+        }
+
+        public void UnsetCollapsedEvent(Expander expander, EventHandler<RoutedEventArgs> handler)
+        {
+            expander.Collapsed -= Unwrap(expander, handler);
+        }
+
         public void SetPointerPressedEvent(InputElement element, EventHandler<PointerPressedEventArgs> handler)
         {
             element.PointerPressed += Wrap(element, handler);
@@ -189,6 +209,20 @@ namespace AppUiFramework.Exceptions
             HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
         {
             source.RowExpanding -= (EventHandler<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>)
+                Remove(source, handler);
+        }
+
+        public void SetRowCollapsingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowCollapsing += Wrap<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>(
+                source, handler, (sender, e) => handler(sender, e));
+        }
+
+        public void UnsetRowCollapsingEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowCollapsing -= (EventHandler<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>)
                 Remove(source, handler);
         }
 
