@@ -141,7 +141,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
                     SortedDictionary<string, string> tree = data.Trees[changeset];
 
                     if (path == null)
-                        path = tree.Keys.First(p => Codice.CM.WorkspaceServer.Tree.TreeContent.GetItemId(p) == itemId);
+                        path = tree.Keys.First(p => Revisions.GetItemId(p) == itemId);
 
                     current = new RevisionInfo { Hash = tree[path], ChangesetId = changeset };
 

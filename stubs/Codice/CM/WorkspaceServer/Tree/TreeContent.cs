@@ -24,7 +24,7 @@ namespace Codice.CM.WorkspaceServer.Tree
 
         /// <summary>
         /// A file's revision is the one of the changeset that last changed it on the way to this
-        /// changeset; a directory takes the revision of the newest file under it.
+        /// changeset; a directory's is this changeset's.
         /// </summary>
         public static TreeContent Load(RepositorySpec repSpec, long changesetId)
         {
@@ -56,50 +56,13 @@ namespace Codice.CM.WorkspaceServer.Tree
                     continue;
                 }
 
-                ChangesetInfo creator = FindCreator(data, changesets, changesetId, entry.Key, entry.Value);
                 TreeNode file = new TreeNode(
                     GetName(entry.Key),
-                    BuildFileRevision(repSpec, entry.Key, entry.Value, creator));
+                    BuildFileRevision(repSpec, data, changesets, changesetId, entry.Key));
                 parent.Children.Add(file);
             }
 
             return new TreeContent(repSpec, changesetId, root);
-        }
-
-        /// <summary>
-        /// The item id of the stand-in server: a path names its item.
-        /// </summary>
-        public static long GetItemId(string path)
-        {
-            long result = unchecked((long)14695981039346656037UL);
-            foreach (char c in path)
-                result = unchecked((result ^ c) * 1099511628211L);
-            return result;
-        }
-
-        static ChangesetInfo FindCreator(
-            RepositoryData data,
-            Dictionary<long, ChangesetInfo> changesets,
-            long changesetId,
-            string path,
-            string hash)
-        {
-            ChangesetInfo result = changesets[changesetId];
-
-            while (true)
-            {
-                ChangesetInfo parent;
-                SortedDictionary<string, string> parentTree;
-                string parentHash;
-
-                if (!changesets.TryGetValue(result.ParentId, out parent) ||
-                    !data.Trees.TryGetValue(parent.ChangesetId, out parentTree) ||
-                    !parentTree.TryGetValue(path, out parentHash) ||
-                    parentHash != hash)
-                    return result;
-
-                result = parent;
-            }
         }
 
         static TreeNode GetDirectory(
@@ -111,7 +74,7 @@ namespace Codice.CM.WorkspaceServer.Tree
 
             TreeNode parent = GetDirectory(directories, GetParentPath(path), changeset);
             result = new TreeNode(GetName(path), BuildDirectoryRevision(changeset));
-            result.RevInfo.ItemId = GetItemId(path);
+            result.RevInfo.ItemId = Revisions.GetItemId(path);
             parent.Children.Add(result);
             directories[path] = result;
             return result;
@@ -121,20 +84,26 @@ namespace Codice.CM.WorkspaceServer.Tree
         {
             RevisionInfo result = BuildRevision(changeset);
             result.Type = EnumRevisionType.enDirectory;
-            result.ItemId = GetItemId("/");
+            result.ItemId = Revisions.GetItemId("/");
             return result;
         }
 
+        /// <summary>
+        /// The revision of the changeset that last changed the file on the way to this one.
+        /// </summary>
         static RevisionInfo BuildFileRevision(
-            RepositorySpec repSpec, string path, string hash, ChangesetInfo changeset)
+            RepositorySpec repSpec,
+            RepositoryData data,
+            Dictionary<long, ChangesetInfo> changesets,
+            long changesetId,
+            string path)
         {
-            byte[] content = Store.GetBlob(repSpec, hash);
+            RevisionInfo result = Revisions.Get(data, changesetId, path);
+            byte[] content = Store.GetBlob(repSpec, result.Hash);
 
-            RevisionInfo result = BuildRevision(changeset);
             result.Type = Array.IndexOf(content, (byte)0) >= 0 ?
                 EnumRevisionType.enBinaryFile : EnumRevisionType.enTextFile;
-            result.ItemId = GetItemId(path);
-            result.Hash = hash;
+            result.BranchId = changesets[result.ChangesetId].BranchId;
             result.Size = content.Length;
             return result;
         }
