@@ -631,6 +631,8 @@ namespace PlasticGui
             FilterMenuHiddenChanges,
             FilterMenuIgnored,
             FilterMergeRequestsWatermark,
+            FilterRulesConfirmationExplanation,
+            FilterRulesConfirmationTitle,
             FilterSelectedAndRelatedBranches,
             FilterSelectedBranches,
             FilterSelectedBranchesPendingMerges,
