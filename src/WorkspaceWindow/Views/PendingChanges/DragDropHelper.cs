@@ -45,20 +45,19 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
         }
 
         /// <summary>
-        /// The rows a drag from this tree carries are its selected ones; a drag from anywhere
-        /// else carries none.
+        /// The rows a tree drag carries are the tree's selected ones; a drag of files from
+        /// outside carries none.
         /// </summary>
         internal static List<PendingChangeInfo> GetChangeInfos(
             IDataObject data, PlasticTree<PendingChangeInfo> tree)
         {
-            if (data == null || !data.Contains(DragInfo.DataFormat))
-                return null;
-
-            DragInfo dragInfo = data.Get(DragInfo.DataFormat) as DragInfo;
-            if (dragInfo == null || dragInfo.Source != tree.Source)
+            if (data == null || !data.Contains(TREE_DRAG_FORMAT))
                 return null;
 
             return tree.GetSelectedNodes();
         }
+
+        // the data format a tree grid gives the rows it drags
+        const string TREE_DRAG_FORMAT = "TreeDataGridDragInfo";
     }
 }

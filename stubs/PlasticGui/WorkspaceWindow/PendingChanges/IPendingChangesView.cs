@@ -15,6 +15,12 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         void ClearComments();
         void CleanCheckedElements(List<ChangeInfo> checkedChanges);
         void CleanLinkedTasks();
+
+        // A view that can't ask the user gets no match.
+        SearchMatchesData AskForMatches(string changePath)
+        {
+            return null;
+        }
     }
 
     public class TaskToBeLinkedData
