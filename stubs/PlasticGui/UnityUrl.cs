@@ -11,6 +11,14 @@ namespace PlasticGui
             }
         }
 
+        public static class Documentation
+        {
+            public static string SmartLocks()
+            {
+                return "https://docs.vendor.example/devops/smart-locks";
+            }
+        }
+
         public static class UnityDashboard
         {
             public static class Plastic

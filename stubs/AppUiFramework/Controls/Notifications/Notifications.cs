@@ -1,5 +1,5 @@
-// Stands in for the UI framework's window notifications: short messages that pop up in a corner
-// of the window and go away by themselves.
+// Stands in for the UI framework's window notification area: short messages that pop up in a
+// corner of the window and go away by themselves (built by ControlBuilder.Notifications).
 using System;
 
 using Avalonia.Controls;
@@ -7,39 +7,6 @@ using Avalonia.Controls.Notifications;
 
 namespace AppUiFramework.Controls.Notifications
 {
-    public static class Notifications
-    {
-        public enum IconType
-        {
-            Information,
-            Success,
-            Warning,
-            Error
-        }
-
-        public static INotification Create(string message, IconType iconType)
-        {
-            return new Notification(null, message, ToNotificationType(iconType), TimeSpan.FromSeconds(DURATION_SECONDS));
-        }
-
-        static NotificationType ToNotificationType(IconType iconType)
-        {
-            switch (iconType)
-            {
-                case IconType.Success:
-                    return NotificationType.Success;
-                case IconType.Warning:
-                    return NotificationType.Warning;
-                case IconType.Error:
-                    return NotificationType.Error;
-                default:
-                    return NotificationType.Information;
-            }
-        }
-
-        const int DURATION_SECONDS = 4;
-    }
-
     public class WindowNotificationControl : WindowNotificationManager
     {
         protected override Type StyleKeyOverride { get { return typeof(WindowNotificationManager); } }
