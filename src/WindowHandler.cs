@@ -11,7 +11,6 @@ using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.WebApi;
-using MacOS.Menu;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.Common.Avalonia;
 using PlasticAvalonia.WorkspaceWindow.Topbar;

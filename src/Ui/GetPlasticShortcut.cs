@@ -1,5 +1,7 @@
 using Avalonia.Input;
 
+using PlasticGui;
+
 namespace PlasticAvalonia.Ui
 {
     /// <summary>
@@ -47,6 +49,32 @@ namespace PlasticAvalonia.Ui
         internal static KeyGesture ForBinType() { return CtrlShift(Key.B); }
         internal static KeyGesture ForTxtType() { return CtrlShift(Key.T); }
         internal static KeyGesture ForAppMenuPreferences() { return Ctrl(Key.OemComma); }
+
+        /// <summary>
+        /// Ctrl+1 to Ctrl+9 show the workspace views in the sidebar's order, Ctrl+Alt+R and
+        /// Ctrl+Alt+W the repositories and workspaces; the companion app has none of them.
+        /// </summary>
+        internal static KeyGesture ForShowView(ViewType viewType, PlasticFlavor flavor)
+        {
+            if (flavor.IsGluon())
+                return null;
+
+            switch (viewType)
+            {
+                case ViewType.ItemsView: return Ctrl(Key.D1);
+                case ViewType.PendingChangesView: return Ctrl(Key.D2);
+                case ViewType.BranchExplorer: return Ctrl(Key.D3);
+                case ViewType.ChangesetsView: return Ctrl(Key.D4);
+                case ViewType.BranchesView: return Ctrl(Key.D5);
+                case ViewType.LabelsView: return Ctrl(Key.D6);
+                case ViewType.AttributesView: return Ctrl(Key.D7);
+                case ViewType.CodeReviewsView: return Ctrl(Key.D8);
+                case ViewType.SyncView: return Ctrl(Key.D9);
+                case ViewType.Repositories: return new KeyGesture(Key.R, KeyModifiers.Control | KeyModifiers.Alt);
+                case ViewType.Workspaces: return new KeyGesture(Key.W, KeyModifiers.Control | KeyModifiers.Alt);
+                default: return null;
+            }
+        }
 
         static KeyGesture Ctrl(Key key)
         {

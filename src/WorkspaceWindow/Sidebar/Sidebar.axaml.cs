@@ -19,9 +19,7 @@ using PlasticAvalonia.Preferences.IssueTrackers;
 using Avalonia.Input.Platform;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
-using PlasticAvalonia.Ui.ModalWindow;
 using PlasticAvalonia.WorkspaceWindow.Views;
-using PlasticAvalonia.WorkspaceWindow.Views.Commits;
 using PlasticAvalonia.WorkspaceWindow.Views.Items;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
@@ -35,8 +33,6 @@ using PlasticGui.Help;
 using PlasticGui.Help.Tutorial;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Merge;
-using PlasticGui.WorkspaceWindow.QueryViews.Revisions;
-using PlasticGui.WorkspaceWindow.Login;
 using PlasticGui.Gui;
 using PlasticGui.WorkspaceWindow.BranchExplorer;
 using PlasticGui.WorkspaceWindow.MergeRequest;
@@ -46,7 +42,6 @@ using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 using PlasticGui.WorkspaceWindow.QueryViews.MergeRequests;
 using PlasticGui.WorkspaceWindow.Merge.MergeInProgress;
 
-using PlasticAvalonia.Ui.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Topbar;
 
 using SidebarSettings = PlasticGui.WorkspaceWindow.SidebarSettings;
@@ -56,7 +51,6 @@ using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
 using PlasticAvalonia.Ui;
 using Avalonia.Controls.ApplicationLifetimes;
-using ColorTextBlock.Avalonia;
 
 namespace PlasticAvalonia.WorkspaceWindow.Sidebar
 {
@@ -81,6 +75,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Sidebar
         internal ViewType CurrentViewType { get { return mCurrentViewType; } }
         internal WindowStatusBar StatusBar { get { return mStatusBar;  } }
         internal Panel ViewContainer { get { return mViewContainer; } }
+        internal WorkspaceInfo WkInfo { get { return mWkInfo; } }
 
         internal PendingChangesUpdater PendingChangesUpdater { get { return mPendingChangesUpdater; } }
         internal IncomingChangesUpdater IncomingChangesUpdater { get { return mIncomingChangesUpdater; } }

@@ -4,9 +4,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
 {
     /// <summary>
     /// A view that shows its own main content or, on top of it, another view opened from it (for
-    /// example the changesets of a branch); ShowMainView goes back to its own content.
+    /// example the changesets of a branch); ShowMainView goes back to its own content. It is a
+    /// panel, as the sidebar hosts its views.
     /// </summary>
-    internal class OverlappedView : UserControl
+    internal class OverlappedView : Panel
     {
         internal Control MainView { get; set; }
 
@@ -15,13 +16,21 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
         internal void ShowMainView()
         {
             mOverlappedContent = null;
-            Content = MainView;
+            ShowContent(MainView);
         }
 
         internal void ShowOverlappedView(Control view)
         {
             mOverlappedContent = view;
-            Content = view;
+            ShowContent(view);
+        }
+
+        void ShowContent(Control content)
+        {
+            Children.Clear();
+
+            if (content != null)
+                Children.Add(content);
         }
 
         Control mOverlappedContent;

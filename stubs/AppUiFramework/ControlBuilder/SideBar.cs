@@ -1,10 +1,25 @@
 // Stands in for the UI framework's side bar factory: the flat buttons of the top and side bars.
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 
 namespace AppUiFramework.ControlBuilder
 {
     public static class SideBar
     {
+        public static TabStrip CreateSideBar()
+        {
+            TabStrip result = new TabStrip();
+            result.Classes.Add("sidebar");
+            return result;
+        }
+
+        public static TabStripItem CreateSideBarItem()
+        {
+            TabStripItem result = new TabStripItem();
+            result.Classes.Add("sidebar");
+            return result;
+        }
+
         public static Button CreateSideBarButton()
         {
             Button result = new Button();
