@@ -17,12 +17,14 @@ namespace AppUiFramework
             ActionRefreshBlue,
             ArrowLeft,
             ArrowRight,
+            Attributes,
             BoldCheck,
             BrExHome,
             BrExSettings,
             BrExZoomIn,
             BrExZoomOut,
             Branch,
+            BranchExplorer,
             BranchIcon,
             BranchesExcluded,
             BtnCopyToClipboard,
@@ -34,6 +36,7 @@ namespace AppUiFramework
             ButtonRefresh,
             CancelSearch,
             Changeset,
+            Changesets,
             CheckTag,
             Clock,
             CodeReview,
@@ -43,6 +46,7 @@ namespace AppUiFramework
             CodeReviewReload,
             CodeReviewReview,
             CodeReviewStatus,
+            CodeReviews,
             Collapse,
             CollapseLeft,
             CollapseRight,
@@ -120,13 +124,16 @@ namespace AppUiFramework
             ItemCommentsForSelectedFileEmpty,
             Label,
             Label16,
+            Labels,
             LeftArrow,
             Link,
             LinkExternal,
             LupaButtonNormal,
+            Merge,
             MergeHasConflicts,
             MergeLinkDelete,
             MergeOutdated,
+            MergeRequest,
             MergeRequestClosedIcon,
             MergeRequestIcon,
             MergeRequestMergedIcon,
@@ -140,6 +147,7 @@ namespace AppUiFramework
             NewVersionIcon,
             NoChanges,
             NoReviewersYet,
+            None,
             NotificationBell,
             NotificationsIcon,
             OfflineFile,
@@ -157,6 +165,7 @@ namespace AppUiFramework
             PreferencesDisabled,
             ProcessInfo,
             ProjectBlankSlate,
+            ProjectExplorer,
             QuestionIcon,
             QuestionOutline,
             Refresh,
@@ -190,10 +199,13 @@ namespace AppUiFramework
             StatusRefresh,
             StatusSuccessMedium,
             StatusWarning,
+            SyncView,
+            SyncView_Highlighted,
             TableElemStatusUnknown,
             ToolbarHelp,
             TopbarOptions,
             Trash,
+            TreeView,
             UserGroup,
             VfsFile,
             ViewModeList,
@@ -203,7 +215,7 @@ namespace AppUiFramework
             WarningIconEmbedded,
             WarningXL,
             WizardSuccess,
-            WkHelpIcon,
+            WkHelpIcon
         }
 
         public static IImage GetImage(Name name)
@@ -297,6 +309,16 @@ namespace AppUiFramework
         public static IImage GetDirectoryIcon()
         {
             return CreateBlankImage(null);
+        }
+
+        public static IImage GetBrowseRepositoryDirectoryIcon()
+        {
+            return GetDirectoryIcon();
+        }
+
+        public static IImage GetBrowseRepositoryFileIcon(string name)
+        {
+            return GetFileIcon(name);
         }
 
         public static IImage GetDirectoryIcon(ThemeBrushes.Name tint)
