@@ -23,5 +23,14 @@ namespace AppUiFramework.DataGrid
             grid.RowSelection.Select(grid.Rows.RowIndexToModelIndex(row));
             return true;
         }
+
+        public static bool SelectRow(ListBox list, int row)
+        {
+            if (row < 0 || row >= list.ItemCount)
+                return false;
+
+            list.SelectedIndex = row;
+            return true;
+        }
     }
 }

@@ -34,14 +34,14 @@ namespace PlasticGui.Diff
     public static class DiffTreeSelection
     {
         // The selected row's node; null when no row is that item's.
-        public static IPlasticTreeNode SelectEntry(TreeDataGrid tree, DiffViewEntryDescriptor itemToSelect)
+        public static IPlasticTreeNode SelectEntry(ListBox tree, DiffViewEntryDescriptor itemToSelect)
         {
             int index = FindClientDiff.IndexByDescriptor(tree, itemToSelect);
 
             if (index < 0 || !DataGridOperations.SelectRow(tree, index))
                 return null;
 
-            return tree.Rows[index].Model as IPlasticTreeNode;
+            return tree.Items[index] as IPlasticTreeNode;
         }
     }
 }

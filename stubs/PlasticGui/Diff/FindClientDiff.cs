@@ -11,19 +11,19 @@ namespace PlasticGui.Diff
 {
     public static class FindClientDiff
     {
-        public static object ByDescriptor(TreeDataGrid tree, DiffViewEntryDescriptor descriptor)
+        public static object ByDescriptor(ListBox tree, DiffViewEntryDescriptor descriptor)
         {
             int index = IndexByDescriptor(tree, descriptor);
             return index < 0 ? null : GetDiff(tree, index);
         }
 
         // -1 when no row is that item's
-        public static int IndexByDescriptor(TreeDataGrid tree, DiffViewEntryDescriptor descriptor)
+        public static int IndexByDescriptor(ListBox tree, DiffViewEntryDescriptor descriptor)
         {
-            if (descriptor == null || tree.Rows == null)
+            if (descriptor == null)
                 return -1;
 
-            for (int i = 0; i < tree.Rows.Count; i++)
+            for (int i = 0; i < tree.ItemCount; i++)
             {
                 ClientDiffInfo diff = GetDiff(tree, i);
 
@@ -34,12 +34,9 @@ namespace PlasticGui.Diff
             return -1;
         }
 
-        public static object ByRevision(TreeDataGrid tree, RepId repId, long revisionId)
+        public static object ByRevision(ListBox tree, RepId repId, long revisionId)
         {
-            if (tree.Rows == null)
-                return null;
-
-            for (int i = 0; i < tree.Rows.Count; i++)
+            for (int i = 0; i < tree.ItemCount; i++)
             {
                 ClientDiffInfo diff = GetDiff(tree, i);
 
@@ -58,9 +55,9 @@ namespace PlasticGui.Diff
             return null;
         }
 
-        static ClientDiffInfo GetDiff(TreeDataGrid tree, int index)
+        static ClientDiffInfo GetDiff(ListBox tree, int index)
         {
-            return tree.Rows[index].Model as ClientDiffInfo;
+            return tree.Items[index] as ClientDiffInfo;
         }
     }
 }
