@@ -395,6 +395,10 @@ namespace PlasticAvalonia.Tests.MergeRequests
             void IMergeRequestWindow.SetIconAsSelected(int line) { }
             void IMergeRequestWindow.SelectComment(int line, long commentId) { }
             void IMergeRequestWindow.CleanIcons() { Icons = null; }
+            void IMergeRequestWindow.UpdateCurrentLineComments(List<CodeReviewCommentIndented> comments) { LineComments = comments; }
+            void IMergeRequestWindow.HandleUnsavedComment(out bool cancel) { cancel = false; }
+            void IMergeRequestWindow.ShowIconsBar() { }
+            void IMergeRequestWindow.HideIconsBar() { }
 
             void IMergeRequestWindow.ShowLineComments(
                 int line, long commentId, List<CodeReviewCommentIndented> comments, SEID currentSEID)

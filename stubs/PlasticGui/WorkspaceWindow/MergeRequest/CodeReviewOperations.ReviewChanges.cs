@@ -20,6 +20,10 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         void ShowNoCommentsToShow();
         void ShowNoCommentsSupported(string reason);
         void ShowLineComments(int line, long commentId, List<CodeReviewCommentIndented> comments, SEID currentSEID);
+        void UpdateCurrentLineComments(List<CodeReviewCommentIndented> comments);
+        void HandleUnsavedComment(out bool cancel);
+        void ShowIconsBar();
+        void HideIconsBar();
         void ShowIcons(LineIndexedCodeReviewIcons icons);
         void SetIconAsSelected(int line);
         void SelectComment(int line, long commentId);
@@ -44,9 +48,26 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 mReviewInfo.TargetId == workingBrId && Equals(mRepSpec, repSpec);
         }
 
+        // The line shown keeps its view, with its comments as they are now.
         void IReviewChangesPanelOperations.LoadComments()
         {
-            LoadLineComments(mCurrentRevisionId, mCurrentLine, -1);
+            if (mCurrentRevisionId == -1 || mReviewInfo == null)
+                return;
+
+            long revisionId = mCurrentRevisionId;
+            List<CodeReviewCommentInfo> comments = null;
+
+            RunOnServer(() => comments = ReadLineComments(revisionId), () =>
+            {
+                if (revisionId != mCurrentRevisionId)
+                    return;
+
+                mLineComments = comments;
+                mWindow.ShowIcons(LineIndexedCodeReviewIcons.Build(comments));
+
+                if (mCurrentLine >= 0)
+                    mWindow.UpdateCurrentLineComments(GetThreads(mCurrentLine));
+            });
         }
 
         void IUpdateReviewCommentsOperations.UpdateReviewComments(DiffViewEntry entry)
@@ -64,11 +85,13 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             if (mCurrentRevisionId == -1)
             {
                 mWindow.CleanIcons();
+                mWindow.HideIconsBar();
                 mWindow.ShowNoCommentsSupported(PlasticLocalization.GetString(
                     PlasticLocalization.Name.CodeReviewCommentsNotSupported));
                 return;
             }
 
+            mWindow.ShowIconsBar();
             LoadLineComments(mCurrentRevisionId, -1, -1);
         }
 
@@ -80,13 +103,16 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
         void ICodeReviewIconsBarListener.OnCommentIconClicked(int line, long commentId)
         {
+            if (IsCanceledByUnsavedComment())
+                return;
+
             ShowLine(line, commentId);
         }
 
         // A line with no comments gets a new one to write.
         void ICodeReviewIconsBarListener.OnLineClicked(int line)
         {
-            if (mCurrentRevisionId == -1)
+            if (mCurrentRevisionId == -1 || IsCanceledByUnsavedComment())
                 return;
 
             mCurrentLine = line;
@@ -164,6 +190,13 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             ShowLine(mCurrentLine, -1);
         }
 
+        bool IsCanceledByUnsavedComment()
+        {
+            bool cancel;
+            mWindow.HandleUnsavedComment(out cancel);
+            return cancel;
+        }
+
         // The line's threads with the given comment selected; with none, what the file has.
         void ShowLine(int line, long commentId)
         {
@@ -200,16 +233,9 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             if (revisionId == -1 || mReviewInfo == null)
                 return;
 
-            long reviewId = mReviewInfo.Id;
             List<CodeReviewCommentInfo> comments = null;
 
-            RunOnServer(() =>
-            {
-                StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
-                comments = data.ReviewComments
-                    .Where(c => c.ReviewId == reviewId && c.RevisionId == revisionId && c.Location != null)
-                    .Select(c => ToCommentInfo(c, data.Info.Id)).ToList();
-            },
+            RunOnServer(() => comments = ReadLineComments(revisionId),
             () =>
             {
                 if (revisionId != mCurrentRevisionId)
@@ -235,6 +261,16 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
                 LoadLineComments(revisionId, line, commentId);
             });
+        }
+
+        List<CodeReviewCommentInfo> ReadLineComments(long revisionId)
+        {
+            long reviewId = mReviewInfo.Id;
+            StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
+
+            return data.ReviewComments
+                .Where(c => c.ReviewId == reviewId && c.RevisionId == revisionId && c.Location != null)
+                .Select(c => ToCommentInfo(c, data.Info.Id)).ToList();
         }
 
         static CodeReviewCommentInfo ToCommentInfo(StandInServer.ReviewCommentData data, long repId)
