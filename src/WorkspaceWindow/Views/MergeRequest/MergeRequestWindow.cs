@@ -33,8 +33,6 @@ using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary;
 using PlasticGui.Diff;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Security;
-using PlasticGui.Help.Menu;
-using PlasticAvalonia.WorkspaceWindow.GetSelectorRepSpec;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Header;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
 using static PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.FileChangeCommentPanel;

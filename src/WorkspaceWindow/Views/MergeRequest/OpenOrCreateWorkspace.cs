@@ -27,7 +27,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest
     /// Opens a workspace on a repository, reusing an existing one when found and otherwise asking
     /// the user to create one, then optionally switches it to a branch or changeset.
     /// </summary>
-    internal static partial class OpenOrCreateWorkspace
+    internal static class OpenOrCreateWorkspace
     {
         internal delegate void WorkspaceOpenedDelegate(PlasticWindow plasticWindow, WorkspaceInfo wkInfo);
 

@@ -13,7 +13,7 @@ using PlasticGui.WorkspaceWindow.Security;
 
 namespace PlasticGui.WorkspaceWindow.MergeRequest
 {
-    public interface IMergeRequestWindow
+    public partial interface IMergeRequestWindow
     {
         void SetReviewInfo(
             int reviewStatusId,
@@ -55,7 +55,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         void HideBranch();
     }
 
-    public interface IHeaderPanelOperations
+    public partial interface IHeaderPanelOperations
     {
         void ReloadReview();
     }
@@ -79,12 +79,13 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         }
     }
 
-    public class CodeReviewOperations :
+    public partial class CodeReviewOperations :
         IHeaderPanelOperations,
         IReviewersPanelOperations,
         IStatusPanelOperations,
         ICompletedMergeRequestStatusPanelOperations,
-        IConversationDetailsPanelOperations
+        IConversationDetailsPanelOperations,
+        IEmailSubscriptionStatusOperations
     {
         public bool IsMergeRequest { get { return mReviewInfo != null && mReviewInfo.IsMergeRequest; } }
         public ReviewInfo ReviewInfo { get { return mReviewInfo; } }
@@ -115,6 +116,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
         public void LoadReview()
         {
+            LoadSubscriptionAndSubtitle();
+
             ReviewInfo review = null;
             string currentUser = null;
             BranchInfo reviewedBranch = null;

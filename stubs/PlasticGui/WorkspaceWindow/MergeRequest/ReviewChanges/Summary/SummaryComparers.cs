@@ -48,4 +48,28 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary
 
         readonly string mColumnName;
     }
+
+    public class SummaryChangeComparer : IComparer<CommentSummaryData.Change>
+    {
+        public SummaryChangeComparer(string columnName)
+        {
+            mColumnName = columnName;
+        }
+
+        public int Compare(CommentSummaryData.Change x, CommentSummaryData.Change y)
+        {
+            if (mColumnName == PlasticLocalization.GetString(PlasticLocalization.Name.ModifiedDateColumn))
+                return x.ModifiedDate.CompareTo(y.ModifiedDate);
+
+            if (mColumnName == PlasticLocalization.GetString(PlasticLocalization.Name.ModifiedByColumn))
+                return string.Compare(x.Owner.Name, y.Owner.Name, StringComparison.CurrentCultureIgnoreCase);
+
+            if (mColumnName == PlasticLocalization.GetString(PlasticLocalization.Name.Status))
+                return x.ChangeStatus.CompareTo(y.ChangeStatus);
+
+            return string.Compare(x.ChangeText, y.ChangeText, StringComparison.CurrentCultureIgnoreCase);
+        }
+
+        readonly string mColumnName;
+    }
 }

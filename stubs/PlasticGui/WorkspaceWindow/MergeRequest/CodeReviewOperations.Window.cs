@@ -1,0 +1,202 @@
+// Stand-in for the GUI library's review controller as the review window uses it: the line comment
+// and summary callbacks of the window, its header link and help, the merge destination subtitle
+// and the current user's e-mail subscription.
+using System.Collections.Generic;
+using System.Linq;
+
+using AppUiFramework.Help;
+using Codice.Client.Common;
+using Codice.Client.Common.Threading;
+using Codice.CM.Client.Differences.CodeReview;
+using Codice.CM.Common;
+using PlasticGui.Diff;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
+using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
+using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary;
+
+namespace PlasticGui.WorkspaceWindow.MergeRequest
+{
+    // A window without the changes tab or the subscription card leaves these callbacks out.
+    public partial interface IMergeRequestWindow
+    {
+        void ShowNoComments() { }
+        void ShowNoCommentsForFile() { }
+        void ShowNoCommentsToShow() { }
+        void ShowNoCommentsSupported(string reason) { }
+        void ShowLineComments(
+            int line, long commentId, List<CodeReviewCommentIndented> comments, SEID currentSEID) { }
+        void UpdateCurrentLineComments(List<CodeReviewCommentIndented> comments) { }
+        void ShowIcons(LineIndexedCodeReviewIcons icons) { }
+        void SetIconAsSelected(int line) { }
+        void SelectComment(int line, long commentId) { }
+        void CleanIcons() { }
+        void ShowCommentSummary(CommentSummaryData data) { }
+        void SetPendingComments(int numOfOwnPendingChanges, int numOfOwnPendingQuestions) { }
+        void HandleUnsavedComment(out bool cancel) { cancel = false; }
+        void ShowIconsBar() { }
+        void HideIconsBar() { }
+        void SelectCommentOnTextBoxAtLine(DiffViewEntry entry, int line, long commentId) { }
+        void EnableSubscriptionButton() { }
+        void DisableSubscriptionButton() { }
+        void SetEmailSubscriptionStatusPanelVisibility(bool isVisible) { }
+        void SetSubscriptionStatus(SubscriptionStatus status) { }
+        void SetSubtitle(
+            string leadingText,
+            long sourceBranchId,
+            List<BranchInfo> destinationBranches,
+            long selectedDestinationBranchId,
+            bool isDestinationEditable) { }
+        void RedrawConversationCommentItemPaths() { }
+    }
+
+    public partial interface IHeaderPanelOperations
+    {
+        string GetCodeReviewLink();
+        void ShowHelpForCodeReview(bool showAlways);
+    }
+
+    public partial class CodeReviewOperations
+    {
+        // The preview factory is the changes tab's own; the controller reads no previews.
+        public CodeReviewOperations(
+            GuiHelpEvents guiHelpEvents,
+            IMergeRequestWindow window,
+            object previewGeneratorFactory,
+            IGetDifferences getDifferences,
+            IProgressControls progressControls,
+            IProgressControls progressControlsWithOverlay,
+            GuiMessage.IGuiMessage guiMessage)
+            : this(guiHelpEvents, window, progressControls, guiMessage)
+        {
+            mGetDifferences = getDifferences;
+            mProgressControlsWithOverlay = progressControlsWithOverlay;
+        }
+
+        public void Initialize(
+            RepositorySpec repSpec,
+            RepObjectInfo repObjectInfo,
+            ReviewInfo reviewInfo,
+            BranchResolver brResolver,
+            HelpPanel helpPanel,
+            CodeReviewState state,
+            IRefreshableCodeReviewWindow reviewWindow,
+            IRefreshableView codeReviewsViewRefresher,
+            IWorkspaceWindow workspaceWindow)
+        {
+            Initialize(repSpec, repObjectInfo, reviewInfo, codeReviewsViewRefresher);
+            mHelpPanel = helpPanel;
+            mState = state;
+            mWorkspaceWindow = workspaceWindow;
+        }
+
+        string IHeaderPanelOperations.GetCodeReviewLink()
+        {
+            return GetCodeReviewPlasticLink.From(
+                mRepSpec, mReviewInfo.Id, false, mReviewInfo.IsMergeRequest);
+        }
+
+        void IHeaderPanelOperations.ShowHelpForCodeReview(bool showAlways)
+        {
+            if (mHelpPanel == null)
+                return;
+
+            if (!showAlways)
+            {
+                mHelpPanel.Hide();
+                return;
+            }
+
+            mHelpPanel.Show(
+                ViewType.MergeRequestWindow,
+                PlasticLocalization.GetString(PlasticLocalization.Name.CodeReviewHelp),
+                new List<KeyValuePair<string, PlasticGui.Help.Actions.HelpAction>>());
+        }
+
+        void IEmailSubscriptionStatusOperations.SubscribeCurrentUser()
+        {
+            ChangeSubscription(() => StandInServer.Reviews.Subscribe(
+                mRepSpec, mReviewInfo.Id, GetCurrentUser()));
+        }
+
+        void IEmailSubscriptionStatusOperations.UnsubscribeCurrentUser()
+        {
+            ChangeSubscription(() => StandInServer.Reviews.Unsubscribe(
+                mRepSpec, mReviewInfo.Id, GetCurrentUser()));
+        }
+
+        void ChangeSubscription(System.Action serverOperation)
+        {
+            mWindow.DisableSubscriptionButton();
+
+            RunOnServer(serverOperation, LoadSubscriptionAndSubtitle);
+        }
+
+        // The subtitle tells which branch a merge request merges into; the destination can change
+        // while it is not merged or closed.
+        void LoadSubscriptionAndSubtitle()
+        {
+            ReviewInfo review = null;
+            StandInServer.ReviewSubscriptionData subscription = null;
+            List<BranchInfo> branches = null;
+
+            RunOnServer(() =>
+            {
+                StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
+                review = StandInServer.Reviews.Get(data, mReviewInfo.Id);
+                subscription = StandInServer.Reviews.GetSubscription(
+                    mRepSpec, review.Id, GetCurrentUser());
+                branches = data.Branches.Where(b => !b.IsHidden || b.Id == review.MergeDestinationBranchId)
+                    .OrderBy(b => b.Name, System.StringComparer.Ordinal).ToList();
+            },
+            () =>
+            {
+                mWindow.SetEmailSubscriptionStatusPanelVisibility(true);
+                mWindow.SetSubscriptionStatus(new SubscriptionStatus(
+                    true, subscription != null, GetReason(subscription)));
+                mWindow.EnableSubscriptionButton();
+
+                BranchInfo source = review.TargetType == ObjectType.Branch ?
+                    branches.FirstOrDefault(b => b.Id == review.TargetId) : null;
+
+                if (!review.IsMergeRequest || source == null)
+                {
+                    mWindow.SetSubtitle(null, -1, new List<BranchInfo>(), -1, false);
+                    return;
+                }
+
+                mWindow.SetSubtitle(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.MergeRequestSubtitle, source.Name),
+                    source.Id,
+                    branches.Where(b => b.Id != source.Id).ToList(),
+                    review.MergeDestinationBranchId,
+                    review.MergeRequestStatus != MergeRequestStatus.Merged &&
+                    review.MergeRequestStatus != MergeRequestStatus.Closed);
+            });
+        }
+
+        static ObjectSubscriptionReason GetReason(StandInServer.ReviewSubscriptionData subscription)
+        {
+            if (subscription == null)
+                return ObjectSubscriptionReason.Unknown;
+
+            switch (subscription.Reason)
+            {
+                case StandInServer.Reviews.CREATES:
+                    return ObjectSubscriptionReason.ActorCreatesObject;
+                case StandInServer.Reviews.PARTICIPATES:
+                    return ObjectSubscriptionReason.ActorParticipates;
+                case StandInServer.Reviews.WATCHER:
+                    return ObjectSubscriptionReason.Watcher;
+                default:
+                    return ObjectSubscriptionReason.OldSubscriptionUnknownReason;
+            }
+        }
+
+        HelpPanel mHelpPanel;
+        CodeReviewState mState;
+        IWorkspaceWindow mWorkspaceWindow;
+        IGetDifferences mGetDifferences;
+        IProgressControls mProgressControlsWithOverlay;
+    }
+}
