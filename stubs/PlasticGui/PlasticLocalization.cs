@@ -292,6 +292,7 @@ namespace PlasticGui
             CommentHeaderTitle,
             CommentLabel,
             CommentSummaryHeader,
+            CommentSummaryTitle,
             CommentTimelineLastWeek,
             CommentTimelineMoreThanAWeekAgo,
             CommentTimelineToday,

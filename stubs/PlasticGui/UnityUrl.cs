@@ -27,6 +27,19 @@ namespace PlasticGui
                 {
                     return "https://dashboard.vendor.example/devops";
                 }
+
+                public static string GetForConfigureOrganizationSettings(string organization)
+                {
+                    return Get() + "/organizations/" + System.Uri.EscapeDataString(organization) + "/settings";
+                }
+
+                public static string GetForConfigureRepositorySettings(
+                    string organization, string projectGuid, string repositoryName)
+                {
+                    return Get() + "/organizations/" + System.Uri.EscapeDataString(organization) +
+                        "/projects/" + projectGuid + "/repositories/" +
+                        System.Uri.EscapeDataString(repositoryName) + "/settings";
+                }
             }
         }
     }

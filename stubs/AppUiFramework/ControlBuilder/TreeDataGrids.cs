@@ -18,6 +18,32 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        /// <summary>
+        /// The cell is built once and reused for whatever row it shows; with bStretch it takes
+        /// the whole width.
+        /// </summary>
+        public static TemplateColumn<T> CreateTemplateColumn<T>(Func<Control> buildCell, bool bStretch)
+        {
+            return new TemplateColumn<T>(
+                string.Empty,
+                new FuncDataTemplate<T>((item, scope) => buildCell(), true),
+                null,
+                bStretch ? new GridLength(1, GridUnitType.Star) : GridLength.Auto);
+        }
+
+        // A grid greyed out while it is disabled.
+        public static void AddDisabledClass(TreeDataGrid treeDataGrid)
+        {
+            treeDataGrid.Classes.Add(DISABLED_CLASS);
+        }
+
+        public static void RemoveDisabledClass(TreeDataGrid treeDataGrid)
+        {
+            treeDataGrid.Classes.Remove(DISABLED_CLASS);
+        }
+
+        const string DISABLED_CLASS = "disabled";
+
         public static TemplateColumn<T> CreateTemplateColumn<T>(Func<T, Control> buildCell)
         {
             return new TemplateColumn<T>(

@@ -63,6 +63,16 @@ namespace AppUiFramework.Controls
             mSegments[segment].Classes.Add(styleClass);
         }
 
+        public void AddClassToSegment(string styleClass, int segment)
+        {
+            AddClassToSegment(segment, styleClass);
+        }
+
+        public void SetTooltip(string tooltip, int segment)
+        {
+            SetTooltip(segment, tooltip);
+        }
+
         public void SetTooltip(int segment, string tooltip)
         {
             ToolTip.SetTip(mSegments[segment], tooltip);

@@ -1,5 +1,6 @@
 // Stands in for the UI framework's label with links: the text runs in a wrapping row, each
 // "{n}" in it becoming a flat button with the n-th link text that runs the n-th action.
+using System.Linq;
 using System.Text.RegularExpressions;
 
 using Avalonia.Controls;
@@ -38,6 +39,12 @@ namespace AppUiFramework.Controls
         public static Control BuildForMessageBox(MultiLinkLabelData data)
         {
             return new MultiLinkLabel(data);
+        }
+
+        public void Dispose()
+        {
+            foreach (Button button in Children.OfType<Button>())
+                mEventExceptionsCatcher.UnsetClickEvent(button, LinkButton_Click);
         }
 
         void LinkButton_Click(object sender, RoutedEventArgs e)

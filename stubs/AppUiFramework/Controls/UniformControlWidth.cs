@@ -15,6 +15,35 @@ namespace AppUiFramework.Controls
             control.MinWidth = System.Math.Max(minWidth, control.DesiredSize.Width);
         }
 
+        /// <summary>
+        /// The width also fits any of the given texts, which the first control may show later.
+        /// </summary>
+        public static void MakeUniformWidths(string[] otherTexts, params Control[] controls)
+        {
+            MakeUniformWidths(controls);
+
+            ContentControl first = controls.Length == 0 ? null : controls[0] as ContentControl;
+
+            if (first == null)
+                return;
+
+            object content = first.Content;
+            double width = first.MinWidth;
+            first.MinWidth = 0;
+
+            foreach (string text in otherTexts)
+            {
+                first.Content = text;
+                first.Measure(Size.Infinity);
+                width = System.Math.Max(width, first.DesiredSize.Width);
+            }
+
+            first.Content = content;
+
+            foreach (Control control in controls)
+                control.MinWidth = width;
+        }
+
         public static void MakeUniformWidths(params Control[] controls)
         {
             double width = 0;

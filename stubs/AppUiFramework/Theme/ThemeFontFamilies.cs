@@ -12,6 +12,7 @@ namespace AppUiFramework.Theme
             Overlock,
             Monospace,
             MonospacedFont,
+            Consola10,
             Default,
             SegoeUi,
             Text
@@ -23,6 +24,7 @@ namespace AppUiFramework.Theme
             {
                 case Name.Monospace:
                 case Name.MonospacedFont:
+                case Name.Consola10:
                     return new FontFamily("monospace");
                 default:
                     return FontFamily.Default;

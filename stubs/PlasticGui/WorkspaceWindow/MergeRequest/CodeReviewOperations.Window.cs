@@ -50,6 +50,11 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         void RedrawConversationCommentItemPaths() { }
     }
 
+    public partial interface IConversationDetailsPanelOperations
+    {
+        void UnhideBranch();
+    }
+
     public partial interface IHeaderPanelOperations
     {
         string GetCodeReviewLink();
@@ -111,6 +116,15 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 ViewType.MergeRequestWindow,
                 PlasticLocalization.GetString(PlasticLocalization.Name.CodeReviewHelp),
                 new List<KeyValuePair<string, PlasticGui.Help.Actions.HelpAction>>());
+        }
+
+        void IConversationDetailsPanelOperations.UnhideBranch()
+        {
+            if (mReviewInfo.TargetType != ObjectType.Branch)
+                return;
+
+            RunAndReload(() => StandInServer.Repository.SetBranchHidden(
+                mRepSpec, mReviewInfo.TargetId, false));
         }
 
         void IEmailSubscriptionStatusOperations.SubscribeCurrentUser()

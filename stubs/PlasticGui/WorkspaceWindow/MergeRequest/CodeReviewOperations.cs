@@ -37,7 +37,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         UserGroupData AskForUser(RepositorySpec repSpec);
     }
 
-    public interface IConversationDetailsPanelOperations
+    public partial interface IConversationDetailsPanelOperations
     {
         void AddComment(string text, IProgressControls progressControls, System.Action afterAction);
         void AddReplyComment(

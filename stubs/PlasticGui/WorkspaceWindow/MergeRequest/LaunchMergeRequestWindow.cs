@@ -1,5 +1,8 @@
-// Stand-in for the GUI library's opening of a code review window from its plastic link: the
-// review is read from the server and handed to the launcher.
+// Stand-in for the GUI library's opening of a code review window from its plastic link (a review
+// link with its id; "tab=changes" opens the changes tab): the review is read from the server and
+// handed to the launcher.
+using System;
+
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
@@ -19,7 +22,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             long reviewId;
             bool bShowReviewChangesTab;
 
-            if (!GetCodeReviewPlasticLink.TryParse(link, out repSpec, out reviewId, out bShowReviewChangesTab))
+            if (!TryParse(link, out repSpec, out reviewId, out bShowReviewChangesTab))
             {
                 GuiMessage.ShowError(PlasticLocalization.GetString(
                     PlasticLocalization.Name.InvalidCodeReviewLink, link));
@@ -49,6 +52,24 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                             LaunchCodeReviewParameters.ReviewTab.Changes :
                             LaunchCodeReviewParameters.ReviewTab.Conversation));
                 });
+        }
+
+        static bool TryParse(
+            string link, out RepositorySpec repSpec, out long reviewId, out bool bShowReviewChangesTab)
+        {
+            repSpec = null;
+            reviewId = 0;
+            bShowReviewChangesTab = false;
+
+            Uri uri = PlasticLink.Parse(link);
+
+            if (uri == null || PlasticLink.GetKind(uri) != PlasticLink.REVIEW ||
+                !long.TryParse(PlasticLink.GetParameter(uri, "id"), out reviewId))
+                return false;
+
+            repSpec = CreateRepSpecFromUri.GetRepSpecFromUri(uri);
+            bShowReviewChangesTab = PlasticLink.GetParameter(uri, "tab") == "changes";
+            return repSpec != null;
         }
     }
 }

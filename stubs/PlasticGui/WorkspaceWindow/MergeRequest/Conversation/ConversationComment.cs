@@ -9,17 +9,73 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
 {
     public class ConversationComment
     {
+        // The entries a conversation can show: comments, comments on a file's lines, the review
+        // statuses given, and the events of the review's timeline.
         public enum Type
         {
             MergeRequestDescription,
             ConversationCreated,
-            ReplyCreated
+            ReplyCreated,
+            ReportedBy,
+            FileChangeAdded,
+            FileChangeChanged,
+            FileChangeDeleted,
+            CodeReviewApproved,
+            CodeReviewRejected,
+            CodeReviewStatusRejected,
+            CodeReviewNeedsUpdateSourceChangeset,
+            ReviewAccepted,
+            ReviewRejected,
+            ReviewPending,
+            RenamedTitle,
+            RequestedChangeFromYourself,
+            RequestedChangeFromOthers,
+            RequestedReviewFromOthers,
+            Ready,
+            NotReady,
+            Open,
+            Blocked,
+            Closed,
+            Reopened,
+            Merged,
+            ShowBranch,
+            HideBranch,
+            ChangedDestination,
+            TimelineCreated,
+            TimelineChangeStatus,
+            TimelineClosed,
+            TimelineReopened,
+            TimelineMerged,
+            TimelineAutomaticMerge,
+            TimelineValidate,
+            TimelineAddedSelector,
+            TimelineChangedSelector,
+            TimelineCheckinInTask,
+            TimelineCheckoutTask,
+            TimelineAddedLabel,
+            TimelineRemovedLabel,
+            TimelineRenamedBranch,
+            TimelineRemovedBranch,
+            TimelineHideSourceBranch
         }
 
         public Type CommentType { get; private set; }
         public SecurityMember Owner { get; private set; }
         public CodeReviewCommentInfo Info { get; private set; }
         public List<ConversationComment> Replies { get; private set; }
+
+        // The file a comment on a file's lines is on.
+        public string ItemPath { get; set; }
+        // Whom a review or a change was requested from.
+        public List<SecurityMember> RequestedFrom { get; set; } = new List<SecurityMember>();
+        // The merge destinations before and after a change of destination.
+        public string PreviousDestinationBranchName { get; set; }
+        public string DestinationBranchName { get; set; }
+        // The changeset a merge made; -1 for none.
+        public long MergeChangesetId { get; set; } = -1;
+        // The titles before and after a rename; null for none.
+        public string PreviousTitle { get; set; }
+        public string NewTitle { get; set; }
 
         public ConversationComment(Type commentType, SecurityMember owner, CodeReviewCommentInfo info)
         {
@@ -37,6 +93,30 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
         public void SetText(string text)
         {
             Info.Comment = text;
+        }
+
+        public bool TryGetMergeChangesetId(ref long mergeChangesetId)
+        {
+            if (MergeChangesetId < 0)
+                return false;
+
+            mergeChangesetId = MergeChangesetId;
+            return true;
+        }
+
+        public bool TryGetRenamedTitleData(out string previousTitle, out string newTitle)
+        {
+            previousTitle = PreviousTitle;
+            newTitle = NewTitle;
+            return previousTitle != null && newTitle != null;
+        }
+
+        // What people write can be edited; the events of the review can't.
+        public bool CanBeEdited()
+        {
+            return CommentType == Type.MergeRequestDescription ||
+                CommentType == Type.ConversationCreated ||
+                CommentType == Type.ReplyCreated;
         }
 
         // A comment someone has replied to stays, so the replies keep their context.

@@ -376,7 +376,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comme
             DockPanel headerPanel = new DockPanel();
             headerPanel.Margin = new Thickness(IndentSize, 5, IndentSize, 0);
 
-            mAvatarImage = new Ui.AvatarImage();
+            mAvatarImage = new AvatarImage();
             mAvatarImage.VerticalAlignment = VerticalAlignment.Center;
             mAvatarImage.Width = mAvatarImage.Height = AVATAR_WIDTH;
 

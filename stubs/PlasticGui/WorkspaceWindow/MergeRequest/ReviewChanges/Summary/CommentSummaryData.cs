@@ -115,4 +115,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary
             }
         }
     }
+
+    public static class BuildHeaderTitle
+    {
+        public static string For(CommentSummaryData data)
+        {
+            return PlasticLocalization.GetString(
+                PlasticLocalization.Name.CommentSummaryTitle,
+                data.Changes.Count, data.Questions.Count, data.Comments.Count);
+        }
+    }
 }
