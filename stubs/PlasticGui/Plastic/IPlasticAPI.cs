@@ -48,6 +48,8 @@ namespace PlasticGui
         void RemoveAttributeRealization(RepositorySpec repSpec, AttributeRealizationInfo realization);
         IIssueTrackerExtension GetIssueTracker(
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
+        List<Codice.Client.IssueTracker.PlasticTask> LoadTasks(
+            Codice.Client.IssueTracker.IPlasticIssueTrackerExtension extension, List<string> taskIds);
         QueryResult FindQuery(RepositorySpec repSpec, string query);
         void UpdateObjectComment(RepositorySpec repSpec, RepObjectInfo repObject, string comment);
         void DeleteShelve(RepositorySpec repSpec, ChangesetInfo shelve);

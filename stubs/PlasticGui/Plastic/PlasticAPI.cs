@@ -177,6 +177,19 @@ namespace PlasticGui
             return new IssueTrackerExtension(null, ClientConfiguration.GetUser());
         }
 
+        /// <summary>
+        /// The tracker's current data of each task; a task it no longer lists keeps its id alone.
+        /// </summary>
+        public List<Codice.Client.IssueTracker.PlasticTask> LoadTasks(
+            Codice.Client.IssueTracker.IPlasticIssueTrackerExtension extension, List<string> taskIds)
+        {
+            Dictionary<string, Codice.Client.IssueTracker.PlasticTask> known =
+                extension.GetPendingTasks(null).ToDictionary(t => t.Id);
+
+            return taskIds.Select(id => known.ContainsKey(id) ?
+                known[id] : new Codice.Client.IssueTracker.PlasticTask { Id = id }).ToList();
+        }
+
         public AttributeRealizationInfo[] GetAttributeRealizations(RepositorySpec repSpec, long objectId)
         {
             return Store.Load(repSpec).AttributeValues.Where(v => v.ObjectId == objectId).ToArray();

@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 
 using Codice.Client.Commands;
+using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 
 namespace PlasticGui.WorkspaceWindow.PendingChanges
@@ -25,5 +26,21 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
     public class TaskToBeLinkedData
     {
+        public IIssueTrackerExtension IssueTrackerExtension { get; private set; }
+        public List<PlasticTask> Tasks { get; private set; }
+        public List<string> MarkAsOpenTasks { get; private set; }
+        public string User { get; private set; }
+
+        public TaskToBeLinkedData(
+            IIssueTrackerExtension issueTrackerExtension,
+            List<PlasticTask> tasks,
+            List<string> markAsOpenTasks,
+            string user)
+        {
+            IssueTrackerExtension = issueTrackerExtension;
+            Tasks = tasks;
+            MarkAsOpenTasks = markAsOpenTasks;
+            User = user;
+        }
     }
 }
