@@ -2,7 +2,7 @@ using System;
 
 using Avalonia.Threading;
 
-using AppUiFramework.Theme.TraceTimer;
+using static AppUiFramework.Theme.TraceTimer;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
@@ -14,7 +14,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
 
 using PlasticGui;
-using PlasticGui.Plastic;
+using static PlasticGui.Plastic;
 using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Home;
@@ -27,7 +27,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest
     /// Opens a workspace on a repository, reusing an existing one when found and otherwise asking
     /// the user to create one, then optionally switches it to a branch or changeset.
     /// </summary>
-    internal static class OpenOrCreateWorkspace
+    internal static partial class OpenOrCreateWorkspace
     {
         internal delegate void WorkspaceOpenedDelegate(PlasticWindow plasticWindow, WorkspaceInfo wkInfo);
 
@@ -102,6 +102,23 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest
                 changesetInfo,
                 successOperationDelegate,
                 false);
+        }
+
+        /// <summary>
+        /// Opens the repository a link names; a link naming none opens nothing. allWorkspaces goes
+        /// unused: the window lookup reads the workspaces again.
+        /// </summary>
+        internal static void FromPlasticLink(
+            string plasticLink,
+            LaunchWindow.IWindowHandler launchWindowHandler,
+            System.Collections.Generic.List<WorkspaceInfo> allWorkspaces)
+        {
+            RepositorySpec repSpec = CreateRepSpecFromUri.GetRepSpecFromUri(new Uri(plasticLink));
+
+            if (repSpec == null)
+                return;
+
+            ForRepository(repSpec, null, launchWindowHandler, null);
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using Avalonia.Media;
 
 using AvaloniaEdit;
 using AvaloniaEdit.Indentation;
-using AvaloniaEdit.TextArea;
 
 using AppUiFramework;
 using AppUiFramework.Controls;
@@ -18,7 +17,7 @@ using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.CM.Common;
 
 using GuidExtensions = System.GuidExtensions;
