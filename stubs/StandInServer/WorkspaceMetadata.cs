@@ -20,6 +20,8 @@ namespace StandInServer
         public List<MoveData> Moves { get; set; } = new List<MoveData>();
         public List<MergeLinkData> PendingMergeLinks { get; set; } = new List<MergeLinkData>();
         public List<ChangelistData> Changelists { get; set; } = new List<ChangelistData>();
+        // workspace paths of the files whose revisions are binary (text otherwise)
+        public List<string> BinaryFiles { get; set; } = new List<string>();
 
         public static bool Exists(string wkPath)
         {

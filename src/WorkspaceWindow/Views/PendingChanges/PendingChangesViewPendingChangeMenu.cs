@@ -172,7 +172,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
             mFilterMenuBuilder.SetApplicableMenuItems(filterMenuActions);
             // The whole filter submenu is disabled when no filter operation applies to the
             // selection.
-            mFilterMenuItem.IsEnabled = filterMenuActions.Operations != FilterOperations.None;
+            mFilterMenuItem.IsEnabled = filterMenuActions != FilterMenuActions.None;
 
             mDiffWorkspaceContentMenuItem.IsEnabled =
                 menuOperations.HasFlag(PendingChangesMenuOperations.DiffWorkspaceContent);

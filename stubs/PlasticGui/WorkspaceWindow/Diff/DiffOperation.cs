@@ -112,6 +112,22 @@ namespace PlasticGui.WorkspaceWindow.Diff
         }
 
         /// <summary>
+        /// A workspace file's loaded revision against the one before it.
+        /// </summary>
+        public static void DiffWithPrevious(
+            Items.DiffInfo diffInfo,
+            IToolLauncher diffLauncher,
+            IToolLauncher imageDiffLauncher)
+        {
+            if (diffInfo == null)
+                return;
+
+            DiffWithPrevious(
+                diffInfo.WkInfo, diffInfo.RepSpec, diffInfo.Name, diffInfo.CmPath,
+                0, 0, diffInfo.ChangesetId, null, diffLauncher, imageDiffLauncher);
+        }
+
+        /// <summary>
         /// A revision of the repository against the one before it: the item's content in the
         /// parent of the changeset that made the revision (nothing when the item was new there).
         /// The item is found by its id in that changeset when no path is given.
@@ -156,7 +172,8 @@ namespace PlasticGui.WorkspaceWindow.Diff
                 {
                     if (waiter.Exception != null)
                     {
-                        progressControls.ShowError(waiter.Exception.Message);
+                        if (progressControls != null)
+                            progressControls.ShowError(waiter.Exception.Message);
                         return;
                     }
 

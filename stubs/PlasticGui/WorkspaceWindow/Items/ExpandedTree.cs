@@ -85,7 +85,13 @@ namespace PlasticGui.WorkspaceWindow.Items
 
             Dictionary<string, WorkspaceTreeNode> controlled = new Dictionary<string, WorkspaceTreeNode>();
             foreach (KeyValuePair<string, string> file in metadata.Files)
-                controlled[file.Key] = new WorkspaceTreeNode { Path = file.Key, Hash = file.Value };
+                controlled[file.Key] = new WorkspaceTreeNode
+                {
+                    Path = file.Key,
+                    Hash = file.Value,
+                    RepSpec = repSpec,
+                    IsBinary = metadata.BinaryFiles.Contains(file.Key)
+                };
 
             mLoadedChangesetId = metadata.ChangesetId;
             mRoot = new ExpandedTreeNode(this, null, "/", true, status, controlled, repSpec);
@@ -156,6 +162,72 @@ namespace PlasticGui.WorkspaceWindow.Items
         public List<IPlasticTreeNode> GetNodes()
         {
             return mRoot == null ? new List<IPlasticTreeNode>() : new List<IPlasticTreeNode> { mRoot };
+        }
+
+        public string GetFullPath(ExpandedTreeNode node)
+        {
+            return node == null ? null : node.GetFullPath();
+        }
+
+        public bool IsRootNode(string path)
+        {
+            return GetRelativePath(path) == string.Empty;
+        }
+
+        // the local path below the workspace root, with the platform's separators
+        public string GetRelativePath(string path)
+        {
+            string relative = Path.GetRelativePath(mWkInfo.ClientPath, path);
+            return relative == "." ? string.Empty : relative;
+        }
+
+        public void ExpandNodeIfNotExpanded(ExpandedTreeNode node)
+        {
+            node.GetChildren();
+        }
+
+        // null when the folder has no item of that name
+        public ExpandedTreeNode GetChild(ExpandedTreeNode parent, string name)
+        {
+            return parent.GetChildren().FirstOrDefault(
+                c => string.Equals(ExpandedTreeNode.GetName(c), name, StringComparison.Ordinal));
+        }
+
+        public SelectedPathsGroupInfo GetSelectedGroupInfo(List<ExpandedTreeNode> nodes)
+        {
+            SelectedPathsGroupInfo result = new SelectedPathsGroupInfo();
+
+            foreach (ExpandedTreeNode node in nodes)
+                result.Add(node.RelativePath, ExpandedTreeNode.IsDirectory(node),
+                    IsControlled(node), node.ChangeType, node.RelativePath == "/");
+
+            return result;
+        }
+
+        // a folder is controlled unless everything in it is private
+        static bool IsControlled(ExpandedTreeNode node)
+        {
+            if (node.ControlledNode != null)
+                return true;
+
+            return ExpandedTreeNode.IsDirectory(node) && (node.ChangeType &
+                (WorkspaceChangeType.Private | WorkspaceChangeType.Ignored | WorkspaceChangeType.Added)) == 0;
+        }
+
+        // null unless the node is a file with a loaded revision
+        public DiffInfo GetDiffInfoForDiffWithPrevious(ExpandedTreeNode node)
+        {
+            if (node.ControlledNode == null || ExpandedTreeNode.IsDirectory(node))
+                return null;
+
+            return new DiffInfo
+            {
+                WkInfo = mWkInfo,
+                RepSpec = ExpandedTreeNode.GetRepositorySpec(node),
+                Name = ExpandedTreeNode.GetName(node),
+                CmPath = node.RelativePath,
+                ChangesetId = mLoadedChangesetId
+            };
         }
 
         internal WorkspaceInfo WkInfo { get { return mWkInfo; } }
@@ -246,8 +318,18 @@ namespace PlasticGui.WorkspaceWindow.Items
             return mParent;
         }
 
+        public List<ExpandedTreeNode> GetChildren()
+        {
+            return GetChildNodes().Cast<ExpandedTreeNode>().ToList();
+        }
+
+        List<IPlasticTreeNode> IPlasticTreeNode.GetChildren()
+        {
+            return GetChildNodes();
+        }
+
         // A folder lists what is on disk plus the loaded items deleted from it, folders first.
-        public List<IPlasticTreeNode> GetChildren()
+        List<IPlasticTreeNode> GetChildNodes()
         {
             if (!mbIsDirectory)
                 return new List<IPlasticTreeNode>();
@@ -292,6 +374,23 @@ namespace PlasticGui.WorkspaceWindow.Items
         {
             mChildren = null;
         }
+
+        public static bool IsRootNode(ExpandedTreeNode node)
+        {
+            return node.mParent == null;
+        }
+
+        public static bool IsNodeInsideSymlink(ExpandedTreeNode node)
+        {
+            for (ExpandedTreeNode parent = node.mParent; parent != null; parent = parent.mParent)
+            {
+                if (IsSymlink(parent))
+                    return true;
+            }
+            return false;
+        }
+
+        internal WorkspaceChangeType ChangeType { get { return mChangeType; } }
 
         public static bool IsDirectory(ExpandedTreeNode node)
         {
