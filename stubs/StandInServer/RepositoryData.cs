@@ -27,6 +27,8 @@ namespace StandInServer
             new Dictionary<long, SortedDictionary<string, string>>();
         public List<MergeLinkData> MergeLinks { get; set; } = new List<MergeLinkData>();
         public List<LockData> Locks { get; set; } = new List<LockData>();
+        // patterns of the files that are locked when checked out
+        public List<string> LockRules { get; set; } = new List<string>();
         public List<ReviewInfo> Reviews { get; set; } = new List<ReviewInfo>();
         public List<ReviewCommentData> ReviewComments { get; set; } = new List<ReviewCommentData>();
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
