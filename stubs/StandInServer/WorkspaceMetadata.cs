@@ -22,6 +22,7 @@ namespace StandInServer
         public List<ChangelistData> Changelists { get; set; } = new List<ChangelistData>();
         // workspace paths of the files whose revisions are binary (text otherwise)
         public List<string> BinaryFiles { get; set; } = new List<string>();
+        public List<XlinkData> Xlinks { get; set; } = new List<XlinkData>();
 
         public static bool Exists(string wkPath)
         {
@@ -63,6 +64,20 @@ namespace StandInServer
         public bool IsPersistent { get; set; }
         // workspace paths of the pending changes in it
         public List<string> Paths { get; set; } = new List<string>();
+    }
+
+    // a folder of the workspace that loads another repository's changeset
+    public class XlinkData
+    {
+        public string Path { get; set; }
+        public string Server { get; set; }
+        public string Repository { get; set; }
+        public long ChangesetId { get; set; }
+        public string Root { get; set; }
+        public bool Writable { get; set; }
+        public bool RelativeServer { get; set; }
+        // source branch guid -> destination branch guid
+        public Dictionary<string, string> ExpansionRules { get; set; } = new Dictionary<string, string>();
     }
 
     public class MoveData

@@ -15,7 +15,6 @@ using Codice.Client.Common.FsNodeReaders;
 using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.WebApi;
-using Codice.Client.Common.WorkspaceAutomation;
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.XLinkCmdImpl;
 

@@ -6,5 +6,7 @@ namespace Codice.CM.Common
         public BranchInfo SourceBranch { get; set; }
         public BranchInfo DestinationBranch { get; set; }
         public bool IsUserDefined { get; set; }
+        // a default rule from main to main, which the user is told about
+        public bool IsMainMainRuleCreated { get; set; }
     }
 }

@@ -4,8 +4,27 @@ using Codice.CM.Common;
 
 namespace Codice.Client.Common
 {
-    public static class SpecGenerator
+    public class SpecGenerator
     {
+        public SpecGenerator(RepositoryInfo repInfo)
+        {
+            mRepInfo = repInfo;
+        }
+
+        /// <summary>
+        /// The changeset the user typed (its number) in the generator's repository.
+        /// </summary>
+        public ChangesetSpec GenChangesetSpec(
+            bool bIsRelative, string changeset, UnityOrgResolver orgResolver)
+        {
+            long changesetId;
+            if (!long.TryParse(changeset.Trim(), out changesetId))
+                throw new CmClientException("'{0}' is not a changeset number.", changeset);
+
+            return new ChangesetSpec(changesetId, RepositorySpec.BuildFromNameAndResolvedServer(
+                mRepInfo.Name, orgResolver.ResolveServer(mRepInfo.Server)));
+        }
+
         public static string GetSpecFromRepObjectInfo(
             RepositorySpec repSpec,
             RepObjectInfo repObject,
@@ -26,5 +45,7 @@ namespace Codice.Client.Common
 
             return "cs:" + ((ChangesetInfo)repObject).ChangesetId;
         }
+
+        readonly RepositoryInfo mRepInfo;
     }
 }

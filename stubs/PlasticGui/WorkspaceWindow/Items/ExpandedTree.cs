@@ -93,6 +93,14 @@ namespace PlasticGui.WorkspaceWindow.Items
                     IsBinary = metadata.BinaryFiles.Contains(file.Key)
                 };
 
+            foreach (XlinkData xlink in metadata.Xlinks)
+                controlled[xlink.Path] = new WorkspaceTreeNode
+                {
+                    Path = xlink.Path,
+                    RepSpec = repSpec,
+                    Xlink = ToXlink(xlink)
+                };
+
             mLoadedChangesetId = metadata.ChangesetId;
             mRoot = new ExpandedTreeNode(this, null, "/", true, status, controlled, repSpec);
         }
@@ -199,9 +207,31 @@ namespace PlasticGui.WorkspaceWindow.Items
 
             foreach (ExpandedTreeNode node in nodes)
                 result.Add(node.RelativePath, ExpandedTreeNode.IsDirectory(node),
-                    IsControlled(node), node.ChangeType, node.RelativePath == "/");
+                    IsControlled(node), node.ChangeType, node.RelativePath == "/",
+                    node.ControlledNode != null && node.ControlledNode.Xlink != null);
 
             return result;
+        }
+
+        static Codice.Client.BaseCommands.XLinkCmdImpl.Xlink ToXlink(XlinkData data)
+        {
+            RepositorySpec target = RepositorySpec.BuildFromNameAndResolvedServer(data.Repository, data.Server);
+            ChangesetInfo changeset = Store.Load(target).Changesets.Find(c => c.ChangesetId == data.ChangesetId);
+
+            return new Codice.Client.BaseCommands.XLinkCmdImpl.Xlink
+            {
+                Name = Path.GetFileName(data.Path),
+                RepSpec = target,
+                ChangesetGuid = changeset == null ? Guid.Empty : changeset.GUID,
+                Root = data.Root,
+                Writable = data.Writable,
+                RelativeServer = data.RelativeServer,
+                ExpansionRules = data.ExpansionRules.Select(rule => new ExpansionRuleData
+                {
+                    SourceBranch = new BranchInfo { GUID = Guid.Parse(rule.Key) },
+                    DestinationBranch = new BranchInfo { GUID = Guid.Parse(rule.Value) }
+                }).ToList()
+            };
         }
 
         // a folder is controlled unless everything in it is private

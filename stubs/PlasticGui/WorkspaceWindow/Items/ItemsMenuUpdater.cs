@@ -76,11 +76,15 @@ namespace PlasticGui.WorkspaceWindow.Items
         public int PrivateDirectoriesCount { get; private set; }
         public int ChangedCount { get; private set; }
         public int CheckedOutCount { get; private set; }
+        public int XlinksCount { get; private set; }
 
         internal void Add(
             string relativePath, bool bIsDirectory, bool bIsControlled,
-            WorkspaceChangeType changeType, bool bIsRoot)
+            WorkspaceChangeType changeType, bool bIsRoot, bool bIsXlink)
         {
+            if (bIsXlink)
+                XlinksCount++;
+
             if (SelectedCount == 0)
                 FirstIsDirectory = bIsDirectory;
 
@@ -175,7 +179,9 @@ namespace PlasticGui.WorkspaceWindow.Items
 
             result |= ItemMenuOperations.History | ItemMenuOperations.PermissionsManagement;
 
-            if (info.FirstIsDirectory)
+            if (info.XlinksCount > 0)
+                result |= ItemMenuOperations.EditExternalReferences;
+            else if (info.FirstIsDirectory)
                 result |= ItemMenuOperations.CreateExternalReference;
             else
                 result |= ItemMenuOperations.DiffWithPrevious | ItemMenuOperations.Annotate;

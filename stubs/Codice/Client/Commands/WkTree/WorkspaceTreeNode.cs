@@ -13,6 +13,8 @@ namespace Codice.Client.Commands.WkTree
         public string Owner { get; set; }
         public RepositorySpec RepSpec { get; set; }
         public bool IsBinary { get; set; }
+        // set when the node is an xlink
+        public Codice.Client.BaseCommands.XLinkCmdImpl.Xlink Xlink { get; set; }
 
         // empty for the workspace root
         public string Name
