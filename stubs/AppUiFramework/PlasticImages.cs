@@ -34,6 +34,7 @@ namespace AppUiFramework
             ButtonFind,
             ButtonHelpQuestion,
             ButtonRefresh,
+            CancelIcon,
             CancelSearch,
             Changeset,
             Changesets,

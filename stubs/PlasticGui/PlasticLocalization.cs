@@ -462,6 +462,8 @@ namespace PlasticGui
             DeleteLabelsTitle,
             DeleteMenuItem,
             DeleteMenuOption,
+            DeleteObjectsQuestion,
+            DeleteObjectsTitle,
             DeleteRepositoryExplanation,
             DeleteRepositoryTitle,
             DeleteReviewQuestion,
