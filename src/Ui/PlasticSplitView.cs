@@ -45,6 +45,14 @@ namespace PlasticAvalonia.Ui
             Children.Add(mainView);
         }
 
+        /// <summary>
+        /// The side view, shown or hidden; null when there is none.
+        /// </summary>
+        internal Control GetSubview()
+        {
+            return mSubview;
+        }
+
         internal void SetSubview(Control subview, double widthPercent, double minWidth)
         {
             SetSubview(subview, widthPercent, minWidth, -1);

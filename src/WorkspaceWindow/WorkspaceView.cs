@@ -21,6 +21,7 @@ using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.Replication;
+using PlasticGui.WorkspaceWindow.Topbar;
 using PlasticGui.WorkspaceWindow.Update;
 
 using SidebarPanel = PlasticAvalonia.WorkspaceWindow.Sidebar.Sidebar;
@@ -114,8 +115,7 @@ namespace PlasticAvalonia.WorkspaceWindow
 
             BuildComponents();
 
-            mWkModeNotificationUpdater.Update();
-            StartUpdaters();
+            StartUpdaters(true);
         }
 
         internal void ShowView(ViewType viewType)
@@ -126,6 +126,27 @@ namespace PlasticAvalonia.WorkspaceWindow
         internal void ShowItemsView(List<string> pathsToSelect = null)
         {
             mSidebar.ShowItemsView(pathsToSelect);
+        }
+
+        /// <summary>
+        /// The revision spec names its changeset as "cs:N" (as in "rev:/a.txt#cs:3"); without one
+        /// the workspace's changeset is annotated. A path not in that changeset annotates nothing.
+        /// </summary>
+        internal void ShowAnnotate(string revisionSpec, string cmPath)
+        {
+            RepositorySpec repSpec = Plastic.API.GetRepositorySpec(mWkInfo);
+
+            long changesetId;
+            int csIndex = revisionSpec == null ? -1 : revisionSpec.LastIndexOf("cs:", StringComparison.Ordinal);
+            if (csIndex < 0 || !long.TryParse(revisionSpec.Substring(csIndex + 3), out changesetId))
+                changesetId = Plastic.API.GetWorkingChangeset(repSpec, mWkInfo);
+
+            RevisionInfo revInfo = Plastic.API.GetRevisionInfoOnChangeset(repSpec, changesetId, cmPath);
+
+            if (revInfo == null)
+                return;
+
+            mSidebar.ShowAnnotateOnItemsView(repSpec, revInfo, cmPath);
         }
 
         internal void ShowBranchExplorerView(RepObjectInfo objectToShow)
@@ -295,8 +316,14 @@ namespace PlasticAvalonia.WorkspaceWindow
             }
         }
 
-        void StartUpdaters()
+        /// <summary>
+        /// A view brought back from the background has its workspace mode checked already.
+        /// </summary>
+        internal void StartUpdaters(bool bCheckWorkspaceMode)
         {
+            if (bCheckWorkspaceMode)
+                mWkModeNotificationUpdater.Update();
+
             mPendingChangesUpdater.Start();
             mIncomingChangesUpdater.Start();
             mShelvedChangesUpdater.Start();
@@ -360,6 +387,15 @@ namespace PlasticAvalonia.WorkspaceWindow
         void IWorkspaceWindow.RefreshProgress(ProgressData progressData)
         {
             mOperationHandler.RefreshProgress(progressData);
+        }
+
+        void IWorkspaceWindow.RegisterView(
+            ViewType viewType,
+            IDisposable disposable,
+            IRefreshableView refreshableView,
+            IWorkingObjectRefreshableView workingObjectRefreshableView)
+        {
+            RegisterView(viewType, disposable, refreshableView, workingObjectRefreshableView);
         }
 
         void IWorkspaceWindow.EndProgress()

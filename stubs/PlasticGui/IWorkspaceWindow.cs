@@ -1,5 +1,7 @@
 // Stand-in for the GUI library's workspace window interface: what views ask of the window
 // that holds them.
+using System;
+
 using Codice.CM.Common.Replication;
 
 using PlasticGui.WorkspaceWindow;
@@ -23,5 +25,12 @@ namespace PlasticGui
         void ShowProgress(IProgressOperation progressOperation);
         void RefreshProgress(ProgressData progressData);
         void EndProgress();
+
+        // The window refreshes and disposes the views registered with it.
+        void RegisterView(
+            ViewType viewType,
+            IDisposable disposable,
+            IRefreshableView refreshableView,
+            IWorkingObjectRefreshableView workingObjectRefreshableView);
     }
 }

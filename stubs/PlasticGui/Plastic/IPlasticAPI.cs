@@ -18,6 +18,7 @@ namespace PlasticGui
         List<WorkspaceInfo> GetAllWorkspaces();
         WorkspaceInfo[] GetAllWorkspacesArray();
         WorkspaceInfo GetWorkspaceFromPath(string path);
+        void UpgradeWorkspaceMetadataAfterOrgUnificationNeeded(WorkspaceInfo wkInfo);
         WorkspaceInfo CreateWorkspace(string wkName, string wkPath, RepositorySpec repSpec);
         void RenameWorkspace(WorkspaceInfo wkInfo, string newName);
         void DeleteWorkspace(WorkspaceInfo wkInfo);
@@ -42,6 +43,7 @@ namespace PlasticGui
         ChangesetInfo GetChangesetInfo(RepositorySpec repSpec, Guid changesetGuid);
         ChangesetInfo GetChangesetInfoFromId(RepositorySpec repSpec, long changesetId);
         RevisionInfo GetRevisionInfo(RepositorySpec repSpec, long revisionId);
+        RevisionInfo GetRevisionInfoOnChangeset(RepositorySpec repSpec, long changesetId, string cmPath);
         MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
         Guid GetProjectGuid(RepositorySpec repSpec);
         QueryResult FindQuery(WorkspaceInfo wkInfo, string query);

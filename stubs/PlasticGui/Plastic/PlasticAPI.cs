@@ -26,6 +26,11 @@ namespace PlasticGui
             return Workspaces.GetAll().ToArray();
         }
 
+        // The stand-in's workspace metadata has one format: there is never anything to upgrade.
+        public void UpgradeWorkspaceMetadataAfterOrgUnificationNeeded(WorkspaceInfo wkInfo)
+        {
+        }
+
         public WorkspaceInfo GetWorkspaceFromPath(string path)
         {
             return Workspaces.FindFromPath(path);
@@ -168,6 +173,12 @@ namespace PlasticGui
         public RevisionInfo GetRevisionInfo(RepositorySpec repSpec, long revisionId)
         {
             return StandInServer.Revisions.Find(Store.Load(repSpec), revisionId);
+        }
+
+        // null when the item isn't in the changeset
+        public RevisionInfo GetRevisionInfoOnChangeset(RepositorySpec repSpec, long changesetId, string cmPath)
+        {
+            return StandInServer.Revisions.Get(Store.Load(repSpec), changesetId, cmPath);
         }
 
         public MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId)

@@ -62,5 +62,10 @@ namespace PlasticAvalonia.Tests.Sync
         {
             ProgressPanel = null;
         }
+
+        void IWorkspaceWindow.RegisterView(ViewType viewType, System.IDisposable disposable,
+            IRefreshableView refreshableView, IWorkingObjectRefreshableView workingObjectRefreshableView)
+        {
+        }
     }
 }

@@ -120,6 +120,8 @@ namespace PlasticAvalonia.Tests.Workspace
         void IWorkspaceWindow.ShowProgress(IProgressOperation progressOperation) { }
         void IWorkspaceWindow.RefreshProgress(ProgressData progressData) { }
         void IWorkspaceWindow.EndProgress() { }
+        void IWorkspaceWindow.RegisterView(ViewType viewType, IDisposable disposable,
+            IRefreshableView refreshableView, IWorkingObjectRefreshableView workingObjectRefreshableView) { }
         PlasticGui.WorkspaceWindow.Merge.IMergeView IViewSwitcher.GetMergeView() { return null; }
 
         void IPendingChangesUpdater.Update(DateTime lastUpdateTime) { mRefreshes++; }

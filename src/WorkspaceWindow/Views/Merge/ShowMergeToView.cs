@@ -1,7 +1,6 @@
 using Codice.Client.Common;
 using Codice.CM.Common;
 
-using PlasticAvalonia.WorkspaceWindow.Sidebar;
 using PlasticGui;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
@@ -12,7 +11,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
     /// </summary>
     internal static class ShowMergeToView
     {
-        internal static void FromArgs(string srcBranch, string dstBranch, Sidebar sidebar)
+        internal static void FromArgs(
+            string srcBranch, string dstBranch, PlasticAvalonia.WorkspaceWindow.Sidebar.Sidebar sidebar)
         {
             if (sidebar == null)
                 return;

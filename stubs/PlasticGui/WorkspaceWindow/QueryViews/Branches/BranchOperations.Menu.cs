@@ -32,7 +32,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
             WorkspaceInfo wkInfo,
             IWorkspaceWindow workspaceWindow,
             IMergeViewLauncher mergeViewLauncher,
-            IRefreshableView view,
+            IQueryRefreshableView view,
             ViewType viewType,
             IProgressControls progressControls,
             IUpdateReport updateReport,
@@ -225,7 +225,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
         void RefreshViews()
         {
             if (mView != null)
-                mView.Refresh();
+                mView.RefreshAndSelect(null);
 
             if (mViewType != ViewType.BranchesView)
                 mWorkspaceWindow.RefreshView(ViewType.BranchesView);
@@ -236,7 +236,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
         readonly WorkspaceInfo mWkInfo;
         readonly IWorkspaceWindow mWorkspaceWindow;
         readonly IMergeViewLauncher mMergeViewLauncher;
-        readonly IRefreshableView mView;
+        readonly IQueryRefreshableView mView;
         readonly ViewType mViewType;
         readonly IProgressControls mProgressControls;
         readonly SwitchController mSwitchController;
