@@ -11,12 +11,13 @@ using Codice.CM.Common;
 using PlasticAvalonia.Tests.Core;
 using PlasticAvalonia.WorkspaceWindow.Views;
 using PlasticAvalonia.WorkspaceWindow.Views.Annotate;
+using PlasticAvalonia.WorkspaceWindow.Views.History;
 using StandInServer;
 
 namespace PlasticAvalonia.Tests.Workspace
 {
     [Collection("Home")]
-    public class AnnotateViewTests
+    public class ItemHistoryAndAnnotateTests
     {
         [AvaloniaFact]
         public void EachLineShowsTheChangesetThatLastChangedIt()
@@ -51,6 +52,44 @@ namespace PlasticAvalonia.Tests.Workspace
                 Assert.EndsWith("one", lines[0]);
                 Assert.StartsWith("cs:" + second.ChangesetId + " ", lines[1]);
                 Assert.EndsWith("TWO", lines[1]);
+            }
+        }
+
+        [AvaloniaFact]
+        public void HistoryListsTheChangesetsThatChangedTheItemNewestFirst()
+        {
+            using (TempHome home = new TempHome())
+            {
+                RepositorySpec repSpec = Store.CreateRepository(TempHome.SERVER, "repo").GetRepSpec();
+                string wkPath = Path.Combine(home.Path, "wk");
+                Directory.CreateDirectory(wkPath);
+                WorkspaceInfo wkInfo = Workspaces.Create("wk", wkPath, repSpec);
+                string file = Path.Combine(wkPath, "a.txt");
+                string other = Path.Combine(wkPath, "b.txt");
+                File.WriteAllText(file, "one\n");
+                Workspaces.Add(wkInfo, new[] { file });
+                ChangesetInfo first = Workspaces.Checkin(wkInfo, null, "first");
+                File.WriteAllText(other, "other\n");
+                Workspaces.Add(wkInfo, new[] { other });
+                Workspaces.Checkin(wkInfo, null, "unrelated");
+                File.WriteAllText(file, "two\n");
+                ChangesetInfo third = Workspaces.Checkin(wkInfo, null, "third");
+
+                HistoryView view = new HistoryView(wkInfo, repSpec, null, null, null, null, null, null, null,
+                    null, "a.txt", "/a.txt", null, new OverlappedView());
+
+                Stopwatch watch = Stopwatch.StartNew();
+                while (view.ChangesetsListBox.ItemsSource == null && watch.ElapsedMilliseconds < 10000)
+                {
+                    Dispatcher.UIThread.RunJobs();
+                    Thread.Sleep(5);
+                }
+
+                string[] rows = view.ChangesetsListBox.ItemsSource.Cast<string>().ToArray();
+                Assert.Equal(2, rows.Length);
+                Assert.StartsWith("cs:" + third.ChangesetId + " ", rows[0]);
+                Assert.EndsWith("third", rows[0]);
+                Assert.StartsWith("cs:" + first.ChangesetId + " ", rows[1]);
             }
         }
     }
