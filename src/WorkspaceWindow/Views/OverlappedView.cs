@@ -5,7 +5,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
     /// <summary>
     /// A view that shows its own main content or, on top of it, another view opened from it (for
     /// example the changesets of a branch); ShowMainView goes back to its own content. It is a
-    /// panel, as the sidebar hosts its views.
+    /// panel, so a view opened over another can be handed back to its owner as one.
     /// </summary>
     internal class OverlappedView : Panel
     {
@@ -16,21 +16,21 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
         internal void ShowMainView()
         {
             mOverlappedContent = null;
-            ShowContent(MainView);
+            ReplaceChild(MainView);
         }
 
         internal void ShowOverlappedView(Control view)
         {
             mOverlappedContent = view;
-            ShowContent(view);
+            ReplaceChild(view);
         }
 
-        void ShowContent(Control content)
+        void ReplaceChild(Control child)
         {
             Children.Clear();
 
-            if (content != null)
-                Children.Add(content);
+            if (child != null)
+                Children.Add(child);
         }
 
         Control mOverlappedContent;
