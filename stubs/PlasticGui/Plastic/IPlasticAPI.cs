@@ -44,7 +44,6 @@ namespace PlasticGui
         ChangesetInfo GetChangesetInfoFromId(RepositorySpec repSpec, long changesetId);
         RevisionInfo GetRevisionInfo(RepositorySpec repSpec, long revisionId);
         RevisionInfo GetRevisionInfoOnChangeset(RepositorySpec repSpec, long changesetId, string cmPath);
-        List<ChangesetInfo> GetItemHistory(RepositorySpec repSpec, string cmPath);
         MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId);
         Guid GetProjectGuid(RepositorySpec repSpec);
         QueryResult FindQuery(WorkspaceInfo wkInfo, string query);

@@ -181,23 +181,6 @@ namespace PlasticGui
             return StandInServer.Revisions.Get(Store.Load(repSpec), changesetId, cmPath);
         }
 
-        // The changesets that brought a new revision of the item, newest first.
-        public List<ChangesetInfo> GetItemHistory(RepositorySpec repSpec, string cmPath)
-        {
-            RepositoryData data = Store.Load(repSpec);
-            HashSet<long> introducing = new HashSet<long>();
-
-            foreach (ChangesetInfo changeset in data.Changesets)
-            {
-                RevisionInfo revision = StandInServer.Revisions.Get(data, changeset.ChangesetId, cmPath);
-                if (revision != null)
-                    introducing.Add(revision.ChangesetId);
-            }
-
-            return data.Changesets.Where(c => introducing.Contains(c.ChangesetId))
-                .OrderByDescending(c => c.ChangesetId).ToList();
-        }
-
         public MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId)
         {
             return Store.Load(repSpec).Labels.FirstOrDefault(l => l.Id == labelId);
