@@ -13,23 +13,6 @@ using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
 
 namespace PlasticGui.WorkspaceWindow.MergeRequest
 {
-    public partial interface IMergeRequestWindow
-    {
-        void ShowNoComments();
-        void ShowNoCommentsForFile();
-        void ShowNoCommentsToShow();
-        void ShowNoCommentsSupported(string reason);
-        void ShowLineComments(int line, long commentId, List<CodeReviewCommentIndented> comments, SEID currentSEID);
-        void UpdateCurrentLineComments(List<CodeReviewCommentIndented> comments);
-        void HandleUnsavedComment(out bool cancel);
-        void ShowIconsBar();
-        void HideIconsBar();
-        void ShowIcons(LineIndexedCodeReviewIcons icons);
-        void SetIconAsSelected(int line);
-        void SelectComment(int line, long commentId);
-        void CleanIcons();
-    }
-
     public partial class CodeReviewOperations :
         IReviewChangesPanelOperations,
         IUpdateReviewCommentsOperations,
