@@ -136,6 +136,22 @@ namespace PlasticAvalonia.Diff
         }
 
         /// <summary>
+        /// Two entries of an item's history: the older one (none when the item was added) on the
+        /// left, the newer one on the right.
+        /// </summary>
+        internal void ShowDiffFromHistory(
+            HistoryRevision firstRevision,
+            HistoryRevision secondRevision,
+            RepositorySpec repSpec,
+            string cmPath,
+            long itemId)
+        {
+            ShowDiffFromDiffViewEntry(new DiffViewEntry(repSpec, cmPath,
+                DiffViewEntryHistoryRevisionAdapter.BuildRevisionInfo(firstRevision, itemId),
+                DiffViewEntryHistoryRevisionAdapter.BuildRevisionInfo(secondRevision, itemId)));
+        }
+
+        /// <summary>
         /// A pending change compares the file's loaded content (under its old path when it was
         /// moved) with the file on disk, which can be edited here.
         /// </summary>

@@ -16,15 +16,17 @@ namespace AppUiFramework.Menu
             return FindItem(menu, keyEvent) != null;
         }
 
-        public static void ForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
+        // true when the key ran an item
+        public static bool ForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
         {
             MenuItem item = FindItem(menu, keyEvent);
 
             if (item == null)
-                return;
+                return false;
 
             item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
             keyEvent.Handled = true;
+            return true;
         }
 
         static MenuItem FindItem(ContextMenu menu, KeyEventArgs keyEvent)

@@ -7,6 +7,8 @@ namespace Codice.CM.Common
         enBinaryFile,
         enDirectory,
         enSymLink,
+        // An entry of an item's history that holds a file's content (it can be diffed and annotated).
+        ItemRevision,
         Text = enTextFile
     }
 
