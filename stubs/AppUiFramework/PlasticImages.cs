@@ -17,12 +17,14 @@ namespace AppUiFramework
             ActionRefreshBlue,
             ArrowLeft,
             ArrowRight,
+            Attributes,
             BoldCheck,
             BrExHome,
             BrExSettings,
             BrExZoomIn,
             BrExZoomOut,
             Branch,
+            BranchExplorer,
             BranchIcon,
             BranchesExcluded,
             BtnCopyToClipboard,
@@ -35,15 +37,21 @@ namespace AppUiFramework
             CancelIcon,
             CancelSearch,
             Changeset,
+            Changesets,
             CheckTag,
+            CheckinReview,
             Clock,
             CodeReview,
+            CodeReviewApproved16,
             CodeReviewChanges,
             CodeReviewConversation,
+            CodeReviewNotDecided16,
             CodeReviewRejected,
+            CodeReviewRejected16,
             CodeReviewReload,
             CodeReviewReview,
             CodeReviewStatus,
+            CodeReviews,
             Collapse,
             CollapseLeft,
             CollapseRight,
@@ -51,6 +59,7 @@ namespace AppUiFramework
             ComboboxDropup,
             Commands,
             Comment,
+            CommentSmall,
             CommentsEmptyStateView,
             CommentsForSelectedFileEmptyStateView,
             CommentsOutline,
@@ -91,6 +100,7 @@ namespace AppUiFramework
             IconCategoryOtherDiffTree,
             IconCategoryXlinkDiffTree,
             IconCopy,
+            IconCopyToClipboard,
             IconDelete,
             IconEditEnabled,
             IconGroup,
@@ -121,13 +131,16 @@ namespace AppUiFramework
             ItemCommentsForSelectedFileEmpty,
             Label,
             Label16,
+            Labels,
             LeftArrow,
             Link,
             LinkExternal,
             LupaButtonNormal,
+            Merge,
             MergeHasConflicts,
             MergeLinkDelete,
             MergeOutdated,
+            MergeRequest,
             MergeRequestClosedIcon,
             MergeRequestIcon,
             MergeRequestMergedIcon,
@@ -141,6 +154,7 @@ namespace AppUiFramework
             NewVersionIcon,
             NoChanges,
             NoReviewersYet,
+            None,
             NotificationBell,
             NotificationsIcon,
             OfflineFile,
@@ -158,6 +172,7 @@ namespace AppUiFramework
             PreferencesDisabled,
             ProcessInfo,
             ProjectBlankSlate,
+            ProjectExplorer,
             QuestionIcon,
             QuestionOutline,
             Refresh,
@@ -191,20 +206,24 @@ namespace AppUiFramework
             StatusRefresh,
             StatusSuccessMedium,
             StatusWarning,
+            SyncView,
+            SyncView_Highlighted,
             TableElemStatusUnknown,
             ToolbarHelp,
             TopbarOptions,
             Trash,
+            TreeView,
             UserGroup,
             VfsFile,
             ViewModeList,
             ViewModeTree,
             Warn,
             WarnMessage,
+            Warning16,
             WarningIconEmbedded,
             WarningXL,
             WizardSuccess,
-            WkHelpIcon,
+            WkHelpIcon
         }
 
         public static IImage GetImage(Name name)
@@ -298,6 +317,16 @@ namespace AppUiFramework
         public static IImage GetDirectoryIcon()
         {
             return CreateBlankImage(null);
+        }
+
+        public static IImage GetBrowseRepositoryDirectoryIcon()
+        {
+            return GetDirectoryIcon();
+        }
+
+        public static IImage GetBrowseRepositoryFileIcon(string name)
+        {
+            return GetFileIcon(name);
         }
 
         public static IImage GetDirectoryIcon(ThemeBrushes.Name tint)

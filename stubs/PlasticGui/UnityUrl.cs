@@ -11,6 +11,14 @@ namespace PlasticGui
             }
         }
 
+        public static class Documentation
+        {
+            public static string SmartLocks()
+            {
+                return "https://docs.vendor.example/devops/smart-locks";
+            }
+        }
+
         public static class UnityDashboard
         {
             public static class Plastic
@@ -18,6 +26,19 @@ namespace PlasticGui
                 public static string Get()
                 {
                     return "https://dashboard.vendor.example/devops";
+                }
+
+                public static string GetForConfigureOrganizationSettings(string organization)
+                {
+                    return Get() + "/organizations/" + System.Uri.EscapeDataString(organization) + "/settings";
+                }
+
+                public static string GetForConfigureRepositorySettings(
+                    string organization, string projectGuid, string repositoryName)
+                {
+                    return Get() + "/organizations/" + System.Uri.EscapeDataString(organization) +
+                        "/projects/" + projectGuid + "/repositories/" +
+                        System.Uri.EscapeDataString(repositoryName) + "/settings";
                 }
             }
         }

@@ -27,6 +27,8 @@ namespace StandInServer
             new Dictionary<long, SortedDictionary<string, string>>();
         public List<MergeLinkData> MergeLinks { get; set; } = new List<MergeLinkData>();
         public List<LockData> Locks { get; set; } = new List<LockData>();
+        // patterns of the files that are locked when checked out
+        public List<string> LockRules { get; set; } = new List<string>();
         public List<ReviewInfo> Reviews { get; set; } = new List<ReviewInfo>();
         public List<ReviewCommentData> ReviewComments { get; set; } = new List<ReviewCommentData>();
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
@@ -72,6 +74,11 @@ namespace StandInServer
         public string Owner { get; set; }
         public string Text { get; set; }
         public System.DateTime Date { get; set; }
+        // a line comment's zero-based line as text; null for a comment on no line
+        public string Location { get; set; }
+        public CodeReviewCommentType Type { get; set; }
+        public long AppliedInChangesetId { get; set; } = -1;
+        public bool IsDiscarded { get; set; }
     }
 
     public class ReviewSubscriptionData

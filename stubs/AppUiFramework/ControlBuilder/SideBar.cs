@@ -7,18 +7,25 @@ namespace AppUiFramework.ControlBuilder
 {
     public static class SideBar
     {
+        public static TabStrip CreateSideBar()
+        {
+            TabStrip result = new TabStrip();
+            result.Classes.Add("sidebar");
+            return result;
+        }
+
+        public static TabStripItem CreateSideBarItem()
+        {
+            TabStripItem result = new TabStripItem();
+            result.Classes.Add("sidebar");
+            return result;
+        }
+
         public static Button CreateSideBarButton()
         {
             Button result = new Button();
             result.Classes.Add("sidebar");
             result.Background = Avalonia.Media.Brushes.Transparent;
-            return result;
-        }
-
-        public static TabStrip CreateSideBar()
-        {
-            TabStrip result = new TabStrip();
-            result.Classes.Add("sidebar");
             return result;
         }
 

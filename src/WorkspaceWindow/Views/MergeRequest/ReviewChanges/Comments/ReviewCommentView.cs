@@ -9,7 +9,6 @@ using Avalonia.Media;
 
 using AvaloniaEdit;
 using AvaloniaEdit.Indentation;
-using AvaloniaEdit.TextArea;
 
 using AppUiFramework;
 using AppUiFramework.Controls;
@@ -18,7 +17,7 @@ using AppUiFramework.Exceptions;
 using AppUiFramework.Theme;
 
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.CM.Common;
 
 using GuidExtensions = System.GuidExtensions;
@@ -377,7 +376,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comme
             DockPanel headerPanel = new DockPanel();
             headerPanel.Margin = new Thickness(IndentSize, 5, IndentSize, 0);
 
-            mAvatarImage = new Ui.AvatarImage();
+            mAvatarImage = new AvatarImage();
             mAvatarImage.VerticalAlignment = VerticalAlignment.Center;
             mAvatarImage.Width = mAvatarImage.Height = AVATAR_WIDTH;
 
