@@ -39,7 +39,8 @@ namespace PlasticAvalonia.WorkspaceWindow
         IRefreshView,
         IRegisterDiffWindows,
         ProgressOperationHandler.IProgressContainer,
-        WorkspaceModeNotification.IUpdateAction
+        WorkspaceModeNotification.IUpdateAction,
+        Ui.NotifyStatusBar.INotify
     {
         internal WorkspaceInfo WkInfo { get { return mWkInfo; } }
         internal SidebarPanel Sidebar { get { return mSidebar; } }
@@ -176,6 +177,13 @@ namespace PlasticAvalonia.WorkspaceWindow
 
             foreach (IWorkingObjectRefreshableView view in mWorkingObjectViews.ToList())
                 view.Refresh(workingObjectInfo);
+        }
+
+        // A view built apart from the sidebar (the merge explanation's diagram) tells its status
+        // through the workspace, which shows it in the sidebar's status bar.
+        void Ui.NotifyStatusBar.INotify.ShowMessage(ViewType viewType, Ui.NotifyStatusBar.Message message)
+        {
+            ((Ui.NotifyStatusBar.INotify)mSidebar).ShowMessage(viewType, message);
         }
 
         internal void RegisterView(

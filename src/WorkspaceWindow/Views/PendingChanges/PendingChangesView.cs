@@ -37,6 +37,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs.Options;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.IssueTrackers;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.PendingMergeLinks;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
 using PlasticGui;
