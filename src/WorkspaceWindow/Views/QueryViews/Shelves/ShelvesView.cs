@@ -59,7 +59,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Shelves
             IRefreshView refreshView,
             IRegisterDiffWindows registerDiffWindows,
             IMergeViewLauncher mergeViewLauncher,
-            ProgressOperationHandler operationHandler,
+            IProgressOperationHandler operationHandler,
             IPendingChangesUpdater pendingChangesUpdater,
             IIncomingChangesUpdater incomingChangesUpdater,
             IShelvedChangesUpdater shelvedChangesUpdater,
