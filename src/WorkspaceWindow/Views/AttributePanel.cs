@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Avalonia;
 using Avalonia.Controls;
@@ -9,6 +10,7 @@ using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 
 using AppUiFramework.ControlBuilder;
+using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
 
 using PlasticGui;
@@ -25,19 +27,29 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
         internal interface IAttributesPanel
         {
             void RemovePanel(AttributePanel attributePanel);
+
+            // A panel whose rows share column widths lays them out again after a value changes.
+            void ResizeAttributePanels()
+            {
+            }
         }
 
         internal TextBlock NameField { get { return mNameField; } }
         internal TextBox ValueField { get { return mValueField; } }
         internal Button RemoveButton { get { return mRemoveButton; } }
+        // The row's list of values to pick from, when it shows one instead of the text box.
+        internal DropDownTextBox ValuesDropDown
+        {
+            get { return Children.OfType<DropDownTextBox>().FirstOrDefault(); }
+        }
 
         internal AttributePanel(
             RepositorySpec repSpec,
             AttributeRealizationInfo attributeRealization,
             IProgressControls progressControls,
             IAttributesPanel attributesPanel,
-            IWorkspaceWindow workspaceWindow,
-            Window window)
+            IWorkspaceWindow workspaceWindow = null,
+            Window window = null)
         {
             mRepSpec = repSpec;
             mAttributeRealization = attributeRealization;
@@ -71,7 +83,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
             string newValue = mValueField.Text;
             AttributesPanelOperations.ChangeAttributeValue(
                 mRepSpec, mAttributeRealization, newValue, mProgressControls,
-                () => mAttributeRealization.Value = newValue);
+                () =>
+                {
+                    mAttributeRealization.Value = newValue;
+                    mAttributesPanel.ResizeAttributePanels();
+                });
         }
 
         void LoadAttributeName()
