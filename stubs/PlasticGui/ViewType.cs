@@ -9,7 +9,8 @@ namespace PlasticGui
         PendingChangesView,
         IncomingChangesView,
         BranchExplorerView,
-        BranchExplorer,
+        // The sidebar's name for the same view.
+        BranchExplorer = BranchExplorerView,
         BranchesView,
         Branches,
         ChangesetsView,
@@ -40,7 +41,8 @@ namespace PlasticGui
         LocksView,
         LinkedTasksView,
         SyncReplicationView,
-        SyncView,
+        // The sidebar's name for the same view.
+        SyncView = SyncReplicationView,
         Repositories,
         Workspaces,
         Configuration,
