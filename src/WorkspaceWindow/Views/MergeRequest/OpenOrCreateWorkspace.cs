@@ -105,6 +105,23 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest
         }
 
         /// <summary>
+        /// Opens the repository a link names; a link naming none opens nothing. allWorkspaces goes
+        /// unused: the window lookup reads the workspaces again.
+        /// </summary>
+        internal static void FromPlasticLink(
+            string plasticLink,
+            LaunchWindow.IWindowHandler launchWindowHandler,
+            System.Collections.Generic.List<WorkspaceInfo> allWorkspaces)
+        {
+            RepositorySpec repSpec = CreateRepSpecFromUri.GetRepSpecFromUri(new Uri(plasticLink));
+
+            if (repSpec == null)
+                return;
+
+            ForRepository(repSpec, null, launchWindowHandler, null);
+        }
+
+        /// <summary>
         /// Either reuses a window already showing a workspace on the repository, or opens the home
         /// view and goes through workspace creation.
         /// </summary>
