@@ -29,9 +29,9 @@ using SidebarPanel = PlasticAvalonia.WorkspaceWindow.Sidebar.Sidebar;
 namespace PlasticAvalonia.WorkspaceWindow
 {
     /// <summary>
-    /// One opened workspace: the client-outdated bar on top, the Sidebar and the view it shows,
-    /// the progress panels of running operations, and the checkers of pending, incoming and
-    /// shelved changes, which tell the shared topbar. Views register here to be refreshed when an
+    /// One opened workspace: the client-outdated and licence bars on top, the Sidebar and the view
+    /// it shows, the progress panels of running operations, and the checkers of pending, incoming
+    /// and shelved changes, which tell the shared topbar. Views register here to be refreshed when an
     /// operation changes the workspace.
     /// </summary>
     internal class WorkspaceView : DockPanel,
@@ -73,6 +73,7 @@ namespace PlasticAvalonia.WorkspaceWindow
                 wkInfo, topbar.ShelvedChangesNotificationPanel);
 
             mModeNotification = WorkspaceModeNotification.BuildForPlastic(this);
+            mLicenseNotification = new WorkspaceLicenseNotification(window, wkInfo);
             mWkModeNotificationUpdater = new WorkspaceModeNotificationUpdater(
                 wkInfo, mModeNotification);
 
@@ -300,6 +301,7 @@ namespace PlasticAvalonia.WorkspaceWindow
             StopUpdaters();
 
             mModeNotification.Dispose();
+            mLicenseNotification.Dispose();
             mSidebar.Dispose();
 
             foreach (IDisposable disposable in mDisposables.ToList())
@@ -436,10 +438,12 @@ namespace PlasticAvalonia.WorkspaceWindow
         void BuildComponents()
         {
             SetDock(mModeNotification, Dock.Top);
+            SetDock(mLicenseNotification, Dock.Top);
             SetDock(mSidebar, Dock.Left);
             SetDock(mProgressContainer, Dock.Bottom);
 
             Children.Add(mModeNotification);
+            Children.Add(mLicenseNotification);
             Children.Add(mSidebar);
             Children.Add(mProgressContainer);
             Children.Add(mViewContainer);
@@ -455,6 +459,7 @@ namespace PlasticAvalonia.WorkspaceWindow
         readonly Panel mViewContainer;
         readonly StackPanel mProgressContainer;
         readonly WorkspaceModeNotification mModeNotification;
+        readonly WorkspaceLicenseNotification mLicenseNotification;
         readonly SidebarPanel mSidebar;
         readonly ProgressOperationHandler mOperationHandler;
         readonly PendingChangesUpdater mPendingChangesUpdater;
