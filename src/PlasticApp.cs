@@ -97,8 +97,12 @@ namespace PlasticAvalonia
                 {
                     // A startup test passes only if at least one window is active once startup
                     // ends; this runs even after an exception, so that path exits twice at most,
-                    // the first call ending the process.
-                    ExitStartupTest(applicationLifetime.Windows.Where(w => w.IsActive).Any() ? STARTUP_TEST_SUCCESS : STARTUP_TEST_NO_ACTIVE_WINDOWS, applicationLifetime, mLog);
+                    // the first call ending the process. On X11 a shown window turns active only
+                    // when the window manager's focus reaches it, after this returns, so the check
+                    // runs a few seconds later on the UI thread.
+                    Avalonia.Threading.DispatcherTimer.RunOnce(
+                        () => ExitStartupTest(applicationLifetime.Windows.Where(w => w.IsActive).Any() ? STARTUP_TEST_SUCCESS : STARTUP_TEST_NO_ACTIVE_WINDOWS, applicationLifetime, mLog),
+                        TimeSpan.FromSeconds(STARTUP_TEST_ACTIVATION_SECONDS));
                 }
             }
         }
@@ -410,6 +414,7 @@ namespace PlasticAvalonia
         const int STARTUP_TEST_SUCCESS = 0;
         const int STARTUP_TEST_NO_ACTIVE_WINDOWS = 1;
         const int STARTUP_TEST_UNHANDLED_EXCEPTION = 2;
+        const int STARTUP_TEST_ACTIVATION_SECONDS = 5;
 
         /// <summary>
         /// Maps the codes 0, 1 and 2 to log text; any other value gives "Unexpected exit code".
