@@ -284,6 +284,14 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        public static Button CreateLinkLabel(TextBlock content)
+        {
+            Button result = new Button();
+            result.Content = content;
+            SetLinkLabelStyle(result);
+            return result;
+        }
+
         public static Button CreateLinkLabel(string text)
         {
             Button result = new Button();

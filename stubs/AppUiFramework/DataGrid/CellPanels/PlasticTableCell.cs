@@ -1,5 +1,7 @@
 // Stands in for the UI framework's table cell: text, optional icon and tooltip, and the style and
 // colour the cell is drawn with.
+using System.Collections.Generic;
+
 using Avalonia.Controls.Documents;
 using Avalonia.Media;
 
@@ -58,6 +60,8 @@ namespace AppUiFramework.DataGrid.CellPanels
         public ColorType Color { get; }
         public Alignment TextAlignment { get; set; }
         public InlineCollection Inlines { get; }
+        public Avalonia.Controls.Control ToolTipContent { get; }
+        public IList<string> Values { get; }
 
         public PlasticTableCell(string text)
             : this(text, null, null, DEFAULT_SIZE, DEFAULT_SIZE, StyleType.Default, ColorType.Default)
@@ -117,6 +121,17 @@ namespace AppUiFramework.DataGrid.CellPanels
             : this(text, toolTip, image, imageWidth, imageHeight, styleType, colorType)
         {
             Inlines = inlines;
+        }
+
+        /// <summary>
+        /// The tooltip is a control of its own; the values are what the text sums up.
+        /// </summary>
+        public PlasticTableCell(
+            string text, Avalonia.Controls.Control toolTipContent, IList<string> values, StyleType styleType)
+            : this(text, null, null, DEFAULT_SIZE, DEFAULT_SIZE, styleType, ColorType.Default)
+        {
+            ToolTipContent = toolTipContent;
+            Values = values;
         }
 
         public PlasticTableCell(string text, string toolTip, IImage image, StyleType styleType)

@@ -101,6 +101,9 @@ namespace AppUiFramework.DataGrid.CellPanels
             if (!string.IsNullOrEmpty(cell.ToolTip))
                 ToolTip.SetTip(result, cell.ToolTip);
 
+            if (cell.ToolTipContent != null)
+                ToolTip.SetTip(result, cell.ToolTipContent);
+
             return result;
         }
 

@@ -38,6 +38,29 @@ namespace AppUiFramework.DataGrid.Table
         {
         }
 
+        /// <summary>
+        /// A column may show several cells side by side.
+        /// </summary>
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell[]> cellsRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> equalityComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            int sortColumnIndex,
+            string sortColumnName,
+            bool reverseSortOrder,
+            string tableName,
+            Thickness borderThickness,
+            Action<IEnumerable<T>> updateContent)
+            : this(columns, (Func<string, T, PlasticTableCell>)null, searchValueFunction,
+                   equalityComparer, columnComparers, filterFunction, sortColumnIndex,
+                   sortColumnName, reverseSortOrder, tableName, borderThickness, updateContent,
+                   cellsRenderFunction)
+        {
+        }
+
         public PlasticTable(
             PlasticTableColumn[] columns,
             Func<string, T, PlasticTableCell> cellRenderFunction,
@@ -50,8 +73,10 @@ namespace AppUiFramework.DataGrid.Table
             bool reverseSortOrder,
             string tableName,
             Thickness borderThickness,
-            Action<IEnumerable<T>> updateContent)
+            Action<IEnumerable<T>> updateContent,
+            Func<string, T, PlasticTableCell[]> cellsRenderFunction = null)
         {
+            mCellsRenderFunction = cellsRenderFunction;
             mColumns = columns;
             mCellRenderFunction = cellRenderFunction;
             mSearchValueFunction = searchValueFunction;
@@ -218,13 +243,27 @@ namespace AppUiFramework.DataGrid.Table
 
             return new TemplateColumn<T>(
                 column.HeaderContent ?? column.Name,
-                new FuncDataTemplate<T>((row, nameScope) => row == null ? null :
-                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, row), null, row)),
+                new FuncDataTemplate<T>((row, nameScope) => row == null ? null : BuildCell(column.Name, row)),
                 null,
                 width,
                 options);
         }
 
+        Control BuildCell(string columnName, T row)
+        {
+            if (mCellsRenderFunction == null)
+                return PlasticTableCellBuilder.Build(mCellRenderFunction(columnName, row), null, row);
+
+            StackPanel result = new StackPanel();
+            result.Orientation = Avalonia.Layout.Orientation.Horizontal;
+
+            foreach (PlasticTableCell cell in mCellsRenderFunction(columnName, row))
+                result.Children.Add(PlasticTableCellBuilder.Build(cell, null, row));
+
+            return result;
+        }
+
+        readonly Func<string, T, PlasticTableCell[]> mCellsRenderFunction;
         readonly PlasticTableColumn[] mColumns;
         readonly Func<string, T, PlasticTableCell> mCellRenderFunction;
         readonly Func<T, string> mSearchValueFunction;

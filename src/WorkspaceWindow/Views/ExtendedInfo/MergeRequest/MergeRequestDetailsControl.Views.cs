@@ -421,6 +421,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest
             Children.Add(emptyStatePanel);
         }
 
+        readonly ReviewersListPanel mReviewersListPanel;
+        readonly Panel mEmptyStatePanel;
+
         const int MIN_HEIGHT = 34;
     }
 }

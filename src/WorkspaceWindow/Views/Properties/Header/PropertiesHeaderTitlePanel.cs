@@ -1,8 +1,12 @@
 using System;
 using System.Globalization;
 
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Media;
+
+using AppUiFramework.Theme;
 
 using Codice.CM.Common;
 
@@ -33,7 +37,18 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Properties.Header
 
             mObjectLink = new RepObjectLinkLabel(
                 ObjectLink_Click, GetObjectSpec, GetObjectSpec, bIsObjectLinkClickable);
+            SetTitleTextBlockStyle(mObjectLink.TextBlock, new Thickness(0));
             Children.Add(mObjectLink);
+        }
+
+        /// <summary>
+        /// The look of a details header's title, shared with the other headers of the details pane.
+        /// </summary>
+        internal static void SetTitleTextBlockStyle(TextBlock textBlock, Thickness margin)
+        {
+            textBlock.FontWeight = FontWeight.SemiBold;
+            textBlock.FontSize = ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Medium);
+            textBlock.Margin = margin;
         }
 
         internal void UpdateRepositorySpec(RepositorySpec repSpec)

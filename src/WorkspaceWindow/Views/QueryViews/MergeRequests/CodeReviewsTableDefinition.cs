@@ -73,10 +73,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
                 }
                 // The status icon lambda closes over the reviewInfo unwrapped above, so it ignores
                 // its own arguments.
-                return QueryViewTableDefinition.BuildCellRenderFunction(
+                return new CellPanels.PlasticTableCell[] { QueryViewTableDefinition.BuildCellRenderFunction(
                     getRepositorySpec, Icons.Name.CheckinReview,
                     PlasticLocalization.GetString(PlasticLocalization.Name.ColumnTitleName),
-                    null, (string a, object c) => GetStatusIcon(reviewInfo)).Invoke(columnName, objectInfo);
+                    null, (string a, object c) => GetStatusIcon(reviewInfo)).Invoke(columnName, objectInfo) };
             };
         }
 
