@@ -26,6 +26,11 @@ namespace PlasticGui
             return Workspaces.GetAll().ToArray();
         }
 
+        // The stand-in's workspace metadata has one format: there is never anything to upgrade.
+        public void UpgradeWorkspaceMetadataAfterOrgUnificationNeeded(WorkspaceInfo wkInfo)
+        {
+        }
+
         public WorkspaceInfo GetWorkspaceFromPath(string path)
         {
             return Workspaces.FindFromPath(path);
@@ -170,6 +175,12 @@ namespace PlasticGui
             return StandInServer.Revisions.Find(Store.Load(repSpec), revisionId);
         }
 
+        // null when the item isn't in the changeset
+        public RevisionInfo GetRevisionInfoOnChangeset(RepositorySpec repSpec, long changesetId, string cmPath)
+        {
+            return StandInServer.Revisions.Get(Store.Load(repSpec), changesetId, cmPath);
+        }
+
         public MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId)
         {
             return Store.Load(repSpec).Labels.FirstOrDefault(l => l.Id == labelId);
@@ -193,6 +204,19 @@ namespace PlasticGui
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec)
         {
             return new IssueTrackerExtension(null, ClientConfiguration.GetUser());
+        }
+
+        /// <summary>
+        /// The tracker's current data of each task; a task it no longer lists keeps its id alone.
+        /// </summary>
+        public List<Codice.Client.IssueTracker.PlasticTask> LoadTasks(
+            Codice.Client.IssueTracker.IPlasticIssueTrackerExtension extension, List<string> taskIds)
+        {
+            Dictionary<string, Codice.Client.IssueTracker.PlasticTask> known =
+                extension.GetPendingTasks(null).ToDictionary(t => t.Id);
+
+            return taskIds.Select(id => known.ContainsKey(id) ?
+                known[id] : new Codice.Client.IssueTracker.PlasticTask { Id = id }).ToList();
         }
 
         public AttributeRealizationInfo[] GetAttributeRealizations(RepositorySpec repSpec, long objectId)
