@@ -1,6 +1,7 @@
 // Stand-in for the GUI library's review controller as the review window uses it: the line comment
-// and summary callbacks of the window, its header link and help, the merge destination subtitle
-// and the current user's e-mail subscription.
+// and summary callbacks of the window, its header link and help, the merge destination subtitle,
+// the current user's e-mail subscription, the summary of the line comments and the user's own
+// change requests and questions still open.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -143,21 +144,26 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         {
             mWindow.DisableSubscriptionButton();
 
-            RunOnServer(serverOperation, LoadSubscriptionAndSubtitle);
+            RunOnServer(serverOperation, LoadReviewDetails);
         }
 
         // The subtitle tells which branch a merge request merges into; the destination can change
         // while it is not merged or closed.
-        void LoadSubscriptionAndSubtitle()
+        void LoadReviewDetails()
         {
             ReviewInfo review = null;
             StandInServer.ReviewSubscriptionData subscription = null;
             List<BranchInfo> branches = null;
+            List<StandInServer.ReviewCommentData> lineComments = null;
+            string currentUser = null;
 
             RunOnServer(() =>
             {
                 StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
                 review = StandInServer.Reviews.Get(data, mReviewInfo.Id);
+                currentUser = GetCurrentUser();
+                lineComments = data.ReviewComments.Where(
+                    c => c.ReviewId == review.Id && c.Location != null).OrderBy(c => c.Date).ToList();
                 subscription = StandInServer.Reviews.GetSubscription(
                     mRepSpec, review.Id, GetCurrentUser());
                 branches = data.Branches.Where(b => !b.IsHidden || b.Id == review.MergeDestinationBranchId)
@@ -169,6 +175,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 mWindow.SetSubscriptionStatus(new SubscriptionStatus(
                     true, subscription != null, GetReason(subscription)));
                 mWindow.EnableSubscriptionButton();
+
+                ShowCommentsSummary(review, lineComments, currentUser);
 
                 BranchInfo source = review.TargetType == ObjectType.Branch ?
                     branches.FirstOrDefault(b => b.Id == review.TargetId) : null;
@@ -187,6 +195,80 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     review.MergeRequestStatus != MergeRequestStatus.Merged &&
                     review.MergeRequestStatus != MergeRequestStatus.Closed);
             });
+        }
+
+        // A change request stays open until a changeset applies it or it is discarded; a question
+        // until someone answers it.
+        void ShowCommentsSummary(
+            ReviewInfo review, List<StandInServer.ReviewCommentData> lineComments, string currentUser)
+        {
+            List<CommentSummaryData.Change> changes = new List<CommentSummaryData.Change>();
+            List<CommentSummaryData.Question> questions = new List<CommentSummaryData.Question>();
+            List<CommentSummaryData.Comment> comments = new List<CommentSummaryData.Comment>();
+            int ownPendingChanges = 0;
+            int ownPendingQuestions = 0;
+
+            foreach (StandInServer.ReviewCommentData comment in lineComments.Where(c => c.ParentId == 0))
+            {
+                List<StandInServer.ReviewCommentData> replies =
+                    lineComments.Where(c => c.ParentId == comment.Id).ToList();
+                ResolvedUser owner = new ResolvedUser(new SEID(comment.Owner), comment.Owner);
+                bool bIsOwn = comment.Owner == currentUser;
+
+                switch (comment.Type)
+                {
+                    case CodeReviewCommentType.ChangeRequest:
+                        bool bIsApplied = comment.AppliedInChangesetId != -1;
+                        if (bIsOwn && !bIsApplied && !comment.IsDiscarded)
+                            ownPendingChanges++;
+                        changes.Add(SetLocation(new CommentSummaryData.Change
+                        {
+                            ChangeText = comment.Text,
+                            ModifiedDate = comment.Date.ToLocalTime(),
+                            Owner = owner,
+                            ChangeStatus = bIsApplied ?
+                                CommentSummaryData.Change.Status.Applied :
+                                CommentSummaryData.Change.Status.NotApplied,
+                            AppliedInChangesetId = comment.AppliedInChangesetId
+                        }, review, comment));
+                        break;
+                    case CodeReviewCommentType.Question:
+                        if (bIsOwn && replies.Count == 0 && !comment.IsDiscarded)
+                            ownPendingQuestions++;
+                        questions.Add(SetLocation(new CommentSummaryData.Question
+                        {
+                            QuestionText = comment.Text,
+                            AnswerText = replies.Count == 0 ? string.Empty : replies[0].Text,
+                            ModifiedDate = comment.Date.ToLocalTime(),
+                            Owner = owner
+                        }, review, comment));
+                        break;
+                    default:
+                        comments.Add(SetLocation(new CommentSummaryData.Comment
+                        {
+                            CommentText = comment.Text,
+                            ModifiedDate = comment.Date.ToLocalTime(),
+                            Owner = owner
+                        }, review, comment));
+                        break;
+                }
+            }
+
+            mWindow.SetPendingComments(ownPendingChanges, ownPendingQuestions);
+            mWindow.ShowCommentSummary(new CommentSummaryData(
+                changes, questions, comments, changes.Count, questions.Count, comments.Count));
+        }
+
+        static T SetLocation<T>(T entry, ReviewInfo review, StandInServer.ReviewCommentData comment)
+            where T : CommentSummaryData.Location
+        {
+            entry.RepId = review.RepId;
+            entry.RevisionId = comment.RevisionId;
+            entry.ChangesetId = comment.ChangesetId;
+            entry.CommentId = comment.Id;
+            int line;
+            entry.Line = int.TryParse(comment.Location, out line) ? line : -1;
+            return entry;
         }
 
         static ObjectSubscriptionReason GetReason(StandInServer.ReviewSubscriptionData subscription)

@@ -116,7 +116,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
         public void LoadReview()
         {
-            LoadSubscriptionAndSubtitle();
+            LoadReviewDetails();
 
             ReviewInfo review = null;
             string currentUser = null;

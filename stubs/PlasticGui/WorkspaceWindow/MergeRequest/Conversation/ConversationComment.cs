@@ -151,8 +151,10 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
         {
             List<StandInServer.ReviewCommentData> all = comments.OrderBy(c => c.Date).ToList();
 
+            // A comment on a file's lines shows where it was written.
             return all.Where(c => c.ParentId == 0)
-                .Select(c => Build(c, all, repId, Type.ConversationCreated)).ToList();
+                .Select(c => Build(c, all, repId,
+                    c.Location == null ? Type.ConversationCreated : Type.FileChangeChanged)).ToList();
         }
 
         static ConversationComment Build(
@@ -173,7 +175,13 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
                     ReviewId = data.ReviewId,
                     Owner = owner,
                     Comment = data.Text,
-                    UtcTimeStamp = data.Date
+                    UtcTimeStamp = data.Date,
+                    RevisionId = data.RevisionId,
+                    ChangesetId = data.ChangesetId,
+                    LocationSpec = data.Location,
+                    Type = data.Type,
+                    AppliedInChangesetId = data.AppliedInChangesetId,
+                    IsDiscarded = data.IsDiscarded
                 });
 
             result.Replies.AddRange(all.Where(c => c.ParentId == data.Id)
