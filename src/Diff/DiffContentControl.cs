@@ -27,6 +27,7 @@ namespace PlasticAvalonia.Diff
                 mCodeReviewIconsBar.Follow(mEditor);
                 DockPanel.SetDock(mCodeReviewIconsBar, Dock.Right);
                 Children.Add(mCodeReviewIconsBar);
+                mCodeReviewIconsBar.Follow(mEditor);
             }
 
             Children.Add(mTitle);

@@ -24,6 +24,7 @@ namespace PlasticAvalonia.Diff
             ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
             Grid.SetColumn(mCodeReviewIconsBar, 3);
             Children.Add(mCodeReviewIconsBar);
+            mCodeReviewIconsBar.Follow(RightEditor);
         }
 
         internal void GoToLineOnLeftTextView(int line)
