@@ -16,6 +16,7 @@ using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
+using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary;
 using PlasticGui.WorkspaceWindow.Security;
 
 using PlasticAvalonia.Tests.Ui;
@@ -244,6 +245,8 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal(new[] { 2 }, window.Icons.Lines);
                 Assert.Equal(CodeReviewIconType.Question, window.Icons.GetIcons(2).Single().Type);
                 Assert.Equal(revision.Id, question.RevisionId);
+                Assert.Equal("Why this name?", window.Summary.Questions.Single().QuestionText);
+                Assert.Equal(1, window.PendingQuestions);
 
                 ((IReviewCommentOperations)window.Operations).ReplyComment(
                     question, "It reads better", CodeReviewCommentType.Comment, fixture);
@@ -252,6 +255,8 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal(
                     new[] { "0 Why this name?", "1 It reads better" },
                     window.LineComments.Select(c => c.Indent + " " + c.Comment.Comment));
+                Assert.Equal("It reads better", window.Summary.Questions.Single().AnswerText);
+                Assert.Equal(0, window.PendingQuestions);
                 Assert.Null(fixture.Error);
                 window.Close();
             }
@@ -386,6 +391,8 @@ namespace PlasticAvalonia.Tests.MergeRequests
             internal string NoComments;
             internal List<CodeReviewCommentIndented> LineComments;
             internal LineIndexedCodeReviewIcons Icons;
+            internal CommentSummaryData Summary;
+            internal int PendingQuestions;
 
             void IMergeRequestWindow.ShowNoComments() { NoComments = "none"; }
             void IMergeRequestWindow.ShowNoCommentsForFile() { NoComments = "file"; }
@@ -395,6 +402,8 @@ namespace PlasticAvalonia.Tests.MergeRequests
             void IMergeRequestWindow.SetIconAsSelected(int line) { }
             void IMergeRequestWindow.SelectComment(int line, long commentId) { }
             void IMergeRequestWindow.CleanIcons() { Icons = null; }
+            void IMergeRequestWindow.ShowCommentSummary(CommentSummaryData data) { Summary = data; }
+            void IMergeRequestWindow.SetPendingComments(int changes, int questions) { PendingQuestions = questions; }
             void IMergeRequestWindow.UpdateCurrentLineComments(List<CodeReviewCommentIndented> comments) { LineComments = comments; }
             void IMergeRequestWindow.HandleUnsavedComment(out bool cancel) { cancel = false; }
             void IMergeRequestWindow.ShowIconsBar() { }

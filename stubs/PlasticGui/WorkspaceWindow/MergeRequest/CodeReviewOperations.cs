@@ -180,6 +180,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     hasConflicts,
                     isCurrentUserAdmin,
                     reviewedBranch != null && reviewedBranch.IsHidden);
+
+                LoadCommentSummary();
             });
         }
 
