@@ -157,7 +157,7 @@ namespace PlasticAvalonia.WorkspaceWindow
                 view.Refresh(workingObjectInfo);
         }
 
-        internal void RegisterView(
+        public void RegisterView(
             ViewType viewType,
             IDisposable disposable,
             IRefreshableView refreshableView,
@@ -173,7 +173,7 @@ namespace PlasticAvalonia.WorkspaceWindow
                 mWorkingObjectViews.Add(workingObjectRefreshableView);
         }
 
-        internal void UnregisterView(
+        public void UnregisterView(
             ViewType viewType,
             IDisposable disposable,
             IRefreshableView refreshableView,

@@ -12,6 +12,23 @@ namespace PlasticGui
         void UpdateTitle();
         void RefreshView(ViewType viewType);
 
+        // A window that keeps no views of its own (a progress window) has nothing to register.
+        void RegisterView(
+            ViewType viewType,
+            System.IDisposable disposable,
+            IRefreshableView refreshableView,
+            IWorkingObjectRefreshableView workingObjectRefreshableView = null)
+        {
+        }
+
+        void UnregisterView(
+            ViewType viewType,
+            System.IDisposable disposable,
+            IRefreshableView refreshableView,
+            IWorkingObjectRefreshableView workingObjectRefreshableView = null)
+        {
+        }
+
         void ShowReplicationProgress(IReplicationOperation replicationOperation);
         void RefreshReplicationProgress(
             BranchReplicationData replicationData,

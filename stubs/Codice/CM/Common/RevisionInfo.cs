@@ -18,6 +18,8 @@ namespace Codice.CM.Common
         public long BranchId { get; set; }
         public long Size { get; set; }
         public string Hash { get; set; }
+        // a workspace revision with local changes not checked in yet
+        public bool CheckedOut { get; set; }
 
         /// <summary>
         /// The changeset that made this revision, as the GUI code names it.
