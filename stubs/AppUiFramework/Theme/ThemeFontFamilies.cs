@@ -15,7 +15,8 @@ namespace AppUiFramework.Theme
             Consola10,
             Default,
             SegoeUi,
-            Text
+            Text,
+            TextRegular
         }
 
         public static FontFamily GetFontFamily(Name name)
