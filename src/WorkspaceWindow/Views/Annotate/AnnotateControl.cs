@@ -38,9 +38,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
         MergetoolGui.ITextEditorOperations
     {
         /// <summary>
-        /// localPath, when given, is the workspace file whose local changes are annotated on top
-        /// of the revision. onAnnotatedRevisionChanged, when given, hears of every new revision
-        /// the menu annotates.
+        /// localPath, when given, is the workspace file, for the semantic history of its methods.
+        /// onAnnotatedRevisionChanged, when given, hears of every new revision the menu annotates.
         /// </summary>
         internal AnnotateControl(
             WorkspaceInfo wkInfo,
@@ -77,8 +76,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
 
             BuildComponents(parentWindow, refreshView);
         }
-
-        internal AnnotateViewParams Params { get { return mParams; } }
 
         internal void HideToolbarButtons()
         {
@@ -228,7 +225,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
             }
 
             AnnotateViewParams parameters = new AnnotateViewParams(
-                mParams.RepSpec, revInfo, mParams.CmPath, null);
+                mParams.RepSpec, revInfo, mParams.CmPath, mParams.LocalPath);
 
             Refresh(parameters, false);
 
@@ -254,9 +251,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
 
         string GetLineData(AnnotatedLine line)
         {
-            if (line.Changeset == null)
-                return string.Empty;
-
             List<string> fields = new List<string>();
 
             if (mOptions.ShowChangeset)

@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Input;
 
 using AppUiFramework.Theme;
+using Codice.Client.Common;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
@@ -57,7 +58,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
                 repSpec,
                 revInfo,
                 overlappedView,
-                null,
+                wkInfo == null ? null : WorkspacePath.ConcatWorkspacePath(wkInfo.ClientPath, cmPath),
                 cmPath,
                 null,
                 notifyStatusBar,

@@ -11,7 +11,7 @@ namespace PlasticGui.WorkspaceWindow.Annotate
     {
         public static string GetChangesetName(AnnotatedLine line)
         {
-            if (line == null || line.Changeset == null)
+            if (line == null)
                 return string.Empty;
 
             return line.Changeset.ChangesetId.ToString();
@@ -19,7 +19,7 @@ namespace PlasticGui.WorkspaceWindow.Annotate
 
         public static bool IsDiffMenuEnabled(AnnotatedLine line)
         {
-            return line != null && line.Changeset != null;
+            return line != null;
         }
 
         public static bool IsAnnotateParentChangesetMenuEnabled(AnnotatedLine line)

@@ -8,7 +8,7 @@ namespace PlasticGui.WorkspaceWindow.Annotate
         public RepositorySpec RepSpec { get; private set; }
         public RevisionInfo RevInfo { get; private set; }
         public string CmPath { get; private set; }
-        // the workspace file, when its content (with local changes) is the one to annotate
+        // the workspace file, when there is one, for the semantic history of its methods
         public string LocalPath { get; private set; }
 
         public AnnotateViewParams(

@@ -1,8 +1,7 @@
 // Stands in for the GUI library's annotation of a file: for each line, the changeset (with its
 // branch, owner and date) that last changed it, computed over the revisions' contents on the
-// stand-in server, then over the workspace file's local changes when it is given.
+// stand-in server.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 using Codice.CM.Common;
@@ -27,15 +26,10 @@ namespace PlasticGui.WorkspaceWindow.Annotate
                 parameters.RepSpec, parameters.CmPath, null, parameters.RevInfo);
             List<ChangesetInfo> changesets = BuildDiffAnnotateLoader.FromObjectInfo(
                 parameters.RepSpec, parameters.RevInfo).Load(entry).Lines;
-            string text = RepositoryDifferences.GetText(parameters.RepSpec, parameters.RevInfo.Hash)
-                .Replace("\r\n", "\n");
-
-            if (parameters.LocalPath != null && File.Exists(parameters.LocalPath))
-                changesets = ApplyLocalChanges(
-                    text, File.ReadAllText(parameters.LocalPath).Replace("\r\n", "\n"),
-                    changesets, out text);
-
             RepositoryData data = Store.Load(parameters.RepSpec);
+            string text = RepositoryDifferences.GetText(parameters.RepSpec, parameters.RevInfo.Hash ??
+                Revisions.Get(data, parameters.RevInfo.ChangesetId, parameters.CmPath).Hash)
+                .Replace("\r\n", "\n");
 
             return new AnnotateResult
             {
@@ -44,7 +38,7 @@ namespace PlasticGui.WorkspaceWindow.Annotate
                 {
                     LineNumber = i + 1,
                     Changeset = changeset,
-                    BranchName = changeset == null ? string.Empty : data.Branches
+                    BranchName = data.Branches
                         .Where(b => b.Id == changeset.BranchId).Select(b => b.Name).FirstOrDefault()
                 }).ToList()
             };
@@ -55,30 +49,6 @@ namespace PlasticGui.WorkspaceWindow.Annotate
         public static RevisionInfo GetRevision(RepositorySpec repSpec, long changesetId, string cmPath)
         {
             return Revisions.Get(Store.Load(repSpec), changesetId, cmPath);
-        }
-
-        static List<ChangesetInfo> ApplyLocalChanges(
-            string baseText, string localText, List<ChangesetInfo> changesets, out string text)
-        {
-            text = localText;
-            string[] localLines = localText.Split('\n');
-            List<ChangesetInfo> result = new List<ChangesetInfo>(new ChangesetInfo[localLines.Length]);
-            DiffPlex.Model.DiffResult diff = DiffPlex.Differ.Instance.CreateLineDiffs(
-                baseText, localText, false);
-
-            int oldLine = 0;
-            int newLine = 0;
-            foreach (DiffPlex.Model.DiffBlock block in diff.DiffBlocks.Concat(new[] {
-                new DiffPlex.Model.DiffBlock(changesets.Count, 0, localLines.Length, 0) }))
-            {
-                while (newLine < block.InsertStartB && oldLine < block.DeleteStartA)
-                    result[newLine++] = changesets[oldLine++];
-
-                oldLine = block.DeleteStartA + block.DeleteCountA;
-                newLine = block.InsertStartB + block.InsertCountB;
-            }
-
-            return result;
         }
     }
 }

@@ -5,7 +5,6 @@ namespace Codice.CM.Common.Serialization
     {
         // 1-based
         public int LineNumber { get; set; }
-        // null for a line changed in the workspace and not checked in yet
         public ChangesetInfo Changeset { get; set; }
         public string BranchName { get; set; }
     }
