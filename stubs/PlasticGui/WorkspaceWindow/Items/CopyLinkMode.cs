@@ -1,4 +1,5 @@
-// Stands in for the GUI library's copy-link modes; PlasticGui.GetFilePlasticLink builds the links.
+// Stands in for the GUI library's kinds of link to a workspace item: as it is, or pinned to the
+// working branch or changeset.
 namespace PlasticGui.WorkspaceWindow.Items
 {
     // the menu names each mode by what it links to, the operation by the revision it pins
