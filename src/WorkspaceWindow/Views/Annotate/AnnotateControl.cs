@@ -206,10 +206,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
         void MergetoolGui.ITextEditorOperations.DiffSelectedTextWithPreviousSelection(
             SaveGuiClientConfig config)
         {
-            new XDiffWindow(
+            XDiffWindow window = new XDiffWindow(
                 mPreviousSelection, mParams.CmPath, mParams.CmPath,
                 mTextEditor.SelectedText, mParams.CmPath, mParams.CmPath,
-                ComparisonMethod.IgnoreNone).Show(mParentWindow);
+                ComparisonMethod.IgnoreNone);
+
+            if (mParentWindow != null)
+                window.Show(mParentWindow);
+            else
+                window.Show();
         }
 
         void AnnotateRevisionInChangeset(long changesetId)
@@ -268,13 +273,17 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
 
         void TextEditor_ContextRequested(object sender, ContextRequestedEventArgs e)
         {
-            Point position;
-            if (!e.TryGetPosition(mTextEditor, out position))
-                position = new Point(0, 0);
+            // From the keyboard there is no pointer: the menu acts on the caret's line.
+            Point position = new Point(0, 0);
+            int lineIndex = mTextEditor.TextArea.Caret.Line - 1;
 
-            TextViewPosition? textPosition = mTextEditor.GetPositionFromPoint(position);
-            int lineIndex = textPosition.HasValue ?
-                textPosition.Value.Line - 1 : mTextEditor.TextArea.Caret.Line - 1;
+            if (e.TryGetPosition(mTextEditor, out position))
+            {
+                TextViewPosition? textPosition = mTextEditor.GetPositionFromPoint(position);
+
+                if (textPosition.HasValue)
+                    lineIndex = textPosition.Value.Line - 1;
+            }
 
             mContextMenuLine = lineIndex >= 0 && lineIndex < mLines.Count ?
                 mLines[lineIndex] : null;
