@@ -42,12 +42,5 @@ namespace PlasticGui
         void ShowProgress(IProgressOperation progressOperation);
         void RefreshProgress(ProgressData progressData);
         void EndProgress();
-
-        // The window refreshes and disposes the views registered with it.
-        void RegisterView(
-            ViewType viewType,
-            IDisposable disposable,
-            IRefreshableView refreshableView,
-            IWorkingObjectRefreshableView workingObjectRefreshableView);
     }
 }
