@@ -3,7 +3,6 @@ using Avalonia.Layout;
 
 using Codice.CM.Common;
 using Codice.Client.Common;
-using Codice.Client.Common.Services;
 using Codice.Client.Common.EventTracking;
 
 using PlasticGui.WorkspaceWindow.Diff;
@@ -11,7 +10,7 @@ using PlasticAvalonia.Diff;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo;
-using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
+using static PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.DiffPanel;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
 using SemanticMergeAvalonia.Merge;
 using XDiffGui;

@@ -32,7 +32,6 @@ using PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.Items.Search;
 
 using PlasticGui;
-using PlasticGui.ExtensionMethods;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.BrowseRepository;
 using PlasticGui.WorkspaceWindow.Diff;
@@ -46,7 +45,6 @@ using PlasticAvalonia.Diff;
 
 using Codice.Client.BaseCommands;
 
-using ImagesAvalonia.ExtensionMethods;
 using ImagesAvalonia.ImageDiff;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository

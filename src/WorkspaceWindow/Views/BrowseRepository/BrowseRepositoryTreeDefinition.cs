@@ -6,7 +6,6 @@ using Avalonia.Media;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.CellPanels;
 
-using PlasticAvalonia.WorkspaceWindow.Views.Branch;
 using Codice.CM.Common;
 using Codice.CM.Common.Tree;
 using PlasticGui;

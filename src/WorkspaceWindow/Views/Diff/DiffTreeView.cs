@@ -12,7 +12,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
 {
     /// <summary>
     /// The files that differ, in path order, each with what happened to it; selecting one tells
-    /// the listener.
+    /// the listener. The rows are the differences themselves, or diff rows with their mount.
     /// </summary>
     internal class DiffTreeView : ListBox
     {
@@ -21,14 +21,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
             void OnSelectedDifferenceChanged(FileDifference difference);
         }
 
-        internal FileDifference SelectedDifference { get { return SelectedItem as FileDifference; } }
+        internal FileDifference SelectedDifference { get { return ToDifference(SelectedItem); } }
 
         internal DiffTreeView(ISelectionListener listener)
         {
             mListener = listener;
             SelectionMode = SelectionMode.Single;
-            ItemTemplate = new FuncDataTemplate<FileDifference>(
-                (difference, scope) => BuildRow(difference), true);
+            ItemTemplate = new FuncDataTemplate<object>(
+                (row, scope) => BuildRow(ToDifference(row)), true);
             SelectionChanged += (sender, e) => mListener.OnSelectedDifferenceChanged(SelectedDifference);
         }
 
@@ -37,6 +37,51 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
             ItemsSource = differences;
             if (differences.Count > 0)
                 SelectedIndex = 0;
+        }
+
+        internal void SetDiffs(List<ClientDiffInfo> diffs)
+        {
+            ItemsSource = diffs;
+        }
+
+        /// <summary>
+        /// The selected diff row, or none.
+        /// </summary>
+        internal List<ClientDiffInfo> GetSelectedDiffs()
+        {
+            List<ClientDiffInfo> result = new List<ClientDiffInfo>();
+
+            ClientDiffInfo selected = SelectedItem as ClientDiffInfo;
+            if (selected != null)
+                result.Add(selected);
+
+            return result;
+        }
+
+        internal List<ClientDiffInfo> GetAllDiffs()
+        {
+            List<ClientDiffInfo> result = new List<ClientDiffInfo>();
+
+            if (ItemsSource == null)
+                return result;
+
+            foreach (object row in ItemsSource)
+            {
+                if (row is ClientDiffInfo)
+                    result.Add((ClientDiffInfo)row);
+            }
+
+            return result;
+        }
+
+        static FileDifference ToDifference(object row)
+        {
+            ClientDiffInfo diff = row as ClientDiffInfo;
+
+            if (diff != null)
+                return diff.DiffWithMount.Difference;
+
+            return row as FileDifference;
         }
 
         static Control BuildRow(FileDifference difference)

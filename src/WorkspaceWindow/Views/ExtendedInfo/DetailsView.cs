@@ -16,7 +16,6 @@ using AppUiFramework.Theme;
 using Codice.CM.Common;
 
 using AppUiFramework.ControlBuilder;
-using AppUiFramework.Dialogs;
 
 using PlasticAvalonia.Diff;
 using PlasticAvalonia.Ui;
