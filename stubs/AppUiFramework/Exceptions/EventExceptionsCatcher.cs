@@ -212,6 +212,20 @@ namespace AppUiFramework.Exceptions
                 Remove(source, handler);
         }
 
+        public void SetRowExpandedEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanded += Wrap<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>(
+                source, handler, (sender, e) => handler(sender, e));
+        }
+
+        public void UnsetRowExpandedEvent(
+            HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
+        {
+            source.RowExpanded -= (EventHandler<RowEventArgs<HierarchicalRow<PlasticGui.IPlasticTreeNode>>>)
+                Remove(source, handler);
+        }
+
         public void SetRowCollapsingEvent(
             HierarchicalTreeDataGridSource<PlasticGui.IPlasticTreeNode> source, EventHandler<RowEventArgs> handler)
         {

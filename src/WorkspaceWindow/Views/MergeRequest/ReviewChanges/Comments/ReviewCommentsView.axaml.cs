@@ -6,10 +6,10 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 
 using Codice.CM.Common;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.CommentViewOperations;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
+using static PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments.CommentViewOperations;
 
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments
