@@ -9,6 +9,7 @@ using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 
 using AppUiFramework.ControlBuilder;
+using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;
 
 using PlasticGui;
@@ -25,11 +26,22 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
         internal interface IAttributesPanel
         {
             void RemovePanel(AttributePanel attributePanel);
+            void ResizeAttributePanels();
         }
 
         internal TextBlock NameField { get { return mNameField; } }
         internal TextBox ValueField { get { return mValueField; } }
+        internal DropDownTextBox ValuesDropDown { get { return mValueField as DropDownTextBox; } }
         internal Button RemoveButton { get { return mRemoveButton; } }
+
+        internal AttributePanel(
+            RepositorySpec repSpec,
+            AttributeRealizationInfo attributeRealization,
+            IProgressControls progressControls,
+            IAttributesPanel attributesPanel)
+            : this(repSpec, attributeRealization, progressControls, attributesPanel, null, null)
+        {
+        }
 
         internal AttributePanel(
             RepositorySpec repSpec,
@@ -97,6 +109,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
                     }
 
                     mNameField.Text = name;
+                    mAttributesPanel.ResizeAttributePanels();
                 });
         }
 

@@ -180,6 +180,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.Attributes
             SetEmptyStateVisibility(true, true);
         }
 
+        /// <summary>
+        /// The panels wrap at their own widths here, so a loaded name needs no relayout.
+        /// </summary>
+        void AttributePanel.IAttributesPanel.ResizeAttributePanels()
+        {
+        }
+
         void ClearAttributePanels()
         {
             // Panels are disposed before they are removed from the area, since Clear drops the
