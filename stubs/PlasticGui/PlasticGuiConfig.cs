@@ -31,6 +31,7 @@ namespace PlasticGui
         public bool MovedPreferSameNameMatch { get; set; } = true;
         public bool BranchesViewAsATree { get; set; }
         public double EmbeddedBranchesViewDiffsHeightPercent { get; set; } = 50;
+        public double EmbeddedBranchExplorerDiffsHeightPercent { get; set; } = 50;
         public double EmbeddedChangesetsViewDiffsHeightPercent { get; set; } = 50;
         public int BrExExpandedOptionsPanels { get; set; }
         public int RecentWorkspacesCount { get; set; } = 5;
