@@ -144,6 +144,11 @@ namespace PlasticAvalonia.Ui
             SetSize(2, new GridLength(0, GridUnitType.Pixel));
         }
 
+        internal Control GetSubview()
+        {
+            return mSubview;
+        }
+
         internal bool IsSubViewVisible()
         {
             return mSubview != null && mSubview.IsVisible;
