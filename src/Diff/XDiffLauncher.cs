@@ -15,6 +15,11 @@ namespace PlasticAvalonia.Diff
     /// </summary>
     internal class XDiffLauncher : IToolLauncher
     {
+        /// <summary>
+        /// When set, the diff window can open the diff of a changeset its sides come from.
+        /// </summary>
+        internal Action<long> OpenChangesetAction { get; set; }
+
         bool IToolLauncher.Launch(string tool, string arguments, string fileExtensions)
         {
             try
@@ -22,8 +27,16 @@ namespace PlasticAvalonia.Diff
                 MergeToolInfo toolInfo = MergeToolInfoCreator.BuildMergeToolInfo(
                     ArgumentsParser.ParseArguments(arguments), true);
 
+                Action<long> openChangeset = OpenChangesetAction;
+
                 PlasticDispatcher.Post(() =>
-                    XMergeAvalonia.LaunchXDiffWindow.ForMergeToolInfo(toolInfo, null, null));
+                {
+                    XMergeAvalonia.XDiffWindow window =
+                        XMergeAvalonia.LaunchXDiffWindow.ForMergeToolInfo(toolInfo, null, null);
+
+                    if (openChangeset != null)
+                        window.SetOpenChangesetAction(openChangeset);
+                });
                 return true;
             }
             catch (Exception e)

@@ -1,3 +1,6 @@
+using System;
+using System.Text.RegularExpressions;
+
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -29,7 +32,31 @@ namespace XMergeAvalonia
             mDiffPanel.SetTexts(
                 leftText, leftName, leftFile, rightText, rightName, rightFile, comparisonMethod);
 
+            mLeftName = leftName;
+            mRightName = rightName;
+
             Content = BuildComponents();
+        }
+
+        /// <summary>
+        /// A side named after a changeset ("path@cs:12") gets a button that opens that
+        /// changeset's diff.
+        /// </summary>
+        internal void SetOpenChangesetAction(Action<long> openChangeset)
+        {
+            foreach (string name in new string[] { mLeftName, mRightName })
+            {
+                Match match = CHANGESET_NAME.Match(name ?? string.Empty);
+
+                if (!match.Success)
+                    continue;
+
+                long changesetId = long.Parse(match.Groups[1].Value);
+                Button button = Buttons.CreateButton(PlasticGui.PlasticLocalization.GetString(
+                    PlasticGui.PlasticLocalization.Name.DiffChangesetTitle, changesetId));
+                button.Click += (sender, e) => openChangeset(changesetId);
+                mToolbar.Children.Add(button);
+            }
         }
 
         void GoToDifference(int index)
@@ -55,17 +82,17 @@ namespace XMergeAvalonia
                 MergetoolLocalization.Name.DifferencesCount, mDiffPanel.DifferencesCount));
             countTextBlock.VerticalAlignment = VerticalAlignment.Center;
 
-            StackPanel toolbar = new StackPanel();
-            toolbar.Orientation = Orientation.Horizontal;
-            toolbar.Spacing = 5;
-            toolbar.Margin = new Thickness(5);
-            toolbar.Children.Add(countTextBlock);
-            toolbar.Children.Add(mPreviousButton);
-            toolbar.Children.Add(mNextButton);
-            DockPanel.SetDock(toolbar, Dock.Top);
+            mToolbar = new StackPanel();
+            mToolbar.Orientation = Orientation.Horizontal;
+            mToolbar.Spacing = 5;
+            mToolbar.Margin = new Thickness(5);
+            mToolbar.Children.Add(countTextBlock);
+            mToolbar.Children.Add(mPreviousButton);
+            mToolbar.Children.Add(mNextButton);
+            DockPanel.SetDock(mToolbar, Dock.Top);
 
             DockPanel result = new DockPanel();
-            result.Children.Add(toolbar);
+            result.Children.Add(mToolbar);
             result.Children.Add(mDiffPanel);
             return result;
         }
@@ -82,7 +109,13 @@ namespace XMergeAvalonia
 
         Button mPreviousButton;
         Button mNextButton;
+        StackPanel mToolbar;
+
+        readonly string mLeftName;
+        readonly string mRightName;
 
         readonly TextDiffPanel mDiffPanel = new TextDiffPanel();
+
+        static readonly Regex CHANGESET_NAME = new Regex(@"@cs:(\d+)$");
     }
 }

@@ -51,9 +51,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
         /// </summary>
         internal void SetApplicableMenuItems(FilterMenuActions actions)
         {
-            SetEnabled(mIgnoredSubmenuItem, actions.HasFlag(FilterMenuActions.Ignore));
-            SetEnabled(mCloakedSubmenuItem, actions.HasFlag(FilterMenuActions.Cloak));
-            SetEnabled(mHiddenChangesSubmenuItem, actions.HasFlag(FilterMenuActions.HideChanges));
+            SetEnabled(mIgnoredSubmenuItem, actions.Operations.HasFlag(FilterOperations.Ignore));
+            SetEnabled(mCloakedSubmenuItem, actions.Operations.HasFlag(FilterOperations.Cloak));
+            SetEnabled(mHiddenChangesSubmenuItem, actions.Operations.HasFlag(FilterOperations.HideChanges));
         }
 
         internal void Dispose()

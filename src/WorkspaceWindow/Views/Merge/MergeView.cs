@@ -32,7 +32,6 @@ using AppUiFramework.Controls;
 using AppUiFramework.DataGrid;
 using AppUiFramework.DataGrid.CellPanels;
 using AppUiFramework.DataGrid.Tree;
-using AppUiFramework.Dialogs.Options;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Help;

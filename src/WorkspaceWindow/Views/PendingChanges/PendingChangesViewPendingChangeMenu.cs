@@ -11,7 +11,7 @@ using AppUiFramework.Exceptions;
 using AppUiFramework.Menu;
 
 using PlasticAvalonia.Ui;
-using PlasticAvalonia.WorkspaceWindow.Open;
+using PlasticAvalonia.WorkspaceWindow.Views.ExternalTools;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Changelists;
 
 using PlasticGui;

@@ -1,7 +1,9 @@
 // Stands in for the GUI library's open submenu: what a view does for each entry and which entries a selection allows.
 using System;
 
+using Codice.Client.Commands;
 using PlasticGui.WorkspaceWindow.BrowseRepository;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 
 namespace PlasticGui.WorkspaceWindow.Open
 {
@@ -34,6 +36,21 @@ namespace PlasticGui.WorkspaceWindow.Open
                 return OpenMenuOperations.None;
 
             return OpenMenuOperations.Open | OpenMenuOperations.OpenWith;
+        }
+
+        /// <summary>
+        /// Deleted items are not on disk to open, but their folder can still be shown.
+        /// </summary>
+        public static OpenMenuOperations ForPendingChangesView(SelectedChangesGroupInfo info)
+        {
+            if (info.SelectedChanges.Count == 0)
+                return OpenMenuOperations.None;
+
+            if (info.SelectedChanges.Exists(c => (c.ChangeTypes & ChangeTypes.Deleted) != 0))
+                return OpenMenuOperations.OpenInExplorer;
+
+            return OpenMenuOperations.Open | OpenMenuOperations.OpenWith |
+                OpenMenuOperations.OpenInExplorer;
         }
     }
 }
