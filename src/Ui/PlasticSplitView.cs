@@ -75,6 +75,14 @@ namespace PlasticAvalonia.Ui
             Children.Add(mainView);
         }
 
+        /// <summary>
+        /// The side view, shown or hidden; null when there is none.
+        /// </summary>
+        internal Control GetSubview()
+        {
+            return mSubview;
+        }
+
         internal void SetSubview(Control subview, double widthPercent, double minWidth)
         {
             SetSubview(subview, widthPercent, minWidth, -1);
@@ -142,11 +150,6 @@ namespace PlasticAvalonia.Ui
             SetSize(0, new GridLength(1, GridUnitType.Star));
             SetLimits(2, 0, double.PositiveInfinity);
             SetSize(2, new GridLength(0, GridUnitType.Pixel));
-        }
-
-        internal Control GetSubview()
-        {
-            return mSubview;
         }
 
         internal bool IsSubViewVisible()

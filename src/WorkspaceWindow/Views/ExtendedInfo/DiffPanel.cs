@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using Avalonia.Controls;
 
 using AppUiFramework.Controls;
+using Codice.Client.BaseCommands.Differences;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Diff;
@@ -19,7 +21,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
     /// The changed files of the branch or changeset the details show; the selected one's diff
     /// goes to the diff viewer beside the view that holds the details.
     /// </summary>
-    internal class DiffPanel : DockPanel, DiffTreeView.ISelectionListener
+    internal class DiffPanel : DockPanel, IDelayedSelectionDidChangeListener
     {
         internal interface IDiffViewerContainer
         {
@@ -57,15 +59,34 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
             mCalculateMainBranchDiffsListener = calculateMainBranchDiffsListener;
             mCalculateEmbeddedContentFeatureEventName = calculateEmbeddedContentFeatureEventName;
 
-            mDiffTreeView = new DiffTreeView(this);
+            OverlayProgressControl overlayProgressControl = new OverlayProgressControl();
+            IProgressControls progressControls =
+                new ProgressControlsForViews(notifyStatusBar, overlayProgressControl);
 
-            OverlayProgressControl overlayProgressControl = new OverlayProgressControl(mDiffTreeView);
+            mDiffTreeView = new DiffTreeView(
+                wkInfo,
+                overlappedView,
+                window,
+                notifyStatusBar,
+                this,
+                null,
+                progressControls,
+                null,
+                null,
+                null,
+                null,
+                null,
+                workspaceWindow,
+                null,
+                false);
+
+            overlayProgressControl.AddTargetControl(mDiffTreeView);
             Children.Add(overlayProgressControl);
 
             mDifferencesLogic = DifferencesLogic.BuildForDetailsView(
                 mDiffTreeView,
                 diffModeSelector,
-                new ProgressControlsForViews(notifyStatusBar, overlayProgressControl),
+                progressControls,
                 AfterFillDiffs);
         }
 
@@ -103,7 +124,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
         {
             clientDiffInfo = null;
 
-            foreach (ClientDiffInfo diff in mDiffTreeView.GetAllDiffs())
+            foreach (ClientDiffInfo diff in mDiffTreeView.Items.OfType<ClientDiffInfo>())
             {
                 if (!descriptor.Matches(diff.DiffWithMount.Difference.Path))
                     continue;
@@ -117,7 +138,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
         internal void Clear()
         {
             mSelectedObject = null;
-            mDiffTreeView.SetDiffs(new List<ClientDiffInfo>());
+            mDiffTreeView.Fill(new List<ClientDiff>());
 
             if (mDiffViewer != null)
                 mDiffViewer.ShowNoItemsSelectedPanel(true);
@@ -126,9 +147,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
         internal void Dispose()
         {
             mSelectedObject = null;
+            mDiffTreeView.Dispose();
         }
 
-        void DiffTreeView.ISelectionListener.OnSelectedDifferenceChanged(FileDifference difference)
+        void IDelayedSelectionDidChangeListener.OnDelayedSelectionDidChange()
         {
             List<ClientDiffInfo> selected = mDiffTreeView.GetSelectedDiffs();
 

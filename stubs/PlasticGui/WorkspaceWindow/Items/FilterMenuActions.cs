@@ -1,9 +1,7 @@
 // Stands in for the GUI library's choice of the files filter submenus (ignored, cloaked, hidden changes) a selection can add patterns to.
 using System;
 
-using Codice.Client.Commands;
 using PlasticGui.WorkspaceWindow.BrowseRepository;
-using PlasticGui.WorkspaceWindow.PendingChanges;
 
 namespace PlasticGui.WorkspaceWindow.Items
 {
@@ -16,13 +14,26 @@ namespace PlasticGui.WorkspaceWindow.Items
         HideChanges = 4
     }
 
+    /// <summary>
+    /// The filter operations a selection allows; they join with |.
+    /// </summary>
     public class FilterMenuActions
     {
+        public static readonly FilterMenuActions None = new FilterMenuActions(FilterOperations.None);
+        public static readonly FilterMenuActions Ignore = new FilterMenuActions(FilterOperations.Ignore);
+        public static readonly FilterMenuActions Cloak = new FilterMenuActions(FilterOperations.Cloak);
+        public static readonly FilterMenuActions HideChanges = new FilterMenuActions(FilterOperations.HideChanges);
+
         public FilterOperations Operations { get; private set; }
 
         public FilterMenuActions(FilterOperations operations)
         {
             Operations = operations;
+        }
+
+        public static FilterMenuActions operator |(FilterMenuActions left, FilterMenuActions right)
+        {
+            return new FilterMenuActions(left.Operations | right.Operations);
         }
     }
 
@@ -34,26 +45,9 @@ namespace PlasticGui.WorkspaceWindow.Items
         public static FilterMenuActions GetMenuActions(SelectedBrowseRepositoryGroupInfo info)
         {
             if (info.SelectedCount == 0 || info.IsRootSelected || info.IsTemporaryWorkspace)
-                return new FilterMenuActions(FilterOperations.None);
+                return FilterMenuActions.None;
 
-            return new FilterMenuActions(FilterOperations.Cloak);
-        }
-
-        /// <summary>
-        /// Private items can be ignored; changes of controlled items can be hidden or cloaked.
-        /// </summary>
-        public static FilterMenuActions GetMenuActions(SelectedChangesGroupInfo info)
-        {
-            FilterOperations operations = FilterOperations.None;
-
-            foreach (ChangeInfo change in info.SelectedChanges)
-            {
-                operations |= change.IsControlled() ?
-                    FilterOperations.HideChanges | FilterOperations.Cloak :
-                    FilterOperations.Ignore;
-            }
-
-            return new FilterMenuActions(operations);
+            return FilterMenuActions.Cloak;
         }
     }
 }
