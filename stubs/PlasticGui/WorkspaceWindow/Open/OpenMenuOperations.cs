@@ -35,5 +35,6 @@ namespace PlasticGui.WorkspaceWindow.Open
 
             return OpenMenuOperations.Open | OpenMenuOperations.OpenWith;
         }
+
     }
 }
