@@ -33,7 +33,6 @@ namespace PlasticGui
         public double EmbeddedBranchesViewDiffsHeightPercent { get; set; } = 50;
         public double EmbeddedBranchExplorerDiffsHeightPercent { get; set; } = 50;
         public double EmbeddedChangesetsViewDiffsHeightPercent { get; set; } = 50;
-        public double EmbeddedBranchExplorerDiffsHeightPercent { get; set; } = 50;
         public int BrExExpandedOptionsPanels { get; set; }
         public int RecentWorkspacesCount { get; set; } = 5;
         public string LastUsedRepServer { get; set; }
