@@ -29,9 +29,9 @@ using SidebarPanel = PlasticAvalonia.WorkspaceWindow.Sidebar.Sidebar;
 namespace PlasticAvalonia.WorkspaceWindow
 {
     /// <summary>
-    /// One opened workspace: the client-outdated bar on top, the Sidebar and the view it shows,
-    /// the progress panels of running operations, and the checkers of pending, incoming and
-    /// shelved changes, which tell the shared topbar. Views register here to be refreshed when an
+    /// One opened workspace: the client-outdated and licence bars on top, the Sidebar and the view
+    /// it shows, the progress panels of running operations, and the checkers of pending, incoming
+    /// and shelved changes, which tell the shared topbar. Views register here to be refreshed when an
     /// operation changes the workspace.
     /// </summary>
     internal class WorkspaceView : DockPanel,
@@ -74,6 +74,7 @@ namespace PlasticAvalonia.WorkspaceWindow
                 wkInfo, topbar.ShelvedChangesNotificationPanel);
 
             mModeNotification = WorkspaceModeNotification.BuildForPlastic(this);
+            mLicenseNotification = new WorkspaceLicenseNotification(window, wkInfo);
             mWkModeNotificationUpdater = new WorkspaceModeNotificationUpdater(
                 wkInfo, mModeNotification);
 
@@ -186,7 +187,7 @@ namespace PlasticAvalonia.WorkspaceWindow
             ((Ui.NotifyStatusBar.INotify)mSidebar).ShowMessage(viewType, message);
         }
 
-        internal void RegisterView(
+        public void RegisterView(
             ViewType viewType,
             IDisposable disposable,
             IRefreshableView refreshableView,
@@ -202,7 +203,7 @@ namespace PlasticAvalonia.WorkspaceWindow
                 mWorkingObjectViews.Add(workingObjectRefreshableView);
         }
 
-        internal void UnregisterView(
+        public void UnregisterView(
             ViewType viewType,
             IDisposable disposable,
             IRefreshableView refreshableView,
@@ -308,6 +309,7 @@ namespace PlasticAvalonia.WorkspaceWindow
             StopUpdaters();
 
             mModeNotification.Dispose();
+            mLicenseNotification.Dispose();
             mSidebar.Dispose();
 
             foreach (IDisposable disposable in mDisposables.ToList())
@@ -444,10 +446,12 @@ namespace PlasticAvalonia.WorkspaceWindow
         void BuildComponents()
         {
             SetDock(mModeNotification, Dock.Top);
+            SetDock(mLicenseNotification, Dock.Top);
             SetDock(mSidebar, Dock.Left);
             SetDock(mProgressContainer, Dock.Bottom);
 
             Children.Add(mModeNotification);
+            Children.Add(mLicenseNotification);
             Children.Add(mSidebar);
             Children.Add(mProgressContainer);
             Children.Add(mViewContainer);
@@ -463,6 +467,7 @@ namespace PlasticAvalonia.WorkspaceWindow
         readonly Panel mViewContainer;
         readonly StackPanel mProgressContainer;
         readonly WorkspaceModeNotification mModeNotification;
+        readonly WorkspaceLicenseNotification mLicenseNotification;
         readonly SidebarPanel mSidebar;
         readonly ProgressOperationHandler mOperationHandler;
         readonly PendingChangesUpdater mPendingChangesUpdater;

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 using Avalonia;
 using Avalonia.Controls;
@@ -27,20 +26,21 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
         internal interface IAttributesPanel
         {
             void RemovePanel(AttributePanel attributePanel);
-
-            // A panel whose rows share column widths lays them out again after a value changes.
-            void ResizeAttributePanels()
-            {
-            }
+            void ResizeAttributePanels();
         }
 
         internal TextBlock NameField { get { return mNameField; } }
         internal TextBox ValueField { get { return mValueField; } }
+        internal DropDownTextBox ValuesDropDown { get { return mValueField as DropDownTextBox; } }
         internal Button RemoveButton { get { return mRemoveButton; } }
-        // The row's list of values to pick from, when it shows one instead of the text box.
-        internal DropDownTextBox ValuesDropDown
+
+        internal AttributePanel(
+            RepositorySpec repSpec,
+            AttributeRealizationInfo attributeRealization,
+            IProgressControls progressControls,
+            IAttributesPanel attributesPanel)
+            : this(repSpec, attributeRealization, progressControls, attributesPanel, null, null)
         {
-            get { return Children.OfType<DropDownTextBox>().FirstOrDefault(); }
         }
 
         internal AttributePanel(
@@ -48,8 +48,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
             AttributeRealizationInfo attributeRealization,
             IProgressControls progressControls,
             IAttributesPanel attributesPanel,
-            IWorkspaceWindow workspaceWindow = null,
-            Window window = null)
+            IWorkspaceWindow workspaceWindow,
+            Window window)
         {
             mRepSpec = repSpec;
             mAttributeRealization = attributeRealization;
@@ -83,11 +83,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
             string newValue = mValueField.Text;
             AttributesPanelOperations.ChangeAttributeValue(
                 mRepSpec, mAttributeRealization, newValue, mProgressControls,
-                () =>
-                {
-                    mAttributeRealization.Value = newValue;
-                    mAttributesPanel.ResizeAttributePanels();
-                });
+                () => mAttributeRealization.Value = newValue);
         }
 
         void LoadAttributeName()
@@ -113,6 +109,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
                     }
 
                     mNameField.Text = name;
+                    mAttributesPanel.ResizeAttributePanels();
                 });
         }
 

@@ -16,6 +16,28 @@ namespace AppUiFramework.Controls
         }
 
         /// <summary>
+        /// The widest width the controls ask for.
+        /// </summary>
+        public static double GetMaxWidth(params Control[] controls)
+        {
+            double result = 0;
+
+            foreach (Control control in controls)
+            {
+                control.Measure(Size.Infinity);
+                result = System.Math.Max(result, control.DesiredSize.Width);
+            }
+
+            return result;
+        }
+
+        public static void MakeUniformWidths(double width, params Control[] controls)
+        {
+            foreach (Control control in controls)
+                control.Width = width;
+        }
+
+        /// <summary>
         /// The width also fits any of the given texts, which the first control may show later.
         /// </summary>
         public static void MakeUniformWidths(string[] otherTexts, params Control[] controls)
@@ -42,26 +64,6 @@ namespace AppUiFramework.Controls
 
             foreach (Control control in controls)
                 control.MinWidth = width;
-        }
-
-        // The width the widest of the controls asks for.
-        public static double GetMaxWidth(params Control[] controls)
-        {
-            double result = 0;
-
-            foreach (Control control in controls)
-            {
-                control.Measure(Size.Infinity);
-                result = System.Math.Max(result, control.DesiredSize.Width);
-            }
-
-            return result;
-        }
-
-        public static void MakeUniformWidths(double width, params Control[] controls)
-        {
-            foreach (Control control in controls)
-                control.Width = width;
         }
 
         public static void MakeUniformWidths(params Control[] controls)

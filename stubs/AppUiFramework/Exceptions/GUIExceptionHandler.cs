@@ -1,4 +1,4 @@
-// Stands in for the UI framework's handler of an error raised by a user action: logged and shown.
+// Stands in for the UI framework's handler of the exceptions a UI event handler catches: they are shown and logged.
 using System;
 
 using Codice.Client.Common.Threading;
@@ -9,7 +9,7 @@ namespace AppUiFramework.Exceptions
     {
         public static void HandleException(Exception ex)
         {
-            ExceptionsHandler.HandleException("GUI", ex);
+            ExceptionsHandler.HandleException(ex);
         }
     }
 }
