@@ -13,6 +13,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
     {
         public ReviewInfo Info { get; private set; }
         public RepositorySpec RepSpec { get; private set; }
+        public string OwnerUserName { get; set; }
+        public string DestinationBranchName { get; set; }
 
         public MergeRequestData(ReviewInfo reviewInfo, RepositorySpec repSpec)
         {
@@ -24,6 +26,10 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
     public class AsyncMergeRequestLoader
     {
         public event Action MergeRequestsLoaded;
+        public event Action MergeRequestsLoadFailed;
+
+        // Why the last load failed; null after a load that worked.
+        public string LoadErrorMessage { get; private set; }
 
         public AsyncMergeRequestLoader(RepositorySpec repSpec)
         {
@@ -49,6 +55,15 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 List<MergeRequestData> result;
                 return mMergeRequests.TryGetValue(branchId, out result) && result != null ?
                     result : new List<MergeRequestData>();
+            }
+        }
+
+        public bool IsLoaded(long branchId)
+        {
+            lock (mLock)
+            {
+                List<MergeRequestData> result;
+                return mMergeRequests.TryGetValue(branchId, out result) && result != null;
             }
         }
 
@@ -92,17 +107,43 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     foreach (IList rows in result.Result)
                     {
                         foreach (ReviewInfo review in rows)
-                            loaded.Add(new MergeRequestData(review, repSpec));
+                            loaded.Add(BuildMergeRequestData(review, repSpec));
                     }
                 },
                 /*afterOperationDelegate*/ delegate
                 {
+                    // A failed load is forgotten, so that asking again retries it.
                     lock (mLock)
-                        mMergeRequests[branchId] = waiter.Exception == null ? loaded : null;
+                    {
+                        if (waiter.Exception == null)
+                            mMergeRequests[branchId] = loaded;
+                        else
+                            mMergeRequests.Remove(branchId);
+                    }
 
-                    if (waiter.Exception == null && MergeRequestsLoaded != null)
-                        MergeRequestsLoaded();
+                    LoadErrorMessage = waiter.Exception == null ? null : waiter.Exception.Message;
+
+                    Action loadEnded = waiter.Exception == null ?
+                        MergeRequestsLoaded : MergeRequestsLoadFailed;
+
+                    if (loadEnded != null)
+                        loadEnded();
                 });
+        }
+
+        static MergeRequestData BuildMergeRequestData(ReviewInfo review, RepositorySpec repSpec)
+        {
+            MergeRequestData result = new MergeRequestData(review, repSpec);
+            result.OwnerUserName = Plastic.API.GetUserName(repSpec.Server, review.Owner);
+
+            if (review.MergeDestinationBranchId != -1)
+            {
+                BranchInfo destination = Plastic.API.GetBranchInfo(
+                    Plastic.API.GetRepositoryInfo(repSpec), review.MergeDestinationBranchId);
+                result.DestinationBranchName = destination == null ? null : destination.Name;
+            }
+
+            return result;
         }
 
         RepositorySpec mRepSpec;

@@ -36,8 +36,11 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             if (mergeRequests == null || mergeRequests.Count == 0)
                 return Status.None;
 
-            ReviewInfo info = mergeRequests[0].Info;
+            return Calculate(mergeRequests[0].Info);
+        }
 
+        public static Status Calculate(ReviewInfo info)
+        {
             if (info.MergeRequestStatus == MergeRequestStatus.ChangesRequested ||
                 info.UnresolvedChangesCount > 0)
                 return Status.Unhealthy;
