@@ -15,7 +15,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
     /// The changed files of a diff request on the left and the selected file's text diff on the
     /// right. The files and their contents load in the background.
     /// </summary>
-    internal class DiffView : Grid, DiffTreeView.ISelectionListener
+    internal partial class DiffView : Grid, DiffTreeView.ISelectionListener
     {
         internal DiffTreeView DiffTreeView { get { return mDiffTreeView; } }
         internal TextDiffPanel DiffPanel { get { return mDiffPanel; } }
@@ -39,6 +39,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
         internal void UpdateData(DiffWindowParameters parameters)
         {
             mParameters = parameters;
+            OnDataUpdated(parameters);
             List<FileDifference> differences = null;
 
             mPendingLoads++;
@@ -110,6 +111,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
                     mDiffPanel.GoToDifference(0);
                 });
         }
+
+        partial void OnDataUpdated(DiffWindowParameters parameters);
 
         static string GetSideName(string path, long changesetId, bool isShelve)
         {
