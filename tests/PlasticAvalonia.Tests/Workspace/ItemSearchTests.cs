@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -12,12 +14,42 @@ using PlasticAvalonia.WorkspaceWindow.Views.Items.Search;
 
 namespace PlasticAvalonia.Tests.Workspace
 {
+    [Collection("Home")]
     public class ItemSearchTests :
         ISearchResultPathFormatter,
         IItemsNavigator,
         ItemsNavigator.IUpdateSearchTextBox,
-        ItemSearchViewController.IFocusSearchTextBox
+        ItemSearchViewController.IFocusSearchTextBox,
+        ItemSearch.IShowSearchResults
     {
+        [AvaloniaFact]
+        public void TypingInTheSearchFieldListsTheWorkspaceItemsWhoseNameHoldsTheText()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                Directory.CreateDirectory(wk.GetPath("src"));
+                wk.WriteFile("src/Main.c", "int main;\n");
+                wk.WriteFile("src/util.c", "int util;\n");
+
+                ItemSearch search = ItemSearch.BuildForItemsView(
+                    new WorkspaceSearchResultPathResolver(wk.WkInfo), this, wk.WkInfo);
+                search.SetItemsNavigator(this);
+                search.SetSearchProvider(new WorkspaceTreeSearchProvider(wk.WkInfo));
+
+                search.SearchField.Text = "main";
+                DialogDriver.WaitFor(() => search.ResultsPopup.IsOpen);
+
+                Assert.Equal(
+                    new[] { "Main.c" },
+                    search.ViewController.Table.Rows
+                        .Select(row => ((PathSearchResult)row.Model).Name).ToArray());
+            }
+        }
+
+        void ItemSearch.IShowSearchResults.ShowSearchResults(Control resultsControl)
+        {
+        }
+
         [AvaloniaFact]
         public void EnterOnAResultGoesToThatItemAndClearsTheSearch()
         {
