@@ -15,9 +15,7 @@ namespace PlasticAvalonia.Diff
     /// </summary>
     internal class XDiffLauncher : IToolLauncher
     {
-        /// <summary>
-        /// When set, the diff window can open the diff of a changeset its sides come from.
-        /// </summary>
+        // What a changeset named from inside the diff opens (its changeset diff).
         internal Action<long> OpenChangesetAction { get; set; }
 
         bool IToolLauncher.Launch(string tool, string arguments, string fileExtensions)
@@ -27,16 +25,8 @@ namespace PlasticAvalonia.Diff
                 MergeToolInfo toolInfo = MergeToolInfoCreator.BuildMergeToolInfo(
                     ArgumentsParser.ParseArguments(arguments), true);
 
-                Action<long> openChangeset = OpenChangesetAction;
-
                 PlasticDispatcher.Post(() =>
-                {
-                    XMergeAvalonia.XDiffWindow window =
-                        XMergeAvalonia.LaunchXDiffWindow.ForMergeToolInfo(toolInfo, null, null);
-
-                    if (openChangeset != null)
-                        window.SetOpenChangesetAction(openChangeset);
-                });
+                    XMergeAvalonia.LaunchXDiffWindow.ForMergeToolInfo(toolInfo, null, null));
                 return true;
             }
             catch (Exception e)

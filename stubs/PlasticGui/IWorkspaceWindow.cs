@@ -14,6 +14,23 @@ namespace PlasticGui
         void UpdateTitle();
         void RefreshView(ViewType viewType);
 
+        // A window that keeps no views of its own (a progress window) has nothing to register.
+        void RegisterView(
+            ViewType viewType,
+            System.IDisposable disposable,
+            IRefreshableView refreshableView,
+            IWorkingObjectRefreshableView workingObjectRefreshableView = null)
+        {
+        }
+
+        void UnregisterView(
+            ViewType viewType,
+            System.IDisposable disposable,
+            IRefreshableView refreshableView,
+            IWorkingObjectRefreshableView workingObjectRefreshableView = null)
+        {
+        }
+
         void ShowReplicationProgress(IReplicationOperation replicationOperation);
         void RefreshReplicationProgress(
             BranchReplicationData replicationData,
@@ -25,12 +42,5 @@ namespace PlasticGui
         void ShowProgress(IProgressOperation progressOperation);
         void RefreshProgress(ProgressData progressData);
         void EndProgress();
-
-        // The window refreshes and disposes the views registered with it.
-        void RegisterView(
-            ViewType viewType,
-            IDisposable disposable,
-            IRefreshableView refreshableView,
-            IWorkingObjectRefreshableView workingObjectRefreshableView);
     }
 }

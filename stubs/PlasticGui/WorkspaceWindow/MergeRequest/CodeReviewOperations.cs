@@ -116,7 +116,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
         public void LoadReview()
         {
-            LoadSubscriptionAndSubtitle();
+            LoadReviewDetails();
 
             ReviewInfo review = null;
             string currentUser = null;
@@ -180,6 +180,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     hasConflicts,
                     isCurrentUserAdmin,
                     reviewedBranch != null && reviewedBranch.IsHidden);
+
+                LoadCommentSummary();
             });
         }
 
