@@ -12,7 +12,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Details.Preview
     /// <summary>
     /// Describes a node of the workspace explorer: its file on disk (when it is one) with its
     /// name, path, size and date, and the loaded revision's changeset, branch and owner when the
-    /// item is controlled.
+    /// item is controlled and they are known.
     /// </summary>
     internal class ItemsViewPreviewDescriptorBuilder : IPreviewDescriptorBuilder
     {
@@ -36,8 +36,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Details.Preview
                 Add(properties, PlasticLocalization.Name.ModifiedDateColumn,
                     File.GetLastWriteTime(fullPath).ToString(CultureInfo.CurrentCulture));
 
+            // The loaded revision is known once the explorer has read its branch.
             WorkspaceTreeNode controlled = treeNode.ControlledNode;
-            if (controlled != null)
+            if (controlled != null && controlled.BranchName != null)
             {
                 Add(properties, PlasticLocalization.Name.ChangesetColumn,
                     controlled.ChangesetId.ToString(CultureInfo.InvariantCulture));
