@@ -29,6 +29,7 @@ namespace DiffAvalonia.CodeReview
         /// </summary>
         internal void Follow(TextEditor editor)
         {
+            mEditor = editor;
             TextView textView = editor.TextArea.TextView;
             textView.ScrollOffsetChanged += (sender, e) =>
                 SetScroll(textView.DefaultLineHeight, textView.VerticalOffset);
@@ -52,7 +53,7 @@ namespace DiffAvalonia.CodeReview
 
             foreach (int line in mLogic.Icons.Lines)
             {
-                double top = line * mLineHeight - mVerticalOffset;
+                double top = GetEditorTop() + line * mLineHeight - mVerticalOffset;
 
                 if (top + mLineHeight < 0 || top > Bounds.Height)
                     continue;
@@ -73,7 +74,22 @@ namespace DiffAvalonia.CodeReview
                 return;
 
             e.Handled = true;
-            mLogic.Click((int)((e.GetPosition(this).Y + mVerticalOffset) / mLineHeight));
+            double y = e.GetPosition(this).Y - GetEditorTop() + mVerticalOffset;
+
+            if (y < 0)
+                return;
+
+            mLogic.Click((int)(y / mLineHeight));
+        }
+
+        // The bar may start above the editor (beside its title).
+        double GetEditorTop()
+        {
+            if (mEditor == null)
+                return 0;
+
+            Point? origin = mEditor.TranslatePoint(new Point(0, 0), this);
+            return origin.HasValue ? origin.Value.Y : 0;
         }
 
         static IBrush GetBrush(CodeReviewIconType type)
@@ -91,6 +107,7 @@ namespace DiffAvalonia.CodeReview
 
         double mLineHeight;
         double mVerticalOffset;
+        TextEditor mEditor;
 
         readonly CodeReviewIconsBarLogic mLogic;
         readonly IPen mSelectedPen = new Pen(Brushes.Black, 1.5);
