@@ -14,6 +14,7 @@ using Xunit;
 using Codice.CM.Common;
 using PlasticAvalonia.Tests.Core;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff.Type;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Type;
 using PlasticGui;
 using PlasticGui.Diff;
 using PlasticGui.WorkspaceWindow.Diff.Type;
@@ -74,6 +75,47 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal(2, spy.Shown.Count);
                 Assert.Equal(0, panel.ChangesetsList.SelectedIndex);
 
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheEntireBranchModeShowsEverythingTheBranchChanged()
+        {
+            using (TempHome home = new TempHome())
+            {
+                RepositorySpec repSpec = Store.CreateRepository(TempHome.SERVER, "repo").GetRepSpec();
+                string wkPath = Path.Combine(home.Path, "wk");
+                Directory.CreateDirectory(wkPath);
+                WorkspaceInfo wkInfo = Workspaces.Create("wk", wkPath, repSpec);
+
+                string file = Path.Combine(wkPath, "a.txt");
+                File.WriteAllText(file, "one\n");
+                Workspaces.Add(wkInfo, new[] { file });
+                ChangesetInfo root = Workspaces.Checkin(wkInfo, null, "root");
+
+                BranchInfo task = Repository.CreateBranch(repSpec, "/main/task", root.ChangesetId, null);
+                Workspaces.SwitchToBranch(wkInfo, "/main/task");
+                File.WriteAllText(file, "two\n");
+                Workspaces.Checkin(wkInfo, null, "first");
+                File.WriteAllText(Path.Combine(wkPath, "b.txt"), "b\n");
+                Workspaces.Add(wkInfo, new[] { Path.Combine(wkPath, "b.txt") });
+                Workspaces.Checkin(wkInfo, null, "second");
+
+                ShowDiffsSpy spy = new ShowDiffsSpy();
+                ReviewBranchPanel panel = new ReviewBranchPanel(
+                    repSpec, task, new ProgressSpy(), spy, spy, new GetDifferences(), null, null);
+                Window window = new Window { Content = panel };
+                window.Show();
+
+                int calculated = 0;
+                panel.ShowEntireBranchView();
+                panel.ReviewEntireBranchModePanel.Refresh(null, true, null, () => calculated++);
+                WaitFor(() => spy.Shown.Any(d => d.Metadata.RepObject is BranchInfo));
+
+                ShowDiffsData shown = spy.Shown.Single(d => d.Metadata.RepObject is BranchInfo);
+                Assert.Equal(1, calculated);
+                Assert.Equal(new[] { "/a.txt", "/b.txt" }, shown.Diffs.Select(d => d.Diff.Path));
                 window.Close();
             }
         }
