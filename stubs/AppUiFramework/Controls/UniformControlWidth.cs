@@ -16,6 +16,28 @@ namespace AppUiFramework.Controls
         }
 
         /// <summary>
+        /// The widest width the controls ask for.
+        /// </summary>
+        public static double GetMaxWidth(params Control[] controls)
+        {
+            double result = 0;
+
+            foreach (Control control in controls)
+            {
+                control.Measure(Size.Infinity);
+                result = System.Math.Max(result, control.DesiredSize.Width);
+            }
+
+            return result;
+        }
+
+        public static void MakeUniformWidths(double width, params Control[] controls)
+        {
+            foreach (Control control in controls)
+                control.Width = width;
+        }
+
+        /// <summary>
         /// The width also fits any of the given texts, which the first control may show later.
         /// </summary>
         public static void MakeUniformWidths(string[] otherTexts, params Control[] controls)

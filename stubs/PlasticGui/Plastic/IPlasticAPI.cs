@@ -52,6 +52,8 @@ namespace PlasticGui
         void RemoveAttributeRealization(RepositorySpec repSpec, AttributeRealizationInfo realization);
         IIssueTrackerExtension GetIssueTracker(
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec);
+        IIssueTrackerExtension GetIssueTracker(
+            Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, WorkspaceInfo wkInfo);
         List<Codice.Client.IssueTracker.PlasticTask> LoadTasks(
             Codice.Client.IssueTracker.IPlasticIssueTrackerExtension extension, List<string> taskIds);
         QueryResult FindQuery(RepositorySpec repSpec, string query);

@@ -38,9 +38,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
         MergetoolGui.ITextEditorOperations
     {
         /// <summary>
-        /// localPath, when given, is the workspace file whose local changes are annotated on top
-        /// of the revision. onAnnotatedRevisionChanged, when given, hears of every new revision
-        /// the menu annotates.
+        /// localPath, when given, is the workspace file, for the semantic history of its methods.
+        /// onAnnotatedRevisionChanged, when given, hears of every new revision the menu annotates.
         /// </summary>
         internal AnnotateControl(
             WorkspaceInfo wkInfo,
@@ -77,8 +76,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
 
             BuildComponents(parentWindow, refreshView);
         }
-
-        internal AnnotateViewParams Params { get { return mParams; } }
 
         internal void HideToolbarButtons()
         {
@@ -209,10 +206,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
         void MergetoolGui.ITextEditorOperations.DiffSelectedTextWithPreviousSelection(
             SaveGuiClientConfig config)
         {
-            new XDiffWindow(
+            XDiffWindow window = new XDiffWindow(
                 mPreviousSelection, mParams.CmPath, mParams.CmPath,
                 mTextEditor.SelectedText, mParams.CmPath, mParams.CmPath,
-                ComparisonMethod.IgnoreNone).Show(mParentWindow);
+                ComparisonMethod.IgnoreNone);
+
+            if (mParentWindow != null)
+                window.Show(mParentWindow);
+            else
+                window.Show();
         }
 
         void AnnotateRevisionInChangeset(long changesetId)
@@ -228,7 +230,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
             }
 
             AnnotateViewParams parameters = new AnnotateViewParams(
-                mParams.RepSpec, revInfo, mParams.CmPath, null);
+                mParams.RepSpec, revInfo, mParams.CmPath, mParams.LocalPath);
 
             Refresh(parameters, false);
 
@@ -254,9 +256,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
 
         string GetLineData(AnnotatedLine line)
         {
-            if (line.Changeset == null)
-                return string.Empty;
-
             List<string> fields = new List<string>();
 
             if (mOptions.ShowChangeset)
@@ -274,13 +273,17 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Annotate
 
         void TextEditor_ContextRequested(object sender, ContextRequestedEventArgs e)
         {
-            Point position;
-            if (!e.TryGetPosition(mTextEditor, out position))
-                position = new Point(0, 0);
+            // From the keyboard there is no pointer: the menu acts on the caret's line.
+            Point position = new Point(0, 0);
+            int lineIndex = mTextEditor.TextArea.Caret.Line - 1;
 
-            TextViewPosition? textPosition = mTextEditor.GetPositionFromPoint(position);
-            int lineIndex = textPosition.HasValue ?
-                textPosition.Value.Line - 1 : mTextEditor.TextArea.Caret.Line - 1;
+            if (e.TryGetPosition(mTextEditor, out position))
+            {
+                TextViewPosition? textPosition = mTextEditor.GetPositionFromPoint(position);
+
+                if (textPosition.HasValue)
+                    lineIndex = textPosition.Value.Line - 1;
+            }
 
             mContextMenuLine = lineIndex >= 0 && lineIndex < mLines.Count ?
                 mLines[lineIndex] : null;
