@@ -10,7 +10,6 @@ using Codice.CM.Client.Differences.CodeReview;
 using Codice.CM.Common;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges;
 using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Comments;
-using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary;
 
 namespace PlasticGui.WorkspaceWindow.MergeRequest
 {
@@ -53,7 +52,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     mWindow.UpdateCurrentLineComments(GetThreads(mCurrentLine));
             });
 
-            LoadCommentSummary();
+            LoadReviewDetails();
         }
 
         void IUpdateReviewCommentsOperations.UpdateReviewComments(DiffViewEntry entry)
@@ -246,127 +245,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     mCommentsView.UpdateCommentsButtonsStatus(true);
 
                 LoadLineComments(revisionId, line, commentId);
-                LoadCommentSummary();
             });
-        }
-
-        // The review's change requests, questions and comments, and how many of the current
-        // user's change requests and questions are still open.
-        void LoadCommentSummary()
-        {
-            if (mReviewInfo == null)
-                return;
-
-            CommentSummaryData summary = null;
-            int ownPendingChanges = 0;
-            int ownPendingQuestions = 0;
-            string user = null;
-
-            RunOnServer(() =>
-            {
-                user = GetCurrentUser();
-                StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
-                List<StandInServer.ReviewCommentData> all = data.ReviewComments
-                    .Where(c => c.ReviewId == mReviewInfo.Id && c.Location != null).ToList();
-                List<StandInServer.ReviewCommentData> threads = all
-                    .Where(c => !all.Any(p => p.Id == c.ParentId)).OrderBy(c => c.Date).ToList();
-                BranchInfo branch = mReviewInfo.TargetType == ObjectType.Branch ?
-                    data.Branches.FirstOrDefault(b => b.Id == mReviewInfo.TargetId) : null;
-
-                List<CommentSummaryData.Change> changes = new List<CommentSummaryData.Change>();
-                List<CommentSummaryData.Question> questions = new List<CommentSummaryData.Question>();
-                List<CommentSummaryData.Comment> comments = new List<CommentSummaryData.Comment>();
-                int[] entireBranch = new int[3];
-
-                foreach (StandInServer.ReviewCommentData thread in threads)
-                {
-                    StandInServer.ReviewCommentData answer = all
-                        .Where(c => c.ParentId == thread.Id).OrderBy(c => c.Date).FirstOrDefault();
-                    bool bIsOpen = !thread.IsDiscarded && thread.AppliedInChangesetId == -1;
-                    bool bIsEntireBranch = IsOnBranchHead(data, branch, thread);
-
-                    switch (thread.Type)
-                    {
-                        case CodeReviewCommentType.ChangeRequest:
-                            changes.Add(SetLocation(new CommentSummaryData.Change
-                            {
-                                ChangeText = thread.Text,
-                                ModifiedDate = thread.Date.ToLocalTime(),
-                                Owner = ToUser(thread.Owner),
-                                ChangeStatus = thread.AppliedInChangesetId == -1 ?
-                                    CommentSummaryData.Change.Status.NotApplied :
-                                    CommentSummaryData.Change.Status.Applied,
-                                AppliedInChangesetId = thread.AppliedInChangesetId
-                            }, data, thread));
-                            ownPendingChanges += bIsOpen && thread.Owner == user ? 1 : 0;
-                            entireBranch[0] += bIsEntireBranch ? 1 : 0;
-                            break;
-                        case CodeReviewCommentType.Question:
-                            questions.Add(SetLocation(new CommentSummaryData.Question
-                            {
-                                QuestionText = thread.Text,
-                                AnswerText = answer == null ? string.Empty : answer.Text,
-                                ModifiedDate = thread.Date.ToLocalTime(),
-                                Owner = ToUser(thread.Owner)
-                            }, data, thread));
-                            ownPendingQuestions += bIsOpen && answer == null && thread.Owner == user ? 1 : 0;
-                            entireBranch[1] += bIsEntireBranch ? 1 : 0;
-                            break;
-                        default:
-                            comments.Add(SetLocation(new CommentSummaryData.Comment
-                            {
-                                CommentText = thread.Text,
-                                ModifiedDate = thread.Date.ToLocalTime(),
-                                Owner = ToUser(thread.Owner)
-                            }, data, thread));
-                            entireBranch[2] += bIsEntireBranch ? 1 : 0;
-                            break;
-                    }
-                }
-
-                summary = new CommentSummaryData(
-                    changes, questions, comments, entireBranch[0], entireBranch[1], entireBranch[2]);
-            },
-            () =>
-            {
-                mWindow.ShowCommentSummary(summary);
-                mWindow.SetPendingComments(ownPendingChanges, ownPendingQuestions);
-            });
-        }
-
-        // A comment on the revision the entire branch's diffs show of its item.
-        static bool IsOnBranchHead(
-            StandInServer.RepositoryData data, BranchInfo branch, StandInServer.ReviewCommentData comment)
-        {
-            if (branch == null)
-                return false;
-
-            string path = StandInServer.Revisions.GetPath(data, comment.RevisionId);
-            RevisionInfo head = path == null ? null :
-                StandInServer.Revisions.Get(data, branch.Changeset, path);
-
-            return head != null && head.Id == comment.RevisionId;
-        }
-
-        static T SetLocation<T>(
-            T location, StandInServer.RepositoryData data, StandInServer.ReviewCommentData comment)
-            where T : CommentSummaryData.Location
-        {
-            string path = StandInServer.Revisions.GetPath(data, comment.RevisionId);
-
-            location.RepId = data.Info.Id;
-            location.ItemId = path == null ? -1 : StandInServer.Revisions.GetItemId(path);
-            location.RevisionId = comment.RevisionId;
-            location.ChangesetId = comment.ChangesetId;
-            location.CommentId = comment.Id;
-            location.Line = CodeReviewCommentLocationSpec.GetLine(
-                new CodeReviewCommentInfo { LocationSpec = comment.Location });
-            return location;
-        }
-
-        static Codice.Client.Common.ResolvedUser ToUser(string name)
-        {
-            return new Codice.Client.Common.ResolvedUser(new SEID(name), name);
         }
 
         List<CodeReviewCommentInfo> ReadLineComments(long revisionId)

@@ -180,8 +180,6 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     hasConflicts,
                     isCurrentUserAdmin,
                     reviewedBranch != null && reviewedBranch.IsHidden);
-
-                LoadCommentSummary();
             });
         }
 
