@@ -206,6 +206,12 @@ namespace PlasticGui
             return new IssueTrackerExtension(null, ClientConfiguration.GetUser());
         }
 
+        public IIssueTrackerExtension GetIssueTracker(
+            Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, WorkspaceInfo wkInfo)
+        {
+            return GetIssueTracker(globalConfig, Workspaces.GetRepositorySpec(wkInfo));
+        }
+
         /// <summary>
         /// The tracker's current data of each task; a task it no longer lists keeps its id alone.
         /// </summary>
@@ -377,7 +383,21 @@ namespace PlasticGui
             tree.SetCurrentBranchAndChangeset(explainMergeData.DstCset, string.Empty, out homeObjectInfo);
             tree.CalculateRelevantChangesets();
 
-            return BrExLayoutBuilder.Build(tree, displayOptions);
+            BrExLayout layout = BrExLayoutBuilder.Build(tree, displayOptions);
+
+            foreach (ChangesetDrawInfo changeset in layout.ChangesetDraws)
+            {
+                long id = ((BrExChangeset)changeset.Tag).Id;
+
+                if (explainMergeData.BaseCsets.Contains(id))
+                    changeset.ContributorRole |= ContributorRole.Base;
+                if (id == explainMergeData.DstCset)
+                    changeset.ContributorRole |= ContributorRole.Destination;
+                if (id == explainMergeData.SrcCset)
+                    changeset.ContributorRole |= ContributorRole.Incoming;
+            }
+
+            return layout;
         }
     }
 }
