@@ -50,6 +50,9 @@ namespace PlasticAvalonia.Ui
         internal static KeyGesture ForTxtType() { return CtrlShift(Key.T); }
         internal static KeyGesture ForAppMenuPreferences() { return Ctrl(Key.OemComma); }
         internal static KeyGesture ForToggleShelvesView { get { return CtrlShift(Key.V); } }
+        // The tabs of the code review window.
+        internal static KeyGesture ForReviewConversation { get { return Ctrl(Key.D1); } }
+        internal static KeyGesture ForReviewChanges { get { return Ctrl(Key.D2); } }
 
         /// <summary>
         /// Ctrl+1 to Ctrl+9 show the workspace views in the sidebar's order, Ctrl+Alt+R and

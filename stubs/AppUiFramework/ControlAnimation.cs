@@ -25,6 +25,16 @@ namespace AppUiFramework
                 afterResize?.Invoke();
             }
 
+            // The row takes no height.
+            public static void MinimizeRow(
+                RowDefinition row, Control grid, Action beforeResize, Action afterResize)
+            {
+                beforeResize?.Invoke();
+                row.MinHeight = 0;
+                row.Height = new GridLength(0);
+                afterResize?.Invoke();
+            }
+
             public static void ResizeRow(
                 RowDefinition row,
                 double gridSize,

@@ -6,6 +6,11 @@ namespace PlasticGui
         /// <summary>
         /// The last level of a branch name: "task" for "/main/task".
         /// </summary>
+        public static string BranchNameFromBranch(Codice.CM.Common.BranchInfo branch)
+        {
+            return branch == null ? null : BranchNameFromString(branch.Name);
+        }
+
         public static string BranchNameFromString(string branchName)
         {
             if (string.IsNullOrEmpty(branchName))

@@ -239,6 +239,7 @@ namespace StandInServer
                     case "assignee": return review.Assignee == null ? null : review.Assignee.Data;
                     case "targetid": return review.TargetId;
                     case "targettype": return review.TargetType.ToString().ToLowerInvariant();
+                    case "modifieddate": return review.LocalModifiedTimeStamp;
                 }
             }
 

@@ -282,6 +282,26 @@ namespace AppUiFramework.Exceptions
             textBox.TextChanged -= Unwrap(textBox, handler);
         }
 
+        public void SetCellPreparedEvent(TreeDataGrid grid, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            grid.CellPrepared += Wrap(grid, handler);
+        }
+
+        public void UnsetCellPreparedEvent(TreeDataGrid grid, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            grid.CellPrepared -= Unwrap(grid, handler);
+        }
+
+        public void SetCellClearingEvent(TreeDataGrid grid, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            grid.CellClearing += Wrap(grid, handler);
+        }
+
+        public void UnsetCellClearingEvent(TreeDataGrid grid, EventHandler<TreeDataGridCellEventArgs> handler)
+        {
+            grid.CellClearing -= Unwrap(grid, handler);
+        }
+
         public void SetSelectionChangedEvent(SelectingItemsControl control, EventHandler<SelectionChangedEventArgs> handler)
         {
             control.SelectionChanged += Wrap(control, handler);

@@ -54,10 +54,20 @@ namespace AppUiFramework.Threading
                         Exception = ex;
                     }
 
-                    Dispatcher.UIThread.Post(() => afterOperationDelegate());
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        if (!mbIsCancelled)
+                            afterOperationDelegate();
+                    });
                 });
             }
 
+            public void Cancel()
+            {
+                mbIsCancelled = true;
+            }
+
+            volatile bool mbIsCancelled;
             readonly int mDelay;
         }
 

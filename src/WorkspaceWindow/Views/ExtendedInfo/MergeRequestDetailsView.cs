@@ -250,8 +250,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo
                 repSpec,
                 window.WorkspacePanel.WorkspaceView,
                 window,
-                isCodeReviewOrLabel: true,
-                isProperties: true)
+                true,
+                true)
             {
                 IsVisible = false
             };

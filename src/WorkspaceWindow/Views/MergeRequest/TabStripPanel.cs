@@ -10,6 +10,8 @@ using AppUiFramework;
 using AppUiFramework.Exceptions;
 using PlasticGui;
 
+using PlasticAvalonia.Ui;
+
 using Text = PlasticGui.PlasticLocalization.Name;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
@@ -13,6 +14,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
     {
         public ReviewInfo Info { get; private set; }
         public RepositorySpec RepSpec { get; private set; }
+        public string OwnerUserName { get; set; }
+        public string DestinationBranchName { get; set; }
 
         public MergeRequestData(ReviewInfo reviewInfo, RepositorySpec repSpec)
         {
@@ -24,6 +27,11 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
     public class AsyncMergeRequestLoader
     {
         public event Action MergeRequestsLoaded;
+        public event Action MergeRequestsLoadFailed;
+
+        // The error of the last load that failed; null once a load succeeds or the loader is
+        // cleaned.
+        public string LoadErrorMessage { get; private set; }
 
         public AsyncMergeRequestLoader(RepositorySpec repSpec)
         {
@@ -40,6 +48,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         {
             lock (mLock)
                 mMergeRequests.Clear();
+
+            LoadErrorMessage = null;
+        }
+
+        public bool IsLoaded(long branchId)
+        {
+            lock (mLock)
+                return mMergeRequests.TryGetValue(branchId, out List<MergeRequestData> result) && result != null;
         }
 
         public List<MergeRequestData> GetMergeRequests(long branchId)
@@ -89,19 +105,38 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     QueryResult result = Plastic.API.FindQuery(
                         repSpec, string.Format("find review where targetid = {0}", branchId));
 
+                    StandInServer.RepositoryData data = StandInServer.Store.Load(repSpec);
+
                     foreach (IList rows in result.Result)
                     {
                         foreach (ReviewInfo review in rows)
-                            loaded.Add(new MergeRequestData(review, repSpec));
+                        {
+                            BranchInfo destination = data.Branches.FirstOrDefault(
+                                b => b.Id == review.MergeDestinationBranchId);
+
+                            loaded.Add(new MergeRequestData(review, repSpec)
+                            {
+                                OwnerUserName = Plastic.API.GetUserName(repSpec.Server, review.Owner),
+                                DestinationBranchName = destination == null ? null : destination.Name
+                            });
+                        }
                     }
                 },
                 /*afterOperationDelegate*/ delegate
                 {
-                    lock (mLock)
-                        mMergeRequests[branchId] = waiter.Exception == null ? loaded : null;
+                    if (waiter.Exception != null)
+                    {
+                        // Asked again once the error has been shown and the loader cleaned.
+                        LoadErrorMessage = waiter.Exception.Message;
+                        MergeRequestsLoadFailed?.Invoke();
+                        return;
+                    }
 
-                    if (waiter.Exception == null && MergeRequestsLoaded != null)
-                        MergeRequestsLoaded();
+                    lock (mLock)
+                        mMergeRequests[branchId] = loaded;
+
+                    LoadErrorMessage = null;
+                    MergeRequestsLoaded?.Invoke();
                 });
         }
 

@@ -36,7 +36,13 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             if (mergeRequests == null || mergeRequests.Count == 0)
                 return Status.None;
 
-            ReviewInfo info = mergeRequests[0].Info;
+            return Calculate(mergeRequests[0].Info);
+        }
+
+        public static Status Calculate(ReviewInfo info)
+        {
+            if (info == null || !info.IsMergeRequest)
+                return Status.None;
 
             if (info.MergeRequestStatus == MergeRequestStatus.ChangesRequested ||
                 info.UnresolvedChangesCount > 0)

@@ -26,7 +26,18 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             return "find branch where hidden = 'true'";
         }
 
+        // A review's last activity is its modification date.
+        public static string BuildQueryFromLastActivityFilter(string findQuery, DateFilter dateFilter)
+        {
+            return BuildQueryFromDateFilter(findQuery, dateFilter, "modifieddate");
+        }
+
         public static string BuildQueryFromDateFilter(string findQuery, DateFilter dateFilter)
+        {
+            return BuildQueryFromDateFilter(findQuery, dateFilter, "date");
+        }
+
+        static string BuildQueryFromDateFilter(string findQuery, DateFilter dateFilter, string field)
         {
             DateTime? sinceDate = dateFilter == null ? null : dateFilter.GetSinceDate();
 
@@ -34,7 +45,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
                 return findQuery;
 
             string condition = string.Format(
-                "date >= '{0}'", sinceDate.Value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture));
+                "{0} >= '{1}'", field, sinceDate.Value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture));
 
             return findQuery.IndexOf(" where ", StringComparison.OrdinalIgnoreCase) >= 0
                 ? findQuery + " and " + condition

@@ -13,6 +13,8 @@ using PlasticGui.WorkspaceWindow.MergeRequest;
 
 using Codice.CM.Common;
 
+using PlasticAvalonia.Ui;
+
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Header
 {

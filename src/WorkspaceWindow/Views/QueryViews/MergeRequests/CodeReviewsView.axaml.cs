@@ -505,7 +505,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
             mEventExceptionsCatcher.SetClickEvent(mRefreshButton, RefreshButton_Click);
 
             mFiltersPanel = new FiltersPanel(
-                mWkInfo, repSpec, FilterableViewType.CodeReviews, this);
+                mWkInfo, repSpec, PlasticGui.WorkspaceWindow.Filters.FilterableViewType.CodeReviews, this);
 
             mAdvancedButton = Buttons.CreateButton(
                 PlasticLocalization.GetString(PlasticLocalization.Name.AdvancedFind));

@@ -830,7 +830,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
                 mCreateMergeRequestButton, CreateMergeRequestButton_Click);
 
             mFiltersPanel = new FiltersPanel(wkInfo: mWkInfo,
-                repSpec, FilterableViewType.MergeRequestsView, this);
+                repSpec, PlasticGui.WorkspaceWindow.Filters.FilterableViewType.MergeRequestsView, this);
 
             mAdvancedButton = ControlBuilder.Buttons.CreateButton(
                 PlasticLocalization.GetString(PlasticLocalization.Name.AdvancedButton));

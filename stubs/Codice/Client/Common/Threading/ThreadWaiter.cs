@@ -11,6 +11,9 @@ namespace Codice.Client.Common.Threading
         void Execute(
             PlasticThread.Operation threadOperationDelegate,
             PlasticThread.Operation afterOperationDelegate);
+
+        // The after-operation part of a cancelled waiter does not run.
+        void Cancel();
     }
 
     public interface IPlasticTimer

@@ -9,6 +9,7 @@ using Codice.CM.Common;
 using PlasticGui.SwitchAndShelve;
 using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.MergeRequest;
+using PlasticGui.WorkspaceWindow.MergeRequest.Conversation;
 using PlasticGui.WorkspaceWindow.Update;
 using PlasticGui.WorkspaceWindow.Update.SwitchController;
 using StandInServer;
@@ -156,9 +157,10 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.MergeRequests
             return branch == null ? null : branch.Name;
         }
 
-        public static string GetDescription(RepositorySpec repSpec, long reviewId)
+        // null when the review has no description
+        public static ConversationComment GetDescription(RepositorySpec repSpec, long reviewId)
         {
-            return Reviews.Get(Store.Load(repSpec), reviewId).Comment;
+            return ConversationComment.FromReviewDescription(Reviews.Get(Store.Load(repSpec), reviewId));
         }
 
         readonly WorkspaceInfo mWkInfo;
