@@ -11,15 +11,23 @@ using Codice.Client.BaseCommands.Differences;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
+using Codice.CM.Common.Mount;
+using Codice.CM.SemanticMerge;
 using PlasticGui;
 using PlasticGui.Diff;
+using PlasticGui.WorkspaceWindow.Diff;
 using PlasticAvalonia.Diff;
+using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
 {
     /// <summary>
     /// Fills a diff panel's list with the differences of what it reviews, keeps the entries shown
-    /// for the find in files, and enables the find in files button once there are some.
+    /// for the find in files, and enables the find in files button once there are some. For the
+    /// details of a branch or changeset it lists a changeset's differences against its parent, a
+    /// branch's since its base or, in the pending to integrate mode, those of the branch's
+    /// changes that its parent branch does not have yet; it also keeps the semantic differences
+    /// the diff viewer found for the files shown.
     /// </summary>
     internal class DifferencesLogic
     {
@@ -38,6 +46,81 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
         {
             return new DifferencesLogic(
                 progressControls, diffTreeView, diffViewer, findInFilesButton, filterEntry);
+        }
+
+        internal static DifferencesLogic BuildForDetailsView(
+            DiffTreeView diffTreeView,
+            DiffModeSelector diffModeSelector,
+            IProgressControls progressControls,
+            Action afterFillDiffs)
+        {
+            DifferencesLogic result = new DifferencesLogic(
+                progressControls, diffTreeView, null, null, null);
+            result.mDiffModeSelector = diffModeSelector;
+            result.mAfterFillDiffs = afterFillDiffs;
+            return result;
+        }
+
+        /// <summary>
+        /// The details' differences of the object, in the mode the selector shows. Only the
+        /// newest request fills the list; one that finishes late is dropped.
+        /// </summary>
+        internal void FillData(RepositorySpec repSpec, RepObjectInfo repObject)
+        {
+            mRepSpec = repSpec;
+            mRepObject = repObject;
+            mSemanticDiffInfo = null;
+
+            int request = ++mRequest;
+            bool bPendingToIntegrate =
+                mDiffModeSelector.SelectedSegment == DiffModeSelector.PENDING_TO_INTEGRATE_SEGMENT;
+            List<ClientDiff> diffs = null;
+
+            mProgressControls.ShowProgress(PlasticLocalization.GetString(
+                PlasticLocalization.Name.LoadingMessage));
+
+            IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+            waiter.Execute(
+                delegate
+                {
+                    diffs = CalculateDiffs(repSpec, repObject, bPendingToIntegrate);
+                },
+                delegate
+                {
+                    if (request != mRequest)
+                        return;
+
+                    mProgressControls.HideProgress();
+
+                    if (waiter.Exception != null)
+                    {
+                        mProgressControls.ShowError(waiter.Exception.Message);
+                        return;
+                    }
+
+                    mDiffTreeView.Fill(diffs);
+
+                    if (mAfterFillDiffs != null)
+                        mAfterFillDiffs();
+                });
+        }
+
+        internal void OnDiffModeChanged()
+        {
+            if (mRepObject == null)
+                return;
+
+            FillData(mRepSpec, mRepObject);
+        }
+
+        internal SemanticDiffInfo GetSemanticDiffInfo()
+        {
+            return mSemanticDiffInfo;
+        }
+
+        internal void UpdateSemanticDiffInfo(SemanticDiffInfo semanticDiffInfo)
+        {
+            mSemanticDiffInfo = semanticDiffInfo;
         }
 
         /// <summary>
@@ -133,6 +216,55 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
 
             DataGridOperations.SelectRow(mDiffTreeView.DiffTree.Tree, Math.Max(index, 0));
         }
+
+        static List<ClientDiff> CalculateDiffs(
+            RepositorySpec repSpec, RepObjectInfo repObject, bool bPendingToIntegrate)
+        {
+            List<FileDifference> differences = new List<FileDifference>();
+
+            ChangesetInfo changeset = repObject as ChangesetInfo;
+            if (changeset != null)
+                differences = RepositoryDifferences.Calculate(
+                    repSpec, changeset.ParentId, changeset.ChangesetId, false);
+
+            BranchInfo branch = repObject as BranchInfo;
+            if (branch != null)
+                differences = CalculateBranchDiffs(repSpec, branch, bPendingToIntegrate);
+
+            MountPointWithPath mount = new MountPointWithPath(new MountPoint(repSpec, "/"));
+
+            List<ClientDiff> result = new List<ClientDiff>();
+            foreach (FileDifference difference in differences)
+                result.Add(new ClientDiff(mount, difference));
+            return result;
+        }
+
+        static List<FileDifference> CalculateBranchDiffs(
+            RepositorySpec repSpec, BranchInfo branch, bool bPendingToIntegrate)
+        {
+            List<FileDifference> branchDiffs = RepositoryDifferences.Calculate(
+                repSpec, RepositoryDifferences.GetBranchBase(repSpec, branch), branch.Changeset, false);
+
+            if (!bPendingToIntegrate || branch.ParentId < 0)
+                return branchDiffs;
+
+            BranchInfo parent = Plastic.API.GetBranchInfo(
+                Plastic.API.GetRepositoryInfo(repSpec), branch.ParentId);
+
+            HashSet<string> branchPaths = new HashSet<string>();
+            foreach (FileDifference difference in branchDiffs)
+                branchPaths.Add(difference.Path);
+
+            return RepositoryDifferences.Calculate(repSpec, parent.Changeset, branch.Changeset, false)
+                .FindAll(difference => branchPaths.Contains(difference.Path));
+        }
+
+        int mRequest;
+        RepositorySpec mRepSpec;
+        RepObjectInfo mRepObject;
+        SemanticDiffInfo mSemanticDiffInfo;
+        DiffModeSelector mDiffModeSelector;
+        Action mAfterFillDiffs;
 
         List<DiffViewEntry> mShownDiffsSet = new List<DiffViewEntry>();
 
