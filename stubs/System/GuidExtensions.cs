@@ -3,7 +3,7 @@ namespace System
 {
     public static class GuidExtensions
     {
-        public static string GetShortGuidString(Guid guid)
+        public static string GetShortGuidString(this Guid guid)
         {
             return guid.ToString("N").Substring(0, 8);
         }
