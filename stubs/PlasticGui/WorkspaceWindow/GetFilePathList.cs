@@ -1,6 +1,7 @@
 // Stands in for the GUI library's text of the chosen items' paths for the clipboard: one a line, full or relative to the workspace.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 
 using Codice.Client.Common;
@@ -22,6 +23,12 @@ namespace PlasticGui.WorkspaceWindow
                     WorkspacePath.GetWorkspaceRelativePath(wkPath, fullPath) : fullPath);
             }
             return string.Join(Environment.NewLine, result);
+        }
+
+        public static string FromSelectedPaths(List<string> paths, bool relativePath, string wkPath)
+        {
+            return string.Join(Environment.NewLine, paths.Select(p => relativePath ?
+                WorkspacePath.GetWorkspaceRelativePath(wkPath, p) : p));
         }
     }
 }

@@ -19,6 +19,11 @@ namespace AppUiFramework.DataGrid.Tree
             return tree.RowSelection.SelectedItems.OfType<T>().ToList();
         }
 
+        public static List<T> GetSelectedNodes<T>(this TreeDataGrid tree)
+        {
+            return GetSelectedNodesOfType<T>(tree);
+        }
+
         /// <summary>
         /// null when no shown row matches.
         /// </summary>

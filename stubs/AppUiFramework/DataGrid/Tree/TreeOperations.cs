@@ -43,6 +43,28 @@ namespace AppUiFramework.DataGrid.Tree
             SetExpanded(tree, node, comparer, false);
         }
 
+        // the model index of the first shown row that matches; an empty path when none does
+        public static IndexPath FindModelIndex(
+            TreeDataGrid tree, IPlasticTreeNode node, Func<IPlasticTreeNode, IPlasticTreeNode, bool> areEqual)
+        {
+            for (int i = 0; i < tree.Rows.Count; i++)
+            {
+                if (areEqual((IPlasticTreeNode)tree.Rows[i].Model, node))
+                    return tree.Rows.RowIndexToModelIndex(i);
+            }
+
+            return default(IndexPath);
+        }
+
+        public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
+        {
+            HierarchicalTreeDataGridSource<IPlasticTreeNode> source =
+                tree.Source as HierarchicalTreeDataGridSource<IPlasticTreeNode>;
+
+            if (source != null)
+                source.Expand(modelIndex);
+        }
+
         static void SetExpanded(
             TreeDataGrid tree, IPlasticTreeNode node, IEqualityComparer<IPlasticTreeNode> comparer, bool bExpanded)
         {

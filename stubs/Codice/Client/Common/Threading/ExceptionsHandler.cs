@@ -41,6 +41,12 @@ namespace Codice.Client.Common.Threading
             mLog.Debug(ex.StackTrace);
         }
 
+        // the server's answer to a code review request it is too old to serve
+        public static bool IsUpgradeServerForNewCodeReviewError(Exception ex)
+        {
+            return ex is NotSupportedException && ex.Message.Contains("code review");
+        }
+
         public static void DisplayException(Exception ex)
         {
             GuiMessage.ShowError(ex.Message);
