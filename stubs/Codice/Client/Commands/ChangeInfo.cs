@@ -22,6 +22,9 @@ namespace Codice.Client.Commands
         public string Path { get; set; }
         public string OldPath { get; set; }
         public ChangeTypes ChangeTypes { get; set; }
+        public Codice.CM.Common.RepositorySpec RepositorySpec { get; set; }
+        // the loaded revision of a controlled item; null for a private or added one
+        public Codice.CM.Common.RevisionInfo RevInfo { get; set; }
 
         public bool IsControlled()
         {

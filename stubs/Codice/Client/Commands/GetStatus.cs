@@ -64,6 +64,9 @@ namespace Codice.Client.Commands
                     movedMatchingOptions.bPreferSameNameMatch);
 
             List<ChangeInfo> result = new List<ChangeInfo>();
+            RepositorySpec repSpec = Workspaces.GetRepositorySpec(wkInfo);
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+            RepositoryData data = Store.Load(repSpec);
 
             foreach (WorkspaceChange change in changes)
             {
@@ -75,11 +78,27 @@ namespace Codice.Client.Commands
                     Path = Workspaces.ToLocalPath(wkInfo.ClientPath, change.Path),
                     OldPath = change.OldPath == null
                         ? null : Workspaces.ToLocalPath(wkInfo.ClientPath, change.OldPath),
-                    ChangeTypes = (ChangeTypes)(int)change.Type
+                    ChangeTypes = (ChangeTypes)(int)change.Type,
+                    RepositorySpec = repSpec,
+                    RevInfo = GetLoadedRevision(data, metadata, change.OldPath ?? change.Path)
                 });
             }
 
             return new WorkspaceStatusResult { Changes = result };
+        }
+
+        static RevisionInfo GetLoadedRevision(
+            RepositoryData data, WorkspaceMetadata metadata, string path)
+        {
+            if (!metadata.Files.ContainsKey(path))
+                return null;
+
+            RevisionInfo result = Revisions.Get(data, metadata.ChangesetId, path);
+
+            if (result != null && metadata.BinaryFiles.Contains(path))
+                result.Type = EnumRevisionType.enBinaryFile;
+
+            return result;
         }
 
         static bool IsShown(WorkspaceChangeType type, WorkspaceStatusOptions options)
