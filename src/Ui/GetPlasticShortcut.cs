@@ -49,6 +49,7 @@ namespace PlasticAvalonia.Ui
         internal static KeyGesture ForBinType() { return CtrlShift(Key.B); }
         internal static KeyGesture ForTxtType() { return CtrlShift(Key.T); }
         internal static KeyGesture ForAppMenuPreferences() { return Ctrl(Key.OemComma); }
+        internal static KeyGesture ForToggleShelvesView { get { return CtrlShift(Key.V); } }
 
         /// <summary>
         /// Ctrl+1 to Ctrl+9 show the workspace views in the sidebar's order, Ctrl+Alt+R and

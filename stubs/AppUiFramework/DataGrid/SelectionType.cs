@@ -4,6 +4,8 @@ namespace AppUiFramework.DataGrid
     public enum SelectionType
     {
         Single,
-        Multiple
+        Multiple,
+        // several rows, with shift for ranges and ctrl for single rows
+        Extended = Multiple
     }
 }

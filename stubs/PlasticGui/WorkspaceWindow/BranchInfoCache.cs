@@ -37,8 +37,29 @@ namespace PlasticGui.WorkspaceWindow
                 BranchInfo cached;
                 branchName = mBranches.TryGetValue(GetKey(repSpec, branchId), out cached) && cached != null ?
                     cached.Name : null;
+
+                if (branchName == null && !mBranches.ContainsKey(GetKey(repSpec, branchId)))
+                    mQueued[GetKey(repSpec, branchId)] = new KeyValuePair<RepositorySpec, long>(repSpec, branchId);
+
                 return branchName != null;
             }
+        }
+
+        /// <summary>
+        /// Asks the server for the branches the cache missed; call it off the UI thread.
+        /// </summary>
+        public static void LoadQueuedBranches()
+        {
+            List<KeyValuePair<RepositorySpec, long>> queued;
+
+            lock (mBranches)
+            {
+                queued = new List<KeyValuePair<RepositorySpec, long>>(mQueued.Values);
+                mQueued.Clear();
+            }
+
+            foreach (KeyValuePair<RepositorySpec, long> branch in queued)
+                GetBranch(branch.Key, branch.Value);
         }
 
         public static void ClearCache()
@@ -53,5 +74,7 @@ namespace PlasticGui.WorkspaceWindow
         }
 
         static readonly Dictionary<string, BranchInfo> mBranches = new Dictionary<string, BranchInfo>();
+        static readonly Dictionary<string, KeyValuePair<RepositorySpec, long>> mQueued =
+            new Dictionary<string, KeyValuePair<RepositorySpec, long>>();
     }
 }

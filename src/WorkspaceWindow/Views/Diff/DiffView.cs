@@ -36,6 +36,25 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
             UpdateData(parameters);
         }
 
+        /// <summary>
+        /// The diff shown inside a view (the shelve diff of the pending changes view) rather than
+        /// in its own window; the views that refresh after its operations fill the parameters the
+        /// caller left empty.
+        /// </summary>
+        internal static DiffView CreateForView(
+            DiffWindowParameters parameters,
+            IWorkspaceWindow workspaceWindow,
+            PlasticAvalonia.Ui.NotifyStatusBar notifyStatusBar,
+            Avalonia.Controls.Window window,
+            IRefreshableView containerView,
+            IRefreshableView shelvesView)
+        {
+            if (parameters.WorkspaceWindow == null)
+                parameters.WorkspaceWindow = workspaceWindow;
+
+            return new DiffView(parameters);
+        }
+
         internal void UpdateData(DiffWindowParameters parameters)
         {
             mParameters = parameters;

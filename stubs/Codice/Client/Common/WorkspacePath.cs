@@ -28,5 +28,18 @@ namespace Codice.Client.Common
         {
             return Path.GetRelativePath(wkPath, path);
         }
+
+        // the folder of an item, with the item's own name given back
+        public static string GetWorkspaceItemDirectory(string path, string wkPath, ref string name)
+        {
+            string fullPath = Path.GetFullPath(path.TrimEnd(Path.DirectorySeparatorChar));
+            name = Path.GetFileName(fullPath);
+            return Path.GetDirectoryName(fullPath);
+        }
+
+        public static string ToCMFormat(string path)
+        {
+            return path.Replace('\\', '/');
+        }
     }
 }

@@ -57,6 +57,22 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
             refreshableView.Refresh();
         }
 
+        // The changes of a deleted changelist go back to the default one.
+        public static void Delete(
+            WorkspaceInfo wkInfo,
+            IRefreshableView refreshableView,
+            List<ChangelistNode> changelists)
+        {
+            WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
+
+            foreach (ChangelistNode changelist in changelists)
+                metadata.Changelists.RemoveAll(c => c.Name == changelist.ChangelistInfo.Name);
+
+            metadata.Save(wkInfo.ClientPath);
+
+            refreshableView.Refresh();
+        }
+
         public static void MoveToChangelist(
             WorkspaceInfo wkInfo,
             IRefreshableView refreshableView,
