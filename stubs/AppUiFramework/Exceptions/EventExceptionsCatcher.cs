@@ -240,6 +240,53 @@ namespace AppUiFramework.Exceptions
                 Remove(source, handler);
         }
 
+        public void SetRowDragStartedEvent(
+            TreeDataGrid tree, EventHandler<TreeDataGridRowDragStartedEventArgs> handler)
+        {
+            tree.RowDragStarted += Wrap(tree, handler);
+        }
+
+        public void UnsetRowDragStartedEvent(
+            TreeDataGrid tree, EventHandler<TreeDataGridRowDragStartedEventArgs> handler)
+        {
+            tree.RowDragStarted -= Unwrap(tree, handler);
+        }
+
+        public void SetRowDragOverEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDragOver += Wrap(tree, handler);
+        }
+
+        public void UnsetRowDragOverEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDragOver -= Unwrap(tree, handler);
+        }
+
+        public void SetRowDropEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDrop += Wrap(tree, handler);
+        }
+
+        public void UnsetRowDropEvent(TreeDataGrid tree, EventHandler<TreeDataGridRowDragEventArgs> handler)
+        {
+            tree.RowDrop -= Unwrap(tree, handler);
+        }
+
+        public void SetSelectionChangingEvent(TreeDataGrid tree, EventHandler<CancelEventArgs> handler)
+        {
+            EventHandler<CancelEventArgs> wrapped = Wrap(tree, handler);
+            tree.SelectionChanging += (CancelEventHandler)Delegate.CreateDelegate(
+                typeof(CancelEventHandler), wrapped.Target, wrapped.Method);
+        }
+
+        public void UnsetSelectionChangingEvent(TreeDataGrid tree, EventHandler<CancelEventArgs> handler)
+        {
+            EventHandler<CancelEventArgs> wrapped = Unwrap(tree, handler);
+            if (wrapped != null)
+                tree.SelectionChanging -= (CancelEventHandler)Delegate.CreateDelegate(
+                    typeof(CancelEventHandler), wrapped.Target, wrapped.Method);
+        }
+
         public void SetSelectedIndexChangedEvent(Controls.DropDownTextBox dropDown, EventHandler<EventArgs> handler)
         {
             dropDown.SelectedIndexChanged += ToEventHandler(Wrap(dropDown, handler));
