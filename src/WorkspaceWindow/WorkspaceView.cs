@@ -21,6 +21,7 @@ using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.Replication;
+using PlasticGui.WorkspaceWindow.Topbar;
 using PlasticGui.WorkspaceWindow.Update;
 
 using SidebarPanel = PlasticAvalonia.WorkspaceWindow.Sidebar.Sidebar;
@@ -28,9 +29,9 @@ using SidebarPanel = PlasticAvalonia.WorkspaceWindow.Sidebar.Sidebar;
 namespace PlasticAvalonia.WorkspaceWindow
 {
     /// <summary>
-    /// One opened workspace: the client-outdated bar on top, the Sidebar and the view it shows,
-    /// the progress panels of running operations, and the checkers of pending, incoming and
-    /// shelved changes, which tell the shared topbar. Views register here to be refreshed when an
+    /// One opened workspace: the client-outdated and licence bars on top, the Sidebar and the view
+    /// it shows, the progress panels of running operations, and the checkers of pending, incoming
+    /// and shelved changes, which tell the shared topbar. Views register here to be refreshed when an
     /// operation changes the workspace.
     /// </summary>
     internal class WorkspaceView : DockPanel,
@@ -38,7 +39,8 @@ namespace PlasticAvalonia.WorkspaceWindow
         IRefreshView,
         IRegisterDiffWindows,
         ProgressOperationHandler.IProgressContainer,
-        WorkspaceModeNotification.IUpdateAction
+        WorkspaceModeNotification.IUpdateAction,
+        Ui.NotifyStatusBar.INotify
     {
         internal WorkspaceInfo WkInfo { get { return mWkInfo; } }
         internal SidebarPanel Sidebar { get { return mSidebar; } }
@@ -72,6 +74,7 @@ namespace PlasticAvalonia.WorkspaceWindow
                 wkInfo, topbar.ShelvedChangesNotificationPanel);
 
             mModeNotification = WorkspaceModeNotification.BuildForPlastic(this);
+            mLicenseNotification = new WorkspaceLicenseNotification(window, wkInfo);
             mWkModeNotificationUpdater = new WorkspaceModeNotificationUpdater(
                 wkInfo, mModeNotification);
 
@@ -114,8 +117,7 @@ namespace PlasticAvalonia.WorkspaceWindow
 
             BuildComponents();
 
-            mWkModeNotificationUpdater.Update();
-            StartUpdaters();
+            StartUpdaters(true);
         }
 
         internal void ShowView(ViewType viewType)
@@ -126,6 +128,27 @@ namespace PlasticAvalonia.WorkspaceWindow
         internal void ShowItemsView(List<string> pathsToSelect = null)
         {
             mSidebar.ShowItemsView(pathsToSelect);
+        }
+
+        /// <summary>
+        /// The revision spec names its changeset as "cs:N" (as in "rev:/a.txt#cs:3"); without one
+        /// the workspace's changeset is annotated. A path not in that changeset annotates nothing.
+        /// </summary>
+        internal void ShowAnnotate(string revisionSpec, string cmPath)
+        {
+            RepositorySpec repSpec = Plastic.API.GetRepositorySpec(mWkInfo);
+
+            long changesetId;
+            int csIndex = revisionSpec == null ? -1 : revisionSpec.LastIndexOf("cs:", StringComparison.Ordinal);
+            if (csIndex < 0 || !long.TryParse(revisionSpec.Substring(csIndex + 3), out changesetId))
+                changesetId = Plastic.API.GetWorkingChangeset(repSpec, mWkInfo);
+
+            RevisionInfo revInfo = Plastic.API.GetRevisionInfoOnChangeset(repSpec, changesetId, cmPath);
+
+            if (revInfo == null)
+                return;
+
+            mSidebar.ShowAnnotateOnItemsView(repSpec, revInfo, cmPath);
         }
 
         internal void ShowBranchExplorerView(RepObjectInfo objectToShow)
@@ -155,6 +178,13 @@ namespace PlasticAvalonia.WorkspaceWindow
 
             foreach (IWorkingObjectRefreshableView view in mWorkingObjectViews.ToList())
                 view.Refresh(workingObjectInfo);
+        }
+
+        // A view built apart from the sidebar (the merge explanation's diagram) tells its status
+        // through the workspace, which shows it in the sidebar's status bar.
+        void Ui.NotifyStatusBar.INotify.ShowMessage(ViewType viewType, Ui.NotifyStatusBar.Message message)
+        {
+            ((Ui.NotifyStatusBar.INotify)mSidebar).ShowMessage(viewType, message);
         }
 
         public void RegisterView(
@@ -279,6 +309,7 @@ namespace PlasticAvalonia.WorkspaceWindow
             StopUpdaters();
 
             mModeNotification.Dispose();
+            mLicenseNotification.Dispose();
             mSidebar.Dispose();
 
             foreach (IDisposable disposable in mDisposables.ToList())
@@ -295,8 +326,14 @@ namespace PlasticAvalonia.WorkspaceWindow
             }
         }
 
-        void StartUpdaters()
+        /// <summary>
+        /// A view brought back from the background has its workspace mode checked already.
+        /// </summary>
+        internal void StartUpdaters(bool bCheckWorkspaceMode)
         {
+            if (bCheckWorkspaceMode)
+                mWkModeNotificationUpdater.Update();
+
             mPendingChangesUpdater.Start();
             mIncomingChangesUpdater.Start();
             mShelvedChangesUpdater.Start();
@@ -362,6 +399,15 @@ namespace PlasticAvalonia.WorkspaceWindow
             mOperationHandler.RefreshProgress(progressData);
         }
 
+        void IWorkspaceWindow.RegisterView(
+            ViewType viewType,
+            IDisposable disposable,
+            IRefreshableView refreshableView,
+            IWorkingObjectRefreshableView workingObjectRefreshableView)
+        {
+            RegisterView(viewType, disposable, refreshableView, workingObjectRefreshableView);
+        }
+
         void IWorkspaceWindow.EndProgress()
         {
             mOperationHandler.EndProgress();
@@ -400,10 +446,12 @@ namespace PlasticAvalonia.WorkspaceWindow
         void BuildComponents()
         {
             SetDock(mModeNotification, Dock.Top);
+            SetDock(mLicenseNotification, Dock.Top);
             SetDock(mSidebar, Dock.Left);
             SetDock(mProgressContainer, Dock.Bottom);
 
             Children.Add(mModeNotification);
+            Children.Add(mLicenseNotification);
             Children.Add(mSidebar);
             Children.Add(mProgressContainer);
             Children.Add(mViewContainer);
@@ -419,6 +467,7 @@ namespace PlasticAvalonia.WorkspaceWindow
         readonly Panel mViewContainer;
         readonly StackPanel mProgressContainer;
         readonly WorkspaceModeNotification mModeNotification;
+        readonly WorkspaceLicenseNotification mLicenseNotification;
         readonly SidebarPanel mSidebar;
         readonly ProgressOperationHandler mOperationHandler;
         readonly PendingChangesUpdater mPendingChangesUpdater;

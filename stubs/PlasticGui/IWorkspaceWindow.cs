@@ -1,5 +1,7 @@
 // Stand-in for the GUI library's workspace window interface: what views ask of the window
 // that holds them.
+using System;
+
 using Codice.CM.Common.Replication;
 
 using PlasticGui.WorkspaceWindow;

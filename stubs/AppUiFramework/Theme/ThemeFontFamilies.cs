@@ -12,9 +12,11 @@ namespace AppUiFramework.Theme
             Overlock,
             Monospace,
             MonospacedFont,
+            Consola10,
             Default,
             SegoeUi,
-            Text
+            Text,
+            TextRegular
         }
 
         public static FontFamily GetFontFamily(Name name)
@@ -23,6 +25,7 @@ namespace AppUiFramework.Theme
             {
                 case Name.Monospace:
                 case Name.MonospacedFont:
+                case Name.Consola10:
                     return new FontFamily("monospace");
                 default:
                     return FontFamily.Default;

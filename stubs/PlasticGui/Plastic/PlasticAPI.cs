@@ -26,6 +26,11 @@ namespace PlasticGui
             return Workspaces.GetAll().ToArray();
         }
 
+        // The stand-in's workspace metadata has one format: there is never anything to upgrade.
+        public void UpgradeWorkspaceMetadataAfterOrgUnificationNeeded(WorkspaceInfo wkInfo)
+        {
+        }
+
         public WorkspaceInfo GetWorkspaceFromPath(string path)
         {
             return Workspaces.FindFromPath(path);
@@ -170,6 +175,12 @@ namespace PlasticGui
             return StandInServer.Revisions.Find(Store.Load(repSpec), revisionId);
         }
 
+        // null when the item isn't in the changeset
+        public RevisionInfo GetRevisionInfoOnChangeset(RepositorySpec repSpec, long changesetId, string cmPath)
+        {
+            return StandInServer.Revisions.Get(Store.Load(repSpec), changesetId, cmPath);
+        }
+
         public MarkerInfo GetMarkerInfo(RepositorySpec repSpec, long labelId)
         {
             return Store.Load(repSpec).Labels.FirstOrDefault(l => l.Id == labelId);
@@ -193,6 +204,12 @@ namespace PlasticGui
             Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, RepositorySpec repSpec)
         {
             return new IssueTrackerExtension(null, ClientConfiguration.GetUser());
+        }
+
+        public IIssueTrackerExtension GetIssueTracker(
+            Codice.Client.BaseCommands.Config.IGlobalConfig globalConfig, WorkspaceInfo wkInfo)
+        {
+            return GetIssueTracker(globalConfig, Workspaces.GetRepositorySpec(wkInfo));
         }
 
         /// <summary>
@@ -366,7 +383,21 @@ namespace PlasticGui
             tree.SetCurrentBranchAndChangeset(explainMergeData.DstCset, string.Empty, out homeObjectInfo);
             tree.CalculateRelevantChangesets();
 
-            return BrExLayoutBuilder.Build(tree, displayOptions);
+            BrExLayout layout = BrExLayoutBuilder.Build(tree, displayOptions);
+
+            foreach (ChangesetDrawInfo changeset in layout.ChangesetDraws)
+            {
+                long id = ((BrExChangeset)changeset.Tag).Id;
+
+                if (explainMergeData.BaseCsets.Contains(id))
+                    changeset.ContributorRole |= ContributorRole.Base;
+                if (id == explainMergeData.DstCset)
+                    changeset.ContributorRole |= ContributorRole.Destination;
+                if (id == explainMergeData.SrcCset)
+                    changeset.ContributorRole |= ContributorRole.Incoming;
+            }
+
+            return layout;
         }
     }
 }

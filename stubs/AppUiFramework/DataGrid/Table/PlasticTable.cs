@@ -27,20 +27,23 @@ namespace AppUiFramework.DataGrid.Table
             IEqualityComparer<T> equalityComparer,
             Dictionary<string, IComparer<T>> columnComparers,
             Func<string, IList<T>, IList<T>> filterFunction,
-            int sortColumnIndex,
+            int columnIndexToSearch,
             string sortColumnName,
-            bool reverseSortOrder,
+            bool isMultiSelect,
             string tableName,
             Thickness borderThickness)
             : this(columns, cellRenderFunction, searchValueFunction, equalityComparer,
-                   columnComparers, filterFunction, sortColumnIndex, sortColumnName,
-                   reverseSortOrder, tableName, borderThickness, null)
+                   columnComparers, filterFunction, columnIndexToSearch, sortColumnName,
+                   isMultiSelect, tableName, borderThickness, null)
         {
         }
 
+        /// <summary>
+        /// A column may show several cells side by side.
+        /// </summary>
         public PlasticTable(
             PlasticTableColumn[] columns,
-            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<string, T, PlasticTableCell[]> cellsRenderFunction,
             Func<T, string> searchValueFunction,
             IEqualityComparer<T> equalityComparer,
             Dictionary<string, IComparer<T>> columnComparers,
@@ -51,7 +54,29 @@ namespace AppUiFramework.DataGrid.Table
             string tableName,
             Thickness borderThickness,
             Action<IEnumerable<T>> updateContent)
+            : this(columns, (Func<string, T, PlasticTableCell>)null, searchValueFunction,
+                   equalityComparer, columnComparers, filterFunction, sortColumnIndex,
+                   sortColumnName, reverseSortOrder, tableName, borderThickness, updateContent,
+                   cellsRenderFunction)
         {
+        }
+
+        public PlasticTable(
+            PlasticTableColumn[] columns,
+            Func<string, T, PlasticTableCell> cellRenderFunction,
+            Func<T, string> searchValueFunction,
+            IEqualityComparer<T> equalityComparer,
+            Dictionary<string, IComparer<T>> columnComparers,
+            Func<string, IList<T>, IList<T>> filterFunction,
+            int columnIndexToSearch,
+            string sortColumnName,
+            bool isMultiSelect,
+            string tableName,
+            Thickness borderThickness,
+            Action<IEnumerable<T>> updateContent,
+            Func<string, T, PlasticTableCell[]> cellsRenderFunction = null)
+        {
+            mCellsRenderFunction = cellsRenderFunction;
             mColumns = columns;
             mCellRenderFunction = cellRenderFunction;
             mSearchValueFunction = searchValueFunction;
@@ -72,7 +97,9 @@ namespace AppUiFramework.DataGrid.Table
             mTable.BorderThickness = borderThickness;
             mTable.BorderBrush = ThemeBrushes.GetBrush(ThemeBrushes.Name.Border);
 
-            SortBy(sortColumnName, sortColumnIndex, reverseSortOrder);
+            // The rows start ordered by the searched column; the query views, which select
+            // several rows, list it in reverse (newest first).
+            SortBy(sortColumnName, columnIndexToSearch, isMultiSelect);
         }
 
         /// <summary>
@@ -218,13 +245,27 @@ namespace AppUiFramework.DataGrid.Table
 
             return new TemplateColumn<T>(
                 column.HeaderContent ?? column.Name,
-                new FuncDataTemplate<T>((row, nameScope) => row == null ? null :
-                    PlasticTableCellBuilder.Build(mCellRenderFunction(column.Name, row), null, row)),
+                new FuncDataTemplate<T>((row, nameScope) => row == null ? null : BuildCell(column.Name, row)),
                 null,
                 width,
                 options);
         }
 
+        Control BuildCell(string columnName, T row)
+        {
+            if (mCellsRenderFunction == null)
+                return PlasticTableCellBuilder.Build(mCellRenderFunction(columnName, row), null, row);
+
+            StackPanel result = new StackPanel();
+            result.Orientation = Avalonia.Layout.Orientation.Horizontal;
+
+            foreach (PlasticTableCell cell in mCellsRenderFunction(columnName, row))
+                result.Children.Add(PlasticTableCellBuilder.Build(cell, null, row));
+
+            return result;
+        }
+
+        readonly Func<string, T, PlasticTableCell[]> mCellsRenderFunction;
         readonly PlasticTableColumn[] mColumns;
         readonly Func<string, T, PlasticTableCell> mCellRenderFunction;
         readonly Func<T, string> mSearchValueFunction;
