@@ -49,18 +49,6 @@ namespace AppUiFramework
                 row.Height = new GridLength(Math.Min(newSize, gridSize));
                 afterResize?.Invoke();
             }
-
-            public static void MinimizeRow(
-                RowDefinition row,
-                Control grid,
-                Action beforeResize,
-                Action afterResize)
-            {
-                beforeResize?.Invoke();
-                row.MinHeight = 0;
-                row.Height = new GridLength(0);
-                afterResize?.Invoke();
-            }
         }
     }
 }

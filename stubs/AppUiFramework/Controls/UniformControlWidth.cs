@@ -66,26 +66,6 @@ namespace AppUiFramework.Controls
                 control.MinWidth = width;
         }
 
-        // The width the widest of the controls asks for.
-        public static double GetMaxWidth(params Control[] controls)
-        {
-            double result = 0;
-
-            foreach (Control control in controls)
-            {
-                control.Measure(Size.Infinity);
-                result = System.Math.Max(result, control.DesiredSize.Width);
-            }
-
-            return result;
-        }
-
-        public static void MakeUniformWidths(double width, params Control[] controls)
-        {
-            foreach (Control control in controls)
-                control.Width = width;
-        }
-
         public static void MakeUniformWidths(params Control[] controls)
         {
             double width = 0;
