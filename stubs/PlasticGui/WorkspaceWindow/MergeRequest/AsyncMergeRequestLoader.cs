@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
@@ -28,7 +29,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         public event Action MergeRequestsLoaded;
         public event Action MergeRequestsLoadFailed;
 
-        // Why the last load failed; null after a load that worked.
+        // The error of the last load that failed; null once a load succeeds or the loader is
+        // cleaned.
         public string LoadErrorMessage { get; private set; }
 
         public AsyncMergeRequestLoader(RepositorySpec repSpec)
@@ -46,6 +48,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         {
             lock (mLock)
                 mMergeRequests.Clear();
+
+            LoadErrorMessage = null;
+        }
+
+        public bool IsLoaded(long branchId)
+        {
+            lock (mLock)
+                return mMergeRequests.TryGetValue(branchId, out List<MergeRequestData> result) && result != null;
         }
 
         public List<MergeRequestData> GetMergeRequests(long branchId)
@@ -55,15 +65,6 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 List<MergeRequestData> result;
                 return mMergeRequests.TryGetValue(branchId, out result) && result != null ?
                     result : new List<MergeRequestData>();
-            }
-        }
-
-        public bool IsLoaded(long branchId)
-        {
-            lock (mLock)
-            {
-                List<MergeRequestData> result;
-                return mMergeRequests.TryGetValue(branchId, out result) && result != null;
             }
         }
 
@@ -104,46 +105,39 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     QueryResult result = Plastic.API.FindQuery(
                         repSpec, string.Format("find review where targetid = {0}", branchId));
 
+                    StandInServer.RepositoryData data = StandInServer.Store.Load(repSpec);
+
                     foreach (IList rows in result.Result)
                     {
                         foreach (ReviewInfo review in rows)
-                            loaded.Add(BuildMergeRequestData(review, repSpec));
+                        {
+                            BranchInfo destination = data.Branches.FirstOrDefault(
+                                b => b.Id == review.MergeDestinationBranchId);
+
+                            loaded.Add(new MergeRequestData(review, repSpec)
+                            {
+                                OwnerUserName = Plastic.API.GetUserName(repSpec.Server, review.Owner),
+                                DestinationBranchName = destination == null ? null : destination.Name
+                            });
+                        }
                     }
                 },
                 /*afterOperationDelegate*/ delegate
                 {
-                    // A failed load is forgotten, so that asking again retries it.
-                    lock (mLock)
+                    if (waiter.Exception != null)
                     {
-                        if (waiter.Exception == null)
-                            mMergeRequests[branchId] = loaded;
-                        else
-                            mMergeRequests.Remove(branchId);
+                        // Asked again once the error has been shown and the loader cleaned.
+                        LoadErrorMessage = waiter.Exception.Message;
+                        MergeRequestsLoadFailed?.Invoke();
+                        return;
                     }
 
-                    LoadErrorMessage = waiter.Exception == null ? null : waiter.Exception.Message;
+                    lock (mLock)
+                        mMergeRequests[branchId] = loaded;
 
-                    Action loadEnded = waiter.Exception == null ?
-                        MergeRequestsLoaded : MergeRequestsLoadFailed;
-
-                    if (loadEnded != null)
-                        loadEnded();
+                    LoadErrorMessage = null;
+                    MergeRequestsLoaded?.Invoke();
                 });
-        }
-
-        static MergeRequestData BuildMergeRequestData(ReviewInfo review, RepositorySpec repSpec)
-        {
-            MergeRequestData result = new MergeRequestData(review, repSpec);
-            result.OwnerUserName = Plastic.API.GetUserName(repSpec.Server, review.Owner);
-
-            if (review.MergeDestinationBranchId != -1)
-            {
-                BranchInfo destination = Plastic.API.GetBranchInfo(
-                    Plastic.API.GetRepositoryInfo(repSpec), review.MergeDestinationBranchId);
-                result.DestinationBranchName = destination == null ? null : destination.Name;
-            }
-
-            return result;
         }
 
         RepositorySpec mRepSpec;

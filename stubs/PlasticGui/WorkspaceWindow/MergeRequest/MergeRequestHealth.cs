@@ -41,6 +41,9 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
         public static Status Calculate(ReviewInfo info)
         {
+            if (info == null || !info.IsMergeRequest)
+                return Status.None;
+
             if (info.MergeRequestStatus == MergeRequestStatus.ChangesRequested ||
                 info.UnresolvedChangesCount > 0)
                 return Status.Unhealthy;
