@@ -220,6 +220,32 @@ namespace PlasticAvalonia.Tests.QueryViews
             }
         }
 
+        [AvaloniaFact]
+        public void BranchMergedToAnotherOnTheServerGivesItANewChangesetWithTheBranchChanges()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, string.Empty);
+                Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+                fixture.WriteFile("a.txt", "task\n");
+                Workspaces.Checkout(fixture.WkInfo, new[] { fixture.GetPath("a.txt") });
+                long taskHead = Workspaces.Checkin(fixture.WkInfo, null, "task").ChangesetId;
+
+                BuildBranchOperations(fixture).MergeToBranch(
+                    fixture.RepSpec,
+                    Plastic.API.GetBranchInfo(fixture.RepSpec, "/main/task"),
+                    Plastic.API.GetBranchInfo(fixture.RepSpec, "/main"));
+
+                WaitUntil(() => Plastic.API.GetBranchInfo(fixture.RepSpec, "/main").Changeset != 1);
+                StandInServer.RepositoryData data = Store.Load(fixture.RepSpec);
+                long mainHead = Plastic.API.GetBranchInfo(fixture.RepSpec, "/main").Changeset;
+
+                Assert.Equal(data.Trees[taskHead], data.Trees[mainHead]);
+                Assert.Contains(data.MergeLinks,
+                    l => l.SourceChangesetId == taskHead && l.DestinationChangesetId == mainHead);
+            }
+        }
+
         static BranchOperations BuildBranchOperations(WorkspaceFixture fixture)
         {
             return new BranchOperations(
