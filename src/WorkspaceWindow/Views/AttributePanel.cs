@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Avalonia;
 using Avalonia.Controls;
@@ -26,7 +27,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
         internal interface IAttributesPanel
         {
             void RemovePanel(AttributePanel attributePanel);
-            void ResizeAttributePanels();
+
+            // A panel whose rows share column widths lays them out again after a value changes.
+            void ResizeAttributePanels()
+            {
+            }
         }
 
         internal TextBlock NameField { get { return mNameField; } }
@@ -48,8 +53,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
             AttributeRealizationInfo attributeRealization,
             IProgressControls progressControls,
             IAttributesPanel attributesPanel,
-            IWorkspaceWindow workspaceWindow,
-            Window window)
+            IWorkspaceWindow workspaceWindow = null,
+            Window window = null)
         {
             mRepSpec = repSpec;
             mAttributeRealization = attributeRealization;
@@ -83,7 +88,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
             string newValue = mValueField.Text;
             AttributesPanelOperations.ChangeAttributeValue(
                 mRepSpec, mAttributeRealization, newValue, mProgressControls,
-                () => mAttributeRealization.Value = newValue);
+                () =>
+                {
+                    mAttributeRealization.Value = newValue;
+                    mAttributesPanel.ResizeAttributePanels();
+                });
         }
 
         void LoadAttributeName()

@@ -15,7 +15,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
     /// The changed files of a diff request on the left and the selected file's text diff on the
     /// right. The files and their contents load in the background.
     /// </summary>
-    internal class DiffView : Grid, DiffTreeView.ISelectionListener
+    internal partial class DiffView : Grid, DiffTreeView.ISelectionListener
     {
         internal DiffTreeView DiffTreeView { get { return mDiffTreeView; } }
         internal TextDiffPanel DiffPanel { get { return mDiffPanel; } }
@@ -36,9 +36,29 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
             UpdateData(parameters);
         }
 
+        /// <summary>
+        /// The diff shown inside a view (the shelve diff of the pending changes view) rather than
+        /// in its own window; the views that refresh after its operations fill the parameters the
+        /// caller left empty.
+        /// </summary>
+        internal static DiffView CreateForView(
+            DiffWindowParameters parameters,
+            IWorkspaceWindow workspaceWindow,
+            PlasticAvalonia.Ui.NotifyStatusBar notifyStatusBar,
+            Avalonia.Controls.Window window,
+            IRefreshableView containerView,
+            IRefreshableView shelvesView)
+        {
+            if (parameters.WorkspaceWindow == null)
+                parameters.WorkspaceWindow = workspaceWindow;
+
+            return new DiffView(parameters);
+        }
+
         internal void UpdateData(DiffWindowParameters parameters)
         {
             mParameters = parameters;
+            OnDataUpdated(parameters);
             List<FileDifference> differences = null;
 
             mPendingLoads++;
@@ -110,6 +130,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
                     mDiffPanel.GoToDifference(0);
                 });
         }
+
+        partial void OnDataUpdated(DiffWindowParameters parameters);
 
         static string GetSideName(string path, long changesetId, bool isShelve)
         {
