@@ -64,7 +64,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
     public partial class CodeReviewOperations
     {
-        // The preview factory is the changes tab's own; the controller reads no previews.
+        // The previews, differences, overlay progress, state and workspace window are the changes
+        // tab's own; the controller works over the server alone.
         public CodeReviewOperations(
             GuiHelpEvents guiHelpEvents,
             IMergeRequestWindow window,
@@ -75,8 +76,6 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             GuiMessage.IGuiMessage guiMessage)
             : this(guiHelpEvents, window, progressControls, guiMessage)
         {
-            mGetDifferences = getDifferences;
-            mProgressControlsWithOverlay = progressControlsWithOverlay;
         }
 
         public void Initialize(
@@ -92,8 +91,6 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         {
             Initialize(repSpec, repObjectInfo, reviewInfo, codeReviewsViewRefresher);
             mHelpPanel = helpPanel;
-            mState = state;
-            mWorkspaceWindow = workspaceWindow;
         }
 
         string IHeaderPanelOperations.GetCodeReviewLink()
@@ -290,9 +287,5 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         }
 
         HelpPanel mHelpPanel;
-        CodeReviewState mState;
-        IWorkspaceWindow mWorkspaceWindow;
-        IGetDifferences mGetDifferences;
-        IProgressControls mProgressControlsWithOverlay;
     }
 }
