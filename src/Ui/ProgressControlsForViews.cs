@@ -29,8 +29,15 @@ namespace PlasticAvalonia.Ui
             mControlsToDisable = controlsToDisable ?? new Control[0];
         }
 
+        // between ShowProgress and HideProgress
+        internal bool IsOperationRunning()
+        {
+            return mbIsOperationRunning;
+        }
+
         void PlasticGui.IProgressControls.ShowProgress(string message)
         {
+            mbIsOperationRunning = true;
             mOverlayProgressControl?.ShowProgress(message);
             Notify(NotifyStatusBar.Message.Type.Progress, message);
             SetControlsEnabled(false);
@@ -38,6 +45,7 @@ namespace PlasticAvalonia.Ui
 
         void PlasticGui.IProgressControls.HideProgress()
         {
+            mbIsOperationRunning = false;
             StopDelayedProgress();
             mOverlayProgressControl?.HideProgress();
             mNotifyStatusBar?.ClearNotification();
@@ -117,5 +125,7 @@ namespace PlasticAvalonia.Ui
         readonly NotifyStatusBar mNotifyStatusBar;
         readonly OverlayProgressControl mOverlayProgressControl;
         readonly Control[] mControlsToDisable;
+
+        bool mbIsOperationRunning;
     }
 }

@@ -350,6 +350,7 @@ namespace PlasticGui
             CopyFileLinkOnCurrentBranch,
             CopyFileLinkOnCurrentChangeset,
             CopyFilePath,
+            CopyLinkToClipboard,
             CopyMenuItem,
             CopyMenuOption,
             CopyRelativeFilePath,

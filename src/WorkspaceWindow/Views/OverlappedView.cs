@@ -13,6 +13,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
 
         internal Control OverlappedContent { get { return mOverlappedContent; } }
 
+        // what the view shows now: the view opened over it, or its own content
+        internal Control GetContent()
+        {
+            return mOverlappedContent ?? MainView;
+        }
+
         internal void ShowMainView()
         {
             mOverlappedContent = null;

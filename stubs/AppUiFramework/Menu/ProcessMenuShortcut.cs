@@ -16,11 +16,25 @@ namespace AppUiFramework.Menu
             return FindItem(menu, keyEvent) != null;
         }
 
+        // items of menus that are not open (the sub-items of split buttons)
+        public static bool IsShortcutAvailableForKeyEvent(List<MenuItem> items, KeyEventArgs keyEvent)
+        {
+            return FindItem(items, keyEvent) != null;
+        }
+
+        public static bool ForKeyEvent(List<MenuItem> items, KeyEventArgs keyEvent)
+        {
+            return Run(FindItem(items, keyEvent), keyEvent);
+        }
+
         // true when the key ran an item
         public static bool ForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
         {
-            MenuItem item = FindItem(menu, keyEvent);
+            return Run(FindItem(menu, keyEvent), keyEvent);
+        }
 
+        static bool Run(MenuItem item, KeyEventArgs keyEvent)
+        {
             if (item == null)
                 return false;
 
@@ -31,7 +45,12 @@ namespace AppUiFramework.Menu
 
         static MenuItem FindItem(ContextMenu menu, KeyEventArgs keyEvent)
         {
-            return GetItems(menu.Items.OfType<MenuItem>()).FirstOrDefault(
+            return FindItem(menu.Items.OfType<MenuItem>(), keyEvent);
+        }
+
+        static MenuItem FindItem(IEnumerable<MenuItem> items, KeyEventArgs keyEvent)
+        {
+            return GetItems(items).FirstOrDefault(
                 item => item.IsEnabled
                     && item.InputGesture != null
                     && item.InputGesture.Matches(keyEvent));

@@ -409,5 +409,64 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items
             expandedTree.ExpandNodeIfNotExpanded(parentNode);
             return expandedTree.GetChild(parentNode, name);
         }
+        /// <summary>
+        /// The first row after the last selected one that is neither selected nor inside a
+        /// selected item.
+        /// </summary>
+        static ExpandedTreeNode FindUnselectedForwards(TreeDataGrid tree)
+        {
+            List<IPlasticTreeNode> selected = tree.GetSelectedNodesOfType<IPlasticTreeNode>();
+            int last = -1;
+
+            for (int i = 0; i < tree.Rows.Count; i++)
+            {
+                if (selected.Contains((IPlasticTreeNode)tree.Rows[i].Model))
+                    last = i;
+            }
+
+            for (int i = last + 1; i < tree.Rows.Count; i++)
+            {
+                IPlasticTreeNode node = (IPlasticTreeNode)tree.Rows[i].Model;
+
+                if (!IsInsideAny(node, selected))
+                    return node as ExpandedTreeNode;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// The closest unselected item before the first selected one in its folder.
+        /// </summary>
+        static ExpandedTreeNode FindUnselectedSiblingBackwards(TreeDataGrid tree)
+        {
+            List<IPlasticTreeNode> selected = tree.GetSelectedNodesOfType<IPlasticTreeNode>();
+            IPlasticTreeNode first = selected.First();
+            IPlasticTreeNode parent = first.GetParent();
+
+            if (parent == null)
+                return null;
+
+            List<IPlasticTreeNode> siblings = parent.GetChildren();
+
+            for (int i = siblings.IndexOf(first) - 1; i >= 0; i--)
+            {
+                if (!selected.Contains(siblings[i]))
+                    return siblings[i] as ExpandedTreeNode;
+            }
+
+            return null;
+        }
+
+        static bool IsInsideAny(IPlasticTreeNode node, List<IPlasticTreeNode> nodes)
+        {
+            for (IPlasticTreeNode current = node; current != null; current = current.GetParent())
+            {
+                if (nodes.Contains(current))
+                    return true;
+            }
+
+            return false;
+        }
     }
 }

@@ -32,7 +32,7 @@ using PlasticAvalonia.WorkspaceWindow.Security;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.CheckPendingChanges;
-using static PlasticGui.WorkspaceWindow.Diff.DiffOperation;
+using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.ExternalTools;
 using PlasticGui.WorkspaceWindow.Items;
 using PlasticGui.WorkspaceWindow.Items.AddOperation;

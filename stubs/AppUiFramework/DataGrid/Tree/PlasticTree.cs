@@ -125,6 +125,11 @@ namespace AppUiFramework.DataGrid.Tree
             Fill(nodesToSelect, filter);
         }
 
+        public void FillItems(IPlasticTree model, Filter filter)
+        {
+            FillItemsAndSelectRows(model, null, filter);
+        }
+
         public void ApplyFilter(Filter filter)
         {
             Fill(GetAllSelection(), filter);

@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Input;
 
 using PlasticGui;
 
@@ -17,6 +19,33 @@ namespace AppUiFramework.DataGrid.Tree
                 return new List<T>();
 
             return tree.RowSelection.SelectedItems.OfType<T>().ToList();
+        }
+
+        public static bool IsExpanded(this TreeDataGrid tree, IPlasticTreeNode node)
+        {
+            int index = TreeOperations.FindRowIndex(tree, node, null);
+
+            Avalonia.Controls.Models.TreeDataGrid.HierarchicalRow<IPlasticTreeNode> row = index < 0 ? null :
+                tree.Rows[index] as Avalonia.Controls.Models.TreeDataGrid.HierarchicalRow<IPlasticTreeNode>;
+
+            return row != null && row.IsExpanded;
+        }
+
+        public static void Expand(this TreeDataGrid tree, IPlasticTreeNode node)
+        {
+            TreeOperations.Expand(tree, node, null);
+        }
+
+        public static void Collapse(this TreeDataGrid tree, IPlasticTreeNode node)
+        {
+            TreeOperations.Collapse(tree, node, null);
+        }
+
+        // the control with the keyboard focus in the control's window
+        public static IInputElement GetFocusedElement(this Visual visual)
+        {
+            TopLevel topLevel = TopLevel.GetTopLevel(visual);
+            return topLevel == null || topLevel.FocusManager == null ? null : topLevel.FocusManager.GetFocusedElement();
         }
 
         public static List<T> GetSelectedNodes<T>(this TreeDataGrid tree)

@@ -2,7 +2,7 @@
 // opened in the browser.
 using Codice.Utils;
 
-namespace PlasticGui.WorkspaceWindow.Locks
+namespace PlasticGui.Help.Actions
 {
     public static class OpenConfigureLockRulesPage
     {
