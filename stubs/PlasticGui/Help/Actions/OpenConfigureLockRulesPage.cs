@@ -11,6 +11,12 @@ namespace PlasticGui.Help.Actions
             OpenBrowser.TryOpen(GetUrl(server));
         }
 
+        // the lock rules of the workspace's server
+        public static void Run(Codice.CM.Common.WorkspaceInfo wkInfo, IPlasticAPI api)
+        {
+            Run(api.GetRepositorySpec(wkInfo).Server);
+        }
+
         // The page of the server's web administration, on the server's host.
         internal static string GetUrl(string server)
         {
