@@ -1288,6 +1288,7 @@ namespace PlasticGui
             SelectReviewersLabel,
             SelectTasksToBeLinkedExplanation,
             SelectTasksToBeLinkedTitle,
+            SelectUserOrGroupTitle,
             ServerAddressHeader,
             ServerLabel,
             ServerSelection,
