@@ -2,13 +2,19 @@
 // opened in the browser.
 using Codice.Utils;
 
-namespace PlasticGui.WorkspaceWindow.Locks
+namespace PlasticGui.Help.Actions
 {
     public static class OpenConfigureLockRulesPage
     {
         public static void Run(string server)
         {
             OpenBrowser.TryOpen(GetUrl(server));
+        }
+
+        // the lock rules of the workspace's server
+        public static void Run(Codice.CM.Common.WorkspaceInfo wkInfo, IPlasticAPI api)
+        {
+            Run(api.GetRepositorySpec(wkInfo).Server);
         }
 
         // The page of the server's web administration, on the server's host.
