@@ -11,6 +11,8 @@ namespace Codice.Client.Common
         public string PendingChangesOnSwitchAction { get; set; }
         public string FindOutputDateFormat { get; set; } = "yyyy/MM/dd HH:mm";
         public bool ServerSideMergeEnabled { get; set; }
+        public MergeToolData[] MergeTools { get; set; }
+        public ExtensionConfig[] Extensions { get; set; }
 
         public void SetPendingChangesOnSwitchAction(UserAction action)
         {

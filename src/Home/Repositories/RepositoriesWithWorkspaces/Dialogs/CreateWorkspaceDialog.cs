@@ -16,6 +16,7 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
 
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
 
 namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
 {
@@ -28,6 +29,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
         internal TextBox WorkspaceNameEntry { get { return mWorkspaceNameEntry; } }
         internal TextBox WorkspacePathEntry { get { return mWorkspacePathEntry; } }
         internal ComboBox RepositoriesComboBox { get { return mRepositoriesComboBox; } }
+        internal Button ExploreRepositoriesButton { get { return mExploreRepositoriesButton; } }
         internal Button CreateButton { get { return mCreateButton; } }
         internal Button CancelButton { get { return mCancelButton; } }
         internal TextBox NotificationLabel { get { return mProgressControls.NotificationLabel; } }
@@ -38,7 +40,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             RepositorySpec repSpec,
             bool isGluonMode)
         {
-            return await ShowAsync(new CreateWorkspaceDialog(repSpec, null), parentWindow);
+            return await ShowAsync(new CreateWorkspaceDialog(restApi, repSpec, null), parentWindow);
         }
 
         /// <summary>
@@ -48,7 +50,7 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             Window parentWindow,
             string wkPath)
         {
-            return await ShowAsync(new CreateWorkspaceDialog(null, wkPath), parentWindow);
+            return await ShowAsync(new CreateWorkspaceDialog(null, null, wkPath), parentWindow);
         }
 
         static async Task<WorkspaceCreationData> ShowAsync(
@@ -61,8 +63,9 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             return data;
         }
 
-        CreateWorkspaceDialog(RepositorySpec repSpec, string wkPath)
+        CreateWorkspaceDialog(IPlasticWebRestApi restApi, RepositorySpec repSpec, string wkPath)
         {
+            mRestApi = restApi;
             Title = PlasticLocalization.GetString(PlasticLocalization.Name.NewWorkspaceTitle);
             Width = 600;
 
@@ -89,6 +92,30 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             }
 
             Close(DialogResult.Ok);
+        }
+
+        /// <summary>
+        /// Picks the repository in the repository explorer, which also lists other servers'.
+        /// </summary>
+        async void ExploreRepositoriesButton_Click(object sender, EventArgs e)
+        {
+            RepositoryInfo chosen = await RepositoryExplorerDialog.AskForRepositoryAsync(
+                mRestApi, this, new PlasticGuiMessage(this), ClientConfig.Get().GetDefaultServer());
+
+            if (chosen == null)
+                return;
+
+            List<RepositoryInfo> repositories = mRepositoriesComboBox.Items.OfType<RepositoryInfo>().ToList();
+            RepositoryInfo shown = repositories.FirstOrDefault(r => r.GetRepSpec().Equals(chosen.GetRepSpec()));
+
+            if (shown == null)
+            {
+                repositories.Add(chosen);
+                mRepositoriesComboBox.ItemsSource = repositories;
+                shown = chosen;
+            }
+
+            mRepositoriesComboBox.SelectedItem = shown;
         }
 
         void CancelButton_Click(object sender, EventArgs e)
@@ -174,6 +201,10 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
             mRepositoriesComboBox = new ComboBox();
             mRepositoriesComboBox.DisplayMemberBinding = new Avalonia.Data.Binding(nameof(RepositoryInfo.Name));
 
+            mExploreRepositoriesButton = ControlBuilder.Buttons.CreateButton(
+                PlasticLocalization.GetString(PlasticLocalization.Name.ChooseButton));
+            mEventExceptionsCatcher.SetClickEvent(mExploreRepositoriesButton, ExploreRepositoriesButton_Click);
+
             AddComponents(
                 EntriesPacker.CreateEntriesHPanel(LABEL_WIDTH,
                     ControlBuilder.TextBlocks.CreateTextBlock(
@@ -186,7 +217,8 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
                 EntriesPacker.CreateEntriesHPanel(LABEL_WIDTH,
                     ControlBuilder.TextBlocks.CreateTextBlock(
                         PlasticLocalization.GetString(PlasticLocalization.Name.RepositoryLabel)),
-                    mRepositoriesComboBox));
+                    mRepositoriesComboBox,
+                    mExploreRepositoriesButton));
 
             ValidationArea validationArea = new ValidationArea();
             AddLeftPanelInButtonsArea(validationArea);
@@ -210,10 +242,13 @@ namespace PlasticAvalonia.Home.Repositories.RepositoriesWithWorkspaces.Dialogs
         TextBox mWorkspaceNameEntry;
         TextBox mWorkspacePathEntry;
         ComboBox mRepositoriesComboBox;
+        Button mExploreRepositoriesButton;
         Button mCreateButton;
         Button mCancelButton;
         ProgressControlsForDialogs mProgressControls;
         string mLastSuggestedPath;
+
+        readonly IPlasticWebRestApi mRestApi;
 
         readonly EventExceptionsCatcher mEventExceptionsCatcher = new EventExceptionsCatcher();
 
