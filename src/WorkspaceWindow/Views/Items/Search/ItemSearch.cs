@@ -59,7 +59,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Search
             BuildComponents();
 
             mItemsNavigator.SetPopover(mResultsPopup);
-            showSearchResults.ShowSearchResults(mResultsPopup);
+            mShowSearchResults = showSearchResults;
         }
 
         internal void SetItemsNavigator(IItemsNavigator itemsNavigator)
@@ -78,7 +78,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Search
             mSearchField.Focus();
 
             if (bShowResults && !string.IsNullOrEmpty(mSearchField.Text))
-                mResultsPopup.IsOpen = true;
+                OpenResults();
         }
 
         public void Dispose()
@@ -150,7 +150,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Search
                     }
 
                     mViewController.Update(results);
-                    mResultsPopup.IsOpen = true;
+                    OpenResults();
                 });
         }
 
@@ -165,6 +165,19 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Search
 
             if (mResultsPopup.IsOpen)
                 mViewController.ProcessSearchFieldKeyDown(e);
+        }
+
+        // The results join the view that shows them the first time they open; the view may not
+        // have its containers yet while the search is built.
+        void OpenResults()
+        {
+            if (!mbResultsShown)
+            {
+                mShowSearchResults.ShowSearchResults(mResultsPopup);
+                mbResultsShown = true;
+            }
+
+            mResultsPopup.IsOpen = true;
         }
 
         void BuildComponents()
@@ -192,6 +205,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Search
         IItemSearchProvider mSearchProvider;
         TextBox mSearchField;
         Popup mResultsPopup;
+        bool mbResultsShown;
+        IShowSearchResults mShowSearchResults;
 
         readonly ItemsNavigator mItemsNavigator;
         readonly ItemSearchViewController mViewController;
