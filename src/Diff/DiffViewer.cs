@@ -91,9 +91,11 @@ namespace PlasticAvalonia.Diff
         /// <summary>
         /// Forgets what is shown, so the next selection loads its contents again.
         /// </summary>
+        // The pending changes clear it from their background refresh; the panel changes on the UI
+        // thread.
         internal void ClearDataProvider()
         {
-            ShowNoItemsSelectedPanel(false);
+            Avalonia.Threading.Dispatcher.UIThread.Post(() => ShowNoItemsSelectedPanel(false));
         }
 
         internal DiffViewEntry GetCachedDiffViewEntry(MountPoint mount, FileDifference difference)

@@ -22,7 +22,7 @@ namespace AppUiFramework.Theme
         public static Name CurrentTheme { get { return mCurrentTheme; } }
 
         /// <summary>
-        /// Gives the application the Fluent control themes and the text editor's, once.
+        /// Gives the application the Fluent control themes, the text editor's and the tree grid's, once.
         /// </summary>
         public static void Initialize(bool? useDarkTheme, TraceTimer.Span timer)
         {
@@ -35,6 +35,11 @@ namespace AppUiFramework.Theme
                     new System.Uri("avares://AvaloniaEdit/"))
                 {
                     Source = new System.Uri("avares://AvaloniaEdit/Themes/Fluent/AvaloniaEdit.xaml")
+                });
+                app.Styles.Add(new Avalonia.Markup.Xaml.Styling.StyleInclude(
+                    new System.Uri("avares://Avalonia.Controls.TreeDataGrid/"))
+                {
+                    Source = new System.Uri("avares://Avalonia.Controls.TreeDataGrid/Themes/Fluent.axaml")
                 });
             }
 
