@@ -55,14 +55,14 @@ namespace AppUiFramework.DataGrid.CellPanels
                 result.Children.Add(checkBox);
             }
 
-            if (cell.Image != null)
-            {
-                Image image = new Image();
-                image.Source = cell.Image;
-                image.Width = cell.ImageWidth;
-                image.Height = cell.ImageHeight;
-                result.Children.Add(image);
-            }
+            // Every cell has its image, hidden while it has none, so a redraw in place can give
+            // it one.
+            Image image = new Image();
+            image.Source = cell.Image;
+            image.Width = cell.ImageWidth;
+            image.Height = cell.ImageHeight;
+            image.IsVisible = cell.Image != null;
+            result.Children.Add(image);
 
             TextBlock text = new TextBlock();
             if (cell.Inlines != null)
