@@ -592,17 +592,21 @@ namespace PlasticAvalonia
     static TabStripItem GetSidebarItem(
         PlasticWindow plasticWindow, ViewType viewType)
     {
-      // The sidebar items are read directly here, not inside RunGuiAction. Each item's Content is
-      // expected to be a SidebarItem, and the cast throws if it is not.
-      foreach (TabStripItem item in plasticWindow.WorkspacePanel.WorkspaceView.Sidebar.TabStrip.ItemsSource)
+      // Each item's Content is expected to be a SidebarItem, and the cast throws if it is not.
+      TabStripItem result = null;
+
+      GUIActionRunner.RunGuiAction(delegate
       {
-        SidebarItem sidebarItem = (SidebarItem)item.Content;
+        foreach (TabStripItem item in plasticWindow.WorkspacePanel.WorkspaceView.Sidebar.TabStrip.ItemsSource)
+        {
+          SidebarItem sidebarItem = (SidebarItem)item.Content;
 
-        if (sidebarItem.ViewType == viewType)
-          return item;
-      }
+          if (sidebarItem.ViewType == viewType)
+            result = item;
+        }
+      });
 
-      return null;
+      return result;
     }
 
     readonly TesteableHelper mHelper;
