@@ -1006,7 +1006,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items
             mDynamicViewSplitView.SetSubview(
                 mDetailsPanel, DETAILS_SPLIT_VIEW_INIT_PROPORTION, DETAILS_SPLIT_VIEW_MIN_WIDTH, -1);
 
-            mMainContainer = new Panel();
             mMainContainer.Children.Add(mDynamicViewSplitView);
 
             DockPanel dock = new DockPanel();
@@ -1110,7 +1109,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items
         bool mbIsUpdating;
         Control mEmptyStatePanel;
         Panel mContentPanel;
-        Panel mMainContainer;
+        // built at once: the item search adds its results popup while the buttons are built
+        readonly Panel mMainContainer = new Panel();
         DetailsPanel mDetailsPanel;
         Button mRefreshButton;
         Button mUpdateButton;
