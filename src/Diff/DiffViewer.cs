@@ -4,6 +4,7 @@ using System.IO;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
+using Avalonia.Threading;
 
 using AppUiFramework.ControlBuilder;
 using Codice.Client.BaseCommands.Differences;
@@ -89,10 +90,17 @@ namespace PlasticAvalonia.Diff
         }
 
         /// <summary>
-        /// Forgets what is shown, so the next selection loads its contents again.
+        /// Forgets what is shown, so the next selection loads its contents again. The pending
+        /// changes call it from their background refresh: the blank panel then shows on the UI thread.
         /// </summary>
         internal void ClearDataProvider()
         {
+            if (!Dispatcher.UIThread.CheckAccess())
+            {
+                Dispatcher.UIThread.Post(ClearDataProvider);
+                return;
+            }
+
             ShowNoItemsSelectedPanel(false);
         }
 
