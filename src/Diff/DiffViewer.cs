@@ -4,7 +4,6 @@ using System.IO;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
-using Avalonia.Threading;
 
 using AppUiFramework.ControlBuilder;
 using Codice.Client.BaseCommands.Differences;
@@ -90,18 +89,13 @@ namespace PlasticAvalonia.Diff
         }
 
         /// <summary>
-        /// Forgets what is shown, so the next selection loads its contents again. The pending
-        /// changes call it from their background refresh: the blank panel then shows on the UI thread.
+        /// Forgets what is shown, so the next selection loads its contents again.
         /// </summary>
+        // The pending changes clear it from their background refresh; the panel changes on the UI
+        // thread.
         internal void ClearDataProvider()
         {
-            if (!Dispatcher.UIThread.CheckAccess())
-            {
-                Dispatcher.UIThread.Post(ClearDataProvider);
-                return;
-            }
-
-            ShowNoItemsSelectedPanel(false);
+            Avalonia.Threading.Dispatcher.UIThread.Post(() => ShowNoItemsSelectedPanel(false));
         }
 
         internal DiffViewEntry GetCachedDiffViewEntry(MountPoint mount, FileDifference difference)
