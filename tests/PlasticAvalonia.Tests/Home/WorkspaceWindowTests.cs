@@ -16,6 +16,7 @@ using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 
 using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow;
 using PlasticAvalonia.WorkspaceWindow.Sidebar;
 
 namespace PlasticAvalonia.Tests.Home
@@ -24,7 +25,7 @@ namespace PlasticAvalonia.Tests.Home
     public class WorkspaceWindowTests : GuiMessage.IGuiMessage
     {
         [AvaloniaFact]
-        public void TheWorkspaceWindowOpensAndItsSidebarShowsEveryView()
+        public void TheWorkspaceWindowOpensWithTheLicenceNoticeAndItsSidebarShowsEveryView()
         {
             using (DialogDriver driver = new DialogDriver())
             {
@@ -53,6 +54,9 @@ namespace PlasticAvalonia.Tests.Home
                     // the merge request presets share one view
                     Assert.Equal(9, shown.Count);
 
+                    // the stand-in refuses the licence: its notice shows above the views
+                    Assert.True(window.WorkspacePanel.WorkspaceView.Children
+                        .OfType<WorkspaceLicenseNotification>().Single().IsVisible);
                     Assert.Empty(mMessages);
                 }
                 finally
