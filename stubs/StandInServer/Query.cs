@@ -44,6 +44,11 @@ namespace StandInServer
         {
             IEnumerable<RepObjectInfo> objects = GetObjects(data);
 
+            // Hidden branches answer only the queries that ask about them.
+            if (ObjectType == "branch" && (mTokens == null ||
+                !mTokens.Any(t => t.Equals("hidden", StringComparison.OrdinalIgnoreCase))))
+                objects = objects.Where(o => !((BranchInfo)o).IsHidden);
+
             if (mTokens != null)
             {
                 objects = objects.Where(o =>
