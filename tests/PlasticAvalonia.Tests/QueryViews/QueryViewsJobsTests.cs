@@ -25,6 +25,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.Attributes;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs;
@@ -223,6 +224,32 @@ namespace PlasticAvalonia.Tests.QueryViews
                 view.ToggleShelvesViewMenuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
 
                 DialogDriver.WaitFor(() => view.ShelvesView != null && view.ShelvesView.ShelvesList.Table.Rows.Count == 1);
+            }
+        }
+
+        [AvaloniaFact]
+        public void BranchesMenuHidesABranchAndCreatesOneOnItsParentsLastChangeset()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                BranchesView view = (BranchesView)OpenView(fixture, ViewType.BranchesView);
+
+                view.Table.RowSelection.Select(new Avalonia.Controls.IndexPath(1));
+                ClickMenuItem(view.Table, view.Menu, PlasticLocalization.Name.HideBranch);
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 1);
+
+                view.Table.RowSelection.Select(new Avalonia.Controls.IndexPath(0));
+                ClickMenuItem(view.Table, view.Menu, PlasticLocalization.Name.NewBranch);
+                CreateBranchDialog dialog = GetDialog<CreateBranchDialog>(view);
+                DialogDriver.RunPendingWork();
+                ((CreateBranchManualModePanel)dialog.SelectedTabItemContent).BranchNameEntry.Text = "fix";
+                DialogDriver.RunPendingWork();
+                DialogDriver.Click(dialog.OkButton);
+
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 2);
+                Assert.Equal("/main/fix", BranchAt(view, 1).BranchName);
+                Assert.Equal(1, BranchAt(view, 1).Changeset);
             }
         }
 

@@ -75,7 +75,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
 
             RepObjectOperation.Run(mProgressControls, PlasticLocalization.Name.CreatingBranch,
                 () => created = Repository.CreateBranch(
-                    data.RepSpec, data.FullBranchName, data.ChangesetId, data.Comment),
+                    data.RepSpec, data.FullBranchName, GetBaseChangesetId(data), data.Comment),
                 () =>
                 {
                     RefreshViews();
@@ -83,6 +83,15 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.Branches
                     if (data.SwitchToBranch)
                         SwitchToBranch(data.RepSpec, created, switchSuccessDelegate, switchProgressControls);
                 });
+        }
+
+        // Changeset -1 asks for the base branch's last changeset, as it is when the branch is made.
+        static long GetBaseChangesetId(BranchCreationData data)
+        {
+            if (data.ChangesetId != -1)
+                return data.ChangesetId;
+
+            return Plastic.API.GetBranchInfo(data.RepSpec, data.BaseBranch.GUID).Changeset;
         }
 
         public void SwitchToBranch(
