@@ -146,12 +146,11 @@ namespace PlasticGui.WorkspaceWindow.Merge
             if (merge == null || mbIsProcessingMerge)
                 return;
 
-            ICollection<string> onlyPaths = selectedPaths != null && selectedPaths.Count > 0 ?
-                selectedPaths : checkedPaths;
+            bool isSelectionOnly = selectedPaths != null && selectedPaths.Count > 0;
+            ICollection<string> onlyPaths = isSelectionOnly ? selectedPaths : checkedPaths;
 
             mbIsProcessingMerge = true;
             mNotifier.Reset();
-            mMergeView.DisableProcessMergesButton();
             mMergeView.DisableResolveDirectoryConflictsControls();
             mMergeView.ShowCancelButton();
             if (beforeProcessAction != null)
@@ -178,7 +177,8 @@ namespace PlasticGui.WorkspaceWindow.Merge
                         return;
                     }
 
-                    bool hasFinished = IsFinished(merge);
+                    // Solving the selected conflicts leaves the rest of the merge to process.
+                    bool hasFinished = !isSelectionOnly && IsFinished(merge);
                     if (mPendingChangesUpdater != null)
                         mPendingChangesUpdater.Update(DateTime.Now);
                     if (mbIsIncomingMerge && mIncomingChangesUpdater != null)
@@ -190,6 +190,8 @@ namespace PlasticGui.WorkspaceWindow.Merge
                         return;
 
                     ShowMerge(true);
+                    // Nothing is left to process once every conflict is solved.
+                    mMergeView.DisableProcessMergesButton();
                     if (mergeSuccessfullyFinished != null)
                         mergeSuccessfullyFinished();
                 });

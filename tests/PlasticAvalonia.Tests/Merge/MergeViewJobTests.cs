@@ -1,0 +1,80 @@
+using System.IO;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Xunit;
+
+using AppUiFramework.DataGrid.Tree;
+using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Merge;
+using PlasticGui.WorkspaceWindow.MergeRequest;
+using StandInServer;
+
+using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.Tests.Workspace;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+
+namespace PlasticAvalonia.Tests.Merge
+{
+    [Collection("Home")]
+    public class MergeViewJobTests
+    {
+        [AvaloniaFact]
+        public void MergeViewFromTheSidebarKeepsTheSourceOfAConflictAndProcessesTheRest()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+                fixture.WriteFile("a.txt", "task\n");
+                fixture.WriteFile("b.txt", "new\n");
+                Workspaces.Add(fixture.WkInfo, new[] { fixture.GetPath("b.txt") });
+                Workspaces.Checkin(fixture.WkInfo, null, "task");
+                Workspaces.SwitchToBranch(fixture.WkInfo, "/main");
+                fixture.WriteFile("a.txt", "main\n");
+                Workspaces.Checkin(fixture.WkInfo, null, "main");
+
+                PlasticWindow window = OpenWorkspace(fixture);
+                BranchInfo task = Plastic.API.GetBranchInfo(fixture.RepSpec, "/main/task");
+                MergeView view = (MergeView)((IMergeViewLauncher)window.WorkspacePanel.WorkspaceView.Sidebar)
+                    .MergeFrom(fixture.RepSpec, task, EnumMergeType.Merge, false);
+                DialogDriver.RunPendingWork();
+
+                Assert.Same(view, window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView);
+                Assert.Equal("1/1", view.SummaryPanel.PendingFileConflictsTextBlock.Text);
+                HierarchicalTreeDataGridSource<IPlasticTreeNode> source =
+                    (HierarchicalTreeDataGridSource<IPlasticTreeNode>)view.Table.Source;
+                int conflictRow = Enumerable.Range(0, source.Rows.Count).First(
+                    i => source.Rows[i].Model is MergeChangeInfo change && change.GetPath() == "/a.txt");
+                source.RowSelection.Select(source.Rows.RowIndexToModelIndex(conflictRow));
+                view.Operations.MergeKeepingSourceChanges();
+                DialogDriver.RunPendingWork();
+                Assert.Equal("task\n", fixture.ReadFile("a.txt"));
+
+                DialogDriver.Click(view.ProcessMergesButton);
+                DialogDriver.WaitFor(() => !view.ProcessMergesButton.IsEnabled);
+                Assert.Equal("new\n", fixture.ReadFile("b.txt"));
+                Assert.Empty(fixture.Messages);
+
+                window.Close();
+            }
+        }
+
+        static PlasticWindow OpenWorkspace(WorkspaceFixture fixture)
+        {
+            WindowHandler.IsUnitTesting = true;
+            GuiHelpEvents helpEvents = new GuiHelpEvents();
+            OpenedCodeReviewWindows reviewWindows = new OpenedCodeReviewWindows();
+            WindowHandler handler = new WindowHandler(null, helpEvents, null, null, reviewWindows);
+            PlasticWindow window = new PlasticWindow(
+                null, handler, handler, handler, handler, handler, null, helpEvents, reviewWindows);
+            window.Show();
+            window.OpenWorkspace(fixture.WkInfo, ViewType.BranchesView);
+            DialogDriver.RunPendingWork();
+            return window;
+        }
+    }
+}
