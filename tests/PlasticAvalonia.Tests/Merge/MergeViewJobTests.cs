@@ -63,7 +63,7 @@ namespace PlasticAvalonia.Tests.Merge
             }
         }
 
-        static PlasticWindow OpenWorkspace(WorkspaceFixture fixture)
+        internal static PlasticWindow OpenWorkspace(WorkspaceFixture fixture, ViewType viewType = ViewType.BranchesView)
         {
             WindowHandler.IsUnitTesting = true;
             GuiHelpEvents helpEvents = new GuiHelpEvents();
@@ -72,7 +72,7 @@ namespace PlasticAvalonia.Tests.Merge
             PlasticWindow window = new PlasticWindow(
                 null, handler, handler, handler, handler, handler, null, helpEvents, reviewWindows);
             window.Show();
-            window.OpenWorkspace(fixture.WkInfo, ViewType.BranchesView);
+            window.OpenWorkspace(fixture.WkInfo, viewType);
             DialogDriver.RunPendingWork();
             return window;
         }
