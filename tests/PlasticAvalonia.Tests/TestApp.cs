@@ -12,6 +12,12 @@ namespace PlasticAvalonia.Tests
         {
             // Templated like the program's windows, so popups and flyouts have their layer.
             Styles.Add(new FluentTheme());
+            // The tree grids' template, as the program's theme gives them.
+            Styles.Add(new Avalonia.Markup.Xaml.Styling.StyleInclude(
+                new System.Uri("avares://Avalonia.Controls.TreeDataGrid/"))
+            {
+                Source = new System.Uri("avares://Avalonia.Controls.TreeDataGrid/Themes/Fluent.axaml")
+            });
         }
 
         public static AppBuilder BuildAvaloniaApp()

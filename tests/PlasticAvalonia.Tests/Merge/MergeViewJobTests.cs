@@ -16,6 +16,7 @@ using StandInServer;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge.DirectoryConflicts;
 
 namespace PlasticAvalonia.Tests.Merge
 {
@@ -45,11 +46,7 @@ namespace PlasticAvalonia.Tests.Merge
 
                 Assert.Same(view, window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView);
                 Assert.Equal("1/1", view.SummaryPanel.PendingFileConflictsTextBlock.Text);
-                HierarchicalTreeDataGridSource<IPlasticTreeNode> source =
-                    (HierarchicalTreeDataGridSource<IPlasticTreeNode>)view.Table.Source;
-                int conflictRow = Enumerable.Range(0, source.Rows.Count).First(
-                    i => source.Rows[i].Model is MergeChangeInfo change && change.GetPath() == "/a.txt");
-                source.RowSelection.Select(source.Rows.RowIndexToModelIndex(conflictRow));
+                Select(view, "/a.txt");
                 view.Operations.MergeKeepingSourceChanges();
                 DialogDriver.RunPendingWork();
                 Assert.Equal("task\n", fixture.ReadFile("a.txt"));
@@ -61,6 +58,51 @@ namespace PlasticAvalonia.Tests.Merge
 
                 window.Close();
             }
+        }
+
+        [AvaloniaFact]
+        public void DirectoryConflictIsResolvedFromItsPanelInTheMergeView()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+                File.Delete(fixture.GetPath("a.txt"));
+                Workspaces.Checkin(fixture.WkInfo, null, "task");
+                Workspaces.SwitchToBranch(fixture.WkInfo, "/main");
+                fixture.WriteFile("a.txt", "main\n");
+                Workspaces.Checkin(fixture.WkInfo, null, "main");
+
+                PlasticWindow window = OpenWorkspace(fixture);
+                MergeView view = (MergeView)((IMergeViewLauncher)window.WorkspacePanel.WorkspaceView.Sidebar)
+                    .MergeFrom(fixture.RepSpec, Plastic.API.GetBranchInfo(fixture.RepSpec, "/main/task"),
+                        EnumMergeType.Merge, false);
+                DialogDriver.RunPendingWork();
+                Assert.Equal("1/1", view.SummaryPanel.PendingDirectoryConflictsTextBlock.Text);
+
+                Select(view, "/a.txt");
+                DirectoryConflictResolutionPanel panel = view.DirectoryConflictResolutionPanel;
+                panel.RadioGroup.First(r => (string)r.Content == PlasticLocalization.GetString(
+                    PlasticLocalization.Name.DirectoryConflictKeepSourceAction)).IsChecked = true;
+                DialogDriver.Click(panel.ResolveDirectoryConflictButton);
+
+                Assert.False(File.Exists(fixture.GetPath("a.txt")));
+                Assert.Equal("0/1", view.SummaryPanel.PendingDirectoryConflictsTextBlock.Text);
+                Assert.Empty(fixture.Messages);
+                window.Close();
+            }
+        }
+
+        static void Select(MergeView view, string path)
+        {
+            // Laid out as on screen, so that the tree has its rows.
+            view.UpdateLayout();
+            HierarchicalTreeDataGridSource<IPlasticTreeNode> source =
+                (HierarchicalTreeDataGridSource<IPlasticTreeNode>)view.Table.Source;
+            int row = Enumerable.Range(0, source.Rows.Count).First(
+                i => source.Rows[i].Model is MergeChangeInfo change && change.GetPath() == path);
+            source.RowSelection.Select(source.Rows.RowIndexToModelIndex(row));
+            DialogDriver.RunPendingWork();
         }
 
         internal static PlasticWindow OpenWorkspace(WorkspaceFixture fixture, ViewType viewType = ViewType.BranchesView)
