@@ -83,8 +83,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             {
                 Rect bounds = ToRect(branch.Bounds);
                 shapes.Add(new VirtualShape(ShapeType.BranchCaption, branch,
-                    new Rect(bounds.X, bounds.Y - CAPTION_HEIGHT, bounds.Width + CAPTION_EXTRA_WIDTH,
-                        bounds.Height + CAPTION_HEIGHT),
+                    new Rect(bounds.X, bounds.Y - BranchCaptionShape.HIT_TOP_EXTRA,
+                        bounds.Width + BranchCaptionShape.HIT_RIGHT_EXTRA,
+                        bounds.Height + BranchCaptionShape.HIT_TOP_EXTRA),
                     options, createBranchCaption));
             }
 
@@ -163,7 +164,5 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
         }
 
         const double LINK_MARGIN = 40;
-        const double CAPTION_HEIGHT = 60;
-        const double CAPTION_EXTRA_WIDTH = 200;
     }
 }

@@ -260,7 +260,7 @@ namespace Codice.Client.BaseCommands.BranchExplorer.Layout
                 if (branch.IsEmpty())
                 {
                     int left = baseChangeset == null ? LEFT : baseChangeset.Bounds.Right + CHANGESET_STEP / 2;
-                    branch.Bounds = new BrExRectangle(left, top, CHANGESET_SIZE + 20, BRANCH_HEIGHT);
+                    branch.Bounds = new BrExRectangle(left, top, 2 * CHANGESET_STEP, BRANCH_HEIGHT);
                     continue;
                 }
 
