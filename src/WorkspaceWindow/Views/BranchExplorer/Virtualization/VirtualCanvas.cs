@@ -149,7 +149,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                     RemoveVisual(child);
             }
 
-            if (mVisualsListener != null)
+            // A canvas with no layout yet has drawn nothing the listener could go to (home).
+            if (mVisualsListener != null && mVirtualChildren.Count > 0)
                 mVisualsListener.OnVisualsUpdated();
         }
 
