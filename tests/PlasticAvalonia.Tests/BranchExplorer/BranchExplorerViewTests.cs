@@ -1,15 +1,20 @@
 using System.Linq;
+using System.Threading;
 
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Controls.Documents;
 using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Xunit;
 
 using Codice.Client.BaseCommands.BranchExplorer;
 
 using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.Filters;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
 
@@ -44,6 +49,35 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                 DialogDriver.Click(brex.Viewer.ZoomOutButton);
                 Assert.True(brex.Viewer.Zoom.ZoomLevel < zoom);
                 Assert.Equal(5, canvas.Children.OfType<ChangesetShape>().Count());
+            }
+        }
+
+        [AvaloniaFact]
+        public void SearchSelectsTheMatchTheDetailsShowItAndTheViewsFilterRedrawsTheDiagram()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                brex.View.DetailsToggleButton.IsChecked = true;
+                DialogDriver.Click(brex.View.DetailsToggleButton);
+
+                // the search and the details wait for the typing and the selection to settle
+                brex.View.SearchField.GetVisualDescendants().OfType<TextBox>().Single().Text = "cs:3";
+                Dispatcher.UIThread.MainLoop(new CancellationTokenSource(1000).Token);
+                DialogDriver.RunPendingWork();
+                Assert.Equal("3", ((ChangesetDrawInfo)brex.Viewer.Selection.GetSingleSelectedObject()).Caption);
+
+                Assert.Equal("Changeset 3", string.Concat(brex.View.DetailsView.PropertiesPanel
+                    .HeaderPanel.TitlePanel.ObjectLink.TextBlock.Inlines.OfType<Run>().Select(r => r.Text)));
+
+                // only the branches pending to merge: /main/task is merged, /main/fix is empty
+                FiltersPanel filters = brex.View.GetVisualDescendants().OfType<FiltersPanel>().Single();
+                ToggleSwitch pending = filters.OtherFilterButtonPanel.FilterPopup.PendingToMergeToggleSwitch;
+                pending.IsChecked = true;
+                pending.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                brex.WaitForLoad();
+
+                Assert.Equal(new[] { "/main" }, brex.Viewer.ExplorerLayout.BranchDraws.Select(b => b.Caption));
+                Assert.Single(brex.Viewer.GetVisualDescendants().OfType<BranchCaptionShape>());
             }
         }
     }

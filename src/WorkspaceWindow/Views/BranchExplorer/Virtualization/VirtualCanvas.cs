@@ -57,6 +57,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                 RemoveVisual(child);
 
             mVirtualChildren = children;
+            mbIsVisualsUpdatePending = true;
 
             double width = 0;
             double height = 0;
@@ -149,8 +150,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                     RemoveVisual(child);
             }
 
-            // A canvas with no layout yet has drawn nothing the listener could go to (home).
-            if (mVisualsListener != null && mVirtualChildren.Count > 0)
+            // Once per new set of children: what the listener does (go home, restore the
+            // position) scrolls, which realizes the visuals again.
+            if (!mbIsVisualsUpdatePending)
+                return;
+
+            mbIsVisualsUpdatePending = false;
+
+            if (mVisualsListener != null)
                 mVisualsListener.OnVisualsUpdated();
         }
 
@@ -186,6 +193,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
 
         List<IVirtualChild> mVirtualChildren = new List<IVirtualChild>();
         Size mExtentSize;
+        bool mbIsVisualsUpdatePending;
 
         readonly BrExCanvas mContentCanvas;
         readonly ScaleTransform mScale;
