@@ -80,5 +80,32 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                 Assert.Single(brex.Viewer.GetVisualDescendants().OfType<BranchCaptionShape>());
             }
         }
+
+        [AvaloniaFact]
+        public void TheSelectedBranchsContextMenuSwitchesTheWorkspaceAndTheDiagramFollows()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                BranchDrawInfo task = brex.Viewer.ExplorerLayout.BranchDraws.Single(b => b.Caption == "/main/task");
+                VirtualShape shape = (VirtualShape)task.Visual;
+                brex.Viewer.Selection.SelectShape(shape, false);
+
+                ContextMenu menu = null;
+                using (MenuBase.OpenedEvent.AddClassHandler(
+                    typeof(ContextMenu), (sender, e) => menu = (ContextMenu)sender))
+                {
+                    shape.Visual.RaiseEvent(new ContextRequestedEventArgs());
+                    Dispatcher.UIThread.RunJobs();
+                }
+
+                menu.Items.OfType<MenuItem>().Single(i => (string)i.Header == "Switch workspace to this branch")
+                    .RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                DialogDriver.WaitFor(() => !brex.View.IsLoading && brex.Viewer.ExplorerLayout
+                    .BranchDraws.Single(b => b.Caption == "/main/task").IsWorkspaceBranch);
+
+                Assert.Equal("/main/task", StandInServer.Workspaces.GetMetadata(brex.Repository.WkInfo).BranchName);
+                Assert.Empty(brex.Messages);
+            }
+        }
     }
 }
