@@ -102,7 +102,7 @@ namespace PlasticAvalonia.Tests.Sync
             readonly IWorkspaceWindow mWindow;
         }
 
-        static string Git(string dir, params string[] args)
+        internal static string Git(string dir, params string[] args)
         {
             ProcessStartInfo startInfo = new ProcessStartInfo("git")
             {

@@ -41,23 +41,23 @@ namespace PlasticAvalonia.Tests.Sync
 
                 ProgressWindow window = new ProgressWindow();
                 SyncViewDetailsTable table = new SyncViewDetailsTable(window, new Panel(), new Buttons());
-                mLastRows = () => string.Join(" | ", Rows(table));
+                mLastRows = () => string.Join(" | ", Rows(table.Tree));
                 table.FillTable(SyncViewDataStore.ReadSyncViews().Single(), true, new ContentView());
-                RunUntil(() => Rows(table).Contains("/main/other"));
+                RunUntil(() => Rows(table.Tree).Contains("/main/other"));
 
                 Assert.Equal(
                     new[] { "source@local", "target@local", "Outgoing (2)", "/main/task", "/main/other" },
-                    Rows(table));
+                    Rows(table.Tree));
 
-                table.Tree.RowSelection.Select(table.Tree.Rows.RowIndexToModelIndex(Rows(table).IndexOf("/main/other")));
+                table.Tree.RowSelection.Select(table.Tree.Rows.RowIndexToModelIndex(Rows(table.Tree).IndexOf("/main/other")));
                 table.ExcludeBranch();
-                RunUntil(() => !Rows(table).Contains("/main/other") || Rows(table).Contains("Excluded (1)"));
+                RunUntil(() => !Rows(table.Tree).Contains("/main/other") || Rows(table.Tree).Contains("Excluded (1)"));
 
                 Assert.Single(SyncViewDataStore.ReadSyncViews().Single().ReplicationSources[0].Targets[0].ExcludedBranches);
-                RunUntil(() => Rows(table).Contains("Outgoing (1)"));
+                RunUntil(() => Rows(table.Tree).Contains("Outgoing (1)"));
 
                 table.Tree.RowSelection.Clear();
-                table.Tree.RowSelection.Select(table.Tree.Rows.RowIndexToModelIndex(Rows(table).IndexOf("target@local")));
+                table.Tree.RowSelection.Select(table.Tree.Rows.RowIndexToModelIndex(Rows(table.Tree).IndexOf("target@local")));
                 table.PushAll();
                 RunUntil(() => window.IsReplicationFinished);
 
@@ -88,11 +88,11 @@ namespace PlasticAvalonia.Tests.Sync
 
                 ProgressWindow window = new ProgressWindow();
                 SyncViewDetailsTable table = new SyncViewDetailsTable(window, new Panel(), new Buttons());
-                mLastRows = () => string.Join(" | ", Rows(table));
+                mLastRows = () => string.Join(" | ", Rows(table.Tree));
                 table.FillTable(syncView, false, new ContentView());
-                RunUntil(() => Rows(table).Contains("Outgoing (2)"));
+                RunUntil(() => Rows(table.Tree).Contains("Outgoing (2)"));
 
-                table.Tree.RowSelection.Select(table.Tree.Rows.RowIndexToModelIndex(Rows(table).IndexOf("target@remote")));
+                table.Tree.RowSelection.Select(table.Tree.Rows.RowIndexToModelIndex(Rows(table.Tree).IndexOf("target@remote")));
                 table.PushAll();
                 RunUntil(() => window.IsReplicationFinished);
 
@@ -119,9 +119,9 @@ namespace PlasticAvalonia.Tests.Sync
             StandInServer.Workspaces.Checkin(wkInfo, new[] { Path.Combine(wkPath, file) }, "add " + file);
         }
 
-        static List<string> Rows(SyncViewDetailsTable table)
+        internal static List<string> Rows(TreeDataGrid tree)
         {
-            return table.Tree.Rows.Select(r => Describe((IPlasticTreeNode)r.Model)).ToList();
+            return tree.Rows.Select(r => Describe((IPlasticTreeNode)r.Model)).ToList();
         }
 
         static string Describe(IPlasticTreeNode node)
@@ -143,7 +143,7 @@ namespace PlasticAvalonia.Tests.Sync
 
         // The view's calculations report through dispatcher timers, so the UI thread's loop runs
         // (timers included) until the condition holds.
-        static void RunUntil(Func<bool> condition)
+        internal static void RunUntil(Func<bool> condition)
         {
             System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
             while (!condition() && watch.ElapsedMilliseconds < 10000)
@@ -155,7 +155,7 @@ namespace PlasticAvalonia.Tests.Sync
             Assert.True(condition(), "The view did not get there in time: " + mLastRows());
         }
 
-        static Func<string> mLastRows = () => string.Empty;
+        internal static Func<string> mLastRows = () => string.Empty;
 
         class Buttons : SyncViewDetailsTable.IPushPullButtons
         {

@@ -73,6 +73,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
         internal Button AddSrcSyncViewRepoButton { get { return addSrcSyncViewRepoButton; } }
         internal Button RemoveSrcSyncViewRepoButton { get { return removeSrcSyncViewRepoButton; } }
         internal Button DeleteSyncViewButton { get { return deleteSyncViewButton; } }
+        internal Button RenameSyncViewButton { get { return renameSyncViewButton; } }
+        internal Button AddDstSyncViewRepoButton { get { return addDstSyncViewRepoButton; } }
+        internal Button PushVisibleButton { get { return pushVisibleButton; } }
 
         readonly EventExceptionsCatcher eventExceptionsCatcher = new EventExceptionsCatcher();
 

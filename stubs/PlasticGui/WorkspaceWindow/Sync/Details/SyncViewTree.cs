@@ -69,6 +69,10 @@ namespace PlasticGui.WorkspaceWindow.Sync.Details
         {
             SyncViewTree result = new SyncViewTree();
 
+            // No sync view selected (none exist yet): an empty tree.
+            if (syncView == null)
+                return result;
+
             foreach (SyncReplicationSource source in syncView.ReplicationSources)
                 result.mNodes.Add(new SyncReplicationSourceCategory(source, showExcludedBranches));
 
