@@ -25,6 +25,7 @@ using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.Ui;
 using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
 using PlasticAvalonia.WorkspaceWindow.Security;
+using PlasticAvalonia.WorkspaceWindow.Views.Items;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
 using PlasticAvalonia.WorkspaceWindow.Views.Replication;
 using PlasticAvalonia.WorkspaceWindow.Views.Replication.GitSync;
@@ -92,7 +93,7 @@ namespace PlasticAvalonia.Tests.Sync
 
                 PlasticWindow window = OpenWindow(fixture.WkInfo);
                 BranchesView view = ShowBranches(window, "/main");
-                ClickMenuItem(view, "Sync with Git...");
+                ClickMenuItem(view.Menu, view.Table, "Sync with Git...");
                 Answer<GitSyncDialog>(window,
                     d =>
                     {
@@ -115,7 +116,7 @@ namespace PlasticAvalonia.Tests.Sync
             {
                 PlasticWindow window = OpenWindow(fixture.WkInfo);
                 BranchesView view = ShowBranches(window, "/main");
-                ClickMenuItem(view, "Permissions...");
+                ClickMenuItem(view.Menu, view.Table, "Permissions...");
                 Answer<PermissionsDialog>(window, d =>
                 {
                     DialogDriver.RunPendingWork();
@@ -125,6 +126,34 @@ namespace PlasticAvalonia.Tests.Sync
 
                 DialogDriver.WaitFor(() => PermissionsOperations.GetPermissions(fixture.RepSpec, "br:/main").Any());
                 Assert.Equal("bob", PermissionsOperations.GetPermissions(fixture.RepSpec, "br:/main").Single().Member.Name);
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void PermissionsOfAPathOpenFromTheItemsView()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                PlasticWindow window = OpenWindow(fixture.WkInfo);
+                window.ShowView(ViewType.ItemsView);
+                ItemsView view = (ItemsView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                SyncViewTests.RunUntil(() => view.Tree.Rows.Count > 1);
+                view.Tree.RowSelection.Select(view.Tree.Rows.RowIndexToModelIndex(1));
+                DialogDriver.RunPendingWork();
+                view.GetSelectedControlled(out string path);
+
+                ClickMenuItem(view.Menu, view.Tree, "Permissions...");
+                Answer<PermissionsDialog>(window, d =>
+                {
+                    DialogDriver.RunPendingWork();
+                    ((SelectUserGroupPopup.IListener)d).OnUserToggled(new SEID("bob"), true);
+                    d.Panels.Single().GetLogicalDescendants().OfType<CheckBox>().First().IsChecked = true;
+                }, d => d.OkButton);
+
+                string spec = PermissionsOperations.GetPathSpec(Codice.Client.Common.WorkspacePath.ToCMFormat(path));
+                DialogDriver.WaitFor(() => PermissionsOperations.GetPermissions(fixture.RepSpec, spec).Any());
+                Assert.Equal("bob", PermissionsOperations.GetPermissions(fixture.RepSpec, spec).Single().Member.Name);
                 window.Close();
             }
         }
@@ -141,10 +170,9 @@ namespace PlasticAvalonia.Tests.Sync
             return view;
         }
 
-        static void ClickMenuItem(BranchesView view, string header)
+        static void ClickMenuItem(ContextMenu menu, Control target, string header)
         {
-            ContextMenu menu = view.Menu;
-            menu.Open(view.Table);
+            menu.Open(target);
             MenuItem item = Items(menu).First(i => (string)i.Header == header);
             menu.Close();
             item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
