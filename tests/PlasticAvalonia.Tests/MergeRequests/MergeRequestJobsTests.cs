@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
+using AvaloniaEdit;
+using Xunit;
+
+using AppUiFramework.Theme;
+using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.MergeRequest;
+
+using DiffAvalonia.CodeReview;
+using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests;
+
+namespace PlasticAvalonia.Tests.MergeRequests
+{
+    [Collection("Home")]
+    public class MergeRequestJobsTests
+    {
+        [AvaloniaFact]
+        public void TheSidebarListsAMergeRequestAndOpensItsWindowOnItsChanges()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                StandInServer.Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+                File.WriteAllText(Path.Combine(fixture.WkInfo.ClientPath, "a.txt"), "a\nb\n");
+                StandInServer.Workspaces.Checkin(fixture.WkInfo, null, "change a");
+                StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open,
+                    new List<SEID> { new SEID("alice") });
+
+                WindowHandler handler = new WindowHandler(null, new GuiHelpEvents(), null,
+                    new ClassicDesktopStyleApplicationLifetime(), new OpenedCodeReviewWindows());
+                PlasticWindow window = (PlasticWindow)((LaunchWindow.IWindowHandler)handler)
+                    .OpenWorkspaceInNewWindow(fixture.WkInfo, TraceTimer.Span.Empty);
+                DialogDriver.RunPendingWork();
+
+                window.WorkspacePanel.WorkspaceView.ShowView(ViewType.CodeReviewsView);
+                DialogDriver.RunPendingWork();
+                MergeRequestsView view = (MergeRequestsView)
+                    window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                Assert.Equal(1, ((MergeRequestsList)view.GetFilterableTable()).GetUnfilteredCount());
+
+                view.Table.RowSelection.Select(0);
+                MergeRequestWindow mrWindow = null;
+                using (Window.WindowOpenedEvent.AddClassHandler<MergeRequestWindow>((w, e) => mrWindow = w))
+                {
+                    view.Table.RaiseEvent(new KeyEventArgs
+                    {
+                        RoutedEvent = InputElement.KeyDownEvent, Key = Key.O, KeyModifiers = KeyModifiers.Control
+                    });
+                    DialogDriver.RunPendingWork();
+                }
+
+                Assert.Equal("Merge task", mrWindow.Title);
+
+                mrWindow.ShowReviewChangesTab();
+                DialogDriver.RunPendingWork();
+                ReviewChangesPanel changes = mrWindow.ReviewChangesPanel;
+                Assert.Equal(new[] { "/a.txt" }, changes.FilesPanel.DiffTreeView.GetDiffs().Select(d => d.Diff.Path));
+
+                changes.FilesPanel.DiffTreeView.SelectedIndex = 0;
+                DialogDriver.RunPendingWork();
+                Assert.Contains(changes.DiffViewer.GetLogicalDescendants().OfType<TextEditor>(), e => e.Text == "a\nb\n");
+
+                changes.DiffViewer.GetVisualDescendants().OfType<CodeReviewIconsBar>().Last().Logic.Click(1);
+                DialogDriver.RunPendingWork();
+                ReviewCommentView comment = (ReviewCommentView)
+                    changes.ReviewCommentsContentView.ReviewCommentsView.CommentsPanel.Children.Single();
+                comment.GetLogicalDescendants().OfType<TextEditor>().First().Text = "why b?";
+                DialogDriver.Click(comment.ReplySaveButton);
+                StandInServer.ReviewCommentData stored = StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single();
+                Assert.Equal("why b? 1", stored.Text + " " + stored.Location);
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+    }
+}
