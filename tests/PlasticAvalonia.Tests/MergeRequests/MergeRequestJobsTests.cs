@@ -20,6 +20,7 @@ using PlasticGui.WorkspaceWindow.MergeRequest;
 using DiffAvalonia.CodeReview;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests;
@@ -43,12 +44,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open,
                     new List<SEID> { new SEID("alice") });
 
-                WindowHandler handler = new WindowHandler(null, new GuiHelpEvents(), null,
-                    new ClassicDesktopStyleApplicationLifetime(), new OpenedCodeReviewWindows());
-                PlasticWindow window = (PlasticWindow)((LaunchWindow.IWindowHandler)handler)
-                    .OpenWorkspaceInNewWindow(fixture.WkInfo, TraceTimer.Span.Empty);
-                DialogDriver.RunPendingWork();
-
+                PlasticWindow window = OpenWorkspaceWindow(fixture);
                 window.WorkspacePanel.WorkspaceView.ShowView(ViewType.CodeReviewsView);
                 DialogDriver.RunPendingWork();
                 MergeRequestsView view = (MergeRequestsView)
@@ -56,17 +52,13 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal(1, ((MergeRequestsList)view.GetFilterableTable()).GetUnfilteredCount());
 
                 view.Table.RowSelection.Select(0);
-                MergeRequestWindow mrWindow = null;
-                using (Window.WindowOpenedEvent.AddClassHandler<MergeRequestWindow>((w, e) => mrWindow = w))
-                {
-                    view.Table.RaiseEvent(new KeyEventArgs
-                    {
-                        RoutedEvent = InputElement.KeyDownEvent, Key = Key.O, KeyModifiers = KeyModifiers.Control
-                    });
-                    DialogDriver.RunPendingWork();
-                }
-
+                MergeRequestWindow mrWindow = OpenSelected(view.Table);
                 Assert.Equal("Merge task", mrWindow.Title);
+
+                WriteConversationPanel write = mrWindow.GetLogicalDescendants().OfType<WriteConversationPanel>().Single();
+                write.CommentTextBox.Text = "Looks fine";
+                DialogDriver.Click(write.CommentButton);
+                Assert.Single(mrWindow.GetLogicalDescendants().OfType<ConversationCommentPanel>());
 
                 mrWindow.ShowReviewChangesTab();
                 DialogDriver.RunPendingWork();
@@ -83,11 +75,67 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     changes.ReviewCommentsContentView.ReviewCommentsView.CommentsPanel.Children.Single();
                 comment.GetLogicalDescendants().OfType<TextEditor>().First().Text = "why b?";
                 DialogDriver.Click(comment.ReplySaveButton);
-                StandInServer.ReviewCommentData stored = StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single();
+                StandInServer.ReviewCommentData stored =
+                    StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single(c => c.Location != null);
                 Assert.Equal("why b? 1", stored.Text + " " + stored.Location);
                 mrWindow.Close();
                 window.Close();
             }
+        }
+
+        [AvaloniaFact]
+        public void WithMergeRequestsOffTheCodeReviewsViewListsAReviewAndOpensIt()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                StandInServer.Reviews.Create(fixture.RepSpec, "Review task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, false, MergeRequestStatus.None, new List<SEID>());
+                PlasticGuiConfig.Get().Configuration.MergeRequestEnabled = false;
+
+                try
+                {
+                    PlasticWindow window = OpenWorkspaceWindow(fixture);
+                    window.WorkspacePanel.WorkspaceView.ShowView(ViewType.CodeReviewsView);
+                    DialogDriver.RunPendingWork();
+                    CodeReviewsView view = (CodeReviewsView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                    Assert.Equal(1, view.Table.Rows.Count);
+
+                    view.Table.RowSelection.Select(0);
+                    MergeRequestWindow mrWindow = OpenSelected(view.Table);
+                    Assert.Equal("Review task", mrWindow.Title);
+                    mrWindow.Close();
+                    window.Close();
+                }
+                finally
+                {
+                    PlasticGuiConfig.Get().Configuration.MergeRequestEnabled = true;
+                }
+            }
+        }
+
+        static PlasticWindow OpenWorkspaceWindow(MergeRequestFixture fixture)
+        {
+            WindowHandler handler = new WindowHandler(null, new GuiHelpEvents(), null,
+                new ClassicDesktopStyleApplicationLifetime(), new OpenedCodeReviewWindows());
+            PlasticWindow result = (PlasticWindow)((LaunchWindow.IWindowHandler)handler)
+                .OpenWorkspaceInNewWindow(fixture.WkInfo, TraceTimer.Span.Empty);
+            DialogDriver.RunPendingWork();
+            return result;
+        }
+
+        static MergeRequestWindow OpenSelected(TreeDataGrid table)
+        {
+            MergeRequestWindow result = null;
+            using (Window.WindowOpenedEvent.AddClassHandler<MergeRequestWindow>((w, e) => result = w))
+            {
+                table.RaiseEvent(new KeyEventArgs
+                {
+                    RoutedEvent = InputElement.KeyDownEvent, Key = Key.O, KeyModifiers = KeyModifiers.Control
+                });
+                DialogDriver.RunPendingWork();
+            }
+            return result;
         }
     }
 }
