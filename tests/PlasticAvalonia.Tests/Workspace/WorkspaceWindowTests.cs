@@ -1,0 +1,136 @@
+using System;
+using System.Linq;
+
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Xunit;
+
+using PlasticGui;
+using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Items;
+
+using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow.Sidebar;
+using PlasticAvalonia.WorkspaceWindow.Views.History;
+using PlasticAvalonia.WorkspaceWindow.Views.Items;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
+
+namespace PlasticAvalonia.Tests.Workspace
+{
+    /// <summary>
+    /// The workspace views as the workspace window's Sidebar builds them.
+    /// </summary>
+    [Collection("Home")]
+    public class WorkspaceWindowTests
+    {
+        [AvaloniaFact]
+        public void TheExplorerListsTheWorkspaceItems()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("b.txt", "private\n");
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.ItemsView))
+                {
+                    ItemsView view = (ItemsView)window.Sidebar.CurrentView;
+
+                    DialogDriver.WaitFor(() => view.Tree.Rows.Count == 3);
+                    Assert.Equal(new[] { "a.txt", "b.txt" }, view.Tree.Rows.Skip(1)
+                        .Select(r => ((ExpandedTreeNode)r.Model).RelativePath.TrimStart('/')));
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void PendingChangesListsTheChangeAndChecksItInWithTheComment()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("a.txt", "second\n");
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count > 0);
+                    view.CommentsText.Text = "second";
+                    view.CheckinSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+
+                    DialogDriver.WaitFor(() => view.CommentsText.Text == string.Empty);
+                    Assert.Equal(2, StandInServer.Workspaces.GetMetadata(wk.WkInfo).ChangesetId);
+                    Assert.Empty(StandInServer.Workspaces.GetStatus(wk.WkInfo));
+                    Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheExplorerUpdateButtonBringsTheHead()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("b.txt", "new\n");
+                StandInServer.Workspaces.Add(wk.WkInfo, new[] { wk.GetPath("b.txt") });
+                long head = StandInServer.Workspaces.Checkin(wk.WkInfo, null, "second").ChangesetId;
+                StandInServer.Workspaces.SwitchToChangeset(wk.WkInfo, head - 1);
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.ItemsView))
+                {
+                    ItemsView view = (ItemsView)window.Sidebar.CurrentView;
+
+                    DialogDriver.Click(view.UpdateButton);
+
+                    DialogDriver.WaitFor(() => StandInServer.Workspaces.GetMetadata(wk.WkInfo).ChangesetId == head);
+                    Assert.Equal("new\n", wk.ReadFile("b.txt"));
+                    Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheExplorerOpensTheHistoryOfTheSelectedItem()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.ItemsView))
+                {
+                    ItemsView view = (ItemsView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => view.Tree.Rows.Count == 2);
+                    view.Tree.RowSelection.Select(new IndexPath(0, 0));
+
+                    view.Operations.ShowHistory();
+
+                    HistoryView history = view.GetLogicalDescendants().OfType<HistoryView>().Single();
+                    DialogDriver.WaitFor(() => history.GetLogicalDescendants().OfType<TreeDataGrid>()
+                        .Any(tree => tree.Rows.Count == 1));
+                    Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The workspace window as the program opens it on a workspace, closed at the end.
+        /// </summary>
+        class WindowOnWorkspace : IDisposable
+        {
+            internal Sidebar Sidebar { get { return mWindow.WorkspacePanel.WorkspaceView.Sidebar; } }
+
+            internal WindowOnWorkspace(WorkspaceFixture wk, ViewType viewType)
+            {
+                WindowHandler.IsUnitTesting = true;
+                mWindow = new PlasticWindow(null, null, null, null, null, null, null, new GuiHelpEvents(), null);
+                mWindow.Show();
+                mWindow.OpenWorkspace(wk.WkInfo, viewType);
+                DialogDriver.RunPendingWork();
+            }
+
+            public void Dispose()
+            {
+                mWindow.Close();
+                DialogDriver.RunPendingWork();
+                WindowHandler.IsUnitTesting = false;
+            }
+
+            readonly PlasticWindow mWindow;
+        }
+    }
+}
