@@ -50,7 +50,15 @@ namespace StandInServer
 
         public static void SaveServer(string server, ServerData data)
         {
-            File.WriteAllText(GetServerFile(server), JsonSerializer.Serialize(data, mJsonOptions));
+            WriteAtomically(GetServerFile(server), JsonSerializer.Serialize(data, mJsonOptions));
+        }
+
+        // Readers on other threads see the old file or the new one, never a half-written one.
+        internal static void WriteAtomically(string file, string text)
+        {
+            string temp = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
+            File.WriteAllText(temp, text);
+            File.Move(temp, file, true);
         }
 
         public static List<RepositoryInfo> GetRepositories(string server)
@@ -234,7 +242,7 @@ namespace StandInServer
         {
             string dir = GetRepositoryDirectory(server, name);
             Directory.CreateDirectory(dir);
-            File.WriteAllText(
+            WriteAtomically(
                 Path.Combine(dir, REPOSITORY_FILE), JsonSerializer.Serialize(data, mJsonOptions));
         }
 

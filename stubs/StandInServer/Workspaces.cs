@@ -742,7 +742,7 @@ namespace StandInServer
 
         static void SaveList(List<WorkspaceInfo> all)
         {
-            File.WriteAllText(GetListFile(), JsonSerializer.Serialize(all));
+            Store.WriteAtomically(GetListFile(), JsonSerializer.Serialize(all));
         }
 
         static string GetListFile()
