@@ -742,7 +742,9 @@ namespace StandInServer
 
         static void SaveList(List<WorkspaceInfo> all)
         {
-            File.WriteAllText(GetListFile(), JsonSerializer.Serialize(all));
+            // Written aside and moved in place, so a reader on another thread never sees it half written.
+            File.WriteAllText(GetListFile() + ".tmp", JsonSerializer.Serialize(all));
+            File.Move(GetListFile() + ".tmp", GetListFile(), true);
         }
 
         static string GetListFile()

@@ -110,6 +110,42 @@ namespace PlasticAvalonia.Tests.Sync
         }
 
         [AvaloniaFact]
+        public void APushThatFailsCanBeRetriedFromTheProgressPanelOnceTheCauseIsGone()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                StandInServer.Store.CreateServer("remote");
+                RepositorySpec clash = StandInServer.Store.CreateRepository("remote", "clash").GetRepSpec();
+                StandInServer.Repository.CreateBranch(
+                    fixture.RepSpec, "/main/task", Plastic.API.GetMainBranch(fixture.RepSpec).Changeset, null);
+                BranchInfo other = StandInServer.Repository.CreateBranch(
+                    clash, "/main/task", Plastic.API.GetMainBranch(clash).Changeset, null);
+
+                PlasticWindow window = OpenWindow(fixture.WkInfo);
+                BranchesView view = ShowBranches(window, "/main/task");
+                ClickMenuItem(view.Menu, view.Table, "Push this branch...");
+                Answer<ReplicationDialog>(window, d =>
+                {
+                    DialogDriver.RunPendingWork();
+                    d.DestinationServerEntry.Text = "remote";
+                    d.DestinationRepositoryEntry.Text = "clash";
+                }, d => d.ReplicateButton);
+
+                ReplicationProgressPanel panel = null;
+                SyncViewTests.RunUntil(() => (panel = window.WorkspacePanel.WorkspaceView.ProgressPanel
+                    as ReplicationProgressPanel) != null && panel.RetryButton.IsVisible);
+
+                StandInServer.Repository.DeleteBranch(clash, other.Id);
+                DialogDriver.Click(panel.RetryButton);
+                Answer<ReplicationDialog>(window, d => DialogDriver.RunPendingWork(), d => d.ReplicateButton);
+
+                SyncViewTests.RunUntil(() => StandInServer.Repository.FindBranch(
+                    StandInServer.Store.Load(clash), "/main/task")?.GUID == Plastic.API.GetBranchInfo(fixture.RepSpec, "/main/task").GUID);
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
         public void PermissionsOfABranchOpenFromTheBranchesViewAndKeepWhatIsSet()
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())
