@@ -90,7 +90,7 @@ namespace PlasticAvalonia.Ui
 
         /// <summary>
         /// A widthPercent of zero or less (nothing saved yet) gives the side view its minimum
-        /// width; a negative maxWidth means no limit.
+        /// width; a negative maxWidth means no limit. The side view stays hidden until ShowSubview.
         /// </summary>
         internal void SetSubview(Control subview, double widthPercent, double minWidth, double maxWidth)
         {
@@ -101,9 +101,9 @@ namespace PlasticAvalonia.Ui
             mMaxWidth = maxWidth;
             mWidthPercent = widthPercent;
 
+            subview.IsVisible = false;
             Place(subview, 2);
             Children.Add(subview);
-            ShowSubview();
         }
 
         internal void RemoveSubview()

@@ -87,10 +87,12 @@ namespace PlasticAvalonia.Tests.QueryViews
                 AttributeInfo status = Repository.CreateAttributeType(fixture.RepSpec, "status", null);
                 Repository.SetAttribute(fixture.RepSpec, status.Id, task.Id, "done");
                 BranchesView view = (BranchesView)OpenView(fixture, ViewType.BranchesView);
+                Assert.False(view.DetailsView.IsVisible);
 
                 view.Table.RowSelection.Select(new Avalonia.Controls.IndexPath(1));
                 ClickToggle(view.DetailsToggleButton);
 
+                Assert.True(view.DetailsView.IsVisible);
                 DialogDriver.WaitFor(() => Texts(view.DetailsView).Contains("done"));
                 Assert.Contains("fix the crash", Texts(view.DetailsView));
                 Assert.Contains("status", Texts(view.DetailsView));
