@@ -129,6 +129,8 @@ namespace PlasticAvalonia.Tests.QueryViews
                 ChangesetsView view = (ChangesetsView)OpenView(fixture, ViewType.ChangesetsView);
 
                 Assert.Equal(1, view.Table.Rows.Count);
+                Assert.Contains(PlasticLocalization.GetString(
+                    PlasticLocalization.Name.DateFilterOneMonthAgo), Texts(view.FiltersPanel));
 
                 fixture.QuestionAnswer = GuiMessage.GuiMessageResponseButton.Positive;
                 RunQuery(view.QueryArea.QueryEntry, "find changeset");

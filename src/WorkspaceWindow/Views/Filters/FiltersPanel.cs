@@ -119,7 +119,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             mBranchFilterText.Text = filters == null || filters.BranchFilter == null ?
                 string.Empty : filters.BranchFilter.FilterName;
             mDateFilterText.Text = filters == null || filters.DateFilter == null ?
-                string.Empty : filters.DateFilter.SinceTimeType.ToString();
+                string.Empty : DateFilterPopup.GetText(filters.DateFilter.SinceTimeType);
 
             if (mOtherFilterButtonPanel == null || mConfig == null)
                 return;
