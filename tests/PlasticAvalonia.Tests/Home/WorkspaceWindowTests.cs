@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Xunit;
@@ -15,6 +16,7 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 
+using PlasticAvalonia.Tests.Tools;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow;
 using PlasticAvalonia.WorkspaceWindow.Sidebar;
@@ -66,14 +68,41 @@ namespace PlasticAvalonia.Tests.Home
             }
         }
 
+        [AvaloniaFact]
+        public void ALineAppendedToTheCommandFileOpensThatWorkspaceOnThatView()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            using (ToolAppDriver app = new ToolAppDriver())
+            {
+                string wkPath = CreateWorkspace(driver);
+                string commandFile = app.Write("commands.txt", string.Empty);
+                PlasticApp.IsUnitTesting = true;
+
+                ClassicDesktopStyleApplicationLifetime lifetime = app.Start(
+                    new PlasticApp(), "--commandfile=" + commandFile);
+
+                try
+                {
+                    File.AppendAllText(commandFile, wkPath + " --showview=BranchesView\n");
+                    DialogDriver.WaitFor(() => app.Opened.OfType<PlasticWindow>()
+                        .Any(w => w.WorkspacePanel?.WorkspaceView != null));
+
+                    PlasticWindow window = app.Opened.OfType<PlasticWindow>()
+                        .Single(w => w.WorkspacePanel?.WorkspaceView != null);
+                    Assert.Equal(wkPath, window.WorkspacePanel.WorkspaceView.WkInfo.ClientPath);
+                    Assert.Equal(ViewType.BranchesView, window.WorkspacePanel.WorkspaceView.Sidebar.CurrentViewType);
+                }
+                finally
+                {
+                    ToolAppDriver.Shutdown(lifetime);
+                    PlasticApp.IsUnitTesting = false;
+                }
+            }
+        }
+
         PlasticWindow OpenWorkspaceWindow(DialogDriver driver, ViewType viewType)
         {
-            GuiMessage.Initialize(this);
-            WindowHandler.IsUnitTesting = true;
-            StandInServer.ClientConfiguration.Configure("local", "alice");
-            RepositorySpec repSpec = driver.CreateRepository("game");
-            string wkPath = Path.Combine(Path.GetTempPath(), "shell-wk-" + System.Guid.NewGuid().ToString("N"));
-            PlasticGui.Plastic.API.CreateWorkspace("game-wk", wkPath, repSpec);
+            string wkPath = CreateWorkspace(driver);
 
             WindowHandler handler = new WindowHandler(
                 null, new GuiHelpEvents(), null, null, new OpenedCodeReviewWindows());
@@ -81,6 +110,17 @@ namespace PlasticAvalonia.Tests.Home
                 wkPath, viewType, false, TraceTimer.Span.Empty);
             DialogDriver.RunPendingWork();
             return window;
+        }
+
+        string CreateWorkspace(DialogDriver driver)
+        {
+            GuiMessage.Initialize(this);
+            WindowHandler.IsUnitTesting = true;
+            StandInServer.ClientConfiguration.Configure("local", "alice");
+            RepositorySpec repSpec = driver.CreateRepository("game");
+            string wkPath = Path.Combine(Path.GetTempPath(), "shell-wk-" + System.Guid.NewGuid().ToString("N"));
+            PlasticGui.Plastic.API.CreateWorkspace("game-wk", wkPath, repSpec);
+            return wkPath;
         }
 
         void GuiMessage.IGuiMessage.ShowMessage(
