@@ -76,27 +76,51 @@ namespace PlasticAvalonia.Tests.Home
             {
                 string wkPath = CreateWorkspace(driver);
                 string commandFile = app.Write("commands.txt", string.Empty);
-                PlasticApp.IsUnitTesting = true;
 
-                ClassicDesktopStyleApplicationLifetime lifetime = app.Start(
-                    new PlasticApp(), "--commandfile=" + commandFile);
+                WorkspaceView wkView = StartAndWaitForAWorkspace(app,
+                    () => File.AppendAllText(commandFile, wkPath + " --showview=BranchesView\n"),
+                    "--commandfile=" + commandFile);
 
-                try
-                {
-                    File.AppendAllText(commandFile, wkPath + " --showview=BranchesView\n");
-                    DialogDriver.WaitFor(() => app.Opened.OfType<PlasticWindow>()
-                        .Any(w => w.WorkspacePanel?.WorkspaceView != null));
+                Assert.Equal(wkPath, wkView.WkInfo.ClientPath);
+                Assert.Equal(ViewType.BranchesView, wkView.Sidebar.CurrentViewType);
+            }
+        }
 
-                    PlasticWindow window = app.Opened.OfType<PlasticWindow>()
-                        .Single(w => w.WorkspacePanel?.WorkspaceView != null);
-                    Assert.Equal(wkPath, window.WorkspacePanel.WorkspaceView.WkInfo.ClientPath);
-                    Assert.Equal(ViewType.BranchesView, window.WorkspacePanel.WorkspaceView.Sidebar.CurrentViewType);
-                }
-                finally
-                {
-                    ToolAppDriver.Shutdown(lifetime);
-                    PlasticApp.IsUnitTesting = false;
-                }
+        [AvaloniaFact]
+        public void ARepositoryLinkOpensTheWorkspaceOnThatRepository()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            using (ToolAppDriver app = new ToolAppDriver())
+            {
+                string wkPath = CreateWorkspace(driver);
+
+                WorkspaceView wkView = StartAndWaitForAWorkspace(app,
+                    () => { }, "plastic://repository?server=local&repository=game");
+
+                Assert.Equal(wkPath, wkView.WkInfo.ClientPath);
+            }
+        }
+
+        // Starts the program with the arguments, runs the action, and returns the first workspace
+        // its windows show; the program is shut down again.
+        static WorkspaceView StartAndWaitForAWorkspace(ToolAppDriver app, System.Action action, params string[] args)
+        {
+            PlasticApp.IsUnitTesting = true;
+            ClassicDesktopStyleApplicationLifetime lifetime = app.Start(new PlasticApp(), args);
+
+            try
+            {
+                action();
+                DialogDriver.WaitFor(() => app.Opened.OfType<PlasticWindow>()
+                    .Any(w => w.WorkspacePanel?.WorkspaceView != null));
+
+                return app.Opened.OfType<PlasticWindow>()
+                    .First(w => w.WorkspacePanel?.WorkspaceView != null).WorkspacePanel.WorkspaceView;
+            }
+            finally
+            {
+                ToolAppDriver.Shutdown(lifetime);
+                PlasticApp.IsUnitTesting = false;
             }
         }
 
