@@ -13,12 +13,13 @@ using PlasticAvalonia.Tests.Merge;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.WorkspaceWindow.Views.Diff;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
 
 namespace PlasticAvalonia.Tests.Diff
 {
     [Collection("Home")]
-    public class ChangesetsViewDiffTests
+    public class ChangesetsViewJobTests
     {
         [AvaloniaFact]
         public void DiffMenuOpensTheChangesetsDiffWindowAndTheDetailsShowTheFilesDiff()
@@ -30,11 +31,7 @@ namespace PlasticAvalonia.Tests.Diff
 
                 PlasticWindow window = MergeViewJobTests.OpenWorkspace(fixture, ViewType.ChangesetsView);
                 ChangesetsView view = (ChangesetsView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
-                DialogDriver.WaitFor(() => view.Table.Rows != null && view.Table.Rows.Count == 3);
-                int row = Enumerable.Range(0, view.Table.Rows.Count).First(
-                    i => ((ChangesetInfo)view.Table.Rows[i].Model).ChangesetId == second.ChangesetId);
-                view.Table.RowSelection.Select(new IndexPath(row));
-                DialogDriver.RunPendingWork();
+                SelectChangeset(view, second.ChangesetId, 3);
 
                 DiffWindow diffWindow = null;
                 using (Window.WindowOpenedEvent.AddClassHandler(
@@ -58,6 +55,42 @@ namespace PlasticAvalonia.Tests.Diff
                 Assert.Empty(fixture.Messages);
                 window.Close();
             }
+        }
+
+        [AvaloniaFact]
+        public void SubtractiveMergeFromTheChangesetsViewTakesTheChangesetOutOfTheWorkspace()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                fixture.WriteFile("a.txt", "second\n");
+                ChangesetInfo second = Workspaces.Checkin(fixture.WkInfo, null, "second");
+                fixture.WriteFile("b.txt", "third\n");
+                Workspaces.Add(fixture.WkInfo, new[] { fixture.GetPath("b.txt") });
+                Workspaces.Checkin(fixture.WkInfo, null, "third");
+
+                PlasticWindow window = MergeViewJobTests.OpenWorkspace(fixture, ViewType.ChangesetsView);
+                ChangesetsView view = (ChangesetsView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                SelectChangeset(view, second.ChangesetId, 4);
+                view.SubtractiveChangeset();
+                DialogDriver.RunPendingWork();
+
+                MergeView mergeView = (MergeView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                Assert.Equal(EnumMergeType.ChangesetSubtractive, mergeView.MergeType);
+                DialogDriver.Click(mergeView.ProcessMergesButton);
+                DialogDriver.WaitFor(() => fixture.ReadFile("a.txt") == "first\n");
+                Assert.Equal("third\n", fixture.ReadFile("b.txt"));
+                Assert.Empty(fixture.Messages);
+                window.Close();
+            }
+        }
+
+        static void SelectChangeset(ChangesetsView view, long changesetId, int rows)
+        {
+            DialogDriver.WaitFor(() => view.Table.Rows != null && view.Table.Rows.Count == rows);
+            int row = Enumerable.Range(0, rows).First(
+                i => ((ChangesetInfo)view.Table.Rows[i].Model).ChangesetId == changesetId);
+            view.Table.RowSelection.Select(new IndexPath(row));
+            DialogDriver.RunPendingWork();
         }
     }
 }
