@@ -46,6 +46,11 @@ namespace PlasticAvalonia.Tests.Merge
 
                 Assert.Same(view, window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView);
                 Assert.Equal("1/1", view.SummaryPanel.PendingFileConflictsTextBlock.Text);
+                // Explain merge: offered when the merge has its explanation, opened and closed.
+                Assert.True(view.MergeDiagramButton.IsVisible);
+                DialogDriver.Click(view.MergeDiagramButton);
+                Assert.True(view.MergeExplanationPanel.IsVisible);
+                DialogDriver.Click(view.MergeDiagramButton);
                 Select(view, "/a.txt");
                 view.Operations.MergeKeepingSourceChanges();
                 DialogDriver.RunPendingWork();
