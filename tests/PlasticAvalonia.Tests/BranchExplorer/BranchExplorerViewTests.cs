@@ -13,9 +13,12 @@ using Xunit;
 
 using Codice.Client.BaseCommands.BranchExplorer;
 
+using PlasticGui.WorkspaceWindow.Configuration;
+
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
 
 namespace PlasticAvalonia.Tests.BranchExplorer
@@ -105,6 +108,29 @@ namespace PlasticAvalonia.Tests.BranchExplorer
 
                 Assert.Equal("/main/task", StandInServer.Workspaces.GetMetadata(brex.Repository.WkInfo).BranchName);
                 Assert.Empty(brex.Messages);
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheOptionsWindowsDisplayOptionIsSavedAndRedrawsTheDiagram()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                DialogDriver.Click(brex.Viewer.SettingsButton);
+                DialogDriver.WaitFor(() => brex.Window.OwnedWindows.OfType<BranchExplorerOptionsWindow>().Any());
+                BranchExplorerOptionsWindow options =
+                    brex.Window.OwnedWindows.OfType<BranchExplorerOptionsWindow>().Single();
+
+                CheckBox mergeLinks = options.DisplayOptionsPanel.DisplayMergeLinksCheckBox;
+                mergeLinks.IsChecked = false;
+                mergeLinks.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                DialogDriver.RunPendingWork();
+                options.Close();
+
+                // the link's shape stays on the canvas and draws nothing
+                Assert.False(brex.Viewer.GetVisualDescendants().OfType<MergeLinkShape>()
+                    .Single().DisplayOptions.DisplayMergeLinks);
+                Assert.False(WorkspaceUIConfiguration.Get(brex.Repository.WkInfo).DisplayOptions.DisplayMergeLinks);
             }
         }
     }

@@ -54,11 +54,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             foreach (ChangesetDrawInfo changeset in layout.ChangesetDraws)
                 AddChangeset(shapes, changeset, options, colorProvider, commentResolver, userNameResolver);
 
-            if (options.DisplayMergeLinks)
-                AddMergeLinks(shapes, layout, options);
-
-            if (options.DisplayLabels)
-                AddLabels(shapes, layout, options, colorProvider);
+            // Every shape is added: those the display options turn off draw nothing, so that
+            // changing an option only needs a redraw.
+            AddMergeLinks(shapes, layout, options);
+            AddLabels(shapes, layout, options, colorProvider);
 
             canvas.SetVirtualChildren(shapes);
         }
@@ -70,9 +69,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             ColorProvider colorProvider,
             Func<VirtualShape, BrExShape> createBranchCaption)
         {
-            if (!options.DisplayBranches)
-                return;
-
             VirtualShape shape = new VirtualShape(
                 ShapeType.Branch,
                 branch, ToRect(branch.Bounds), options, s => new BranchShape(s, colorProvider));
@@ -90,7 +86,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             }
 
             // An empty branch hangs from the changeset it starts at.
-            if (branch.IsEmpty() && branch.BaseChangeset != null && options.DisplayCrossBranchChangesetLinks)
+            if (branch.IsEmpty() && branch.BaseChangeset != null)
                 shapes.Add(BuildParentLink(ShapeType.BranchParentLink, null,
                     branch.BaseChangeset.Bounds, branch.Bounds, false, options));
         }
@@ -119,9 +115,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                 return;
 
             bool bIsCrossBranch = parent.Branch != changeset.Branch;
-
-            if (bIsCrossBranch && !options.DisplayCrossBranchChangesetLinks)
-                return;
 
             VirtualShape link = BuildParentLink(
                 bIsCrossBranch ? ShapeType.BranchParentLink : ShapeType.ChangesetParentLink,

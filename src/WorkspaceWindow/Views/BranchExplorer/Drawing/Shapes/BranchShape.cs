@@ -42,6 +42,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
             {
                 base.Render(context);
 
+                if (!DisplayOptions.DisplayBranches)
+                    return;
+
                 Color color = mColorProvider.GetBranchColor(BranchDraw);
                 Color background = Color.FromArgb(BACKGROUND_ALPHA, color.R, color.G, color.B);
 

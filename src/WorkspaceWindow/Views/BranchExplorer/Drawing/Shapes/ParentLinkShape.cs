@@ -63,6 +63,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
             {
                 base.Render(context);
 
+                if (VirtualShape.ShapeType == ShapeType.BranchParentLink &&
+                    !DisplayOptions.DisplayCrossBranchChangesetLinks)
+                    return;
+
                 ChangesetParentLinkVirtualShape linkShape =
                     VirtualShape as ChangesetParentLinkVirtualShape;
 
