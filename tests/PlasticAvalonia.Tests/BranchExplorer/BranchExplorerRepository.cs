@@ -51,6 +51,13 @@ namespace PlasticAvalonia.Tests.BranchExplorer
             });
         }
 
+        internal void CheckinOn(string branch, string content)
+        {
+            Workspaces.SwitchToBranch(WkInfo, branch);
+            Checkin(Path.Combine(WkInfo.ClientPath, "a.txt"), content);
+            Workspaces.SwitchToBranch(WkInfo, "/main");
+        }
+
         long Checkin(string file, string content)
         {
             File.WriteAllText(file, content);

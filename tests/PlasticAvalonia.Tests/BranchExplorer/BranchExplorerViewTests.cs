@@ -8,6 +8,7 @@ using Avalonia.Controls.Documents;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
+using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Xunit;
 
@@ -17,6 +18,8 @@ using PlasticGui.WorkspaceWindow.Configuration;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
@@ -131,6 +134,34 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                 Assert.False(brex.Viewer.GetVisualDescendants().OfType<MergeLinkShape>()
                     .Single().DisplayOptions.DisplayMergeLinks);
                 Assert.False(WorkspaceUIConfiguration.Get(brex.Repository.WkInfo).DisplayOptions.DisplayMergeLinks);
+            }
+        }
+
+        [AvaloniaFact]
+        public void MergingABranchFromTheMenuOpensTheMergeViewWhoseDiagramExplainsTheMerge()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                brex.Repository.CheckinOn("/main/task", "five");
+                brex.View.RefreshAndSelect(null);
+                brex.WaitForLoad();
+
+                BranchDrawInfo task = brex.Viewer.ExplorerLayout.BranchDraws.Single(b => b.Caption == "/main/task");
+                brex.Viewer.Selection.SelectShape((VirtualShape)task.Visual, false);
+                brex.Viewer.Menu.Merge();
+                DialogDriver.WaitFor(() => brex.Window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView is MergeView);
+                MergeView merge = (MergeView)brex.Window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                DialogDriver.WaitFor(() => merge.MergeDiagramButton.IsEffectivelyEnabled);
+
+                DialogDriver.Click(merge.MergeDiagramButton);
+                BranchExplorerView explanation = merge.GetLogicalDescendants().OfType<BranchExplorerView>().Single();
+                DialogDriver.WaitFor(() => !explanation.IsLoading &&
+                    explanation.BranchExplorerViewer.ExplorerLayout != null);
+                DialogDriver.RunPendingWork();
+
+                Assert.Contains(explanation.BranchExplorerViewer.ExplorerLayout.ChangesetDraws, c => c.Caption == "5");
+                Assert.NotEmpty(explanation.GetVisualDescendants().OfType<ChangesetShape>());
+                Assert.Empty(brex.Messages);
             }
         }
     }
