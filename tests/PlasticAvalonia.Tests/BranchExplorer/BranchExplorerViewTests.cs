@@ -8,14 +8,20 @@ using Avalonia.Controls.Documents;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
+using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Xunit;
 
 using Codice.Client.BaseCommands.BranchExplorer;
 
+using PlasticGui.WorkspaceWindow.Configuration;
+
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Filters;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
 
 namespace PlasticAvalonia.Tests.BranchExplorer
@@ -104,6 +110,57 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                     .BranchDraws.Single(b => b.Caption == "/main/task").IsWorkspaceBranch);
 
                 Assert.Equal("/main/task", StandInServer.Workspaces.GetMetadata(brex.Repository.WkInfo).BranchName);
+                Assert.Empty(brex.Messages);
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheOptionsWindowsDisplayOptionIsSavedAndRedrawsTheDiagram()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                DialogDriver.Click(brex.Viewer.SettingsButton);
+                DialogDriver.WaitFor(() => brex.Window.OwnedWindows.OfType<BranchExplorerOptionsWindow>().Any());
+                BranchExplorerOptionsWindow options =
+                    brex.Window.OwnedWindows.OfType<BranchExplorerOptionsWindow>().Single();
+
+                CheckBox mergeLinks = options.DisplayOptionsPanel.DisplayMergeLinksCheckBox;
+                mergeLinks.IsChecked = false;
+                mergeLinks.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                DialogDriver.RunPendingWork();
+                options.Close();
+
+                // the link's shape stays on the canvas and draws nothing
+                Assert.False(brex.Viewer.GetVisualDescendants().OfType<MergeLinkShape>()
+                    .Single().DisplayOptions.DisplayMergeLinks);
+                Assert.False(WorkspaceUIConfiguration.Get(brex.Repository.WkInfo).DisplayOptions.DisplayMergeLinks);
+            }
+        }
+
+        [AvaloniaFact]
+        public void MergingABranchFromTheMenuOpensTheMergeViewWhoseDiagramExplainsTheMerge()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                brex.Repository.CheckinOn("/main/task", "five");
+                brex.View.RefreshAndSelect(null);
+                brex.WaitForLoad();
+
+                BranchDrawInfo task = brex.Viewer.ExplorerLayout.BranchDraws.Single(b => b.Caption == "/main/task");
+                brex.Viewer.Selection.SelectShape((VirtualShape)task.Visual, false);
+                brex.Viewer.Menu.Merge();
+                DialogDriver.WaitFor(() => brex.Window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView is MergeView);
+                MergeView merge = (MergeView)brex.Window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                DialogDriver.WaitFor(() => merge.MergeDiagramButton.IsEffectivelyEnabled);
+
+                DialogDriver.Click(merge.MergeDiagramButton);
+                BranchExplorerView explanation = merge.GetLogicalDescendants().OfType<BranchExplorerView>().Single();
+                DialogDriver.WaitFor(() => !explanation.IsLoading &&
+                    explanation.BranchExplorerViewer.ExplorerLayout != null);
+                DialogDriver.RunPendingWork();
+
+                Assert.Contains(explanation.BranchExplorerViewer.ExplorerLayout.ChangesetDraws, c => c.Caption == "5");
+                Assert.NotEmpty(explanation.GetVisualDescendants().OfType<ChangesetShape>());
                 Assert.Empty(brex.Messages);
             }
         }
