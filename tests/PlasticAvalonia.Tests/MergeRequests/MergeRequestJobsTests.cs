@@ -65,6 +65,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 ReviewChangesPanel changes = mrWindow.ReviewChangesPanel;
                 Assert.Equal(new[] { "/a.txt" }, changes.FilesPanel.DiffTreeView.GetDiffs().Select(d => d.Diff.Path));
 
+                Assert.Single(changes.FilesPanel.DiffTreeView.GetRealizedContainers());
                 changes.FilesPanel.DiffTreeView.SelectedIndex = 0;
                 DialogDriver.RunPendingWork();
                 Assert.Contains(changes.DiffViewer.GetLogicalDescendants().OfType<TextEditor>(), e => e.Text == "a\nb\n");

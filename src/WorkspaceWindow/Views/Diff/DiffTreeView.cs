@@ -31,6 +31,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Diff
         internal FileDifference SelectedDifference { get { return SelectedItem as FileDifference; } }
         internal FilterableDiffs DiffTree { get { return mDiffTree; } }
 
+        // The theme's list box template: a derived control gets none of its own.
+        protected override System.Type StyleKeyOverride { get { return typeof(ListBox); } }
+
         internal DiffTreeView(ISelectionListener listener)
         {
             mListener = listener;
