@@ -58,7 +58,50 @@ namespace PlasticAvalonia.Tests.Workspace
 
                     DialogDriver.WaitFor(() => view.CommentsText.Text == string.Empty);
                     Assert.Equal(2, StandInServer.Workspaces.GetMetadata(wk.WkInfo).ChangesetId);
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count == 0);
                     Assert.Empty(StandInServer.Workspaces.GetStatus(wk.WkInfo));
+                    Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void PendingChangesUndoRestoresTheFile()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("a.txt", "second\n");
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count > 0);
+
+                    view.UndoSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+
+                    DialogDriver.WaitFor(() => wk.ReadFile("a.txt") == "first\n");
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count == 0);
+                    Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void PendingChangesShelveKeepsTheChangesAsAShelve()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("a.txt", "shelved\n");
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count > 0);
+                    view.CommentsText.Text = "for later";
+
+                    view.ShelveSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+
+                    DialogDriver.WaitFor(() => StandInServer.Store.Load(wk.RepSpec).Shelves.Count == 1);
+                    DialogDriver.RunPendingWork();
+                    Assert.Equal("shelved\n", wk.ReadFile("a.txt"));
                     Assert.Empty(wk.Messages);
                 }
             }

@@ -254,6 +254,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         void Refresh()
         {
             mWorkspaceWindow.RefreshView(ViewType.ItemsView);
+            mWorkspaceWindow.RefreshView(ViewType.PendingChangesView);
 
             if (mPendingChangesUpdater != null)
                 mPendingChangesUpdater.Update(DateTime.Now);
