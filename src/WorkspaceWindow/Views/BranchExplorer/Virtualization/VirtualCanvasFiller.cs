@@ -54,11 +54,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             foreach (ChangesetDrawInfo changeset in layout.ChangesetDraws)
                 AddChangeset(shapes, changeset, options, colorProvider, commentResolver, userNameResolver);
 
-            if (options.DisplayMergeLinks)
-                AddMergeLinks(shapes, layout, options);
-
-            if (options.DisplayLabels)
-                AddLabels(shapes, layout, options, colorProvider);
+            // Every shape is added: those the display options turn off draw nothing, so that
+            // changing an option only needs a redraw.
+            AddMergeLinks(shapes, layout, options);
+            AddLabels(shapes, layout, options, colorProvider);
 
             canvas.SetVirtualChildren(shapes);
         }
@@ -70,9 +69,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             ColorProvider colorProvider,
             Func<VirtualShape, BrExShape> createBranchCaption)
         {
-            if (!options.DisplayBranches)
-                return;
-
             VirtualShape shape = new VirtualShape(
                 ShapeType.Branch,
                 branch, ToRect(branch.Bounds), options, s => new BranchShape(s, colorProvider));
@@ -83,13 +79,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
             {
                 Rect bounds = ToRect(branch.Bounds);
                 shapes.Add(new VirtualShape(ShapeType.BranchCaption, branch,
-                    new Rect(bounds.X, bounds.Y - CAPTION_HEIGHT, bounds.Width + CAPTION_EXTRA_WIDTH,
-                        bounds.Height + CAPTION_HEIGHT),
+                    new Rect(bounds.X, bounds.Y - BranchCaptionShape.HIT_TOP_EXTRA,
+                        bounds.Width + BranchCaptionShape.HIT_RIGHT_EXTRA,
+                        bounds.Height + BranchCaptionShape.HIT_TOP_EXTRA),
                     options, createBranchCaption));
             }
 
             // An empty branch hangs from the changeset it starts at.
-            if (branch.IsEmpty() && branch.BaseChangeset != null && options.DisplayCrossBranchChangesetLinks)
+            if (branch.IsEmpty() && branch.BaseChangeset != null)
                 shapes.Add(BuildParentLink(ShapeType.BranchParentLink, null,
                     branch.BaseChangeset.Bounds, branch.Bounds, false, options));
         }
@@ -118,9 +115,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                 return;
 
             bool bIsCrossBranch = parent.Branch != changeset.Branch;
-
-            if (bIsCrossBranch && !options.DisplayCrossBranchChangesetLinks)
-                return;
 
             VirtualShape link = BuildParentLink(
                 bIsCrossBranch ? ShapeType.BranchParentLink : ShapeType.ChangesetParentLink,
@@ -163,7 +157,5 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
         }
 
         const double LINK_MARGIN = 40;
-        const double CAPTION_HEIGHT = 60;
-        const double CAPTION_EXTRA_WIDTH = 200;
     }
 }
