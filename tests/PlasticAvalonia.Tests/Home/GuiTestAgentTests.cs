@@ -39,8 +39,9 @@ namespace PlasticAvalonia.Tests.Home
         public void TheAgentCreatesAWorkspaceRenamesAndDeletesARepositoryAndReadsAnAlert()
         {
             using (DialogDriver driver = new DialogDriver())
-            using (ClassicDesktopStyleApplicationLifetime lifetime = new ClassicDesktopStyleApplicationLifetime())
             {
+                // Not disposed: the window handler keeps looking windows up in it after the test.
+                ClassicDesktopStyleApplicationLifetime lifetime = new ClassicDesktopStyleApplicationLifetime();
                 ClientConfig.Configure("local", "alice");
                 driver.CreateRepository("art");
                 driver.CreateRepository("game");
