@@ -1,5 +1,6 @@
 // Stand-in server: the hidden metadata folder of a workspace (repository, branch, changeset,
 // each loaded file's base content, checkouts, additions, moves and pending merge links).
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -37,8 +38,12 @@ namespace StandInServer
         public void Save(string wkPath)
         {
             Directory.CreateDirectory(Path.Combine(wkPath, DIRECTORY));
-            File.WriteAllText(GetFile(wkPath),
+            // Written aside and moved in place, so that a status read running meanwhile (the
+            // views' refreshes) never finds a half-written file.
+            string temp = GetFile(wkPath) + "." + Guid.NewGuid().ToString("N");
+            File.WriteAllText(temp,
                 JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true }));
+            File.Move(temp, GetFile(wkPath), true);
         }
 
         public static void Delete(string wkPath)

@@ -742,7 +742,9 @@ namespace StandInServer
 
         static void SaveList(List<WorkspaceInfo> all)
         {
-            File.WriteAllText(GetListFile(), JsonSerializer.Serialize(all));
+            string temp = GetListFile() + "." + Guid.NewGuid().ToString("N");
+            File.WriteAllText(temp, JsonSerializer.Serialize(all));
+            File.Move(temp, GetListFile(), true);
         }
 
         static string GetListFile()

@@ -5,16 +5,20 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using AvaloniaEdit;
 using Xunit;
 
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Items;
+using StandInServer;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Sidebar;
+using PlasticAvalonia.WorkspaceWindow.Views.Annotate;
 using PlasticAvalonia.WorkspaceWindow.Views.History;
 using PlasticAvalonia.WorkspaceWindow.Views.Items;
+using PlasticAvalonia.WorkspaceWindow.Views.Locks;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 
 namespace PlasticAvalonia.Tests.Workspace
@@ -38,6 +42,32 @@ namespace PlasticAvalonia.Tests.Workspace
                     DialogDriver.WaitFor(() => view.Tree.Rows.Count == 3);
                     Assert.Equal(new[] { "a.txt", "b.txt" }, view.Tree.Rows.Skip(1)
                         .Select(r => ((ExpandedTreeNode)r.Model).RelativePath.TrimStart('/')));
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheExplorerAddsAndChecksOutTheSelectedItems()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("b.txt", "private\n");
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.ItemsView))
+                {
+                    ItemsView view = (ItemsView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => view.Tree.Rows.Count == 3);
+
+                    view.Tree.RowSelection.Select(new IndexPath(0, 1));
+                    view.Operations.Add();
+                    DialogDriver.WaitFor(() => view.GetDynamicPendingChangesView() != null);
+                    view.Tree.RowSelection.Select(new IndexPath(0, 0));
+                    view.Operations.Checkout();
+
+                    DialogDriver.WaitFor(() => StandInServer.Workspaces.GetStatus(wk.WkInfo).Count(c => c.IsControlled) == 2);
+                    Assert.Equal(new[] { WorkspaceChangeType.CheckedOut, WorkspaceChangeType.Added },
+                        StandInServer.Workspaces.GetStatus(wk.WkInfo).OrderBy(c => c.Path).Select(c => c.Type));
+                    DialogDriver.RunPendingWork();
+                    Assert.Empty(wk.Messages);
                 }
             }
         }
@@ -147,6 +177,47 @@ namespace PlasticAvalonia.Tests.Workspace
                         .Any(tree => tree.Rows.Count == 1));
                     Assert.Empty(wk.Messages);
                 }
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheExplorerAnnotatesTheSelectedFile()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.ItemsView))
+            {
+                ItemsView view = (ItemsView)window.Sidebar.CurrentView;
+                DialogDriver.WaitFor(() => view.Tree.Rows.Count == 2);
+                view.Tree.RowSelection.Select(new IndexPath(0, 0));
+
+                view.Operations.ShowAnnotate();
+
+                AnnotateView annotate = view.GetLogicalDescendants().OfType<AnnotateView>().Single();
+                DialogDriver.WaitFor(() => annotate.GetLogicalDescendants().OfType<TextEditor>()
+                    .Any(editor => editor.Text == "first\n"));
+                Assert.Empty(wk.Messages);
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheExplorerLocksButtonListsTheLocks()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.ItemsView))
+            {
+                Store.Update(wk.RepSpec, data =>
+                {
+                    data.Locks.Add(new LockData { Path = "/a.txt", Owner = "alice", Date = DateTime.UtcNow });
+                    return 0;
+                });
+                ItemsView view = (ItemsView)window.Sidebar.CurrentView;
+
+                view.LocksButton.IsChecked = true;
+                view.LocksButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+                LocksView locks = view.GetLogicalDescendants().OfType<LocksView>().Single();
+                DialogDriver.WaitFor(() => locks.LocksList.Table.Rows.Count == 1);
+                Assert.Empty(wk.Messages);
             }
         }
 
