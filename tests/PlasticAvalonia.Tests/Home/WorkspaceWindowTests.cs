@@ -129,7 +129,8 @@ namespace PlasticAvalonia.Tests.Home
             string wkPath = CreateWorkspace(driver);
 
             WindowHandler handler = new WindowHandler(
-                null, new GuiHelpEvents(), null, null, new OpenedCodeReviewWindows());
+                null, new GuiHelpEvents(), null, new ClassicDesktopStyleApplicationLifetime(),
+                new OpenedCodeReviewWindows());
             PlasticWindow window = (PlasticWindow)((LaunchWindow.IWindowHandler)handler).OpenWorkspace(
                 wkPath, viewType, false, TraceTimer.Span.Empty);
             DialogDriver.RunPendingWork();

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Xunit;
@@ -115,7 +116,8 @@ namespace PlasticAvalonia.Tests.Merge
             WindowHandler.IsUnitTesting = true;
             GuiHelpEvents helpEvents = new GuiHelpEvents();
             OpenedCodeReviewWindows reviewWindows = new OpenedCodeReviewWindows();
-            WindowHandler handler = new WindowHandler(null, helpEvents, null, null, reviewWindows);
+            WindowHandler handler = new WindowHandler(
+                null, helpEvents, null, new ClassicDesktopStyleApplicationLifetime(), reviewWindows);
             PlasticWindow window = new PlasticWindow(
                 null, handler, handler, handler, handler, handler, null, helpEvents, reviewWindows);
             window.Show();

@@ -32,45 +32,49 @@ namespace Codice.Client.Common.FsNodeReaders
         {
             mWkPath = wkPath;
             mIsRelevantNewChange = isRelevantNewChange;
-
-            if (!Directory.Exists(wkPath))
-                return;
-
-            mWatcher = new FileSystemWatcher(wkPath);
-            mWatcher.IncludeSubdirectories = true;
-            mWatcher.Changed += (sender, e) => OnChange(e.FullPath);
-            mWatcher.Created += (sender, e) => OnChange(e.FullPath);
-            mWatcher.Deleted += (sender, e) => OnChange(e.FullPath);
-            mWatcher.Renamed += (sender, e) => OnChange(e.FullPath);
-            mWatcher.EnableRaisingEvents = true;
+            mLastState = ReadState();
         }
 
         /// <summary>
-        /// Asking clears the mark.
+        /// Whether the relevant files (names, sizes, write times) changed since last asked; asking
+        /// clears the mark. The folder is read again on each call rather than watched, so no OS
+        /// watch is held by a window that is never disposed.
         /// </summary>
         public bool Detected()
         {
             lock (mLock)
             {
-                bool result = mbDetected;
-                mbDetected = false;
+                long state = ReadState();
+                bool result = state != mLastState;
+                mLastState = state;
                 return result;
             }
         }
 
-        void OnChange(string path)
+        long ReadState()
         {
-            if (!mIsRelevantNewChange.IsRelevant(mWkPath, path))
-                return;
+            if (!Directory.Exists(mWkPath))
+                return 0;
 
-            lock (mLock)
-                mbDetected = true;
+            long result = 17;
+
+            foreach (FileSystemInfo entry in new DirectoryInfo(mWkPath).EnumerateFileSystemInfos(
+                "*", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true }))
+            {
+                if (!mIsRelevantNewChange.IsRelevant(mWkPath, entry.FullName))
+                    continue;
+
+                long length = entry is FileInfo file ? file.Length : -1;
+                result = unchecked(result * 31 +
+                    (entry.FullName.GetHashCode() ^ entry.LastWriteTimeUtc.Ticks ^ length));
+            }
+
+            return result;
         }
 
         readonly string mWkPath;
         readonly BuildWorkspacekIsRelevantNewChange mIsRelevantNewChange;
-        readonly FileSystemWatcher mWatcher;
         readonly object mLock = new object();
-        bool mbDetected;
+        long mLastState;
     }
 }
