@@ -207,7 +207,7 @@ namespace PlasticAvalonia
 
             // Runs for every lost-focus event; it returns early when no workspace window or
             // focused element exists and has no other effect.
-            InputElement.LostFocusEvent.Raised.Subscribe(KeyboardDevice_PropertyChanged);
+            mLostFocusSubscription = InputElement.LostFocusEvent.Raised.Subscribe(KeyboardDevice_PropertyChanged);
 
             // A command file lets another process send a workspace and view to this running
             // instance.
@@ -325,6 +325,8 @@ namespace PlasticAvalonia
             // being added.
             mEventSenderScheduler?.EndAndSendEvents();
 
+            mLostFocusSubscription?.Dispose();
+
             if (mCommandFileWatcher != null)
             {
                 // Events are turned off before detaching and disposing so no Changed callback runs
@@ -432,6 +434,7 @@ namespace PlasticAvalonia
         internal const string APPLICATION_NAME = "plasticx";
 
         FileSystemWatcher mCommandFileWatcher;
+        IDisposable mLostFocusSubscription;
         WindowHandler mWindowHandler;
         SaveGuiHelpEvents mSaveGuiHelpEvents;
         EventSenderScheduler mEventSenderScheduler;

@@ -80,6 +80,7 @@ namespace PlasticAvalonia.WorkspaceWindow
 
             mOperationHandler = new ProgressOperationHandler(wkInfo, this, guiHelpEvents);
 
+            mNewChangesInWk = NewChangesInWk.Build(wkInfo, new BuildWorkspacekIsRelevantNewChange());
             mViewContainer = new Panel();
             mProgressContainer = new StackPanel();
 
@@ -99,7 +100,7 @@ namespace PlasticAvalonia.WorkspaceWindow
                     openedCodeReviewWindows),
                 preferencesWindowHandler,
                 guiHelpEvents,
-                NewChangesInWk.Build(wkInfo, new BuildWorkspacekIsRelevantNewChange()),
+                mNewChangesInWk,
                 mPendingChangesUpdater,
                 mIncomingChangesUpdater,
                 mShelvedChangesUpdater,
@@ -311,6 +312,7 @@ namespace PlasticAvalonia.WorkspaceWindow
             mModeNotification.Dispose();
             mLicenseNotification.Dispose();
             mSidebar.Dispose();
+            ((IDisposable)mNewChangesInWk).Dispose();
 
             foreach (IDisposable disposable in mDisposables.ToList())
                 disposable.Dispose();
@@ -464,6 +466,7 @@ namespace PlasticAvalonia.WorkspaceWindow
         readonly List<IDisposable> mDisposables = new List<IDisposable>();
         readonly List<Window> mDiffWindows = new List<Window>();
 
+        readonly INewChangesInWk mNewChangesInWk;
         readonly Panel mViewContainer;
         readonly StackPanel mProgressContainer;
         readonly WorkspaceModeNotification mModeNotification;

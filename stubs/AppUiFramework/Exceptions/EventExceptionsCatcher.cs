@@ -33,8 +33,13 @@ namespace AppUiFramework.Exceptions
             menuItem.Click += Wrap(menuItem, handler);
         }
 
+        // The menus unset every item, also the optional ones they did not build (as merge-to
+        // without server-side merges): those have nothing to detach.
         public void UnsetClickEvent(MenuItem menuItem, EventHandler<RoutedEventArgs> handler)
         {
+            if (menuItem == null)
+                return;
+
             menuItem.Click -= Unwrap(menuItem, handler);
         }
 

@@ -101,6 +101,21 @@ namespace PlasticAvalonia.Tests.Home
             }
         }
 
+        [AvaloniaFact]
+        public void TheMergeFlagsOpenTheWorkspaceOnTheMergeView()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            using (ToolAppDriver app = new ToolAppDriver())
+            {
+                string wkPath = CreateWorkspace(driver);
+
+                WorkspaceView wkView = StartAndWaitForAWorkspace(app,
+                    () => { }, wkPath, "--mergefrom=/main", "--mergeto=/main");
+
+                Assert.Equal(ViewType.MergeView, wkView.Sidebar.CurrentViewType);
+            }
+        }
+
         // Starts the program with the arguments, runs the action, and returns the first workspace
         // its windows show; the program is shut down again.
         static WorkspaceView StartAndWaitForAWorkspace(ToolAppDriver app, System.Action action, params string[] args)

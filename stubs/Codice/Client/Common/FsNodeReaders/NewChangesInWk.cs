@@ -1,4 +1,5 @@
 // Stands in for the client library's watch over a workspace folder: whether files changed there since last asked (its metadata folder left out).
+using System;
 using System.IO;
 
 using Codice.CM.Common;
@@ -20,7 +21,7 @@ namespace Codice.Client.Common.FsNodeReaders
         }
     }
 
-    public class NewChangesInWk : INewChangesInWk
+    public class NewChangesInWk : INewChangesInWk, IDisposable
     {
         public static INewChangesInWk Build(
             WorkspaceInfo wkInfo, BuildWorkspacekIsRelevantNewChange isRelevantNewChange)
@@ -56,6 +57,13 @@ namespace Codice.Client.Common.FsNodeReaders
                 mbDetected = false;
                 return result;
             }
+        }
+
+        // The workspace window lets its watch go when it closes.
+        public void Dispose()
+        {
+            if (mWatcher != null)
+                mWatcher.Dispose();
         }
 
         void OnChange(string path)
