@@ -20,6 +20,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.History;
 using PlasticAvalonia.WorkspaceWindow.Views.Items;
 using PlasticAvalonia.WorkspaceWindow.Views.Locks;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs.Options;
 
 namespace PlasticAvalonia.Tests.Workspace
 {
@@ -138,6 +139,31 @@ namespace PlasticAvalonia.Tests.Workspace
         }
 
         [AvaloniaFact]
+        public void PendingChangesOptionsHidePrivateFilesFromTheList()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("a.txt", "second\n");
+                wk.WriteFile("b.txt", "private\n");
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count > 0);
+                    int before = view.Tree.Rows.Count;
+
+                    DialogDriver.Click(view.OptionsButton);
+                    DialogDriver.WaitFor(() => window.Window.OwnedWindows.OfType<PendingChangesOptionsDialog>().Any());
+                    PendingChangesOptionsDialog dialog = window.Window.OwnedWindows.OfType<PendingChangesOptionsDialog>().Single();
+                    dialog.ShowPrivateFilesCheckBox.IsChecked = false;
+                    DialogDriver.Click(dialog.SaveButton);
+
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count < before);
+                    Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        [AvaloniaFact]
         public void TheExplorerUpdateButtonBringsTheHead()
         {
             using (WorkspaceFixture wk = new WorkspaceFixture())
@@ -226,6 +252,7 @@ namespace PlasticAvalonia.Tests.Workspace
         /// </summary>
         class WindowOnWorkspace : IDisposable
         {
+            internal PlasticWindow Window { get { return mWindow; } }
             internal Sidebar Sidebar { get { return mWindow.WorkspacePanel.WorkspaceView.Sidebar; } }
 
             internal WindowOnWorkspace(WorkspaceFixture wk, ViewType viewType)

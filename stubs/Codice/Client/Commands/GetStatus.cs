@@ -40,12 +40,16 @@ namespace Codice.Client.Commands
 
     public static class GetStatus
     {
+        // What the user chose in the pending changes options, else the built-in set.
         public static WorkspaceStatusOptions DefaultOptions()
         {
-            return WorkspaceStatusOptions.Changed | WorkspaceStatusOptions.Private
-                | WorkspaceStatusOptions.Deleted | WorkspaceStatusOptions.FindMoved
-                | WorkspaceStatusOptions.Locks;
+            return PlasticGui.WorkspaceWindow.PendingChanges.PendingChangesOptions.GetWorkspaceStatusOptions();
         }
+
+        internal const WorkspaceStatusOptions BUILT_IN_OPTIONS =
+            WorkspaceStatusOptions.Changed | WorkspaceStatusOptions.Private
+            | WorkspaceStatusOptions.Deleted | WorkspaceStatusOptions.FindMoved
+            | WorkspaceStatusOptions.Locks;
 
         public static WorkspaceStatusResult ForWorkspace(
             WorkspaceInfo wkInfo,

@@ -43,7 +43,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         {
             int stored = PlasticGuiConfig.Get().Configuration.CommitStatusOptions;
 
-            return stored == 0 ? GetStatus.DefaultOptions() : (WorkspaceStatusOptions)stored;
+            return stored == 0 ? GetStatus.BUILT_IN_OPTIONS : (WorkspaceStatusOptions)stored;
         }
 
         public static MovedMatchingOptions GetMovedMatchingOptions()
