@@ -742,9 +742,7 @@ namespace StandInServer
 
         static void SaveList(List<WorkspaceInfo> all)
         {
-            string temp = GetListFile() + "." + Guid.NewGuid().ToString("N");
-            File.WriteAllText(temp, JsonSerializer.Serialize(all));
-            File.Move(temp, GetListFile(), true);
+            Store.WriteAtomically(GetListFile(), JsonSerializer.Serialize(all));
         }
 
         static string GetListFile()

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Xunit;
@@ -15,6 +16,7 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 
+using PlasticAvalonia.Tests.Tools;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow;
 using PlasticAvalonia.WorkspaceWindow.Sidebar;
@@ -66,7 +68,76 @@ namespace PlasticAvalonia.Tests.Home
             }
         }
 
+        [AvaloniaFact]
+        public void ALineAppendedToTheCommandFileOpensThatWorkspaceOnThatView()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            using (ToolAppDriver app = new ToolAppDriver())
+            {
+                string wkPath = CreateWorkspace(driver);
+                string commandFile = app.Write("commands.txt", string.Empty);
+
+                WorkspaceView wkView = StartAndWaitForAWorkspace(app,
+                    () => File.AppendAllText(commandFile, wkPath + " --showview=BranchesView\n"),
+                    "--commandfile=" + commandFile);
+
+                Assert.Equal(wkPath, wkView.WkInfo.ClientPath);
+                Assert.Equal(ViewType.BranchesView, wkView.Sidebar.CurrentViewType);
+            }
+        }
+
+        [AvaloniaFact]
+        public void ARepositoryLinkOpensTheWorkspaceOnThatRepository()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            using (ToolAppDriver app = new ToolAppDriver())
+            {
+                string wkPath = CreateWorkspace(driver);
+
+                WorkspaceView wkView = StartAndWaitForAWorkspace(app,
+                    () => { }, "plastic://repository?server=local&repository=game");
+
+                Assert.Equal(wkPath, wkView.WkInfo.ClientPath);
+            }
+        }
+
+        // Starts the program with the arguments, runs the action, and returns the first workspace
+        // its windows show; the program is shut down again.
+        static WorkspaceView StartAndWaitForAWorkspace(ToolAppDriver app, System.Action action, params string[] args)
+        {
+            PlasticApp.IsUnitTesting = true;
+            ClassicDesktopStyleApplicationLifetime lifetime = app.Start(new PlasticApp(), args);
+
+            try
+            {
+                action();
+                DialogDriver.WaitFor(() => app.Opened.OfType<PlasticWindow>()
+                    .Any(w => w.WorkspacePanel?.WorkspaceView != null));
+
+                return app.Opened.OfType<PlasticWindow>()
+                    .First(w => w.WorkspacePanel?.WorkspaceView != null).WorkspacePanel.WorkspaceView;
+            }
+            finally
+            {
+                ToolAppDriver.Shutdown(lifetime);
+                PlasticApp.IsUnitTesting = false;
+            }
+        }
+
         PlasticWindow OpenWorkspaceWindow(DialogDriver driver, ViewType viewType)
+        {
+            string wkPath = CreateWorkspace(driver);
+
+            WindowHandler handler = new WindowHandler(
+                null, new GuiHelpEvents(), null, new ClassicDesktopStyleApplicationLifetime(),
+                new OpenedCodeReviewWindows());
+            PlasticWindow window = (PlasticWindow)((LaunchWindow.IWindowHandler)handler).OpenWorkspace(
+                wkPath, viewType, false, TraceTimer.Span.Empty);
+            DialogDriver.RunPendingWork();
+            return window;
+        }
+
+        string CreateWorkspace(DialogDriver driver)
         {
             GuiMessage.Initialize(this);
             WindowHandler.IsUnitTesting = true;
@@ -74,13 +145,7 @@ namespace PlasticAvalonia.Tests.Home
             RepositorySpec repSpec = driver.CreateRepository("game");
             string wkPath = Path.Combine(Path.GetTempPath(), "shell-wk-" + System.Guid.NewGuid().ToString("N"));
             PlasticGui.Plastic.API.CreateWorkspace("game-wk", wkPath, repSpec);
-
-            WindowHandler handler = new WindowHandler(
-                null, new GuiHelpEvents(), null, null, new OpenedCodeReviewWindows());
-            PlasticWindow window = (PlasticWindow)((LaunchWindow.IWindowHandler)handler).OpenWorkspace(
-                wkPath, viewType, false, TraceTimer.Span.Empty);
-            DialogDriver.RunPendingWork();
-            return window;
+            return wkPath;
         }
 
         void GuiMessage.IGuiMessage.ShowMessage(

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Xunit;
@@ -46,6 +47,11 @@ namespace PlasticAvalonia.Tests.Merge
 
                 Assert.Same(view, window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView);
                 Assert.Equal("1/1", view.SummaryPanel.PendingFileConflictsTextBlock.Text);
+                // Explain merge: offered when the merge has its explanation, opened and closed.
+                Assert.True(view.MergeDiagramButton.IsVisible);
+                DialogDriver.Click(view.MergeDiagramButton);
+                Assert.True(view.MergeExplanationPanel.IsVisible);
+                DialogDriver.Click(view.MergeDiagramButton);
                 Select(view, "/a.txt");
                 view.Operations.MergeKeepingSourceChanges();
                 DialogDriver.RunPendingWork();
@@ -110,7 +116,8 @@ namespace PlasticAvalonia.Tests.Merge
             WindowHandler.IsUnitTesting = true;
             GuiHelpEvents helpEvents = new GuiHelpEvents();
             OpenedCodeReviewWindows reviewWindows = new OpenedCodeReviewWindows();
-            WindowHandler handler = new WindowHandler(null, helpEvents, null, null, reviewWindows);
+            WindowHandler handler = new WindowHandler(
+                null, helpEvents, null, new ClassicDesktopStyleApplicationLifetime(), reviewWindows);
             PlasticWindow window = new PlasticWindow(
                 null, handler, handler, handler, handler, handler, null, helpEvents, reviewWindows);
             window.Show();
