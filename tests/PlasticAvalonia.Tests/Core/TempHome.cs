@@ -33,6 +33,10 @@ namespace PlasticAvalonia.Tests.Core
 
         public void Dispose()
         {
+            // What the test's views still have queued (background results) runs against its HOME.
+            if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
+                Ui.DialogDriver.RunPendingWork();
+
             Environment.SetEnvironmentVariable("HOME", mOldHome);
             Directory.Delete(mHome, true);
         }
