@@ -63,9 +63,15 @@ namespace PlasticAvalonia.Tests.BranchExplorer
 
         public void Dispose()
         {
-            // Closing the workspace window goes through the program's window handler, which
-            // these tests don't start.
-            mWindow.Hide();
+            // Closing disposes the workspace's parts (and their timers), then tells the
+            // program's window handler, which these tests don't start.
+            try
+            {
+                mWindow.Close();
+            }
+            catch (NullReferenceException)
+            {
+            }
             GuiMessage.Initialize(null);
             mHome.Dispose();
         }
