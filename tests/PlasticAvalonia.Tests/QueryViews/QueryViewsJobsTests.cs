@@ -305,6 +305,7 @@ namespace PlasticAvalonia.Tests.QueryViews
                 new OfflineWebRestApi(), null, null, null, null, null, null,
                 new GuiHelpEvents(), new OpenedCodeReviewWindows());
             window.Show();
+            fixture.CloseOnDispose(window);
             window.OpenWorkspace(fixture.WkInfo, viewType);
             DialogDriver.RunPendingWork();
             return window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;

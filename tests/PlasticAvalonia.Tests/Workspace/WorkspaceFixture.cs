@@ -154,8 +154,18 @@ namespace PlasticAvalonia.Tests.Workspace
         /// </summary>
         internal GuiMessage.GuiMessageResponseButton QuestionAnswer { get; set; }
 
+        // A window the test opened on this workspace, closed before the workspace goes.
+        internal void CloseOnDispose(Window window)
+        {
+            mWindowsToClose.Add(window);
+        }
+
         public void Dispose()
         {
+            foreach (Window window in mWindowsToClose)
+                window.Close();
+            DialogDriver.RunPendingWork();
+
             GuiMessage.Initialize(null);
             mDriver.Dispose();
 
@@ -177,5 +187,7 @@ namespace PlasticAvalonia.Tests.Workspace
 
         const int MAX_TRIES = 20000;
         bool mPendingChangesShown;
+
+        readonly List<Window> mWindowsToClose = new List<Window>();
     }
 }
