@@ -38,12 +38,9 @@ namespace StandInServer
         public void Save(string wkPath)
         {
             Directory.CreateDirectory(Path.Combine(wkPath, DIRECTORY));
-            // Written aside and moved in place, so that a status read running meanwhile (the
-            // views' refreshes) never finds a half-written file.
-            string temp = GetFile(wkPath) + "." + Guid.NewGuid().ToString("N");
-            File.WriteAllText(temp,
+            // A status read running meanwhile (the views' refreshes) never finds a half-written file.
+            Store.WriteAtomically(GetFile(wkPath),
                 JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true }));
-            File.Move(temp, GetFile(wkPath), true);
         }
 
         public static void Delete(string wkPath)

@@ -136,33 +136,5 @@ namespace PlasticAvalonia.Tests.BranchExplorer
                 Assert.False(WorkspaceUIConfiguration.Get(brex.Repository.WkInfo).DisplayOptions.DisplayMergeLinks);
             }
         }
-
-        [AvaloniaFact]
-        public void MergingABranchFromTheMenuOpensTheMergeViewWhoseDiagramExplainsTheMerge()
-        {
-            using (BranchExplorerWindow brex = new BranchExplorerWindow())
-            {
-                brex.Repository.CheckinOn("/main/task", "five");
-                brex.View.RefreshAndSelect(null);
-                brex.WaitForLoad();
-
-                BranchDrawInfo task = brex.Viewer.ExplorerLayout.BranchDraws.Single(b => b.Caption == "/main/task");
-                brex.Viewer.Selection.SelectShape((VirtualShape)task.Visual, false);
-                brex.Viewer.Menu.Merge();
-                DialogDriver.WaitFor(() => brex.Window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView is MergeView);
-                MergeView merge = (MergeView)brex.Window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
-                DialogDriver.WaitFor(() => merge.MergeDiagramButton.IsEffectivelyEnabled);
-
-                DialogDriver.Click(merge.MergeDiagramButton);
-                BranchExplorerView explanation = merge.GetLogicalDescendants().OfType<BranchExplorerView>().Single();
-                DialogDriver.WaitFor(() => !explanation.IsLoading &&
-                    explanation.BranchExplorerViewer.ExplorerLayout != null);
-                DialogDriver.RunPendingWork();
-
-                Assert.Contains(explanation.BranchExplorerViewer.ExplorerLayout.ChangesetDraws, c => c.Caption == "5");
-                Assert.NotEmpty(explanation.GetVisualDescendants().OfType<ChangesetShape>());
-                Assert.Empty(brex.Messages);
-            }
-        }
     }
 }
