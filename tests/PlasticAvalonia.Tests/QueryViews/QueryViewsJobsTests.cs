@@ -257,24 +257,24 @@ namespace PlasticAvalonia.Tests.QueryViews
             }
         }
 
-        static BranchInfo BranchAt(BranchesView view, int row)
+        internal static BranchInfo BranchAt(BranchesView view, int row)
         {
             return ((BranchTreeNode)view.Table.Rows[row].Model).BranchInfo;
         }
 
-        static List<string> Texts(Control parent)
+        internal static List<string> Texts(Control parent)
         {
             return parent.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text)
                 .Concat(parent.GetLogicalDescendants().OfType<TextBox>().Select(t => t.Text)).ToList();
         }
 
-        static void ClickToggle(Avalonia.Controls.Primitives.ToggleButton button)
+        internal static void ClickToggle(Avalonia.Controls.Primitives.ToggleButton button)
         {
             button.IsChecked = !button.IsChecked;
             DialogDriver.Click(button);
         }
 
-        static void ClickMenuItem(Control table, ContextMenu menu, PlasticLocalization.Name name)
+        internal static void ClickMenuItem(Control table, ContextMenu menu, PlasticLocalization.Name name)
         {
             menu.Open(table);
             MenuItem item = menu.GetLogicalDescendants().OfType<MenuItem>().First(
@@ -284,21 +284,21 @@ namespace PlasticAvalonia.Tests.QueryViews
             DialogDriver.RunPendingWork();
         }
 
-        static void RunQuery(TextBox queryEntry, string query)
+        internal static void RunQuery(TextBox queryEntry, string query)
         {
             queryEntry.Text = query;
             queryEntry.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter });
             DialogDriver.RunPendingWork();
         }
 
-        static T GetDialog<T>(Control view) where T : Window
+        internal static T GetDialog<T>(Control view) where T : Window
         {
             Window window = TopLevel.GetTopLevel(view) as Window;
             DialogDriver.WaitFor(() => window.OwnedWindows.OfType<T>().Any());
             return window.OwnedWindows.OfType<T>().Single();
         }
 
-        static Control OpenView(WorkspaceFixture fixture, ViewType viewType)
+        internal static Control OpenView(WorkspaceFixture fixture, ViewType viewType)
         {
             WindowHandler.IsUnitTesting = true;
             PlasticWindow window = new PlasticWindow(
