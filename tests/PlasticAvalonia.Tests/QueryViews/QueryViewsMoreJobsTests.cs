@@ -201,6 +201,29 @@ namespace PlasticAvalonia.Tests.QueryViews
             }
         }
 
+        [AvaloniaFact]
+        public void ChangesetsOfAHiddenBranchAreListedOnlyWhileHiddenChangesetsAreShown()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                BranchInfo task = Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+                fixture.WriteFile("a.txt", "on task\n");
+                Workspaces.Checkout(fixture.WkInfo, new[] { fixture.GetPath("a.txt") });
+                Workspaces.Checkin(fixture.WkInfo, null, "on task");
+                Repository.SetBranchHidden(fixture.RepSpec, task.Id, true);
+                ChangesetsView view = (ChangesetsView)OpenView(fixture, ViewType.ChangesetsView);
+
+                Assert.Equal(2, view.Table.Rows.Count);
+
+                ClickToggle(view.ShowHiddenChangesetsButton);
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 3);
+
+                ClickToggle(view.ShowHiddenChangesetsButton);
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 2);
+            }
+        }
+
         static void SelectChangeset(ChangesetsView view, long changesetId)
         {
             int row = view.Table.Source.Items.ToList().FindIndex(c => ((ChangesetInfo)c).ChangesetId == changesetId);

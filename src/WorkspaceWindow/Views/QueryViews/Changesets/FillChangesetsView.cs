@@ -128,6 +128,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
 
             mbIsUpdating = true;
 
+            // A toggle of the hidden changesets fills for the new state.
+            bool bShowHidden = bNewShowHiddenChangesets ?? bShowHiddenChangesets;
+
             progressControls.ShowProgress(PlasticLocalization.GetString(PlasticLocalization.Name.ProgressFillChangesets));
 
             IThreadWaiter waiter = ThreadWaiter.GetModalWaiter();
@@ -190,6 +193,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
                     }
 
                     mBranches = QueryViewsOperations.LoadBranchesFromQueryResult(queryResult);
+
+                    // The loaded branches leave the hidden ones out: their changesets are
+                    // listed only while the hidden changesets are shown.
+                    if (!bShowHidden)
+                        mChangesets.RemoveAll(row => !mBranches.Any(b =>
+                            b.Id == ((ChangesetInfo)QueryViewTableDefinition.GetRepObject(row)).BranchId &&
+                            b.RepId == QueryViewTableDefinition.GetRepObject(row).RepId));
 
                     workingObjectInfo = QueryViewsOperations.CalculateWorkingObject(wkInfo);
 
