@@ -15,6 +15,8 @@ using StandInServer;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.Properties;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
@@ -221,6 +223,63 @@ namespace PlasticAvalonia.Tests.QueryViews
 
                 ClickToggle(view.ShowHiddenChangesetsButton);
                 DialogDriver.WaitFor(() => view.Table.Rows.Count == 2);
+            }
+        }
+
+        [AvaloniaFact]
+        public void AttributeTypeEditedFromTheAttributesMenuIsListedUnderItsNewName()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateAttributeType(fixture.RepSpec, "status", null);
+                AttributesView view = (AttributesView)OpenView(fixture, ViewType.AttributesView);
+
+                view.Table.RowSelection.Select(new IndexPath(0));
+                ChooseFromContextMenu(view.Table, view.Menu, PlasticLocalization.Name.EditAttributeMenuItem);
+                AttributeDataDialog dialog = GetDialog<AttributeDataDialog>(view);
+                dialog.NameTextField.Text = "state";
+                DialogDriver.Click(dialog.OkButton);
+
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 1 &&
+                    ((AttributeInfo)view.Table.Rows[0].Model).Name == "state");
+            }
+        }
+
+        [AvaloniaFact]
+        public void AttributeTypeDeletedFromTheAttributesMenuOnceConfirmedLeavesTheList()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateAttributeType(fixture.RepSpec, "status", null);
+                AttributesView view = (AttributesView)OpenView(fixture, ViewType.AttributesView);
+
+                view.Table.RowSelection.Select(new IndexPath(0));
+                fixture.QuestionAnswer = GuiMessage.GuiMessageResponseButton.Positive;
+                ChooseFromContextMenu(view.Table, view.Menu, PlasticLocalization.Name.DeleteAttributeMenuItem);
+
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 0);
+                Assert.Empty(Store.Load(fixture.RepSpec).AttributeTypes);
+            }
+        }
+
+        [AvaloniaFact]
+        public void ChangesetCommentEditedInTheDetailsPaneIsSaved()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                ChangesetsView view = (ChangesetsView)OpenView(fixture, ViewType.ChangesetsView);
+                SelectChangeset(view, 1);
+                ClickToggle(view.DetailsToggleButton);
+                CommentsPanel comments = view.DetailsView.GetLogicalDescendants().OfType<CommentsPanel>().Single();
+                DialogDriver.WaitFor(() => Texts(comments).Contains("first"));
+
+                DialogDriver.Click(comments.EditButton);
+                TextBox commentBox = comments.GetLogicalDescendants().OfType<TextBox>().Single(t => t.IsVisible);
+                commentBox.Text = "first file";
+                DialogDriver.Click(comments.GetLogicalDescendants().OfType<Button>().Single(
+                    b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.SaveButton)));
+
+                DialogDriver.WaitFor(() => Plastic.API.GetChangesetInfoFromId(fixture.RepSpec, 1).Comment == "first file");
             }
         }
 
