@@ -15,6 +15,7 @@ using StandInServer;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.Properties;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
@@ -23,6 +24,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels;
 
+using PendingChangesView = PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.PendingChangesView;
 using static PlasticAvalonia.Tests.QueryViews.QueryViewsJobsTests;
 
 namespace PlasticAvalonia.Tests.QueryViews
@@ -280,6 +282,29 @@ namespace PlasticAvalonia.Tests.QueryViews
                     b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.SaveButton)));
 
                 DialogDriver.WaitFor(() => Plastic.API.GetChangesetInfoFromId(fixture.RepSpec, 1).Comment == "first file");
+            }
+        }
+
+        [AvaloniaFact]
+        public void ShelveAppliedFromTheShelvesViewBringsItsChangesBack()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                fixture.WriteFile("a.txt", "shelved\n");
+                ChangesetInfo shelve = Workspaces.Shelve(fixture.WkInfo, new List<string> { fixture.GetPath("a.txt") }, "try");
+                Workspaces.Undo(fixture.WkInfo, null);
+                PendingChangesView view = (PendingChangesView)OpenView(fixture, ViewType.PendingChangesView);
+                view.ToggleShelvesViewMenuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                DialogDriver.WaitFor(() => view.ShelvesView != null && view.ShelvesView.ShelvesList.Table.Rows.Count == 1);
+
+                PlasticWindow window = (PlasticWindow)TopLevel.GetTopLevel(view);
+
+                view.ShelvesView.ShelvesList.SelectShelve(shelve);
+                DialogDriver.Click(view.ShelvesView.ApplyButton);
+
+                MergeView merge = (MergeView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                DialogDriver.Click(merge.ProcessMergesButton);
+                DialogDriver.WaitFor(() => fixture.ReadFile("a.txt") == "shelved\n");
             }
         }
 
