@@ -15,6 +15,8 @@ using StandInServer;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.Ui;
+using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
+using PlasticAvalonia.WorkspaceWindow.Views.Diff;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.Properties;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
@@ -23,6 +25,7 @@ using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs;
 
 using PendingChangesView = PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.PendingChangesView;
 using static PlasticAvalonia.Tests.QueryViews.QueryViewsJobsTests;
@@ -305,6 +308,96 @@ namespace PlasticAvalonia.Tests.QueryViews
                 MergeView merge = (MergeView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
                 DialogDriver.Click(merge.ProcessMergesButton);
                 DialogDriver.WaitFor(() => fixture.ReadFile("a.txt") == "shelved\n");
+            }
+        }
+
+        [AvaloniaFact]
+        public void LabelCreatedFromTheLabelsMenuGoesOnTheChangesetPickedInTheChangesetExplorer()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                fixture.WriteFile("a.txt", "second\n");
+                Workspaces.Checkout(fixture.WkInfo, new[] { fixture.GetPath("a.txt") });
+                Workspaces.Checkin(fixture.WkInfo, null, "second");
+                LabelsView view = (LabelsView)OpenView(fixture, ViewType.LabelsView);
+
+                ChooseFromContextMenu(view.Table, view.Menu, PlasticLocalization.Name.CreateLabel);
+                CreateLabelDialog dialog = GetDialog<CreateLabelDialog>(view);
+                Assert.Equal("2", dialog.ChangesetEntry.Text);
+                DialogDriver.Click(dialog.ExploreChangesetsButton);
+                DialogDriver.WaitFor(() => dialog.OwnedWindows.OfType<ChangesetExplorerDialog>().Any());
+                ChangesetExplorerDialog explorer = dialog.OwnedWindows.OfType<ChangesetExplorerDialog>().Single();
+                DialogDriver.RunPendingWork();
+                explorer.Table.RowSelection.Select(new IndexPath(explorer.Table.Source.Items.ToList()
+                    .FindIndex(c => ((ChangesetInfo)c).ChangesetId == 1)));
+                DialogDriver.Click(explorer.OkButton);
+
+                DialogDriver.WaitFor(() => dialog.ChangesetEntry.Text == "1");
+                dialog.LabelNameEntry.Text = "BL001";
+                DialogDriver.Click(dialog.CreateButton);
+
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 1);
+                Assert.Equal(1, ((MarkerInfo)view.Table.Rows[0].Model).Changeset);
+            }
+        }
+
+        [AvaloniaFact]
+        public void BranchPickedToDiffWithFromTheBranchesMenuOpensTheirDiff()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+                fixture.WriteFile("a.txt", "on task\n");
+                Workspaces.Checkout(fixture.WkInfo, new[] { fixture.GetPath("a.txt") });
+                Workspaces.Checkin(fixture.WkInfo, null, "on task");
+                BranchesView view = (BranchesView)OpenView(fixture, ViewType.BranchesView);
+
+                view.Table.RowSelection.Select(new IndexPath(1));
+                DiffWindow diffWindow = null;
+                using (Window.WindowOpenedEvent.AddClassHandler(
+                    typeof(DiffWindow), (sender, e) => diffWindow = (DiffWindow)sender))
+                {
+                    ChooseFromContextMenu(view.Table, view.Menu, PlasticLocalization.Name.DiffWithAnotherBranch);
+                    BranchesExplorerDialog explorer = GetDialog<BranchesExplorerDialog>(view);
+                    DialogDriver.WaitFor(() => explorer.Table.Rows.Count == 2);
+                    explorer.Table.RowSelection.Select(new IndexPath(0));
+                    DialogDriver.Click(explorer.OkButton);
+
+                    DialogDriver.WaitFor(() => diffWindow != null && diffWindow.DiffView.DiffTreeView.ItemCount == 1);
+                }
+                diffWindow.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void LabelPickedToDiffWithFromTheLabelsMenuOpensTheirDiff()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                fixture.WriteFile("a.txt", "second\n");
+                Workspaces.Checkout(fixture.WkInfo, new[] { fixture.GetPath("a.txt") });
+                Workspaces.Checkin(fixture.WkInfo, null, "second");
+                Repository.CreateLabel(fixture.RepSpec, "BL001", 1, null);
+                Repository.CreateLabel(fixture.RepSpec, "BL002", 2, null);
+                LabelsView view = (LabelsView)OpenView(fixture, ViewType.LabelsView);
+
+                view.Table.RowSelection.Select(new IndexPath(0));
+                DiffWindow diffWindow = null;
+                using (Window.WindowOpenedEvent.AddClassHandler(
+                    typeof(DiffWindow), (sender, e) => diffWindow = (DiffWindow)sender))
+                {
+                    ChooseFromContextMenu(view.Table, view.Menu, PlasticLocalization.Name.DiffWithAnotherLabel);
+                    LabelExplorerDialog explorer = GetDialog<LabelExplorerDialog>(view);
+                    TreeDataGrid table = explorer.GetLogicalDescendants().OfType<TreeDataGrid>().Single();
+                    DialogDriver.WaitFor(() => table.Rows.Count == 2);
+                    table.RowSelection.Select(new IndexPath(1));
+                    DialogDriver.Click(explorer.GetLogicalDescendants().OfType<Button>().Single(
+                        b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.OkButton)));
+
+                    DialogDriver.WaitFor(() => diffWindow != null && diffWindow.DiffView.DiffTreeView.ItemCount == 1);
+                }
+                diffWindow.Close();
             }
         }
 
