@@ -160,11 +160,15 @@ namespace StandInServer
                     result.Add(new WorkspaceChange { Path = path, Type = type });
             }
 
-            List<string> ignoreRules = LoadIgnoreRules(root);
+            List<string> ignoreRules = LoadRules(root, "ignore.conf");
 
             foreach (string path in onDisk.OrderBy(p => p, StringComparer.Ordinal))
             {
                 if (metadata.Files.ContainsKey(path) || moveDestinations.Contains(path))
+                    continue;
+
+                // an xlink's files belong to its target repository
+                if (metadata.Xlinks.Any(x => path.StartsWith(x.Path + "/", StringComparison.Ordinal)))
                     continue;
 
                 WorkspaceChangeType type = metadata.Added.Contains(path)
@@ -622,9 +626,14 @@ namespace StandInServer
                     .SelectMany(c => new[] { c.Path, c.OldPath }).Where(p => p != null));
 
             List<string> report = new List<string>();
+            List<string> cloakedRules = LoadRules(root, "cloaked.conf");
 
             foreach (string path in metadata.Files.Keys.Union(target.Keys).ToList())
             {
+                // cloaked items are left as they are
+                if (IsIgnored(path, cloakedRules))
+                    continue;
+
                 string targetHash;
                 bool bInTarget = target.TryGetValue(path, out targetHash);
 
@@ -701,9 +710,10 @@ namespace StandInServer
             }
         }
 
-        static List<string> LoadIgnoreRules(string root)
+        // the rules of one of the workspace's filter files (ignore.conf, cloaked.conf, ...)
+        internal static List<string> LoadRules(string root, string fileName)
         {
-            string file = Path.Combine(root, "ignore.conf");
+            string file = Path.Combine(root, fileName);
 
             if (!File.Exists(file))
                 return new List<string>();
@@ -714,7 +724,7 @@ namespace StandInServer
 
         // A rule starting with / matches from the workspace root; otherwise it matches any path
         // element. * and ? are wildcards.
-        static bool IsIgnored(string path, List<string> rules)
+        internal static bool IsIgnored(string path, List<string> rules)
         {
             string[] elements = path.TrimStart('/').Split('/');
 

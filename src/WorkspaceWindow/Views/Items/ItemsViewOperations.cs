@@ -618,7 +618,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items
                 // A node whose parent has an empty name sits directly under the workspace root, so
                 // the workspace client path stands in as the parent path.
                 string xlinkParentPath = IsRootNode(node.Parent) ?
-                    mWkInfo.ClientPath : node.Parent.Name;
+                    mWkInfo.ClientPath : Path.GetDirectoryName(GetSelectedPath());
 
                 XlinkParams xlinkParams = await CreateXlinkDialog.EditXlinkAsync(
                     mRestApi,

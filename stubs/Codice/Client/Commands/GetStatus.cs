@@ -71,10 +71,17 @@ namespace Codice.Client.Commands
             RepositorySpec repSpec = Workspaces.GetRepositorySpec(wkInfo);
             WorkspaceMetadata metadata = Workspaces.GetMetadata(wkInfo);
             RepositoryData data = Store.Load(repSpec);
+            List<string> hiddenRules = (options & WorkspaceStatusOptions.ShowHiddenChanges) != 0
+                ? new List<string>() : Workspaces.LoadRules(wkInfo.ClientPath, "hidden_changes.conf");
 
             foreach (WorkspaceChange change in changes)
             {
                 if (!IsShown(change.Type, options))
+                    continue;
+
+                // changes the hidden changes rules name stay out of the list
+                if ((change.Type & (WorkspaceChangeType.Changed | WorkspaceChangeType.CheckedOut)) != 0
+                    && Workspaces.IsIgnored(change.Path, hiddenRules))
                     continue;
 
                 result.Add(new ChangeInfo

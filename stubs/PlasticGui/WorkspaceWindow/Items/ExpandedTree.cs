@@ -93,6 +93,16 @@ namespace PlasticGui.WorkspaceWindow.Items
                     IsBinary = metadata.BinaryFiles.Contains(file.Key)
                 };
 
+            // a moved item stays controlled at its new place
+            foreach (MoveData move in metadata.Moves.Where(m => controlled.ContainsKey(m.Source)))
+                controlled[move.Destination] = new WorkspaceTreeNode
+                {
+                    Path = move.Destination,
+                    Hash = controlled[move.Source].Hash,
+                    RepSpec = repSpec,
+                    IsBinary = controlled[move.Source].IsBinary
+                };
+
             foreach (XlinkData xlink in metadata.Xlinks)
                 controlled[xlink.Path] = new WorkspaceTreeNode
                 {
@@ -336,6 +346,10 @@ namespace PlasticGui.WorkspaceWindow.Items
 
             if (!status.TryGetValue(relativePath, out mChangeType))
                 mChangeType = bIsDirectory ? GetDirectoryChangeType() : WorkspaceChangeType.None;
+
+            // a folder holding loaded items is controlled too (a paste destination, an xlink's parent)
+            if (ControlledNode == null && bIsDirectory && mChangeType == WorkspaceChangeType.None)
+                ControlledNode = new WorkspaceTreeNode { Path = relativePath, RepSpec = repSpec };
         }
 
         public string GetFullPath()

@@ -82,6 +82,10 @@ namespace PlasticGui.WorkspaceWindow.Items
             xlink.ExpansionRules = (xlinkParams.expansionRules ?? new List<ExpansionRuleData>())
                 .ToDictionary(r => r.SourceBranch.GUID.ToString(), r => r.DestinationBranch.GUID.ToString());
 
+            // an edited xlink loads its new changeset alone
+            if (bIsEdition && Directory.Exists(xlinkParams.path))
+                Directory.Delete(xlinkParams.path, true);
+
             LoadFiles(target, tree, xlink.Root, xlinkParams.path);
 
             metadata.Save(wkInfo.ClientPath);
