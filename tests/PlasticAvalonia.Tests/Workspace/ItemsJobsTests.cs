@@ -149,6 +149,8 @@ namespace PlasticAvalonia.Tests.Workspace
 
                     DialogDriver.WaitFor(() => wk.ReadFile("src/lib/readme") == "two\n");
                     Assert.Equal(2, Workspaces.GetMetadata(wk.WkInfo).Xlinks.Single().ChangesetId);
+                    Assert.All(wk.Messages, m => Assert.Equal(PlasticLocalization.GetString(
+                        PlasticLocalization.Name.CreateXlinkMainMainBranchExpansionRule), m));
                 }
 
                 Directory.Delete(libWk.ClientPath, true);
