@@ -8,6 +8,16 @@ namespace PlasticAvalonia.Tests.Core
     [CollectionDefinition("Home", DisableParallelization = true)]
     public class HomeCollection
     {
+        // The run's own HOME: what a test's background work writes after its TempHome has gone
+        // lands here, never in the user's home.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void PointHomeAtTheRunsFolder()
+        {
+            string home = System.IO.Path.Combine(
+                System.IO.Path.GetTempPath(), "tests-home-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("HOME", home);
+        }
     }
 
     /// <summary>
