@@ -16,12 +16,20 @@ namespace PlasticGui.WorkspaceWindow.Diff
                 Single(Changeset(changeset.ChangesetId)));
         }
 
+        /// <summary>
+        /// Two changesets (or labels, below) compare from the older to the newer, whatever the
+        /// order they were selected in.
+        /// </summary>
         public static DiffWindowParameters Build(
             WorkspaceInfo wkInfo, RepositorySpec repSpec, IRefreshView refreshView,
             IPendingChangesUpdater pendingChangesUpdater, IIncomingChangesUpdater incomingChangesUpdater,
             IShelvedChangesUpdater shelvedChangesUpdater, IWorkspaceWindow workspaceWindow,
             ChangesetInfo source, ChangesetInfo destination)
         {
+            if (source.ChangesetId > destination.ChangesetId)
+                return Build(wkInfo, repSpec, refreshView, pendingChangesUpdater, incomingChangesUpdater,
+                    shelvedChangesUpdater, workspaceWindow, destination, source);
+
             return Create(wkInfo, repSpec, refreshView, pendingChangesUpdater, incomingChangesUpdater,
                 shelvedChangesUpdater, workspaceWindow, source.ChangesetId, destination.ChangesetId,
                 Between(Changeset(source.ChangesetId), Changeset(destination.ChangesetId)));
@@ -33,6 +41,10 @@ namespace PlasticGui.WorkspaceWindow.Diff
             IShelvedChangesUpdater shelvedChangesUpdater, IWorkspaceWindow workspaceWindow,
             MarkerInfo source, MarkerInfo destination)
         {
+            if (source.Changeset > destination.Changeset)
+                return Build(wkInfo, repSpec, refreshView, pendingChangesUpdater, incomingChangesUpdater,
+                    shelvedChangesUpdater, workspaceWindow, destination, source);
+
             return Create(wkInfo, repSpec, refreshView, pendingChangesUpdater, incomingChangesUpdater,
                 shelvedChangesUpdater, workspaceWindow, source.Changeset, destination.Changeset,
                 Between(Label(source.Name), Label(destination.Name)));
