@@ -38,7 +38,7 @@ namespace StandInServer
                     MergeDestinationBranchId = destinationBranchId,
                     IsMergeRequest = isMergeRequest,
                     MergeRequestStatus = mergeRequestStatus,
-                    Status = (int)CodeReviewStatus.UnderReview,
+                    Status = (int)CodeReviewStatus.Pending,
                     Reviewers = (reviewers ?? new List<SEID>()).Distinct().Select(
                         r => new CodeReviewerInfo { Reviewer = r, Status = CodeReviewStatus.Pending }).ToList()
                 };
@@ -296,21 +296,20 @@ namespace StandInServer
             });
         }
 
-        // Any change request makes the review need rework; all reviewers approving makes it
-        // reviewed.
+        // The review's status, in the words its merge card reads: any change request rejects it,
+        // all reviewers approving approves it, else it is pending.
         static void UpdateReviewStatus(ReviewInfo review)
         {
-            if (review.Reviewers.Any(r => r.Status == CodeReviewStatus.Rejected ||
-                                         r.Status == CodeReviewStatus.ReworkRequired))
+            if (review.Reviewers.Any(r => r.Status == CodeReviewStatus.Rejected))
             {
-                review.Status = (int)CodeReviewStatus.ReworkRequired;
+                review.Status = (int)CodeReviewStatus.Rejected;
                 return;
             }
 
             review.Status = review.Reviewers.Count > 0 && review.Reviewers.All(
-                r => r.Status == CodeReviewStatus.Approved || r.Status == CodeReviewStatus.Reviewed)
-                ? (int)CodeReviewStatus.Reviewed
-                : (int)CodeReviewStatus.UnderReview;
+                r => r.Status == CodeReviewStatus.Approved)
+                ? (int)CodeReviewStatus.Approved
+                : (int)CodeReviewStatus.Pending;
         }
 
         public static ReviewInfo Update(RepositorySpec repSpec, long reviewId, Action<ReviewInfo> change)

@@ -64,7 +64,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
 
                 ReviewInfo stored = Load(fixture, review.Id);
                 Assert.Equal(CodeReviewStatus.Rejected, stored.Reviewers.Single(r => r.Reviewer.Data == "alice").Status);
-                Assert.Equal((int)CodeReviewStatus.ReworkRequired, stored.StatusId);
+                Assert.Equal((int)CodeReviewStatus.Rejected, stored.StatusId);
                 Assert.Equal("Please split the class",
                     StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single().Text);
                 Assert.False(window.ReviewerRows().Single(r => r.Reviewer.Data == "alice").ReRequestReviewButton.IsVisible);

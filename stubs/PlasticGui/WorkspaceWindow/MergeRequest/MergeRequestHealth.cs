@@ -22,7 +22,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         public static bool IsApproved(
             Codice.CM.Common.CodeReviewStatus reviewStatus, int reviewersCount, bool isReviewRequired)
         {
-            if (reviewStatus == Codice.CM.Common.CodeReviewStatus.Reviewed)
+            if (reviewStatus == Codice.CM.Common.CodeReviewStatus.Approved)
                 return true;
 
             return !isReviewRequired && reviewersCount == 0;

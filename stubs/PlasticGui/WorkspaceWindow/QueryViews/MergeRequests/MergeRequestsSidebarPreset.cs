@@ -80,7 +80,7 @@ namespace PlasticGui.WorkspaceWindow.QueryViews.MergeRequests
         static bool IsLive(ReviewInfo review)
         {
             if (!review.IsMergeRequest)
-                return review.StatusId != (int)CodeReviewStatus.Reviewed;
+                return review.StatusId != (int)CodeReviewStatus.Approved;
 
             return review.MergeRequestStatus != MergeRequestStatus.Closed &&
                 review.MergeRequestStatus != MergeRequestStatus.Merged &&
