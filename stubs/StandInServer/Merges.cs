@@ -203,6 +203,7 @@ namespace StandInServer
                     DestinationChangesetId = changeset.ChangesetId,
                     Type = MERGE_LINK
                 });
+                Reviews.MarkMerged(data, changeset, sourceId);
 
                 return changeset;
             });

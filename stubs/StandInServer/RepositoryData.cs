@@ -31,6 +31,7 @@ namespace StandInServer
         public List<string> LockRules { get; set; } = new List<string>();
         public List<ReviewInfo> Reviews { get; set; } = new List<ReviewInfo>();
         public List<ReviewCommentData> ReviewComments { get; set; } = new List<ReviewCommentData>();
+        public List<ReviewEventData> ReviewEvents { get; set; } = new List<ReviewEventData>();
         public List<PermissionData> Permissions { get; set; } = new List<PermissionData>();
         public List<SecuredPathInfo> SecuredPaths { get; set; } =
             new List<SecuredPathInfo>();
@@ -79,6 +80,21 @@ namespace StandInServer
         public CodeReviewCommentType Type { get; set; }
         public long AppliedInChangesetId { get; set; } = -1;
         public bool IsDiscarded { get; set; }
+    }
+
+    // Something that happened to a review, for its timeline: Kind names the event ("Closed",
+    // "Merged", "RenamedTitle", ...); From and To are the values before and after a change.
+    public class ReviewEventData
+    {
+        public long Id { get; set; }
+        public long ReviewId { get; set; }
+        public string Owner { get; set; }
+        public System.DateTime Date { get; set; }
+        public string Kind { get; set; }
+        public List<string> Users { get; set; } = new List<string>();
+        public string From { get; set; }
+        public string To { get; set; }
+        public long ChangesetId { get; set; } = -1;
     }
 
     public class ReviewSubscriptionData

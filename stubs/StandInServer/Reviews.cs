@@ -44,19 +44,73 @@ namespace StandInServer
                 };
                 data.Reviews.Add(review);
                 Subscribe(data, review.Id, review.Owner.Data, CREATES);
+
+                if (isMergeRequest)
+                    AddEvent(data, review.Id, mergeRequestStatus == MergeRequestStatus.Draft ? "NotReady" : "Open");
+
+                if (review.Reviewers.Count > 0)
+                    AddEvent(data, review.Id, "RequestedReviewFromOthers").Users =
+                        review.Reviewers.Select(r => r.Reviewer.Data).ToList();
+
                 return review;
             });
         }
 
+        // A merged request keeps the changeset that merged it.
         public static ReviewInfo EditMergeRequestStatus(
-            RepositorySpec repSpec, long reviewId, MergeRequestStatus status)
+            RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId = -1)
         {
-            return Update(repSpec, reviewId, review => review.MergeRequestStatus = status);
+            return Update(repSpec, reviewId, (data, review) =>
+            {
+                AddEvent(data, reviewId, GetStatusEvent(review.MergeRequestStatus, status)).ChangesetId =
+                    mergeChangesetId;
+                review.MergeRequestStatus = status;
+            });
+        }
+
+        static string GetStatusEvent(MergeRequestStatus previous, MergeRequestStatus status)
+        {
+            switch (status)
+            {
+                case MergeRequestStatus.Draft:
+                    return "NotReady";
+                case MergeRequestStatus.Closed:
+                case MergeRequestStatus.Merged:
+                    return status.ToString();
+                default:
+                    return previous == MergeRequestStatus.Closed ? "Reopened" :
+                        previous == MergeRequestStatus.Draft ? "Ready" : "Open";
+            }
+        }
+
+        // A merge of a branch into the destination of its merge request merges the request.
+        public static void MarkMerged(RepositoryData data, ChangesetInfo merge, long sourceChangesetId)
+        {
+            ChangesetInfo source = data.Changesets.FirstOrDefault(c => c.ChangesetId == sourceChangesetId);
+
+            if (source == null)
+                return;
+
+            foreach (ReviewInfo review in data.Reviews.Where(r => r.IsMergeRequest &&
+                r.TargetType == ObjectType.Branch && r.TargetId == source.BranchId &&
+                r.MergeDestinationBranchId == merge.BranchId &&
+                r.MergeRequestStatus != MergeRequestStatus.Merged &&
+                r.MergeRequestStatus != MergeRequestStatus.Closed))
+            {
+                review.MergeRequestStatus = MergeRequestStatus.Merged;
+                AddEvent(data, review.Id, "Merged").ChangesetId = merge.ChangesetId;
+            }
         }
 
         public static ReviewInfo UpdateTitle(RepositorySpec repSpec, long reviewId, string title)
         {
-            return Update(repSpec, reviewId, review => review.Title = title);
+            return Update(repSpec, reviewId, (data, review) =>
+            {
+                ReviewEventData renamed = AddEvent(data, reviewId, "RenamedTitle");
+                renamed.From = review.Title;
+                renamed.To = title;
+                review.Title = title;
+            });
         }
 
         public static ReviewInfo UpdateDescription(RepositorySpec repSpec, long reviewId, string description)
@@ -67,17 +121,24 @@ namespace StandInServer
         public static ReviewInfo UpdateDestination(
             RepositorySpec repSpec, long reviewId, long destinationBranchId)
         {
-            return Update(repSpec, reviewId, review => review.MergeDestinationBranchId = destinationBranchId);
+            return Update(repSpec, reviewId, (data, review) =>
+            {
+                ReviewEventData changed = AddEvent(data, reviewId, "ChangedDestination");
+                changed.From = data.Branches.FirstOrDefault(b => b.Id == review.MergeDestinationBranchId)?.Name;
+                changed.To = data.Branches.FirstOrDefault(b => b.Id == destinationBranchId)?.Name;
+                review.MergeDestinationBranchId = destinationBranchId;
+            });
         }
 
         public static ReviewInfo AddReviewer(RepositorySpec repSpec, long reviewId, SEID reviewer)
         {
-            return Update(repSpec, reviewId, review =>
+            return Update(repSpec, reviewId, (data, review) =>
             {
                 if (review.Reviewers.Any(r => r.Reviewer.Equals(reviewer)))
                     return;
 
                 review.Reviewers.Add(new CodeReviewerInfo { Reviewer = reviewer, Status = CodeReviewStatus.Pending });
+                AddEvent(data, reviewId, "RequestedReviewFromOthers").Users.Add(reviewer.Data);
             });
         }
 
@@ -93,7 +154,7 @@ namespace StandInServer
         // Asks a reviewer to review again: their vote goes back to pending.
         public static ReviewInfo ReRequestReview(RepositorySpec repSpec, long reviewId, SEID reviewer)
         {
-            return Update(repSpec, reviewId, review =>
+            return Update(repSpec, reviewId, (data, review) =>
             {
                 CodeReviewerInfo info = review.Reviewers.FirstOrDefault(r => r.Reviewer.Equals(reviewer));
 
@@ -102,6 +163,7 @@ namespace StandInServer
 
                 info.Status = CodeReviewStatus.Pending;
                 UpdateReviewStatus(review);
+                AddEvent(data, reviewId, "RequestedReviewFromOthers").Users.Add(reviewer.Data);
             });
         }
 
@@ -125,6 +187,9 @@ namespace StandInServer
                 info.Status = status;
                 UpdateReviewStatus(review);
                 review.UtcModifiedTimeStamp = DateTime.UtcNow;
+
+                if (status == CodeReviewStatus.Approved || status == CodeReviewStatus.Rejected)
+                    AddEvent(data, reviewId, status == CodeReviewStatus.Approved ? "ReviewAccepted" : "ReviewRejected");
 
                 if (!string.IsNullOrWhiteSpace(comment))
                 {
@@ -314,13 +379,33 @@ namespace StandInServer
 
         public static ReviewInfo Update(RepositorySpec repSpec, long reviewId, Action<ReviewInfo> change)
         {
+            return Update(repSpec, reviewId, (data, review) => change(review));
+        }
+
+        static ReviewInfo Update(RepositorySpec repSpec, long reviewId, Action<RepositoryData, ReviewInfo> change)
+        {
             return Store.Update(repSpec, data =>
             {
                 ReviewInfo review = Get(data, reviewId);
-                change(review);
+                change(data, review);
                 review.UtcModifiedTimeStamp = DateTime.UtcNow;
                 return review;
             });
+        }
+
+        // An event of the review's timeline, by the current user.
+        static ReviewEventData AddEvent(RepositoryData data, long reviewId, string kind)
+        {
+            ReviewEventData result = new ReviewEventData
+            {
+                Id = data.NewObjectId(),
+                ReviewId = reviewId,
+                Owner = ClientConfiguration.GetUser(),
+                Date = DateTime.UtcNow,
+                Kind = kind
+            };
+            data.ReviewEvents.Add(result);
+            return result;
         }
 
         // Whether merging the source branch's head into the destination's would conflict.
@@ -340,7 +425,8 @@ namespace StandInServer
                             item.Kind != MergeItemKind.Deleted);
         }
 
-        public static void HideBranch(RepositorySpec repSpec, long branchId)
+        // The merge requests of the branch tell it was hidden or shown again.
+        public static void HideBranch(RepositorySpec repSpec, long branchId, bool isHidden = true)
         {
             Store.Update(repSpec, data =>
             {
@@ -349,7 +435,15 @@ namespace StandInServer
                 if (branch == null)
                     throw new CmClientException("The branch '{0}' does not exist.", branchId);
 
-                branch.IsHidden = true;
+                branch.IsHidden = isHidden;
+
+                foreach (ReviewInfo review in data.Reviews.Where(
+                    r => r.IsMergeRequest && r.TargetType == ObjectType.Branch && r.TargetId == branchId))
+                {
+                    AddEvent(data, review.Id, isHidden ? "HideBranch" : "ShowBranch").To =
+                        data.Branches.FirstOrDefault(b => b.Id == review.MergeDestinationBranchId)?.Name;
+                }
+
                 return branch;
             });
         }

@@ -578,6 +578,7 @@ namespace StandInServer
                 {
                     link.DestinationChangesetId = changeset.ChangesetId;
                     data.MergeLinks.Add(link);
+                    Reviews.MarkMerged(data, changeset, link.SourceChangesetId);
                 }
 
                 return changeset;

@@ -309,7 +309,7 @@ namespace PlasticGui
         public void EditMergeRequestStatus(
             RepositorySpec repSpec, long reviewId, MergeRequestStatus status, long mergeChangesetId)
         {
-            Reviews.EditMergeRequestStatus(repSpec, reviewId, status);
+            Reviews.EditMergeRequestStatus(repSpec, reviewId, status, mergeChangesetId);
         }
 
         static QueryResult Find(RepositorySpec defaultRepSpec, string text)

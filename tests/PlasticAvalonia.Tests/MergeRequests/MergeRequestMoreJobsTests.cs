@@ -17,6 +17,7 @@ using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.MergeRequestStatusPanel;
 
 namespace PlasticAvalonia.Tests.MergeRequests
@@ -58,6 +59,12 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 DialogDriver.WaitFor(() => !view.ProcessMergesButton.IsEnabled);
 
                 Assert.Equal("task\n", File.ReadAllText(Path.Combine(fixture.WkInfo.ClientPath, "a.txt")));
+                ChangesetInfo merged = StandInServer.Workspaces.Checkin(fixture.WkInfo, null, "merge task");
+                DialogDriver.Click(mrWindow.HeaderPanel.RefreshButton);
+
+                Assert.True(mrWindow.GetLogicalDescendants().OfType<CompletedMergeRequestStatusPanel>().Single().IsVisible);
+                Assert.Equal("cs:" + merged.ChangesetId, mrWindow.GetLogicalDescendants()
+                    .OfType<TimelineCommentPanel>().Single(p => p.ChangesetLinkLabel != null).ChangesetLinkLabel.TextBlock.Text);
                 mergeWindow.Close();
                 mrWindow.Close();
                 window.Close();

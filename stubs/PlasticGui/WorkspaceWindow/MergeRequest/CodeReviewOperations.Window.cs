@@ -121,7 +121,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             if (mReviewInfo.TargetType != ObjectType.Branch)
                 return;
 
-            RunAndReload(() => StandInServer.Repository.SetBranchHidden(
+            RunAndReload(() => StandInServer.Reviews.HideBranch(
                 mRepSpec, mReviewInfo.TargetId, false));
         }
 

@@ -126,6 +126,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             bool isCurrentUserAdmin = false;
             SecurityMember[] users = null;
             List<StandInServer.ReviewCommentData> reviewComments = null;
+            List<StandInServer.ReviewEventData> reviewEvents = null;
 
             RunOnServer(() =>
             {
@@ -133,6 +134,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
                 review = StandInServer.Reviews.Get(data, mReviewInfo.Id);
                 reviewComments = data.ReviewComments.Where(c => c.ReviewId == review.Id).ToList();
+                reviewEvents = data.ReviewEvents.Where(e => e.ReviewId == review.Id).ToList();
 
                 if (review.TargetType == ObjectType.Branch)
                     reviewedBranch = data.Branches.FirstOrDefault(b => b.Id == review.TargetId);
@@ -159,6 +161,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
 
                 comments.AddRange(ConversationComment.FromReviewComments(
                     reviewComments, review.RepId));
+                comments.AddRange(ConversationComment.FromReviewEvents(reviewEvents, review.RepId));
 
                 mWindow.ShowConversation(comments, new ResolvedUser(new SEID(currentUser), currentUser));
 

@@ -119,10 +119,11 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
                 CommentType == Type.ReplyCreated;
         }
 
-        // A comment someone has replied to stays, so the replies keep their context.
+        // A comment someone has replied to stays, so the replies keep their context; the events
+        // of the review stay too.
         public bool CanBeDeleted()
         {
-            return Replies.Count == 0;
+            return CanBeEdited() && Replies.Count == 0;
         }
 
         // The description of a review, written by its owner; none when it is empty.
@@ -155,6 +156,33 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
             return all.Where(c => c.ParentId == 0)
                 .Select(c => Build(c, all, repId,
                     c.Location == null ? Type.ConversationCreated : Type.FileChangeChanged)).ToList();
+        }
+
+        // The events of the review's timeline: its status changes, reviewers asked, reviews given,
+        // renames, destination changes, merges and the branch hidden or shown.
+        public static List<ConversationComment> FromReviewEvents(
+            IEnumerable<StandInServer.ReviewEventData> events, long repId)
+        {
+            return events.Select(e => new ConversationComment(
+                (Type)System.Enum.Parse(typeof(Type), e.Kind),
+                new SecurityMember(e.Owner, false),
+                new CodeReviewCommentInfo
+                {
+                    Id = e.Id,
+                    RepId = repId,
+                    ReviewId = e.ReviewId,
+                    Owner = new SEID(e.Owner),
+                    Comment = string.Empty,
+                    UtcTimeStamp = e.Date
+                })
+            {
+                RequestedFrom = e.Users.Select(u => new SecurityMember(u, false)).ToList(),
+                PreviousTitle = e.Kind == "RenamedTitle" ? e.From : null,
+                NewTitle = e.Kind == "RenamedTitle" ? e.To : null,
+                PreviousDestinationBranchName = e.From,
+                DestinationBranchName = e.To,
+                MergeChangesetId = e.ChangesetId
+            }).ToList();
         }
 
         static ConversationComment Build(

@@ -249,6 +249,23 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
                 case ConversationComment.Type.TimelineAutomaticMerge:
                 case ConversationComment.Type.TimelineValidate:
                 case ConversationComment.Type.TimelineHideSourceBranch:
+                case ConversationComment.Type.RenamedTitle:
+                case ConversationComment.Type.RequestedChangeFromYourself:
+                case ConversationComment.Type.RequestedChangeFromOthers:
+                case ConversationComment.Type.RequestedReviewFromOthers:
+                case ConversationComment.Type.ReviewAccepted:
+                case ConversationComment.Type.ReviewRejected:
+                case ConversationComment.Type.ReviewPending:
+                case ConversationComment.Type.Ready:
+                case ConversationComment.Type.NotReady:
+                case ConversationComment.Type.Open:
+                case ConversationComment.Type.Blocked:
+                case ConversationComment.Type.Closed:
+                case ConversationComment.Type.Reopened:
+                case ConversationComment.Type.Merged:
+                case ConversationComment.Type.ShowBranch:
+                case ConversationComment.Type.HideBranch:
+                case ConversationComment.Type.ChangedDestination:
                     return new TimelineCommentPanel(
                         repSpec,
                         comment,
