@@ -189,7 +189,8 @@ namespace StandInServer
                 review.UtcModifiedTimeStamp = DateTime.UtcNow;
 
                 if (status == CodeReviewStatus.Approved || status == CodeReviewStatus.Rejected)
-                    AddEvent(data, reviewId, status == CodeReviewStatus.Approved ? "ReviewAccepted" : "ReviewRejected");
+                    AddEvent(data, reviewId, status == CodeReviewStatus.Approved ? "ReviewAccepted" : "ReviewRejected",
+                        user);
 
                 if (!string.IsNullOrWhiteSpace(comment))
                 {
@@ -393,14 +394,14 @@ namespace StandInServer
             });
         }
 
-        // An event of the review's timeline, by the current user.
-        static ReviewEventData AddEvent(RepositoryData data, long reviewId, string kind)
+        // An event of the review's timeline, by the current user unless told.
+        static ReviewEventData AddEvent(RepositoryData data, long reviewId, string kind, string owner = null)
         {
             ReviewEventData result = new ReviewEventData
             {
                 Id = data.NewObjectId(),
                 ReviewId = reviewId,
-                Owner = ClientConfiguration.GetUser(),
+                Owner = owner ?? ClientConfiguration.GetUser(),
                 Date = DateTime.UtcNow,
                 Kind = kind
             };

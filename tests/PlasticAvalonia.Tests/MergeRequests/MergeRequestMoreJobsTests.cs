@@ -4,10 +4,14 @@ using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Documents;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using Xunit;
 
+using AppUiFramework.Controls.RichTextBox;
 using AppUiFramework.Theme;
 using Codice.CM.Common;
 using PlasticGui;
@@ -15,8 +19,10 @@ using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 
 using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow.Security;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.MergeRequestStatusPanel;
 
@@ -69,6 +75,131 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 mrWindow.Close();
                 window.Close();
             }
+        }
+
+        [AvaloniaFact]
+        public void OwnCommentIsEditedAndDeletedAndTheRequestGoesDraftOpenClosedAndReopened()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = CreateAsBob(fixture);
+                PlasticWindow window = OpenWorkspaceWindow(fixture);
+                MergeRequestWindow mrWindow = Open(window, fixture, review);
+                WriteConversationPanel write = mrWindow.GetLogicalDescendants().OfType<WriteConversationPanel>().Single();
+
+                write.CommentTextBox.Text = "Why a new class?";
+                DialogDriver.Click(write.CommentButton);
+                ClickAction(mrWindow, PlasticLocalization.Name.EditButton);
+                ConversationCommentPanel comment = mrWindow.GetLogicalDescendants().OfType<ConversationCommentPanel>().Single();
+                comment.GetLogicalDescendants().OfType<EditCommentPanel>().Single()
+                    .GetLogicalDescendants().OfType<RichTextBox>().Single().Text = "Why a class?";
+                DialogDriver.Click(comment.GetLogicalDescendants().OfType<Button>().Single(
+                    b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.SaveButton)));
+                Assert.Equal("Why a class?", StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single().Text);
+
+                ClickAction(mrWindow, PlasticLocalization.Name.Deletelabel);
+                Assert.Empty(StandInServer.Store.Load(fixture.RepSpec).ReviewComments);
+                Assert.Empty(mrWindow.GetLogicalDescendants().OfType<ConversationCommentPanel>());
+
+                write.ConvertToDraftMenuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                DialogDriver.RunPendingWork();
+                Assert.Equal(MergeRequestStatus.Draft, Load(fixture, review).MergeRequestStatus);
+                write.MarkAsOpenSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+                DialogDriver.RunPendingWork();
+                write.CloseMergeRequestSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+                DialogDriver.RunPendingWork();
+                Assert.Equal(MergeRequestStatus.Closed, Load(fixture, review).MergeRequestStatus);
+                DialogDriver.Click(write.ReopenMergeRequestButton);
+
+                Assert.Equal(MergeRequestStatus.Open, Load(fixture, review).MergeRequestStatus);
+                Assert.Equal(
+                    new[] { "bob opened the merge request", "alice marked the merge request as not ready",
+                        "alice marked the merge request as ready", "alice blocked the merge request",
+                        "alice marked the merge request as not ready" },
+                    Timeline(mrWindow));
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void ReviewersAreAddedAskedAgainAndRemovedFromTheWindow()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = CreateAsBob(fixture, "carol");
+                StandInServer.Reviews.SetReviewerStatus(fixture.RepSpec, review.Id, "carol", CodeReviewStatus.Approved, null);
+                PlasticWindow window = OpenWorkspaceWindow(fixture);
+                MergeRequestWindow mrWindow = Open(window, fixture, review);
+                ReviewersPanel reviewers = mrWindow.GetLogicalDescendants().OfType<ReviewersPanel>().Single();
+
+                AnswerUserPicker(mrWindow, "alice", 0);
+                DialogDriver.Click(reviewers.AddReviewerButton);
+                Assert.Equal(new[] { "carol", "alice" }, Rows(reviewers).Select(r => r.Reviewer.Data));
+
+                DialogDriver.Click(Rows(reviewers).First().ReRequestReviewButton);
+                Assert.Equal(CodeReviewStatus.Pending, Load(fixture, review).Reviewers.First().Status);
+                DialogDriver.Click(Rows(reviewers).First().DeleteButton);
+
+                Assert.Equal(new[] { "alice" }, Load(fixture, review).Reviewers.Select(r => r.Reviewer.Data));
+                Assert.Equal(new[] { "alice" }, Rows(reviewers).Select(r => r.Reviewer.Data));
+                Assert.Equal(
+                    new[] { "bob opened the merge request", "bob requested a review from carol",
+                        "carol set the review status to approved", "alice requested a review from themselves",
+                        "alice requested a review from carol" },
+                    Timeline(mrWindow));
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        static void ClickAction(MergeRequestWindow mrWindow, PlasticLocalization.Name action)
+        {
+            CommentActionsButton actions = mrWindow.GetLogicalDescendants().OfType<ConversationCommentPanel>().Single()
+                .GetLogicalDescendants().OfType<CommentActionsButton>().Single();
+            ((MenuFlyout)actions.GetLogicalDescendants().OfType<AppUiFramework.Controls.DropDownButton>().Single().Flyout)
+                .Items.OfType<MenuItem>().Single(m => m.Header as string == PlasticLocalization.GetString(action))
+                .RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            DialogDriver.RunPendingWork();
+        }
+
+        static List<string> Timeline(MergeRequestWindow mrWindow)
+        {
+            return mrWindow.GetLogicalDescendants().OfType<TimelineCommentPanel>()
+                .Select(p => string.Concat(p.CommentLabel.Inlines.OfType<Run>().Select(r => r.Text))).ToList()
+                .Select(t => t.Substring(0, t.LastIndexOf(" just now", System.StringComparison.OrdinalIgnoreCase) < 0 ?
+                    t.Length : t.LastIndexOf(" just now", System.StringComparison.OrdinalIgnoreCase))).ToList();
+        }
+
+        static List<ReviewersPanel.ReviewerPanel> Rows(ReviewersPanel reviewers)
+        {
+            return reviewers.GetLogicalDescendants().OfType<ReviewersPanel.ReviewerPanel>().ToList();
+        }
+
+        // Picks the user in the user picker the window opens, from inside its modal loop.
+        static void AnswerUserPicker(Window owner, string user, int tries)
+        {
+            Dispatcher.UIThread.Post(() =>
+            {
+                SelectUserGroupDialog dialog = owner.OwnedWindows.OfType<SelectUserGroupDialog>().FirstOrDefault();
+
+                if (dialog == null)
+                {
+                    if (tries < 200)
+                        AnswerUserPicker(owner, user, tries + 1);
+                    return;
+                }
+
+                ((SelectUserGroupPopupItem.IItemActions)dialog.GetLogicalDescendants()
+                    .OfType<SelectUserGroupPopup>().Single()).ToggleUser(new SecurityMember(user, false), true);
+            }, DispatcherPriority.Background);
+        }
+
+        static ReviewInfo Load(MergeRequestFixture fixture, ReviewInfo review)
+        {
+            return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == review.Id);
         }
 
         static ReviewInfo CreateAsBob(MergeRequestFixture fixture, params string[] reviewers)
