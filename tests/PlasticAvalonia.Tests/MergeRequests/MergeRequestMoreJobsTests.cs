@@ -13,14 +13,19 @@ using Xunit;
 
 using AppUiFramework.Controls.RichTextBox;
 using AppUiFramework.Theme;
+using Codice.Client.Common;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 
+using PlasticAvalonia.Tests.Merge;
 using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.WorkspaceWindow.Security;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails;
@@ -152,6 +157,38 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     Timeline(mrWindow));
                 mrWindow.Close();
                 window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheCreateDialogOfABranchWithAnOpenRequestClosesIt()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                BranchInfo task = StandInServer.Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                ReviewInfo review = StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch, task.Id,
+                    Plastic.API.GetBranchInfo(fixture.RepSpec, "/main").Id, true, MergeRequestStatus.Open,
+                    new List<SEID>());
+                PlasticWindow window = MergeViewJobTests.OpenWorkspace(fixture, ViewType.BranchesView);
+                fixture.CloseOnDispose(window);
+                BranchesView view = (BranchesView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                view.Table.RowSelection.Select(new IndexPath(1));
+
+                view.CreateMergeRequest();
+                DialogDriver.WaitFor(() => window.OwnedWindows.OfType<CreateMergeRequestDialog>().Any());
+                CreateMergeRequestDialog dialog = window.OwnedWindows.OfType<CreateMergeRequestDialog>().Single();
+                DialogDriver.WaitFor(() => dialog.ExistingMergeRequestPanel.IsVisible);
+                SplitButton create = dialog.GetLogicalDescendants().OfType<SplitButton>().First();
+                Assert.False(create.IsEnabled);
+
+                fixture.QuestionAnswer = GuiMessage.GuiMessageResponseButton.Positive;
+                dialog.ExistingMergeRequestPanel.CloseMenuItem.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(MergeRequestStatus.Closed, StandInServer.Store.Load(fixture.RepSpec).Reviews.Single().MergeRequestStatus);
+                Assert.True(create.IsEnabled);
+                dialog.Close();
             }
         }
 
