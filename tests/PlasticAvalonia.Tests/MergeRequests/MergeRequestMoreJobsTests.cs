@@ -23,6 +23,7 @@ using PlasticAvalonia.Tests.Merge;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.WorkspaceWindow.Security;
+using PlasticAvalonia.WorkspaceWindow.Views;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches.Dialogs;
@@ -189,6 +190,41 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal(MergeRequestStatus.Closed, StandInServer.Store.Load(fixture.RepSpec).Reviews.Single().MergeRequestStatus);
                 Assert.True(create.IsEnabled);
                 dialog.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheWindowSubscribesTheUserAndSetsAnAttributeOfTheBranch()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                StandInServer.Repository.CreateAttributeType(fixture.RepSpec, "status", null);
+                ReviewInfo review = CreateAsBob(fixture);
+                PlasticWindow window = OpenWorkspaceWindow(fixture);
+                MergeRequestWindow mrWindow = Open(window, fixture, review);
+
+                DialogDriver.Click(mrWindow.GetLogicalDescendants().OfType<EmailSubscriptionStatusPanel>().Single()
+                    .GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string ==
+                        PlasticLocalization.GetString(PlasticLocalization.Name.Subscribe)));
+                Assert.NotNull(StandInServer.Reviews.GetSubscription(fixture.RepSpec, review.Id, "alice"));
+
+                DialogDriver.Click(mrWindow.GetLogicalDescendants().OfType<RepObjectAttributesPanel>().Single()
+                    .GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string ==
+                        PlasticLocalization.GetString(PlasticLocalization.Name.AttributeAddButton)));
+                DialogDriver.WaitFor(() => mrWindow.OwnedWindows.OfType<ApplyAttributeDialog>().Any());
+                ApplyAttributeDialog dialog = mrWindow.OwnedWindows.OfType<ApplyAttributeDialog>().Single();
+                DialogDriver.RunPendingWork();
+                dialog.AttributesComboBox.SelectedIndex = 0;
+                dialog.ValueEntry.Text = "ready";
+                DialogDriver.Click(dialog.OkButton);
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal("ready", Plastic.API.GetAttributeRealizations(fixture.RepSpec, fixture.TaskBranch.Id).Single().Value);
+                Assert.Contains(mrWindow.GetLogicalDescendants().OfType<RepObjectAttributesPanel>().Single()
+                    .GetLogicalDescendants().OfType<AttributePanel>(), a => a.ValueField.Text == "ready");
+                mrWindow.Close();
+                window.Close();
             }
         }
 
