@@ -238,12 +238,12 @@ namespace PlasticAvalonia.Tests.MergeRequests
             DialogDriver.RunPendingWork();
         }
 
+        // The timeline's sentences, without the time each ends with.
         static List<string> Timeline(MergeRequestWindow mrWindow)
         {
             return mrWindow.GetLogicalDescendants().OfType<TimelineCommentPanel>()
-                .Select(p => string.Concat(p.CommentLabel.Inlines.OfType<Run>().Select(r => r.Text))).ToList()
-                .Select(t => t.Substring(0, t.LastIndexOf(" just now", System.StringComparison.OrdinalIgnoreCase) < 0 ?
-                    t.Length : t.LastIndexOf(" just now", System.StringComparison.OrdinalIgnoreCase))).ToList();
+                .Select(p => string.Concat(p.CommentLabel.Inlines.OfType<Run>().SkipLast(1).Select(r => r.Text)))
+                .ToList();
         }
 
         static List<ReviewersPanel.ReviewerPanel> Rows(ReviewersPanel reviewers)
