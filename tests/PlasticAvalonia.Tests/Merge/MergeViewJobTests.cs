@@ -99,7 +99,7 @@ namespace PlasticAvalonia.Tests.Merge
             }
         }
 
-        static void Select(MergeView view, string path)
+        internal static void Select(MergeView view, string path)
         {
             // Laid out as on screen, so that the tree has its rows.
             view.UpdateLayout();

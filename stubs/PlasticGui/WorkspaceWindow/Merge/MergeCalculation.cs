@@ -83,15 +83,15 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 data.Shelves.Find(c => c.ChangesetId == sourceChangesetId) : null;
             if (shelve != null)
                 ancestorId = shelve.ParentId;
+            else if (mergeType == EnumMergeType.ChangesetSubtractive)
+            {
+                ancestorId = sourceChangesetId;
+                sourceTreeId = intervalStartId >= 0 ? intervalStartId : parentId;
+            }
             else if (intervalStartId >= 0)
                 ancestorId = intervalStartId;
             else if (mergeType == EnumMergeType.ChangesetCherryPick)
                 ancestorId = parentId;
-            else if (mergeType == EnumMergeType.ChangesetSubtractive)
-            {
-                ancestorId = sourceChangesetId;
-                sourceTreeId = parentId;
-            }
             else if (parameters != null && parameters.Strategy == MergeStrategy.UBaseMerge &&
                 parameters.AncestorSpec != null)
                 ancestorId = parameters.AncestorSpec.csNumber;
@@ -285,6 +285,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
             switch (mergeType)
             {
                 case EnumMergeType.ChangesetCherryPick:
+                case EnumMergeType.IntervalCherryPick:
                     return Merges.CHERRYPICK_LINK;
                 case EnumMergeType.ChangesetSubtractive:
                     return Merges.SUBTRACTIVE_LINK;
