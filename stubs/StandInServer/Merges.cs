@@ -1,6 +1,7 @@
-// Stand-in server: a merge's common ancestor in the changeset graph (parents and merge links) and the changes and conflicts between three trees.
+// Stand-in server: a merge's common ancestor in the changeset graph (parents and merge links), the moves on each side since it, and the changes and conflicts between three trees.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Codice.Client.Common;
 using Codice.CM.Common;
@@ -15,7 +16,12 @@ namespace StandInServer
         FileConflict,
         AddedInBoth,
         DeletedChanged,
-        ChangedDeleted
+        ChangedDeleted,
+        MoveDelete,
+        DivergentMove,
+        MovedEvilTwin,
+        MoveAdd,
+        AddMove
     }
 
     /// <summary>
@@ -29,6 +35,10 @@ namespace StandInServer
         public string BaseHash { get; set; }
         public string SourceHash { get; set; }
         public string DestinationHash { get; set; }
+        // where the ancestor had an item moved on one side and deleted or moved elsewhere on the other
+        public string BasePath { get; set; }
+        // where the destination has the item when it moved it elsewhere than the source did
+        public string DestinationPath { get; set; }
     }
 
     public static class Merges
@@ -101,6 +111,107 @@ namespace StandInServer
                     DestinationHash = destinationHash
                 });
             }
+            return result;
+        }
+
+        /// <summary>
+        /// As Calculate, with the moves each contributor made since the ancestor (old path ->
+        /// new path): a move the other side also moved elsewhere, or deleted, conflicts in place
+        /// of the addition the move looks like; an item moved onto one the other side added or
+        /// moved there too conflicts as such.
+        /// </summary>
+        public static List<MergeItem> Calculate(
+            IDictionary<string, string> baseTree,
+            IDictionary<string, string> sourceTree,
+            IDictionary<string, string> destinationTree,
+            IDictionary<string, string> sourceMoves,
+            IDictionary<string, string> destinationMoves)
+        {
+            List<MergeItem> result = Calculate(baseTree, sourceTree, destinationTree);
+
+            foreach (KeyValuePair<string, string> move in sourceMoves)
+            {
+                string destinationPath;
+                destinationMoves.TryGetValue(move.Key, out destinationPath);
+
+                if (destinationPath != null && destinationPath != move.Value ||
+                    destinationPath == null && baseTree.ContainsKey(move.Key) &&
+                    !destinationTree.ContainsKey(move.Key))
+                {
+                    result.RemoveAll(i => i.Path == move.Value);
+                    result.Add(new MergeItem
+                    {
+                        Path = move.Value,
+                        Kind = destinationPath == null ? MergeItemKind.MoveDelete : MergeItemKind.DivergentMove,
+                        BaseHash = GetFileHash(baseTree, move.Key),
+                        SourceHash = GetFileHash(sourceTree, move.Value),
+                        DestinationHash = destinationPath == null ? null : GetFileHash(destinationTree, destinationPath),
+                        BasePath = move.Key,
+                        DestinationPath = destinationPath
+                    });
+                }
+
+                MarkMovedOnto(result, move.Value,
+                    destinationMoves.Values.Contains(move.Value) ? MergeItemKind.MovedEvilTwin : MergeItemKind.MoveAdd);
+            }
+
+            foreach (KeyValuePair<string, string> move in destinationMoves)
+            {
+                if (!sourceMoves.ContainsKey(move.Key) && baseTree.ContainsKey(move.Key) &&
+                    !sourceTree.ContainsKey(move.Key))
+                    result.Add(new MergeItem
+                    {
+                        Path = move.Value,
+                        Kind = MergeItemKind.MoveDelete,
+                        BaseHash = GetFileHash(baseTree, move.Key),
+                        DestinationHash = GetFileHash(destinationTree, move.Value),
+                        BasePath = move.Key
+                    });
+
+                MarkMovedOnto(result, move.Value, MergeItemKind.AddMove);
+            }
+
+            result.Sort((a, b) => string.CompareOrdinal(a.Path, b.Path));
+            return result;
+        }
+
+        static void MarkMovedOnto(List<MergeItem> items, string path, MergeItemKind kind)
+        {
+            MergeItem item = items.Find(i => i.Path == path && i.Kind == MergeItemKind.AddedInBoth);
+            if (item != null)
+                item.Kind = kind;
+        }
+
+        /// <summary>
+        /// The moves the changesets after the ancestor up to the tip made, following parents:
+        /// each item's path in the ancestor -> its path at the tip.
+        /// </summary>
+        public static Dictionary<string, string> GetMoves(RepositoryData data, long ancestorId, long tipId)
+        {
+            List<long> changesets = new List<long>();
+            ChangesetInfo changeset = data.Changesets.Find(c => c.ChangesetId == tipId);
+            while (changeset != null && changeset.ChangesetId > ancestorId)
+            {
+                changesets.Insert(0, changeset.ChangesetId);
+                changeset = data.Changesets.Find(c => c.ChangesetId == changeset.ParentId);
+            }
+
+            Dictionary<string, string> result = new Dictionary<string, string>();
+            foreach (long id in changesets)
+            {
+                Dictionary<string, string> moves;
+                if (!data.Moves.TryGetValue(id, out moves))
+                    continue;
+
+                foreach (KeyValuePair<string, string> move in moves)
+                {
+                    string original = result.FirstOrDefault(m => m.Value == move.Key).Key ?? move.Key;
+                    result[original] = move.Value;
+                }
+            }
+
+            foreach (string path in result.Where(m => m.Key == m.Value).Select(m => m.Key).ToList())
+                result.Remove(path);
             return result;
         }
 

@@ -26,6 +26,9 @@ namespace StandInServer
         public Dictionary<long, SortedDictionary<string, string>> ShelveTrees { get; set; } =
             new Dictionary<long, SortedDictionary<string, string>>();
         public List<MergeLinkData> MergeLinks { get; set; } = new List<MergeLinkData>();
+        // changeset id -> the paths it moved: old path -> new path
+        public Dictionary<long, Dictionary<string, string>> Moves { get; set; } =
+            new Dictionary<long, Dictionary<string, string>>();
         public List<LockData> Locks { get; set; } = new List<LockData>();
         // patterns of the files that are locked when checked out
         public List<string> LockRules { get; set; } = new List<string>();

@@ -574,6 +574,10 @@ namespace StandInServer
                 data.Trees[changeset.ChangesetId] = tree;
                 branch.Changeset = changeset.ChangesetId;
 
+                if (changes.Any(c => c.OldPath != null))
+                    data.Moves[changeset.ChangesetId] = changes.Where(c => c.OldPath != null)
+                        .ToDictionary(c => c.OldPath, c => c.Path);
+
                 foreach (MergeLinkData link in metadata.PendingMergeLinks)
                 {
                     link.DestinationChangesetId = changeset.ChangesetId;

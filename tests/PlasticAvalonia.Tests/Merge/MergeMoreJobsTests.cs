@@ -246,27 +246,118 @@ namespace PlasticAvalonia.Tests.Merge
             }
         }
 
-        // /main/task and then /main change the file from the fixture's changeset (add it when
-        // new, delete it for null); the workspace stays on /main.
-        static void Diverge(WorkspaceFixture fixture, string file, string onTask, string onMain)
+        [AvaloniaFact]
+        public void MoveDeleteIsResolvedByKeepingTheSourceMove()
         {
-            Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
-            Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
-            CheckinChange(fixture, file, onTask);
-            Workspaces.SwitchToBranch(fixture.WkInfo, "/main");
-            CheckinChange(fixture, file, onMain);
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Diverge(fixture, Move(fixture, "a.txt", "c.txt"), Change(fixture, "a.txt", null));
+                MergeView view = MergeTask(fixture);
+
+                DirectoryConflictResolutionPanel panel = SelectDirectoryConflict(view, "/c.txt",
+                    PlasticLocalization.Name.MoveDeleteConflictTitle, PlasticLocalization.Name.DirectoryConflictKeepSourceAction);
+                DialogDriver.Click(panel.ResolveDirectoryConflictButton);
+
+                Assert.Equal("first\n", fixture.ReadFile("c.txt"));
+                Assert.Equal("0/1", view.SummaryPanel.PendingDirectoryConflictsTextBlock.Text);
+                Assert.Empty(fixture.Messages);
+            }
         }
 
-        static void CheckinChange(WorkspaceFixture fixture, string file, string content)
+        [AvaloniaFact]
+        public void DivergentMoveIsResolvedByMovingTheItemWhereTheSourceDid()
         {
-            bool existed = File.Exists(fixture.GetPath(file));
-            if (content == null)
-                File.Delete(fixture.GetPath(file));
-            else
-                fixture.WriteFile(file, content);
-            if (content != null && !existed)
-                Workspaces.Add(fixture.WkInfo, new[] { fixture.GetPath(file) });
-            Workspaces.Checkin(fixture.WkInfo, null, file);
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Diverge(fixture, Move(fixture, "a.txt", "b.txt"), Move(fixture, "a.txt", "c.txt"));
+                MergeView view = MergeTask(fixture);
+
+                DirectoryConflictResolutionPanel panel = SelectDirectoryConflict(view, "/b.txt",
+                    PlasticLocalization.Name.DivergentMoveConflictTitle, PlasticLocalization.Name.DirectoryConflictKeepSourceAction);
+                DialogDriver.Click(panel.ResolveDirectoryConflictButton);
+
+                Assert.Equal("first\n", fixture.ReadFile("b.txt"));
+                Assert.False(File.Exists(fixture.GetPath("c.txt")));
+                Assert.Equal("0/1", view.SummaryPanel.PendingDirectoryConflictsTextBlock.Text);
+                Assert.Empty(fixture.Messages);
+            }
+        }
+
+        [AvaloniaFact]
+        public void MovedEvilTwinIsResolvedByRenamingTheWorkspaceItem()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Change(fixture, "d.txt", "d\n")();
+                Workspaces.Checkin(fixture.WkInfo, null, "d");
+                Diverge(fixture, Move(fixture, "a.txt", "c.txt"), Move(fixture, "d.txt", "c.txt"));
+                MergeView view = MergeTask(fixture);
+
+                DirectoryConflictResolutionPanel panel = SelectDirectoryConflict(view, "/c.txt",
+                    PlasticLocalization.Name.MovedEvilTwinConflictTitle, PlasticLocalization.Name.DirectoryConflictRenameAction);
+                DialogDriver.Click(panel.ResolveDirectoryConflictButton);
+
+                Assert.Equal("first\n", fixture.ReadFile("c.txt"));
+                Assert.Equal("d\n", fixture.ReadFile("c-dst.txt"));
+                Assert.Equal("0/1", view.SummaryPanel.PendingDirectoryConflictsTextBlock.Text);
+                Assert.Empty(fixture.Messages);
+            }
+        }
+
+        [AvaloniaFact]
+        public void MoveAddIsResolvedByKeepingTheWorkspaceItem()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Diverge(fixture, Move(fixture, "a.txt", "c.txt"), Change(fixture, "c.txt", "added\n"));
+                MergeView view = MergeTask(fixture);
+
+                DirectoryConflictResolutionPanel panel = SelectDirectoryConflict(view, "/c.txt",
+                    PlasticLocalization.Name.MoveAddConflictTitle, PlasticLocalization.Name.DirectoryConflictKeepDestinationAction);
+                DialogDriver.Click(panel.ResolveDirectoryConflictButton);
+
+                Assert.Equal("added\n", fixture.ReadFile("c.txt"));
+                Assert.Equal("0/1", view.SummaryPanel.PendingDirectoryConflictsTextBlock.Text);
+                Assert.Empty(fixture.Messages);
+            }
+        }
+
+        // /main/task and then /main change the file from /main's head (add it when new, delete
+        // it for null); the workspace stays on /main.
+        static void Diverge(WorkspaceFixture fixture, string file, string onTask, string onMain)
+        {
+            Diverge(fixture, Change(fixture, file, onTask), Change(fixture, file, onMain));
+        }
+
+        static void Diverge(WorkspaceFixture fixture, Action onTask, Action onMain)
+        {
+            Repository.CreateBranch(fixture.RepSpec, "/main/task",
+                Plastic.API.GetBranchInfo(fixture.RepSpec, "/main").Changeset, null);
+            Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+            onTask();
+            Workspaces.Checkin(fixture.WkInfo, null, "task");
+            Workspaces.SwitchToBranch(fixture.WkInfo, "/main");
+            onMain();
+            Workspaces.Checkin(fixture.WkInfo, null, "main");
+        }
+
+        static Action Change(WorkspaceFixture fixture, string file, string content)
+        {
+            return () =>
+            {
+                bool existed = File.Exists(fixture.GetPath(file));
+                if (content == null)
+                    File.Delete(fixture.GetPath(file));
+                else
+                    fixture.WriteFile(file, content);
+                if (content != null && !existed)
+                    Workspaces.Add(fixture.WkInfo, new[] { fixture.GetPath(file) });
+            };
+        }
+
+        static Action Move(WorkspaceFixture fixture, string from, string to)
+        {
+            return () => Workspaces.Move(fixture.WkInfo, fixture.GetPath(from), fixture.GetPath(to));
         }
 
         static MergeView MergeTask(WorkspaceFixture fixture)

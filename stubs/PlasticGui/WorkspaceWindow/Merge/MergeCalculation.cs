@@ -109,7 +109,9 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 Merges.Calculate(
                     Merges.GetTree(data, ancestorId),
                     shelve != null ? GetShelveTree(data, shelve) : Merges.GetTree(data, sourceTreeId),
-                    Merges.GetTree(data, destinationId)),
+                    Merges.GetTree(data, destinationId),
+                    shelve != null ? new Dictionary<string, string>() : Merges.GetMoves(data, ancestorId, sourceTreeId),
+                    Merges.GetMoves(data, ancestorId, destinationId)),
                 repSpec,
                 data.Changesets.Find(c => c.ChangesetId == ancestorId),
                 shelve ?? data.Changesets.Find(c => c.ChangesetId == sourceTreeId),
@@ -222,8 +224,8 @@ namespace PlasticGui.WorkspaceWindow.Merge
         }
 
         /// <summary>
-        /// Keeping the source brings its operation into the workspace (its content, or the
-        /// deletion); keeping the destination leaves the workspace as it is; a rename moves the
+        /// Keeping the source brings its operation into the workspace (its content, its move,
+        /// or the deletion); keeping the destination leaves the workspace as it is; a rename moves the
         /// destination's item to the new name beside it and brings the source's under the old
         /// one. Skipped conflicts stay pending.
         /// </summary>
@@ -259,6 +261,16 @@ namespace PlasticGui.WorkspaceWindow.Merge
 
         void KeepSource(WorkspaceInfo wkInfo, MergeItem item, string localPath)
         {
+            // An item both moved goes where the source moved it.
+            string destinationLocalPath = item.DestinationPath == null ? null :
+                Workspaces.ToLocalPath(wkInfo.ClientPath, item.DestinationPath);
+            if (destinationLocalPath != null && File.Exists(destinationLocalPath))
+            {
+                Workspaces.Move(wkInfo, destinationLocalPath, localPath);
+                WriteContent(localPath, item.SourceHash);
+                return;
+            }
+
             if (item.SourceHash == null)
             {
                 if (File.Exists(localPath))

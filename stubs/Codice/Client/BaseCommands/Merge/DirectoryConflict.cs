@@ -1,4 +1,4 @@
-// Stands in for the client library's directory conflict: an item added by both contributors, or deleted by one and changed by the other.
+// Stands in for the client library's directory conflict: an item added by both contributors, deleted by one and changed or moved by the other, moved by both, or moved onto another.
 using Codice.CM.Common;
 using StandInServer;
 
@@ -7,8 +7,8 @@ namespace Codice.Client.BaseCommands.Merge
     public class DirectoryConflict
     {
         /// <summary>
-        /// The stand-in server keeps no item identities, so it finds no moves: the move kinds
-        /// never come from its merges.
+        /// The stand-in server moves files only, so no cycle of directory moves comes from its
+        /// merges.
         /// </summary>
         public enum ConflictType
         {
@@ -41,9 +41,13 @@ namespace Codice.Client.BaseCommands.Merge
         {
             mItem = item;
             SrcDiff = new ConflictContributorDiff(item.Path, srcRevision, baseRevision);
-            DstDiff = new ConflictContributorDiff(item.Path, dstRevision, baseRevision);
+            DstDiff = new ConflictContributorDiff(item.DestinationPath ?? item.Path, dstRevision, baseRevision);
             Type = item.Kind == MergeItemKind.AddedInBoth ? ConflictType.EvilTwin :
                 item.Kind == MergeItemKind.DeletedChanged ? ConflictType.DeleteChange :
+                item.Kind == MergeItemKind.MoveDelete ? ConflictType.MoveDelete :
+                item.Kind == MergeItemKind.DivergentMove ? ConflictType.DivergentMove :
+                item.Kind == MergeItemKind.MovedEvilTwin ? ConflictType.MovedEvilTwin :
+                item.Kind == MergeItemKind.MoveAdd || item.Kind == MergeItemKind.AddMove ? ConflictType.MoveAdd :
                 ConflictType.ChangeDelete;
         }
 

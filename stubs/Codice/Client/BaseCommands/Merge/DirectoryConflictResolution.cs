@@ -3,6 +3,7 @@ using System.IO;
 
 using Codice.CM.Common.Mount;
 using PlasticGui;
+using StandInServer;
 
 namespace Codice.Client.BaseCommands.Merge
 {
@@ -37,8 +38,8 @@ namespace Codice.Client.BaseCommands.Merge
     public static class DirectoryConflictResolutionInfo
     {
         /// <summary>
-        /// An item added on both sides can be renamed on the destination to keep both; the
-        /// other kinds keep one contributor's operation. The first action is the proposed one.
+        /// An item added or moved to the same name on both sides can be renamed on the
+        /// destination to keep both; the other kinds keep one contributor's operation. The first action is the proposed one.
         /// </summary>
         public static void FromDirectoryConflict(
             MountPointWithPath mount,
@@ -47,7 +48,7 @@ namespace Codice.Client.BaseCommands.Merge
             out DirectoryConflictUserInfo conflictUserInfo,
             out DirectoryConflictAction[] conflictActions)
         {
-            string path = mount == null ? conflict.Path : mount.GetFullCmPath(conflict.Path);
+            string path = GetPath(mount, conflict.Path);
 
             conflictUserInfo = new DirectoryConflictUserInfo();
             DirectoryConflictAction keepSource = new DirectoryConflictAction(
@@ -73,6 +74,45 @@ namespace Codice.Client.BaseCommands.Merge
                             PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictRenameAction)),
                         keepSource,
                         keepDestination };
+                    return;
+                case DirectoryConflict.ConflictType.MovedEvilTwin:
+                case DirectoryConflict.ConflictType.MoveAdd:
+                    bool bIsMovedEvilTwin = conflict.Type == DirectoryConflict.ConflictType.MovedEvilTwin;
+                    conflictUserInfo.ConflictTitle = PlasticLocalization.GetString(bIsMovedEvilTwin ?
+                        PlasticLocalization.Name.MovedEvilTwinConflictTitle : PlasticLocalization.Name.MoveAddConflictTitle);
+                    conflictUserInfo.ConflictExplanation = PlasticLocalization.GetString(bIsMovedEvilTwin ?
+                        PlasticLocalization.Name.MovedEvilTwinConflictExplanation : PlasticLocalization.Name.MoveAddConflictExplanation);
+                    conflictUserInfo.SourceOperation = GetOperation(
+                        bIsMovedEvilTwin || conflict.Item.Kind == MergeItemKind.MoveAdd ?
+                            PlasticLocalization.Name.DirectoryConflictMovedHereOperation :
+                            PlasticLocalization.Name.DirectoryConflictAddedOperation, path);
+                    conflictUserInfo.DestinationOperation = GetOperation(
+                        bIsMovedEvilTwin || conflict.Item.Kind == MergeItemKind.AddMove ?
+                            PlasticLocalization.Name.DirectoryConflictMovedHereOperation :
+                            PlasticLocalization.Name.DirectoryConflictAddedOperation, path);
+                    conflictActions = new DirectoryConflictAction[] {
+                        new DirectoryConflictAction(
+                            DirectoryConflictResolveActions.Rename,
+                            PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictRenameAction)),
+                        keepSource,
+                        keepDestination };
+                    return;
+                case DirectoryConflict.ConflictType.MoveDelete:
+                case DirectoryConflict.ConflictType.DivergentMove:
+                    bool bIsMoveDelete = conflict.Type == DirectoryConflict.ConflictType.MoveDelete;
+                    string basePath = GetPath(mount, conflict.Item.BasePath);
+                    conflictUserInfo.ConflictTitle = PlasticLocalization.GetString(bIsMoveDelete ?
+                        PlasticLocalization.Name.MoveDeleteConflictTitle : PlasticLocalization.Name.DivergentMoveConflictTitle);
+                    conflictUserInfo.ConflictExplanation = PlasticLocalization.GetString(bIsMoveDelete ?
+                        PlasticLocalization.Name.MoveDeleteConflictExplanation : PlasticLocalization.Name.DivergentMoveConflictExplanation);
+                    conflictUserInfo.SourceOperation = conflict.Item.SourceHash == null ?
+                        GetOperation(PlasticLocalization.Name.DirectoryConflictDeletedOperation, basePath) :
+                        PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictMovedOperation, basePath, path);
+                    conflictUserInfo.DestinationOperation = conflict.Item.DestinationHash == null ?
+                        GetOperation(PlasticLocalization.Name.DirectoryConflictDeletedOperation, basePath) :
+                        PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictMovedOperation,
+                            basePath, GetPath(mount, conflict.DstDiff.Path));
+                    conflictActions = new DirectoryConflictAction[] { keepSource, keepDestination };
                     return;
                 case DirectoryConflict.ConflictType.DeleteChange:
                     conflictUserInfo.ConflictTitle = PlasticLocalization.GetString(
@@ -111,6 +151,11 @@ namespace Codice.Client.BaseCommands.Merge
         {
             string name = GetOldItemName(conflict);
             return Path.GetFileNameWithoutExtension(name) + "-" + suffix + Path.GetExtension(name);
+        }
+
+        static string GetPath(MountPointWithPath mount, string path)
+        {
+            return mount == null ? path : mount.GetFullCmPath(path);
         }
 
         static string GetOperation(PlasticLocalization.Name name, string path)
