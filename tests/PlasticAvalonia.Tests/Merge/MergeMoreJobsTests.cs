@@ -274,6 +274,10 @@ namespace PlasticAvalonia.Tests.Merge
 
                 DirectoryConflictResolutionPanel panel = SelectDirectoryConflict(view, "/b.txt",
                     PlasticLocalization.Name.DivergentMoveConflictTitle, PlasticLocalization.Name.DirectoryConflictKeepSourceAction);
+                ContextMenu menu = OpenMergeViewMenu(view);
+                Assert.Equal(new[] { PlasticLocalization.GetString(PlasticLocalization.Name.ViewSourceMenuItem) },
+                    AllItems(menu.Items).Select(i => i.Header as string));
+                menu.Close();
                 DialogDriver.Click(panel.ResolveDirectoryConflictButton);
 
                 Assert.Equal("first\n", fixture.ReadFile("b.txt"));
@@ -384,16 +388,9 @@ namespace PlasticAvalonia.Tests.Merge
             return panel;
         }
 
-        // Right-clicks the merge view's tree, so that its menu for the selection opens.
         static void ClickMergeViewMenuItem(MergeView view, string header)
         {
-            ContextMenu opened = null;
-            using (MenuBase.OpenedEvent.AddClassHandler(
-                typeof(ContextMenu), (sender, e) => opened = (ContextMenu)sender))
-            {
-                view.Table.RaiseEvent(new ContextRequestedEventArgs());
-                DialogDriver.RunPendingWork();
-            }
+            ContextMenu opened = OpenMergeViewMenu(view);
             MenuItem item = AllItems(opened.Items).First(i => i.Header as string == header);
             opened.Close();
             Assert.True(item.IsEnabled);
@@ -460,6 +457,19 @@ namespace PlasticAvalonia.Tests.Merge
             Assert.True(item.IsEnabled);
             item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
             DialogDriver.RunPendingWork();
+        }
+
+        // Right-clicks the merge view's tree, so that its menu for the selection opens.
+        static ContextMenu OpenMergeViewMenu(MergeView view)
+        {
+            ContextMenu opened = null;
+            using (MenuBase.OpenedEvent.AddClassHandler(
+                typeof(ContextMenu), (sender, e) => opened = (ContextMenu)sender))
+            {
+                view.Table.RaiseEvent(new ContextRequestedEventArgs());
+                DialogDriver.RunPendingWork();
+            }
+            return opened;
         }
 
         static IEnumerable<MenuItem> AllItems(IEnumerable items)
