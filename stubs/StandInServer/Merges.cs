@@ -118,7 +118,8 @@ namespace StandInServer
         /// As Calculate, with the moves each contributor made since the ancestor (old path ->
         /// new path): a move the other side also moved elsewhere, or deleted, conflicts in place
         /// of the addition the move looks like; an item moved onto one the other side added or
-        /// moved there too conflicts as such.
+        /// moved there too conflicts as such; a change the other side made to an item one side
+        /// only moved goes where it moved.
         /// </summary>
         public static List<MergeItem> Calculate(
             IDictionary<string, string> baseTree,
@@ -153,6 +154,15 @@ namespace StandInServer
 
                 MarkMovedOnto(result, move.Value,
                     destinationMoves.Values.Contains(move.Value) ? MergeItemKind.MovedEvilTwin : MergeItemKind.MoveAdd);
+
+                // Moved here and changed there: the change goes where the item moved.
+                MergeItem changed = result.Find(i => i.Path == move.Key && i.Kind == MergeItemKind.DeletedChanged);
+                MergeItem added = result.Find(i => i.Path == move.Value && i.Kind == MergeItemKind.Added);
+                if (changed != null && added != null && added.SourceHash == changed.BaseHash)
+                {
+                    changed.Kind = MergeItemKind.Deleted;
+                    added.SourceHash = changed.DestinationHash;
+                }
             }
 
             foreach (KeyValuePair<string, string> move in destinationMoves)
@@ -169,6 +179,14 @@ namespace StandInServer
                     });
 
                 MarkMovedOnto(result, move.Value, MergeItemKind.AddMove);
+
+                MergeItem changed = result.Find(i => i.Path == move.Key && i.Kind == MergeItemKind.ChangedDeleted);
+                if (changed != null && GetFileHash(destinationTree, move.Value) == changed.BaseHash)
+                {
+                    changed.Path = move.Value;
+                    changed.Kind = MergeItemKind.Changed;
+                    changed.DestinationHash = changed.BaseHash;
+                }
             }
 
             result.Sort((a, b) => string.CompareOrdinal(a.Path, b.Path));

@@ -326,6 +326,20 @@ namespace PlasticAvalonia.Tests.Merge
             }
         }
 
+        [AvaloniaFact]
+        public void MoveOnTheSourceTakesTheDestinationsChangeWithoutAConflict()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Diverge(fixture, Move(fixture, "a.txt", "b.txt"), Change(fixture, "a.txt", "main\n"));
+                PlasticWindow window = (PlasticWindow)TopLevel.GetTopLevel(MergeTask(fixture));
+
+                ProcessAll(window, fixture);
+                Assert.Equal("main\n", fixture.ReadFile("b.txt"));
+                Assert.False(File.Exists(fixture.GetPath("a.txt")));
+            }
+        }
+
         // /main/task and then /main change the file from /main's head (add it when new, delete
         // it for null); the workspace stays on /main.
         static void Diverge(WorkspaceFixture fixture, string file, string onTask, string onMain)
