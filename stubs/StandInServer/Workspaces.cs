@@ -578,10 +578,15 @@ namespace StandInServer
                 data.Trees[changeset.ChangesetId] = tree;
                 branch.Changeset = changeset.ChangesetId;
 
+                if (changes.Any(c => c.OldPath != null))
+                    data.Moves[changeset.ChangesetId] = changes.Where(c => c.OldPath != null)
+                        .ToDictionary(c => c.OldPath, c => c.Path);
+
                 foreach (MergeLinkData link in metadata.PendingMergeLinks)
                 {
                     link.DestinationChangesetId = changeset.ChangesetId;
                     data.MergeLinks.Add(link);
+                    Reviews.MarkMerged(data, changeset, link.SourceChangesetId);
                 }
 
                 return changeset;
