@@ -67,12 +67,16 @@ namespace StandInServer
 
             List<RepositoryInfo> result = new List<RepositoryInfo>();
 
-            foreach (string dir in Directory.GetDirectories(GetServerDirectory(server)))
+            // Under the lock: a rename moves a repository's folder between the listing and the read.
+            lock (mLock)
             {
-                string file = Path.Combine(dir, REPOSITORY_FILE);
+                foreach (string dir in Directory.GetDirectories(GetServerDirectory(server)))
+                {
+                    string file = Path.Combine(dir, REPOSITORY_FILE);
 
-                if (File.Exists(file))
-                    result.Add(Load(file).Info);
+                    if (File.Exists(file))
+                        result.Add(Load(file).Info);
+                }
             }
 
             return result.OrderBy(r => r.Id).ToList();
