@@ -143,11 +143,14 @@ namespace PlasticAvalonia.Tests.MergeRequests
 
                 AnswerUserPicker(mrWindow, "alice", 0);
                 DialogDriver.Click(reviewers.AddReviewerButton);
+                DialogDriver.WaitFor(() => Rows(reviewers).Count == 2);
                 Assert.Equal(new[] { "carol", "alice" }, Rows(reviewers).Select(r => r.Reviewer.Data));
 
                 DialogDriver.Click(Rows(reviewers).First().ReRequestReviewButton);
+                DialogDriver.WaitFor(() => Load(fixture, review).Reviewers.First().Status == CodeReviewStatus.Pending);
                 Assert.Equal(CodeReviewStatus.Pending, Load(fixture, review).Reviewers.First().Status);
                 DialogDriver.Click(Rows(reviewers).First().DeleteButton);
+                DialogDriver.WaitFor(() => Rows(reviewers).Count == 1 && Timeline(mrWindow).Count == 5);
 
                 Assert.Equal(new[] { "alice" }, Load(fixture, review).Reviewers.Select(r => r.Reviewer.Data));
                 Assert.Equal(new[] { "alice" }, Rows(reviewers).Select(r => r.Reviewer.Data));
