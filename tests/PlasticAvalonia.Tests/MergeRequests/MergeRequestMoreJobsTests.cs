@@ -275,7 +275,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == review.Id);
         }
 
-        static ReviewInfo CreateAsBob(MergeRequestFixture fixture, params string[] reviewers)
+        internal static ReviewInfo CreateAsBob(MergeRequestFixture fixture, params string[] reviewers)
         {
             StandInServer.ClientConfiguration.Configure("local", "bob");
             ReviewInfo result = StandInServer.Reviews.Create(
@@ -286,7 +286,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        static PlasticWindow OpenWorkspaceWindow(MergeRequestFixture fixture)
+        internal static PlasticWindow OpenWorkspaceWindow(MergeRequestFixture fixture)
         {
             WindowHandler handler = new WindowHandler(null, new GuiHelpEvents(), null,
                 new ClassicDesktopStyleApplicationLifetime(), new OpenedCodeReviewWindows());
@@ -296,7 +296,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        static MergeRequestWindow Open(PlasticWindow window, MergeRequestFixture fixture, ReviewInfo review)
+        internal static MergeRequestWindow Open(PlasticWindow window, MergeRequestFixture fixture, ReviewInfo review)
         {
             ILaunchCodeReviewWindow launcher = MergeRequestWindowLauncher.Create(
                 window.WorkspacePanel.WorkspaceView, null, null, null, window,
