@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 
 using Avalonia.Controls;
@@ -5,15 +6,23 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml.Styling;
+using Avalonia.VisualTree;
+using AvaloniaEdit;
 using Xunit;
 
 using AppUiFramework.Controls.RichTextBox;
 using Codice.CM.Common;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary;
+
+using DiffAvalonia.CodeReview;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Summary;
 
 namespace PlasticAvalonia.Tests.MergeRequests
 {
@@ -56,6 +65,83 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 mrWindow.Close();
                 window.Close();
             }
+        }
+
+        [AvaloniaFact]
+        public void AQuestionAndAChangeRequestFillTheSummaryAndAnsweringAndDiscardingThemEndsTheWarning()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                MergeRequestWindow mrWindow = OpenOnChanges(fixture, "a\nb\n", out PlasticWindow window);
+                ReviewChangesPanel changes = mrWindow.ReviewChangesPanel;
+
+                WriteLineComment(changes, 1, 1, "why b?");
+                WriteLineComment(changes, 0, 0, "rename a");
+
+                SummaryContentPanel summary = changes.SummaryContentView;
+                Assert.Equal("rename a", ((CommentSummaryData.Change)summary.ChangeListView.Table.Rows[0].Model).ChangeText);
+                CommentSummaryData.Question question = (CommentSummaryData.Question)summary.QuestionListView.Table.Rows[0].Model;
+                Assert.Equal("why b? ", question.QuestionText + " " + question.AnswerText);
+                Assert.Equal(PlasticLocalization.GetString(
+                    PlasticLocalization.Name.ReviewStatusPendingCommentsWarning, 1, 1), Warning(mrWindow));
+
+                DialogDriver.Click(Thread(changes, 0).DiscardButton);
+                ReviewCommentView asked = Thread(changes, 1);
+                DialogDriver.Click(asked.ReplySaveButton);
+                asked.GetLogicalDescendants().OfType<TextEditor>().First().Text = "it is needed";
+                DialogDriver.Click(asked.ReplySaveButton);
+
+                question = (CommentSummaryData.Question)summary.QuestionListView.Table.Rows[0].Model;
+                Assert.Equal("why b? it is needed", question.QuestionText + " " + question.AnswerText);
+                Assert.Null(Warning(mrWindow));
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        // A request of bob's task branch, where a.txt got the given text, open on its changes.
+        static MergeRequestWindow OpenOnChanges(MergeRequestFixture fixture, string text, out PlasticWindow window)
+        {
+            StandInServer.Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+            File.WriteAllText(Path.Combine(fixture.WkInfo.ClientPath, "a.txt"), text);
+            StandInServer.Workspaces.Checkin(fixture.WkInfo, null, "change a");
+            ReviewInfo review = MergeRequestMoreJobsTests.CreateAsBob(fixture);
+            window = MergeRequestMoreJobsTests.OpenWorkspaceWindow(fixture);
+            MergeRequestWindow result = MergeRequestMoreJobsTests.Open(window, fixture, review);
+            result.ShowReviewChangesTab();
+            DialogDriver.RunPendingWork();
+            result.ReviewChangesPanel.FilesPanel.DiffTreeView.SelectedIndex = 0;
+            DialogDriver.RunPendingWork();
+            return result;
+        }
+
+        // Clicks the line in the icons bar and saves a new comment of the type's segment there.
+        static void WriteLineComment(ReviewChangesPanel changes, int line, int segment, string text)
+        {
+            changes.DiffViewer.GetVisualDescendants().OfType<CodeReviewIconsBar>().Last().Logic.Click(line);
+            DialogDriver.RunPendingWork();
+            ReviewCommentView comment = Thread(changes, line);
+            comment.ChangeCommentTypePanel.ButtonGroup.SelectedSegment = segment;
+            comment.GetLogicalDescendants().OfType<TextEditor>().First().Text = text;
+            DialogDriver.Click(comment.ReplySaveButton);
+        }
+
+        // The first comment shown for the line, as a click on its icon shows it.
+        static ReviewCommentView Thread(ReviewChangesPanel changes, int line)
+        {
+            changes.DiffViewer.GetVisualDescendants().OfType<CodeReviewIconsBar>().Last().Logic.Click(line);
+            DialogDriver.RunPendingWork();
+            return (ReviewCommentView)changes.ReviewCommentsContentView.ReviewCommentsView.CommentsPanel.Children.First();
+        }
+
+        // The status popup's warning when the user picks "reviewed"; null when it shows none.
+        static string Warning(MergeRequestWindow mrWindow)
+        {
+            mrWindow.ReviewStatusPopup.ButtonGroup.CheckRadioButton(0);
+            mrWindow.ReviewStatusPopup.ButtonGroup.CheckRadioButton(2);
+            return mrWindow.ReviewStatusPopup.WarningPanel.IsVisible ?
+                mrWindow.ReviewStatusPopup.WarningPanel.GetLogicalDescendants().OfType<TextBlock>().Last().Text : null;
         }
     }
 }
