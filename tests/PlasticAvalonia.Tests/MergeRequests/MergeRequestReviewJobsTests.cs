@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
@@ -10,6 +11,7 @@ using Avalonia.VisualTree;
 using AvaloniaEdit;
 using Xunit;
 
+using AppUiFramework.Controls;
 using AppUiFramework.Controls.RichTextBox;
 using Codice.CM.Common;
 using PlasticGui;
@@ -98,6 +100,50 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 mrWindow.Close();
                 window.Close();
             }
+        }
+
+        [AvaloniaFact]
+        public void ARefreshAfterACheckinShowsTheNewRevisionAndTheCommentOpensTheNewerRevisionsPanel()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                MergeRequestWindow mrWindow = OpenOnChanges(fixture, "a\nb\n", out PlasticWindow window);
+                ReviewChangesPanel changes = mrWindow.ReviewChangesPanel;
+                changes.FilesPanel.DiffModeButtonGroup.SelectedSegment = 1;
+                DialogDriver.RunPendingWork();
+                WriteLineComment(changes, 1, 2, "why b?");
+
+                File.WriteAllText(Path.Combine(fixture.WkInfo.ClientPath, "a.txt"), "a\nb\nc\n");
+                StandInServer.Workspaces.Checkin(fixture.WkInfo, null, "c");
+                DialogDriver.Click(mrWindow.HeaderPanel.RefreshButton);
+                Assert.Equal("a\nb\nc\n", ShownText(changes));
+
+                SummaryContentPanel summary = changes.SummaryContentView;
+                DialogDriver.Click(summary.GetLogicalDescendants().OfType<Button>().First(b => ToolTip.GetTip(b) as string ==
+                    PlasticLocalization.GetString(PlasticLocalization.Name.SummaryExpandTooltip)));
+                summary.CommentListView.Table.RowSelection.Select(0);
+                summary.CommentListView.GetVisualDescendants().OfType<TreeDataGridRow>().Single()
+                    .RaiseEvent(new TappedEventArgs(InputElement.DoubleTappedEvent, null));
+                DialogDriver.RunPendingWork();
+
+                DiffNewerRevisionsInBranchPanel newer = changes.GetLogicalDescendants().OfType<DiffNewerRevisionsInBranchPanel>().Single();
+                Assert.True(newer.IsEffectivelyVisible);
+                Assert.Equal("a\nb\n", ShownText(changes));
+                Assert.Equal("why b?", ((ReviewCommentView)changes.ReviewCommentsContentView.ReviewCommentsView
+                    .CommentsPanel.Children.Single()).GetLogicalDescendants().OfType<TextEditor>().First().Text);
+
+                newer.GetLogicalDescendants().OfType<ButtonGroup>().Single().SelectedSegment = 1;
+                DialogDriver.RunPendingWork();
+                Assert.Equal("a\nb\nc\n", ShownText(changes));
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        static string ShownText(ReviewChangesPanel changes)
+        {
+            return changes.DiffViewer.GetLogicalDescendants().OfType<TextEditor>().Last().Text;
         }
 
         // A request of bob's task branch, where a.txt got the given text, open on its changes.

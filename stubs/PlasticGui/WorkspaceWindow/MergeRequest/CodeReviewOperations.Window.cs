@@ -91,6 +91,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         {
             Initialize(repSpec, repObjectInfo, reviewInfo, codeReviewsViewRefresher);
             mHelpPanel = helpPanel;
+            mReviewWindow = reviewWindow;
         }
 
         string IHeaderPanelOperations.GetCodeReviewLink()
@@ -152,6 +153,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             StandInServer.ReviewSubscriptionData subscription = null;
             List<BranchInfo> branches = null;
             List<StandInServer.ReviewCommentData> lineComments = null;
+            Dictionary<long, long> itemIds = null;
             string currentUser = null;
 
             RunOnServer(() =>
@@ -161,6 +163,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 currentUser = GetCurrentUser();
                 lineComments = data.ReviewComments.Where(
                     c => c.ReviewId == review.Id && c.Location != null).OrderBy(c => c.Date).ToList();
+                itemIds = lineComments.Select(c => c.RevisionId).Distinct().ToDictionary(
+                    r => r, r => StandInServer.Revisions.Find(data, r)?.ItemId ?? -1);
                 subscription = StandInServer.Reviews.GetSubscription(
                     mRepSpec, review.Id, GetCurrentUser());
                 branches = data.Branches.Where(b => !b.IsHidden || b.Id == review.MergeDestinationBranchId)
@@ -173,7 +177,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     true, subscription != null, GetReason(subscription)));
                 mWindow.EnableSubscriptionButton();
 
-                ShowCommentsSummary(review, lineComments, currentUser);
+                ShowCommentsSummary(review, lineComments, itemIds, currentUser);
 
                 BranchInfo source = review.TargetType == ObjectType.Branch ?
                     branches.FirstOrDefault(b => b.Id == review.TargetId) : null;
@@ -197,7 +201,8 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         // A change request stays open until a changeset applies it or it is discarded; a question
         // until someone answers it.
         void ShowCommentsSummary(
-            ReviewInfo review, List<StandInServer.ReviewCommentData> lineComments, string currentUser)
+            ReviewInfo review, List<StandInServer.ReviewCommentData> lineComments,
+            Dictionary<long, long> itemIds, string currentUser)
         {
             List<CommentSummaryData.Change> changes = new List<CommentSummaryData.Change>();
             List<CommentSummaryData.Question> questions = new List<CommentSummaryData.Question>();
@@ -227,7 +232,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                                 CommentSummaryData.Change.Status.Applied :
                                 CommentSummaryData.Change.Status.NotApplied,
                             AppliedInChangesetId = comment.AppliedInChangesetId
-                        }, review, comment));
+                        }, review, comment, itemIds));
                         break;
                     case CodeReviewCommentType.Question:
                         if (bIsOwn && replies.Count == 0 && !comment.IsDiscarded)
@@ -238,7 +243,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                             AnswerText = replies.Count == 0 ? string.Empty : replies[0].Text,
                             ModifiedDate = comment.Date.ToLocalTime(),
                             Owner = owner
-                        }, review, comment));
+                        }, review, comment, itemIds));
                         break;
                     default:
                         comments.Add(SetLocation(new CommentSummaryData.Comment
@@ -246,7 +251,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                             CommentText = comment.Text,
                             ModifiedDate = comment.Date.ToLocalTime(),
                             Owner = owner
-                        }, review, comment));
+                        }, review, comment, itemIds));
                         break;
                 }
             }
@@ -256,11 +261,13 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                 changes, questions, comments, changes.Count, questions.Count, comments.Count));
         }
 
-        static T SetLocation<T>(T entry, ReviewInfo review, StandInServer.ReviewCommentData comment)
+        static T SetLocation<T>(
+            T entry, ReviewInfo review, StandInServer.ReviewCommentData comment, Dictionary<long, long> itemIds)
             where T : CommentSummaryData.Location
         {
             entry.RepId = review.RepId;
             entry.RevisionId = comment.RevisionId;
+            entry.ItemId = itemIds[comment.RevisionId];
             entry.ChangesetId = comment.ChangesetId;
             entry.CommentId = comment.Id;
             int line;
@@ -287,5 +294,6 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
         }
 
         HelpPanel mHelpPanel;
+        IRefreshableCodeReviewWindow mReviewWindow;
     }
 }

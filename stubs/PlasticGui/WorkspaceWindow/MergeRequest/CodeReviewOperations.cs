@@ -186,9 +186,13 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             });
         }
 
+        // The changes shown are computed again too, with the branch's changesets as they are now.
         void IHeaderPanelOperations.ReloadReview()
         {
             LoadReview();
+
+            if (mReviewWindow != null)
+                mReviewWindow.Update(true);
         }
 
         void IReviewersPanelOperations.AddReviewer()
