@@ -20,6 +20,7 @@ using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary;
 using DiffAvalonia.CodeReview;
 
 using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow.FindInFiles.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
@@ -141,16 +142,55 @@ namespace PlasticAvalonia.Tests.MergeRequests
             }
         }
 
+        [AvaloniaFact]
+        public void AHitOfFindInFilesOpensItsFilesDiffWithTheTextSelected()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                MergeRequestWindow mrWindow = OpenOnChanges(
+                    fixture, "a\nb\n", out PlasticWindow window, "b\nthe needle\n");
+                ReviewChangesPanel changes = mrWindow.ReviewChangesPanel;
+                Assert.Equal("a\nb\n", ShownText(changes));
+
+                DialogDriver.Click(changes.FilesPanel.FindInFilesButton);
+                DialogDriver.WaitFor(() => mrWindow.OwnedWindows.OfType<FindInFilesDialog>().Any());
+                FindInFilesDialog dialog = mrWindow.OwnedWindows.OfType<FindInFilesDialog>().Single();
+                dialog.TextEntry.Text = "needle";
+                DialogDriver.Click(dialog.FindButton);
+                DialogDriver.WaitFor(() => changes.FindInFilesResultsPanel.ResultsList.ItemCount == 1);
+                changes.FindInFilesResultsPanel.ResultsList.SelectedIndex = 0;
+                DialogDriver.RunPendingWork();
+
+                TextEditor editor = changes.DiffViewer.ContentControl.Editor;
+                Assert.Equal("b\nthe needle\n", editor.Text);
+                Assert.Equal("needle", editor.SelectedText);
+                Assert.Equal(2, editor.Document.GetLineByOffset(editor.SelectionStart).LineNumber);
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
         static string ShownText(ReviewChangesPanel changes)
         {
             return changes.DiffViewer.GetLogicalDescendants().OfType<TextEditor>().Last().Text;
         }
 
-        // A request of bob's task branch, where a.txt got the given text, open on its changes.
-        static MergeRequestWindow OpenOnChanges(MergeRequestFixture fixture, string text, out PlasticWindow window)
+        // A request of bob's task branch, where a.txt got the given text (and b.txt, when given, was
+        // added), open on its changes.
+        static MergeRequestWindow OpenOnChanges(
+            MergeRequestFixture fixture, string text, out PlasticWindow window, string bText = null)
         {
             StandInServer.Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
             File.WriteAllText(Path.Combine(fixture.WkInfo.ClientPath, "a.txt"), text);
+
+            if (bText != null)
+            {
+                string b = Path.Combine(fixture.WkInfo.ClientPath, "b.txt");
+                File.WriteAllText(b, bText);
+                StandInServer.Workspaces.Add(fixture.WkInfo, new[] { b });
+            }
+
             StandInServer.Workspaces.Checkin(fixture.WkInfo, null, "change a");
             ReviewInfo review = MergeRequestMoreJobsTests.CreateAsBob(fixture);
             window = MergeRequestMoreJobsTests.OpenWorkspaceWindow(fixture);
