@@ -125,7 +125,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        static MergeRequestWindow OpenSelected(TreeDataGrid table)
+        internal static MergeRequestWindow OpenSelected(TreeDataGrid table)
         {
             MergeRequestWindow result = null;
             using (Window.WindowOpenedEvent.AddClassHandler<MergeRequestWindow>((w, e) => result = w))

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -5,6 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml.Styling;
 using Avalonia.VisualTree;
@@ -21,11 +23,14 @@ using DiffAvalonia.CodeReview;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.FindInFiles.Dialogs;
+using PlasticAvalonia.WorkspaceWindow;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Summary;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests;
 
 namespace PlasticAvalonia.Tests.MergeRequests
 {
@@ -137,6 +142,48 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 newer.GetLogicalDescendants().OfType<ButtonGroup>().Single().SelectedSegment = 1;
                 DialogDriver.RunPendingWork();
                 Assert.Equal("a\nb\nc\n", ShownText(changes));
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void ACheckinOnTheBranchInThePendingChangesViewJoinsTheOpenRequestsChangesets()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                StandInServer.Workspaces.SwitchToBranch(fixture.WkInfo, "/main/task");
+                string file = Path.Combine(fixture.WkInfo.ClientPath, "a.txt");
+                File.WriteAllText(file, "a\nb\n");
+                StandInServer.Workspaces.Checkin(fixture.WkInfo, null, "b");
+                StandInServer.Reviews.Create(
+                    fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    fixture.TaskBranch.Id, 1, true, MergeRequestStatus.Open, new List<SEID>());
+                PlasticWindow window = MergeRequestMoreJobsTests.OpenWorkspaceWindow(fixture);
+                WorkspaceView workspace = window.WorkspacePanel.WorkspaceView;
+                workspace.ShowView(ViewType.CodeReviewsView);
+                DialogDriver.RunPendingWork();
+                MergeRequestsView requests = (MergeRequestsView)workspace.Sidebar.CurrentView;
+                requests.Table.RowSelection.Select(0);
+                MergeRequestWindow mrWindow = MergeRequestJobsTests.OpenSelected(requests.Table);
+                mrWindow.ShowReviewChangesTab();
+                DialogDriver.RunPendingWork();
+                mrWindow.ReviewChangesPanel.FilesPanel.DiffTreeView.SelectedIndex = 0;
+                DialogDriver.RunPendingWork();
+                ListBox changesets = mrWindow.ReviewChangesPanel.FilesPanel.ReviewBranchPanel
+                    .ReviewChangesetByChangesetModePanel.ChangesetsList;
+                Assert.Single(changesets.Items);
+
+                File.WriteAllText(file, "a\nb\nc\n");
+                workspace.ShowView(ViewType.PendingChangesView);
+                PendingChangesView pending = (PendingChangesView)workspace.Sidebar.CurrentView;
+                DialogDriver.WaitFor(() => !pending.PendingChangesArea.IsUpdating && pending.Tree.Rows.Count > 0);
+                pending.CommentsText.Text = "c";
+                pending.CheckinSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+
+                DialogDriver.WaitFor(() => changesets.ItemCount == 2);
+                Assert.Equal("c", ((ChangesetInfo)changesets.Items[1]).Comment);
                 mrWindow.Close();
                 window.Close();
             }

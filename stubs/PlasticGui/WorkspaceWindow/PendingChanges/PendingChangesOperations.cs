@@ -39,6 +39,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             mPendingChangesUpdater = pendingChangesUpdater;
             mIncomingChangesUpdater = incomingChangesUpdater;
             mShelvedChangesUpdater = shelvedChangesUpdater;
+            mOpenedCodeReviewWindows = openedCodeReviewWindows;
         }
 
         // The stand-in server checks in a workspace's pending merge links whole, never asking
@@ -214,6 +215,13 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     if (created != null && successOperationDelegate != null)
                         successOperationDelegate(
                             Workspaces.GetRepositorySpec(mWkInfo), created.ChangesetId);
+
+                    // the review windows of the branch show the new changeset; a comment that
+                    // applies a change request names it
+                    if (created != null && mOpenedCodeReviewWindows != null)
+                        mOpenedCodeReviewWindows.UpdateWindows(
+                            Workspaces.GetRepositorySpec(mWkInfo), created.BranchId,
+                            created.Comment != null && created.Comment.Contains("[apply-change:"));
                 });
         }
 
@@ -281,5 +289,6 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         readonly IPendingChangesUpdater mPendingChangesUpdater;
         readonly IIncomingChangesUpdater mIncomingChangesUpdater;
         readonly IShelvedChangesUpdater mShelvedChangesUpdater;
+        readonly OpenedCodeReviewWindows mOpenedCodeReviewWindows;
     }
 }
