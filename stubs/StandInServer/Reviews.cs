@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 
 using Codice.CM.Common;
 using Codice.Client.Common;
@@ -100,6 +102,30 @@ namespace StandInServer
                 review.MergeRequestStatus = MergeRequestStatus.Merged;
                 AddEvent(data, review.Id, "Merged").ChangesetId = merge.ChangesetId;
             }
+        }
+
+        // A changeset whose comment names a change request of a review of its branch
+        // ("[apply-change:<short id>]") applies it.
+        public static void MarkAppliedChanges(RepositorySpec repSpec, RepositoryData data, ChangesetInfo changeset)
+        {
+            HashSet<long> reviewIds = new HashSet<long>(data.Reviews
+                .Where(r => r.TargetType == ObjectType.Branch && r.TargetId == changeset.BranchId)
+                .Select(r => r.Id));
+
+            foreach (ReviewCommentData comment in data.ReviewComments.Where(c => reviewIds.Contains(c.ReviewId) &&
+                c.ParentId == 0 && c.Type == CodeReviewCommentType.ChangeRequest && c.AppliedInChangesetId == -1))
+            {
+                if (changeset.Comment.Contains(string.Format(
+                        "[apply-change:{0}]", GetCommentGuid(repSpec, comment.Id).GetShortGuidString())))
+                    comment.AppliedInChangesetId = changeset.ChangesetId;
+            }
+        }
+
+        // The stand-in's comments have no guid of their own: one is made from the comment.
+        public static Guid GetCommentGuid(RepositorySpec repSpec, long commentId)
+        {
+            using (MD5 md5 = MD5.Create())
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(repSpec + "/" + commentId)));
         }
 
         public static ReviewInfo UpdateTitle(RepositorySpec repSpec, long reviewId, string title)

@@ -577,6 +577,7 @@ namespace StandInServer
                 data.Changesets.Add(changeset);
                 data.Trees[changeset.ChangesetId] = tree;
                 branch.Changeset = changeset.ChangesetId;
+                Reviews.MarkAppliedChanges(repSpec, data, changeset);
 
                 if (changes.Any(c => c.OldPath != null))
                     data.Moves[changeset.ChangesetId] = changes.Where(c => c.OldPath != null)

@@ -109,6 +109,36 @@ namespace PlasticAvalonia.Tests.MergeRequests
         }
 
         [AvaloniaFact]
+        public void AChangeRequestPickedForACheckinInThePendingChangesViewShowsAppliedInTheSummary()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                MergeRequestWindow mrWindow = OpenOnChanges(fixture, "a\nb\n", out PlasticWindow window);
+                WriteLineComment(mrWindow.ReviewChangesPanel, 0, 0, "rename a");
+
+                File.WriteAllText(Path.Combine(fixture.WkInfo.ClientPath, "a.txt"), "x\nb\n");
+                window.WorkspacePanel.WorkspaceView.ShowView(ViewType.PendingChangesView);
+                PendingChangesView pending = (PendingChangesView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                DialogDriver.WaitFor(() => pending.Tree.Rows.Count > 0 && pending.ChangesRequestedInReviewButton.IsVisible);
+                MenuFlyout menu = (MenuFlyout)pending.ChangesRequestedInReviewButton.Flyout;
+                menu.ShowAt(pending.ChangesRequestedInReviewButton);
+                menu.Items.OfType<MenuItem>().Single().RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                pending.CheckinSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+                DialogDriver.WaitFor(() => pending.CommentsText.Text == string.Empty);
+                DialogDriver.Click(mrWindow.HeaderPanel.RefreshButton);
+
+                CommentSummaryData.Change change = (CommentSummaryData.Change)
+                    mrWindow.ReviewChangesPanel.SummaryContentView.ChangeListView.Table.Rows[0].Model;
+                Assert.Equal(CommentSummaryData.Change.Status.Applied, change.ChangeStatus);
+                Assert.Equal(StandInServer.Workspaces.GetMetadata(fixture.WkInfo).ChangesetId, change.AppliedInChangesetId);
+                Assert.Null(Warning(mrWindow));
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
         public void ARefreshAfterACheckinShowsTheNewRevisionAndTheCommentOpensTheNewerRevisionsPanel()
         {
             using (DialogDriver driver = new DialogDriver())

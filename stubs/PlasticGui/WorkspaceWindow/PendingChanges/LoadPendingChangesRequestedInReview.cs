@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 
 using Codice.CM.Common;
 using StandInServer;
@@ -33,10 +31,11 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
             foreach (ReviewCommentData comment in data.ReviewComments)
             {
-                if (!reviewIds.Contains(comment.ReviewId) || comment.ParentId != 0)
+                if (!reviewIds.Contains(comment.ReviewId) || comment.ParentId != 0 ||
+                    comment.Type != CodeReviewCommentType.ChangeRequest)
                     continue;
 
-                Guid guid = GetCommentGuid(repSpec, comment.Id);
+                Guid guid = Reviews.GetCommentGuid(repSpec, comment.Id);
 
                 if (branchComments.Contains(string.Format("[apply-change:{0}]", guid.GetShortGuidString())))
                     continue;
@@ -54,13 +53,6 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             }
 
             return result;
-        }
-
-        // the stand-in's comments have no guid of their own: one is made from the comment
-        static Guid GetCommentGuid(RepositorySpec repSpec, long commentId)
-        {
-            using (MD5 md5 = MD5.Create())
-                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(repSpec + "/" + commentId)));
         }
     }
 
