@@ -22,14 +22,14 @@ using PlasticGui.WorkspaceWindow.MergeRequest.ReviewChanges.Summary;
 using DiffAvalonia.CodeReview;
 
 using PlasticAvalonia.Tests.Ui;
-using PlasticAvalonia.WorkspaceWindow.FindInFiles.Dialogs;
 using PlasticAvalonia.WorkspaceWindow;
-using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
+using PlasticAvalonia.WorkspaceWindow.FindInFiles.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Summary;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests;
 
 namespace PlasticAvalonia.Tests.MergeRequests
