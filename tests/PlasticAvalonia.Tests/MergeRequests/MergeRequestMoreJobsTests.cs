@@ -278,7 +278,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == review.Id);
         }
 
-        static ReviewInfo CreateAsBob(MergeRequestFixture fixture, params string[] reviewers)
+        internal static ReviewInfo CreateAsBob(MergeRequestFixture fixture, params string[] reviewers)
         {
             StandInServer.ClientConfiguration.Configure("local", "bob");
             ReviewInfo result = StandInServer.Reviews.Create(
@@ -289,7 +289,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        static PlasticWindow OpenWorkspaceWindow(MergeRequestFixture fixture)
+        internal static PlasticWindow OpenWorkspaceWindow(MergeRequestFixture fixture)
         {
             WindowHandler handler = new WindowHandler(null, new GuiHelpEvents(), null,
                 new ClassicDesktopStyleApplicationLifetime(), new OpenedCodeReviewWindows());
@@ -299,7 +299,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        static MergeRequestWindow Open(PlasticWindow window, MergeRequestFixture fixture, ReviewInfo review)
+        internal static MergeRequestWindow Open(PlasticWindow window, MergeRequestFixture fixture, ReviewInfo review)
         {
             ILaunchCodeReviewWindow launcher = MergeRequestWindowLauncher.Create(
                 window.WorkspacePanel.WorkspaceView, null, null, null, window,
