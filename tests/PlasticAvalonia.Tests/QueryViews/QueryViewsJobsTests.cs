@@ -139,6 +139,26 @@ namespace PlasticAvalonia.Tests.QueryViews
         }
 
         [AvaloniaFact]
+        public void ChangesetsViewDatePickedInItsFiltersRunsThatDatesQuery()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Store.Update(fixture.RepSpec, data => data.Changesets.Last().UtcTimeStamp = DateTime.UtcNow.AddYears(-1));
+                ChangesetsView view = (ChangesetsView)OpenView(fixture, ViewType.ChangesetsView);
+                Assert.Equal(1, view.Table.Rows.Count);
+
+                ListBox dates = view.FiltersPanel.DateFilterButtonPanel.FilterPopup.ListBox;
+                dates.SelectedItem = dates.Items.Cast<ListBoxItem>().Single(
+                    item => (Codice.Client.BaseCommands.LayoutFilters.SinceTimeType)item.Tag ==
+                        Codice.Client.BaseCommands.LayoutFilters.SinceTimeType.NoFilter);
+
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 2);
+                Assert.Equal(PlasticLocalization.GetString(PlasticLocalization.Name.DateFilterNoFilter),
+                    view.FiltersPanel.DateFilterButtonPanel.Button.Content);
+            }
+        }
+
+        [AvaloniaFact]
         public void TypedBranchQueryListsOnlyItsResults()
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())

@@ -78,6 +78,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             List<object> selected = mListBox.SelectedItems.Cast<ListBoxItem>()
                 .Select(item => item.Tag).ToList();
 
+            // a single pick is done once made
+            if (mListBox.SelectionMode == SelectionMode.Single)
+                IsOpen = false;
+
             bool bRefresh = Apply(mConfig.DisplayOptions, selected);
             mConfig.Save(mWkInfo);
 
@@ -203,9 +207,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
     /// </summary>
     internal class DateFilterPopup : FilterPopup
     {
-        internal DateFilterPopup(WorkspaceInfo wkInfo, FiltersPanel.IFilterableView filterableView)
+        internal DateFilterPopup(
+            WorkspaceInfo wkInfo,
+            FiltersPanel.IFilterableView filterableView,
+            Func<DisplayFilters> getViewFilters = null)
             : base(wkInfo, filterableView, SelectionMode.Single)
         {
+            mGetViewFilters = getViewFilters;
             SetEntries(Enum.GetValues<SinceTimeType>().Select(
                 since => new KeyValuePair<string, object>(GetText(since), since)));
         }
@@ -234,11 +242,30 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
             if (selected.Count == 0)
                 return false;
 
+            DateFilter newFilter = new DateFilter { SinceTimeType = (SinceTimeType)selected[0] };
+
+            // a query view keeps its own date filter when it runs the new query
+            if (mGetViewFilters != null)
+            {
+                DisplayFilters viewFilters = mGetViewFilters();
+
+                if (!FilterableView.ApplyDateFilter(viewFilters?.DateFilter, newFilter))
+                    return true;
+
+                if (viewFilters != null)
+                    viewFilters.DateFilter = newFilter;
+
+                ((Button)PlacementTarget).Content = GetText(newFilter.SinceTimeType);
+                return true;
+            }
+
             DateFilter oldFilter = options.DateFilter;
-            options.DateFilter = new DateFilter { SinceTimeType = (SinceTimeType)selected[0] };
+            options.DateFilter = newFilter;
 
             return FilterableView.ApplyDateFilter(oldFilter, options.DateFilter);
         }
+
+        readonly Func<DisplayFilters> mGetViewFilters;
     }
 
     internal class FilterButtonPanel<TPopup> : StackPanel where TPopup : FilterPopup

@@ -49,10 +49,16 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
 
             Children.Add(mUserFilterText);
             Children.Add(mBranchFilterText);
-            Children.Add(mDateFilterText);
 
             if (viewType != PlasticGui.WorkspaceWindow.Filters.FilterableViewType.BranchExplorer)
+            {
+                // the date of a query view is picked from a list too; the view keeps it
+                mDateFilterButtonPanel = new FilterButtonPanel<DateFilterPopup>(
+                    new DateFilterPopup(wkInfo, filterableView, GetDisplayFilters));
+                mDateFilterButtonPanel.IsVisible = false;
+                Children.Add(mDateFilterButtonPanel);
                 return;
+            }
 
             Children.Clear();
 
@@ -78,6 +84,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
         internal void SetWorkspaceUIConfiguration(WorkspaceUIConfiguration config)
         {
             mConfig = config;
+
+            mDateFilterButtonPanel?.FilterPopup.SetWorkspaceUIConfiguration(config);
 
             if (mOtherFilterButtonPanel == null)
                 return;
@@ -118,8 +126,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
                 string.Empty : filters.UserFilter.FilterName;
             mBranchFilterText.Text = filters == null || filters.BranchFilter == null ?
                 string.Empty : filters.BranchFilter.FilterName;
-            mDateFilterText.Text = filters == null || filters.DateFilter == null ?
-                string.Empty : DateFilterPopup.GetText(filters.DateFilter.SinceTimeType);
+            if (mOtherFilterButtonPanel == null && mDateFilterButtonPanel != null)
+            {
+                mDateFilterButtonPanel.IsVisible = filters != null;
+                mDateFilterButtonPanel.Button.Content = DateFilterPopup.GetText(
+                    filters == null || filters.DateFilter == null ?
+                        SinceTimeType.NoFilter : filters.DateFilter.SinceTimeType);
+            }
 
             if (mOtherFilterButtonPanel == null || mConfig == null)
                 return;
@@ -179,7 +192,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Filters
 
         readonly TextBlock mUserFilterText = new TextBlock();
         readonly TextBlock mBranchFilterText = new TextBlock();
-        readonly TextBlock mDateFilterText = new TextBlock();
 
         readonly WorkspaceInfo mWkInfo;
         readonly PlasticGui.WorkspaceWindow.Filters.FilterableViewType mViewType;
