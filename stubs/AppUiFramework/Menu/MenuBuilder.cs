@@ -45,8 +45,12 @@ namespace AppUiFramework.Menu
         public static ContextMenu BuildMenu(IEnumerable<Control> items)
         {
             ContextMenu result = new ContextMenu();
+            // an item a menu leaves out (built only when a feature is on) comes as null
             foreach (Control item in items)
-                result.Items.Add(item);
+            {
+                if (item != null)
+                    result.Items.Add(item);
+            }
             return result;
         }
 
