@@ -212,6 +212,14 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     if (afterFinishedOperationDelegate != null)
                         afterFinishedOperationDelegate();
 
+                    // the workspace is on the new changeset now: the header and the changesets
+                    // list show it
+                    if (created != null)
+                    {
+                        mWorkspaceWindow.UpdateTitle();
+                        mWorkspaceWindow.RefreshView(ViewType.ChangesetsView);
+                    }
+
                     if (created != null && successOperationDelegate != null)
                         successOperationDelegate(
                             Workspaces.GetRepositorySpec(mWkInfo), created.ChangesetId);
