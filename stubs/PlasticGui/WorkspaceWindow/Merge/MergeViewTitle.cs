@@ -7,9 +7,14 @@ namespace PlasticGui.WorkspaceWindow.Merge
     {
         public static string Get(ObjectInfo objectInfo, ObjectInfo ancestorChangesetInfo, EnumMergeType mergeType)
         {
-            string source = GetName(objectInfo);
+            // a shelve comes as a changeset of its own numbers
+            string source = mergeType == EnumMergeType.MergeShelve && objectInfo is ChangesetInfo ?
+                PlasticLocalization.GetString(
+                    PlasticLocalization.Name.DiffShelveTitle, ((ChangesetInfo)objectInfo).ChangesetId) :
+                GetName(objectInfo);
 
-            if (ancestorChangesetInfo != null)
+            // a merge request's branch comes with its destination branch, which is no interval
+            if (ancestorChangesetInfo is ChangesetInfo)
                 source = GetName(ancestorChangesetInfo) + " - " + source;
 
             return PlasticLocalization.GetString(GetTitleName(mergeType), source);
