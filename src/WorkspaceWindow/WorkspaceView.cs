@@ -361,6 +361,10 @@ namespace PlasticAvalonia.WorkspaceWindow
 
         void IWorkspaceWindow.RefreshView(ViewType viewType)
         {
+            // the sidebar registers the merge requests view as the code reviews view it stands for
+            if (viewType == ViewType.MergeRequestsView)
+                viewType = ViewType.CodeReviewsView;
+
             List<IRefreshableView> views;
             if (!mRefreshableViews.TryGetValue(viewType, out views))
                 return;

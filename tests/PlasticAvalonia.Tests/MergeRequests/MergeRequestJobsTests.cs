@@ -85,6 +85,45 @@ namespace PlasticAvalonia.Tests.MergeRequests
         }
 
         [AvaloniaFact]
+        public void AMergeRequestCreatedFromTheWorkspaceIsListedInTheOpenMergeRequestsView()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                PlasticWindow window = OpenWorkspaceWindow(fixture);
+                window.WorkspacePanel.WorkspaceView.ShowView(ViewType.CodeReviewsView);
+                DialogDriver.RunPendingWork();
+                MergeRequestsView view = (MergeRequestsView)
+                    window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+                Assert.Equal(0, ((MergeRequestsList)view.GetFilterableTable()).GetUnfilteredCount());
+
+                MergeRequestCreationData data = new MergeRequestCreationData
+                {
+                    SourceBranch = fixture.TaskBranch,
+                    DestinationBranch = StandInServer.Repository.GetBranch(
+                        StandInServer.Store.Load(fixture.RepSpec), "/main"),
+                    Title = "Merge task",
+                    Reviewers = new List<SEID>()
+                };
+                CreateMergeRequest.Run(fixture.WkInfo, fixture.RepSpec, data,
+                    window.WorkspacePanel.WorkspaceView, fixture, new NoWindowLauncher());
+
+                DialogDriver.WaitFor(() =>
+                    ((MergeRequestsList)view.GetFilterableTable()).GetUnfilteredCount() == 1);
+                window.Close();
+            }
+        }
+
+        class NoWindowLauncher : ILaunchCodeReviewWindow
+        {
+            void ILaunchCodeReviewWindow.Show(
+                WorkspaceInfo wkInfo, RepositorySpec repSpec, ReviewInfo reviewInfo,
+                RepObjectInfo repObjectInfo, bool bShowReviewChangesTab)
+            {
+            }
+        }
+
+        [AvaloniaFact]
         public void WithMergeRequestsOffTheCodeReviewsViewListsAReviewAndOpensIt()
         {
             using (DialogDriver driver = new DialogDriver())
