@@ -159,6 +159,25 @@ namespace PlasticAvalonia.Tests.QueryViews
         }
 
         [AvaloniaFact]
+        public void MergeRequestsListedAgainAfterAPresetWhenNoQueryWasStoredForTheView()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                BranchInfo task = Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                Reviews.Create(fixture.RepSpec, "Merge task", string.Empty, ObjectType.Branch,
+                    task.Id, 1, true, MergeRequestStatus.Closed, new List<SEID>());
+                Control view = OpenView(fixture, ViewType.MergeRequestsOpenedByMeView);
+                PlasticWindow window = (PlasticWindow)TopLevel.GetTopLevel(view);
+
+                window.WorkspacePanel.WorkspaceView.ShowView(ViewType.CodeReviewsView);
+
+                DialogDriver.WaitFor(() => ((PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
+                    .MergeRequestsView)view).Table.Rows.Count == 1);
+                Assert.Empty(fixture.Messages);
+            }
+        }
+
+        [AvaloniaFact]
         public void TypedBranchQueryListsOnlyItsResults()
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())

@@ -52,8 +52,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews
 
         internal void LoadQuery(string query)
         {
-            mQuery = query;
-            mQueryEntry.Text = query;
+            // no query stored for the view yet: its own
+            mQuery = query ?? mBeginningQuery;
+            mQueryEntry.Text = mQuery;
         }
 
         /// <summary>
