@@ -41,6 +41,9 @@ namespace PlasticAvalonia.Tests.QueryViews
 
                 Assert.Empty(StandInServer.Store.Load(fixture.RepSpec).Shelves);
                 Assert.Empty(view.ShelvesList.Table.Rows);
+                Assert.Contains(PlasticGui.PlasticLocalization.GetString(
+                    PlasticGui.PlasticLocalization.Name.NoShelvesCreated),
+                    QueryViewsJobsTests.Texts(view.EmptyStatePanel));
             }
         }
 

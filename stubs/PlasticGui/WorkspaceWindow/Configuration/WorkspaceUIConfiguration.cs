@@ -36,7 +36,14 @@ namespace PlasticGui.WorkspaceWindow.Configuration
             string file = GetFile(wkInfo);
 
             if (!File.Exists(file))
-                return new WorkspaceUIConfiguration();
+            {
+                // a new workspace lists its user's own shelves, as a reset of the shelves filters does
+                WorkspaceUIConfiguration result = new WorkspaceUIConfiguration();
+                result.ShelvesViewFilters.UserFilter = new UserFilter(
+                    new List<SEID> { new SEID(ClientConfiguration.GetUser()) },
+                    PlasticLocalization.GetString(PlasticLocalization.Name.CurrentUserFilterName));
+                return result;
+            }
 
             return JsonSerializer.Deserialize<WorkspaceUIConfiguration>(File.ReadAllText(file));
         }
