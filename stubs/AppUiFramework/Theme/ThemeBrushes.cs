@@ -279,7 +279,7 @@ namespace AppUiFramework.Theme
                 return Color.FromArgb(0x30, 0, 0, 0);
             if (Has(key, "Border", "Separator", "Line"))
                 return dark ? Color.Parse("#4A4A4A") : Color.Parse("#D0D0D0");
-            if (key == "Base" || key == "Neutral03" || Has(key, "Background", "Bg", "Bgr", "Fill", "Canvas", "Scene", "Panel", "Row", "Header", "Dialog", "Tooltip", "Area"))
+            if (key == "Base" || key == "Neutral03" || key == "AuthorLabel" || Has(key, "Background", "Bg", "Bgr", "Fill", "Canvas", "Scene", "Panel", "Row", "Header", "Dialog", "Tooltip", "Area"))
                 return dark ? Color.Parse("#2B2B2B") : Color.Parse("#F7F7F7");
             if (Has(key, "Link", "Accent", "Primary", "Blue", "Highlight", "Info", "Selected", "Theme"))
                 return dark ? Color.Parse("#4FA3F7") : Color.Parse("#1F6FD1");
