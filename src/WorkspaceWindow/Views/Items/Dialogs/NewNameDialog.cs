@@ -1,6 +1,12 @@
 using System.IO;
 using System.Threading.Tasks;
 
+using AppUiFramework;
+
+using PlasticGui;
+
+using PlasticAvalonia.Ui;
+
 namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs
 {
     /// <summary>
@@ -16,12 +22,34 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs
             bool bIsCreation,
             bool bIsDirectory)
         {
-            string newName = await Sync.NewNameDialog.NewNameAsync(window, name, bIsCreation);
+            PlasticLocalization.Name title = !bIsCreation ?
+                PlasticLocalization.Name.RenameMenuItem : bIsDirectory ?
+                    PlasticLocalization.Name.CreateDirectoryMenuItem :
+                    PlasticLocalization.Name.AddNewFileMenuItem;
 
-            if (newName == null)
-                return null;
+            using (InputTextDialog dialog = new InputTextDialog(
+                       450,
+                       100,
+                       PlasticLocalization.GetString(title),
+                       null,
+                       PlasticLocalization.GetString(bIsCreation ?
+                           PlasticLocalization.Name.Name :
+                           PlasticLocalization.Name.RenameDialogMessage),
+                       PlasticLocalization.GetString(bIsCreation ?
+                           PlasticLocalization.Name.CreateButton :
+                           PlasticLocalization.Name.RenameButton),
+                       name,
+                       (text, closer, progressControls) => NewNameValidation.AsyncValidation(
+                           new NewNameData(bIsCreation ? string.Empty : name, text),
+                           closer,
+                           progressControls)))
+            {
+                if (await dialog.ShowDialog<DialogResult>(window) != DialogResult.Ok)
+                    return null;
 
-            return bIsCreation ? Path.Combine(parentDirectory, newName) : newName;
+                string newName = dialog.NameEntry.Text;
+                return bIsCreation ? Path.Combine(parentDirectory, newName) : newName;
+            }
         }
     }
 }
