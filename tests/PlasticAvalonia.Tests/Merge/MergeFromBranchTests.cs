@@ -105,6 +105,27 @@ namespace PlasticAvalonia.Tests.Merge
         }
 
         [AvaloniaFact]
+        public void BranchReadBeforeItsLastCheckinMergesFromItsHeadNow()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "source\n", "destination\n");
+                // as a branches view filled before the branch's last checkin holds it
+                BranchInfo branch = Plastic.API.GetBranchInfo(
+                    Workspaces.GetRepositorySpec(scenario.WkInfo), "/main/task");
+                branch.Changeset = scenario.Ancestor.ChangesetId;
+
+                MergeController controller = new MergeController(
+                    scenario.WkInfo, null, branch, null, EnumMergeType.Merge, false,
+                    new PlasticNotifier());
+                controller.Calculate();
+
+                Assert.False(controller.Merge.IsAlreadyMerged);
+                Assert.Equal(scenario.Source.ChangesetId, controller.Merge.SourceChangesetId);
+            }
+        }
+
+        [AvaloniaFact]
         public void MergeTreeShowsTheCategoriesAndTheSolvedConflictOnceKeptFromTheSource()
         {
             using (TempHome home = new TempHome())

@@ -49,6 +49,12 @@ namespace PlasticGui.WorkspaceWindow.Merge
             ObjectInfo intervalStart,
             MergeDialogParameters parameters)
         {
+            // a branch's head as it is now, not as when the caller read the branch
+            BranchInfo branch = objectInfo as BranchInfo;
+            if (branch != null)
+                objectInfo = Store.Load(Workspaces.GetRepositorySpec(wkInfo)).Branches.Find(
+                    b => b.Id == branch.Id) ?? branch;
+
             return FromChangeset(
                 wkInfo,
                 GetChangesetId(objectInfo),
