@@ -11,26 +11,28 @@ namespace AppUiFramework.Menu
 {
     public static class ProcessMenuShortcut
     {
+        // whether the key is one of the menu's shortcuts; callers update the items' enabled state
+        // after asking, so a disabled item still counts
         public static bool IsShortcutAvailableForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
         {
-            return FindItem(menu, keyEvent) != null;
+            return FindItem(menu.Items.OfType<MenuItem>(), keyEvent, false) != null;
         }
 
         // items of menus that are not open (the sub-items of split buttons)
         public static bool IsShortcutAvailableForKeyEvent(List<MenuItem> items, KeyEventArgs keyEvent)
         {
-            return FindItem(items, keyEvent) != null;
+            return FindItem(items, keyEvent, false) != null;
         }
 
         public static bool ForKeyEvent(List<MenuItem> items, KeyEventArgs keyEvent)
         {
-            return Run(FindItem(items, keyEvent), keyEvent);
+            return Run(FindItem(items, keyEvent, true), keyEvent);
         }
 
         // true when the key ran an item
         public static bool ForKeyEvent(ContextMenu menu, KeyEventArgs keyEvent)
         {
-            return Run(FindItem(menu, keyEvent), keyEvent);
+            return Run(FindItem(menu.Items.OfType<MenuItem>(), keyEvent, true), keyEvent);
         }
 
         static bool Run(MenuItem item, KeyEventArgs keyEvent)
@@ -43,15 +45,10 @@ namespace AppUiFramework.Menu
             return true;
         }
 
-        static MenuItem FindItem(ContextMenu menu, KeyEventArgs keyEvent)
-        {
-            return FindItem(menu.Items.OfType<MenuItem>(), keyEvent);
-        }
-
-        static MenuItem FindItem(IEnumerable<MenuItem> items, KeyEventArgs keyEvent)
+        static MenuItem FindItem(IEnumerable<MenuItem> items, KeyEventArgs keyEvent, bool bEnabledOnly)
         {
             return GetItems(items).FirstOrDefault(
-                item => item.IsEnabled
+                item => (item.IsEnabled || !bEnabledOnly)
                     && item.InputGesture != null
                     && item.InputGesture.Matches(keyEvent));
         }

@@ -62,6 +62,22 @@ namespace PlasticAvalonia.Tests.Workspace
         }
 
         [AvaloniaFact]
+        public void CutAndPasteByTheirShortcutsMoveTheItem()
+        {
+            using (WorkspaceFixture wk = WithControlledFolder())
+            using (Explorer explorer = new Explorer(wk))
+            {
+                explorer.Select("a.txt");
+                explorer.Press(Key.X);
+                // the menu's items were last set for a file, which can't be pasted into
+                explorer.Select("src");
+                explorer.Press(Key.V);
+
+                DialogDriver.WaitFor(() => IsMoved(wk, "/a.txt", "/src/a.txt"));
+            }
+        }
+
+        [AvaloniaFact]
         public void DeleteLeavesTheControlledFileDeleted()
         {
             using (WorkspaceFixture wk = new WorkspaceFixture())
@@ -494,6 +510,17 @@ namespace PlasticAvalonia.Tests.Workspace
                 View.Menu.Close();
                 Assert.True(item.IsEnabled);
                 item.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+                DialogDriver.RunPendingWork();
+            }
+
+            internal void Press(Key key)
+            {
+                View.Tree.RaiseEvent(new KeyEventArgs
+                {
+                    RoutedEvent = InputElement.KeyDownEvent,
+                    Key = key,
+                    KeyModifiers = KeyModifiers.Control
+                });
                 DialogDriver.RunPendingWork();
             }
 
