@@ -207,6 +207,8 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     {
                         mPendingChangesView.ClearComments();
                         mPendingChangesView.CleanLinkedTasks();
+                        // the workspace is on the new changeset now: the topbar shows it
+                        mWorkspaceWindow.UpdateTitle();
                     }
 
                     if (afterFinishedOperationDelegate != null)
