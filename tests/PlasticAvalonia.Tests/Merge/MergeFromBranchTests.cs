@@ -16,6 +16,8 @@ using Codice.CM.Common;
 using PlasticAvalonia.Tests.Core;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticGui;
+using PlasticGui.Diff.Annotate;
+using PlasticGui.WorkspaceWindow.Annotate;
 using PlasticGui.WorkspaceWindow.Merge;
 using StandInServer;
 
@@ -72,6 +74,30 @@ namespace PlasticAvalonia.Tests.Merge
 
                 Assert.True(MergeCalculation.FromChangeset(
                     scenario.WkInfo, scenario.Source.ChangesetId, null).IsAlreadyMerged);
+            }
+        }
+
+        [AvaloniaFact]
+        public void AnnotateGivesAMergedLineTheChangesetThatWroteItOnTheBranch()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "A\nb\nc\n", "a\nb\nC\n");
+                MergeCalculation merge = MergeCalculation.FromChangeset(
+                    scenario.WkInfo, scenario.Source.ChangesetId, null);
+                Task process = Task.Run(() =>
+                    merge.Process(scenario.WkInfo, new XMergeLauncher((XMergeLauncher.IWindowHandler)null),
+                        MergeContributorType.Both, new MergeSolvedFileConflicts()));
+                Assert.True(process.Wait(10000));
+                ChangesetInfo merged = Workspaces.Checkin(scenario.WkInfo, null, "merge");
+
+                RepositorySpec repSpec = Workspaces.GetRepositorySpec(scenario.WkInfo);
+                RevisionInfo revision = LoadAnnotation.GetRevision(repSpec, merged.ChangesetId, "/both.txt");
+                List<ChangesetInfo> lines = BuildDiffAnnotateLoader.FromObjectInfo(repSpec, revision)
+                    .Load(new DiffViewEntry(repSpec, "/both.txt", null, revision)).Lines;
+
+                Assert.Equal(scenario.Source.ChangesetId, lines[0].ChangesetId);
+                Assert.Equal(scenario.Ancestor.ChangesetId, lines[1].ChangesetId);
             }
         }
 

@@ -56,39 +56,60 @@ namespace PlasticGui.Diff.Annotate
                 return new DiffAnnotation(Annotate(data, changeset, entry.Path, lines));
             }
 
+            // A line keeps the changeset that wrote it in the parent or, through a merge link,
+            // in the merge's source; the rest are this changeset's own.
             List<ChangesetInfo> Annotate(
                 RepositoryData data, ChangesetInfo changeset, string path, string[] lines)
             {
                 List<ChangesetInfo> result = Enumerable.Repeat(changeset, lines.Length).ToList();
-                ChangesetInfo parent = changeset.ParentId < 0 ? null :
-                    data.Changesets.FirstOrDefault(c => c.ChangesetId == changeset.ParentId);
 
-                if (parent == null || lines.Length == 0)
-                    return result;
+                IEnumerable<long> previousIds = new[] { changeset.ParentId }.Concat(data.MergeLinks
+                    .Where(l => l.DestinationChangesetId == changeset.ChangesetId &&
+                        (l.Type == null || l.Type == Merges.MERGE_LINK))
+                    .Select(l => l.SourceChangesetId));
 
-                string[] parentLines = GetLines(data, parent, path);
+                foreach (long previousId in previousIds)
+                {
+                    ChangesetInfo previous = previousId < 0 ? null :
+                        data.Changesets.FirstOrDefault(c => c.ChangesetId == previousId);
+                    string[] previousLines = GetLines(data, previous, path);
 
-                if (parentLines.Length == 0)
-                    return result;
+                    if (previousLines.Length == 0 || lines.Length == 0)
+                        continue;
 
-                List<ChangesetInfo> parentResult = Annotate(data, parent, path, parentLines);
+                    Inherit(result, changeset, lines, previousLines,
+                        Annotate(data, previous, path, previousLines));
+                }
+
+                return result;
+            }
+
+            static void Inherit(
+                List<ChangesetInfo> result,
+                ChangesetInfo changeset,
+                string[] lines,
+                string[] previousLines,
+                List<ChangesetInfo> previousResult)
+            {
                 DiffResult diff = Differ.Instance.CreateLineDiffs(
-                    string.Join("\n", parentLines), string.Join("\n", lines), false);
+                    string.Join("\n", previousLines), string.Join("\n", lines), false);
 
-                // lines outside the changed blocks come unchanged from the parent
                 int oldLine = 0;
                 int newLine = 0;
                 foreach (DiffBlock block in diff.DiffBlocks.Concat(new[] { new DiffBlock(
-                    parentLines.Length, 0, lines.Length, 0) }))
+                    previousLines.Length, 0, lines.Length, 0) }))
                 {
                     while (newLine < block.InsertStartB && oldLine < block.DeleteStartA)
-                        result[newLine++] = parentResult[oldLine++];
+                    {
+                        if (result[newLine] == changeset)
+                            result[newLine] = previousResult[oldLine];
+                        newLine++;
+                        oldLine++;
+                    }
 
                     oldLine = block.DeleteStartA + block.DeleteCountA;
                     newLine = block.InsertStartB + block.InsertCountB;
                 }
-
-                return result;
             }
 
             string[] GetLines(RepositoryData data, ChangesetInfo changeset, string path)
