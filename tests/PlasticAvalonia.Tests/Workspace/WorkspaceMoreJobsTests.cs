@@ -1,21 +1,31 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using Xunit;
 
 using Codice.Client.Common;
+using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.Open;
+using PlasticGui.WorkspaceWindow.BrowseRepository;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using StandInServer;
+using XMergeAvalonia;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs;
+using PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
+using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels;
+using PlasticAvalonia.WorkspaceWindow.Views.Update;
 
 namespace PlasticAvalonia.Tests.Workspace
 {
@@ -53,6 +63,98 @@ namespace PlasticAvalonia.Tests.Workspace
             }
         }
 
+        [AvaloniaFact]
+        public void SwitchToALabelShelvesThePendingChangesAndAsksBeforeApplyingThemWithConflicts()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                Repository.CreateLabel(wk.RepSpec, "BL001", 1, null);
+                Workspaces.Checkout(wk.WkInfo, new[] { wk.GetPath("a.txt") });
+                wk.WriteFile("a.txt", "second\n");
+                Workspaces.Checkin(wk.WkInfo, null, "second");
+                ClientConfigData config = ClientConfig.Get().GetClientConfigData();
+                config.SetPendingChangesOnSwitchAction(UserAction.Stash);
+                ClientConfig.Get().Save(config);
+                wk.WriteFile("a.txt", "local\n");
+                LabelsView view = (LabelsView)OpenView(wk, ViewType.LabelsView);
+                view.Table.RowSelection.Select(new IndexPath(0));
+
+                // Shelve and switch; the shelve was made on the changeset after the label's.
+                Func<bool> answered = AnswerDialogs((Window)TopLevel.GetTopLevel(view),
+                    typeof(ShelvePendingChangesDialog), "Switch",
+                    typeof(AppUiFramework.Controls.MessageBox), PlasticLocalization.GetString(
+                        PlasticLocalization.Name.OkButton));
+                Click(MenuItemOf(view.Table, view.Menu, PlasticLocalization.Name.SwitchToThisLabel));
+
+                DialogDriver.WaitFor(() => Store.Load(wk.RepSpec).Shelves.Count == 0);
+                Assert.True(answered());
+                Assert.Equal(1, Workspaces.GetMetadata(wk.WkInfo).ChangesetId);
+                Assert.Equal("local\n", wk.ReadFile("a.txt"));
+                Assert.Empty(wk.Messages);
+            }
+        }
+
+        [AvaloniaFact]
+        public void RepositoryBrowsedAtAChangesetDiffsAFileWithItsPreviousRevision()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                Workspaces.Checkout(wk.WkInfo, new[] { wk.GetPath("a.txt") });
+                wk.WriteFile("a.txt", "second\n");
+                Workspaces.Checkin(wk.WkInfo, null, "second");
+                ChangesetsView view = (ChangesetsView)OpenView(wk, ViewType.ChangesetsView);
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 3);
+                SelectRow(view.Table, node => ((ChangesetInfo)node).ChangesetId == 2);
+                Click(MenuItemOf(view.Table, view.Menu, PlasticLocalization.Name.BrowseRepositoryOnChangeset));
+                BrowseRepositoryView browse = (BrowseRepositoryView)view.OverlappedContent;
+                DialogDriver.WaitFor(() => browse.Tree.Rows.Count > 0);
+                XDiffWindow diff = null;
+                using (Window.WindowOpenedEvent.AddClassHandler(
+                    typeof(XDiffWindow), (sender, e) => diff = (XDiffWindow)sender))
+                {
+                    SelectRow(browse.Tree, node => node is BrowseRepositoryTreeNode file && file.Node.Name == "a.txt");
+                    Click(MenuItemOf(browse.Tree, browse.Menu, PlasticLocalization.Name.DiffWithPrevious));
+                    DialogDriver.WaitFor(() => diff != null);
+                }
+
+                Assert.Equal("first\n", diff.DiffPanel.LeftEditor.Document.Text);
+                Assert.Equal("second\n", diff.DiffPanel.RightEditor.Document.Text);
+                diff.Close();
+                Assert.Empty(wk.Messages);
+            }
+        }
+
+        // Answers, from inside the UI loop, the next dialogs the window opens: pairs of the
+        // dialog's type and the caption of the button to click. Gives up after a while, so that
+        // a dialog that never opens fails the test.
+        static Func<bool> AnswerDialogs(Window owner, params object[] answers)
+        {
+            int next = 0;
+            Stopwatch watch = Stopwatch.StartNew();
+            Action answer = null;
+            answer = () =>
+            {
+                Window dialog = owner.OwnedWindows.FirstOrDefault(
+                    w => ((Type)answers[next]).IsInstanceOfType(w) && w.IsVisible);
+                if (dialog != null)
+                {
+                    dialog.GetLogicalDescendants().OfType<Button>()
+                        .First(b => ButtonText(b) == (string)answers[next + 1])
+                        .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                    next += 2;
+                }
+                if (next < answers.Length && watch.ElapsedMilliseconds < 10000)
+                    Dispatcher.UIThread.Post(answer, DispatcherPriority.Background);
+            };
+            Dispatcher.UIThread.Post(answer, DispatcherPriority.Background);
+            return () => next == answers.Length;
+        }
+
+        static string ButtonText(Button button)
+        {
+            return button.Content as string ?? (button.Content as TextBlock)?.Text;
+        }
+
         static void AnswerChangelistDialog(Control view, string name)
         {
             CreateChangelistDialog dialog = GetDialog<CreateChangelistDialog>(view);
@@ -64,16 +166,32 @@ namespace PlasticAvalonia.Tests.Workspace
         {
             DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating &&
                 view.Tree.Rows.Any(row => match(row.Model)));
-            int index = view.Tree.Rows.ToList().FindIndex(row => match(row.Model));
-            view.Tree.RowSelection.Clear();
-            view.Tree.RowSelection.Select(view.Tree.Rows.RowIndexToModelIndex(index));
+            SelectRow(view.Tree, match);
+        }
+
+        static void SelectRow(TreeDataGrid tree, Func<object, bool> match)
+        {
+            DialogDriver.WaitFor(() => tree.Rows.Any(row => match(row.Model)));
+            // (the rows' enumerator hands out one reused row)
+            int index = Enumerable.Range(0, tree.Rows.Count).First(i => match(tree.Rows[i].Model));
+            tree.RowSelection.Select(tree.Rows.RowIndexToModelIndex(index));
         }
 
         // The menu the view pops up for its selection, as a right click does.
         static MenuItem MenuItemOf(PendingChangesView view, PlasticLocalization.Name name)
         {
             view.Tree.RaiseEvent(new ContextRequestedEventArgs());
-            ContextMenu menu = view.Menu;
+            return ItemOfOpenMenu(view.Menu, name);
+        }
+
+        static MenuItem MenuItemOf(Control table, ContextMenu menu, PlasticLocalization.Name name)
+        {
+            menu.Open(table);
+            return ItemOfOpenMenu(menu, name);
+        }
+
+        static MenuItem ItemOfOpenMenu(ContextMenu menu, PlasticLocalization.Name name)
+        {
             MenuItem item = menu.GetLogicalDescendants().OfType<MenuItem>().First(
                 i => i.Header as string == PlasticLocalization.GetString(name));
             menu.Close();
