@@ -274,14 +274,48 @@ namespace StandInServer
         public static void Checkout(WorkspaceInfo wkInfo, IEnumerable<string> localPaths)
         {
             WorkspaceMetadata metadata = GetMetadata(wkInfo);
+            List<string> checkedOut = new List<string>();
 
             foreach (string path in localPaths.Select(p => ToWorkspacePath(wkInfo.ClientPath, p)))
             {
                 if (metadata.Files.ContainsKey(path) && !metadata.CheckedOut.Contains(path))
+                {
                     metadata.CheckedOut.Add(path);
+                    checkedOut.Add(path);
+                }
             }
 
             metadata.Save(wkInfo.ClientPath);
+            LockByRules(wkInfo, metadata.BranchName, checkedOut);
+        }
+
+        // A checked-out file that a lock rule of the repository matches (as an ignore rule
+        // matches) gets locked for the user, unless it is locked already.
+        static void LockByRules(WorkspaceInfo wkInfo, string branchName, List<string> paths)
+        {
+            RepositorySpec repSpec = GetRepositorySpec(wkInfo);
+
+            if (paths.Count == 0 || Store.Load(repSpec).LockRules.Count == 0)
+                return;
+
+            Store.Update(repSpec, data =>
+            {
+                foreach (string path in paths)
+                {
+                    if (!IsIgnored(path, data.LockRules) || data.Locks.Exists(l => l.Path == path))
+                        continue;
+
+                    data.Locks.Add(new LockData
+                    {
+                        Path = path,
+                        Owner = ClientConfiguration.GetUser(),
+                        BranchName = branchName,
+                        WorkspaceName = wkInfo.Name,
+                        Date = DateTime.Now
+                    });
+                }
+                return paths.Count;
+            });
         }
 
         // Moves a loaded file on disk and keeps the move as a pending change.

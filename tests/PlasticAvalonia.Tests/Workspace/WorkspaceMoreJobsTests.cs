@@ -15,6 +15,7 @@ using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.BrowseRepository;
+using PlasticGui.WorkspaceWindow.Locks;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using StandInServer;
 using XMergeAvalonia;
@@ -23,6 +24,8 @@ using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository;
+using PlasticAvalonia.WorkspaceWindow.Views.Items;
+using PlasticAvalonia.WorkspaceWindow.Views.Locks;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels;
 using PlasticAvalonia.WorkspaceWindow.Views.Update;
@@ -122,6 +125,40 @@ namespace PlasticAvalonia.Tests.Workspace
                 diff.Close();
                 Assert.Empty(wk.Messages);
             }
+        }
+
+        [AvaloniaFact]
+        public void CheckoutOfAFileALockRuleNamesLocksItUntilTheLocksViewReleasesAndRemovesIt()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                Store.Update(wk.RepSpec, data => { data.LockRules.Add("*.txt"); return 0; });
+                ItemsView view = (ItemsView)OpenView(wk, ViewType.ItemsView);
+                DialogDriver.WaitFor(() => view.Tree.Rows.Count == 2);
+                view.Tree.RowSelection.Select(new IndexPath(0, 0));
+
+                view.Operations.Checkout();
+                DialogDriver.WaitFor(() => LockOperations.GetLocks(wk.RepSpec).Count == 1);
+                view.LocksButton.IsChecked = true;
+                view.LocksButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                LocksView locks = view.GetLogicalDescendants().OfType<LocksView>().Single();
+                DialogDriver.WaitFor(() => locks.LocksList.Table.Rows.Count == 1);
+
+                locks.LocksList.Table.RowSelection.Select(new IndexPath(0));
+                DialogDriver.Click(LocksButton(locks, PlasticLocalization.Name.ButtonReleaseLocks));
+                DialogDriver.WaitFor(() => LockOperations.GetLocks(wk.RepSpec).Single().Status == LockInfo.LockStatus.Retained);
+                locks.LocksList.Table.RowSelection.Select(new IndexPath(0));
+                DialogDriver.Click(LocksButton(locks, PlasticLocalization.Name.ButtonRemoveLocks));
+                DialogDriver.WaitFor(() => locks.LocksList.Table.Rows.Count == 0);
+                Assert.Empty(LockOperations.GetLocks(wk.RepSpec));
+                Assert.Empty(wk.Messages);
+            }
+        }
+
+        static Button LocksButton(LocksView locks, PlasticLocalization.Name name)
+        {
+            return locks.GetLogicalDescendants().OfType<Button>().Single(
+                b => ButtonText(b) == PlasticLocalization.GetString(name));
         }
 
         // Answers, from inside the UI loop, the next dialogs the window opens: pairs of the
