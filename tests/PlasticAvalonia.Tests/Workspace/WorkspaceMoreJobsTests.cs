@@ -201,17 +201,26 @@ namespace PlasticAvalonia.Tests.Workspace
 
         static void SelectRow(PendingChangesView view, Func<object, bool> match)
         {
-            DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating &&
-                view.Tree.Rows.Any(row => match(row.Model)));
+            DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && RowOf(view.Tree, match) >= 0);
             SelectRow(view.Tree, match);
         }
 
         static void SelectRow(TreeDataGrid tree, Func<object, bool> match)
         {
-            DialogDriver.WaitFor(() => tree.Rows.Any(row => match(row.Model)));
-            // (the rows' enumerator hands out one reused row)
-            int index = Enumerable.Range(0, tree.Rows.Count).First(i => match(tree.Rows[i].Model));
-            tree.RowSelection.Select(tree.Rows.RowIndexToModelIndex(index));
+            DialogDriver.WaitFor(() => RowOf(tree, match) >= 0);
+            tree.RowSelection.Clear();
+            tree.RowSelection.Select(tree.Rows.RowIndexToModelIndex(RowOf(tree, match)));
+        }
+
+        // (by index: the rows' enumerator hands out one reused row)
+        static int RowOf(TreeDataGrid tree, Func<object, bool> match)
+        {
+            for (int i = 0; i < tree.Rows.Count; i++)
+            {
+                if (match(tree.Rows[i].Model))
+                    return i;
+            }
+            return -1;
         }
 
         // The menu the view pops up for its selection, as a right click does.
