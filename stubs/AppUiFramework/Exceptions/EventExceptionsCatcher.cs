@@ -11,6 +11,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Selection;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 
 using log4net;
 
@@ -28,9 +29,15 @@ namespace AppUiFramework.Exceptions
             button.Click -= Unwrap(button, handler);
         }
 
+        // The context menu closes before the item's action runs: an action that waits on a
+        // dialog would otherwise leave the menu open over it.
         public void SetClickEvent(MenuItem menuItem, EventHandler<RoutedEventArgs> handler)
         {
-            menuItem.Click += Wrap(menuItem, handler);
+            menuItem.Click += Wrap<RoutedEventArgs>(menuItem, handler, (sender, e) =>
+            {
+                menuItem.FindLogicalAncestorOfType<ContextMenu>()?.Close();
+                handler(sender, e);
+            });
         }
 
         // The menus unset every item, also the optional ones they did not build (as merge-to
