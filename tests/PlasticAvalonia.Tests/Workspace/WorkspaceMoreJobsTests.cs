@@ -87,10 +87,15 @@ namespace PlasticAvalonia.Tests.Workspace
                     typeof(ShelvePendingChangesDialog), "Switch",
                     typeof(AppUiFramework.Controls.MessageBox), PlasticLocalization.GetString(
                         PlasticLocalization.Name.OkButton));
-                Click(MenuItemOf(view.Table, view.Menu, PlasticLocalization.Name.SwitchToThisLabel));
+                // (the menu is clicked while open, and goes before the question comes)
+                view.Menu.Open(view.Table);
+                bool bMenuOpenOnQuestion = true;
+                Dispatcher.UIThread.Post(() => bMenuOpenOnQuestion = view.Menu.IsOpen, DispatcherPriority.Background);
+                Click(ItemOf(view.Menu, PlasticLocalization.Name.SwitchToThisLabel));
 
                 DialogDriver.WaitFor(() => Store.Load(wk.RepSpec).Shelves.Count == 0);
                 Assert.True(answered());
+                Assert.False(bMenuOpenOnQuestion);
                 Assert.Equal(1, Workspaces.GetMetadata(wk.WkInfo).ChangesetId);
                 Assert.Equal("local\n", wk.ReadFile("a.txt"));
                 Assert.Empty(wk.Messages);
@@ -238,10 +243,15 @@ namespace PlasticAvalonia.Tests.Workspace
 
         static MenuItem ItemOfOpenMenu(ContextMenu menu, PlasticLocalization.Name name)
         {
-            MenuItem item = menu.GetLogicalDescendants().OfType<MenuItem>().First(
-                i => i.Header as string == PlasticLocalization.GetString(name));
+            MenuItem item = ItemOf(menu, name);
             menu.Close();
             return item;
+        }
+
+        static MenuItem ItemOf(ContextMenu menu, PlasticLocalization.Name name)
+        {
+            return menu.GetLogicalDescendants().OfType<MenuItem>().First(
+                i => i.Header as string == PlasticLocalization.GetString(name));
         }
 
         static void Click(MenuItem item)
