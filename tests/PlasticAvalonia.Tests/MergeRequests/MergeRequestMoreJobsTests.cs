@@ -143,11 +143,14 @@ namespace PlasticAvalonia.Tests.MergeRequests
 
                 AnswerUserPicker(mrWindow, "alice", 0);
                 DialogDriver.Click(reviewers.AddReviewerButton);
+                DialogDriver.WaitFor(() => Rows(reviewers).Count == 2);
                 Assert.Equal(new[] { "carol", "alice" }, Rows(reviewers).Select(r => r.Reviewer.Data));
 
                 DialogDriver.Click(Rows(reviewers).First().ReRequestReviewButton);
+                DialogDriver.WaitFor(() => Load(fixture, review).Reviewers.First().Status == CodeReviewStatus.Pending);
                 Assert.Equal(CodeReviewStatus.Pending, Load(fixture, review).Reviewers.First().Status);
                 DialogDriver.Click(Rows(reviewers).First().DeleteButton);
+                DialogDriver.WaitFor(() => Rows(reviewers).Count == 1 && Timeline(mrWindow).Count == 5);
 
                 Assert.Equal(new[] { "alice" }, Load(fixture, review).Reviewers.Select(r => r.Reviewer.Data));
                 Assert.Equal(new[] { "alice" }, Rows(reviewers).Select(r => r.Reviewer.Data));
@@ -275,7 +278,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return StandInServer.Store.Load(fixture.RepSpec).Reviews.Single(r => r.Id == review.Id);
         }
 
-        static ReviewInfo CreateAsBob(MergeRequestFixture fixture, params string[] reviewers)
+        internal static ReviewInfo CreateAsBob(MergeRequestFixture fixture, params string[] reviewers)
         {
             StandInServer.ClientConfiguration.Configure("local", "bob");
             ReviewInfo result = StandInServer.Reviews.Create(
@@ -286,7 +289,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        static PlasticWindow OpenWorkspaceWindow(MergeRequestFixture fixture)
+        internal static PlasticWindow OpenWorkspaceWindow(MergeRequestFixture fixture)
         {
             WindowHandler handler = new WindowHandler(null, new GuiHelpEvents(), null,
                 new ClassicDesktopStyleApplicationLifetime(), new OpenedCodeReviewWindows());
@@ -296,7 +299,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             return result;
         }
 
-        static MergeRequestWindow Open(PlasticWindow window, MergeRequestFixture fixture, ReviewInfo review)
+        internal static MergeRequestWindow Open(PlasticWindow window, MergeRequestFixture fixture, ReviewInfo review)
         {
             ILaunchCodeReviewWindow launcher = MergeRequestWindowLauncher.Create(
                 window.WorkspacePanel.WorkspaceView, null, null, null, window,
