@@ -62,6 +62,15 @@ namespace PlasticGui.WorkspaceWindow
                 GetBranch(branch.Key, branch.Value);
         }
 
+        internal static void Put(RepositorySpec repSpec, IEnumerable<BranchInfo> branches)
+        {
+            lock (mBranches)
+            {
+                foreach (BranchInfo branch in branches)
+                    mBranches[GetKey(repSpec, branch.Id)] = branch;
+            }
+        }
+
         public static void ClearCache()
         {
             lock (mBranches)

@@ -106,6 +106,8 @@ namespace PlasticAvalonia.Tests.QueryViews
                 SelectChangeset(view, 1);
                 ChooseFromContextMenu(view.Table, view.Menu, PlasticLocalization.Name.ChangesetLabelMenuOption);
                 LabelChangesetDialog dialog = GetDialog<LabelChangesetDialog>(view);
+                Assert.Contains(dialog.GetLogicalDescendants().OfType<TextBlock>(),
+                    t => t.Text != null && t.Text.Contains("changeset 1 of branch /main in"));
                 dialog.LabelNameEntry.Text = "BL001";
                 DialogDriver.Click(dialog.OkButton);
 

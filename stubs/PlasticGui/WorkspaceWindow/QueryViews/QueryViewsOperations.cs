@@ -68,6 +68,8 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
             {
                 QueryResult branches = Plastic.API.FindQuery(repInfo.GetRepSpec(), "find branch");
                 result.AddRange(branches.Result[0].Cast<BranchInfo>());
+                // what the views load is what the cache answers, e.g. a changeset's branch name
+                BranchInfoCache.Put(repInfo.GetRepSpec(), branches.Result[0].Cast<BranchInfo>());
             }
 
             return result;
