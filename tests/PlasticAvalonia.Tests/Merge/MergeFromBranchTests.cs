@@ -16,6 +16,8 @@ using Codice.CM.Common;
 using PlasticAvalonia.Tests.Core;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticGui;
+using PlasticGui.Diff.Annotate;
+using PlasticGui.WorkspaceWindow.Annotate;
 using PlasticGui.WorkspaceWindow.Merge;
 using StandInServer;
 
@@ -76,6 +78,30 @@ namespace PlasticAvalonia.Tests.Merge
         }
 
         [AvaloniaFact]
+        public void AnnotateGivesAMergedLineTheChangesetThatWroteItOnTheBranch()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "A\nb\nc\n", "a\nb\nC\n");
+                MergeCalculation merge = MergeCalculation.FromChangeset(
+                    scenario.WkInfo, scenario.Source.ChangesetId, null);
+                Task process = Task.Run(() =>
+                    merge.Process(scenario.WkInfo, new XMergeLauncher((XMergeLauncher.IWindowHandler)null),
+                        MergeContributorType.Both, new MergeSolvedFileConflicts()));
+                Assert.True(process.Wait(10000));
+                ChangesetInfo merged = Workspaces.Checkin(scenario.WkInfo, null, "merge");
+
+                RepositorySpec repSpec = Workspaces.GetRepositorySpec(scenario.WkInfo);
+                RevisionInfo revision = LoadAnnotation.GetRevision(repSpec, merged.ChangesetId, "/both.txt");
+                List<ChangesetInfo> lines = BuildDiffAnnotateLoader.FromObjectInfo(repSpec, revision)
+                    .Load(new DiffViewEntry(repSpec, "/both.txt", null, revision)).Lines;
+
+                Assert.Equal(scenario.Source.ChangesetId, lines[0].ChangesetId);
+                Assert.Equal(scenario.Ancestor.ChangesetId, lines[1].ChangesetId);
+            }
+        }
+
+        [AvaloniaFact]
         public void CherryPickTakesOnlyTheChangesetsOwnChangesAndLeavesTheMergeToDo()
         {
             using (TempHome home = new TempHome())
@@ -101,6 +127,27 @@ namespace PlasticAvalonia.Tests.Merge
 
                 Assert.False(MergeCalculation.FromChangeset(
                     scenario.WkInfo, picked.ChangesetId, null).IsAlreadyMerged);
+            }
+        }
+
+        [AvaloniaFact]
+        public void BranchReadBeforeItsLastCheckinMergesFromItsHeadNow()
+        {
+            using (TempHome home = new TempHome())
+            {
+                Scenario scenario = new Scenario(home, "source\n", "destination\n");
+                // as a branches view filled before the branch's last checkin holds it
+                BranchInfo branch = Plastic.API.GetBranchInfo(
+                    Workspaces.GetRepositorySpec(scenario.WkInfo), "/main/task");
+                branch.Changeset = scenario.Ancestor.ChangesetId;
+
+                MergeController controller = new MergeController(
+                    scenario.WkInfo, null, branch, null, EnumMergeType.Merge, false,
+                    new PlasticNotifier());
+                controller.Calculate();
+
+                Assert.False(controller.Merge.IsAlreadyMerged);
+                Assert.Equal(scenario.Source.ChangesetId, controller.Merge.SourceChangesetId);
             }
         }
 
