@@ -38,14 +38,11 @@ namespace PlasticGui.WorkspaceWindow
                 branchName = mBranches.TryGetValue(GetKey(repSpec, branchId), out cached) && cached != null ?
                     cached.Name : null;
 
-                if (branchName != null || mBranches.ContainsKey(GetKey(repSpec, branchId)))
-                    return branchName != null;
-            }
+                if (branchName == null && !mBranches.ContainsKey(GetKey(repSpec, branchId)))
+                    mQueued[GetKey(repSpec, branchId)] = new KeyValuePair<RepositorySpec, long>(repSpec, branchId);
 
-            // the in-process store answers at once, as the server's cached rows would
-            BranchInfo branch = GetBranch(repSpec, branchId);
-            branchName = branch == null ? null : branch.Name;
-            return branchName != null;
+                return branchName != null;
+            }
         }
 
         /// <summary>

@@ -214,13 +214,9 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     if (afterFinishedOperationDelegate != null)
                         afterFinishedOperationDelegate();
 
-                    // the workspace is on the new changeset now: the header and the changesets
-                    // list show it
+                    // the changesets list shows the new changeset
                     if (created != null)
-                    {
-                        mWorkspaceWindow.UpdateTitle();
                         mWorkspaceWindow.RefreshView(ViewType.ChangesetsView);
-                    }
 
                     if (created != null && successOperationDelegate != null)
                         successOperationDelegate(
