@@ -153,7 +153,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 File.WriteAllText(Path.Combine(fixture.WkInfo.ClientPath, "a.txt"), "a\nb\nc\n");
                 StandInServer.Workspaces.Checkin(fixture.WkInfo, null, "c");
                 DialogDriver.Click(mrWindow.HeaderPanel.RefreshButton);
-                Assert.Equal("a\nb\nc\n", ShownText(changes));
+                DialogDriver.WaitFor(() => ShownText(changes) == "a\nb\nc\n");
 
                 SummaryContentPanel summary = changes.SummaryContentView;
                 DialogDriver.Click(summary.GetLogicalDescendants().OfType<Button>().First(b => ToolTip.GetTip(b) as string ==
@@ -161,7 +161,9 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 summary.CommentListView.Table.RowSelection.Select(0);
                 summary.CommentListView.GetVisualDescendants().OfType<TreeDataGridRow>().Single()
                     .RaiseEvent(new TappedEventArgs(InputElement.DoubleTappedEvent, null));
-                DialogDriver.RunPendingWork();
+                DialogDriver.WaitFor(() => ShownText(changes) == "a\nb\n" &&
+                    changes.GetLogicalDescendants().OfType<DiffNewerRevisionsInBranchPanel>().Any(p => p.IsEffectivelyVisible) &&
+                    changes.ReviewCommentsContentView.ReviewCommentsView.CommentsPanel.Children.Count == 1);
 
                 DiffNewerRevisionsInBranchPanel newer = changes.GetLogicalDescendants().OfType<DiffNewerRevisionsInBranchPanel>().Single();
                 Assert.True(newer.IsEffectivelyVisible);
@@ -170,8 +172,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     .CommentsPanel.Children.Single()).GetLogicalDescendants().OfType<TextEditor>().First().Text);
 
                 newer.GetLogicalDescendants().OfType<ButtonGroup>().Single().SelectedSegment = 1;
-                DialogDriver.RunPendingWork();
-                Assert.Equal("a\nb\nc\n", ShownText(changes));
+                DialogDriver.WaitFor(() => ShownText(changes) == "a\nb\nc\n");
                 mrWindow.Close();
                 window.Close();
             }
