@@ -57,6 +57,12 @@ namespace Codice.Client.BaseCommands.Merge
             DirectoryConflictAction keepDestination = new DirectoryConflictAction(
                 DirectoryConflictResolveActions.KeepDestination,
                 PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictKeepDestinationAction));
+            DirectoryConflictAction[] renameOrKeep = new DirectoryConflictAction[] {
+                new DirectoryConflictAction(
+                    DirectoryConflictResolveActions.Rename,
+                    PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictRenameAction)),
+                keepSource,
+                keepDestination };
 
             switch (conflict.Type)
             {
@@ -68,12 +74,7 @@ namespace Codice.Client.BaseCommands.Merge
                     conflictUserInfo.SourceOperation = GetOperation(
                         PlasticLocalization.Name.DirectoryConflictAddedOperation, path);
                     conflictUserInfo.DestinationOperation = conflictUserInfo.SourceOperation;
-                    conflictActions = new DirectoryConflictAction[] {
-                        new DirectoryConflictAction(
-                            DirectoryConflictResolveActions.Rename,
-                            PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictRenameAction)),
-                        keepSource,
-                        keepDestination };
+                    conflictActions = renameOrKeep;
                     return;
                 case DirectoryConflict.ConflictType.MovedEvilTwin:
                 case DirectoryConflict.ConflictType.MoveAdd:
@@ -90,12 +91,7 @@ namespace Codice.Client.BaseCommands.Merge
                         bIsMovedEvilTwin || conflict.Item.Kind == MergeItemKind.AddMove ?
                             PlasticLocalization.Name.DirectoryConflictMovedHereOperation :
                             PlasticLocalization.Name.DirectoryConflictAddedOperation, path);
-                    conflictActions = new DirectoryConflictAction[] {
-                        new DirectoryConflictAction(
-                            DirectoryConflictResolveActions.Rename,
-                            PlasticLocalization.GetString(PlasticLocalization.Name.DirectoryConflictRenameAction)),
-                        keepSource,
-                        keepDestination };
+                    conflictActions = renameOrKeep;
                     return;
                 case DirectoryConflict.ConflictType.MoveDelete:
                 case DirectoryConflict.ConflictType.DivergentMove:
