@@ -61,9 +61,8 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     driver.Owner, fixture.WkInfo, fixture.RepSpec, fixture.TaskBranch,
                     null, new GuiHelpEvents(), launcher);
                 dialog = driver.GetDialog<CreateMergeRequestDialog>();
-                DialogDriver.RunPendingWork();
+                DialogDriver.WaitFor(() => dialog.ExistingMergeRequestPanel.IsVisible);
 
-                Assert.True(dialog.ExistingMergeRequestPanel.IsVisible);
                 Assert.False(dialog.GetLogicalDescendants().OfType<SplitButton>().First().IsEnabled);
                 dialog.Close();
             }
