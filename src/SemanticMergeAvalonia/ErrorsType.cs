@@ -5,7 +5,6 @@ using Codice.CM.SemanticMerge;
 using Codice.Utils;
 using PlasticGui;
 using PlasticGui.Gui;
-using PlasticGui.Gui.Dialogs;
 using Codice.LogWrapper;
 
 namespace SemanticMergeAvalonia
