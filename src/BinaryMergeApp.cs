@@ -24,6 +24,7 @@ using BinaryMergeAvalonia;
 using AppUiFramework;
 using AppUiFramework.Controls;
 using AppUiFramework.Theme;
+using AppUiFramework.Threading;
 
 using PlasticGui;
 
@@ -67,7 +68,9 @@ namespace PlasticAvalonia
                     // Startup failures are logged and shown instead of propagating, so the
                     // framework base completion is skipped in that case.
                     mLog.ErrorFormat($"Error launching {APPLICATION_NAME}: {ex.Message}. {ex.StackTrace}");
-                    GuiMessage.ShowError(ex.Message);
+                    // Shown once the main loop runs: a box closed before it would end the app
+                    // before its exit code is set.
+                    PlasticDispatcher.Post(() => GuiMessage.ShowError(ex.Message));
                 }
                 finally
                 {
@@ -171,14 +174,15 @@ namespace PlasticAvalonia
             BinaryMergeWindowLauncher.LaunchWindow(mToolInfo);
         }
 
-        static void LaunchImageDiff(MergeToolInfo toolInfo)
+        void LaunchImageDiff(MergeToolInfo toolInfo)
         {
-            // Both revisions must be supported image formats; otherwise an error is shown and no
-            // window opens.
+            // Both revisions must be supported image formats; otherwise an error is shown, no
+            // window opens and the exit code is 1.
             if (!IsImageDiff(toolInfo, PreviewGeneratorFactory.Get()))
             {
-                GuiMessage.ShowError(MergetoolLocalization.GetString(
-                    MergetoolLocalization.Name.CantLaunchImageMerge));
+                mToolInfo = null;
+                PlasticDispatcher.Post(() => GuiMessage.ShowError(MergetoolLocalization.GetString(
+                    MergetoolLocalization.Name.CantLaunchImageMerge)));
                 return;
             }
 

@@ -60,7 +60,11 @@ namespace PlasticAvalonia
                 {
                     mLog.ErrorFormat(
                         $"Error launching {APPLICATION_NAME}: {ex.Message}. {ex.StackTrace}");
-                    GuiMessage.ShowError(ex.Message);
+                    // No request was launched, so the exit code is 1. The error is shown once the
+                    // main loop runs: a box closed before it would end the app before its exit
+                    // code is set.
+                    mSemanticToolInfo = null;
+                    PlasticDispatcher.Post(() => GuiMessage.ShowError(ex.Message));
                 }
                 finally
                 {

@@ -60,7 +60,9 @@ namespace PlasticAvalonia
                 {
                     mLog.ErrorFormat("Error launching {0}: {1}. {2}",
                         APPLICATION_NAME, ex.Message, ex.StackTrace);
-                    GuiMessage.ShowError(ex.Message);
+                    // Shown once the main loop runs: a box closed before it would end the app
+                    // before its exit code is set.
+                    PlasticDispatcher.Post(() => GuiMessage.ShowError(ex.Message));
                 }
                 finally
                 {

@@ -58,6 +58,34 @@ namespace PlasticAvalonia.Tests.Tools
             return lifetime;
         }
 
+        /// <summary>
+        /// Runs a tool app as the program does: its initialization before the main loop, then the
+        /// main loop until the app ends it. Message boxes are closed as they open; a run still going
+        /// after 20 s is stopped and gives -1.
+        /// </summary>
+        internal int Run(Application app, params string[] args)
+        {
+            ClassicDesktopStyleApplicationLifetime lifetime = new ClassicDesktopStyleApplicationLifetime();
+            lifetime.Args = args;
+            app.ApplicationLifetime = lifetime;
+            lifetime.Startup += (sender, e) =>
+            {
+                app.Initialize();
+                app.OnFrameworkInitializationCompleted();
+            };
+
+            bool timedOut = false;
+            using (Window.WindowOpenedEvent.AddClassHandler(typeof(AppUiFramework.Controls.MessageBox),
+                (sender, e) => Dispatcher.UIThread.Post(() => ((Window)sender).Close())))
+            using (DispatcherTimer.RunOnce(() => { timedOut = true; Dispatcher.UIThread.ExitAllFrames(); },
+                TimeSpan.FromSeconds(20)))
+            {
+                int exitCode = lifetime.Start();
+                Environment.ExitCode = 0;
+                return timedOut ? -1 : exitCode;
+            }
+        }
+
         internal static int Shutdown(ClassicDesktopStyleApplicationLifetime lifetime)
         {
             int exitCode = -1;

@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+
+using Avalonia;
+using Avalonia.Headless.XUnit;
+
+using Codice.Client.Common;
+
+using Xunit;
+
+using PlasticAvalonia.Ui;
+
+namespace PlasticAvalonia.Tests.Tools
+{
+    public class StartupErrorTests : IDisposable
+    {
+        public StartupErrorTests()
+        {
+            XMergeApp.IsUnitTesting = true;
+            SemanticMergeApp.IsUnitTesting = true;
+            BinaryMergeApp.IsUnitTesting = true;
+            GuiMessage.Initialize(new PlasticGuiMessage(null));
+        }
+
+        [AvaloniaTheory]
+        [InlineData("--xmerge", "nosuchfile.txt", "nosuchfile.txt")]
+        [InlineData("--semanticmerge", "nosuchfile.cs", "nosuchfile.cs")]
+        [InlineData("--binmerge", "b.txt", "both must be images")]
+        public void AnErrorAtStartIsShownAndTheToolExitsWithOne(string tool, string left, string message)
+        {
+            mDriver.Write("b.txt", "b\n");
+            Application app = tool == "--xmerge" ? new XMergeApp()
+                : tool == "--semanticmerge" ? new SemanticMergeApp() : (Application)new BinaryMergeApp();
+
+            int exitCode = mDriver.Run(app,
+                tool, "--left=" + mDriver.Path_(left), "--right=" + mDriver.Write("a.txt", "a\n"));
+
+            Assert.Contains(message,
+                mDriver.Opened.OfType<AppUiFramework.Controls.MessageBox>().Single().Text);
+            Assert.Equal(1, exitCode);
+        }
+
+        public void Dispose()
+        {
+            GuiMessage.Initialize(null);
+            XMergeApp.IsUnitTesting = false;
+            SemanticMergeApp.IsUnitTesting = false;
+            BinaryMergeApp.IsUnitTesting = false;
+            mDriver.Dispose();
+        }
+
+        readonly ToolAppDriver mDriver = new ToolAppDriver();
+    }
+}
