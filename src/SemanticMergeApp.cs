@@ -197,12 +197,13 @@ namespace PlasticAvalonia
                 return;
 
             // The automatic conflict resolution and conflicts report modes do the work without a
-            // window; GetExitCode returns 0 for both.
+            // window, then end the app once its main loop runs; GetExitCode returns 0 for both.
             if (mSemanticToolInfo.AutomaticConflictResolution != null)
             {
                 DebugHandler.ResolveConflicts(
                     mSemanticToolInfo,
                     AutomaticExternal3WayMergeToolExecutor.Build());
+                PlasticDispatcher.Post(() => applicationLifetime.Shutdown());
                 return;
             }
 
@@ -211,6 +212,7 @@ namespace PlasticAvalonia
                 DebugHandler.PrintConflictsReport(
                     mSemanticToolInfo,
                     AutomaticExternal3WayMergeToolExecutor.Build());
+                PlasticDispatcher.Post(() => applicationLifetime.Shutdown());
                 return;
             }
 

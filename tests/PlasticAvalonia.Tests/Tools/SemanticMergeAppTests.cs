@@ -78,16 +78,17 @@ namespace PlasticAvalonia.Tests.Tools
         }
 
         [AvaloniaFact]
-        public void ConflictsReportIsWrittenWithoutAWindow()
+        public void ConflictsReportIsWrittenWithoutAWindowAndTheRunEndsWithZero()
         {
             string report = mDriver.Path_("report.txt");
-            mDriver.Start(new SemanticMergeApp(),
+            int exitCode = mDriver.Run(new SemanticMergeApp(),
                 MergeArgs(mDriver.Path_("result.cs")).Append("--conflictsreport=" + report).ToArray());
 
             Assert.Empty(mDriver.Opened);
             Assert.Equal(
                 new[] { "1 conflicts", "changed/changed: method N.A.F() (line 5)" },
                 File.ReadAllLines(report));
+            Assert.Equal(0, exitCode);
         }
 
         [AvaloniaFact]
