@@ -35,7 +35,7 @@ namespace XMergeAvalonia
             Children.Add(splitter);
             Children.Add(mRightTitle);
 
-            TextEditorScrollSync.Join(mLeftEditor, mRightEditor);
+            TextEditorScrollSync.Join(mMatchingLines, mLeftEditor, mRightEditor);
         }
 
         /// <summary>
@@ -59,9 +59,13 @@ namespace XMergeAvalonia
 
             List<DiffLinesRenderer.Region> left = new List<DiffLinesRenderer.Region>();
             List<DiffLinesRenderer.Region> right = new List<DiffLinesRenderer.Region>();
+            mMatchingLines.Clear();
 
             foreach (LineDifference difference in mDifferences)
             {
+                mMatchingLines.Add(new int[] { difference.LeftStart, difference.RightStart });
+                mMatchingLines.Add(new int[] {
+                    difference.LeftStart + difference.LeftCount, difference.RightStart + difference.RightCount });
                 IBrush brush = GetBrush(difference.Type);
                 left.Add(new DiffLinesRenderer.Region(difference.LeftStart, difference.LeftCount, brush));
                 right.Add(new DiffLinesRenderer.Region(difference.RightStart, difference.RightCount, brush));
@@ -107,6 +111,8 @@ namespace XMergeAvalonia
 
         List<LineDifference> mDifferences = new List<LineDifference>();
         int mCurrent = -1;
+
+        readonly List<int[]> mMatchingLines = new List<int[]>();
 
         readonly TextEditor mLeftEditor;
         readonly TextEditor mRightEditor;

@@ -56,7 +56,7 @@ namespace XMergeAvalonia
 
             mSavePanel = new SavePanel(this);
             Content = BuildComponents(toolInfo);
-            TextEditorScrollSync.Join(mSourceEditor, mBaseEditor, mDestinationEditor);
+            TextEditorScrollSync.Join(mMatchingLines, mSourceEditor, mBaseEditor, mDestinationEditor);
 
             UpdateConflictsState();
             if (mConflicts.Count > 0)
@@ -201,6 +201,8 @@ namespace XMergeAvalonia
 
             foreach (MergeChunk chunk in mMergeInfo.Chunks)
             {
+                mMatchingLines.Add(new int[] { sourceLine, baseLine, destinationLine });
+
                 if (chunk.Type != MergeChunk.ChunkType.Unchanged)
                 {
                     bool inSource = chunk.Type != MergeChunk.ChunkType.ChangedInDestination;
@@ -336,6 +338,7 @@ namespace XMergeAvalonia
         readonly List<bool> mResolved = new List<bool>();
         readonly List<int> mConflictRegions = new List<int>();
         readonly List<int> mRegionBaseLines = new List<int>();
+        readonly List<int[]> mMatchingLines = new List<int[]>();
         readonly List<TextAnchor> mStarts = new List<TextAnchor>();
         readonly List<TextAnchor> mEnds = new List<TextAnchor>();
     }

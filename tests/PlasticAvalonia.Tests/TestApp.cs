@@ -18,6 +18,11 @@ namespace PlasticAvalonia.Tests
             {
                 Source = new System.Uri("avares://Avalonia.Controls.TreeDataGrid/Themes/Fluent.axaml")
             });
+            // The text editors' template, as the program's theme gives them.
+            Styles.Add(new Avalonia.Markup.Xaml.Styling.StyleInclude(new System.Uri("avares://AvaloniaEdit/"))
+            {
+                Source = new System.Uri("avares://AvaloniaEdit/Themes/Fluent/AvaloniaEdit.xaml")
+            });
         }
 
         public static AppBuilder BuildAvaloniaApp()

@@ -1,20 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+using Avalonia;
+using Avalonia.Controls;
 using AvaloniaEdit;
+using AvaloniaEdit.Document;
+using AvaloniaEdit.Rendering;
 
 namespace PlasticAvalonia.Common.Avalonia
 {
     /// <summary>
-    /// Scrolling one of the editors scrolls the others to the same offset.
+    /// Scrolling one of the editors scrolls the others to the matching lines. Each row of
+    /// matchingLines holds, per editor, the zero-based line where a stretch of matching text
+    /// starts; the rows go down the texts in order.
     /// </summary>
     internal static class TextEditorScrollSync
     {
-        internal static void Join(params TextEditor[] editors)
+        internal static void Join(IList<int[]> matchingLines, params TextEditor[] editors)
         {
             bool isSyncing = false;
 
-            foreach (TextEditor editor in editors)
+            for (int i = 0; i < editors.Length; i++)
             {
-                TextEditor source = editor;
-                source.TextArea.TextView.ScrollOffsetChanged += (sender, e) =>
+                int source = i;
+                editors[i].TextArea.TextView.ScrollOffsetChanged += (sender, e) =>
                 {
                     if (isSyncing)
                         return;
@@ -22,12 +31,21 @@ namespace PlasticAvalonia.Common.Avalonia
                     isSyncing = true;
                     try
                     {
-                        foreach (TextEditor other in editors)
+                        TextView view = editors[source].TextArea.TextView;
+                        DocumentLine top = view.GetDocumentLineByVisualTop(view.VerticalOffset);
+                        double inLine = view.VerticalOffset - view.GetVisualTopByDocumentLine(top.LineNumber);
+
+                        for (int other = 0; other < editors.Length; other++)
                         {
-                            if (other == source)
+                            // The editor's ScrollViewer (its template's) holds the content.
+                            ScrollViewer scrollViewer = editors[other].TextArea.Parent as ScrollViewer;
+                            if (other == source || scrollViewer == null)
                                 continue;
-                            other.ScrollToVerticalOffset(source.VerticalOffset);
-                            other.ScrollToHorizontalOffset(source.HorizontalOffset);
+
+                            int line = Math.Min(editors[other].Document.LineCount,
+                                MatchLine(matchingLines, source, other, top.LineNumber - 1) + 1);
+                            scrollViewer.Offset = new Vector(view.HorizontalOffset,
+                                editors[other].TextArea.TextView.GetVisualTopByDocumentLine(line) + inLine);
                         }
                     }
                     finally
@@ -36,6 +54,23 @@ namespace PlasticAvalonia.Common.Avalonia
                     }
                 };
             }
+        }
+
+        /// <summary>
+        /// A line inside a stretch keeps its distance from the stretch's start, up to the start of
+        /// the next stretch.
+        /// </summary>
+        static int MatchLine(IList<int[]> matchingLines, int source, int other, int line)
+        {
+            int result = line;
+            foreach (int[] row in matchingLines)
+            {
+                if (row[source] > line)
+                    return Math.Min(result, row[other]);
+
+                result = row[other] + line - row[source];
+            }
+            return result;
         }
     }
 }

@@ -51,6 +51,36 @@ namespace PlasticAvalonia.Tests.XMerge
         }
 
         [AvaloniaFact]
+        public void NextConflictBringsTheContributorPanesToItsLines()
+        {
+            // Two conflicts far apart; the source also adds 30 lines between them.
+            string[] lines = Enumerable.Range(1, 200).Select(i => "line " + i).ToArray();
+            string[] source = lines.Take(50).Concat(Enumerable.Repeat("added", 30)).Concat(lines.Skip(50)).ToArray();
+            string[] destination = (string[])lines.Clone();
+            source[4] = source[179] = "source";
+            destination[4] = destination[149] = "destination";
+            Start(MergeArgs(string.Join("\n", lines), string.Join("\n", source),
+                string.Join("\n", destination), Path.Combine(mDir, "result.txt")));
+
+            XMergeWindow window = mOpened.OfType<XMergeWindow>().Single();
+            window.UpdateLayout();
+            Click(FindButton(window, "Next conflict"));
+            window.UpdateLayout();
+
+            AvaloniaEdit.TextEditor[] panes = window.GetLogicalDescendantsOfType<AvaloniaEdit.TextEditor>().ToArray();
+            int baseTop = TopLine(panes[1]);
+            Assert.InRange(baseTop, 100, 150);
+            Assert.Equal(baseTop + 30, TopLine(panes[0]));
+            Assert.Equal(baseTop, TopLine(panes[2]));
+        }
+
+        static int TopLine(AvaloniaEdit.TextEditor editor)
+        {
+            AvaloniaEdit.Rendering.TextView view = editor.TextArea.TextView;
+            return view.GetDocumentLineByVisualTop(view.VerticalOffset).LineNumber;
+        }
+
+        [AvaloniaFact]
         public void AutomaticMergeWithoutConflictsSavesWithoutAWindow()
         {
             string result = Path.Combine(mDir, "result.txt");
