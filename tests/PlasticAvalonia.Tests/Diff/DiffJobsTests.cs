@@ -123,8 +123,10 @@ namespace PlasticAvalonia.Tests.Diff
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())
             {
-                CheckinCode(fixture, OLD_CODE);
-                CheckinCode(fixture, NEW_CODE);
+                long older = CheckinCode(fixture, OLD_CODE).ChangesetId;
+                long newer = CheckinCode(fixture, NEW_CODE).ChangesetId;
+                fixture.WriteFile("a.txt", "later\n");
+                Workspaces.Checkin(fixture.WkInfo, null, "later");
                 PlasticWindow window = Open(fixture, ViewType.ItemsView);
                 ItemsView view = (ItemsView)window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
 
@@ -141,6 +143,7 @@ namespace PlasticAvalonia.Tests.Diff
                 }
                 fixture.CloseOnDispose(diff);
 
+                Assert.Equal(string.Format("/b.cs@cs:{0} - /b.cs@cs:{1}", older, newer), diff.Title);
                 Assert.Equal(OLD_CODE, diff.DiffPanel.LeftEditor.Document.Text);
                 Assert.Equal(NEW_CODE, diff.DiffPanel.RightEditor.Document.Text);
                 Assert.NotNull(diff.DiffPanel.RightEditor.SyntaxHighlighting);

@@ -166,7 +166,8 @@ namespace PlasticGui.WorkspaceWindow.Diff
                     if (changesetInfo != null &&
                         data.Trees.TryGetValue(changesetInfo.ParentId, out parentTree) &&
                         parentTree.TryGetValue(path, out parentHash))
-                        previous = new RevisionInfo { Hash = parentHash, ChangesetId = changesetInfo.ParentId };
+                        previous = new RevisionInfo { Hash = parentHash, ChangesetId =
+                            Items.ExpandedTree.FindRevisionChangeset(data, changesetInfo.ParentId, path, parentHash).ChangesetId };
                 },
                 delegate
                 {

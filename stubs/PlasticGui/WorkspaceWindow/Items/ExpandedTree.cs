@@ -266,7 +266,8 @@ namespace PlasticGui.WorkspaceWindow.Items
                 RepSpec = ExpandedTreeNode.GetRepositorySpec(node),
                 Name = ExpandedTreeNode.GetName(node),
                 CmPath = node.RelativePath,
-                ChangesetId = mLoadedChangesetId
+                ChangesetId = FindRevisionChangeset(Store.Load(ExpandedTreeNode.GetRepositorySpec(node)),
+                    mLoadedChangesetId, node.ControlledNode.Path, node.ControlledNode.Hash).ChangesetId
             };
         }
 
@@ -274,7 +275,7 @@ namespace PlasticGui.WorkspaceWindow.Items
 
         // The changeset that brought a file's loaded content: the oldest of the loaded
         // changeset's ancestors that still has that content.
-        static ChangesetInfo FindRevisionChangeset(
+        internal static ChangesetInfo FindRevisionChangeset(
             RepositoryData data, long changesetId, string path, string hash)
         {
             ChangesetInfo result = Repository.GetChangeset(data, changesetId);
