@@ -209,6 +209,30 @@ namespace PlasticAvalonia.Tests.Merge
         }
 
         [AvaloniaFact]
+        public void MergingAnAlreadyMergedBranchAgainShowsNothingToMergeAndLeavesNoLink()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                CheckinOnTask(fixture, "b.txt");
+                MergeView first = MergeTask(fixture);
+                DialogDriver.Click(first.ProcessMergesButton);
+                DialogDriver.WaitFor(() => !first.ProcessMergesButton.IsEnabled);
+                Workspaces.Checkin(fixture.WkInfo, null, "merge");
+
+                MergeView view = (MergeView)((IMergeViewLauncher)((PlasticWindow)TopLevel.GetTopLevel(first))
+                    .WorkspacePanel.WorkspaceView.Sidebar).MergeFrom(fixture.RepSpec,
+                        Plastic.API.GetBranchInfo(fixture.RepSpec, "/main/task"), EnumMergeType.Merge, false);
+                DialogDriver.WaitFor(() => view.SummaryPanel.ChangesToApplyTextBlock.Text ==
+                    PlasticLocalization.GetString(PlasticLocalization.Name.MergeNoChangesToApplyCaption));
+                DialogDriver.Click(view.ProcessMergesButton);
+
+                Assert.False(view.ProcessMergesButton.IsEnabled);
+                Assert.Empty(Workspaces.GetMetadata(fixture.WkInfo).PendingMergeLinks);
+                Assert.Empty(fixture.Messages);
+            }
+        }
+
+        [AvaloniaFact]
         public void EvilTwinIsResolvedByRenamingTheWorkspaceItem()
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())

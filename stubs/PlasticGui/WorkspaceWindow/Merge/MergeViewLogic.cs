@@ -229,12 +229,6 @@ namespace PlasticGui.WorkspaceWindow.Merge
         {
             MergeCalculation merge = mMergeController.Merge;
 
-            if (merge.IsAlreadyMerged)
-            {
-                mMergeView.ShowMessage(null, MergeViewTexts.GetMergeAlreadyProcessedMessage(), false);
-                return;
-            }
-
             if (mCheckedStateManager != null)
                 mCheckedStateManager.Restore(merge.Tree);
 
@@ -245,6 +239,13 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 mbIsIncomingMerge,
                 MergeTypeClassifier.IsMergeTo(mMergeType),
                 mergeHasFinished);
+
+            // Nothing to merge: the (empty) result is shown, and nothing is left to process.
+            if (!merge.IsAlreadyMerged)
+                return;
+
+            mMergeView.ShowMessage(null, MergeViewTexts.GetMergeAlreadyProcessedMessage(), false);
+            mMergeView.DisableProcessMergesButton();
         }
 
         static bool IsFinished(MergeCalculation merge)
