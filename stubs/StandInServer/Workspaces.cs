@@ -412,7 +412,8 @@ namespace StandInServer
             List<WorkspaceChange> status = GetStatus(wkInfo);
             DetectMoves(wkInfo, status, 0.2, true, true, true);
 
-            foreach (WorkspaceChange change in Select(status, root, localPaths))
+            List<WorkspaceChange> undone = Select(status, root, localPaths).ToList();
+            foreach (WorkspaceChange change in undone)
             {
                 if (!change.IsControlled)
                     continue;
@@ -434,6 +435,10 @@ namespace StandInServer
                 metadata.CheckedOut.Remove(change.Path);
                 WriteFile(repSpec, root, change.Path, metadata.Files[change.Path]);
             }
+
+            // With every change undone, no merge is in progress.
+            if (status.All(c => !c.IsControlled || undone.Contains(c)))
+                metadata.PendingMergeLinks.Clear();
 
             metadata.Save(root);
         }

@@ -14,6 +14,7 @@ using Xunit;
 using Codice.CM.Common;
 using Codice.Client.BaseCommands.Merge;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Merge;
 using StandInServer;
 
@@ -23,6 +24,7 @@ using PlasticAvalonia.WorkspaceWindow.ExplorerDialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge.Dialogs.Options;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge.DirectoryConflicts;
+using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels;
@@ -228,6 +230,29 @@ namespace PlasticAvalonia.Tests.Merge
 
                 Assert.False(view.ProcessMergesButton.IsEnabled);
                 Assert.Empty(Workspaces.GetMetadata(fixture.WkInfo).PendingMergeLinks);
+                Assert.Empty(fixture.Messages);
+            }
+        }
+
+        [AvaloniaFact]
+        public void UndoingEveryChangeOfAProcessedMergeDropsItsPendingMergeLink()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Diverge(fixture, Change(fixture, "a.txt", "task\n"), Change(fixture, "c.txt", "main\n"));
+                MergeView merge = MergeTask(fixture);
+                DialogDriver.Click(merge.ProcessMergesButton);
+                DialogDriver.WaitFor(() => !merge.ProcessMergesButton.IsEnabled);
+
+                PlasticWindow window = (PlasticWindow)TopLevel.GetTopLevel(merge);
+                ((IViewSwitcher)window.WorkspacePanel.WorkspaceView.Sidebar).ShowPendingChanges();
+                PendingChangesView view = (PendingChangesView)CurrentView(window);
+                DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.PendingMergeLinksArea.HasPendingMergeLinks);
+                view.UndoSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+
+                DialogDriver.WaitFor(() => fixture.ReadFile("a.txt") == "first\n");
+                DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count == 0);
+                Assert.False(view.PendingMergeLinksArea.HasPendingMergeLinks);
                 Assert.Empty(fixture.Messages);
             }
         }
