@@ -204,10 +204,15 @@ namespace AppUiFramework.ControlBuilder
             return result;
         }
 
+        /// <summary>
+        /// The first option starts checked.
+        /// </summary>
         public static Controls.RadioButtonGroup CreateRadioButtonGroup(
             string groupName, IList<string> captions)
         {
-            return new Controls.RadioButtonGroup(groupName, captions, null);
+            Controls.RadioButtonGroup result = new Controls.RadioButtonGroup(groupName, captions, null);
+            result.CheckRadioButton(0);
+            return result;
         }
 
         /// <summary>

@@ -258,6 +258,24 @@ namespace PlasticAvalonia.Tests.Merge
         }
 
         [AvaloniaFact]
+        public void MergeOptionsSavedUnchangedFromTheViewKeepTheAutomaticAncestor()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Diverge(fixture, "a.txt", "task\n", "main\n");
+                MergeView view = MergeTask(fixture);
+
+                DialogDriver.Click(view.MergeOptionsButton);
+                MergeOptionsDialog dialog = GetDialog<MergeOptionsDialog>((Window)TopLevel.GetTopLevel(view));
+                DialogDriver.Click(dialog.SaveButton);
+
+                DialogDriver.WaitFor(() => !dialog.IsVisible);
+                Assert.NotEqual(MergeStrategy.UBaseMerge, dialog.Parameters.Strategy);
+                Assert.Empty(fixture.Messages);
+            }
+        }
+
+        [AvaloniaFact]
         public void EvilTwinIsResolvedByRenamingTheWorkspaceItem()
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())
