@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 
 using Avalonia.Controls;
@@ -6,6 +7,7 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Controls.Documents;
 using Avalonia.Input;
+using Avalonia.Media.TextFormatting;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.LogicalTree;
@@ -84,6 +86,27 @@ namespace PlasticAvalonia.Tests.BranchExplorer
 
                 Assert.Equal(new[] { "/main" }, brex.Viewer.ExplorerLayout.BranchDraws.Select(b => b.Caption));
                 Assert.Single(brex.Viewer.GetVisualDescendants().OfType<BranchCaptionShape>());
+            }
+        }
+
+        [AvaloniaFact]
+        public void EachBranchCaptionShowsTheBranchsWholeName()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                // a branch with one changeset and a name longer than that
+                StandInServer.Repository.CreateBranch(brex.Repository.RepSpec, "/main/feature1", 1, null);
+                brex.Repository.CheckinOn("/main/feature1", "five");
+                brex.View.Refresh();
+                brex.WaitForLoad();
+
+                foreach (BranchCaptionShape caption in brex.Viewer.GetVisualDescendants().OfType<BranchCaptionShape>())
+                {
+                    TextLayout layout = (TextLayout)typeof(BranchCaptionShape).GetField("mCaptionFirstLineLayout",
+                        BindingFlags.Instance | BindingFlags.NonPublic).GetValue(caption);
+                    Assert.Equal(caption.BranchDraw.Caption.Length, layout.TextLines.Sum(l => l.Length));
+                    Assert.DoesNotContain(layout.TextLines, l => l.HasCollapsed);
+                }
             }
         }
 

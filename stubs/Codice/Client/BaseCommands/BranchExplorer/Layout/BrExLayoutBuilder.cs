@@ -5,6 +5,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Avalonia.Media;
+using Avalonia.Media.TextFormatting;
+
+using AppUiFramework.Theme;
 using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
 using Codice.Client.BaseCommands.LayoutFilters;
 
@@ -18,6 +22,7 @@ namespace Codice.Client.BaseCommands.BranchExplorer.Layout
         public const int BRANCH_HEIGHT = 50;
         public const int TOP = 110;
         public const int LEFT = 40;
+        const int CAPTION_BADGE_WIDTH = 16;
 
         public static BrExLayout Build(BrExTree tree, DisplayOptions options)
         {
@@ -260,14 +265,26 @@ namespace Codice.Client.BaseCommands.BranchExplorer.Layout
                 if (branch.IsEmpty())
                 {
                     int left = baseChangeset == null ? LEFT : baseChangeset.Bounds.Right + CHANGESET_STEP / 2;
-                    branch.Bounds = new BrExRectangle(left, top, 2 * CHANGESET_STEP, BRANCH_HEIGHT);
+                    branch.Bounds = new BrExRectangle(
+                        left, top, Math.Max(2 * CHANGESET_STEP, CaptionWidth(branch)), BRANCH_HEIGHT);
                     continue;
                 }
 
                 int start = branch.InitChangeset.Bounds.Left - 15;
                 int end = branch.EndChangeset.Bounds.Right + 15;
-                branch.Bounds = new BrExRectangle(start, top, end - start, BRANCH_HEIGHT);
+                branch.Bounds = new BrExRectangle(
+                    start, top, Math.Max(end - start, CaptionWidth(branch)), BRANCH_HEIGHT);
             }
+        }
+
+        // A branch leaves its caption the room the client draws it in (the largest font, bold,
+        // past a badge), so a branch of few changesets shows its whole name.
+        static int CaptionWidth(BranchDrawInfo branch)
+        {
+            TextLayout caption = new TextLayout(branch.Caption, new Typeface(
+                ThemeFontFamilies.GetFontFamily(ThemeFontFamilies.Name.SegoeUi), weight: FontWeight.SemiBold),
+                ThemeFontSizes.GetFontSize(ThemeFontSizes.Name.Huge), null);
+            return (int)Math.Ceiling(caption.WidthIncludingTrailingWhitespace) + CAPTION_BADGE_WIDTH;
         }
 
         static void BuildLabelDraws(
