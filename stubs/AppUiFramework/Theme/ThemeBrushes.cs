@@ -267,6 +267,16 @@ namespace AppUiFramework.Theme
 
             if (key == "Transparent")
                 return Colors.Transparent;
+            // The branch explorer draws the selection over a changeset's fill and the text of the
+            // explain-merge captions over their fills, so these differ.
+            if (key == "ChangesetText_Selected")
+                return dark ? Color.Parse("#F0F0F0") : Color.Parse("#1E1E1E");
+            if (key == "ThemeColor1")
+                return dark ? Color.Parse("#2F6DB5") : Color.Parse("#4C9BE8");
+            if (key == "ThemeColor2")
+                return dark ? Color.Parse("#2E8B3E") : Color.Parse("#6CCB7A");
+            if (key == "ThemeColor4")
+                return dark ? Color.Parse("#A86B00") : Color.Parse("#F5B94B");
             if (key.StartsWith("WhiteTransparent"))
                 return Color.FromArgb(0x40, 0xFF, 0xFF, 0xFF);
             if (Has(key, "Error", "Alert", "Danger", "Rejected", "Red", "Interrupt", "Subtractive"))
