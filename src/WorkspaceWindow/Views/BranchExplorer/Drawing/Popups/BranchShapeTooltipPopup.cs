@@ -179,8 +179,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Popups
         void DelayedOpenTooltip()
         {
             // Re-checked when the timer fires because the pointer may have left during the 400 ms
-            // delay.
-            if (!mIsPointerInShape && !mIsPointerInTooltip)
+            // delay; with nothing to show it stays closed.
+            if ((!mIsPointerInShape && !mIsPointerInTooltip) || mContent.Content == null)
                 return;
 
             IsOpen = true;
@@ -354,14 +354,17 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Popups
         void UpdateVisibleContent()
         {
             // Merge request content wins only while requested and present; otherwise linked task
-            // content shows, which may be null and leave the popup empty.
+            // content shows, which may be null: then the popup closes, and content coming while the
+            // pointer is on the shape opens it.
             if (mIsShowingMergeRequestContent && mMergeRequestContent != null)
-            {
                 mContent.Content = mMergeRequestContent;
-                return;
-            }
+            else
+                mContent.Content = mLinkedTaskContent;
 
-            mContent.Content = mLinkedTaskContent;
+            if (mContent.Content == null)
+                IsOpen = false;
+            else if (mIsPointerInShape && !IsOpen)
+                mDelayedShowTooltipActionRunner.Run();
         }
 
         void DelayedRevertToLinkedTaskContent()

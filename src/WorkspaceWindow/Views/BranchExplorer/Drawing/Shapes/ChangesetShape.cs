@@ -10,6 +10,7 @@ using Codice.Client.Common.Threading;
 using PlasticGui.WorkspaceWindow.BranchExplorer;
 
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Colors;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Popups;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
@@ -36,6 +37,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
             mColorProvider = colorProvider;
             mCommentResolver = commentResolver;
             mUserNameResolver = userNameResolver;
+
+            SetTooltipPopup(new BrExShapeTooltipPopup(this));
         }
 
         internal override bool HasContextMenu()

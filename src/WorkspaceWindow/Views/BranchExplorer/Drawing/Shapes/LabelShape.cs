@@ -17,6 +17,7 @@ using Codice.Client.BaseCommands.BranchExplorer;
 using Codice.Client.Common.Threading;
 
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Colors;
+using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Popups;
 using PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization;
 using PlasticGui;
 
@@ -42,6 +43,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
             // Cooldown that delays re-expanding after a collapse, so quick exit/enter moves do not
             // restart the animation at once.
             mReopenCooldownTimer.Elapsed += ReopenCooldownTimer_Tick;
+
+            SetTooltipPopup(new BrExShapeTooltipPopup(this));
         }
 
 
