@@ -111,6 +111,20 @@ namespace PlasticAvalonia.Tests.BranchExplorer
         }
 
         [AvaloniaFact]
+        public void PickingAUserNamesItOnTheUserFilterButton()
+        {
+            using (BranchExplorerWindow brex = new BranchExplorerWindow())
+            {
+                FiltersPanel filters = brex.View.GetVisualDescendants().OfType<FiltersPanel>().Single();
+                ListBox users = filters.UserFilterButtonPanel.FilterPopup.ListBox;
+                users.SelectedItem = users.Items.Cast<ListBoxItem>().Single(item => (string)item.Content == "alice");
+                brex.WaitForLoad();
+
+                Assert.Equal("alice", filters.UserFilterButtonPanel.Button.Content);
+            }
+        }
+
+        [AvaloniaFact]
         public void TheSelectedBranchsContextMenuSwitchesTheWorkspaceAndTheDiagramFollows()
         {
             using (BranchExplorerWindow brex = new BranchExplorerWindow())

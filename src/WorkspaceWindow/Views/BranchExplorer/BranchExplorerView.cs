@@ -324,6 +324,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
                 return;
             }
 
+            mFiltersPanel.LoadConfiguration();
             RecalculateLayout();
         }
 
