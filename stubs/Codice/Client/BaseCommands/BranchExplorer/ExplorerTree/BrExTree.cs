@@ -43,6 +43,9 @@ namespace Codice.Client.BaseCommands.BranchExplorer.ExplorerTree
                 });
             }
 
+            // what the diagram loads is what the cache answers, e.g. a changeset's branch name
+            PlasticGui.WorkspaceWindow.BranchInfoCache.Put(repSpec, data.Branches);
+
             foreach (ChangesetInfo changeset in data.Changesets.OrderBy(c => c.UtcTimeStamp).ThenBy(c => c.ChangesetId))
             {
                 if (filters != null && !filters.IsVisible(changeset.BranchId))
