@@ -19,6 +19,7 @@ using PlasticGui.WorkspaceWindow.MergeRequest;
 
 using DiffAvalonia.CodeReview;
 using PlasticAvalonia.Tests.Ui;
+using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
@@ -80,6 +81,28 @@ namespace PlasticAvalonia.Tests.MergeRequests
                     StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single(c => c.Location != null);
                 Assert.Equal("why b? 1", stored.Text + " " + stored.Location);
                 mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void TheDetailsPaneOfASelectedMergeRequestNamesItsOwner()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                MergeRequestMoreJobsTests.CreateAsBob(fixture);
+                PlasticWindow window = OpenWorkspaceWindow(fixture);
+                window.WorkspacePanel.WorkspaceView.ShowView(ViewType.CodeReviewsView);
+                DialogDriver.RunPendingWork();
+                MergeRequestsView view = (MergeRequestsView)
+                    window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+
+                view.Table.RowSelection.Select(0);
+                QueryViews.QueryViewsJobsTests.ClickToggle(view.DetailsToggleButton);
+                DialogDriver.WaitFor(() => !string.IsNullOrEmpty(Owner(view)));
+
+                Assert.Equal("bob", Owner(view));
                 window.Close();
             }
         }
@@ -162,6 +185,12 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 .OpenWorkspaceInNewWindow(fixture.WkInfo, TraceTimer.Span.Empty);
             DialogDriver.RunPendingWork();
             return result;
+        }
+
+        static string Owner(MergeRequestsView view)
+        {
+            return view.DetailsView.GetLogicalDescendants().OfType<MergeRequestDetailsHeaderPanel>()
+                .Select(h => h.OwnerTextBlock.Text).SingleOrDefault();
         }
 
         internal static MergeRequestWindow OpenSelected(TreeDataGrid table)

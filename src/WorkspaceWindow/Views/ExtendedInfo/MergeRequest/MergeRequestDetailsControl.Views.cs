@@ -111,8 +111,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest
             // does not keep a blank row.
             mBranchesTextBlock.IsVisible = !string.IsNullOrEmpty(mBranchesTextBlock.Text);
 
-            mOwnerTextBlock.Text = PlasticLocalization.GetString(
-                PlasticLocalization.Name.Owner, ownerUserName);
+            mOwnerTextBlock.Text = ownerUserName;
         }
 
         internal void ClearResolvedInfo()
