@@ -84,17 +84,26 @@ namespace PlasticAvalonia.Ui
             mNotificationLabel.Foreground = ThemeBrushes.GetBrush(color);
         }
 
+        // Disabling remembers each control's state and enabling gives it back, so a control that
+        // was disabled before the operation stays disabled after it.
         void SetControlsEnabled(bool isEnabled)
         {
-            foreach (Control control in mControlsToDisable)
+            if (!isEnabled && mWasEnabled == null)
+                mWasEnabled = System.Array.ConvertAll(mControlsToDisable, c => c == null || c.IsEnabled);
+
+            for (int i = 0; i < mControlsToDisable.Length; i++)
             {
-                if (control != null)
-                    control.IsEnabled = isEnabled;
+                if (mControlsToDisable[i] != null)
+                    mControlsToDisable[i].IsEnabled = isEnabled && (mWasEnabled == null || mWasEnabled[i]);
             }
+
+            if (isEnabled)
+                mWasEnabled = null;
         }
 
         readonly Control mProgress;
         readonly TextBox mNotificationLabel;
         readonly Control[] mControlsToDisable;
+        bool[] mWasEnabled;
     }
 }

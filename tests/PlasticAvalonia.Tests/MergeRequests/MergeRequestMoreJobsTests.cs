@@ -130,6 +130,26 @@ namespace PlasticAvalonia.Tests.MergeRequests
         }
 
         [AvaloniaFact]
+        public void AfterAStatusChangeWithAnEmptyBoxTheCommentButtonStaysDisabled()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                ReviewInfo review = CreateAsBob(fixture);
+                PlasticWindow window = OpenWorkspaceWindow(fixture);
+                MergeRequestWindow mrWindow = Open(window, fixture, review);
+                WriteConversationPanel write = mrWindow.GetLogicalDescendants().OfType<WriteConversationPanel>().Single();
+
+                write.CloseMergeRequestSplitButton.RaiseEvent(new RoutedEventArgs(SplitButton.ClickEvent));
+                DialogDriver.WaitFor(() => write.ReopenMergeRequestButton.IsVisible);
+
+                Assert.False(write.CommentButton.IsEnabled);
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
         public void ReviewersAreAddedAskedAgainAndRemovedFromTheWindow()
         {
             using (DialogDriver driver = new DialogDriver())
