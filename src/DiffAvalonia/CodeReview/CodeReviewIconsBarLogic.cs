@@ -39,9 +39,13 @@ namespace DiffAvalonia.CodeReview
             mRedraw();
         }
 
+        // Opens the comment's thread as a click on its icon does.
         internal void SelectComment(int line, long commentId)
         {
             SetCommentAsSelected(line);
+
+            if (mListener != null)
+                mListener.OnCommentIconClicked(line, commentId);
         }
 
         internal void ChangeIconType(int line, CodeReviewIconType type)

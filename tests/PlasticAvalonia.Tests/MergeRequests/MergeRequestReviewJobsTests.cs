@@ -179,6 +179,46 @@ namespace PlasticAvalonia.Tests.MergeRequests
         }
 
         [AvaloniaFact]
+        public void DoubleClickingACommentOfTheSummaryShowsItsThreadFromItsOwnFileOrAnother()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                MergeRequestWindow mrWindow = OpenOnChanges(fixture, "a\nb\n", out PlasticWindow window, "c\n");
+                ReviewChangesPanel changes = mrWindow.ReviewChangesPanel;
+                WriteLineComment(changes, 0, 2, "about a");
+                WriteLineComment(changes, 1, 2, "about b");
+                SummaryContentPanel summary = changes.SummaryContentView;
+                DialogDriver.Click(summary.GetLogicalDescendants().OfType<Button>().First(b => ToolTip.GetTip(b) as string ==
+                    PlasticLocalization.GetString(PlasticLocalization.Name.SummaryExpandTooltip)));
+
+                OpenFromSummary(summary, "about a");
+                DialogDriver.WaitFor(() => ShownComment(changes) == "about a");
+
+                changes.FilesPanel.DiffTreeView.SelectedIndex = 1;
+                DialogDriver.WaitFor(() => ShownText(changes) == "c\n");
+                OpenFromSummary(summary, "about b");
+                DialogDriver.WaitFor(() => ShownComment(changes) == "about b");
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        static void OpenFromSummary(SummaryContentPanel summary, string text)
+        {
+            summary.CommentListView.Table.RowSelection.SelectedIndex = new IndexPath(summary.CommentListView.Table.Rows
+                .Select(r => ((CommentSummaryData.Comment)r.Model).CommentText).ToList().IndexOf(text));
+            summary.CommentListView.GetVisualDescendants().OfType<TreeDataGridRow>().First()
+                .RaiseEvent(new TappedEventArgs(InputElement.DoubleTappedEvent, null));
+        }
+
+        static string ShownComment(ReviewChangesPanel changes)
+        {
+            return changes.ReviewCommentsContentView.ReviewCommentsView.CommentsPanel.Children.OfType<ReviewCommentView>()
+                .Select(v => v.GetLogicalDescendants().OfType<TextEditor>().First().Text).FirstOrDefault();
+        }
+
+        [AvaloniaFact]
         public void ACheckinOnTheBranchInThePendingChangesViewJoinsTheOpenRequestsChangesets()
         {
             using (DialogDriver driver = new DialogDriver())

@@ -196,7 +196,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             }
 
             mWindow.ShowLineComments(line, commentId, threads, new SEID(GetCurrentUser()));
-            mWindow.SelectComment(line, commentId);
+            mWindow.SetIconAsSelected(line);
         }
 
         void ShowNoLineComments()

@@ -361,6 +361,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges
         /// </summary>
         internal void SelectCommentOnTextBoxAtLine(DiffViewEntry entry, int line, long commentId)
         {
+            // Another file's comments are read once its diff shows; the comment is opened then.
+            if (entry != mUpdateReviewComments.CurrentEntry)
+            {
+                mUpdateReviewComments.SetCurrentEntry(entry);
+                mUpdateReviewComments.SetUpdateReviewCommentsAction(new UpdateReviewComments.UpdateReviewCommentsAction(
+                    mDiffViewer, entry, line, commentId, ScrollMergeRequestWindowDiffViewer.EntryType.Right));
+            }
+
             ScrollMergeRequestWindowDiffViewer.ToEntryLine(
                 mDiffViewer, entry, line, ScrollMergeRequestWindowDiffViewer.EntryType.Right);
 

@@ -30,8 +30,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges
         /// </summary>
         internal void SetCurrentEntry(DiffViewEntry entry)
         {
+            if (entry != mCurrentEntry)
+                mUpdateReviewCommentsAction = null;
+
             mCurrentEntry = entry;
-            mUpdateReviewCommentsAction = null;
         }
 
         /// <summary>
