@@ -121,7 +121,8 @@ namespace PlasticGui.Diff.Annotate
                     !tree.TryGetValue(path, out hash) || string.IsNullOrEmpty(hash))
                     return new string[0];
 
-                return RepositoryDifferences.GetText(mRepSpec, hash).Replace("\r\n", "\n").Split('\n');
+                string text = RepositoryDifferences.GetText(mRepSpec, hash).Replace("\r\n", "\n");
+                return (text.EndsWith("\n") ? text.Substring(0, text.Length - 1) : text).Split('\n');
             }
 
             readonly RepositorySpec mRepSpec;
