@@ -71,6 +71,27 @@ namespace PlasticAvalonia.Tests.Workspace
             }
         }
 
+        [AvaloniaFact]
+        public void FilterNarrowsTheShownBranchRows()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                StandInServer.Repository.CreateBranch(wk.RepSpec, "/main/feature", 1, "feature");
+
+                BranchesListPopupPanel popup = new BranchesListPopupPanel(new Operations());
+                wk.Window.Content = popup;
+                popup.SetWorkspace(wk.WkInfo);
+                popup.Refresh();
+                DialogDriver.RunPendingWork();
+
+                ((IFilterableTable)popup).ApplyFilter(new Filter("feat"));
+                DialogDriver.RunPendingWork();
+
+                Assert.Equal(new[] { "/main/feature" }, popup.GetLogicalDescendants().OfType<Button>()
+                    .Select(b => b.Tag).OfType<BranchInfo>().Select(b => b.Name));
+            }
+        }
+
         class Operations : BranchesListPopupPanel.IOperations
         {
             internal BranchInfo SwitchedTo { get; private set; }

@@ -143,7 +143,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Topbar.WorkingObjectInfo.BranchesList
 
         void SetItemsSource(IEnumerable itemsSource)
         {
-            mBranchesList.ItemsSource = itemsSource;
+            // The model rebuilds its list in place: the control gets a copy, so it sees a new list.
+            mBranchesList.ItemsSource = itemsSource?.Cast<object>().ToList();
 
             Control shown = mScrollViewer;
 
