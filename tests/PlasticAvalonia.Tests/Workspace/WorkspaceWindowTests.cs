@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -8,9 +9,11 @@ using Avalonia.LogicalTree;
 using AvaloniaEdit;
 using Xunit;
 
+using Codice.Client.Commands;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Items;
+using PlasticGui.WorkspaceWindow;
 using StandInServer;
 
 using PlasticAvalonia.Tests.Ui;
@@ -159,6 +162,34 @@ namespace PlasticAvalonia.Tests.Workspace
 
                     DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count < before);
                     Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void PendingChangesOptionsReachTheListWhileAnotherRefreshLoads()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                wk.WriteFile("a.txt", "second\n");
+                wk.WriteFile("b.txt", "private\n");
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count > 0);
+                    int before = view.Tree.Rows.Count;
+
+                    Task change = PendingChangesOptionsDialog.ChangeOptionsAsync(wk.Window, view);
+                    PendingChangesOptionsDialog dialog = wk.Driver.GetDialog<PendingChangesOptionsDialog>();
+                    dialog.ShowPrivateFilesCheckBox.IsChecked = false;
+                    // The window gets the focus back as the dialog closes: its refresh, with the
+                    // status found before the options were saved, is still loading.
+                    window.Sidebar.RefreshPendingChangesViews(new PendingChangesStatus(
+                        GetStatus.ForWorkspace(wk.WkInfo, GetStatus.DefaultOptions(), null),
+                        PlasticGui.Plastic.API.GetPendingMergeLinks(wk.WkInfo)));
+                    DialogDriver.Click(dialog.SaveButton);
+
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count < before);
                 }
             }
         }

@@ -342,8 +342,17 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
                         progressControls.HideProgress();
                         focusedElement?.Focus();
                         mbIsUpdating = false;
+
+                        Action afterUpdate = mAfterUpdate;
+                        mAfterUpdate = null;
+                        afterUpdate?.Invoke();
                     }
                 });
+        }
+
+        internal void RunAfterUpdate(Action action)
+        {
+            mAfterUpdate = action;
         }
 
         internal void ShowHelp(
@@ -761,6 +770,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
         }
 
         bool mbIsUpdating = false;
+        Action mAfterUpdate;
         DateTime mDateTimeLastExceptionRaisedDuringRefresh = DateTime.MinValue;
 
         readonly object mSyncLock = new object();

@@ -891,7 +891,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
         internal void Refresh(PendingChangesStatus pendingChangesStatus = null)
         {
             if (((ProgressControlsForViews)mProgressControls).IsOperationRunning())
+            {
+                // One asked for while the list loads (options saved, window focused) runs after
+                // that load, so the list shows what changed meanwhile.
+                if (mPendingChangesArea.IsUpdating)
+                    mPendingChangesArea.RunAfterUpdate(() => Refresh(pendingChangesStatus));
                 return;
+            }
 
             // If the user cancels the unsaved-diff prompt, the refresh is abandoned and the edits
             // stay in place.
