@@ -1401,6 +1401,7 @@ namespace PlasticGui
             SwitchToThisLabel,
             SyncAllPlasticMenuEntry,
             SyncButton,
+            SyncViewAlreadyExistsError,
             SyncViewNameDialogTitle,
             SyncViewsLabel,
             SyncWithGitMenuItem,

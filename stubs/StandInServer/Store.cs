@@ -154,6 +154,9 @@ namespace StandInServer
         {
             lock (mLock)
             {
+                if (Directory.Exists(GetRepositoryDirectory(repSpec.Server, newName)))
+                    throw new CmClientException("The repository {0} already exists.", newName);
+
                 RepositoryData data = Load(repSpec);
                 data.Info.Name = newName;
                 Directory.Move(

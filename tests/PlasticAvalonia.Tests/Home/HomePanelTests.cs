@@ -102,6 +102,27 @@ namespace PlasticAvalonia.Tests.Home
             }
         }
 
+        [AvaloniaFact]
+        public void RenamingARepositoryToATakenNameIsRefusedShortly()
+        {
+            using (DialogDriver driver = NewHome(out RepositoriesWithWorkspacesPanel home))
+            {
+                driver.CreateRepository("alpha");
+                driver.CreateRepository("beta");
+                home.RefreshCurrentView();
+                DialogDriver.RunPendingWork();
+
+                home.RepositoriesList.SelectedIndex = 1;
+                DialogDriver.Click(home.RenameRepositoryButton);
+                InputTextDialog rename = driver.GetDialog<InputTextDialog>();
+                rename.NameEntry.Text = "alpha";
+                DialogDriver.Click(rename.OkButton);
+
+                Assert.Equal("The repository alpha already exists.", rename.NotificationLabel.Text);
+                Assert.Equal(new[] { "alpha", "beta" }, Repositories(home));
+            }
+        }
+
         DialogDriver NewHome(out RepositoriesWithWorkspacesPanel home)
         {
             DialogDriver driver = new DialogDriver();

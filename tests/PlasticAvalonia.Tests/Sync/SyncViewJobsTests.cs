@@ -83,6 +83,30 @@ namespace PlasticAvalonia.Tests.Sync
         }
 
         [AvaloniaFact]
+        public void ANewSyncViewWithATakenNameIsRefusedAndTheSavedOneKept()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                SyncView nightly = new SyncView("nightly");
+                nightly.ReplicationSources.Add(new SyncReplicationSource(nightly, fixture.RepSpec));
+                SyncViewDataStore.SaveSyncView(nightly);
+
+                PlasticWindow window = OpenWindow(fixture.WkInfo);
+                SyncReplicationView view = (SyncReplicationView)
+                    window.WorkspacePanel.WorkspaceView.Sidebar.CurrentView;
+
+                DialogDriver.WaitFor(() => view.AddSyncViewButton.IsEffectivelyEnabled);
+                DialogDriver.Click(view.AddSyncViewButton);
+                Answer<InputTextDialog>(window, d => d.NameEntry.Text = "nightly", d => d.OkButton);
+                DialogDriver.WaitFor(() => fixture.Messages.Count > 0);
+
+                Assert.Equal("A sync view named 'nightly' already exists.", fixture.Messages.Single());
+                Assert.Single(SyncViewDataStore.ReadSyncViews().Single().ReplicationSources);
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
         public void SyncWithGitFromTheBranchesViewSendsTheChangesetsToGit()
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())

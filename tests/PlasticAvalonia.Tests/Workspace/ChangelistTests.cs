@@ -42,6 +42,22 @@ namespace PlasticAvalonia.Tests.Workspace
             }
         }
 
+        [AvaloniaFact]
+        public void ANewChangelistNamedAsTheDefaultOneIsRefused()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                AsyncChangelistOperations.CreateNew(wk.WkInfo, wk.Window, new RefreshCounter());
+                CreateChangelistDialog dialog = wk.Driver.GetDialog<CreateChangelistDialog>();
+                dialog.ChangelistNameEntry.Text = "Default";
+                DialogDriver.Click(dialog.OkButton);
+
+                Assert.True(dialog.IsVisible);
+                Assert.Empty(StandInServer.Workspaces.GetMetadata(wk.WkInfo).Changelists);
+                DialogDriver.Click(dialog.CancelButton);
+            }
+        }
+
         class RefreshCounter : IRefreshableView
         {
             internal int Refreshes;

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 
+using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.Utils;
 
@@ -15,6 +16,8 @@ namespace PlasticGui.WorkspaceWindow.Sync
     public class SyncView
     {
         public string Name { get; set; }
+        // Read from or saved to the store: saving it again replaces its saved entry.
+        internal bool IsStored { get; set; }
         public List<SyncReplicationSource> ReplicationSources { get; } = new List<SyncReplicationSource>();
 
         public SyncView(string name)
@@ -66,9 +69,15 @@ namespace PlasticGui.WorkspaceWindow.Sync
         public static void SaveSyncView(SyncView syncView)
         {
             List<SyncViewData> all = Load();
+
+            if (!syncView.IsStored && all.Exists(v => v.Name == syncView.Name))
+                throw new CmClientException(PlasticLocalization.GetString(
+                    PlasticLocalization.Name.SyncViewAlreadyExistsError, syncView.Name));
+
             all.RemoveAll(v => v.Name == syncView.Name);
             all.Add(ToData(syncView));
             File.WriteAllText(GetFile(), JsonSerializer.Serialize(all));
+            syncView.IsStored = true;
         }
 
         public static void DeleteSyncView(SyncView syncView)
@@ -80,7 +89,7 @@ namespace PlasticGui.WorkspaceWindow.Sync
 
         static SyncView ToSyncView(SyncViewData data)
         {
-            SyncView result = new SyncView(data.Name);
+            SyncView result = new SyncView(data.Name) { IsStored = true };
 
             foreach (SyncSourceData sourceData in data.Sources)
             {

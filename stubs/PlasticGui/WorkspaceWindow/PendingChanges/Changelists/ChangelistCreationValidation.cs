@@ -1,5 +1,5 @@
 // Stands in for the GUI library's check of a changelist's name: not empty and, when it changes,
-// not the name of another changelist of the workspace.
+// not the name of another changelist of the workspace nor of the built-in default one.
 using Codice.CM.Common;
 
 using StandInServer;
@@ -23,7 +23,8 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
             }
 
             if (bChangelistNameHasChanged &&
-                Workspaces.GetMetadata(wkInfo).Changelists.Exists(c => c.Name == changelistName))
+                (changelistName == PlasticLocalization.GetString(PlasticLocalization.Name.DefaultChangelist) ||
+                Workspaces.GetMetadata(wkInfo).Changelists.Exists(c => c.Name == changelistName)))
             {
                 progressControls.ShowError(PlasticLocalization.GetString(
                     PlasticLocalization.Name.ChangelistAlreadyExistsError, changelistName));
