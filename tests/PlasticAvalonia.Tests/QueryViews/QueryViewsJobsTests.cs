@@ -139,6 +139,23 @@ namespace PlasticAvalonia.Tests.QueryViews
         }
 
         [AvaloniaFact]
+        public void ChangesetsViewStartsWithTheRowsOfItsSavedDateFilter()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Store.Update(fixture.RepSpec, data => data.Changesets.Last().UtcTimeStamp = DateTime.UtcNow.AddYears(-1));
+                PlasticGui.WorkspaceWindow.Configuration.WorkspaceUIConfiguration config =
+                    PlasticGui.WorkspaceWindow.Configuration.WorkspaceUIConfiguration.Get(fixture.WkInfo);
+                config.ChangesetsViewFilters.DateFilter = new Codice.Client.BaseCommands.LayoutFilters.DateFilter();
+                config.Save(fixture.WkInfo);
+
+                ChangesetsView view = (ChangesetsView)OpenView(fixture, ViewType.ChangesetsView);
+
+                DialogDriver.WaitFor(() => view.Table.Rows.Count == 2);
+            }
+        }
+
+        [AvaloniaFact]
         public void ChangesetsViewDatePickedInItsFiltersRunsThatDatesQuery()
         {
             using (WorkspaceFixture fixture = new WorkspaceFixture())

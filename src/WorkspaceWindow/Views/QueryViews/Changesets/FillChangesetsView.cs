@@ -155,12 +155,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Changesets
 
                         // The date default applies only to the stock changesets query and only
                         // when no date filter has been saved. A saved filter, including one
-                        // cleared by a reset, is kept.
+                        // cleared by a reset, is kept, and its query is the one run.
                         if (query == QueryConstants.GetChangesetsQuery())
                         {
                             DisplayFilters filters = mConfig.ChangesetsViewFilters;
 
                             filters.DateFilter ??= DateFilter.OneMonthAgo;
+                            query = QueryConstants.BuildQueryFromDateFilter("find changeset", filters.DateFilter);
                         }
                     }
 
