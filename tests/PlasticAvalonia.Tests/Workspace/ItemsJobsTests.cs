@@ -133,7 +133,8 @@ namespace PlasticAvalonia.Tests.Workspace
             }
         }
 
-        // The xlink sits in a subfolder: editing it must find it there again.
+        // The xlink sits in a subfolder: editing it must find it there again. The explorer shows
+        // it as a controlled item, and picking its changeset shows no message.
         [AvaloniaFact]
         public void AnXlinkMadeFromTheMenuLoadsItsChangesetAndEditingItLoadsAnother()
         {
@@ -156,6 +157,9 @@ namespace PlasticAvalonia.Tests.Workspace
                     DialogDriver.WaitFor(() => File.Exists(wk.GetPath("src/lib/readme")));
                     explorer.Select("src/lib");
                     Assert.Equal(1, explorer.View.GetSelectedPathsGroupInfo().XlinksCount);
+                    Assert.Equal(PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusControlled),
+                        ExpandedTreeNode.GetStatus(wk.WkInfo,
+                            (ExpandedTreeNode)explorer.View.Tree.RowSelection.SelectedItem, new LockStatusCache()));
                     Assert.DoesNotContain(Workspaces.GetStatus(wk.WkInfo), c => c.Path.StartsWith("/src/lib"));
 
                     File.WriteAllText(Path.Combine(libWk.ClientPath, "readme"), "two\n");
@@ -165,8 +169,7 @@ namespace PlasticAvalonia.Tests.Workspace
 
                     DialogDriver.WaitFor(() => wk.ReadFile("src/lib/readme") == "two\n");
                     Assert.Equal(2, Workspaces.GetMetadata(wk.WkInfo).Xlinks.Single().ChangesetId);
-                    Assert.All(wk.Messages, m => Assert.Equal(PlasticLocalization.GetString(
-                        PlasticLocalization.Name.CreateXlinkMainMainBranchExpansionRule), m));
+                    Assert.Empty(wk.Messages);
                 }
 
                 Directory.Delete(libWk.ClientPath, true);

@@ -344,8 +344,10 @@ namespace PlasticGui.WorkspaceWindow.Items
             if (controlled.TryGetValue(relativePath, out controlledNode))
                 ControlledNode = controlledNode;
 
+            // a controlled folder (an xlink) is no private one
             if (!status.TryGetValue(relativePath, out mChangeType))
-                mChangeType = bIsDirectory ? GetDirectoryChangeType() : WorkspaceChangeType.None;
+                mChangeType = bIsDirectory && ControlledNode == null ?
+                    GetDirectoryChangeType() : WorkspaceChangeType.None;
 
             // a folder holding loaded items is controlled too (a paste destination, an xlink's parent)
             if (ControlledNode == null && bIsDirectory && mChangeType == WorkspaceChangeType.None)

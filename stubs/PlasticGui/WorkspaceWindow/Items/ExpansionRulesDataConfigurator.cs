@@ -100,15 +100,13 @@ namespace PlasticGui.WorkspaceWindow.Items
             if (sourceBranch == null || destinationBranch == null)
                 return null;
 
+            // The default rule is proposed, not refused: nothing to tell the user about it.
             return new ExpansionRuleData
             {
                 SourceBranch = sourceBranch,
-                DestinationBranch = destinationBranch,
-                IsMainMainRuleCreated = sourceBranch.Name == MAIN && destinationBranch.Name == MAIN
+                DestinationBranch = destinationBranch
             };
         }
-
-        const string MAIN = "/main";
     }
 
     /// <summary>
