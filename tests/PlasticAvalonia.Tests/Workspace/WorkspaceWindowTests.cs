@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -13,6 +14,7 @@ using Codice.Client.Commands;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Items;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow;
 using StandInServer;
 
@@ -171,17 +173,17 @@ namespace PlasticAvalonia.Tests.Workspace
         {
             using (WorkspaceFixture wk = new WorkspaceFixture())
             {
-                wk.WriteFile("a.txt", "second\n");
-                wk.WriteFile("b.txt", "private\n");
+                Directory.CreateDirectory(wk.GetPath("docs"));
+                wk.WriteFile("docs/b.txt", "private\n");
+                PlasticGuiConfig.Get().Configuration.CommitViewAsATree = false;
                 using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
                 {
                     PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
                     DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count > 0);
-                    int before = view.Tree.Rows.Count;
 
                     Task change = PendingChangesOptionsDialog.ChangeOptionsAsync(wk.Window, view);
                     PendingChangesOptionsDialog dialog = wk.Driver.GetDialog<PendingChangesOptionsDialog>();
-                    dialog.ShowPrivateFilesCheckBox.IsChecked = false;
+                    dialog.ViewAsATreeCheckBox.IsChecked = true;
                     // The window gets the focus back as the dialog closes: its refresh, with the
                     // status found before the options were saved, is still loading.
                     window.Sidebar.RefreshPendingChangesViews(new PendingChangesStatus(
@@ -189,7 +191,8 @@ namespace PlasticAvalonia.Tests.Workspace
                         PlasticGui.Plastic.API.GetPendingMergeLinks(wk.WkInfo)));
                     DialogDriver.Click(dialog.SaveButton);
 
-                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count < before);
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating &&
+                        view.Tree.Rows.Any(r => (r.Model as PendingChangeFolder)?.Name == "docs"));
                 }
             }
         }

@@ -197,6 +197,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
             if (category != null)
                 return GetCategoryText(category);
 
+            PendingChangeFolder folder = node as PendingChangeFolder;
+            if (folder != null)
+                return folder.Name;
+
             ChangelistNode changelist = (ChangelistNode)node;
             return GetString(PlasticLocalization.Name.PendingChangesChangelistHeader,
                 changelist.ChangelistInfo.Name, CountChanges(changelist));

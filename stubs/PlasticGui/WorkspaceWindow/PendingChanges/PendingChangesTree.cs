@@ -1,6 +1,7 @@
 // Stands in for the GUI library's tree of a workspace's pending changes: optionally grouped in
-// changelists and in categories (changed, added, deleted, moved, private), each change checkable
-// through the view's checked-state manager.
+// changelists, in categories (changed, added, deleted, moved, private) and in a tree of folders,
+// each change checkable through the view's checked-state manager.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -92,7 +93,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
         public List<IPlasticTreeNode> GetChildren()
         {
-            return Changes.Cast<IPlasticTreeNode>().ToList();
+            return Children;
         }
 
         public IPlasticTreeNode GetParent()
@@ -101,6 +102,39 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         }
 
         public readonly List<PendingChangeInfo> Changes = new List<PendingChangeInfo>();
+        // the changes, or their folders in the tree of folders
+        public readonly List<IPlasticTreeNode> Children = new List<IPlasticTreeNode>();
+
+        readonly IPlasticTreeNode mParent;
+    }
+
+    // A folder of the workspace in the tree of folders: its changed items and subfolders.
+    public class PendingChangeFolder : IPlasticTreeNode
+    {
+        public string Name { get; private set; }
+
+        public PendingChangeFolder(string name, IPlasticTreeNode parent)
+        {
+            Name = name;
+            mParent = parent;
+        }
+
+        public object GetKey()
+        {
+            return (mParent == null ? string.Empty : mParent.GetKey() + "/") + "folder:" + Name;
+        }
+
+        public List<IPlasticTreeNode> GetChildren()
+        {
+            return Children;
+        }
+
+        public IPlasticTreeNode GetParent()
+        {
+            return mParent;
+        }
+
+        public readonly List<IPlasticTreeNode> Children = new List<IPlasticTreeNode>();
 
         readonly IPlasticTreeNode mParent;
     }
@@ -241,10 +275,11 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             bool bViewAsATree)
         {
             List<IPlasticTreeNode> nodes = new List<IPlasticTreeNode>();
+            string wkRoot = bViewAsATree ? wkInfo.ClientPath : null;
 
             if (!bUseChangelists)
             {
-                nodes.AddRange(BuildGroup(changes, null, checkedStateManager, bGroupInCategories));
+                nodes.AddRange(BuildGroup(changes, null, checkedStateManager, bGroupInCategories, wkRoot));
                 return new PendingChangesTree(nodes, changes);
             }
 
@@ -276,12 +311,12 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
                 pending.RemoveAll(inChangelist.Contains);
                 node.Children.AddRange(
-                    BuildGroup(inChangelist, node, checkedStateManager, bGroupInCategories));
+                    BuildGroup(inChangelist, node, checkedStateManager, bGroupInCategories, wkRoot));
                 nodes.Add(node);
             }
 
             defaultNode.Children.AddRange(
-                BuildGroup(pending, defaultNode, checkedStateManager, bGroupInCategories));
+                BuildGroup(pending, defaultNode, checkedStateManager, bGroupInCategories, wkRoot));
 
             return new PendingChangesTree(nodes, changes);
         }
@@ -290,14 +325,15 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             List<ChangeInfo> changes,
             IPlasticTreeNode parent,
             PendingChangesViewCheckedStateManager checkedStateManager,
-            bool bGroupInCategories)
+            bool bGroupInCategories,
+            string wkRoot)
         {
             List<IPlasticTreeNode> result = new List<IPlasticTreeNode>();
 
             if (!bGroupInCategories)
             {
                 foreach (ChangeInfo change in changes)
-                    result.Add(new PendingChangeInfo(change, parent, checkedStateManager));
+                    AddChange(result, parent, change, wkRoot, checkedStateManager);
                 return result;
             }
 
@@ -315,10 +351,42 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     categories.Add(type, category);
                 }
 
-                category.Changes.Add(new PendingChangeInfo(change, category, checkedStateManager));
+                category.Changes.Add(
+                    AddChange(category.Children, category, change, wkRoot, checkedStateManager));
             }
 
             result.AddRange(categories.OrderBy(c => c.Key).Select(c => c.Value));
+            return result;
+        }
+
+        // With the tree of folders (a workspace root given), a change goes below a node per
+        // folder of its path; folders come before the changes beside them.
+        static PendingChangeInfo AddChange(
+            List<IPlasticTreeNode> nodes,
+            IPlasticTreeNode parent,
+            ChangeInfo change,
+            string wkRoot,
+            PendingChangesViewCheckedStateManager checkedStateManager)
+        {
+            string[] names = wkRoot == null ? new string[1] :
+                Workspaces.ToWorkspacePath(wkRoot, change.Path).Split('/', StringSplitOptions.RemoveEmptyEntries);
+
+            foreach (string name in names.Take(names.Length - 1))
+            {
+                PendingChangeFolder folder = nodes.OfType<PendingChangeFolder>().FirstOrDefault(f => f.Name == name);
+
+                if (folder == null)
+                {
+                    folder = new PendingChangeFolder(name, parent);
+                    nodes.Insert(nodes.OfType<PendingChangeFolder>().Count(), folder);
+                }
+
+                nodes = folder.Children;
+                parent = folder;
+            }
+
+            PendingChangeInfo result = new PendingChangeInfo(change, parent, checkedStateManager);
+            nodes.Add(result);
             return result;
         }
     }
