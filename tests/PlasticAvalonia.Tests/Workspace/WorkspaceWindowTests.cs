@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -8,9 +10,12 @@ using Avalonia.LogicalTree;
 using AvaloniaEdit;
 using Xunit;
 
+using Codice.Client.Commands;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Items;
+using PlasticGui.WorkspaceWindow.PendingChanges;
+using PlasticGui.WorkspaceWindow;
 using StandInServer;
 
 using PlasticAvalonia.Tests.Ui;
@@ -159,6 +164,35 @@ namespace PlasticAvalonia.Tests.Workspace
 
                     DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count < before);
                     Assert.Empty(wk.Messages);
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void PendingChangesOptionsReachTheListWhileAnotherRefreshLoads()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                Directory.CreateDirectory(wk.GetPath("docs"));
+                wk.WriteFile("docs/b.txt", "private\n");
+                PlasticGuiConfig.Get().Configuration.CommitViewAsATree = false;
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating && view.Tree.Rows.Count > 0);
+
+                    Task change = PendingChangesOptionsDialog.ChangeOptionsAsync(wk.Window, view);
+                    PendingChangesOptionsDialog dialog = wk.Driver.GetDialog<PendingChangesOptionsDialog>();
+                    dialog.ViewAsATreeCheckBox.IsChecked = true;
+                    // The window gets the focus back as the dialog closes: its refresh, with the
+                    // status found before the options were saved, is still loading.
+                    window.Sidebar.RefreshPendingChangesViews(new PendingChangesStatus(
+                        GetStatus.ForWorkspace(wk.WkInfo, GetStatus.DefaultOptions(), null),
+                        PlasticGui.Plastic.API.GetPendingMergeLinks(wk.WkInfo)));
+                    DialogDriver.Click(dialog.SaveButton);
+
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating &&
+                        view.Tree.Rows.Any(r => (r.Model as PendingChangeFolder)?.Name == "docs"));
                 }
             }
         }
