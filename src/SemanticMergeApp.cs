@@ -303,7 +303,9 @@ namespace PlasticAvalonia
             }
             catch (Exception ex)
             {
-                ExceptionsHandler.HandleException(ex);
+                // Shown once the main loop runs: a box closed before it would end the app before
+                // its exit code is set.
+                PlasticDispatcher.Post(() => ExceptionsHandler.HandleException(ex));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 
 using Avalonia;
@@ -38,6 +39,20 @@ namespace PlasticAvalonia.Tests.Tools
             Assert.Contains(message,
                 mDriver.Opened.OfType<AppUiFramework.Controls.MessageBox>().Single().Text);
             Assert.Equal(1, exitCode);
+        }
+
+        [AvaloniaFact]
+        public void AThreeWayMergeWithAMissingFileShowsItAndExitsWithOne()
+        {
+            string source = mDriver.Write("source.cs", "class A\n{\n}\n");
+            int exitCode = mDriver.Run(new SemanticMergeApp(), "--semanticmerge", "--base=" + source,
+                "--left=" + source, "--right=" + mDriver.Path_("nosuchfile.cs"),
+                "--result=" + mDriver.Path_("r.cs"));
+
+            Assert.Contains("nosuchfile.cs",
+                mDriver.Opened.OfType<AppUiFramework.Controls.MessageBox>().Single().Text);
+            Assert.Equal(1, exitCode);
+            Assert.False(File.Exists(mDriver.Path_("r.cs")));
         }
 
         public void Dispose()
