@@ -3,10 +3,15 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using AvaloniaEdit;
 using Xunit;
 
@@ -237,6 +242,31 @@ namespace PlasticAvalonia.Tests.Workspace
                         .Any(tree => tree.Rows.Count == 1));
                     Assert.Empty(wk.Messages);
                 }
+            }
+        }
+
+        [AvaloniaFact]
+        public void EscapeOnAHistoryRowClosesTheHistoryAndTheWindowGoesOn()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.ItemsView))
+            {
+                ItemsView view = (ItemsView)window.Sidebar.CurrentView;
+                DialogDriver.WaitFor(() => view.Tree.Rows.Count == 2);
+                view.Tree.RowSelection.Select(new IndexPath(0, 0));
+                view.Operations.ShowHistory();
+                HistoryView history = view.GetLogicalDescendants().OfType<HistoryView>().Single();
+                DialogDriver.WaitFor(() => history.GetVisualDescendants().OfType<TreeDataGridRow>().Any());
+                TreeDataGridRow row = history.GetVisualDescendants().OfType<TreeDataGridRow>().First();
+                Point center = row.TranslatePoint(new Point(10, row.Bounds.Height / 2), window.Window).Value;
+                window.Window.MouseDown(center, MouseButton.Left);
+                window.Window.MouseUp(center, MouseButton.Left);
+
+                window.Window.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+                DialogDriver.RunPendingWork();
+
+                Assert.Empty(view.GetLogicalDescendants().OfType<HistoryView>());
+                Assert.Empty(wk.Messages);
             }
         }
 

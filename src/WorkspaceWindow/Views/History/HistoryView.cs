@@ -154,7 +154,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.History
         }
 
         /// <summary>
-        /// Escape closes the side view by disposing it.
+        /// Escape closes the side view as its close button does, the focus moved to that button
+        /// first: a focused row of the list can't leave the window's tree with the view.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
@@ -162,6 +163,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.History
 
             if (e.Key == Key.Escape)
             {
+                mHeader.CloseButton.Focus();
                 CloseSubview();
                 e.Handled = true;
             }
