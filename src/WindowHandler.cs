@@ -182,6 +182,14 @@ namespace PlasticAvalonia
             // The stored sidebar setting for this workspace id picks the view to restore.
             WorkspaceInfo wkInfo = Plastic.API.GetWorkspaceFromPath(wkPath);
 
+            if (wkInfo == null)
+            {
+                GuiMessage.ShowError(string.Format(
+                    PlasticLocalization.GetString(PlasticLocalization.Name.PathClientErrorDoesntHaveValidWorkspace),
+                    wkPath));
+                return null;
+            }
+
             ViewType viewToShow = SidebarSettings.GetLoadedView(
                 PlasticGuiConfig.GetConfigFile(),
                 wkInfo.Id);
@@ -512,8 +520,8 @@ namespace PlasticAvalonia
             bool shouldCloseOtherWorkspaceWindows,
             TraceTimer.Span launchTimer)
         {
-            // Guards a workspace that was not found; the message argument dereferences wkInfo,
-            // which is null in this branch.
+            // Both callers show the message naming the path when it has no workspace, so wkInfo
+            // is never null here; this message's argument would dereference it.
             if (wkInfo == null)
             {
                 GuiMessage.ShowError(string.Format(

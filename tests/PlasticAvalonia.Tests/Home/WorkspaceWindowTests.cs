@@ -116,6 +116,24 @@ namespace PlasticAvalonia.Tests.Home
             }
         }
 
+        [AvaloniaFact]
+        public void AFolderThatIsNoWorkspaceShowsTheMessageNamingIt()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                CreateWorkspace(driver);
+                string folder = System.Environment.GetEnvironmentVariable("HOME");
+                WindowHandler handler = new WindowHandler(
+                    null, new GuiHelpEvents(), null, new ClassicDesktopStyleApplicationLifetime(),
+                    new OpenedCodeReviewWindows());
+
+                LaunchWindow.From(new PlasticArguments(new[] { folder }), null, handler,
+                    TraceTimer.Span.Empty, PlasticFlavor.X);
+
+                Assert.Contains(folder, Assert.Single(mMessages));
+            }
+        }
+
         // Starts the program with the arguments, runs the action, and returns the first workspace
         // its windows show; the program is shut down again.
         static WorkspaceView StartAndWaitForAWorkspace(ToolAppDriver app, System.Action action, params string[] args)
