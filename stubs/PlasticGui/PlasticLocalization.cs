@@ -691,6 +691,7 @@ namespace PlasticGui
             HelpLabel,
             HelpLabelText,
             HelpLinkLaunchMerge,
+            HelpLinkProcessAllMerges,
             HelpLinkUndoChanges,
             HelpLinkUnityIgnoreRules,
             HelpLinkUpdate,

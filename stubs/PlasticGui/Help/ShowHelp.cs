@@ -147,6 +147,23 @@ namespace PlasticGui.Help
                 });
         }
 
+        /// <summary>
+        /// The merge view shows its help text when the user asks for it, with links to the
+        /// actions the view registers.
+        /// </summary>
+        public static void ForMergeView(HelpPanel helpPanel)
+        {
+            helpPanel.Show(
+                ViewType.MergeView,
+                null,
+                new[]
+                {
+                    Link(PlasticLocalization.Name.HelpLinkProcessAllMerges, HelpAction.ProcessAllMerges),
+                    Link(PlasticLocalization.Name.ExplainMerge, HelpAction.ExplainMerge),
+                    Link(PlasticLocalization.Name.CloseViewTooltip, HelpAction.CloseMergeView)
+                });
+        }
+
         static KeyValuePair<string, HelpAction> Link(PlasticLocalization.Name text, HelpAction action)
         {
             return new KeyValuePair<string, HelpAction>(PlasticLocalization.GetString(text), action);

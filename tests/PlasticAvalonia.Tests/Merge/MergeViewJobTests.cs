@@ -1,12 +1,15 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using Xunit;
 
 using AppUiFramework.DataGrid.Tree;
+using AppUiFramework.Help;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Help;
@@ -16,6 +19,7 @@ using StandInServer;
 
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
+using PlasticAvalonia.WorkspaceWindow.Sidebar;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge;
 using PlasticAvalonia.WorkspaceWindow.Views.Merge.DirectoryConflicts;
 
@@ -95,6 +99,37 @@ namespace PlasticAvalonia.Tests.Merge
                 Assert.False(File.Exists(fixture.GetPath("a.txt")));
                 Assert.Equal("0/1", view.SummaryPanel.PendingDirectoryConflictsTextBlock.Text);
                 Assert.Empty(fixture.Messages);
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void HelpButtonShowsTheMergeHelpWhoseLinksRunTheViewsActions()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                Repository.CreateBranch(fixture.RepSpec, "/main/task", 1, null);
+                PlasticWindow window = OpenWorkspace(fixture);
+                Sidebar sidebar = window.WorkspacePanel.WorkspaceView.Sidebar;
+                MergeView view = (MergeView)((IMergeViewLauncher)sidebar).MergeFrom(fixture.RepSpec,
+                    Plastic.API.GetBranchInfo(fixture.RepSpec, "/main/task"), EnumMergeType.Merge, false);
+                DialogDriver.RunPendingWork();
+                Button helpButton = view.GetLogicalDescendants().OfType<Button>().Single(b => (string)ToolTip.GetTip(b) ==
+                    PlasticLocalization.GetString(PlasticLocalization.Name.HelpLabelText));
+                HelpPanel panel = view.GetLogicalDescendants().OfType<HelpPanel>().Single();
+
+                DialogDriver.Click(helpButton);
+                Assert.Contains(PlasticLocalization.GetString(PlasticLocalization.Name.MergeHelpLabelText),
+                    panel.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text));
+                // The "x", then a link per action the view registers, the last closing the view.
+                List<Button> links = panel.GetLogicalDescendants().OfType<Button>().ToList();
+                Assert.Equal(4, links.Count);
+                DialogDriver.Click(helpButton);
+                Assert.False(panel.IsVisible);
+
+                DialogDriver.Click(helpButton);
+                DialogDriver.Click(links.Last());
+                Assert.Equal(ViewType.PendingChangesView, sidebar.CurrentViewType);
                 window.Close();
             }
         }

@@ -218,7 +218,13 @@ namespace PlasticGui.WorkspaceWindow.Merge
 
         public void ShowHelp()
         {
-            mHelpPanel.IsVisible = !mHelpPanel.IsVisible;
+            if (mHelpPanel.IsVisible)
+            {
+                mHelpPanel.Hide();
+                return;
+            }
+
+            PlasticGui.Help.ShowHelp.ForMergeView(mHelpPanel);
         }
 
         public void Dispose()
