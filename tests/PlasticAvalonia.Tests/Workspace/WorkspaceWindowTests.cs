@@ -7,6 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using AvaloniaEdit;
 using Xunit;
 
@@ -193,6 +194,25 @@ namespace PlasticAvalonia.Tests.Workspace
 
                     DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating &&
                         view.Tree.Rows.Any(r => (r.Model as PendingChangeFolder)?.Name == "docs"));
+                }
+            }
+        }
+
+        [AvaloniaFact]
+        public void AChangeUnderAFolderOfTheTreeOfFoldersReadsItsName()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                Directory.CreateDirectory(wk.GetPath("src"));
+                wk.WriteFile("src/main.c", "int x;\n");
+                PlasticGuiConfig.Get().Configuration.CommitViewAsATree = true;
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating &&
+                        view.Tree.Rows.Any(r => r.Model is PendingChangeInfo));
+
+                    Assert.Contains("main.c", view.Tree.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text));
                 }
             }
         }

@@ -191,7 +191,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
         {
             PendingChangeInfo change = node as PendingChangeInfo;
             if (change != null)
-                return change.ChangeInfo.Path;
+                return change.GetParent() is PendingChangeFolder ?
+                    Path.GetFileName(change.ChangeInfo.Path) : change.ChangeInfo.Path;
 
             PendingChangeCategory category = node as PendingChangeCategory;
             if (category != null)
