@@ -26,6 +26,7 @@ using PlasticAvalonia.WorkspaceWindow;
 using PlasticAvalonia.WorkspaceWindow.FindInFiles.Dialogs;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation;
+using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comments;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Summary;
@@ -199,6 +200,32 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 DialogDriver.WaitFor(() => ShownText(changes) == "c\n");
                 OpenFromSummary(summary, "about b");
                 DialogDriver.WaitFor(() => ShownComment(changes) == "about b");
+                mrWindow.Close();
+                window.Close();
+            }
+        }
+
+        [AvaloniaFact]
+        public void ALineCommentOfTheConversationNamesItsFileAndItsLinkOpensTheFilesDiffAtTheComment()
+        {
+            using (DialogDriver driver = new DialogDriver())
+            {
+                MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
+                MergeRequestWindow mrWindow = OpenOnChanges(fixture, "a\nb\n", out PlasticWindow window, "c\n");
+                ReviewChangesPanel changes = mrWindow.ReviewChangesPanel;
+                WriteLineComment(changes, 1, 2, "about b");
+                changes.FilesPanel.DiffTreeView.SelectedIndex = 1;
+                DialogDriver.WaitFor(() => ShownText(changes) == "c\n");
+                mrWindow.TabStripPanel.TabStrip.SelectedIndex = 0;
+                DialogDriver.RunPendingWork();
+
+                FileChangeCommentPanel comment = mrWindow.GetLogicalDescendants().OfType<FileChangeCommentPanel>().Single();
+                Button link = ((Panel)comment.Expander.Header).Children.OfType<Button>().First();
+                Assert.Equal("Line 2: /a.txt", ((TextBlock)link.Content).Text);
+                DialogDriver.Click(link);
+
+                DialogDriver.WaitFor(() => ShownText(changes) == "a\nb\n" && ShownComment(changes) == "about b");
+                Assert.Equal(1, mrWindow.TabStripPanel.TabStrip.SelectedIndex);
                 mrWindow.Close();
                 window.Close();
             }

@@ -127,11 +127,12 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
             SecurityMember[] users = null;
             List<StandInServer.ReviewCommentData> reviewComments = null;
             List<StandInServer.ReviewEventData> reviewEvents = null;
+            StandInServer.RepositoryData data = null;
 
             RunOnServer(() =>
             {
                 currentUser = CmConnection.Get().GetRemoteSEIDForServer(mRepSpec.Server).Data;
-                StandInServer.RepositoryData data = StandInServer.Store.Load(mRepSpec);
+                data = StandInServer.Store.Load(mRepSpec);
                 review = StandInServer.Reviews.Get(data, mReviewInfo.Id);
                 reviewComments = data.ReviewComments.Where(c => c.ReviewId == review.Id).ToList();
                 reviewEvents = data.ReviewEvents.Where(e => e.ReviewId == review.Id).ToList();
@@ -160,7 +161,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest
                     comments.Add(description);
 
                 comments.AddRange(ConversationComment.FromReviewComments(
-                    reviewComments, review.RepId));
+                    reviewComments, review.RepId, data));
                 comments.AddRange(ConversationComment.FromReviewEvents(reviewEvents, review.RepId));
 
                 mWindow.ShowConversation(comments, new ResolvedUser(new SEID(currentUser), currentUser));

@@ -148,13 +148,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
 
         // The review's comments as conversations, oldest first, each with its replies.
         public static List<ConversationComment> FromReviewComments(
-            IEnumerable<StandInServer.ReviewCommentData> comments, long repId)
+            IEnumerable<StandInServer.ReviewCommentData> comments, long repId,
+            StandInServer.RepositoryData repository)
         {
             List<StandInServer.ReviewCommentData> all = comments.OrderBy(c => c.Date).ToList();
 
             // A comment on a file's lines shows where it was written.
             return all.Where(c => c.ParentId == 0)
-                .Select(c => Build(c, all, repId,
+                .Select(c => Build(c, all, repId, repository,
                     c.Location == null ? Type.ConversationCreated : Type.FileChangeChanged)).ToList();
         }
 
@@ -189,6 +190,7 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
             StandInServer.ReviewCommentData data,
             List<StandInServer.ReviewCommentData> all,
             long repId,
+            StandInServer.RepositoryData repository,
             Type type)
         {
             SEID owner = new SEID(data.Owner);
@@ -210,10 +212,14 @@ namespace PlasticGui.WorkspaceWindow.MergeRequest.Conversation
                     Type = data.Type,
                     AppliedInChangesetId = data.AppliedInChangesetId,
                     IsDiscarded = data.IsDiscarded
-                });
+                })
+            {
+                // the file of the commented revision; null for a comment on no line
+                ItemPath = StandInServer.Revisions.GetPath(repository, data.RevisionId)
+            };
 
             result.Replies.AddRange(all.Where(c => c.ParentId == data.Id)
-                .Select(c => Build(c, all, repId, Type.ReplyCreated)));
+                .Select(c => Build(c, all, repId, repository, Type.ReplyCreated)));
 
             return result;
         }
