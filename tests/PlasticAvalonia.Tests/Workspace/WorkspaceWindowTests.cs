@@ -203,6 +203,25 @@ namespace PlasticAvalonia.Tests.Workspace
         }
 
         [AvaloniaFact]
+        public void AChangeUnderAFolderOfTheTreeOfFoldersReadsItsName()
+        {
+            using (WorkspaceFixture wk = new WorkspaceFixture())
+            {
+                Directory.CreateDirectory(wk.GetPath("src"));
+                wk.WriteFile("src/main.c", "int x;\n");
+                PlasticGuiConfig.Get().Configuration.CommitViewAsATree = true;
+                using (WindowOnWorkspace window = new WindowOnWorkspace(wk, ViewType.PendingChangesView))
+                {
+                    PendingChangesView view = (PendingChangesView)window.Sidebar.CurrentView;
+                    DialogDriver.WaitFor(() => !view.PendingChangesArea.IsUpdating &&
+                        view.Tree.Rows.Any(r => r.Model is PendingChangeInfo));
+
+                    Assert.Contains("main.c", view.Tree.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text));
+                }
+            }
+        }
+
+        [AvaloniaFact]
         public void TheExplorerUpdateButtonBringsTheHead()
         {
             using (WorkspaceFixture wk = new WorkspaceFixture())
