@@ -61,11 +61,16 @@ namespace PlasticAvalonia
                 plasticArgs.WorkspacePath
                 : PlasticGui.Configuration.GetCurrentWorkspace.PathFromConfig();
 
-            // With no workspace to open, every view below would lack a path, so the home screen is
-            // shown.
+            // With no workspace to open, every view below would lack a path, so only preferences or
+            // workspace creation can open; otherwise the home screen is shown.
             if (string.IsNullOrEmpty(wkPath))
             {
-                windowHandler.OpenHome(launchTimer);
+                if (plasticArgs.Preferences)
+                    PreferencesWindow.ShowWindow(restApi, flavor);
+                else if (plasticArgs.CreateWorkspace)
+                    windowHandler.OpenCreateWorkspaceDialog(launchTimer);
+                else
+                    windowHandler.OpenHome(launchTimer);
                 return;
             }
 

@@ -42,6 +42,10 @@ namespace PlasticAvalonia.Tests.Home
                     TraceTimer.Span.Empty, PlasticFlavor.X);
                 Assert.Equal("home", mCalls.Last());
 
+                LaunchWindow.From(new PlasticArguments(new[] { "--createworkspace" }), null, this,
+                    TraceTimer.Span.Empty, PlasticFlavor.X);
+                Assert.Equal("create workspace", mCalls.Last());
+
                 RepositorySpec repSpec = StandInServer.Store.CreateRepository("local", "game").GetRepSpec();
                 string wkPath = Path.Combine(Path.GetTempPath(), "launch-wk-" + System.Guid.NewGuid().ToString("N"));
                 PlasticGui.Plastic.API.CreateWorkspace("game-wk", wkPath, repSpec);
@@ -84,7 +88,7 @@ namespace PlasticAvalonia.Tests.Home
             return null;
         }
 
-        void LaunchWindow.IWindowHandler.OpenCreateWorkspaceDialog(TraceTimer.Span launchTimer) { }
+        void LaunchWindow.IWindowHandler.OpenCreateWorkspaceDialog(TraceTimer.Span launchTimer) { mCalls.Add("create workspace"); }
         void LaunchWindow.IWindowHandler.CreateAndOpenWorkspace(RepositorySpec repSpec, TraceTimer.Span launchTimer) { }
         Window LaunchWindow.IWindowHandler.OpenWorkspaceInNewWindow(WorkspaceInfo wkInfo, TraceTimer.Span launchWorkspaceTimer) { return null; }
         IEnumerable<Window> LaunchWindow.IWindowHandler.GetExistingWindows(TraceTimer.Span launchWorkspaceTimer) { return null; }
