@@ -350,7 +350,16 @@ namespace PlasticAvalonia
         /// </summary>
         void CommandFileWatcher_Changed(object source, FileSystemEventArgs e)
         {
-            string lastCommand = File.ReadLines(e.FullPath).Last();
+            string lastCommand;
+            try
+            {
+                lastCommand = File.ReadLines(e.FullPath).Last();
+            }
+            catch (Exception ex)
+            {
+                mLog.WarnFormat("CommandFile: unable to read '{0}': {1}", e.FullPath, ex.Message);
+                return;
+            }
 
             PlasticArguments plasticArgs = new PlasticArguments(ArgumentsParser.ParseArguments(lastCommand));
 

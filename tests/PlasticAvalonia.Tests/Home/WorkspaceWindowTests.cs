@@ -75,10 +75,17 @@ namespace PlasticAvalonia.Tests.Home
             using (ToolAppDriver app = new ToolAppDriver())
             {
                 string wkPath = CreateWorkspace(driver);
-                string commandFile = app.Write("commands.txt", string.Empty);
+                string commandFile = app.Write("commands.txt", "an old command\n");
 
+                // The writer empties the file before it writes the command; the empty file is read
+                // in between and skipped.
                 WorkspaceView wkView = StartAndWaitForAWorkspace(app,
-                    () => File.AppendAllText(commandFile, wkPath + " --showview=BranchesView\n"),
+                    () =>
+                    {
+                        File.WriteAllText(commandFile, string.Empty);
+                        System.Threading.Thread.Sleep(500);
+                        File.AppendAllText(commandFile, wkPath + " --showview=BranchesView\n");
+                    },
                     "--commandfile=" + commandFile);
 
                 Assert.Equal(wkPath, wkView.WkInfo.ClientPath);
