@@ -434,8 +434,8 @@ namespace PlasticAvalonia
         }
 
         /// <summary>
-        /// Syncs the home sidebar selection with the given workspace, which may be null. The back
-        /// button is forced visible only while home is showing.
+        /// Syncs the home sidebar selection with the given workspace, which may be null. While home
+        /// is showing, the back button is visible only if a workspace is open.
         /// </summary>
         void OnHomeSelectionDataChanged(WorkspaceInfo wkInfo)
         {
@@ -444,7 +444,7 @@ namespace PlasticAvalonia
             if (IsWorkspacePanelVisible())
                 return;
 
-            mTopbar.BackButton.IsVisible = true;
+            mTopbar.BackButton.IsVisible = (mCurrentWkInfo != null);
         }
 
         /// <summary>
