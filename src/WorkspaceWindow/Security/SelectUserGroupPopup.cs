@@ -108,6 +108,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Security
         /// </summary>
         void IFilterableTable.ApplyFilter(Filter filter)
         {
+            mLastFilter = filter;
+
             if (filter.IsEmpty)
             {
                 // A null filtered list means every row shows; other code reads mFilteredRows ??
@@ -263,6 +265,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Security
 
                     mbMembersLoaded = true;
                     mRows = BuildRows(members);
+
+                    if (mLastFilter != null)
+                    {
+                        ((IFilterableTable)this).ApplyFilter(mLastFilter);
+                        return;
+                    }
+
                     RefreshList();
                 });
         }
@@ -445,6 +454,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Security
         bool mbMembersLoading;
         List<object> mRows;
         List<object> mFilteredRows;
+        Filter mLastFilter;
 
         readonly FilterEntry mFilterEntry;
         readonly ItemsControl mList;
