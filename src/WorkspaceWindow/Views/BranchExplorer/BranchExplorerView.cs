@@ -1021,14 +1021,16 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
 
         /// <summary>
         /// Resets to a one-month date filter with all other filters off. A full reload is needed
-        /// only if hidden branches were shown, because they are part of the fetched data. Otherwise
-        /// a layout recalculation is enough.
+        /// if hidden branches were shown or the date filter changed, because both decide the
+        /// fetched data. Otherwise a layout recalculation is enough.
         /// </summary>
         void ResetFiltersClick()
         {
             if (mExplainMergeData != null)
                 return;
 
+            bool bDateFilterChanged =
+                mConfig.DisplayOptions.DateFilter?.SinceTimeType != SinceTimeType.OneMonthAgo;
             mConfig.DisplayOptions.DateFilter = DateFilter.OneMonthAgo;
             mConfig.DisplayOptions.BranchFilter = null;
             mConfig.DisplayOptions.UserFilter = null;
@@ -1040,7 +1042,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
             mConfig.Save(mWkInfo);
             mFiltersPanel.LoadConfiguration();
 
-            if (bShowHiddenBranchesChanged)
+            if (bShowHiddenBranchesChanged || bDateFilterChanged)
             {
                 RefreshAndSelect(null);
                 return;
