@@ -277,7 +277,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
             if (current.Row - 1 < 0)
                 return null;
 
-            return GetClosestObjectOnTop(current, layout.BranchDraws);
+            int targetRow = current.Row - 1;
+            return GetClosestBranchOnRow(current, layout.BranchDraws, targetRow);
         }
 
         static ObjectDrawInfo GetClosestLabelOnTop(
@@ -331,8 +332,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
         static ObjectDrawInfo GetClosestBranchOnBottom(
             BranchDrawInfo current, BrExLayout layout)
         {
-            // Moving down a branch goes exactly one row lower, unlike moving up, which takes any
-            // branch higher on screen.
+            // Moving down a branch goes exactly one row lower, just as moving up goes exactly one
+            // row higher.
             int targetRow = current.Row + 1;
             return GetClosestBranchOnRow(current, layout.BranchDraws, targetRow);
         }
