@@ -402,6 +402,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository
         {
             // Relies on a fill having completed; mBrowseRepositoryTree is only assigned in
             // UpdateTree.
+            if (mBrowseRepositoryTree == null)
+                return false;
+
             var isFound = BrowseRepositoryViewTreeSelection.FindAndSelectPath(
                 path, mItemsTree.Tree, mBrowseRepositoryTree.GetRootNode());
             // Focus moves to the tree only on a hit, so a failed search leaves focus in the search
