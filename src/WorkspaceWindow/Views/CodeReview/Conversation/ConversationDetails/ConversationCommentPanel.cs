@@ -5,7 +5,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Theme;
 using Codice.Client.Common;
 using PlasticGui.WorkspaceWindow.CodeReview;
