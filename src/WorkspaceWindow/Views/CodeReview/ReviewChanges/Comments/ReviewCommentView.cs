@@ -346,12 +346,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Comment
             // The header is built before the buttons, because the progress controls built with the
             // buttons take mChangeCommentTypePanel.
             Panel headerPanel = BuildHeaderPanel(changeIconType);
+            Control textBoxPanel = BuildTextBoxPanel(usersProvider);
             Control buttonsPanel = BuildButtonsPanel();
 
             contentPanel.AddChildren(
                 headerPanel,
                 null,
-                BuildTextBoxPanel(usersProvider),
+                textBoxPanel,
                 null,
                 buttonsPanel);
 
