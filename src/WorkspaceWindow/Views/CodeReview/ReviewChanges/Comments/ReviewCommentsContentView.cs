@@ -234,6 +234,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Comment
             if (Children.Count > 1)
                 Children.RemoveAt(1);
 
+            control.IsVisible = !mIsCollapsed;
             Children.Insert(1, control);
             LastChildFill = true;
         }
