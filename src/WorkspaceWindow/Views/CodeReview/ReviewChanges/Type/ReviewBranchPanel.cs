@@ -100,10 +100,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Type
             SetSelectedSegment(ENTIRE_BRANCH_SEGMENT);
 
             ShowEntireBranchView();
-            // skipDiffIfIsLoaded is false to force a recalculation, unlike a manual segment click,
+            // The first argument is false to force a recalculation, unlike a manual segment click,
             // which reuses diffs that are already loaded.
             mReviewEntireBranchModePanel.ShowDiffs(
-                skipDiffIfIsLoaded: false,
+                false,
                 afterUpdateDiffs);
         }
 
@@ -145,7 +145,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Type
                     break;
                 case ENTIRE_BRANCH_SEGMENT:
                     ShowEntireBranchView();
-                    mReviewEntireBranchModePanel.ShowDiffs(skipDiffIfIsLoaded: true, null);
+                    mReviewEntireBranchModePanel.ShowDiffs(true, null);
                     break;
             }
         }
