@@ -207,6 +207,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest
         {
             mLoadingArea.Label.Text = message;
             mLoadingArea.Label.Foreground = AppUiFramework.Theme.ThemeBrushes.GetBrush(foreground);
+            mLoadingArea.Label.Height = double.NaN;
             mLoadingArea.Label.IsVisible = true;
         }
 
