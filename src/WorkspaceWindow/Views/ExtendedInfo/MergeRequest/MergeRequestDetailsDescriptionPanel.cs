@@ -116,6 +116,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest
                 return;
             }
 
+            if (mReviewInfoBeingSaved != null && mReviewInfoBeingSaved.Id == description.Info.ReviewId)
+                mReviewInfoBeingSaved = null;
+
             ExitEditMode();
             SetDescriptionText(description.GetText());
         }
@@ -214,6 +217,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest
                 return;
 
             mDescriptionDrafts.Remove(mReviewInfoBeingSaved.GUID);
+            mReviewInfoBeingSaved = null;
         }
 
         void TryRestoreDescriptionDraft()
