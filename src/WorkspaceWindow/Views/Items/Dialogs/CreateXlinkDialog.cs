@@ -410,12 +410,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items.Dialogs
             if (mRulesTable.Table.RowSelection == null)
                 return;
 
-            // The selected index refers to the displayed order, which can be sorted, so it is
-            // mapped back to a model row index before deleting. This relies on the configurator's
-            // order matching the rows the table was filled with.
+            // The selected row's own rule is deleted, so the order the table shows, which can be
+            // sorted, does not matter; with no row selected nothing is deleted.
             mExpansionRulesDataConfigurator.DeleteRule(
-                mRulesTable.Table.Rows.ModelIndexToRowIndex(
-                    mRulesTable.Table.RowSelection.SelectedIndex));
+                (ExpansionRuleData)mRulesTable.Table.RowSelection.SelectedItem);
 
             UpdateRulesData(-1);
         }
