@@ -118,15 +118,19 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge.DirectoryConflicts
         {
             UpdateRenameEntryEnablement();
             UpdateApplyActionForNextConflictsCheckButtonEnablement();
+
+            if (mRenameEntry != null)
+                RenameTextBox_TextChanged(mRenameEntry.Text);
         }
 
         /// <summary>
-        /// The resolve button stays disabled while the typed name is invalid. The error text is
-        /// hidden whenever there is no message.
+        /// The resolve button stays disabled while Rename is selected and the typed name is
+        /// invalid. The error text is hidden whenever there is no message.
         /// </summary>
         void RenameTextBox_TextChanged(string text)
         {
-            mResolveDirectoryConflictButton.IsEnabled = IsValidName(out var errorMessage);
+            bool isValidName = IsValidName(out var errorMessage);
+            mResolveDirectoryConflictButton.IsEnabled = !IsActiveRename() || isValidName;
 
             if (mErrorTextBlock == null)
                 return;
