@@ -369,7 +369,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
             MergeChangeInfo mergeChangeInfo)
         {
             MergeSolvedFileConflicts.CurrentConflict currentConflict;
-            if (!solvedFileConflicts.TryGetCurrentConflict(out currentConflict))
+            if (solvedFileConflicts == null ||
+                !solvedFileConflicts.TryGetCurrentConflict(out currentConflict))
                 return PlasticTableCell.StyleType.Normal;
 
             return IsSameConflict(currentConflict, mergeChangeInfo) ?
