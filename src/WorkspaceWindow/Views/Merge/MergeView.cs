@@ -361,7 +361,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
             if (applyActionsForSeletedConflicts)
             {
                 foreach (MergeChangeInfo selectedItem in mMergeViewTree.GetSelectedNodes())
+                {
+                    if (selectedItem == conflict || selectedItem.DirectoryConflict == null)
+                        continue;
+
                     AddConflictResolution(selectedItem, resolveAction, renameValue, conflictResolutions);
+                }
             }
 
             mMergeViewLogic.ResolveDirectoryConflicts(conflictResolutions);
