@@ -45,8 +45,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
         {
             mSplitter.IsVisible = false;
             mTreeDataGrid.BorderThickness = mTreeDataGrid.BorderThickness.WithBottom(0);
-            RowDefinitions[DIR_CONFLICTS_SPLITTER_GRID_ROW] = mHiddenRowDefinition;
-            RowDefinitions[DIR_CONFLICTS_CONTAINER_GRID_ROW] = mHiddenRowDefinition;
+            RowDefinitions[DIR_CONFLICTS_SPLITTER_GRID_ROW] = new RowDefinition(new GridLength(0));
+            RowDefinitions[DIR_CONFLICTS_CONTAINER_GRID_ROW] = new RowDefinition(new GridLength(0));
         }
 
         void BuildComponents(
@@ -87,8 +87,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
 
         RowDefinition mDirectoryConflictsSplitterRowDefinition;
         RowDefinition mDirectoryConflictsContainerRowDefinition;
-
-        static RowDefinition mHiddenRowDefinition = new RowDefinition(new GridLength(0));
 
         const int DIR_CONFLICTS_SPLITTER_GRID_ROW = 1;
         const int DIR_CONFLICTS_CONTAINER_GRID_ROW = 2;
