@@ -67,7 +67,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal((int)CodeReviewStatus.Rejected, stored.StatusId);
                 Assert.Equal("Please split the class",
                     StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single().Text);
-                Assert.False(window.ReviewerRows().Single(r => r.Reviewer.Data == "alice").ReRequestReviewButton.IsVisible);
+                Assert.True(window.ReviewerRows().Single(r => r.Reviewer.Data == "alice").ReRequestReviewButton.IsVisible);
 
                 DialogDriver.Click(window.TitlePanel.GetLogicalDescendants().OfType<Button>().First(
                     b => b.Content is Image));

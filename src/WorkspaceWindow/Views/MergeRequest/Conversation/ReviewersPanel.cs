@@ -362,10 +362,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation
                     PlasticImages.GetImage(PlasticImages.Name.CodeReviewReload),
                     PlasticLocalization.GetString(PlasticLocalization.Name.ReviewersReRequest));
                 mReRequestReviewButton.Margin = ControlBuilder.Margin.DefaultLeft * 2;
-                // Rejected reviewers get no re-request button; the button keeps its column, so the
+                // Pending reviewers get no re-request button; the button keeps its column, so the
                 // delete button does not shift.
                 mReRequestReviewButton.IsVisible =
-                    reviewer.Info.Status != CodeReviewStatus.Rejected;
+                    reviewer.Info.Status != CodeReviewStatus.Pending;
 
                 mDeleteButton = Buttons.CreateSmallFlatButton(
                     PlasticImages.GetImage(PlasticImages.Name.DeleteRectangular),
