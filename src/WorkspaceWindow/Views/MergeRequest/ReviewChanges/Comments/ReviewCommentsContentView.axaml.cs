@@ -236,6 +236,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Comme
                 Children.RemoveAt(1);
 
             Children.Insert(1, control);
+            control.IsVisible = !mIsCollapsed;
             // The last child, the content, takes the remaining space under the docked header.
             LastChildFill = true;
         }
