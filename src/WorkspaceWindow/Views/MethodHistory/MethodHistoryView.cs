@@ -195,6 +195,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory
         /// </summary>
         void System.IDisposable.Dispose()
         {
+            mPlasticTimer.Stop();
+
             mWorkspaceWindow?.UnregisterView(ViewType.MethodHistoryView, this, this, null);
 
             mOverlappedView.ShowMainView();
@@ -207,7 +209,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MethodHistory
 
         void IRefreshableView.Refresh()
         {
+            mItemsList.Clear();
             mController.Refresh();
+            mPlasticTimer.Start();
         }
 
         void ILaunchDiffs.LaunchBranchDiffs(BranchInfo branchInfo)
