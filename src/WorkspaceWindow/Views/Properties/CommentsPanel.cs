@@ -77,13 +77,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Properties
             // The text is read on the UI thread before the background call starts. Edits typed
             // during the save are not included.
             string newComment = mCommentsTextBox.Text;
+            RepObjectInfo savedObject = mSelectedObject;
+            RepositorySpec repSpec = mRepSpec;
 
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
             waiter.Execute(
                 () =>
                 {
                     PlasticGui.Plastic.API.UpdateObjectComment(
-                        mRepSpec, mSelectedObject, newComment);
+                        repSpec, savedObject, newComment);
                 },
                 () =>
                 {
@@ -95,10 +97,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Properties
                         return;
                     }
 
-                    ClearCommentDraft();
-                    SetCommentText(newComment ?? string.Empty);
+                    if (savedObject != null)
+                        mCommentDrafts.Remove(savedObject.GUID);
 
-                    ExitEditMode();
+                    if (savedObject == mSelectedObject)
+                    {
+                        SetCommentText(newComment ?? string.Empty);
+                        ExitEditMode();
+                    }
 
                     mWorkspaceWindow?.UpdateTitle();
                     // Other views show this comment as well, so they are refreshed with the new
