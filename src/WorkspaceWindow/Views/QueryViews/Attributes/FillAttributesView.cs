@@ -108,11 +108,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes
                 {
                     availableUsers.AddRange(
                         QueryViewsOperations.ResolveUsers(queryResult));
-                    // The user-name update is passed the labels view's user filter, not the
-                    // attributes view's.
+                    // The user-name update is passed the attributes view's user filter.
                     QueryViewsOperations.UpdateFilterUserNames(
                         mConfig,
-                        mConfig.LabelsViewFilters.UserFilter,
+                        mConfig.AttributesViewFilters.UserFilter,
                         availableUsers);
 
                     // Without a single repository spec, the current user is looked up on the
