@@ -357,8 +357,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
             items.Add(mDiffSelectedLabelsMenuItem);
             items.Add(new Separator());
             items.Add(mMergeLabelMenuItem);
-            // When server-side merge is off, this adds a null entry to the list.
-            items.Add(mMergeToLabelMenuItem);
+            // This item exists only when server-side merge was enabled at build time.
+            if (mMergeToLabelMenuItem != null)
+                items.Add(mMergeToLabelMenuItem);
             items.Add(mCreateBranchFromLabelMenuItem);
             items.Add(new Separator());
             items.Add(mRenameLabelMenuItem);
