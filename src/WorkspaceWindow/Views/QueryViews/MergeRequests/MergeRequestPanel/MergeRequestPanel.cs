@@ -113,7 +113,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests.MergeRe
 
             mTitleTextBlock.Text = RepObjectInfoView.GetColumnText(
                 repSpec, reviewInfo,
-                PlasticPlasticLocalization.GetString(PlasticPlasticLocalization.Name.BranchColumn));
+                PlasticPlasticLocalization.GetString(PlasticPlasticLocalization.Name.ColumnTitleName));
 
             // The title is bold only when the review targets the branch returned by the
             // working-branch callback at this moment.
