@@ -141,9 +141,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
             HideButtons();
             mGlobalStageLabel.Text = string.Empty;
 
-            // Retries with the stored data, not with the data the dialog returned; the dialog
-            // result is used only as a go/no-go.
-            mReplicationOperation.Retry(mCurrentReplicationData);
+            // Retries with the data the dialog returned, so changes made in the dialog apply.
+            mReplicationOperation.Retry(replicationData);
             }
             catch (Exception e)
             {
@@ -298,6 +297,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
 
         void HideButtons()
         {
+            mCancelButton.IsVisible = true;
             mCloseButton.IsVisible = false;
             mSkipButton.IsVisible = false;
             mRetryButton.IsVisible = false;
