@@ -8,7 +8,7 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 
 using AppUiFramework.ControlBuilder;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Theme;
 
 using Codice.CM.Common;

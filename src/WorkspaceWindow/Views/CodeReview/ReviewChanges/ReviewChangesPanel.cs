@@ -12,7 +12,7 @@ using Avalonia.Media;
 
 using AppUiFramework;
 using AppUiFramework.ControlAnimation;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Exceptions;
 using AppUiFramework.Threading;
 

@@ -8,7 +8,7 @@ using Avalonia.Media;
 using Avalonia.VisualTree;
 
 using AppUiFramework;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Controls;
 using AppUiFramework.Exceptions;

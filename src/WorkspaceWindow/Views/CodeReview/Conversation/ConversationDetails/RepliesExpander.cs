@@ -8,7 +8,7 @@ using Avalonia.Layout;
 using Codice.CM.Common;
 
 using AppUiFramework.Controls;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.ControlBuilder;
 using AppUiFramework.Theme;
 

@@ -12,7 +12,7 @@ using AppUiFramework;
 using AppUiFramework.Theme;
 using AppUiFramework.Controls;
 using AppUiFramework.ControlBuilder;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 
 using PlasticGui.WorkspaceWindow.CodeReview.Conversation;
 using PlasticGui.WorkspaceWindow.CodeReview;

@@ -11,7 +11,7 @@ using Avalonia.Layout;
 
 using AppUiFramework;
 using AppUiFramework.ControlAnimation;
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using AppUiFramework.Exceptions;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.CodeReview.ReviewChanges.Comments;

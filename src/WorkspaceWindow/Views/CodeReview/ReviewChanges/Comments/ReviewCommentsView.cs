@@ -8,7 +8,7 @@ using PlasticGui.WorkspaceWindow.CodeReview.ReviewChanges.Comments;
 using PlasticGui.WorkspaceWindow.CodeReview.ReviewChanges.Comments.CommentViewOperations;
 using PlasticGui.WorkspaceWindow.CodeReview.ReviewChanges.Comments.ChangeCommentTypePanelLogic;
 
-using AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
+using static AppUiFramework.Controls.RichTextBox.UsersCompletionPopup;
 using Codice.CM.Common;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Comments
