@@ -21,7 +21,7 @@ using AppUiFramework.Theme;
 using AppUiFramework.Controls;
 using Span = AppUiFramework.Theme.TraceTimer.Span;
 using AppUiFramework.Threading;
-using IContentDialogResult = AppUiFramework.DialogResult;
+using DialogResult = AppUiFramework.DialogResult;
 using MessageBox = AppUiFramework.Controls.MessageBox;
 using MergetoolGui;
 using MergetoolGui.Merge;
@@ -189,7 +189,7 @@ namespace PlasticAvalonia
                     GetProcessName.ForPlasticX(true)),
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Info,
-                IContentDialogResult.OK,
+                DialogResult.OK,
                 USAGE_DIALOG_WIDTH,
                 double.NaN,
                 true,

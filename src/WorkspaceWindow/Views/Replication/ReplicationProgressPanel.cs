@@ -16,7 +16,6 @@ using AppUiFramework.Exceptions;
 using PlasticGui;
 using PlasticGui.Help;
 using PlasticGui.WorkspaceWindow.Replication;
-using AUIP = AppUiFramework.PlasticImages;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
 {
@@ -334,7 +333,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
             mCurrentStageProgressBar = ProgressBars.CreateProgressBar();
 
             mCancelButton = Buttons.CreateButton(
-                AUIP.GetImage(AUIP.Name.CancelIcon), 
+                PlasticImages.GetImage(PlasticImages.Name.CancelIcon), 
                 PlasticLocalization.GetString(
                     PlasticLocalization.Name.CancelButton),
                 18);

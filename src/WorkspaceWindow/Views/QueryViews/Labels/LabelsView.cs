@@ -49,7 +49,6 @@ using PlasticGui.Help;
 using PlasticGui.Help.Actions;
 using PlasticGui.SwitchAndShelve;
 
-using TextContent = PlasticGui.WorkspaceWindow.QueryViews.QueryConstants;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
 {
@@ -324,13 +323,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
             // date filter, they are asked before it is overwritten. Returning false tells the
             // filters panel to keep the old filter.
             if (mQueryArea.QueryValue != 
-                TextContent.BuildQueryFromDateFilter("find label", oldFilter) &&
+                QueryConstants.BuildQueryFromDateFilter("find label", oldFilter) &&
                 !FilterWarningDialog.UserWantsToResetQueryAfterChangingDateFilter())
             {
                 return false;
             }
 
-            string newQuery = TextContent.BuildQueryFromDateFilter(
+            string newQuery = QueryConstants.BuildQueryFromDateFilter(
                 "find label", newFilter);
 
             mQueryArea.LoadQuery(newQuery);

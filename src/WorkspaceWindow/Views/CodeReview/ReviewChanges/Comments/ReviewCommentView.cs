@@ -22,7 +22,6 @@ using PlasticGui.WorkspaceWindow.CodeReview.ReviewChanges.Comments;
 
 using PlasticGui;
 
-using AlignmentX = Avalonia.Layout.HorizontalAlignment;
 
 namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Comments
 {
@@ -402,7 +401,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Comment
             // Added last to the header DockPanel, so it fills the space left between the owner and
             // the date, centred.
             mChangeCommentTypePanel = BuildChangeCommentTypePanel(changeIconType);
-            mChangeCommentTypePanel.HorizontalAlignment = AlignmentX.Center;
+            mChangeCommentTypePanel.HorizontalAlignment = HorizontalAlignment.Center;
             mChangeCommentTypePanel.Margin = new Thickness(0, 5, 0, 0);
 
             DockPanel.SetDock(mAvatarImage, Dock.Left);
@@ -438,7 +437,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Comment
             StackPanel buttons = new StackPanel();
 
             buttons.Orientation = Orientation.Horizontal;
-            buttons.HorizontalAlignment = AlignmentX.Right;
+            buttons.HorizontalAlignment = HorizontalAlignment.Right;
 
             mEditButton = Buttons.CreateButton(PlasticLocalization.GetString(PlasticLocalization.Name.EditButton));
             mEditButton.SetClickEvent(EditButton_Click, mEventsTranslator);
@@ -505,7 +504,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Comment
 
             mCommentIdLabel = TextBoxes.CreateSelectableLabel();
             mCommentIdLabel.VerticalContentAlignment = VerticalAlignment.Center;
-            mCommentIdLabel.HorizontalContentAlignment = AlignmentX.Center;
+            mCommentIdLabel.HorizontalContentAlignment = HorizontalAlignment.Center;
             mCommentIdLabel.FontFamily = ThemeFontFamilies.GetFontFamily(ThemeFontFamilies.Name.Monospace);
             mCommentIdLabel.Padding = new Thickness(0);
 
