@@ -382,12 +382,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository
                 action,
                 operation);
 
-            // The dialog's confirm state follows the operation: it is preset only for an Add.
-            bool bOkPressed = operation == FilterOperationType.Add;
+            // Removing rules is offered in the confirmation dialog only when rules are being
+            // added.
+            bool bCanRemove = operation == FilterOperationType.Add;
 
             FilterRulesConfirmationData filterRulesConfirmationData =
                 FilterRulesConfirmationDialog.AskForConfirmation(
-                    mWindow, filters, bOkPressed, true);
+                    mWindow, filters, bCanRemove, true);
 
             AddFilesFilterPatternsOperation.Run(
                 mWkInfo,

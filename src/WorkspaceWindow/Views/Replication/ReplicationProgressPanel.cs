@@ -46,7 +46,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
             Margin = new Thickness(5);
 
             BuildComponents();
-            HideButtons();
+            ShowInProgressButtons();
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
         {
             // Buttons and the error text are cleared before Skip, so the panel goes back to its
             // in-progress look for the next item.
-            HideButtons();
+            ShowInProgressButtons();
             mGlobalStageLabel.Text = string.Empty;
 
             mReplicationOperation.Skip();
@@ -137,7 +137,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
                 return;
             }
 
-            HideButtons();
+            ShowInProgressButtons();
             mGlobalStageLabel.Text = string.Empty;
 
             // Retries with the data the dialog returned, so changes made in the dialog apply.
@@ -294,7 +294,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Replication
                 CloseReplicationProgress();
         }
 
-        void HideButtons()
+        void ShowInProgressButtons()
         {
             mCancelButton.IsVisible = true;
             mCloseButton.IsVisible = false;

@@ -202,17 +202,17 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
 
                 // The tree nests target category, then pending branch category, then branch, so
                 // the grandparent is the target category used to group the branches.
-                SyncReplicationTargetCategory sourceCategory = (SyncReplicationTargetCategory)
+                SyncReplicationTargetCategory targetCategory = (SyncReplicationTargetCategory)
                     pendingBranchCategory.GetParent();
 
                 List<PendingBranchInfo> pendingBranchInfos;
 
                 // Branches are grouped per target and keep the order of the selection inside each
                 // group.
-                if (!pendingBranchesPerTarget.TryGetValue(sourceCategory, out pendingBranchInfos))
+                if (!pendingBranchesPerTarget.TryGetValue(targetCategory, out pendingBranchInfos))
                 {
                     pendingBranchInfos = new List<PendingBranchInfo>();
-                    pendingBranchesPerTarget[sourceCategory] = pendingBranchInfos;
+                    pendingBranchesPerTarget[targetCategory] = pendingBranchInfos;
                 }
 
                 pendingBranchInfos.Add(pendingBranchInfo);
@@ -237,15 +237,15 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
             {
                 // Excluded branches sit under an ExcludedBranchCategory, whose parent is the
                 // target category.
-                SyncReplicationTargetCategory sourceCategory = (SyncReplicationTargetCategory)
+                SyncReplicationTargetCategory targetCategory = (SyncReplicationTargetCategory)
                     excludedBranch.GetParent().GetParent();
 
                 List<ExcludedBranch> excludedBranches;
 
-                if (!result.TryGetValue(sourceCategory, out excludedBranches))
+                if (!result.TryGetValue(targetCategory, out excludedBranches))
                 {
                     excludedBranches = new List<ExcludedBranch>();
-                    result[sourceCategory] = excludedBranches;
+                    result[targetCategory] = excludedBranches;
                 }
 
                 excludedBranches.Add(excludedBranch);

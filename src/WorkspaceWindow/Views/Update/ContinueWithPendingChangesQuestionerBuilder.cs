@@ -59,7 +59,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Update
 
                 // The remembered choice is saved only after Continue; with the box checked,
                 // UserAction.Stash is stored as the pending-changes-on-switch action.
-                if (dialog.mStbCheckButton.IsChecked.Value)
+                if (dialog.mRememberPendingChangesCheckButton.IsChecked.Value)
                     SavePreference();
 
                 return true;
@@ -115,10 +115,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Update
             SetTitle(title);
             SetExplanation(explanation);
 
-            mStbCheckButton = ControlBuilder.Checkboxes.CreateCheckBox(
+            mRememberPendingChangesCheckButton = ControlBuilder.Checkboxes.CreateCheckBox(
                 PlasticLocalization.GetString(
                     PlasticLocalization.Name.RememberPendingChangesOption));
-            mStbCheckButton.MinWidth = CHECKBOX_MIN_WIDTH;
+            mRememberPendingChangesCheckButton.MinWidth = CHECKBOX_MIN_WIDTH;
 
             mContinueButton = ControlBuilder.Buttons.CreateButton(
                 PlasticLocalization.GetString(PlasticLocalization.Name.ContinueButton));
@@ -138,14 +138,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Update
             mEventExceptionsCatcher.SetClickEvent(mCancelButton, CancelButton_Clicked);
 
             AddButtons(mContinueButton, mCancelButton, mCancelAndViewPendingChangesButton);
-            AddLeftPanelInButtonsArea(mStbCheckButton);
+            AddLeftPanelInButtonsArea(mRememberPendingChangesCheckButton);
         }
 
         Button mContinueButton;
         Button mCancelAndViewPendingChangesButton;
         Button mCancelButton;
 
-        CheckBox mStbCheckButton;
+        CheckBox mRememberPendingChangesCheckButton;
 
         readonly EventExceptionsCatcher mEventExceptionsCatcher = new EventExceptionsCatcher();
         readonly IViewSwitcher mSwitcher;

@@ -436,7 +436,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
         }
 
         static bool IsSelectedBranchTopLevel(
-            IBranchMenuOperations mBranchMenuOperations,
+            IBranchMenuOperations branchMenuOperations,
             int selectedBranchesCount)
         {
             // Only a single selection can be top level; zero or several selected branches always
@@ -444,7 +444,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Branches
             if (selectedBranchesCount != 1)
                 return false;
 
-            return BranchOperations.IsTopLevelBranch(mBranchMenuOperations.GetSelectedBranch());
+            return BranchOperations.IsTopLevelBranch(branchMenuOperations.GetSelectedBranch());
         }
 
         /// <summary>

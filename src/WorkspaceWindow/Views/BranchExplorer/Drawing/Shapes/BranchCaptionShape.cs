@@ -78,7 +78,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
             int CAPTION_AND_DESC_HEIGHT = 55;
             // This is the share of the 55 high block that the caption text may use: 55 * 0.7 =
             // 38.5.
-            double DESCRIPTION_AREA_HEIGHT = CAPTION_AND_DESC_HEIGHT * 0.7;
+            double captionMaxHeight = CAPTION_AND_DESC_HEIGHT * 0.7;
 
             double captionFullWidth = BranchDraw.Bounds.Width;
 
@@ -96,7 +96,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
             mHealthIcon = BuildHealthIcon();
 
             BuildCaptionLayouts(branchName, captionTypeface, captionFontSize, captionBrush,
-                captionFullWidth, DESCRIPTION_AREA_HEIGHT, mBadgeInfo.SlotWidth);
+                captionFullWidth, captionMaxHeight, mBadgeInfo.SlotWidth);
 
             double captionTextHeight = mCaptionFirstLineLayout.Height + (mCaptionRestLayout?.Height ?? 0);
 

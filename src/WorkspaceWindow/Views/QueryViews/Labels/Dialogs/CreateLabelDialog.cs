@@ -110,7 +110,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs
                 long.Parse(mChangesetEntry.Text),
                 mLabelName.Text,
                 mCommentsTextView.Text,
-                mStbCheckButton.IsChecked.Value,
+                mLabelContentDependentCheckButton.IsChecked.Value,
                 mLabelAllXlinkedRepositoriesCheckButton.IsChecked.Value,
                 mResultData?.XlinksToLabel);
 
@@ -245,7 +245,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs
             mLabelAllXlinkedRepositoriesCheckButton = ControlBuilder.Checkboxes.CreateCheckBox(
                 PlasticLocalization.GetString(PlasticLocalization.Name.LabelAllXlinkedRepositories));
 
-            mStbCheckButton = ControlBuilder.Checkboxes.CreateCheckBox(
+            mLabelContentDependentCheckButton = ControlBuilder.Checkboxes.CreateCheckBox(
                 PlasticLocalization.GetString(PlasticLocalization.Name.LabelContentDependent));
 
             Panel labelAllXlinkedRepositoriesPanel = EntriesPacker.CreateEntryHPanel(
@@ -254,7 +254,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs
 
             Panel labelContentDependentPanel = EntriesPacker.CreateEntryHPanel(
                 HORIZONTAL_ALIGNMENT,
-                mStbCheckButton);
+                mLabelContentDependentCheckButton);
 
             return EntriesPacker.CreateVPanel(
                 labelAllXlinkedRepositoriesPanel,
@@ -266,7 +266,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels.Dialogs
         TextBox mChangesetEntry;
         Button mExploreChangesetButton;
         CheckBox mLabelAllXlinkedRepositoriesCheckButton;
-        CheckBox mStbCheckButton;
+        CheckBox mLabelContentDependentCheckButton;
         Button mCreateButton;
         Button mCancelButton;
 
