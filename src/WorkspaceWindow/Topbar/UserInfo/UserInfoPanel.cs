@@ -45,7 +45,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Topbar.UserInfo
             {
                 mUserButton.SetUsers(users);
                 mUserButton.SetSelectedUser(
-                    GetDefaultProfileIndexIndex(users));
+                    GetDefaultProfile(users));
             }
             finally
             {
@@ -57,7 +57,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Topbar.UserInfo
         /// Picks the first profile as the default; an empty list gives null, which leaves the
         /// previous selection in place.
         /// </summary>
-        static UserInfo GetDefaultProfileIndexIndex(List<UserInfo> users)
+        static UserInfo GetDefaultProfile(List<UserInfo> users)
         {
             return users.Count == 0 ? null : users[0];
         }

@@ -190,11 +190,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Attributes
                 return;
             }
 
-            foreach (AttributeRealizationInfo xattReal in attributeRealizations)
+            foreach (AttributeRealizationInfo attributeRealization in attributeRealizations)
             {
                 AttributePanel attributePanel = new AttributePanel(
                     mRepSpec,
-                    xattReal,
+                    attributeRealization,
                     mProgressControls,
                     this);
 
@@ -266,12 +266,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Attributes
         {
             // Fallback split is one third for names and two thirds for values; with 300 available
             // that is 100 and 200.
-            var n = (1d / 3) * availableSpace;
-            var v = (2d / 3) * availableSpace;
+            var nameFallbackWidth = (1d / 3) * availableSpace;
+            var valueFallbackWidth = (2d / 3) * availableSpace;
             var totalSpaceIsEnough = nameDesiredWidth + valueDesiredWidth < availableSpace;
 
-            bool isSpaceEnoughForNameField = nameDesiredWidth <= n;
-            bool isSpaceEnoughForValueField = valueDesiredWidth <= v;
+            bool isSpaceEnoughForNameField = nameDesiredWidth <= nameFallbackWidth;
+            bool isSpaceEnoughForValueField = valueDesiredWidth <= valueFallbackWidth;
 
             bool isNameSpaceEnoughButNotValue = !isSpaceEnoughForValueField && isSpaceEnoughForNameField;
             bool isValueSpaceEnoughButNotName = isSpaceEnoughForValueField && !isSpaceEnoughForNameField;
@@ -290,8 +290,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Attributes
             }
             else
             {
-                nameWidth = n;
-                valueWidth = v;
+                nameWidth = nameFallbackWidth;
+                valueWidth = valueFallbackWidth;
             }
         }
 

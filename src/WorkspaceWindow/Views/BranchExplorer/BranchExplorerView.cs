@@ -400,7 +400,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
 
             // Environment.TickCount is used to measure elapsed time. The difference computed later
             // gives the calculation time passed to the help hints.
-            int ini = System.Environment.TickCount;
+            int startTickCount = System.Environment.TickCount;
 
             // The workspace may have been switched to another repository since the last load.
             // Checking here lets the reload target the repository the workspace currently uses.
@@ -509,9 +509,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
                             mBranchExplorerViewer.Zoom.InitializeZoomLevel();
                         }
 
-                        // Example: if ini was 10000 and the tick count is now 12500, the recorded
-                        // calculation time is 2500 ms.
-                        mBrExCalculationTime = System.Environment.TickCount - ini;
+                        // Example: if startTickCount was 10000 and the tick count is now 12500,
+                        // the recorded calculation time is 2500 ms.
+                        mBrExCalculationTime = System.Environment.TickCount - startTickCount;
 
                         mBranchExplorerViewer.UpdateLayout();
                         RefreshSearchResultsIfNeeded();

@@ -703,7 +703,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
             // side's, for example after a rename.
             if (firstInfo.DirectoryConflict != null)
             {
-                DiffDiffSourceWithDestinationForDirectoryConflict(firstInfo);
+                DiffSourceWithDestinationForDirectoryConflict(firstInfo);
                 return;
             }
 
@@ -1146,7 +1146,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge
             };
         }
 
-        void DiffDiffSourceWithDestinationForDirectoryConflict(MergeChangeInfo info)
+        void DiffSourceWithDestinationForDirectoryConflict(MergeChangeInfo info)
         {
             DirectoryConflict directoryConflict = info.DirectoryConflict;
             MountPointWithPath mount = info.GetMount();

@@ -82,12 +82,12 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
         internal SyncReplicationView(
             Codice.Client.Common.WebApi.IPlasticWebRestApi restApi,
             PlasticWindow window,
-            GuiHelpEvents ghelpEvents,
+            GuiHelpEvents guiHelpEvents,
             NotifyStatusBar notifyStatusBar)
         {
             mRestApi = restApi;
             mWindow = window;
-            mGuiHelpEvents = ghelpEvents;
+            mGuiHelpEvents = guiHelpEvents;
             this.notifyStatusBar = notifyStatusBar;
             guiHelp = GuiHelp.ForPlastic();
 
@@ -100,9 +100,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
             BuildComponents();
         }
 
-        void MainMenu.IMainMenuActions.PerformAction(MainMenuAction i_action)
+        void MainMenu.IMainMenuActions.PerformAction(MainMenuAction action)
         {
-            switch (i_action)
+            switch (action)
             {
                 case MainMenuAction.Refresh:
                     RefreshAction();
@@ -117,14 +117,14 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
             Refresh(false, true);
         }
 
-        bool MainMenu.IMainMenuActions.CanPerformAction(MainMenuAction i_action)
+        bool MainMenu.IMainMenuActions.CanPerformAction(MainMenuAction action)
         {
             // While a load is running, every main menu action, Refresh included, reports that it
             // cannot run.
             if (mbIsLoading)
                 return false;
 
-            switch (i_action)
+            switch (action)
             {
                 case MainMenuAction.Refresh:
                     return true;
@@ -205,7 +205,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
             eventExceptionsCatcher.UnsetClickEvent(refreshButton, RefreshButton_Click);
             eventExceptionsCatcher.UnsetClickEvent(helpButton, HelpButton_Click);
             eventExceptionsCatcher.UnsetClickEvent(addSyncViewButton, AddSyncViewButton_Click);
-            eventExceptionsCatcher.UnsetClickEvent(renameSyncViewButton, RenameSynViewButton_Click);
+            eventExceptionsCatcher.UnsetClickEvent(renameSyncViewButton, RenameSyncViewButton_Click);
             eventExceptionsCatcher.UnsetClickEvent(deleteSyncViewButton, DeleteSyncViewButton_Click);
             eventExceptionsCatcher.UnsetClickEvent(addSrcSyncViewRepoButton, AddSrcSyncViewRepoButton_Click);
             eventExceptionsCatcher.UnsetClickEvent(removeSrcSyncViewRepoButton, RemoveSrcSyncViewRepoButton_Click);
@@ -398,7 +398,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
             }
         }
 
-        async void RenameSynViewButton_Click(object sender, EventArgs args)
+        async void RenameSyncViewButton_Click(object sender, EventArgs args)
         {
             try
             {
@@ -714,7 +714,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Sync
             addSyncViewButton.Margin = new Thickness(5, 0, 0, 0);
 
             renameSyncViewButton = Buttons.CreateButton(PlasticLocalization.GetString(PlasticLocalization.Name.Rename));
-            eventExceptionsCatcher.SetClickEvent(renameSyncViewButton, RenameSynViewButton_Click);
+            eventExceptionsCatcher.SetClickEvent(renameSyncViewButton, RenameSyncViewButton_Click);
             renameSyncViewButton.Margin = new Thickness(5, 0, 0, 0);
 
             deleteSyncViewButton = Buttons.CreateButton(PlasticLocalization.GetString(PlasticLocalization.Name.Remove));

@@ -105,11 +105,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Virtualization
                 // Clamp to 0..(Extent - Viewport). With extent 1000 and viewport 400, a request of
                 // 700 gives 600. When the extent is smaller than the viewport the upper bound goes
                 // negative, so the Max with 0 wins and the offset stays at 0.
-                double noor = Math.Max(Math.Min(value.X, Extent.Width - Viewport.Width), 0);
-                mTranslate.X = -noor;
+                double clampedX = Math.Max(Math.Min(value.X, Extent.Width - Viewport.Width), 0);
+                mTranslate.X = -clampedX;
 
-                double nooy = Math.Max(Math.Min(value.Y, Extent.Height - Viewport.Height), 0);
-                mTranslate.Y = -nooy;
+                double clampedY = Math.Max(Math.Min(value.Y, Extent.Height - Viewport.Height), 0);
+                mTranslate.Y = -clampedY;
 
                 mCanvas.OnScrollChanged();
             }

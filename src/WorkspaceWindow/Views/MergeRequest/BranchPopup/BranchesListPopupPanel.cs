@@ -343,7 +343,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.BranchPopup
 
             // The row templates read the filter text lazily through this delegate, so rows created
             // later highlight the current text.
-            Func<string> fetchFilerText = delegate
+            Func<string> fetchFilterText = delegate
             {
                 return mFilterEntry.GetText();
             };
@@ -361,7 +361,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.BranchPopup
             // Each row is recycled by the virtualizing panel. BranchPanel picks up its branch from
             // DataContext rather than from the template argument.
             branchesList.DataTemplates.Add(
-                new FuncDataTemplate<BranchInfo>((branchInfo, _) => new BranchPanel(fetchFilerText, operations), true));
+                new FuncDataTemplate<BranchInfo>((branchInfo, _) => new BranchPanel(fetchFilterText, operations), true));
             branchesList.DataTemplates.Add(
                 new FuncDataTemplate<SectionInfo>((sectionInfo, _) => new PlasticAvalonia.WorkspaceWindow.BranchesList.SectionPanel(), true));
 

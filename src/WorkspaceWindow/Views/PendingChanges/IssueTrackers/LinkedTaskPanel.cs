@@ -129,7 +129,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.IssueTrackers
 
         Panel AddRightButtonsPanel()
         {
-            StackPanel rightButtopns = new StackPanel();
+            StackPanel rightButtons = new StackPanel();
 
             // The delete and open buttons are created with empty text and then given an image as
             // content; the icons use sizes 12 and 17.
@@ -154,10 +154,10 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.IssueTrackers
                 PlasticLocalization.GetString(PlasticLocalization.Name.OpenTaskInBrowser));
             mEventExceptionsCatcher.SetClickEvent(mOpenTaskInBrowserButton, OpenTaskInBrowserButton_Click);
 
-            rightButtopns.Children.Add(mDeleteTaskButton);
-            rightButtopns.Children.Add(mOpenTaskInBrowserButton);
+            rightButtons.Children.Add(mDeleteTaskButton);
+            rightButtons.Children.Add(mOpenTaskInBrowserButton);
 
-            return rightButtopns;
+            return rightButtons;
         }
 
         Panel AddRow(TextBlock label, TextBox field)

@@ -342,11 +342,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes
 
         private bool IsMultiLabelSelected()
         {
-            BranchExplorerViewer bev = VisualTreeFinder.FindParent<BranchExplorerViewer>(this);
-            if (bev == null)
+            BranchExplorerViewer branchExplorerViewer = VisualTreeFinder.FindParent<BranchExplorerViewer>(this);
+            if (branchExplorerViewer == null)
                 return false;
 
-            return bev.Selection.GetSelectedLabelsCount() > 1;
+            return branchExplorerViewer.Selection.GetSelectedLabelsCount() > 1;
         }
 
         private static string GetAllLabelCaptions(BrExLabel[] labels)

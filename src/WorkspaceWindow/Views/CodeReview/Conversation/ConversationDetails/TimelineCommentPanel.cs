@@ -220,9 +220,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.Conversation.Conversa
         /// Only rejection, approval and fixes request have a word. Any other type gives an empty
         /// string, leaving no visible word between the phrase and the time.
         /// </summary>
-        static string GetStatusString(ConversationComment.Type commentCommentType)
+        static string GetStatusString(ConversationComment.Type commentType)
         {
-            switch (commentCommentType)
+            switch (commentType)
             {
                 case ConversationComment.Type.Rejection:
                     return PlasticGui.PlasticLocalization.GetString(PlasticGui.PlasticLocalization.Name.ReviewChangesTypeRejection).ToLower();

@@ -483,9 +483,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
         /// The localized text is lowercased because it follows the owner name and the review-status
         /// label mid-sentence. Unknown types yield an empty run.
         /// </summary>
-        static string GetReviewStatusString(ConversationComment.Type commentCommentType)
+        static string GetReviewStatusString(ConversationComment.Type commentType)
         {
-            return commentCommentType switch
+            return commentType switch
             {
                 ComponentConversationComment.Type.ReviewRejected
                     => PlasticLocalization.GetString(
@@ -504,9 +504,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
         /// Reopened shares the not-ready wording, and Closed shares the blocked wording. Unlisted
         /// types yield an empty string.
         /// </summary>
-        static string GetMergeRequestStatusString(ConversationComment.Type commentCommentType)
+        static string GetMergeRequestStatusString(ConversationComment.Type commentType)
         {
-            return commentCommentType switch
+            return commentType switch
             {
                 ComponentConversationComment.Type.Ready
                     => PlasticLocalization.GetString(PlasticLocalization.Name.MergeRequestReadyTimelineLabel),
@@ -521,9 +521,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
             };
         }
 
-        static string GetMergeRequestBranchVisibilityString(ConversationComment.Type commentCommentType)
+        static string GetMergeRequestBranchVisibilityString(ConversationComment.Type commentType)
         {
-            return commentCommentType switch
+            return commentType switch
             {
                 ComponentConversationComment.Type.ShowBranch
                     => PlasticLocalization.GetString(PlasticLocalization.Name.MergeRequestTimelineShowBranch),
@@ -534,9 +534,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
         }
 
         static string GetRequestedReviewFromString(
-            ConversationComment.Type commentCommentType, bool isSelfRequestedReview)
+            ConversationComment.Type commentType, bool isSelfRequestedReview)
         {
-            return commentCommentType switch
+            return commentType switch
             {
                 ComponentConversationComment.Type.RequestedChangeFromOthers
                     => isSelfRequestedReview ? PlasticLocalization.GetString(PlasticLocalization.Name.ConversationRequestedChangeFromYourselfTimelineLabel) : PlasticLocalization.GetString(PlasticLocalization.Name.ConversationRequestedChangeFromOthersTimelineLabel),

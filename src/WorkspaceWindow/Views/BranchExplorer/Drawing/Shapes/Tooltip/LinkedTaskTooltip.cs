@@ -99,8 +99,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Drawing.Shapes.To
         void BranchDiffLinkLabel_Click(object sender, RoutedEventArgs e)
         {
             // The ILaunchDiff lookup result is used without a null check.
-            ILaunchDiff landDiff = VisualTreeFinder.FindParent<ILaunchDiff>(this);
-            landDiff.LaunchBranchDiff(mBranchInfo);
+            ILaunchDiff launchDiff = VisualTreeFinder.FindParent<ILaunchDiff>(this);
+            launchDiff.LaunchBranchDiff(mBranchInfo);
         }
 
         void IdLink_Click(object sender, RoutedEventArgs e)
