@@ -214,7 +214,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
             if (bEnabled)
             {
                 textBlock.Cursor = new Avalonia.Input.Cursor(StandardCursorType.Hand);
-                ((Control)textBlock).ContextMenu = 
+                textBlock.ContextMenu = 
                     BuildContextMenu(linkClickEventHandler,
                         out copyMenuItem,
                         out copyLinkMenuItem,
@@ -320,7 +320,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views
             if (tb.SelectionStart != tb.SelectionEnd)
                 return;
 
-            Point pt = ((PointerEventArgs)e).GetPosition(btn);
+            Point pt = e.GetPosition(btn);
             // The bounds are placed at the origin because the point is relative to the button; a
             // release outside the button cancels the click, as for a normal button.
             Rect r = new Rect(btn.Bounds.Size);

@@ -31,7 +31,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer
                 }
 
                 return Plastic.API.GetChangesetInfo(
-                    repSpec, ((ChangesetDrawInfo)objectDrawInfo).Guid);
+                    repSpec, drawInfo.Guid);
             }
 
             if (objectDrawInfo is BranchDrawInfo)

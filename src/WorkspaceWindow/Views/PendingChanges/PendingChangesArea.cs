@@ -220,7 +220,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
             List<CodeReviewCommentInfo> reviewsChangeToApply = null;
             Exception upgradeServerError = null;
             string defaultComment = string.Empty;
-            WorkspaceStatusOptions options = (WorkspaceStatusOptions)0;
+            WorkspaceStatusOptions options = WorkspaceStatusOptions.None;
 
             IThreadWaiter waiter = ThreadWaiter.GetWaiter();
 

@@ -1569,7 +1569,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
                 return;
             }
 
-            ((IPendingChangesMenuOperations)this).Diff();
+            Diff();
         }
 
         async Task OpenOptionsDialog()

@@ -83,7 +83,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Changelists
         void NewChangelist_Click(object sender, EventArgs args)
         {
             mChangelistMenuOperations.MoveToNewChangelist(
-                (List<ChangeInfo>)((Control)((MenuItem)sender)).Tag);
+                (List<ChangeInfo>)((MenuItem)sender).Tag);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges.Changelists
         {
             MenuItem item = (MenuItem)sender;
             mChangelistMenuOperations.MoveToChangelist(
-                (List<ChangeInfo>)((Control)item).Tag, (string)item.Header);
+                (List<ChangeInfo>)item.Tag, (string)item.Header);
         }
 
         void AddEventHandler(MenuItem menuItem)

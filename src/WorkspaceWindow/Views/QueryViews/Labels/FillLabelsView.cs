@@ -116,8 +116,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Labels
                     // A single repository gives plain object infos. Any other count gives extended
                     // infos, and mRepSpec becomes null.
                     mLabels = queryResult.RepInfos.Length == 1
-                        ? (List<object>)ViewQueryResult.BuildRepObjectInfos(queryResult)
-                        : (List<object>)ViewQueryResult.BuildExtendedRepObjectInfos(queryResult);
+                        ? ViewQueryResult.BuildRepObjectInfos(queryResult)
+                        : ViewQueryResult.BuildExtendedRepObjectInfos(queryResult);
 
                     mRepSpec = queryResult.RepInfos.Length == 1 ?
                         queryResult.RepInfos[0].GetRepSpec() : null;

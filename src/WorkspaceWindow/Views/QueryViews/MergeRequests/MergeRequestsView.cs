@@ -96,9 +96,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
             mGuiHelp = GuiHelp.ForPlastic();
 
             mFillMergeRequestsView = new FillMergeRequestsView(
-                (IGetQueryText)this,
-                (IGetFilter)this,
-                (FillMergeRequestsView.IShowContentView)this);
+                this,
+                this,
+                this);
 
             DetailsViewSettings.Data detailsViewSettings =
                 DetailsViewSettings.GetDetailsViewSettings(
@@ -122,7 +122,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
                 wkInfo,
                 window.WorkspacePanel.WorkspaceView,
                 window.WorkspacePanel.WorkspaceView.Sidebar,
-                (IProgressControls)mProgressControls,
+                mProgressControls,
                 new Views.Update.UpdateReport(window),
                 new Views.Merge.ApplyShelveReport(window),
                 new Views.Update.ContinueWithPendingChangesQuestionerBuilder(
@@ -289,7 +289,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
                 mMergeRequestsList,
                 mWkInfo,
                 new List<object> { objectToSelect },
-                (IProgressControls)mProgressControls,
+                mProgressControls,
                 mGuiHelp,
                 mGuiHelpEvents,
                 mHelpPanel,
@@ -462,7 +462,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
                 mMergeRequestsList,
                 mWkInfo,
                 null,
-                (IProgressControls)mProgressControls,
+                mProgressControls,
                 mGuiHelp,
                 mGuiHelpEvents,
                 mHelpPanel,
@@ -624,7 +624,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
                     repSpec,
                     data,
                     mWindow.WorkspacePanel.WorkspaceView,
-                    (IProgressControls)mProgressControls,
+                    mProgressControls,
                     mLaunchMergeRequestWindow);
             }
             catch (Exception ex)
@@ -897,7 +897,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
 
             mFillMergeRequestsView.ReloadFiltersFromDisk(
                 mWkInfo,
-                (IProgressControls)mProgressControls,
+                mProgressControls,
                 mMergeRequestsList,
                 mFiltersPanel,
                 mustRefetch

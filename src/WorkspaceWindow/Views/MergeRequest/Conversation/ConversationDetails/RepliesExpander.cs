@@ -152,7 +152,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.Conver
 
             DockPanel headerPanel = new DockPanel();
 
-            TextBlock nameAndDateTextBlock = (TextBlock)TextBlocks.CreateSelectableTextBlock();
+            TextBlock nameAndDateTextBlock = TextBlocks.CreateSelectableTextBlock();
 
             nameAndDateTextBlock.VerticalAlignment = VerticalAlignment.Center;
             nameAndDateTextBlock.Margin = AppUiFramework.ControlBuilder.Margin.DefaultLeft;
