@@ -244,7 +244,7 @@ namespace AppUiFramework
         public static IImage GetPendingChangesOverlayIcon(IImage icon)
         {
             DrawingGroup group = new DrawingGroup();
-            group.Children.Add(new ImageDrawing { ImageSource = icon, Rect = new Rect(0, 0, 16, 16) });
+            group.Children.Add(new ImageDrawing { ImageSource = icon, Rect = new Rect(0, 0, ICON_SIZE, ICON_SIZE) });
             group.Children.Add(new GeometryDrawing
             {
                 Brush = ThemeBrushes.GetBrush(ThemeBrushes.Name.WarningForeground),

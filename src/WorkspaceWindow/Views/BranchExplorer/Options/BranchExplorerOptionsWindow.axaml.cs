@@ -182,7 +182,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options
             tabStrip = CreateTabStrip(itemsTabStrip);
             // This must stay before the subscription below. Otherwise the handler fires during
             // construction.
-            tabStrip.SelectedItem = itemsTabStrip[0];
+            tabStrip.SelectedItem = itemsTabStrip[DISPLAY_OPTIONS_INDEX];
 
             mEventExceptionsCatcher.SetSelectionChangedEvent(
                 tabStrip,

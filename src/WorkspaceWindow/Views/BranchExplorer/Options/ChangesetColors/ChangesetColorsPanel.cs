@@ -194,13 +194,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.Changeset
         /// </summary>
         void ButtonGroup_SelectedSegmentChanged(object sender, EventArgs e)
         {
-            if (mButtonGroup.SelectedSegment == 0)
+            if (mButtonGroup.SelectedSegment == BY_USER_SEGMENT)
             {
                 mContentPanel.Child = mColorByUserPanel;
                 return;
             }
 
-            if (mButtonGroup.SelectedSegment == 1)
+            if (mButtonGroup.SelectedSegment == BY_REPLICATION_SOURCE_SEGMENT)
             {
                 mContentPanel.Child = mColorByReplicationSourcePanel;
             }
@@ -270,7 +270,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BranchExplorer.Options.Changeset
             // Selected before the handler is attached, so this does not fire
             // ButtonGroup_SelectedSegmentChanged. That handler needs the content panel and both
             // sub-panels, which do not exist yet.
-            buttonGroup.SelectedSegment = 0;
+            buttonGroup.SelectedSegment = BY_USER_SEGMENT;
 
             mEventExceptionsCatcher.SetSelectedSegmentChangedEvent(
                 buttonGroup,

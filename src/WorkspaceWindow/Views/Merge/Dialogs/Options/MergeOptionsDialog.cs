@@ -320,9 +320,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge.Dialogs.Options
             mMergeFromSourceRadioButton = mergeContributors.RadioButtons[2];
 
             // The negative top margin pulls each option closer to the one above it.
-            mMergeBothRadioButton.Margin = new Thickness(30, -5, 0, 0);
-            mMergeFromDestinationRadioButton.Margin = new Thickness(30, -5, 0, 0);
-            mMergeFromSourceRadioButton.Margin = new Thickness(30, -5, 0, 0);
+            mMergeBothRadioButton.Margin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN, 0, 0);
+            mMergeFromDestinationRadioButton.Margin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN, 0, 0);
+            mMergeFromSourceRadioButton.Margin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN, 0, 0);
 
             mergeContributorsArea.Children.Add(titleLabel);
 
@@ -357,8 +357,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge.Dialogs.Options
             mOnlyOneRadioButton = conflictResolutions.RadioButtons[0];
             mForcedRadioButton = conflictResolutions.RadioButtons[1];
 
-            mOnlyOneRadioButton.Margin = new Thickness(30, -5, 0, 0);
-            mForcedRadioButton.Margin = new Thickness(30, -5, 0, 0);
+            mOnlyOneRadioButton.Margin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN, 0, 0);
+            mForcedRadioButton.Margin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN, 0, 0);
 
             conflictResolutionsArea.Children.Add(titleLabel);
 
@@ -382,7 +382,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge.Dialogs.Options
                 PlasticLocalization.GetString(PlasticLocalization.Name.MergeSkipMergeTracking));
 
             // Indented by 30, as the radio options are.
-            mIgnoredMergeCheckbox.Margin = new Thickness(30, 0, 0, 0);
+            mIgnoredMergeCheckbox.Margin = new Thickness(HORIZONTAL_MARGIN, 0, 0, 0);
 
             mMergeTrackingHelpButton = CreateHelpButton();
             mEventExceptionsCatcher.SetClickEvent(mMergeTrackingHelpButton,
@@ -437,8 +437,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Merge.Dialogs.Options
             mAutomaticAncestorRadioButton = advancedOptions.RadioButtons[0];
             mManualAncestorRadioButton = advancedOptions.RadioButtons[1];
 
-            mAutomaticAncestorRadioButton.Margin = new Thickness(30, -5, 0, 0);
-            mManualAncestorRadioButton.Margin = new Thickness(30, -5, 0, 0);
+            mAutomaticAncestorRadioButton.Margin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN, 0, 0);
+            mManualAncestorRadioButton.Margin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN, 0, 0);
 
             mEventExceptionsCatcher.SetIsCheckedChangedEvent(
                 mManualAncestorRadioButton,

@@ -22,7 +22,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.ReviewChanges.Type
         /// Margin is 5 left/right and 8 top/bottom. Button padding is 14 left/right and 6
         /// top/bottom.
         /// </summary>
-        static Thickness mMargin = new Thickness(5.0, 8.0);
+        static Thickness mMargin = new Thickness(HORIZONTAL_MARGIN, VERTICAL_MARGIN);
         static Thickness mButtonPadding = new Thickness(14.0, 6.0);
 
         const double BUTTON_MIN_HEIGHT = 26d;
