@@ -14,7 +14,7 @@ using IGetRepositorySpec = PlasticGui.IGetRepositorySpec;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest;
 using CommonStatus = PlasticGui.WorkspaceWindow.MergeRequest.MergeRequestHealth.Status;
 using AvaloniaControlBuilder = AppUiFramework.ControlBuilder;
-using PlasticPlasticLocalization = PlasticGui.PlasticLocalization;
+using PlasticLocalization = PlasticGui.PlasticLocalization;
 using Codice.Client.Common;
 using ViewQueryResult = PlasticGui.WorkspaceWindow.QueryViews.ViewQueryResult;
 using PlasticAvalonia.WorkspaceWindow.Views.MergeRequest.Conversation.ConversationDetails.MergeRequestStatusPanel;
@@ -113,7 +113,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests.MergeRe
 
             mTitleTextBlock.Text = RepObjectInfoView.GetColumnText(
                 repSpec, reviewInfo,
-                PlasticPlasticLocalization.GetString(PlasticPlasticLocalization.Name.ColumnTitleName));
+                PlasticLocalization.GetString(PlasticLocalization.Name.ColumnTitleName));
 
             // The title is bold only when the review targets the branch returned by the
             // working-branch callback at this moment.
@@ -162,7 +162,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests.MergeRe
             if (repSpec != null && reviewInfo.Owner != null)
             {
                 string text = RepObjectInfoView.GetColumnText(repSpec, reviewInfo,
-                    PlasticPlasticLocalization.GetString(PlasticPlasticLocalization.Name.AssigneeColumn));
+                    PlasticLocalization.GetString(PlasticLocalization.Name.AssigneeColumn));
 
                 if (!string.IsNullOrEmpty(text))
                     mDetailsTextBlock.Text += string.Format(" by {0}", text);
@@ -299,8 +299,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests.MergeRe
             conflictsBadge.Margin = new Thickness(5, 1, 0, 0);
             conflictsBadge.VerticalAlignment = VerticalAlignment.Center;
             conflictsBadge.Color = ThemeBrushes.GetBrushColor(ThemeBrushes.Name.BadgeError);
-            conflictsBadge.Text = PlasticPlasticLocalization.GetString(
-                PlasticPlasticLocalization.Name.MergeRequestHasConflicts);
+            conflictsBadge.Text = PlasticLocalization.GetString(
+                PlasticLocalization.Name.MergeRequestHasConflicts);
 
             queuedButton = new Button();
             queuedButton.VerticalAlignment = VerticalAlignment.Center;
