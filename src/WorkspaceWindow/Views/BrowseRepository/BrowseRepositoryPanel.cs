@@ -401,8 +401,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository
 
         bool IItemsNavigator.NavigateTo(string path)
         {
-            // Relies on a fill having completed; mBrowseRepositoryTree is only assigned in
-            // UpdateTree.
+            // Before the first fill there is nothing to find: mBrowseRepositoryTree is only
+            // assigned in UpdateTree.
             if (mBrowseRepositoryTree == null)
                 return false;
 

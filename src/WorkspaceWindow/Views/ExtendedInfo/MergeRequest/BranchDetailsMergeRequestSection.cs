@@ -207,7 +207,6 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest
         {
             mLoadingArea.Label.Text = message;
             mLoadingArea.Label.Foreground = AppUiFramework.Theme.ThemeBrushes.GetBrush(foreground);
-            mLoadingArea.Label.Height = double.NaN;
             mLoadingArea.Label.IsVisible = true;
         }
 
@@ -308,10 +307,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.MergeRequest
             newMergeRequestButton.Margin = new Avalonia.Thickness(2, 4, 4, 4);
 
             loadingArea = new ValidationArea();
-            // The label starts at zero height and hidden, so the row is only as tall as the button
-            // until a loading or error message is shown.
+            // The label starts hidden, so the row is only as tall as the button until a loading or
+            // error message is shown.
             loadingArea.MinHeight = 0;
-            loadingArea.Label.Height = 0;
             loadingArea.Label.IsVisible = false;
 
             var buttonPanel = new DockPanel();
