@@ -67,6 +67,8 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 Assert.Equal((int)CodeReviewStatus.Rejected, stored.StatusId);
                 Assert.Equal("Please split the class",
                     StandInServer.Store.Load(fixture.RepSpec).ReviewComments.Single().Text);
+                // The reviewers are reloaded from the server once the status is saved.
+                DialogDriver.WaitFor(() => window.ReviewerRows().Single(r => r.Reviewer.Data == "alice").ReRequestReviewButton.IsVisible);
                 Assert.True(window.ReviewerRows().Single(r => r.Reviewer.Data == "alice").ReRequestReviewButton.IsVisible);
 
                 DialogDriver.Click(window.TitlePanel.GetLogicalDescendants().OfType<Button>().First(
@@ -165,9 +167,11 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 DialogDriver.Click(window.WritePanel.CommentButton);
 
                 Assert.Equal(string.Empty, window.WritePanel.CommentTextBox.Text);
+                DialogDriver.WaitFor(() => window.CommentsPanel.GetLogicalDescendants().OfType<WriteReplyPanel>().Any());
                 WriteReplyPanel replyPanel = window.CommentsPanel.GetLogicalDescendants().OfType<WriteReplyPanel>().Single();
                 replyPanel.TextBox.Text = "It keeps the merge apart";
                 DialogDriver.Click(replyPanel.ReplyButton);
+                DialogDriver.WaitFor(() => window.CommentsPanel.GetLogicalDescendants().OfType<RepliesExpander>().Any());
 
                 EditableCommentPanel reply = window.CommentsPanel.GetLogicalDescendants()
                     .OfType<RepliesExpander>().Single()
@@ -177,6 +181,8 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 DialogDriver.Click(reply.GetLogicalDescendants().OfType<Button>().Single(
                     b => b.Content as string == PlasticLocalization.GetString(PlasticLocalization.Name.SaveButton)));
 
+                DialogDriver.WaitFor(() => StandInServer.Store.Load(fixture.RepSpec).ReviewComments
+                    .Any(c => c.Text == "It keeps the merge on its own"));
                 List<StandInServer.ReviewCommentData> stored = StandInServer.Store.Load(fixture.RepSpec).ReviewComments;
                 Assert.Equal("It keeps the merge on its own", stored.Single(c => c.ParentId != 0).Text);
                 Assert.Equal(stored.Single(c => c.ParentId == 0).Id, stored.Single(c => c.ParentId != 0).ParentId);
