@@ -239,8 +239,11 @@ namespace PlasticAvalonia
                 false,
                 launchTimer);
 
-            // OpenWorkspace returns null when the path has no workspace, which would make this
-            // dereference throw.
+            // OpenWorkspace returns null, having shown the message naming the path, when the path
+            // has no workspace.
+            if (window == null)
+                return null;
+
             window.WorkspacePanel.WorkspaceView.ShowAnnotate(revisionSpec, cmPath);
 
             return window;
@@ -275,6 +278,9 @@ namespace PlasticAvalonia
                     ViewType.IncomingChangesView,
                     false,
                     launchWorkspaceTimer);
+
+            if (window == null)
+                return;
 
             ShowMergeToView.FromArgs(srcBranch, dstBranch, window.
                 WorkspacePanel?.WorkspaceView.Sidebar);
@@ -549,6 +555,9 @@ namespace PlasticAvalonia
                 ViewType.None,
                 shouldCloseOtherWorkspaceWindows,
                 launchTimer);
+
+            if (window == null)
+                return null;
 
             window.WorkspacePanel.WorkspaceView.ShowItemsView(pathsToSelect);
 

@@ -136,8 +136,14 @@ namespace PlasticAvalonia.Tests.Home
 
                 LaunchWindow.From(new PlasticArguments(new[] { folder }), null, handler,
                     TraceTimer.Span.Empty, PlasticFlavor.X);
+                LaunchWindow.From(new PlasticArguments(new[] { "--annotate=cs:1", "--annotatepath=/a.txt", folder }),
+                    null, handler, TraceTimer.Span.Empty, PlasticFlavor.X);
+                LaunchWindow.From(new PlasticArguments(new[] { "--mergefrom=/main/task", "--mergeto=/main", folder }),
+                    null, handler, TraceTimer.Span.Empty, PlasticFlavor.X);
+                ((LaunchWindow.IWindowHandler)handler).OpenItemsView(folder, false, null, TraceTimer.Span.Empty);
 
-                Assert.Contains(folder, Assert.Single(mMessages));
+                Assert.Equal(4, mMessages.Count);
+                Assert.All(mMessages, message => Assert.Contains(folder, message));
             }
         }
 
