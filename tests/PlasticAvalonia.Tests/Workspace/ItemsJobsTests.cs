@@ -298,6 +298,17 @@ namespace PlasticAvalonia.Tests.Workspace
                 explorer.View.ItemSearch.ViewController.ProcessSearchFieldKeyDown(new KeyEventArgs { Key = Key.Enter });
 
                 DialogDriver.WaitFor(() => explorer.View.GetSelectedPaths().SequenceEqual(new[] { wk.GetPath("src/x.txt") }));
+
+                // an item made on disk after its folder was listed is found too
+                wk.WriteFile("src/y.txt", "y\n");
+                explorer.View.ItemsSearchField.Text = "y.t";
+                DialogDriver.WaitFor(() => explorer.View.ItemSearch.ResultsPopup.IsOpen
+                    && explorer.View.ItemSearch.ViewController.Table.Rows.Count == 1);
+                explorer.View.ItemSearch.ViewController.ProcessSearchFieldKeyDown(new KeyEventArgs { Key = Key.Enter });
+
+                DialogDriver.WaitFor(() => explorer.View.GetSelectedPaths().SequenceEqual(new[] { wk.GetPath("src/y.txt") }));
+                Assert.Equal(PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusPrivate), ExpandedTreeNode.GetStatus(
+                    wk.WkInfo, (ExpandedTreeNode)explorer.View.Tree.RowSelection.SelectedItem, new LockStatusCache()));
                 Assert.Empty(wk.Messages);
             }
         }

@@ -404,9 +404,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items
             if (!bReloadParentIfNotFound)
                 return result;
 
-            // Expanding the parent loads its children when they were not loaded yet, then the
-            // lookup is repeated once.
-            expandedTree.ExpandNodeIfNotExpanded(parentNode);
+            // Reloading the parent lists its children again, so an item made after they were
+            // loaded is found when the lookup is repeated once.
+            expandedTree.ReloadNode(parentNode);
             return expandedTree.GetChild(parentNode, name);
         }
         /// <summary>

@@ -206,6 +206,7 @@ namespace AppUiFramework.DataGrid.Tree
             mbIsUpdating = true;
             try
             {
+                mFilter = filter;
                 mVisibleChildren.Clear();
 
                 mSource.RowSelection.Clear();
@@ -260,10 +261,19 @@ namespace AppUiFramework.DataGrid.Tree
             return filter.MatchFull(mSearchValueFunction == null ? null : mSearchValueFunction(node));
         }
 
+        // Unfiltered, a row that opens shows what its node holds now, so the items a model lists
+        // again for a node (as the explorer does when a folder opens) are shown.
         IEnumerable<IPlasticTreeNode> GetVisibleChildren(IPlasticTreeNode node)
         {
             List<IPlasticTreeNode> result;
-            return mVisibleChildren.TryGetValue(node, out result) ? result : new List<IPlasticTreeNode>();
+            if (!mVisibleChildren.TryGetValue(node, out result))
+                return new List<IPlasticTreeNode>();
+
+            if ((mFilter == null || mFilter.IsEmpty) && !result.Select(c => c.GetKey()).SequenceEqual(
+                    (node.GetChildren() ?? new List<IPlasticTreeNode>()).Select(c => c.GetKey())))
+                IsVisible(node, mFilter);
+
+            return mVisibleChildren[node];
         }
 
         void Select(Dictionary<IPlasticTreeNode, IndexPath> paths, List<IPlasticTreeNode> nodesToSelect)
@@ -352,6 +362,7 @@ namespace AppUiFramework.DataGrid.Tree
         readonly TreeDataGrid mTree;
 
         IPlasticTree mModel;
+        Filter mFilter;
         bool mbIsUpdating;
     }
 }

@@ -56,13 +56,17 @@ namespace AppUiFramework.DataGrid.Tree
             return default(IndexPath);
         }
 
+        // An expanded row opens again, so it shows the items its node holds now.
         public static void Expand(TreeDataGrid tree, IndexPath modelIndex)
         {
             HierarchicalTreeDataGridSource<IPlasticTreeNode> source =
                 tree.Source as HierarchicalTreeDataGridSource<IPlasticTreeNode>;
 
-            if (source != null)
-                source.Expand(modelIndex);
+            if (source == null)
+                return;
+
+            source.Collapse(modelIndex);
+            source.Expand(modelIndex);
         }
 
         static void SetExpanded(

@@ -345,14 +345,23 @@ namespace PlasticGui.WorkspaceWindow.Items
             if (controlled.TryGetValue(relativePath, out controlledNode))
                 ControlledNode = controlledNode;
 
-            // a controlled folder (an xlink) is no private one
+            // a controlled folder (an xlink) is no private one, nor is what an xlink holds; a file
+            // made after the status was read is
             if (!status.TryGetValue(relativePath, out mChangeType))
                 mChangeType = bIsDirectory && ControlledNode == null ?
-                    GetDirectoryChangeType() : WorkspaceChangeType.None;
+                    GetDirectoryChangeType() :
+                    ControlledNode == null && !IsInsideXlink(parent) ?
+                        WorkspaceChangeType.Private : WorkspaceChangeType.None;
 
             // a folder holding loaded items is controlled too (a paste destination, an xlink's parent)
             if (ControlledNode == null && bIsDirectory && mChangeType == WorkspaceChangeType.None)
                 ControlledNode = new WorkspaceTreeNode { Path = relativePath, RepSpec = repSpec };
+        }
+
+        // A folder's items listed again are the same items.
+        object IPlasticTreeNode.GetKey()
+        {
+            return RelativePath;
         }
 
         public string GetFullPath()
@@ -432,6 +441,16 @@ namespace PlasticGui.WorkspaceWindow.Items
             for (ExpandedTreeNode parent = node.mParent; parent != null; parent = parent.mParent)
             {
                 if (IsSymlink(parent))
+                    return true;
+            }
+            return false;
+        }
+
+        static bool IsInsideXlink(ExpandedTreeNode node)
+        {
+            for (; node != null; node = node.mParent)
+            {
+                if (node.ControlledNode != null && node.ControlledNode.Xlink != null)
                     return true;
             }
             return false;
