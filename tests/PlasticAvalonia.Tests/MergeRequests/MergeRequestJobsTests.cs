@@ -91,7 +91,7 @@ namespace PlasticAvalonia.Tests.MergeRequests
             using (DialogDriver driver = new DialogDriver())
             {
                 MergeRequestFixture fixture = MergeRequestFixture.Create(driver);
-                MergeRequestMoreJobsTests.CreateAsBob(fixture);
+                ReviewInfo review = MergeRequestMoreJobsTests.CreateAsBob(fixture);
                 PlasticWindow window = OpenWorkspaceWindow(fixture);
                 window.WorkspacePanel.WorkspaceView.ShowView(ViewType.CodeReviewsView);
                 DialogDriver.RunPendingWork();
@@ -103,6 +103,15 @@ namespace PlasticAvalonia.Tests.MergeRequests
                 DialogDriver.WaitFor(() => !string.IsNullOrEmpty(Owner(view)));
 
                 Assert.Equal("bob", Owner(view));
+
+                // a refresh with a filter typed keeps the selected row
+                view.FilterEntry.Text = "Merge";
+                view.FilterEntry.ApplyFilter();
+                view.Table.RowSelection.Select(0);
+                StandInServer.Reviews.UpdateTitle(fixture.RepSpec, review.Id, "Merge task again");
+                ((IRefreshableView)view).Refresh();
+                DialogDriver.WaitFor(() => ((ReviewInfo)view.Table.Rows[0].Model).Title == "Merge task again");
+                Assert.Equal(review.Id, ((ReviewInfo)view.Table.RowSelection.SelectedItem)?.Id);
                 window.Close();
             }
         }

@@ -137,8 +137,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
 
         /// <summary>
         /// Order matters: the selection is captured before the items are replaced, because
-        /// replacing them clears the grid selection, and it is restored before the filter narrows
-        /// the rows.
+        /// replacing them clears the grid selection, and it is restored after the filter narrows
+        /// the rows, which replaces them again.
         /// </summary>
         void FillMergeRequestsView.IMergeRequestsList.Fill(
             IList<object> reviews, List<object> reviewsToSelect, Filter filter)
@@ -158,9 +158,9 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.MergeRequests
             // still throws on a null callback.
             mAfterItemsChangedAction?.Invoke(mReviews);
 
-            TableOperations.SetSelectedRows<object>(mList, reviewsToSelect, selectedIndex);
-
             ((IFilterableTable)this).ApplyFilter(filter);
+
+            TableOperations.SetSelectedRows<object>(mList, reviewsToSelect, selectedIndex);
         }
 
         List<RepositorySpec> GetSelectedRepositories()
