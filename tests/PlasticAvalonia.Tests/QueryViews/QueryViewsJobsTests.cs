@@ -14,6 +14,7 @@ using Codice.Client.Common.WebApi;
 using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Help;
+using PlasticGui.WorkspaceWindow.BrowseRepository;
 using PlasticGui.WorkspaceWindow.MergeRequest;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using StandInServer;
@@ -21,6 +22,7 @@ using StandInServer;
 using PlasticAvalonia.Tests.Ui;
 using PlasticAvalonia.Tests.Workspace;
 using PlasticAvalonia.WorkspaceWindow.Views;
+using PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository;
 using PlasticAvalonia.WorkspaceWindow.Views.ExtendedInfo.Attributes;
 using PlasticAvalonia.WorkspaceWindow.Views.PendingChanges;
 using PlasticAvalonia.WorkspaceWindow.Views.QueryViews.Attributes;
@@ -252,6 +254,40 @@ namespace PlasticAvalonia.Tests.QueryViews
                 DialogDriver.WaitFor(() => Texts(view.DetailsView).Contains("released"));
                 Assert.Equal("released", Plastic.API.GetAttributeRealizations(fixture.RepSpec, label.Id).Single().Value);
             }
+        }
+
+        [AvaloniaFact]
+        public void TheLabelDetailsBrowseTheChangesetOfTheLabelPickedLast()
+        {
+            using (WorkspaceFixture fixture = new WorkspaceFixture())
+            {
+                fixture.WriteFile("b.txt", "b\n");
+                Workspaces.Add(fixture.WkInfo, new[] { fixture.GetPath("b.txt") });
+                Workspaces.Checkin(fixture.WkInfo, null, "b");
+                Repository.CreateLabel(fixture.RepSpec, "BL001", 1, null);
+                Repository.CreateLabel(fixture.RepSpec, "BL002", 2, null);
+                LabelsView view = (LabelsView)OpenView(fixture, ViewType.LabelsView);
+                List<MarkerInfo> labels = view.Table.Rows.Select(r => (MarkerInfo)r.Model).ToList();
+                MarkerInfo first = labels.Single(l => l.Name == "BL001");
+
+                view.Table.RowSelection.Select(new Avalonia.Controls.IndexPath(labels.IndexOf(first)));
+                ClickToggle(view.DetailsToggleButton);
+                view.DetailsView.DifferencesExpander.IsExpanded = true;
+                BrowseRepositoryPanel browse = view.DetailsView.GetLogicalDescendants().OfType<BrowseRepositoryPanel>().Single();
+                DialogDriver.WaitFor(() => FileNames(browse).SequenceEqual(new[] { "a.txt" }));
+
+                // the other label is picked while the first one's tree still loads
+                view.DetailsView.UpdateSelectedObject(first);
+                view.DetailsView.UpdateSelectedObject(labels.Single(l => l.Name == "BL002"));
+
+                DialogDriver.WaitFor(() => FileNames(browse).Contains("b.txt"));
+            }
+        }
+
+        static IEnumerable<string> FileNames(BrowseRepositoryPanel browse)
+        {
+            return browse.Tree.Rows.Select(r => r.Model).OfType<BrowseRepositoryTreeNode>()
+                .Where(n => !n.Node.IsDirectory()).Select(n => n.Node.Name);
         }
 
         [AvaloniaFact]

@@ -200,10 +200,13 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository
             BrowseRepositoryTree browseRepositoryTree)
         {
             // A load started for an earlier changeset can finish after the user picked another
-            // one; dropping results whose changeset differs from mCsetId keeps a stale tree from
-            // replacing the current view.
+            // one, whose refresh was ignored while it ran; its result is dropped so a stale tree
+            // doesn't replace the current view, and the picked changeset is loaded instead.
             if (treeContent.ChangesetId != mCsetId)
+            {
+                Refresh();
                 return;
+            }
 
             mBrowseRepositoryTree = browseRepositoryTree;
 
