@@ -1102,7 +1102,6 @@ namespace PlasticGui
             PendingChangesViewTitle,
             PendingCommentsOnCodeReview,
             PendingMergeLinkColumn,
-            PendingMergesViewHelp,
             PendingReviewAction,
             PendingStatus,
             PendingToIntegrate,

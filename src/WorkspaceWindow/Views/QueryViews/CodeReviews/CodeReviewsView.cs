@@ -396,8 +396,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.CodeReviews
 
             mEmptyStatePanel = new EmptyStatePanel(ResetFiltersClick, repSpec);
 
-            // The help panel gets the pending-merges help text.
-            mHelpPanel = HelpPanel.BuildForPlastic(ViewType.CodeReviewsView, BuildHelpActions(), PlasticLocalization.GetString(PlasticLocalization.Name.PendingMergesViewHelp));
+            mHelpPanel = HelpPanel.BuildForPlastic(ViewType.CodeReviewsView, BuildHelpActions(), PlasticLocalization.GetString(PlasticLocalization.Name.ClickHereForHelp));
 
             // Rows: buttons, query panel, the content that fills the rest, then help.
             Grid layout = new Grid();

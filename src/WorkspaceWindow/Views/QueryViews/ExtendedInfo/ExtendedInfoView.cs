@@ -152,11 +152,11 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.QueryViews.ExtendedInfo
 
         private static bool UserWantsSaveComments()
         {
-            // Returns the dialog's answer. The third label is the discard button's text.
+            // Returns the dialog's answer. The third label is the save button's text.
             return Codice.Client.Common.GuiMessage.ShowQuestion(
                 PlasticLocalization.GetString(PlasticLocalization.Name.SaveCommentsCaption),
                 PlasticLocalization.GetString(PlasticLocalization.Name.SaveCommentsMessage),
-                PlasticLocalization.GetString(PlasticLocalization.Name.DiscardChangesButton));
+                PlasticLocalization.GetString(PlasticLocalization.Name.SaveCommentButton));
         }
 
         private void BuildComponents(

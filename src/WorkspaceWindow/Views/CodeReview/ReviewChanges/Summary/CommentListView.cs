@@ -122,7 +122,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.CodeReview.ReviewChanges.Summary
                 EqualityComparer<CommentSummaryData.Comment>.Default,
                 CommentListTableDefinition.BuildColumnComparers(),
                 CommentListTableDefinition.BuildFilterFunction(),
-                0, PlasticLocalization.GetString(PlasticLocalization.Name.CommentColumn),
+                0, PlasticLocalization.GetString(PlasticLocalization.Name.CommentLabel),
                 true, "CommentList", new Thickness(0), null);
 
             // The handler is wrapped by the exception catcher, so the table must be built before
