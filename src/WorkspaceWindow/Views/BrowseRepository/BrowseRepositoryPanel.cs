@@ -272,7 +272,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.BrowseRepository
             OpenRevisionOperation.OpenWith(
                 BrowseRepositoryViewTreeSelection.GetSelectedRepositorySpecs(mItemsTree),
                     exePath,
-                    BrowseRepositoryViewTreeSelection.GetSelectedTreeNodes(mItemsTree));
+                    BrowseRepositoryViewTreeSelection.GetSelectedTreeNodes(mItemsTree),
+                    args);
         }
 
         void IOpenMenuOperations.OpenInExplorer() { }

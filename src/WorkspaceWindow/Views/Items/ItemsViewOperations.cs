@@ -135,7 +135,7 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.Items
         public void OpenWithCustom(string exePath, string args)
         {
             OpenOperation.OpenWith(
-                exePath, mItemsView.GetSelectedPaths());
+                exePath, mItemsView.GetSelectedPaths(), args);
         }
 
         public void OpenInExplorer()

@@ -373,7 +373,8 @@ namespace PlasticAvalonia.WorkspaceWindow.Views.PendingChanges
         {
             OpenOperation.OpenWith(
                 exePath,
-                PendingChangesTreeSelection.GetSelectedPaths(mPendingChangesArea.PlasticTree));
+                PendingChangesTreeSelection.GetSelectedPaths(mPendingChangesArea.PlasticTree),
+                args);
         }
 
         public void OpenInExplorer()

@@ -12,11 +12,16 @@ namespace PlasticGui.WorkspaceWindow.Open
             OpenWith(OPEN_COMMAND, paths);
         }
 
-        public static void OpenWith(string exePath, List<string> paths)
+        /// <summary>
+        /// A custom program's own arguments, split at spaces, go before each file.
+        /// </summary>
+        public static void OpenWith(string exePath, List<string> paths, string args = null)
         {
             foreach (string path in paths)
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo(exePath);
+                foreach (string arg in (args ?? string.Empty).Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
+                    startInfo.ArgumentList.Add(arg);
                 startInfo.ArgumentList.Add(path);
                 startInfo.UseShellExecute = false;
                 Process.Start(startInfo);

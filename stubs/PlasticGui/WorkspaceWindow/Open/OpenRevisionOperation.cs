@@ -17,9 +17,10 @@ namespace PlasticGui.WorkspaceWindow.Open
             OpenOperation.Open(WriteRevisions(repSpecs, nodes));
         }
 
-        public static void OpenWith(List<RepositorySpec> repSpecs, string exePath, List<TreeNode> nodes)
+        public static void OpenWith(
+            List<RepositorySpec> repSpecs, string exePath, List<TreeNode> nodes, string args = null)
         {
-            OpenOperation.OpenWith(exePath, WriteRevisions(repSpecs, nodes));
+            OpenOperation.OpenWith(exePath, WriteRevisions(repSpecs, nodes), args);
         }
 
         public static void OpenRevision(RepositorySpec repSpec, TreeNode node)
