@@ -291,22 +291,22 @@ namespace PlasticAvalonia.Tests.Workspace
             using (WorkspaceFixture wk = WithControlledFolder())
             using (Explorer explorer = new Explorer(wk))
             {
-                explorer.View.ItemsSearchField.Text = "x.t";
-                DialogDriver.WaitFor(() => explorer.View.ItemSearch.ResultsPopup.IsOpen
-                    && explorer.View.ItemSearch.ViewController.Table.Rows.Count == 1);
+                void SearchAndGoTo(string text, string relativePath)
+                {
+                    explorer.View.ItemsSearchField.Text = text;
+                    DialogDriver.WaitFor(() => explorer.View.ItemSearch.ResultsPopup.IsOpen
+                        && explorer.View.ItemSearch.ViewController.Table.Rows.Count == 1);
 
-                explorer.View.ItemSearch.ViewController.ProcessSearchFieldKeyDown(new KeyEventArgs { Key = Key.Enter });
+                    explorer.View.ItemSearch.ViewController.ProcessSearchFieldKeyDown(new KeyEventArgs { Key = Key.Enter });
 
-                DialogDriver.WaitFor(() => explorer.View.GetSelectedPaths().SequenceEqual(new[] { wk.GetPath("src/x.txt") }));
+                    DialogDriver.WaitFor(() => explorer.View.GetSelectedPaths().SequenceEqual(new[] { wk.GetPath(relativePath) }));
+                }
+
+                SearchAndGoTo("x.t", "src/x.txt");
 
                 // an item made on disk after its folder was listed is found too
                 wk.WriteFile("src/y.txt", "y\n");
-                explorer.View.ItemsSearchField.Text = "y.t";
-                DialogDriver.WaitFor(() => explorer.View.ItemSearch.ResultsPopup.IsOpen
-                    && explorer.View.ItemSearch.ViewController.Table.Rows.Count == 1);
-                explorer.View.ItemSearch.ViewController.ProcessSearchFieldKeyDown(new KeyEventArgs { Key = Key.Enter });
-
-                DialogDriver.WaitFor(() => explorer.View.GetSelectedPaths().SequenceEqual(new[] { wk.GetPath("src/y.txt") }));
+                SearchAndGoTo("y.t", "src/y.txt");
                 Assert.Equal(PlasticLocalization.GetString(PlasticLocalization.Name.ItemStatusPrivate), ExpandedTreeNode.GetStatus(
                     wk.WkInfo, (ExpandedTreeNode)explorer.View.Tree.RowSelection.SelectedItem, new LockStatusCache()));
                 Assert.Empty(wk.Messages);

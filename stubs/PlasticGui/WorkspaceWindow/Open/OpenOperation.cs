@@ -1,5 +1,6 @@
 // Stand-in for the GUI library's open and open-with of workspace files: the desktop's default
 // application (xdg-open) or the chosen program, one process per file.
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
@@ -20,7 +21,7 @@ namespace PlasticGui.WorkspaceWindow.Open
             foreach (string path in paths)
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo(exePath);
-                foreach (string arg in (args ?? string.Empty).Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
+                foreach (string arg in (args ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries))
                     startInfo.ArgumentList.Add(arg);
                 startInfo.ArgumentList.Add(path);
                 startInfo.UseShellExecute = false;
